@@ -1,0 +1,3 @@
+using RenlaRa.Domain.Common;
+
+namespace RenlaRa.Domain.Chat;

@@ -1,0 +1,71 @@
+using RenlaRa.Domain.AI;
+using Microsoft.EntityFrameworkCore;
+
+namespace RenlaRa.Infrastructure.Data.Repositories;
+
+/// <summary>
+/// Keeps a single AI settings row, always looked up by AISettingsId.Default.
+/// </summary>
+public class AISettingsRepository : IAISettingsRepository
+{
+    private readonly RenlaRaDbContext _context;
+
+    public AISettingsRepository(RenlaRaDbContext context)
+    {
+        _context = context ?? throw new ArgumentNullException(nameof(context));
+    }
+
+    /// <summary>
+    /// Gets the current AI settings, creating default settings if none exist
+    /// </summary>
+    public async Task<AISettings> GetAsync(CancellationToken cancellationToken = default)
+    {
+        // AsNoTracking returns a detached entity, so Update below takes the Find-and-copy path
+        // rather than marking it Modified.
+        var settings = await _context.AISettings
+            .AsNoTracking()
+            .FirstOrDefaultAsync(s => s.Id == AISettingsId.Default, cancellationToken);
+
+        if (settings == null)
+        {
+            // Create and save default settings if none exist
+            settings = AISettings.CreateDefault();
+            // The default is added and saved on first read, so GetAsync writes to the database
+            // when the row is missing.
+            await _context.AISettings.AddAsync(settings, cancellationToken);
+            await _context.SaveChangesAsync(cancellationToken);
+        }
+
+        return settings;
+    }
+
+    /// <summary>
+    /// Updates the AI settings
+    /// </summary>
+    public void Update(AISettings settings)
+    {
+        // Update only stages changes. Nothing is saved until the caller calls SaveChanges on the
+        // shared context.
+        var tracked = _context.Entry(settings);
+        
+        // If not tracked, attach and update
+        if (tracked.State == EntityState.Detached)
+        {
+            var existing = _context.AISettings.Find(settings.Id);
+            if (existing != null)
+            {
+                // Values are copied onto the tracked instance, because attaching a second instance
+                // with the same key would throw.
+                _context.Entry(existing).CurrentValues.SetValues(settings);
+            }
+            else
+            {
+                _context.AISettings.Add(settings);
+            }
+        }
+        else
+        {
+            tracked.State = EntityState.Modified;
+        }
+    }
+}

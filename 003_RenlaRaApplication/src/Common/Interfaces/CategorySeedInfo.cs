@@ -1,0 +1,14 @@
+using System;
+using RenlaRa.Domain.Categorization;
+
+namespace RenlaRa.Application.Common.Interfaces;
+
+/// <summary>
+/// UsageType defaults to All; ParentName null marks a top-level category.
+/// </summary>
+public record CategorySeedInfo(
+    string Name,
+    string? ParentName,
+    CategoryType Type,
+    CategoryUsageType UsageType = CategoryUsageType.All
+);

@@ -1,0 +1,124 @@
+using MediatR;
+using Microsoft.Extensions.Logging;
+using RenlaRa.Application.Marketplace.DTOs;
+using RenlaRa.Application.Marketplace.Helpers;
+using RenlaRa.Domain.Marketplace;
+
+namespace RenlaRa.Application.Marketplace.Queries.GetSkuProfitability;
+
+public class GetSkuProfitabilityQueryHandler : IRequestHandler<GetSkuProfitabilityQuery, GetSkuProfitabilityResult>
+{
+    private readonly ISettlementRepository _settlementRepository;
+    private readonly IMarketplaceAccountRepository _marketplaceAccountRepository;
+    private readonly IMarketplaceProductCostRepository _productCostRepository;
+    private readonly ILogger<GetSkuProfitabilityQueryHandler> _logger;
+
+    public GetSkuProfitabilityQueryHandler(
+        ISettlementRepository settlementRepository,
+        IMarketplaceAccountRepository marketplaceAccountRepository,
+        IMarketplaceProductCostRepository productCostRepository,
+        ILogger<GetSkuProfitabilityQueryHandler> logger)
+    {
+        _settlementRepository = settlementRepository;
+        _marketplaceAccountRepository = marketplaceAccountRepository;
+        _productCostRepository = productCostRepository;
+        _logger = logger;
+    }
+
+    public async Task<GetSkuProfitabilityResult> Handle(GetSkuProfitabilityQuery request, CancellationToken cancellationToken)
+    {
+        _logger.LogInformation("Fetching SKU profitability for {Start} to {End}, Platform: {Platform}", request.PeriodStart, request.PeriodEnd, request.Platform);
+
+        // With a platform given, accounts come from GetByPlatformAsync; otherwise only active
+        // accounts are used.
+        var activeAccounts = (request.Platform != null
+            ? await _marketplaceAccountRepository.GetByPlatformAsync(request.Platform.Value, cancellationToken)
+            : await _marketplaceAccountRepository.GetActiveAsync(cancellationToken)).ToList();
+
+        var accountsById = activeAccounts.ToDictionary(a => a.Id);
+        var accountIds = new HashSet<MarketplaceAccountId>(activeAccounts.Select(a => a.Id));
+
+        // Only posted settlements belonging to the selected accounts are used.
+        var settlements = (await _settlementRepository.GetAllByDateRangeAsync(
+                request.PeriodStart, request.PeriodEnd, isPosted: true, cancellationToken))
+            .Where(s => accountIds.Contains(s.MarketplaceAccountId))
+            .ToList();
+
+        var lines = SettlementLineHelper.GetLines(settlements, request.DateMode, request.PeriodStart, request.PeriodEnd);
+
+        // Load cost table once and build an in-memory lookup
+        var allCosts = (await _productCostRepository.GetAllAsync(cancellationToken)).ToDictionary(
+            c => (Sku: c.Sku.ToUpperInvariant(), c.Platform),
+            c => c);
+
+        var groupedBySku = lines.Where(l => !string.IsNullOrWhiteSpace(l.Sku)).GroupBy(l => l.Sku).ToList();
+        var hasCogs = false;
+        var profitability = new List<SkuProfitabilityDto>();
+
+        foreach (var group in groupedBySku)
+        {
+            var sku = group.Key;
+            var skuLines = group.ToList();
+            // The platform comes from the first settlement containing this SKU, so a SKU sold on
+            // several platforms takes that one platform's cost.
+            var matchedSettlement = settlements.FirstOrDefault(s => s.Lines.Any(l => l.Sku == sku));
+
+            MarketplacePlatform? resolvedPlatform = null;
+            if (matchedSettlement != null && accountsById.TryGetValue(matchedSettlement.MarketplaceAccountId, out var matchedAccount))
+                resolvedPlatform = matchedAccount.Platform;
+
+            var revenue = skuLines.Where(l => l.LineCategory == SettlementLineCategory.Order).Sum(l => l.Amount.Amount);
+            // Fees are summed as absolute values, so a fee line posted as -3 and a refund of +3
+            // both add 3.
+            var fees = skuLines.Where(l => l.LineCategory == SettlementLineCategory.OrderFee || l.LineCategory == SettlementLineCategory.PromotionFee).Sum(l => Math.Abs(l.Amount.Amount));
+            // Units are counted as distinct order ids among Order lines, ignoring case, so an
+            // order holding two of the same SKU counts once; Order lines without an order id add
+            // revenue but no units.
+            var unitsSold = skuLines.Where(l => l.LineCategory == SettlementLineCategory.Order && !string.IsNullOrWhiteSpace(l.OrderId)).Select(l => l.OrderId!).Distinct(StringComparer.OrdinalIgnoreCase).Count();
+
+            decimal? costPerUnit = null;
+            decimal? totalCogs = null;
+            string? productName = null;
+            var cogsFound = false;
+
+            // The cost lookup matches SKU case-insensitively by upper-casing both sides, but
+            // grouping above is case-sensitive, so "abc" and "ABC" become separate rows sharing
+            // one cost.
+            if (resolvedPlatform != null && allCosts.TryGetValue((sku.ToUpperInvariant(), resolvedPlatform.Value), out var cost))
+            {
+                costPerUnit = cost.CostPerUnit.Amount;
+                totalCogs = costPerUnit.Value * unitsSold;
+                productName = cost.ProductName;
+                cogsFound = true;
+                hasCogs = true;
+            }
+
+            // With no cost found, COGS counts as zero and net profit is revenue minus fees;
+            // HasCogs marks those rows.
+            var netProfit = revenue - fees - (totalCogs ?? 0);
+            // Guarded so a SKU with no counted units yields 0 instead of dividing by zero.
+            var profitPerUnit = unitsSold > 0 ? netProfit / unitsSold : 0m;
+
+            profitability.Add(new SkuProfitabilityDto
+            {
+                Sku = sku,
+                ProductName = productName,
+                Platform = resolvedPlatform,
+                UnitsSold = unitsSold,
+                Revenue = revenue,
+                Fees = fees,
+                CostPerUnit = costPerUnit,
+                TotalCogs = totalCogs,
+                NetProfit = netProfit,
+                ProfitPerUnit = profitPerUnit,
+                HasCogs = cogsFound
+            });
+        }
+
+        // Sorted ascending by profit per unit so the least profitable SKUs come first; SKUs with
+        // no units sold sort as zero.
+        profitability = profitability.OrderBy(p => p.ProfitPerUnit).ToList();
+
+        return new GetSkuProfitabilityResult { Products = profitability, HasCogs = hasCogs };
+    }
+}

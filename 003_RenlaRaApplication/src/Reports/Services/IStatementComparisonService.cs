@@ -1,0 +1,1 @@
+namespace RenlaRa.Application.Reports.Services;

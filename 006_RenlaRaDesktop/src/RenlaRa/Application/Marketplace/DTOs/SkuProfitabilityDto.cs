@@ -1,0 +1,14 @@
+using RenlaRa.Domain.Marketplace;
+
+namespace RenlaRa.Application.Marketplace.DTOs
+{
+    public record SkuProfitabilityDto(
+        string Sku,
+        MarketplacePlatform? Platform,
+        int UnitsSold,
+        decimal Revenue,
+        decimal Fees,
+        decimal? TotalCogs,
+        decimal NetProfit,
+        decimal ProfitPerUnit);
+}

@@ -1,0 +1,26 @@
+namespace RenlaRa.Desktop.Services;
+
+public class SampleDatabaseService : ISampleDatabaseService
+{
+    private const string SampleFileName = "SampleData.oledger";
+
+    public System.Threading.Tasks.Task<string> DeploySampleDatabaseAsync()
+    {
+        var exeDir = System.AppContext.BaseDirectory;
+        var sampleDir = System.IO.Path.Combine(exeDir, "Assets");
+        var sampleDbPath = System.IO.Path.Combine(sampleDir, SampleFileName);
+
+        if (!System.IO.File.Exists(sampleDbPath))
+        {
+            sampleDbPath = System.IO.Path.Combine(exeDir, SampleFileName);
+        }
+
+        if (!System.IO.File.Exists(sampleDbPath))
+        {
+            throw new System.InvalidOperationException(
+                "Sample database 'SampleData.oledger' not found in application directory. Expected at: " + sampleDbPath);
+        }
+
+        return System.Threading.Tasks.Task.FromResult(sampleDbPath);
+    }
+}

@@ -1,0 +1,6 @@
+namespace RenlaRa.Desktop.ViewModels.Dashboard;
+
+/// <summary>
+/// Represents a date range filter option
+/// </summary>
+public record DateRangeOption(string DisplayName, DateRangeType Type);

@@ -1,0 +1,7 @@
+using Avalonia.Controls;
+
+namespace RenlaRa.Desktop.Views;
+
+public partial class CalendarView : UserControl
+{
+}

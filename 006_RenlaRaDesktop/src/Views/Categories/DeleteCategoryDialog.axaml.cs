@@ -1,0 +1,29 @@
+using System.Diagnostics.CodeAnalysis;
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+
+namespace RenlaRa.Desktop.Views.Categories;
+
+#pragma warning disable CS0411, CA1513, CA1861, IL2026, IL3050
+
+/// <summary>
+/// Code-behind for the delete-category dialog; all behaviour comes from bindings to
+/// DeleteCategoryDialogViewModel in the XAML.
+/// </summary>
+public class DeleteCategoryDialog : UserControl
+{
+    public DeleteCategoryDialog()
+    {
+        // Must run before use so the XAML content and compiled bindings exist.
+        InitializeComponent();
+    }
+
+    [ExcludeFromCodeCoverage]
+    public void InitializeComponent(global::System.Boolean loadXaml = true)
+    {
+        if (loadXaml)
+        {
+            AvaloniaXamlLoader.Load(this);
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+
+namespace RenlaRa.Desktop.Views.Invoices;
+
+public partial class RecordPaymentDialog : UserControl
+{
+    public RecordPaymentDialog()
+    {
+        // Bindings expect a RecordPaymentViewModel DataContext, which this view never sets itself.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,32 @@
+using System.Threading.Tasks;
+using Avalonia.Controls;
+using RenlaRa.Desktop.ViewModels.Marketplace;
+
+namespace RenlaRa.Desktop.Views.Marketplace;
+
+public partial class SettlementImportDialog : Window
+{
+    public SettlementImportDialog()
+    {
+        InitializeComponent();
+    }
+
+    /// <summary>
+    /// Accounts are loaded before the window is shown, so the dialog never opens with an empty
+    /// account list; the returned task completes only after the dialog closes.
+    /// </summary>
+    public static async Task ShowAsync(Window owner, SettlementImportViewModel vm)
+    {
+        var dialog = new SettlementImportDialog { DataContext = vm };
+
+        // Each view-model outcome closes this dialog, so completion, cancel, review-queue and
+        // ledger actions all end the modal.
+        vm.OnComplete = () => dialog.Close();
+        vm.OnCancel = () => dialog.Close();
+        vm.OnOpenReviewQueue = () => dialog.Close();
+        vm.OnViewInLedger = () => dialog.Close();
+
+        await vm.LoadAccountsAsync();
+        await dialog.ShowDialog(owner);
+    }
+}

@@ -1,0 +1,16 @@
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+
+namespace RenlaRa.Desktop.Views.Reports.Components;
+
+public partial class LineDetailPanel : UserControl
+{
+    /// <summary>
+    /// Layout and bindings come from LineDetailPanel.axaml; DataContext must be
+    /// ScheduleCLineDetailViewModel.
+    /// </summary>
+    public LineDetailPanel()
+    {
+        InitializeComponent();
+    }
+}

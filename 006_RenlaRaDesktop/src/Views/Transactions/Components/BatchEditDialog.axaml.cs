@@ -1,0 +1,15 @@
+using Avalonia.Controls;
+
+namespace RenlaRa.Desktop.Views.Transactions.Components;
+
+public partial class BatchEditDialog : UserControl
+{
+    /// <summary>
+    /// Behaviour is bound via x:DataType BatchEditViewModel; compiled bindings.
+    /// </summary>
+    public BatchEditDialog()
+    {
+        // Loads the XAML markup; named elements exist only after this.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,11 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace RenlaRa.Infrastructure.Data.Sqlite.Migrations
+{
+    /// <inheritdoc />
+    public partial class AddChatSessionMode : Migration
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace RenlaRa.Infrastructure.Data.Sqlite.Migrations
+{
+    [DbContext(typeof(RenlaRaDbContext))]
+    [Migration("20260602003548_AddFileContents")]
+    public partial class AddFileContents : Migration
+    {
+    }
+}

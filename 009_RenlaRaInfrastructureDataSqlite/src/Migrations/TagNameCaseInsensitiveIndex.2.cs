@@ -1,0 +1,13 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace RenlaRa.Infrastructure.Data.Sqlite.Migrations;
+
+[DbContext(typeof(RenlaRaDbContext))]
+[Migration("20260325204527_TagNameCaseInsensitiveIndex")]
+public partial class TagNameCaseInsensitiveIndex : Migration
+{
+}

@@ -1,0 +1,6 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace RenlaRa.Infrastructure.Data.SqlServer.Migrations;
+
+public partial class AddCategoryDeductiblePercent : Migration {
+}
