@@ -1,0 +1,10 @@
+using MediatR;
+
+namespace RenlaRa.Application.Common;
+
+/// <summary>
+/// A read-only request that returns <typeparamref name="TResponse"/>.
+/// </summary>
+public interface IQuery<out TResponse> : IRequest<TResponse>
+{
+}
