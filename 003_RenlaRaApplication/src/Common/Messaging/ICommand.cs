@@ -12,6 +12,6 @@ public interface ICommand : IRequest
 /// <summary>
 /// A command that returns <typeparamref name="TResponse"/>.
 /// </summary>
-public interface ICommand<out TResponse> : IRequest<TResponse>
+public interface ICommand<TResponse> : IRequest<TResponse>
 {
 }

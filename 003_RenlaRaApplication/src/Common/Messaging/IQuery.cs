@@ -5,6 +5,6 @@ namespace RenlaRa.Application.Common;
 /// <summary>
 /// A read-only request that returns <typeparamref name="TResponse"/>.
 /// </summary>
-public interface IQuery<out TResponse> : IRequest<TResponse>
+public interface IQuery<TResponse> : IRequest<TResponse>
 {
 }
