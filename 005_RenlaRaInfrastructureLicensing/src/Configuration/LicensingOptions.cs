@@ -44,4 +44,9 @@ public sealed class LicensingOptions
     /// Gets or sets whether offline mode is allowed when the server is unreachable.
     /// </summary>
     public bool AllowOfflineOperation { get; set; } = true;
+
+    /// <summary>
+    /// Gets or sets the folder that holds the stored license; empty means the settings folder.
+    /// </summary>
+    public string StorageDirectory { get; set; } = string.Empty;
 }

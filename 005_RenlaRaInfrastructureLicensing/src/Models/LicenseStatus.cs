@@ -33,5 +33,20 @@ public enum LicenseStatus
     /// <summary>
     /// License was deactivated/revoked.
     /// </summary>
-    Revoked
+    Revoked,
+
+    /// <summary>
+    /// Same as <see cref="Valid"/>: the name the desktop's license views use.
+    /// </summary>
+    Active = Valid,
+
+    /// <summary>
+    /// Same as <see cref="Free"/>: the name the desktop's license status view uses.
+    /// </summary>
+    FreeTier = Free,
+
+    /// <summary>
+    /// Same as <see cref="Free"/>, which the license service reports when no license is stored.
+    /// </summary>
+    NoLicense = Free
 }

@@ -10,12 +10,12 @@ public interface ILicenseApiClient
     /// <summary>
     /// Activates a license with the server.
     /// </summary>
-    Task<ActivationResponse> ActivateAsync(ActivationRequest request, CancellationToken cancellationToken = default);
+    Task<ActivationResponse?> ActivateAsync(ActivationRequest request, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Performs a license check-in with the server.
     /// </summary>
-    Task<CheckInResponse> CheckInAsync(CheckInRequest request, CancellationToken cancellationToken = default);
+    Task<CheckInResponse?> CheckInAsync(CheckInRequest request, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Deactivates a license on the server.

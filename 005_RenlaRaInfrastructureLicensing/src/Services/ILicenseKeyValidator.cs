@@ -11,8 +11,8 @@ public interface ILicenseKeyValidator
     /// Validates a license key and extracts license information.
     /// </summary>
     /// <param name="licenseKey">The license key.</param>
-    /// <returns>Validated license information.</returns>
-    LicenseInfo Validate(string licenseKey);
+    /// <returns>Validated license information, or null when the key does not validate.</returns>
+    LicenseInfo? Validate(string licenseKey);
 
     /// <summary>
     /// Checks if a license key has valid format without full verification.
