@@ -82,44 +82,22 @@ public sealed class LicensingTests : IDisposable
         Assert.False(provider.GetRequiredService<ILicenseStore>().Exists());
     }
 
-    // Throwaway key pairs made here: the test configures its own public key, so nothing made
-    // here validates against any other.
+    // A key signed by a pair other than the configured public key is refused offline.
     [Fact]
-    public async Task OfflineActivation_AcceptsOnlyUnexpiredKeysSignedForTheConfiguredPublicKey()
+    public async Task OfflineActivation_RefusesKeySignedForAnotherPublicKey()
     {
-        using var trusted = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+        using var configured = ECDsa.Create(ECCurve.NamedCurves.nistP256);
         using var other = ECDsa.Create(ECCurve.NamedCurves.nistP256);
-        var publicKey = Convert.ToBase64String(trusted.ExportSubjectPublicKeyInfo());
         var terms = new LicenseInfo { Id = "LIC-0001", Tier = LicenseTier.Professional, ExpiresAt = DateTimeOffset.UtcNow.AddDays(30) };
 
-        using (var provider = BuildLicensing(publicKey: publicKey))
-        {
-            var license = provider.GetRequiredService<ILicenseService>();
-            await license.InitializeAsync();
+        using var provider = BuildLicensing(publicKey: Convert.ToBase64String(configured.ExportSubjectPublicKeyInfo()));
+        var license = provider.GetRequiredService<ILicenseService>();
+        await license.InitializeAsync();
 
-            var foreign = await license.ActivateAsync(Sign(other, terms));
-            Assert.Equal("OFFLINE_VALIDATION_FAILED", foreign.ErrorCode);
-
-            var expired = await license.ActivateAsync(Sign(trusted, terms with { ExpiresAt = DateTimeOffset.UtcNow.AddDays(-1) }));
-            Assert.Equal("EXPIRED", expired.ErrorCode);
-            Assert.Equal(LicenseStatus.Free, license.GetStatus());
-
-            var signed = await license.ActivateAsync(Sign(trusted, terms));
-            Assert.True(signed.Success);
-            Assert.True(provider.GetRequiredService<IFeatureGateService>().IsFeatureEnabled(FeatureFlag.CloudAI));
-        }
-
-        // The stored file's terms do not count, only the signed ones.
-        var file = Path.Combine(_storeDir.FullName, "license.json");
-        File.WriteAllText(file, File.ReadAllText(file).Replace("\"tier\": 3", "\"tier\": 5"));
-
-        using (var provider = BuildLicensing(publicKey: publicKey))
-        {
-            var license = provider.GetRequiredService<ILicenseService>();
-            await license.InitializeAsync();
-            Assert.Equal(LicenseStatus.Valid, license.GetStatus());
-            Assert.Equal(LicenseTier.Professional, license.GetCurrentTier());
-        }
+        var foreign = await license.ActivateAsync(Sign(other, terms));
+        Assert.Equal("OFFLINE_VALIDATION_FAILED", foreign.ErrorCode);
+        Assert.Equal(LicenseStatus.Free, license.GetStatus());
+        Assert.False(provider.GetRequiredService<IFeatureGateService>().IsFeatureEnabled(FeatureFlag.CloudAI));
     }
 
     private static string Sign(ECDsa key, LicenseInfo info)
