@@ -1,14 +1,6 @@
 namespace RenlaRa.Application.RecurringInvoices.Services;
 
-/// <summary>
-/// Outcome of a scheduled send attempt.
-/// </summary>
-public enum ScheduledSendResult
-{
-    Sent,
-    Suppressed,
-    Failed
-}
+// ScheduledSendResult is declared once, in IScheduledInvoiceSendDispatcher.cs.
 
 /// <summary>
 /// Result of a scheduled invoice send attempt.

@@ -1,3 +1,5 @@
+using MediatR;
+
 namespace RenlaRa.Application.RecurringInvoices.Commands.AddInstallmentToDrafts;
 
 /// <summary>

@@ -1,3 +1,4 @@
+using MediatR;
 using System.Text.Json.Serialization;
 using RenlaRa.Application.Common.Exceptions;
 using RenlaRa.Application.Common.Interfaces;

@@ -1,4 +1,5 @@
 using System.Text.Json.Serialization;
+using MediatR;
 using RenlaRa.Application.Common.Interfaces;
 using RenlaRa.Application.RecurringInvoices.Services;
 using RenlaRa.Domain.Invoicing;
