@@ -1,4 +1,5 @@
 using System.Reflection;
+using FluentValidation;
 using MediatR;
 using Microsoft.Extensions.DependencyInjection;
 using RenlaRa.Application.Common.Behaviors;
@@ -28,6 +29,12 @@ public static class DependencyInjection
             cfg.AddBehavior(typeof(IPipelineBehavior<,>), typeof(LoggingBehavior<,>), ServiceLifetime.Transient);
             cfg.AddBehavior(typeof(IPipelineBehavior<,>), typeof(ValidationBehavior<,>), ServiceLifetime.Transient);
         });
+
+        // The validation behavior runs the validators it finds in the container, so every
+        // validator of this assembly is registered here, and so are the AutoMapper profiles the
+        // query handlers map with.
+        services.AddValidatorsFromAssembly(assembly, ServiceLifetime.Transient);
+        services.AddAutoMapper(assembly);
 
         return services;
     }

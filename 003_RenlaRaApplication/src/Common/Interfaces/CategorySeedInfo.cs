@@ -4,11 +4,11 @@ using RenlaRa.Domain.Categorization;
 namespace RenlaRa.Application.Common.Interfaces;
 
 /// <summary>
-/// UsageType defaults to All; ParentName null marks a top-level category.
+/// UsageType defaults to Either (personal and business); ParentName null marks a top-level category.
 /// </summary>
 public record CategorySeedInfo(
     string Name,
     string? ParentName,
     CategoryType Type,
-    CategoryUsageType UsageType = CategoryUsageType.All
+    CategoryUsageType UsageType = CategoryUsageType.Either
 );

@@ -1,10 +1,6 @@
 namespace RenlaRa.Application.Common.Interfaces;
 
-/// <summary>
-/// Represents a file attachment for email messages.
-/// FileName is used as the attachment name (include extension).
-/// </summary>
-public record EmailAttachment(string FileName, byte[] Content);
+// EmailAttachment (file name, content, MIME type) is declared once, in EmailAttachment.cs.
 
 /// <summary>
 /// General-purpose email sending abstraction.

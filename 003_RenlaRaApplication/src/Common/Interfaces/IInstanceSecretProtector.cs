@@ -1,12 +1,6 @@
 namespace RenlaRa.Application.Common.Interfaces;
 
-/// <summary>
-/// Argon2id KDF parameters.
-/// </summary>
-public record Argon2Parameters(
-    int MemoryKb = 65_536,
-    int Iterations = 3,
-    int Parallelism = 1);
+// Argon2Parameters (with its Default) is declared once, in Argon2Parameters.cs.
 
 /// <summary>
 /// Cryptographic primitives for database-instance-level secret protection.

@@ -1,3 +1,4 @@
+using MediatR;
 using RenlaRa.Application.Common;
 using RenlaRa.Application.Accounts.DTOs;
 
@@ -9,4 +10,4 @@ namespace RenlaRa.Application.Accounts.Commands.UpdateAccount;
 public record UpdateAccountCommand(
     Guid Id,
     UpdateAccountRequest Request
-) : ICommand;
+) : ICommand<Unit>;

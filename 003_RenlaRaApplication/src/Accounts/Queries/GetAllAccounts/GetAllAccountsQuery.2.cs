@@ -9,21 +9,7 @@ using Microsoft.Extensions.Logging;
 
 namespace RenlaRa.Application.Accounts.Queries.GetAllAccounts;
 
-/// <summary>
-/// Query to get all accounts.
-/// </summary>
-public record GetAllAccountsQuery : IQuery<IReadOnlyList<AccountSummaryDto>>
-{
-    /// <summary>
-    /// Whether to include closed accounts.
-    /// </summary>
-    public bool IncludeClosed { get; init; }
-
-    /// <summary>
-    /// Whether to include archived accounts.
-    /// </summary>
-    public bool IncludeArchived { get; init; }
-}
+// GetAllAccountsQuery (IncludeClosed, IncludeArchived) is declared once, in GetAllAccountsQuery.cs.
 
 /// <summary>
 /// Handler for GetAllAccountsQuery.

@@ -1,3 +1,5 @@
+using MediatR;
+using RenlaRa.Application.Common;
 using RenlaRa.Application.Accounts.DTOs;
 using RenlaRa.Domain.Accounts;
 using RenlaRa.Domain.Accounts.Services;

@@ -1,3 +1,4 @@
+using MediatR;
 using System.Text.RegularExpressions;
 using RenlaRa.Application.Accounts.DTOs;
 using RenlaRa.Domain.Accounts;

@@ -1,3 +1,4 @@
+using MediatR;
 using RenlaRa.Application.Common;
 using RenlaRa.Application.Common.Exceptions;
 using RenlaRa.Domain.Categorization;

@@ -1,3 +1,4 @@
+using MediatR;
 using RenlaRa.Application.Categories.DTOs;
 using RenlaRa.Application.Common;
 using RenlaRa.Domain.Categorization;
