@@ -76,7 +76,7 @@ namespace CoinGecko.Net.Converters
     [System.CodeDom.Compiler.GeneratedCode("System.Text.Json.SourceGeneration", "10.0.13.11305")]
     internal partial class CoinGeckoSourceGenerationContext : global::System.Text.Json.Serialization.JsonSerializerContext
     {
-        public global::System.Text.Json.Serialization.Metadata.JsonTypeInfo<global::CoinGecko.Net.Objects.Models.CoinGeckoExchange> CoinGeckoExchange { get; }
+        public global::System.Text.Json.Serialization.Metadata.JsonTypeInfo<global::CoinGecko.Net.Objects.Models.CoinGeckoExchange> CoinGeckoExchange => _CoinGeckoExchange ??= (global::System.Text.Json.Serialization.Metadata.JsonTypeInfo<global::CoinGecko.Net.Objects.Models.CoinGeckoExchange>)Options.GetTypeInfo(typeof(global::CoinGecko.Net.Objects.Models.CoinGeckoExchange));
         private static global::System.Text.Json.Serialization.Metadata.JsonPropertyInfo[] CoinGeckoExchangePropInit(global::System.Text.Json.JsonSerializerOptions options)
         {
             global::System.Text.Json.Serialization.Metadata.JsonPropertyInfo[] properties = new global::System.Text.Json.Serialization.Metadata.JsonPropertyInfo[12];

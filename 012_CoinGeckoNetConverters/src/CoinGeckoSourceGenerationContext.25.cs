@@ -72,7 +72,6 @@ namespace CoinGecko.Net.Converters
     [global::System.Text.Json.Serialization.JsonSerializable(typeof(decimal))]
     [global::System.Text.Json.Serialization.JsonSerializable(typeof(global::System.DateTime))]
     [global::System.Text.Json.Serialization.JsonSerializable(typeof(global::System.DateTime?))]
-    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Text.Json.SourceGeneration", "10.0.13.11305")]
     internal partial class CoinGeckoSourceGenerationContext : global::System.Text.Json.Serialization.JsonSerializerContext, global::System.Text.Json.Serialization.Metadata.IJsonTypeInfoResolver
     {
         // Builds the property metadata for CoinGeckoLinks. The returned array fixes the set of

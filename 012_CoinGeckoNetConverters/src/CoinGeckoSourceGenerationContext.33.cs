@@ -75,7 +75,6 @@ namespace CoinGecko.Net.Converters
     [JsonSerializable(typeof(decimal))]
     [JsonSerializable(typeof(DateTime))]
     [JsonSerializable(typeof(DateTime?))]
-    [System.CodeDom.Compiler.GeneratedCode("System.Text.Json.SourceGeneration", "10.0.13.11305")]
     internal partial class CoinGeckoSourceGenerationContext : JsonSerializerContext, IJsonTypeInfoResolver
     {
         private static JsonPropertyInfo[] CoinGeckoNftDetailsPropInit(JsonSerializerOptions options)

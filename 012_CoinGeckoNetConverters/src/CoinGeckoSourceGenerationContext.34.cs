@@ -78,7 +78,6 @@ namespace CoinGecko.Net.Converters
     [JsonSerializable(typeof(decimal))]
     [JsonSerializable(typeof(DateTime))]
     [JsonSerializable(typeof(DateTime?))]
-    [GeneratedCode("System.Text.Json.SourceGeneration", "10.0.13.11305")]
     internal partial class CoinGeckoSourceGenerationContext : JsonSerializerContext, IJsonTypeInfoResolver
     {
         private void CoinGeckoNftDetailsSerializeHandler(Utf8JsonWriter writer, global::CoinGecko.Net.Objects.Models.CoinGeckoNftDetails? value)

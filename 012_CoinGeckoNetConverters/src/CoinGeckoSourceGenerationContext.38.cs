@@ -71,7 +71,6 @@ namespace CoinGecko.Net.Converters
     [System.Text.Json.Serialization.JsonSerializable(typeof(decimal))]
     [System.Text.Json.Serialization.JsonSerializable(typeof(System.DateTime))]
     [System.Text.Json.Serialization.JsonSerializable(typeof(System.DateTime?))]
-    [global::System.CodeDom.Compiler.GeneratedCode("System.Text.Json.SourceGeneration", "10.0.13.11305")]
     internal partial class CoinGeckoSourceGenerationContext : global::System.Text.Json.Serialization.JsonSerializerContext, global::System.Text.Json.Serialization.Metadata.IJsonTypeInfoResolver
     {
         // Lazily resolved through Options so the same cached instance is returned for this

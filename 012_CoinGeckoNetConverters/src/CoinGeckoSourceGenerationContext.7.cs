@@ -265,7 +265,7 @@ namespace CoinGecko.Net.Converters
                     ObjectWithParameterizedConstructorCreator = null,
                     PropertyMetadataInitializer = _ => CoinGeckoCompanyHoldingPropInit(options),
                     ConstructorParameterMetadataInitializer = null,
-                    NumberHandling = default(JsonNumberHandling?),
+                    NumberHandling = default(JsonNumberHandling),
                     SerializeHandler = CoinGeckoCompanyHoldingSerializeHandler,
                     ConstructorAttributeProviderFactory = static () => typeof(CoinGeckoCompanyHolding).GetConstructor(global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance, null, global::System.Array.Empty<global::System.Type>(), null)
                 };

@@ -86,7 +86,6 @@ namespace CoinGecko.Net.Converters
     [JsonSerializable(typeof(decimal))]
     [JsonSerializable(typeof(DateTime))]
     [JsonSerializable(typeof(DateTime?))]
-    [global::System.CodeDom.Compiler.GeneratedCode("System.Text.Json.SourceGeneration", "10.0.13.11305")]
     internal partial class CoinGeckoSourceGenerationContext : JsonSerializerContext, IJsonTypeInfoResolver
     {
         private static JsonPropertyInfo[] CoinGeckoDerivativeTickerPropInit(JsonSerializerOptions options)

@@ -15,7 +15,6 @@ namespace CoinGecko.Net.Converters
     using global::System.Text.Encodings.Web;
     using global::System.Text.Json;
     using global::System.Text.Json.Serialization;
-    using global::System.Text.Json.Serialization.Converters;
     using global::System.Text.Json.Serialization.Metadata;
 
     internal partial class CoinGeckoSourceGenerationContext : global::System.Text.Json.Serialization.JsonSerializerContext, global::System.Text.Json.Serialization.Metadata.IJsonTypeInfoResolver
