@@ -2,7 +2,7 @@ using RenlaRa.Domain.Marketplace;
 
 namespace RenlaRa.Application.Marketplace.DTOs
 {
-    public record SkuProfitabilityDto(
+    public partial record SkuProfitabilityDto(
         string Sku,
         MarketplacePlatform? Platform,
         int UnitsSold,

@@ -1,6 +1,6 @@
 namespace RenlaRa.Application.Marketplace.DTOs
 {
-    public record ReturnImpactDto(
+    public partial record ReturnImpactDto(
         string PlatformName,
         int TotalOrders,
         int ReturnedOrders,

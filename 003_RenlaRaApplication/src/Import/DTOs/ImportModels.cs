@@ -1,31 +1,6 @@
 namespace RenlaRa.Application.Import.DTOs;
 
-/// <summary>
-/// Options for import operations.
-/// </summary>
-public record ImportOptionsDto
-{
-    /// <summary>How to handle duplicates.</summary>
-    public DuplicateHandling DuplicateHandling { get; set; } = DuplicateHandling.Skip;
-
-    /// <summary>Auto-categorize imported transactions using AI.</summary>
-    public bool AutoCategorize { get; set; } = true;
-
-    /// <summary>Create import batch for undo capability.</summary>
-    public bool CreateBatch { get; set; } = true;
-
-    /// <summary>Days to expand import date range beyond transactions.</summary>
-    public int DateRangeExpansionDays { get; set; } = 3;
-
-    /// <summary>Whether to detect duplicate transactions.</summary>
-    public bool DetectDuplicates { get; set; } = true;
-
-    /// <summary>Minimum AI confidence for auto-categorization.</summary>
-    public decimal AutoCategorizeThreshold { get; set; } = 0.8m;
-
-    /// <summary>When true, negates all transaction amounts (skipped for Asset accounts).</summary>
-    public bool FlipSigns { get; set; } = false;
-}
+// ImportOptionsDto is declared once, in ImportOptionsDto.cs (the members its callers set).
 
 /// <summary>
 /// Summary of a completed import operation.
