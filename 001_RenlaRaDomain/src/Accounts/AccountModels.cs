@@ -89,13 +89,13 @@ public static class AccountTypeExtensions
     /// Range checks depend on the enum's declared order, so reordering AccountType members changes
     /// which types match here and in IsLoanAccount.
     /// </summary>
-    public static bool IsInvestmentAccount(this AccountType type) => type is >= AccountType.Brokerage and <= AccountType.Retirement;
+    public static bool IsInvestmentAccount(this AccountType type) => type is >= AccountType.Brokerage and <= AccountType.RSU;
 
     public static bool IsLoanAccount(this AccountType type) => type is >= AccountType.Mortgage and <= AccountType.PersonalLoan;
 
     public static bool IsCreditAccount(this AccountType type) => type is AccountType.CreditCard or AccountType.LineOfCredit;
 
-    public static bool IsBankingAccount(this AccountType type) => type is AccountType.Checking or AccountType.Savings or AccountType.Money;
+    public static bool IsBankingAccount(this AccountType type) => type is AccountType.Checking or AccountType.Savings or AccountType.MoneyMarket;
     
     /// <summary>
     /// Schedule C eligible accounts — banking accounts and credit accounts.

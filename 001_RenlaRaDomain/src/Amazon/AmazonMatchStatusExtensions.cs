@@ -12,8 +12,8 @@ public static class AmazonMatchStatusExtensions
     {
         // Only these two states count as resolved; every other status, including ones with pending
         // splits, is treated as still open.
-        return status is AmazonMatchStatus.FullyImported
-            or AmazonMatchStatus.Skipped;
+        return status is AmazonMatchStatus.SplitCreated
+            or AmazonMatchStatus.Dismissed;
     }
 
     /// <summary>
@@ -22,8 +22,8 @@ public static class AmazonMatchStatusExtensions
     public static bool CanMatch(this AmazonMatchStatus status)
     {
         // Matched is listed here as well, so an already matched order can be matched again.
-        return status is AmazonMatchStatus.Imported
-            or AmazonMatchStatus.PotentialMatch
+        return status is AmazonMatchStatus.Pending
+            or AmazonMatchStatus.ReviewRequired
             or AmazonMatchStatus.Matched
             or AmazonMatchStatus.Unmatched;
     }

@@ -5,7 +5,7 @@ namespace RenlaRa.Domain.Attachments;
 /// <summary>
 /// Represents an attachment being linked to an entity (transaction, invoice, account, etc.)
 /// </summary>
-public class AttachmentLink : Entity<Guid>
+public class AttachmentLink : Entity<AttachmentLinkId>
 {
     /// <summary>
     /// Parameterless constructor for EF Core materialization only.
@@ -21,14 +21,17 @@ public class AttachmentLink : Entity<Guid>
         AttachmentEntityType entityType,
         Guid entityId,
         AttachmentLinkType linkType,
-        int displayOrder = 0)
-        : base()
+        int displayOrder = 0,
+        string? notes = null)
+        : base(AttachmentLinkId.New())
     {
         AttachmentId = attachmentId;
         EntityType = entityType;
         EntityId = entityId;
         LinkType = linkType;
         DisplayOrder = displayOrder;
+        Notes = notes;
+        LinkedAt = DateTime.UtcNow;
     }
 
     /// <summary>
@@ -55,6 +58,10 @@ public class AttachmentLink : Entity<Guid>
     /// Display order when showing multiple attachments
     /// </summary>
     public int DisplayOrder { get; private set; }
+
+    public string? Notes { get; private set; }
+
+    public DateTime LinkedAt { get; private set; }
 
     /// <summary>
     /// Updates the link type

@@ -267,5 +267,5 @@ public class PendingBankTransaction : Entity<PendingBankTransactionId>
     /// A match counts as a suggestion only while the item is still in ForReview; once Matched it
     /// counts as settled.
     /// </summary>
-    public bool HasPotentialMatch => MatchedTransactionId?.HasValue == true && Status == PendingTransactionStatus.ForReview;
+    public bool HasPotentialMatch => MatchedTransactionId is not null && Status == PendingTransactionStatus.ForReview;
 }

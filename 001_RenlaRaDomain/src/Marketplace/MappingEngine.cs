@@ -32,10 +32,10 @@ public class MappingEngine
             {
                 // User-defined rules (non-system) get higher confidence
                 var confidence = rule.IsSystemDefault
-                    ? MappingConfidence.AiSuggested
-                    : MappingConfidence.UserOverride;
+                    ? MappingConfidence.Suggested
+                    : MappingConfidence.Auto;
 
-                // A system default match is reported as AiSuggested, a user rule as UserOverride,
+                // A system default match is reported as Suggested, a user rule as Auto,
                 // regardless of how specific the match was.
                 return new MappingResult(rule, confidence);
             }

@@ -4,15 +4,7 @@ using System.Text.Json;
 
 namespace RenlaRa.Domain.RealEstate;
 
-/// <summary>
-/// The method used to produce a valuation.
-/// </summary>
-public enum ValuationMethod { Median, Weighted, Manual }
-
-/// <summary>
-/// The confidence level of a valuation.
-/// </summary>
-public enum ValuationConfidence { High, Medium, Low }
+// ValuationMethod and ValuationConfidence are declared once, in ValuationMethod.cs and ValuationConfidence.cs.
 
 /// <summary>
 /// A consensus property valuation based on multiple sources.

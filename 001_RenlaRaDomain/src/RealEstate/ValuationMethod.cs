@@ -5,8 +5,8 @@ namespace RenlaRa.Domain.RealEstate;
 /// </summary>
 public enum ValuationMethod
 {
-    AI = 0,
-    Manual = 1,
+    AIEstimate = 0,
+    ManualEstimate = 1,
     Appraisal = 2,
     TaxAssessment = 3
 }

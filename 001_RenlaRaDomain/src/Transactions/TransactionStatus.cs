@@ -36,5 +36,10 @@ public enum TransactionStatus
     /// <summary>
     /// Transaction has been excluded from categorization/reports (review/scratch transaction)
     /// </summary>
-    Excluded = 4
+    Excluded = 4,
+
+    /// <summary>
+    /// Transaction has not been reviewed yet; editable and counted as needing review
+    /// </summary>
+    Unreviewed = 6
 }

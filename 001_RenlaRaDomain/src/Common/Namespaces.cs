@@ -1,0 +1,5 @@
+// Namespaces that files of this assembly name in a using directive but that hold no type here.
+// Declaring them lets those directives resolve inside this assembly.
+namespace RenlaRa.Domain.Common.Events { }
+namespace RenlaRa.Domain.Shared.Exceptions { }
+namespace RenlaRa.Domain.Enums { }
