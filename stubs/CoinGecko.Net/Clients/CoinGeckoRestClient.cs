@@ -7,17 +7,7 @@ namespace CoinGecko.Net.Clients;
 
 public class CoinGeckoRestClient : IDisposable
 {
-    private static Action<CoinGeckoRestOptions>? _defaultOptions;
     private readonly HttpClient _httpClient;
-
-    /// <summary>
-    /// Sets the options every client created afterwards starts from, before its own delegate runs;
-    /// this is where a program applies its setting for the base address.
-    /// </summary>
-    public static void SetDefaultOptions(Action<CoinGeckoRestOptions> optionsDelegate)
-    {
-        _defaultOptions = optionsDelegate;
-    }
 
     public CoinGeckoRestClient()
         : this(null)
@@ -27,7 +17,6 @@ public class CoinGeckoRestClient : IDisposable
     public CoinGeckoRestClient(Action<CoinGeckoRestOptions>? optionsDelegate)
     {
         var options = new CoinGeckoRestOptions();
-        _defaultOptions?.Invoke(options);
         optionsDelegate?.Invoke(options);
 
         var baseAddress = options.BaseAddress.EndsWith('/') ? options.BaseAddress : options.BaseAddress + "/";

@@ -1,6 +1,7 @@
 // A stand-in for CoinGecko.Net's client options, written from their callers: RenlaRa's
-// CoinGeckoProvider sets ApiCredentials; BaseAddress is the setting that points the client at a
-// server (127.0.0.1 in tests and local runs).
+// CoinGeckoProvider sets ApiCredentials. It creates its clients without options, so the address
+// comes from the environment variable COINGECKO_BASE_URL when set (127.0.0.1 in tests and local
+// runs, see stubs/MarketDataServer), else the public API.
 namespace CoinGecko.Net.Objects.Options;
 
 public class CoinGeckoRestOptions
@@ -10,10 +11,13 @@ public class CoinGeckoRestOptions
     /// </summary>
     public const string PublicBaseAddress = "https://api.coingecko.com/api/v3/";
 
+    public const string BaseAddressVariable = "COINGECKO_BASE_URL";
+
     /// <summary>
-    /// The address the API paths are appended to, e.g. http://127.0.0.1:5080/api/v3/.
+    /// The address the API paths are appended to, e.g. http://127.0.0.1:5183/api/v3/.
     /// </summary>
-    public string BaseAddress { get; set; } = PublicBaseAddress;
+    public string BaseAddress { get; set; } =
+        Environment.GetEnvironmentVariable(BaseAddressVariable) is { Length: > 0 } configured ? configured : PublicBaseAddress;
 
     /// <summary>
     /// Sent with every request when set; without it the calls are anonymous.
