@@ -12,6 +12,6 @@ public record AddUrlAttachmentCommand(
     AttachmentEntityType EntityType,
     Guid EntityId,
     string? DisplayName = null,
-    AttachmentLinkType LinkType = AttachmentLinkType.Document,
+    AttachmentLinkType LinkType = AttachmentLinkType.Supporting,
     string? Description = null
 ) : ICommand<Guid>;

@@ -52,7 +52,7 @@ public class UploadAttachmentCommandHandler : IRequestHandler<UploadAttachmentCo
                 existing.LinkToEntity(
                     request.EntityType.Value,
                     request.EntityId.Value,
-                    request.LinkType ?? AttachmentLinkType.Evidence);
+                    request.LinkType ?? AttachmentLinkType.Supporting);
 
                 await _attachmentRepository.UpdateAsync(existing, cancellationToken);
                 await _unitOfWork.SaveChangesAsync(cancellationToken);
@@ -94,7 +94,7 @@ public class UploadAttachmentCommandHandler : IRequestHandler<UploadAttachmentCo
             attachment.LinkToEntity(
                 request.EntityType.Value,
                 request.EntityId.Value,
-                request.LinkType ?? AttachmentLinkType.Evidence);
+                request.LinkType ?? AttachmentLinkType.Supporting);
         }
 
         // Nothing is persisted before this point, so a failure above leaves no record behind.
