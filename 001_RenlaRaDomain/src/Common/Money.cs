@@ -1,3 +1,4 @@
+using System.Globalization;
 using RenlaRa.Domain.Exceptions;
 
 namespace RenlaRa.Domain.Common;
@@ -76,6 +77,10 @@ public sealed record Money : ValueObject, IComparable<Money>
         EnsureSameCurrency(other);
         return Amount.CompareTo(other.Amount);
     }
+
+    /// <summary>The amount to the currency's minor unit and the code, e.g. "-1,234.50 USD".</summary>
+    public override string ToString() =>
+        $"{Amount.ToString($"N{Currency.DecimalPlaces}", CultureInfo.InvariantCulture)} {Currency.Code}";
 
     private void EnsureSameCurrency(Money other)
     {
