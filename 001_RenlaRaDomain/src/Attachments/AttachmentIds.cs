@@ -10,8 +10,6 @@ public record AttachmentId : GuidStronglyTypedId
     public AttachmentId(Guid value) : base(value) { }
 
     public static AttachmentId New() => new(Guid.NewGuid());
-
-    public static AttachmentId From(Guid value) => new(value);
 }
 
 /// <summary>
@@ -30,6 +28,4 @@ public record AttachmentLinkId : GuidStronglyTypedId
 public record AttachmentSourceId : GuidStronglyTypedId
 {
     public AttachmentSourceId(Guid value) : base(value) { }
-
-    public static AttachmentSourceId New() => new(Guid.NewGuid());
 }
