@@ -103,7 +103,7 @@ internal static class PdfRenderer
 
         var fonts = new FontCache();
         var pages = new List<LaidPage>();
-        var measure = XGraphics.CreateMeasureContext(new XSize(2000, 2000), XGraphicsUnit.Point, XPageDirection.Downwards);
+        using var measure = XGraphics.CreateMeasureContext(new XSize(2000, 2000), XGraphicsUnit.Point, XPageDirection.Downwards);
         var context = new LayoutContext(measure, fonts);
 
         foreach (var sequence in sequences)
