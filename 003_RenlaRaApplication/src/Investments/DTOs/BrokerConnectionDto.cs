@@ -23,5 +23,5 @@ public record BrokerConnectionDto
     /// <summary>
     /// Whether the connection is in an error state and needs attention.
     /// </summary>
-    public bool HasError => Status is BrokerConnectionStatus.Error or BrokerConnectionStatus.Revoked;
+    public bool HasError => Status is BrokerConnectionStatus.Error or BrokerConnectionStatus.AuthenticationRequired;
 }

@@ -46,7 +46,7 @@ public class BulkUpdatePricesCommandHandler : IRequestHandler<BulkUpdatePricesCo
             // item.
             var currency = Currency.FromCode(priceUpdate.CurrencyCode) ?? Currency.USD;
             var price = new Money(priceUpdate.Price, currency);
-            security.UpdatePrice(price, effectivePrice, recalculateBalances: true);
+            security.UpdatePrice(price, effectivePrice);
             updatedCount++;
         }
 

@@ -93,10 +93,10 @@ public class CreateSecurityCommandHandler : IRequestHandler<CreateSecurityComman
         // Set initial price if provided
         if (request.InitialPrice.HasValue)
         {
-            // The initial price is always taken as USD and stamped with the current UTC time;
-            // manual is false. A zero price is still applied, since only a missing value is
-            // skipped.
-            security.UpdatePrice(Money.USD(request.InitialPrice.Value), DateTime.UtcNow, manual: false);
+            // The initial price is always taken as USD and stamped with the current UTC time; it is
+            // recorded in the price history. A zero price is still applied, since only a missing
+            // value is skipped.
+            security.UpdatePrice(Money.USD(request.InitialPrice.Value), DateTime.UtcNow);
         }
 
         // Set optional CUSIP

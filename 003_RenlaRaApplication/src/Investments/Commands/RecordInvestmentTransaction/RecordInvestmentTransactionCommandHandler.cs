@@ -121,7 +121,7 @@ public class RecordInvestmentTransactionCommandHandler : IRequestHandler<RecordI
                 // shares times price.
                 transaction = InvestmentTransaction.CreateBuy(
                     accountId, securityId, request.Date, request.Shares, request.PricePerShare, 
-                    commission: null,
+                    fees: null,
                     request.Memo ?? $"Dividend Reinvest {security.Symbol}");
 
                 if (holding is null)

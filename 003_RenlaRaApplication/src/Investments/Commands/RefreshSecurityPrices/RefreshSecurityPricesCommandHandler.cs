@@ -66,7 +66,7 @@ public class RefreshSecurityPricesCommandHandler : IRequestHandler<RefreshSecuri
             var security = securities.FirstOrDefault(s => s.Id == securityId);
             if (security is not null)
             {
-                security.UpdatePrice(price, DateTime.UtcNow, saveHistory: true);
+                security.UpdatePrice(price, DateTime.UtcNow, recordHistory: true);
                 updatedCount++;
             }
         }

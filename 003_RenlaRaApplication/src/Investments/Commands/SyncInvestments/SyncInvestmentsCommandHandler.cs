@@ -312,11 +312,11 @@ public class SyncInvestmentsCommandHandler : IRequestHandler<SyncInvestmentsComm
             "equity" or "stock" => SecurityType.Equity,
             "mutual fund" or "mutualfund" => SecurityType.MutualFund,
             "etf" => SecurityType.Etf,
-            "fixedincome" or "fixed income" or "bond" => SecurityType.Bond,
+            "fixedincome" or "fixed income" or "bond" => SecurityType.FixedIncome,
             "cash" => SecurityType.Cash,
             "derivative" => SecurityType.Derivative,
             "option" => SecurityType.Option,
-            "crypto" or "cryptocurrency" => SecurityType.Cryptocurrency,
+            "crypto" or "cryptocurrency" => SecurityType.Crypto,
             _ => SecurityType.Other
         };
     }

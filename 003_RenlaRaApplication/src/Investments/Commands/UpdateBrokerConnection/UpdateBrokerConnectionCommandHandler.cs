@@ -56,7 +56,7 @@ public class UpdateBrokerConnectionCommandHandler : IRequestHandler<UpdateBroker
                 case BrokerConnectionStatus.Syncing:
                     connection.StartSync();
                     break;
-                case BrokerConnectionStatus.RequiresReauthentication:
+                case BrokerConnectionStatus.AuthenticationRequired:
                     // The same ErrorMessage that recorded a failed sync also becomes the
                     // re-authentication reason when supplied.
                     connection.RequireReauthentication(request.ErrorMessage ?? "Re-authentication required");

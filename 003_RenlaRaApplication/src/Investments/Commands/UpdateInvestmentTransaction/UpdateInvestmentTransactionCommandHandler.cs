@@ -138,7 +138,7 @@ public class UpdateInvestmentTransactionCommandHandler : IRequestHandler<UpdateI
             InvestmentAction.Buy => InvestmentTransactionType.Buy,
             InvestmentAction.Sell => InvestmentTransactionType.Sell,
             InvestmentAction.Dividend => InvestmentTransactionType.Dividend,
-            InvestmentAction.ReinvestDividend => InvestmentTransactionType.Buy,
+            InvestmentAction.DividendReinvest => InvestmentTransactionType.Buy,
             _ => InvestmentTransactionType.Other
         };
     }

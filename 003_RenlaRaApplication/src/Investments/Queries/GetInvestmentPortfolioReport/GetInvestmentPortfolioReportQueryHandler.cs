@@ -19,7 +19,7 @@ public class GetInvestmentPortfolioReportQueryHandler : IRequestHandler<GetInves
     public async Task<InvestmentPortfolioReportDto> Handle(GetInvestmentPortfolioReportQuery request, CancellationToken cancellationToken)
     {
         AccountId? accountId = request.AccountId.HasValue ? new AccountId(request.AccountId.Value) : null;
-        var holdings = await _holdingRepository.GetWithSecuritiesAsync(accountId, includeClosedPositions: false, cancellationToken);
+        var holdings = await _holdingRepository.GetWithSecuritiesAsync(accountId, includeZeroShares: false, cancellationToken);
 
         // With no holdings, a default report is returned and accounts are never loaded.
         if (holdings.Count == 0)

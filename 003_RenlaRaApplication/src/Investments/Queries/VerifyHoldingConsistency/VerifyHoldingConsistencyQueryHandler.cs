@@ -30,7 +30,7 @@ public class VerifyHoldingConsistencyQueryHandler : IRequestHandler<VerifyHoldin
         // loaded for that account only.
         var accountId = request.AccountId.HasValue ? new AccountId(request.AccountId.Value) : null;
 
-        var holdings = await _holdingRepository.GetWithSecuritiesAsync(accountId, includeManual: true, cancellationToken);
+        var holdings = await _holdingRepository.GetWithSecuritiesAsync(accountId, includeZeroShares: true, cancellationToken);
         var transactions = await _transactionRepository.GetWithSecuritiesAsync(accountId, cancellationToken);
 
         // Keyed by account and security so a security held in two accounts is summed separately

@@ -105,7 +105,7 @@ public class CompleteMortgageWizardCommandHandler : IRequestHandler<CompleteMort
         {
             var ob = Money.FromCode(openingBalance, cmd.CurrencyCode);
             account = Account.Create(
-                cmd.AccountName, AccountType.Loan, ob,
+                cmd.AccountName, AccountType.Mortgage, ob,
                 cmd.ClosingDate, null);
 
             if (!string.IsNullOrWhiteSpace(cmd.LenderName))
@@ -392,16 +392,16 @@ public class CompleteMortgageWizardCommandHandler : IRequestHandler<CompleteMort
 
     /// <summary>
     /// Infers an appropriate category type based on the category name.
-    /// Interest-related → Interest, Escrow → Asset, everything else → Expense.
+    /// Escrow → Asset, everything else (interest included) → Expense.
     /// </summary>
     private static CategoryType InferMortgageCategoryType(string categoryName)
     {
         // Invariant lowercasing keeps the match independent of the current culture. Interest is
-        // tested before escrow, so "Escrow Interest" becomes Interest.
+        // tested before escrow, so "Escrow Interest" becomes Expense.
         var lower = categoryName.ToLowerInvariant();
 
         if (lower.Contains("interest"))
-            return CategoryType.Interest;
+            return CategoryType.Expense;
 
         if (lower.Contains("escrow"))
             return CategoryType.Asset;

@@ -1,3 +1,4 @@
+using MediatR;
 using RenlaRa.Application.RealEstate.DTOs;
 using RenlaRa.Domain.Accounts;
 using RenlaRa.Domain.RealEstate;

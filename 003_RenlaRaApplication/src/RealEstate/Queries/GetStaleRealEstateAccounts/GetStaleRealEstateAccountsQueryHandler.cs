@@ -1,3 +1,4 @@
+using MediatR;
 using RenlaRa.Domain.Accounts;
 using RenlaRa.Domain.RealEstate;
 
