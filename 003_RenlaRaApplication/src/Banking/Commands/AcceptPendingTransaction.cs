@@ -16,8 +16,8 @@ namespace RenlaRa.Application.Banking.Commands;
 /// </summary>
 public record AcceptPendingTransactionCommand(
     Guid PendingTransactionId,
-    Guid? PayeeId = null,
     Guid? CategoryId = null,
+    Guid? PayeeId = null,
     string? Memo = null,
     Guid? TransferAccountId = null,
     Guid? TransferMatchTransactionId = null) : IRequest<AcceptPendingTransactionResult>;
@@ -339,7 +339,7 @@ public class AcceptPendingTransactionCommandHandler
             }
             else if (categoryId is not null)
             {
-                transaction.Categorize(categoryId, CategorySource.UserManual);
+                transaction.Categorize(categoryId, CategorySource.Manual);
             }
 
             // Every accepted entry is cleared before saving, whether transfer, categorized or
@@ -439,9 +439,9 @@ public class AcceptPendingTransactionCommandHandler
             return AcceptPendingTransactionResult.Failed("Transaction not found.");
         }
 
-        // Draft rows are accepted too, not only PendingReview; anything else is rejected without
+        // Pending rows are accepted too, not only Unreviewed; anything else is rejected without
         // change.
-        if (transaction.Status != TransactionStatus.PendingReview && transaction.Status != TransactionStatus.Draft)
+        if (transaction.Status != TransactionStatus.Unreviewed && transaction.Status != TransactionStatus.Pending)
         {
             return AcceptPendingTransactionResult.Failed($"Transaction cannot be accepted. Status: {transaction.Status}");
         }
@@ -580,7 +580,7 @@ public class AcceptPendingTransactionCommandHandler
                 }
                 else if (categoryId is not null)
                 {
-                    transaction.Categorize(categoryId, CategorySource.UserManual);
+                    transaction.Categorize(categoryId, CategorySource.Manual);
                 }
             }
 

@@ -98,29 +98,29 @@ public partial class ApplyAssistantDecisionsCommandHandler : IRequestHandler<App
 
     /// <summary>
     /// Maps a categorisation method name to a CategorySource. Exact names are checked first,
-    /// without regard to case. Any name containing a known model word then maps to LLM, so "gpt-4o"
-    /// gives LLM. Null, empty, "manual" and unknown names give Bank.
+    /// without regard to case. Any name containing a known model word then maps to AI, so "gpt-4o"
+    /// gives AI. Null, empty, "manual" and unknown names give Manual.
     /// </summary>
     private static CategorySource DetermineSourceFromMethod(string method)
     {
-        if (string.IsNullOrEmpty(method)) return CategorySource.Bank;
+        if (string.IsNullOrEmpty(method)) return CategorySource.Manual;
 
         return method.ToLowerInvariant() switch
         {
-            "manual" => CategorySource.Bank,
-            "llm" => CategorySource.LLM,
-            "ollama" => CategorySource.LLM,
-            "xgboost" => CategorySource.LLM,
-            "history" or "recent" or "similar" => CategorySource.History,
+            "manual" => CategorySource.Manual,
+            "llm" => CategorySource.AI,
+            "ollama" => CategorySource.AI,
+            "xgboost" => CategorySource.AI,
+            "history" or "recent" or "similar" => CategorySource.Recent,
             "rule" or "transfer" or "amazon" => CategorySource.Rule,
-            _ when method.Contains("llm", StringComparison.OrdinalIgnoreCase) => CategorySource.LLM,
-            _ when method.Contains("ollama", StringComparison.OrdinalIgnoreCase) => CategorySource.LLM,
-            _ when method.Contains("claude", StringComparison.OrdinalIgnoreCase) => CategorySource.LLM,
-            _ when method.Contains("gemini", StringComparison.OrdinalIgnoreCase) => CategorySource.LLM,
-            _ when method.Contains("openai", StringComparison.OrdinalIgnoreCase) => CategorySource.LLM,
-            _ when method.Contains("gpt", StringComparison.OrdinalIgnoreCase) => CategorySource.LLM,
-            _ when method.Contains("xgboost", StringComparison.OrdinalIgnoreCase) => CategorySource.LLM,
-            _ => CategorySource.Bank
+            _ when method.Contains("llm", StringComparison.OrdinalIgnoreCase) => CategorySource.AI,
+            _ when method.Contains("ollama", StringComparison.OrdinalIgnoreCase) => CategorySource.AI,
+            _ when method.Contains("claude", StringComparison.OrdinalIgnoreCase) => CategorySource.AI,
+            _ when method.Contains("gemini", StringComparison.OrdinalIgnoreCase) => CategorySource.AI,
+            _ when method.Contains("openai", StringComparison.OrdinalIgnoreCase) => CategorySource.AI,
+            _ when method.Contains("gpt", StringComparison.OrdinalIgnoreCase) => CategorySource.AI,
+            _ when method.Contains("xgboost", StringComparison.OrdinalIgnoreCase) => CategorySource.AI,
+            _ => CategorySource.Manual
         };
     }
 }

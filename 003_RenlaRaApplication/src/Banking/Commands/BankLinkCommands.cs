@@ -1,5 +1,4 @@
 using MediatR;
-using RenlaRa.Application.Common.DTOs;
 
 namespace RenlaRa.Application.Banking.Commands;
 

@@ -11,5 +11,5 @@ public record CreateBankConnectionCommand(
     string InstitutionName,
     string InstitutionId,
     IReadOnlyList<BankAccountMappingDto> AccountMappings,
-    BankProvider Provider = BankProvider.Teller
+    BankProvider Provider = BankProvider.Plaid
 ) : ICommand<CreateBankConnectionResult>;

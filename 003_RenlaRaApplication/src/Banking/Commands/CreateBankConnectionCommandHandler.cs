@@ -55,7 +55,7 @@ public class CreateBankConnectionCommandHandler : IRequestHandler<CreateBankConn
             // Create bank connection based on provider
             BankConnection connection = request.Provider switch
             {
-                BankProvider.SimpleFin => BankConnection.CreateSimpleFinConnection(
+                BankProvider.SimpleFIN => BankConnection.CreateSimpleFinConnection(
                     request.InstitutionName,
                     request.InstitutionId,
                     encryptedToken),
@@ -83,7 +83,7 @@ public class CreateBankConnectionCommandHandler : IRequestHandler<CreateBankConn
                 {
                     LinkedBankAccount skippedAccount;
 
-                    if (request.Provider == BankProvider.SimpleFin)
+                    if (request.Provider == BankProvider.SimpleFIN)
                     {
                         skippedAccount = LinkedBankAccount.CreateSkipped(
                             connection.Id,
@@ -164,7 +164,7 @@ public class CreateBankConnectionCommandHandler : IRequestHandler<CreateBankConn
                 // Create linked bank account
                 LinkedBankAccount linkedAccount;
 
-                if (request.Provider == BankProvider.SimpleFin)
+                if (request.Provider == BankProvider.SimpleFIN)
                 {
                     linkedAccount = LinkedBankAccount.CreateFromSimpleFin(
                         connection.Id,
@@ -260,57 +260,57 @@ public class CreateBankConnectionCommandHandler : IRequestHandler<CreateBankConn
             // Credit accounts
             "credit" => lowerSubtype switch
             {
-                "credit card" => AccountType.Credit,
-                _ => AccountType.Credit
+                "credit card" => AccountType.CreditCard,
+                _ => AccountType.CreditCard
             },
 
             // Investment accounts - detailed subtypes from Plaid
             "investment" => lowerSubtype switch
             {
-                "401a" => AccountType.Retirement401k,
-                "401k" => AccountType.Retirement401k,
-                "403b" => AccountType.Retirement403b,
-                "457b" => AccountType.Retirement401k,
+                "401a" => AccountType.Account401k,
+                "401k" => AccountType.Account401k,
+                "403b" => AccountType.Account403b,
+                "457b" => AccountType.Account401k,
                 "529" => AccountType.Plan529,
                 "brokerage" => AccountType.Brokerage,
                 "cash isa" => AccountType.Brokerage,
-                "crypto exchange" => AccountType.Crypto,
+                "crypto exchange" => AccountType.CryptoWallet,
                 "education savings account" => AccountType.Plan529,
                 "fixed annuity" => AccountType.Brokerage,
                 "gic" => AccountType.Brokerage,
-                "health reimbursement arrangement" => AccountType.Hsa,
-                "hsa" => AccountType.Hsa,
-                "ira" => AccountType.Ira,
+                "health reimbursement arrangement" => AccountType.HSA,
+                "hsa" => AccountType.HSA,
+                "ira" => AccountType.TraditionalIRA,
                 "isa" => AccountType.Brokerage,
-                "keogh" => AccountType.Ira,
-                "lif" => AccountType.Ira,
-                "life insurance" => AccountType.Other,
-                "lira" => AccountType.Ira,
-                "lrif" => AccountType.Ira,
-                "lrsp" => AccountType.Ira,
-                "non-custodial wallet" => AccountType.Crypto,
+                "keogh" => AccountType.TraditionalIRA,
+                "lif" => AccountType.TraditionalIRA,
+                "life insurance" => AccountType.OtherAsset,
+                "lira" => AccountType.TraditionalIRA,
+                "lrif" => AccountType.TraditionalIRA,
+                "lrsp" => AccountType.TraditionalIRA,
+                "non-custodial wallet" => AccountType.CryptoWallet,
                 "non-taxable brokerage account" => AccountType.Brokerage,
                 "other" => AccountType.Brokerage,
                 "other annuity" => AccountType.Brokerage,
-                "other insurance" => AccountType.Other,
-                "pension" => AccountType.Retirement401k,
-                "prif" => AccountType.Ira,
-                "profit sharing plan" => AccountType.Retirement401k,
+                "other insurance" => AccountType.OtherAsset,
+                "pension" => AccountType.Account401k,
+                "prif" => AccountType.TraditionalIRA,
+                "profit sharing plan" => AccountType.Account401k,
                 "qshr" => AccountType.Brokerage,
                 "rdsp" => AccountType.Plan529,
                 "resp" => AccountType.Plan529,
-                "retirement" => AccountType.Ira,
-                "rlif" => AccountType.Ira,
-                "roth" => AccountType.Roth,
-                "roth 401k" => AccountType.Retirement401k,
-                "rrif" => AccountType.Ira,
-                "rrsp" => AccountType.Ira,
-                "sarsep" => AccountType.Ira,
-                "sep ira" => AccountType.Ira,
-                "simple ira" => AccountType.Ira,
-                "sipp" => AccountType.Ira,
-                "stock plan" => AccountType.StockPlan,
-                "thrift savings plan" => AccountType.Retirement401k,
+                "retirement" => AccountType.TraditionalIRA,
+                "rlif" => AccountType.TraditionalIRA,
+                "roth" => AccountType.RothIRA,
+                "roth 401k" => AccountType.Account401k,
+                "rrif" => AccountType.TraditionalIRA,
+                "rrsp" => AccountType.TraditionalIRA,
+                "sarsep" => AccountType.TraditionalIRA,
+                "sep ira" => AccountType.TraditionalIRA,
+                "simple ira" => AccountType.TraditionalIRA,
+                "sipp" => AccountType.TraditionalIRA,
+                "stock plan" => AccountType.RSU,
+                "thrift savings plan" => AccountType.Account401k,
                 "tfsa" => AccountType.Brokerage,
                 "trust" => AccountType.Brokerage,
                 "ugma" => AccountType.Brokerage,
@@ -327,7 +327,7 @@ public class CreateBankConnectionCommandHandler : IRequestHandler<CreateBankConn
                 "commercial" => AccountType.PersonalLoan,
                 "construction" => AccountType.Mortgage,
                 "consumer" => AccountType.PersonalLoan,
-                "home equity" => AccountType.HomeEquity,
+                "home equity" => AccountType.HELOC,
                 "line of credit" => AccountType.LineOfCredit,
                 "loan" => AccountType.PersonalLoan,
                 "mortgage" => AccountType.Mortgage,
@@ -336,7 +336,7 @@ public class CreateBankConnectionCommandHandler : IRequestHandler<CreateBankConn
                 _ => AccountType.PersonalLoan
             },
 
-            _ => AccountType.Other
+            _ => AccountType.OtherAsset
         };
     }
 }

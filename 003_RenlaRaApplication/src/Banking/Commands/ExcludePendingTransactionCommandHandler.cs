@@ -92,7 +92,7 @@ public class ExcludePendingTransactionCommandHandler : IRequestHandler<ExcludePe
         // would be pulled into a second pairing or lose its category meaning.
         if (rematch != null && pair != null
             && rematch.Status != TransactionStatus.Excluded
-            && rematch.Status != TransactionStatus.PendingReview
+            && rematch.Status != TransactionStatus.Unreviewed
             && !rematch.IsTransfer
             && rematch.CategoryId == null)
         {

@@ -49,7 +49,7 @@ public class RunMatchingForPendingTransactionsCommandHandler
             var accountId = new AccountId(request.AccountId);
 
             // 1. Get unmatched pending transactions
-            var allPending = await _pendingRepository.GetByAccountAsync(accountId, PendingTransactionStatus.Pending, cancellationToken);
+            var allPending = await _pendingRepository.GetByAccountAsync(accountId, PendingTransactionStatus.ForReview, cancellationToken);
             // Entries that already carry a match are skipped, so running this again never
             // overwrites an earlier match.
             var unmatchedPending = allPending.Where(p => p.MatchedTransactionId == null).ToList();

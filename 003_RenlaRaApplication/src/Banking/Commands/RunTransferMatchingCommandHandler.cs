@@ -3,7 +3,6 @@ using Microsoft.Extensions.Logging;
 using RenlaRa.Application.Banking.Matching;
 using RenlaRa.Domain.Accounts;
 using RenlaRa.Domain.Banking;
-using RenlaRa.Domain.Common.Exceptions;
 using RenlaRa.Domain.Invoicing;
 using RenlaRa.Domain.Transactions;
 

@@ -391,7 +391,7 @@ public class StagePendingTransactionsCommandHandler : IRequestHandler<StagePendi
                         {
                             transaction.Categorize(
                                 new CategoryId(categoryId),
-                                CategorySource.MatchedTransaction,
+                                CategorySource.Recent,
                                 "MatchedTransaction");
 
                             _logger?.LogDebug(

@@ -177,7 +177,7 @@ public class UpdatePendingTransactionCategoryCommandHandler : IRequestHandler<Up
             // Clear category for transfers — they shouldn't have a meaningful category
             if (transaction.CategoryId is not null)
             {
-                transaction.Uncategorize(CategorySource.SystemTransfer);
+                transaction.Uncategorize(CategorySource.None);
             }
             
             // Check if this is already a transfer

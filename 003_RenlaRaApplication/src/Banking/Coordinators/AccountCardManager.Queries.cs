@@ -6,6 +6,7 @@ using RenlaRa.Application.Banking.Services;
 using RenlaRa.Domain.Accounts;
 using RenlaRa.Domain.Banking.ValueObjects;
 using RenlaRa.Domain.Banking;
+using RenlaRa.Application.Banking.DTOs;
 
 namespace RenlaRa.Application.Banking.Coordinators;
 

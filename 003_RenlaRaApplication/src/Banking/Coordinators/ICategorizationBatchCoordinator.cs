@@ -47,33 +47,4 @@ public interface ICategorizationBatchCoordinator
         IProgress<AIBatchProgress>? progress = null);
 }
 
-/// <summary>
-/// Result from processing AI suggestions in batch.
-/// </summary>
-public record AIBatchProcessingResult
-{
-    /// <summary>
-    /// Total time spent processing (milliseconds).
-    /// </summary>
-    public required long TotalTimeMs { get; init; }
-
-    /// <summary>
-    /// Number of items that got suggestions.
-    /// </summary>
-    public required int SuccessCount { get; init; }
-
-    /// <summary>
-    /// Number of failed items.
-    /// </summary>
-    public required int FailureCount { get; init; }
-
-    /// <summary>
-    /// Whether processing was cancelled.
-    /// </summary>
-    public bool WasCancelled { get; init; }
-
-    /// <summary>
-    /// Dictionary of transaction IDs to suggestions.
-    /// </summary>
-    public required IReadOnlyDictionary<Guid, TransactionSuggestion> Suggestions { get; init; }
-}
+// AIBatchProcessingResult: the copy built is AIBatchProcessingResult.cs.

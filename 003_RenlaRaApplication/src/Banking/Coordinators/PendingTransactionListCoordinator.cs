@@ -265,10 +265,10 @@ public class PendingTransactionListCoordinator : IPendingTransactionListCoordina
                         // Map source string to CategorySource enum for proper tracking
                         var categorySource = dto.CategorySource switch
                         {
-                            "Rule" => Domain.Transactions.CategorySource.AutoRule,
-                            "Recent" or "History" => Domain.Transactions.CategorySource.PatternLearning,
-                            "AI" => Domain.Transactions.CategorySource.AIGenerated,
-                            _ => Domain.Transactions.CategorySource.PatternLearning
+                            "Rule" => Domain.Transactions.CategorySource.Rule,
+                            "Recent" or "History" => Domain.Transactions.CategorySource.Recent,
+                            "AI" => Domain.Transactions.CategorySource.AI,
+                            _ => Domain.Transactions.CategorySource.Recent
                         };
                         
                         transaction.Categorize(

@@ -20,7 +20,7 @@ public interface ITransferMatchingPipeline
     /// <summary>
     /// Finds matches for multiple transactions using batch optimization.
     /// </summary>
-    Task<IReadOnlyList<(Transaction Transaction, TransferMatchResult Result)>> FindMatchesBatchAsync(
+    Task<IReadOnlyList<(Transaction Source, TransferMatchResult? Match)>> FindMatchesBatchAsync(
         IReadOnlyList<Transaction> transactions,
         IReadOnlyList<Transaction> allCandidates,
         TransferMatchingContext? context = null,

@@ -58,7 +58,7 @@ public class GetPendingTransactionsQueryHandler : IRequestHandler<GetPendingTran
 
         // Include transactions from the Transactions table in review mode
         // when filtering for Pending (needs review), Ignored, or showing all
-        var includeTransactions = statusFilter is null or PendingTransactionStatus.Pending or PendingTransactionStatus.Ignored;
+        var includeTransactions = statusFilter is null or PendingTransactionStatus.ForReview or PendingTransactionStatus.Excluded;
 
         // 1. Load pending bank transactions
         IEnumerable<PendingBankTransaction> pendingTransactions;
@@ -67,7 +67,7 @@ public class GetPendingTransactionsQueryHandler : IRequestHandler<GetPendingTran
             var accountId = new AccountId(request.AccountId.Value);
             pendingTransactions = await _pendingRepository.GetByAccountAsync(accountId, statusFilter, cancellationToken);
         }
-        else if (statusFilter is null || statusFilter is PendingTransactionStatus.Pending or PendingTransactionStatus.Matched)
+        else if (statusFilter is null || statusFilter is PendingTransactionStatus.ForReview or PendingTransactionStatus.Matched)
         {
             pendingTransactions = await _pendingRepository.GetForReviewAsync(cancellationToken: cancellationToken);
         }
@@ -93,7 +93,7 @@ public class GetPendingTransactionsQueryHandler : IRequestHandler<GetPendingTran
                 var accountId = new AccountId(request.AccountId.Value);
                 var accountTransactions = await _transactionRepository.GetByAccountAsync(accountId, false, cancellationToken);
                 userTransactions = accountTransactions
-                    .Where(t => t.Status is TransactionStatus.Uploaded or TransactionStatus.Categorizing or TransactionStatus.Excluded)
+                    .Where(t => t.Status is TransactionStatus.Unreviewed or TransactionStatus.Excluded)
                     .ToList();
             }
             else
@@ -101,7 +101,7 @@ public class GetPendingTransactionsQueryHandler : IRequestHandler<GetPendingTran
                 // Global review queue - get all uncategorized/categorizing transactions with a large take
                 var allTransactions = await _transactionRepository.GetAllAsync(10000, false, cancellationToken);
                 userTransactions = allTransactions
-                    .Where(t => t.Status is TransactionStatus.Uploaded or TransactionStatus.Categorizing or TransactionStatus.Excluded)
+                    .Where(t => t.Status is TransactionStatus.Unreviewed or TransactionStatus.Excluded)
                     .ToList();
             }
         }

@@ -2,15 +2,7 @@ using RenlaRa.Application.Banking.Records;
 
 namespace RenlaRa.Application.Banking.Services;
 
-/// <summary>
-/// Token validation result
-/// </summary>
-public record TokenValidationResult(bool IsValid, string? AccessUrl, string? ErrorMessage);
-
-/// <summary>
-/// Result of refreshing a bank connection token
-/// </summary>
-public record TokenRefreshResult(bool Success, string? NewAccessUrl, string? ErrorMessage, string? ErrorCode);
+// TokenValidationResult and TokenRefreshResult: the copies built are in BankConnectionRequests.cs and BankSyncServices.cs.
 
 /// <summary>
 /// Types of token errors for better error handling

@@ -68,7 +68,7 @@ public interface ITransactionProcessorService
     /// </summary>
     Task<IReadOnlyList<(PendingTransactionDto Transaction, TransactionSuggestion Suggestion)>> GetBatchSuggestionsAsync(
         IReadOnlyList<PendingTransactionDto> transactions,
-        IProgress<(int current, int total, string currentPayee, string source)>? progress = null,
+        IProgress<(int completed, int total, string? payee, string? source)>? progress = null,
         bool useCloudFallback = true,
         CancellationToken ct = default);
 }

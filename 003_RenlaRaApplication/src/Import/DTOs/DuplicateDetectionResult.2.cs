@@ -1,5 +1,3 @@
-using RenlaRa.Application.Common.DTOs;
-using RenlaRa.Domain.Entities;
 
 namespace RenlaRa.Application.Import.DTOs;
 

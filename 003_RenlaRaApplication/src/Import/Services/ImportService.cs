@@ -1383,14 +1383,14 @@ public class ImportService : IImportService
                     name: categoryName,
                     parentId: parentCategory.Id,
                     type: categoryType,
-                    usageType: CategoryUsageType.PersonalBusiness);
+                    usageType: CategoryUsageType.Either);
             }
             else
             {
                 newCategory = Category.CreateRoot(
                     name: categoryName,
                     type: categoryType,
-                    usageType: CategoryUsageType.PersonalBusiness);
+                    usageType: CategoryUsageType.Either);
             }
 
             // The category is only added to the repository here. It is stored when the unit of

@@ -17,21 +17,4 @@ public record MissingTransactionSuggestion(
     string Reasoning,
     ParsedStatementTransaction? SourceTransaction);
 
-/// <summary>
-/// Complete result of statement analysis including matches and suggestions.
-/// </summary>
-/// <param name="MatchedTransactions">Transactions that matched with their confidence.</param>
-/// <param name="UnmatchedStatementTransactions">Statement transactions not found in register.</param>
-/// <param name="MissingTransactionSuggestions">AI suggestions for missing transactions.</param>
-/// <param name="DiscrepancyExplanation">AI explanation of balance discrepancy.</param>
-/// <param name="AnalysisSummary">Human-readable summary of the analysis.</param>
-/// <param name="StatementType">Type of statement analyzed (if determined).</param>
-/// <param name="Warnings">Any warnings about the analysis.</param>
-public record StatementAnalysisResult(
-    List<TransactionMatch> MatchedTransactions,
-    List<ParsedStatementTransaction> UnmatchedStatementTransactions,
-    List<MissingTransactionSuggestion> MissingTransactionSuggestions,
-    string? DiscrepancyExplanation,
-    string AnalysisSummary,
-    StatementType StatementType,
-    List<string> Warnings);
+// StatementAnalysisResult: the copy built is StatementAnalysisResult.cs.

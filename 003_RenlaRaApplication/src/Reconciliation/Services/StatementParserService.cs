@@ -1,4 +1,3 @@
-using RenlaRa.Domain.Shared;
 using RenlaRa.Domain.Common;
 using RenlaRa.Application.Reconciliation.Models;
 using UglyToad.PdfPig;

@@ -30,19 +30,19 @@ public class AccountRelationshipHandler : ITransferMatchHandler
         { (AccountType.MoneyMarket, AccountType.Checking), "SavingsTransfer" },
         
         // Loan payments
-        { (AccountType.Checking, AccountType.Loan), "LoanPayment" },
+        { (AccountType.Checking, AccountType.PersonalLoan), "LoanPayment" },
         { (AccountType.Checking, AccountType.Mortgage), "LoanPayment" },
         { (AccountType.Checking, AccountType.AutoLoan), "LoanPayment" },
-        { (AccountType.Checking, AccountType.HomeEquity), "LoanPayment" },
+        { (AccountType.Checking, AccountType.HELOC), "LoanPayment" },
         { (AccountType.Checking, AccountType.StudentLoan), "LoanPayment" },
         
         // Investment contributions
-        { (AccountType.Checking, AccountType.Investment), "InvestmentContribution" },
-        { (AccountType.Checking, AccountType.Retirement), "InvestmentContribution" },
-        { (AccountType.Checking, AccountType.FourOhOneK), "InvestmentContribution" },
-        { (AccountType.Checking, AccountType.IRA), "InvestmentContribution" },
+        { (AccountType.Checking, AccountType.Brokerage), "InvestmentContribution" },
+        { (AccountType.Checking, AccountType.RothIRA), "InvestmentContribution" },
+        { (AccountType.Checking, AccountType.Account401k), "InvestmentContribution" },
+        { (AccountType.Checking, AccountType.TraditionalIRA), "InvestmentContribution" },
         { (AccountType.Checking, AccountType.HSA), "InvestmentContribution" },
-        { (AccountType.Savings, AccountType.Investment), "InvestmentContribution" },
+        { (AccountType.Savings, AccountType.Brokerage), "InvestmentContribution" },
     };
 
     public AccountRelationshipHandler(

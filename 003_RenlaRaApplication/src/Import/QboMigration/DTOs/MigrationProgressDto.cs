@@ -1,4 +1,3 @@
-using RenlaRa.Domain.Enums;
 
 namespace RenlaRa.Application.Import.QboMigration.DTOs;
 

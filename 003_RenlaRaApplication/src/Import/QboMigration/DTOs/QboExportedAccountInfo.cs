@@ -105,8 +105,8 @@ public record QboExportedAccountInfo
             QboAccountCategory.CreditCard => AccountType.CreditCard,
             QboAccountCategory.AccountsReceivable => AccountType.AccountsReceivable,
             QboAccountCategory.AccountsPayable => AccountType.AccountsPayable,
-            QboAccountCategory.Loan => detailLower.Contains("line of credit") ? AccountType.LineOfCredit : AccountType.LongTermLiability,
-            QboAccountCategory.HoldingAccount => AccountType.CashOnHand,
+            QboAccountCategory.Loan => detailLower.Contains("line of credit") ? AccountType.LineOfCredit : AccountType.OtherLiability,
+            QboAccountCategory.HoldingAccount => AccountType.Cash,
             _ => AccountType.Checking // Fallback
         };
     }
@@ -121,7 +121,7 @@ public record QboExportedAccountInfo
         {
             "savings" => AccountType.Savings,
             "money market" => AccountType.Savings,
-            "cash on hand" => AccountType.CashOnHand,
+            "cash on hand" => AccountType.Cash,
             _ => AccountType.Checking
         };
     }

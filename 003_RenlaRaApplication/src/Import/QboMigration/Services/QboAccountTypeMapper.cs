@@ -41,7 +41,7 @@ public static class QboAccountTypeMapper
 
             QboAccountCategory.CreditCard => AccountType.CreditCard,
 
-            QboAccountCategory.Loan => AccountType.Liability, // General long-term liability
+            QboAccountCategory.Loan => AccountType.OtherLiability, // General long-term liability
 
             QboAccountCategory.AccountsReceivable => AccountType.AccountsReceivable,
 
@@ -67,7 +67,7 @@ public static class QboAccountTypeMapper
                 type == AccountType.CreditCard,
 
             QboAccountCategory.Loan =>
-                type is AccountType.Liability or AccountType.Mortgage,
+                type is AccountType.OtherLiability or AccountType.Mortgage,
 
             QboAccountCategory.AccountsReceivable =>
                 type == AccountType.AccountsReceivable,

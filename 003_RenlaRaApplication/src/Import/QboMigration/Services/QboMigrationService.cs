@@ -1030,7 +1030,7 @@ public class QboMigrationService
             else if (categoryId != null)
             {
                 // Non-transfer with category - set inline
-                transaction.Categorize(categoryId, CategorySource.Imported);
+                transaction.Categorize(categoryId, CategorySource.Manual);
             }
 
             // Set check number if available

@@ -480,8 +480,8 @@ public class QboTransactionDetailAnalyzer
 			QboAccountCategory.CreditCard => AccountType.CreditCard,
 			QboAccountCategory.AccountsReceivable => AccountType.AccountsReceivable,
 			QboAccountCategory.AccountsPayable => AccountType.AccountsPayable,
-			QboAccountCategory.Loan => AccountType.Loan,
-			QboAccountCategory.HoldingAccount => AccountType.Holding,
+			QboAccountCategory.Loan => AccountType.OtherLiability,
+			QboAccountCategory.HoldingAccount => AccountType.Cash,
 			_ => AccountType.Checking
 		};
 	}

@@ -215,8 +215,8 @@ public class QboTransactionImportStage : IQboTransactionImportStage
                     // Apply with QboFallback source
                     transaction.Categorize(
                         new CategoryId(foundCategoryId.Value),
-                        CategorySource.QboFallback,
-                        merchantPattern: null,
+                        CategorySource.Rule,
+                        method: "QboFallback",
                         confidence: null);
 
                     fallbackApplied++;

@@ -1,3 +1,4 @@
+using MediatR;
 using Microsoft.Extensions.Logging;
 using RenlaRa.Application.Common.Interfaces;
 using RenlaRa.Domain.Reconciliation;

@@ -1,3 +1,4 @@
+using MediatR;
 using RenlaRa.Application.Common.Interfaces;
 using RenlaRa.Domain.Reconciliation;
 using RenlaRa.Domain.Transactions;

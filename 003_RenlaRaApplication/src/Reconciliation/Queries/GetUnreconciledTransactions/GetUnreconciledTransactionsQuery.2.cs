@@ -7,12 +7,7 @@ using RenlaRa.Domain.Transactions;
 
 namespace RenlaRa.Application.Reconciliation.Queries.GetUnreconciledTransactions;
 
-/// <summary>
-/// Lists every non-reconciled transaction of one account, oldest first, for working through a
-/// reconciliation.
-/// </summary>
-public record GetUnreconciledTransactionsQuery(Guid AccountId)
-    : IQuery<IReadOnlyList<ReconciliationTransactionDto>>;
+// GetUnreconciledTransactionsQuery: the copy built is GetUnreconciledTransactionsQuery.cs.
 
 /// <summary>
 /// An account with no transactions yields an empty list; an unknown account id is not checked here.
