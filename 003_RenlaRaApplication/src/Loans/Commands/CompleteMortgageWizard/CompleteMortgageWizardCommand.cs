@@ -10,8 +10,8 @@ namespace RenlaRa.Application.Loans.Commands.CompleteMortgageWizard;
 public record PriorServicerPaymentData(
     string ServicerName,
     DateOnly PaymentDate,
-    decimal PaymentAmount,
-    decimal PrincipalAmount,
+    decimal FullPaymentAmount,
+    decimal PrincipalOverpayment,
     decimal InterestAmount,
     decimal EscrowAmount);
 
@@ -19,7 +19,7 @@ public record PriorServicerPaymentData(
 /// Command that completes the add-mortgage wizard in one request.
 /// Carries the mortgage account (or an existing account via ExistingAccountId),
 /// the loan details, the TILA closing costs, optional auto-reconcile data
-/// (StatementDate + StatementBalance) and an optional prior-servicer payment.
+/// (StatementDate + StatementUPB) and an optional prior-servicer payment.
 /// </summary>
 public record CompleteMortgageWizardCommand(
     // Account
@@ -42,12 +42,12 @@ public record CompleteMortgageWizardCommand(
     decimal? EscrowAmount,
     bool HasPmi,
     decimal? PmiAmount,
-    decimal TotalFinanced,
+    decimal TotalFinancedAmount,
     // TILA closing costs
     IReadOnlyList<ClosingCostEntry> ClosingCosts,
     // Optional auto-reconcile
-    bool AutoReconcile,
+    bool HasStatement,
     DateOnly? StatementDate,
-    decimal? StatementBalance,
+    decimal? StatementUPB,
     // Optional prior-servicer payment
     PriorServicerPaymentData? PriorServicerPayment = null) : ICommand<Guid>;

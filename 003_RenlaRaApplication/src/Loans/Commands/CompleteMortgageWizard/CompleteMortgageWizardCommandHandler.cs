@@ -48,7 +48,7 @@ public class CompleteMortgageWizardCommandHandler : IRequestHandler<CompleteMort
         _logger?.LogInformation(
             "CompleteMortgageWizard: Starting. ExistingAccount={ExistingId}, LoanAmount={LoanAmount}, " +
             "TotalFinanced={Total}, ClosingCosts={CostCount}, AutoReconcile={AutoRecon}",
-            cmd.ExistingAccountId, cmd.LoanAmount, cmd.TotalFinanced, cmd.ClosingCosts.Count, cmd.AutoReconcile);
+            cmd.ExistingAccountId, cmd.LoanAmount, cmd.TotalFinancedAmount, cmd.ClosingCosts.Count, cmd.HasStatement);
 
         _logger?.LogDebug(
             "CompleteMortgageWizard: AccountName={Name}, Rate={Rate}%, Term={Term}mo, Payment={Payment}, ClosingDate={CDate}, Lender={Lender}",
@@ -64,7 +64,7 @@ public class CompleteMortgageWizardCommandHandler : IRequestHandler<CompleteMort
             _logger?.LogInformation(
                 "CompleteMortgageWizard: PriorServicerPayment: Servicer={Servicer}, Date={Date}, " +
                 "Amount={Amount}, Principal={P}, Interest={I}, Escrow={E}",
-                priorPayment.ServicerName, priorPayment.PaymentDate, priorPayment.PaymentAmount, priorPayment.PrincipalAmount, priorPayment.InterestAmount, priorPayment.EscrowAmount);
+                priorPayment.ServicerName, priorPayment.PaymentDate, priorPayment.FullPaymentAmount, priorPayment.PrincipalOverpayment, priorPayment.InterestAmount, priorPayment.EscrowAmount);
         }
 
         // ══════════════════════════════════════════════════════════════
@@ -213,7 +213,7 @@ public class CompleteMortgageWizardCommandHandler : IRequestHandler<CompleteMort
             var loanGroupTag = $"[LoanGroup:{loanGroupId}]";
 
             // Total payment (positive = money leaving account, reduces debt)
-            var paymentAmount = Money.FromCode(Math.Abs(ps.PaymentAmount), cmd.CurrencyCode);
+            var paymentAmount = Money.FromCode(Math.Abs(ps.FullPaymentAmount), cmd.CurrencyCode);
             var paymentTxn = Transaction.Create(account.Id, ps.PaymentDate, paymentAmount, ps.ServicerName);
             paymentTxn.UpdateMemo($"Loan payment {loanGroupTag}");
             paymentTxn.Clear();
@@ -263,11 +263,11 @@ public class CompleteMortgageWizardCommandHandler : IRequestHandler<CompleteMort
         // ══════════════════════════════════════════════════════════════
         // STEP 4: Auto-create first reconciliation if statement data provided
         // ══════════════════════════════════════════════════════════════
-        if (cmd.AutoReconcile && cmd.StatementDate.HasValue && cmd.StatementBalance.HasValue)
+        if (cmd.HasStatement && cmd.StatementDate.HasValue && cmd.StatementUPB.HasValue)
         {
             // The statement balance is forced negative like the opening balance, so a lender
             // figure of 480000 becomes -480000 whatever sign was entered.
-            var statementBalance = Money.FromCode(-Math.Abs(cmd.StatementBalance.Value), cmd.CurrencyCode);
+            var statementBalance = Money.FromCode(-Math.Abs(cmd.StatementUPB.Value), cmd.CurrencyCode);
             // The beginning balance is the new opening balance, not any earlier reconciled balance
             // of an existing account.
             var beginningBalance = Money.FromCode(openingBalance, cmd.CurrencyCode);
@@ -323,7 +323,7 @@ public class CompleteMortgageWizardCommandHandler : IRequestHandler<CompleteMort
         {
             // paymentTxn is positive (reduces debt), interest/escrow txns are negative (increase debt)
             priorServicerBalanceImpact =
-                Math.Abs(ps.PaymentAmount)
+                Math.Abs(ps.FullPaymentAmount)
                 - Math.Abs(ps.InterestAmount)
                 - Math.Abs(ps.EscrowAmount);
         }
