@@ -6,7 +6,6 @@ using RenlaRa.Application.Banking.Services;
 using RenlaRa.Application.Categories.Commands.CreateCategory;
 using RenlaRa.Application.Categories.DTOs;
 using RenlaRa.Application.Categories.Queries.GetAllCategories;
-using RenlaRa.Domain.Banking.Entities;
 using RenlaRa.Domain.Banking.Specifications;
 using RenlaRa.Domain.Categorization;
 

@@ -28,13 +28,9 @@ public class DeleteTagCommandHandler : IRequestHandler<DeleteTagCommand>
         var tag = await _tagRepository.GetByIdAsync(tagId, cancellationToken)
             ?? throw new NotFoundException(nameof(Tag), command.Id);
 
-        // Voided transactions refuse metadata edits, so they are left as they are.
-        var tagged = await _transactionRepository.GetByTagAsync(tagId, cancellationToken);
-        foreach (var transaction in tagged.Where(t => t.Status != TransactionStatus.Void))
-        {
-            transaction.RemoveTag(tagId);
-            await _transactionRepository.UpdateAsync(transaction, cancellationToken);
-        }
+        // The join rows go first and are saved before the tag row itself is deleted.
+        await _transactionRepository.RemoveTagFromAllTransactionsAsync(tagId, cancellationToken);
+        await _unitOfWork.SaveChangesAsync(cancellationToken);
 
         await _tagRepository.DeleteAsync(tag, cancellationToken);
         await _unitOfWork.SaveChangesAsync(cancellationToken);
