@@ -49,7 +49,7 @@ public class BudgetTemplateService : IBudgetTemplateService
 
         // Get user's actual categories
         var userCategories = (await _categoryRepository.GetHierarchyAsync(
-            includeInactive: false,
+            includeHidden: false,
             cancellationToken)).ToList();
 
         var calculatedItems = new List<CalculatedBudgetItemDto>();

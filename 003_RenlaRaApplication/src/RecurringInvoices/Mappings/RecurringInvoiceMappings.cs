@@ -2,6 +2,7 @@ using RenlaRa.Application.RecurringInvoices.DTOs;
 using RenlaRa.Domain.Categorization;
 using RenlaRa.Domain.Customers;
 using RenlaRa.Domain.Invoicing;
+using RenlaRa.Domain.Scheduling;
 using RenlaRa.Domain.Services;
 
 namespace RenlaRa.Application.RecurringInvoices.Mappings;

@@ -82,7 +82,7 @@ public static class ScheduledTransactionMappings
         }
 
         // For intervals > 1, create a custom display
-        if (frequency == ScheduleFrequency.Biweekly)
+        if (frequency == ScheduleFrequency.BiWeekly)
         {
             return "Every 2 Weeks";
         }

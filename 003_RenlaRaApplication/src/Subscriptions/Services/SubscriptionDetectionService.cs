@@ -30,7 +30,7 @@ public class SubscriptionDetectionService : ISubscriptionDetectionService
         (12, 16, ScheduleFrequency.BiWeekly),
         (26, 35, ScheduleFrequency.Monthly),
         (80, 100, ScheduleFrequency.Quarterly),
-        (340, 395, ScheduleFrequency.Yearly),
+        (340, 395, ScheduleFrequency.Annually),
     ];
 
     /// <summary>Minimum occurrences per frequency level.</summary>
@@ -40,7 +40,7 @@ public class SubscriptionDetectionService : ISubscriptionDetectionService
         [ScheduleFrequency.BiWeekly] = 3,
         [ScheduleFrequency.Monthly] = 3,
         [ScheduleFrequency.Quarterly] = 2,
-        [ScheduleFrequency.Yearly] = 2,
+        [ScheduleFrequency.Annually] = 2,
     };
 
     public List<DetectedSubscriptionPattern> Detect(IEnumerable<Transaction> transactions)
@@ -399,9 +399,9 @@ public class SubscriptionDetectionService : ISubscriptionDetectionService
                 // The enriched name is preferred when present. Matching above, however, uses only
                 // the normalized name.
                 var subscription = DetectedSubscription.Create(
-                    enrichedName: pattern.EnrichedPayeeName ?? pattern.NormalizedPayeeName,
+                    payeeName: pattern.EnrichedPayeeName ?? pattern.NormalizedPayeeName,
                     accountId: accountId,
-                    averageAmount: averageAmount,
+                    amount: averageAmount,
                     frequency: pattern.Frequency,
                     averageIntervalDays: pattern.AverageIntervalDays,
                     firstSeenDate: pattern.FirstSeenDate,
@@ -429,7 +429,7 @@ public class SubscriptionDetectionService : ISubscriptionDetectionService
             // Any subscription not matched this run falls through here, whatever its status.
             if (matchedIds.Contains(existing.Id)) continue;
 
-            if (existing.Status is not (SubscriptionStatus.Confirmed
+            if (existing.Status is not (SubscriptionStatus.Active
                 or SubscriptionStatus.Cancelled
                 or SubscriptionStatus.Dismissed))
             {

@@ -22,163 +22,163 @@ public class ScheduleCMappingService : IScheduleCMappingService
     private static readonly Dictionary<string, ScheduleCLine> DefaultNameMappings = new(StringComparer.OrdinalIgnoreCase)
     {
         // Advertising and Marketing
-        { "Advertising", ScheduleCLine.Advertising },
-        { "Marketing", ScheduleCLine.Advertising },
-        { "Marketing & Advertising", ScheduleCLine.Advertising },
-        { "Ads", ScheduleCLine.Advertising },
-        { "Promotions", ScheduleCLine.Advertising },
-        { "Digital Advertising", ScheduleCLine.Advertising },
-        { "Google Ads", ScheduleCLine.Advertising },
-        { "Website Hosting", ScheduleCLine.Advertising },
+        { "Advertising", ScheduleCLine.Line8_Advertising },
+        { "Marketing", ScheduleCLine.Line8_Advertising },
+        { "Marketing & Advertising", ScheduleCLine.Line8_Advertising },
+        { "Ads", ScheduleCLine.Line8_Advertising },
+        { "Promotions", ScheduleCLine.Line8_Advertising },
+        { "Digital Advertising", ScheduleCLine.Line8_Advertising },
+        { "Google Ads", ScheduleCLine.Line8_Advertising },
+        { "Website Hosting", ScheduleCLine.Line8_Advertising },
 
         // Car and Truck (Line 9)
-        { "Transportation", ScheduleCLine.CarAndTruck },
-        { "Gas", ScheduleCLine.CarAndTruck },
-        { "Gas & Fuel", ScheduleCLine.CarAndTruck },
-        { "Fuel", ScheduleCLine.CarAndTruck },
-        { "Auto", ScheduleCLine.CarAndTruck },
-        { "Car", ScheduleCLine.CarAndTruck },
-        { "Mileage", ScheduleCLine.CarAndTruck },
-        { "Parking", ScheduleCLine.CarAndTruck },
-        { "Tolls", ScheduleCLine.CarAndTruck },
-        { "Gas and Food", ScheduleCLine.CarAndTruck },
-        { "Automotive", ScheduleCLine.CarAndTruck },
-        { "Rideshare", ScheduleCLine.CarAndTruck },
+        { "Transportation", ScheduleCLine.Line9_CarAndTruck },
+        { "Gas", ScheduleCLine.Line9_CarAndTruck },
+        { "Gas & Fuel", ScheduleCLine.Line9_CarAndTruck },
+        { "Fuel", ScheduleCLine.Line9_CarAndTruck },
+        { "Auto", ScheduleCLine.Line9_CarAndTruck },
+        { "Car", ScheduleCLine.Line9_CarAndTruck },
+        { "Mileage", ScheduleCLine.Line9_CarAndTruck },
+        { "Parking", ScheduleCLine.Line9_CarAndTruck },
+        { "Tolls", ScheduleCLine.Line9_CarAndTruck },
+        { "Gas and Food", ScheduleCLine.Line9_CarAndTruck },
+        { "Automotive", ScheduleCLine.Line9_CarAndTruck },
+        { "Rideshare", ScheduleCLine.Line9_CarAndTruck },
 
         // Commissions and Fees (Line 10)
-        { "Commissions", ScheduleCLine.CommissionsAndFees },
-        { "Referral Fees", ScheduleCLine.CommissionsAndFees },
-        { "Platform Fees", ScheduleCLine.CommissionsAndFees },
-        { "Transaction Fees", ScheduleCLine.CommissionsAndFees },
-        { "Payment Processing Fees", ScheduleCLine.CommissionsAndFees },
+        { "Commissions", ScheduleCLine.Line10_CommissionsAndFees },
+        { "Referral Fees", ScheduleCLine.Line10_CommissionsAndFees },
+        { "Platform Fees", ScheduleCLine.Line10_CommissionsAndFees },
+        { "Transaction Fees", ScheduleCLine.Line10_CommissionsAndFees },
+        { "Payment Processing Fees", ScheduleCLine.Line10_CommissionsAndFees },
 
         // Contract Labor (Line 11)
-        { "Contract Labor", ScheduleCLine.ContractLabor },
-        { "Contractors", ScheduleCLine.ContractLabor },
-        { "Subcontractors", ScheduleCLine.ContractLabor },
-        { "Freelancers", ScheduleCLine.ContractLabor },
+        { "Contract Labor", ScheduleCLine.Line11_ContractLabor },
+        { "Contractors", ScheduleCLine.Line11_ContractLabor },
+        { "Subcontractors", ScheduleCLine.Line11_ContractLabor },
+        { "Freelancers", ScheduleCLine.Line11_ContractLabor },
 
         // Depreciation (Line 13)
-        { "Depreciation", ScheduleCLine.Depreciation },
+        { "Depreciation", ScheduleCLine.Line13_Depreciation },
 
         // Insurance (Line 15)
-        { "Business Insurance", ScheduleCLine.Insurance },
-        { "General Liability Insurance", ScheduleCLine.Insurance },
-        { "Professional Liability Insurance", ScheduleCLine.Insurance },
-        { "Liability Insurance", ScheduleCLine.Insurance },
-        { "E&O Insurance", ScheduleCLine.Insurance },
-        { "Professional Insurance", ScheduleCLine.Insurance },
-        { "Insurance Expense", ScheduleCLine.Insurance },
-        { "Workers Compensation", ScheduleCLine.Insurance },
+        { "Business Insurance", ScheduleCLine.Line15_Insurance },
+        { "General Liability Insurance", ScheduleCLine.Line15_Insurance },
+        { "Professional Liability Insurance", ScheduleCLine.Line15_Insurance },
+        { "Liability Insurance", ScheduleCLine.Line15_Insurance },
+        { "E&O Insurance", ScheduleCLine.Line15_Insurance },
+        { "Professional Insurance", ScheduleCLine.Line15_Insurance },
+        { "Insurance Expense", ScheduleCLine.Line15_Insurance },
+        { "Workers Compensation", ScheduleCLine.Line15_Insurance },
 
         // Mortgage Interest (Line 16a)
-        { "Mortgage Interest", ScheduleCLine.MortgageInterest },
+        { "Mortgage Interest", ScheduleCLine.Line16_InterestMortgage },
 
         // Interest Expense (Line 16b)
-        { "Interest Expense", ScheduleCLine.OtherInterest },
-        { "Loan Interest", ScheduleCLine.OtherInterest },
+        { "Interest Expense", ScheduleCLine.Line17_InterestOther },
+        { "Loan Interest", ScheduleCLine.Line17_InterestOther },
 
         // Legal and Professional (Line 17)
-        { "Legal", ScheduleCLine.LegalAndProfessional },
-        { "Legal Fees", ScheduleCLine.LegalAndProfessional },
-        { "Accounting", ScheduleCLine.LegalAndProfessional },
-        { "Accounting Fees", ScheduleCLine.LegalAndProfessional },
-        { "Professional Services", ScheduleCLine.LegalAndProfessional },
-        { "Consulting", ScheduleCLine.LegalAndProfessional },
-        { "Business Consulting", ScheduleCLine.LegalAndProfessional },
-        { "Bookkeeping", ScheduleCLine.LegalAndProfessional },
-        { "Tax Prep", ScheduleCLine.LegalAndProfessional },
+        { "Legal", ScheduleCLine.Line18_LegalAndProfessional },
+        { "Legal Fees", ScheduleCLine.Line18_LegalAndProfessional },
+        { "Accounting", ScheduleCLine.Line18_LegalAndProfessional },
+        { "Accounting Fees", ScheduleCLine.Line18_LegalAndProfessional },
+        { "Professional Services", ScheduleCLine.Line18_LegalAndProfessional },
+        { "Consulting", ScheduleCLine.Line18_LegalAndProfessional },
+        { "Business Consulting", ScheduleCLine.Line18_LegalAndProfessional },
+        { "Bookkeeping", ScheduleCLine.Line18_LegalAndProfessional },
+        { "Tax Prep", ScheduleCLine.Line18_LegalAndProfessional },
 
         // Office Expense (Line 18)
-        { "Office Supplies", ScheduleCLine.OfficeExpense },
-        { "Office Expense", ScheduleCLine.OfficeExpense },
-        { "Office Expenses", ScheduleCLine.OfficeExpense },
-        { "Office", ScheduleCLine.OfficeExpense },
-        { "Stationery", ScheduleCLine.OfficeExpense },
-        { "Printing", ScheduleCLine.OfficeExpense },
-        { "Printing Costs", ScheduleCLine.OfficeExpense },
-        { "Postage & Shipping", ScheduleCLine.OfficeExpense },
-        { "Postage", ScheduleCLine.OfficeExpense },
+        { "Office Supplies", ScheduleCLine.Line19_OfficeExpense },
+        { "Office Expense", ScheduleCLine.Line19_OfficeExpense },
+        { "Office Expenses", ScheduleCLine.Line19_OfficeExpense },
+        { "Office", ScheduleCLine.Line19_OfficeExpense },
+        { "Stationery", ScheduleCLine.Line19_OfficeExpense },
+        { "Printing", ScheduleCLine.Line19_OfficeExpense },
+        { "Printing Costs", ScheduleCLine.Line19_OfficeExpense },
+        { "Postage & Shipping", ScheduleCLine.Line19_OfficeExpense },
+        { "Postage", ScheduleCLine.Line19_OfficeExpense },
 
         // Rent/Lease (Line 20a) - Equipment Rental
-        { "Equipment Rental", ScheduleCLine.RentEquipment },
-        { "Equipment Lease", ScheduleCLine.RentEquipment },
+        { "Equipment Rental", ScheduleCLine.Line21_RentVehiclesEquipment },
+        { "Equipment Lease", ScheduleCLine.Line21_RentVehiclesEquipment },
 
         // Rent/Lease (Line 20b) - Other Business Property
-        { "Rent", ScheduleCLine.RentOtherProperty },
-        { "Rent Payment", ScheduleCLine.RentOtherProperty },
-        { "Office Rent", ScheduleCLine.RentOtherProperty },
-        { "Coworking", ScheduleCLine.RentOtherProperty },
-        { "Rent Expense", ScheduleCLine.RentOtherProperty },
+        { "Rent", ScheduleCLine.Line22_RentBusinessProperty },
+        { "Rent Payment", ScheduleCLine.Line22_RentBusinessProperty },
+        { "Office Rent", ScheduleCLine.Line22_RentBusinessProperty },
+        { "Coworking", ScheduleCLine.Line22_RentBusinessProperty },
+        { "Rent Expense", ScheduleCLine.Line22_RentBusinessProperty },
 
         // Repairs and Maintenance (Line 21)
-        { "Repairs", ScheduleCLine.RepairsMaintenance },
-        { "Maintenance", ScheduleCLine.RepairsMaintenance },
-        { "Equipment Repair", ScheduleCLine.RepairsMaintenance },
+        { "Repairs", ScheduleCLine.Line23_RepairsAndMaintenance },
+        { "Maintenance", ScheduleCLine.Line23_RepairsAndMaintenance },
+        { "Equipment Repair", ScheduleCLine.Line23_RepairsAndMaintenance },
 
         // Supplies (Line 22)
-        { "Supplies", ScheduleCLine.Supplies },
-        { "Business Supplies", ScheduleCLine.Supplies },
+        { "Supplies", ScheduleCLine.Line24_Supplies },
+        { "Business Supplies", ScheduleCLine.Line24_Supplies },
 
         // Taxes and Licenses (Line 23)
-        { "Licenses", ScheduleCLine.Taxes },
-        { "Permits", ScheduleCLine.Taxes },
-        { "Business License", ScheduleCLine.Taxes },
-        { "State Taxes", ScheduleCLine.Taxes },
-        { "Local Taxes", ScheduleCLine.Taxes },
+        { "Licenses", ScheduleCLine.Line25_TaxesAndLicenses },
+        { "Permits", ScheduleCLine.Line25_TaxesAndLicenses },
+        { "Business License", ScheduleCLine.Line25_TaxesAndLicenses },
+        { "State Taxes", ScheduleCLine.Line25_TaxesAndLicenses },
+        { "Local Taxes", ScheduleCLine.Line25_TaxesAndLicenses },
 
         // Travel (Line 24a)
-        { "Travel", ScheduleCLine.TravelExpense },
-        { "Business Travel", ScheduleCLine.TravelExpense },
-        { "Flights", ScheduleCLine.TravelExpense },
-        { "Airfare", ScheduleCLine.TravelExpense },
-        { "Hotels", ScheduleCLine.TravelExpense },
-        { "Lodging", ScheduleCLine.TravelExpense },
-        { "Travel Expense", ScheduleCLine.TravelExpense },
+        { "Travel", ScheduleCLine.Line26_Travel },
+        { "Business Travel", ScheduleCLine.Line26_Travel },
+        { "Flights", ScheduleCLine.Line26_Travel },
+        { "Airfare", ScheduleCLine.Line26_Travel },
+        { "Hotels", ScheduleCLine.Line26_Travel },
+        { "Lodging", ScheduleCLine.Line26_Travel },
+        { "Travel Expense", ScheduleCLine.Line26_Travel },
 
         // Meals (Line 24b) - 50% DEDUCTIBLE
-        { "Meals", ScheduleCLine.DeductibleMeals },
-        { "Business Meals", ScheduleCLine.DeductibleMeals },
-        { "Dining", ScheduleCLine.DeductibleMeals },
-        { "Restaurants", ScheduleCLine.DeductibleMeals },
-        { "Coffee Shops", ScheduleCLine.DeductibleMeals },
-        { "Fast Food", ScheduleCLine.DeductibleMeals },
-        { "Food & Dining", ScheduleCLine.DeductibleMeals },
-        { "Client Entertainment", ScheduleCLine.DeductibleMeals },
-        { "Meals and Entertainment", ScheduleCLine.DeductibleMeals },
+        { "Meals", ScheduleCLine.Line27_Meals },
+        { "Business Meals", ScheduleCLine.Line27_Meals },
+        { "Dining", ScheduleCLine.Line27_Meals },
+        { "Restaurants", ScheduleCLine.Line27_Meals },
+        { "Coffee Shops", ScheduleCLine.Line27_Meals },
+        { "Fast Food", ScheduleCLine.Line27_Meals },
+        { "Food & Dining", ScheduleCLine.Line27_Meals },
+        { "Client Entertainment", ScheduleCLine.Line27_Meals },
+        { "Meals and Entertainment", ScheduleCLine.Line27_Meals },
 
         // Utilities (Line 25)
-        { "Utilities", ScheduleCLine.Utilities },
-        { "Phone", ScheduleCLine.Utilities },
-        { "Phone Service", ScheduleCLine.Utilities },
-        { "Internet", ScheduleCLine.Utilities },
-        { "Internet Service", ScheduleCLine.Utilities },
-        { "Cell Phone", ScheduleCLine.Utilities },
-        { "Business Phone", ScheduleCLine.Utilities },
-        { "Bills and Utilities", ScheduleCLine.Utilities },
-        { "Telephone Expense", ScheduleCLine.Utilities },
-        { "Internet and Online fees", ScheduleCLine.Utilities },
-        { "Electric", ScheduleCLine.Utilities },
-        { "Water & Sewer", ScheduleCLine.Utilities },
-        { "Natural Gas", ScheduleCLine.Utilities },
+        { "Utilities", ScheduleCLine.Line28_Utilities },
+        { "Phone", ScheduleCLine.Line28_Utilities },
+        { "Phone Service", ScheduleCLine.Line28_Utilities },
+        { "Internet", ScheduleCLine.Line28_Utilities },
+        { "Internet Service", ScheduleCLine.Line28_Utilities },
+        { "Cell Phone", ScheduleCLine.Line28_Utilities },
+        { "Business Phone", ScheduleCLine.Line28_Utilities },
+        { "Bills and Utilities", ScheduleCLine.Line28_Utilities },
+        { "Telephone Expense", ScheduleCLine.Line28_Utilities },
+        { "Internet and Online fees", ScheduleCLine.Line28_Utilities },
+        { "Electric", ScheduleCLine.Line28_Utilities },
+        { "Water & Sewer", ScheduleCLine.Line28_Utilities },
+        { "Natural Gas", ScheduleCLine.Line28_Utilities },
 
         // Other Expenses (Line 27a)
-        { "Software", ScheduleCLine.OtherExpenses },
-        { "Business Software", ScheduleCLine.OtherExpenses },
-        { "Subscriptions", ScheduleCLine.OtherExpenses },
-        { "SaaS", ScheduleCLine.OtherExpenses },
-        { "Cloud Services", ScheduleCLine.OtherExpenses },
-        { "Web Hosting", ScheduleCLine.OtherExpenses },
-        { "Domain", ScheduleCLine.OtherExpenses },
-        { "Professional Development", ScheduleCLine.OtherExpenses },
-        { "Education", ScheduleCLine.OtherExpenses },
-        { "Training", ScheduleCLine.OtherExpenses },
-        { "Books", ScheduleCLine.OtherExpenses },
-        { "Bank Fees", ScheduleCLine.OtherExpenses },
-        { "Miscellaneous", ScheduleCLine.OtherExpenses },
-        { "Dues and Subscriptions", ScheduleCLine.OtherExpenses },
-        { "Computer Software-Hardware", ScheduleCLine.OtherExpenses },
-        { "Misc Expenses", ScheduleCLine.OtherExpenses }
+        { "Software", ScheduleCLine.Line30_OtherExpenses },
+        { "Business Software", ScheduleCLine.Line30_OtherExpenses },
+        { "Subscriptions", ScheduleCLine.Line30_OtherExpenses },
+        { "SaaS", ScheduleCLine.Line30_OtherExpenses },
+        { "Cloud Services", ScheduleCLine.Line30_OtherExpenses },
+        { "Web Hosting", ScheduleCLine.Line30_OtherExpenses },
+        { "Domain", ScheduleCLine.Line30_OtherExpenses },
+        { "Professional Development", ScheduleCLine.Line30_OtherExpenses },
+        { "Education", ScheduleCLine.Line30_OtherExpenses },
+        { "Training", ScheduleCLine.Line30_OtherExpenses },
+        { "Books", ScheduleCLine.Line30_OtherExpenses },
+        { "Bank Fees", ScheduleCLine.Line30_OtherExpenses },
+        { "Miscellaneous", ScheduleCLine.Line30_OtherExpenses },
+        { "Dues and Subscriptions", ScheduleCLine.Line30_OtherExpenses },
+        { "Computer Software-Hardware", ScheduleCLine.Line30_OtherExpenses },
+        { "Misc Expenses", ScheduleCLine.Line30_OtherExpenses }
     };
 
     /// <summary>
@@ -187,25 +187,25 @@ public class ScheduleCMappingService : IScheduleCMappingService
     /// </summary>
     private static readonly Dictionary<string[], ScheduleCLine> KeywordMappings = new()
     {
-        { new[] { "advertis", "market", "promo" }, ScheduleCLine.Advertising },
-        { new[] { "car", "truck", "auto", "gas", "fuel", "mile", "park", "toll", "automotive", "rideshare" }, ScheduleCLine.CarAndTruck },
-        { new[] { "commission", "referral", "processing fee" }, ScheduleCLine.CommissionsAndFees },
-        { new[] { "contract", "1099", "freelance", "subcontract" }, ScheduleCLine.ContractLabor },
-        { new[] { "depreciat" }, ScheduleCLine.Depreciation },
-        { new[] { "insurance", "liability", "e&o", "workers comp" }, ScheduleCLine.Insurance },
-        { new[] { "mortgage interest" }, ScheduleCLine.MortgageInterest },
-        { new[] { "interest expense", "loan interest" }, ScheduleCLine.OtherInterest },
-        { new[] { "legal", "attorney", "lawyer", "account", "cpa", "bookkeep" }, ScheduleCLine.LegalAndProfessional },
-        { new[] { "office", "stationery", "print", "paper", "ink", "postage", "shipping" }, ScheduleCLine.OfficeExpense },
-        { new[] { "equipment rental", "equipment lease" }, ScheduleCLine.RentEquipment },
-        { new[] { "rent", "lease", "cowork" }, ScheduleCLine.RentOtherProperty },
-        { new[] { "repair", "maintenan", "fix" }, ScheduleCLine.RepairsMaintenance },
-        { new[] { "supplie" }, ScheduleCLine.Supplies },
-        { new[] { "license", "permit", "registrat" }, ScheduleCLine.Taxes },
-        { new[] { "travel", "flight", "airfare", "hotel", "lodg" }, ScheduleCLine.TravelExpense },
-        { new[] { "meal", "lunch", "dinner", "breakfast", "dining", "food", "restaurant", "coffee" }, ScheduleCLine.DeductibleMeals },
-        { new[] { "utilit", "phone", "internet", "cell", "electric", "water", "telephone" }, ScheduleCLine.Utilities },
-        { new[] { "software", "subscript", "saas", "cloud", "host", "domain" }, ScheduleCLine.OtherExpenses }
+        { new[] { "advertis", "market", "promo" }, ScheduleCLine.Line8_Advertising },
+        { new[] { "car", "truck", "auto", "gas", "fuel", "mile", "park", "toll", "automotive", "rideshare" }, ScheduleCLine.Line9_CarAndTruck },
+        { new[] { "commission", "referral", "processing fee" }, ScheduleCLine.Line10_CommissionsAndFees },
+        { new[] { "contract", "1099", "freelance", "subcontract" }, ScheduleCLine.Line11_ContractLabor },
+        { new[] { "depreciat" }, ScheduleCLine.Line13_Depreciation },
+        { new[] { "insurance", "liability", "e&o", "workers comp" }, ScheduleCLine.Line15_Insurance },
+        { new[] { "mortgage interest" }, ScheduleCLine.Line16_InterestMortgage },
+        { new[] { "interest expense", "loan interest" }, ScheduleCLine.Line17_InterestOther },
+        { new[] { "legal", "attorney", "lawyer", "account", "cpa", "bookkeep" }, ScheduleCLine.Line18_LegalAndProfessional },
+        { new[] { "office", "stationery", "print", "paper", "ink", "postage", "shipping" }, ScheduleCLine.Line19_OfficeExpense },
+        { new[] { "equipment rental", "equipment lease" }, ScheduleCLine.Line21_RentVehiclesEquipment },
+        { new[] { "rent", "lease", "cowork" }, ScheduleCLine.Line22_RentBusinessProperty },
+        { new[] { "repair", "maintenan", "fix" }, ScheduleCLine.Line23_RepairsAndMaintenance },
+        { new[] { "supplie" }, ScheduleCLine.Line24_Supplies },
+        { new[] { "license", "permit", "registrat" }, ScheduleCLine.Line25_TaxesAndLicenses },
+        { new[] { "travel", "flight", "airfare", "hotel", "lodg" }, ScheduleCLine.Line26_Travel },
+        { new[] { "meal", "lunch", "dinner", "breakfast", "dining", "food", "restaurant", "coffee" }, ScheduleCLine.Line27_Meals },
+        { new[] { "utilit", "phone", "internet", "cell", "electric", "water", "telephone" }, ScheduleCLine.Line28_Utilities },
+        { new[] { "software", "subscript", "saas", "cloud", "host", "domain" }, ScheduleCLine.Line30_OtherExpenses }
     };
 
     public ScheduleCMappingService(
@@ -465,7 +465,7 @@ public class ScheduleCMappingService : IScheduleCMappingService
         }
 
         // Default to "Other Expenses" for unknown categories
-        return ScheduleCLine.OtherExpenses;
+        return ScheduleCLine.Line30_OtherExpenses;
     }
 
     /// <summary>
@@ -477,29 +477,29 @@ public class ScheduleCMappingService : IScheduleCMappingService
         // later calls. The order sets the order callers list the lines in.
         return new List<ScheduleCLine>
         {
-            ScheduleCLine.Advertising,
-            ScheduleCLine.CarAndTruck,
-            ScheduleCLine.CommissionsAndFees,
-            ScheduleCLine.ContractLabor,
-            ScheduleCLine.Depletion,
-            ScheduleCLine.Depreciation,
-            ScheduleCLine.EmployeeBenefits,
-            ScheduleCLine.Insurance,
-            ScheduleCLine.MortgageInterest,
-            ScheduleCLine.OtherInterest,
-            ScheduleCLine.LegalAndProfessional,
-            ScheduleCLine.OfficeExpense,
-            ScheduleCLine.PensionContributions,
-            ScheduleCLine.RentEquipment,
-            ScheduleCLine.RentOtherProperty,
-            ScheduleCLine.RepairsMaintenance,
-            ScheduleCLine.Supplies,
-            ScheduleCLine.Taxes,
-            ScheduleCLine.TravelExpense,
-            ScheduleCLine.DeductibleMeals,
-            ScheduleCLine.Utilities,
-            ScheduleCLine.WagesEmployment,
-            ScheduleCLine.OtherExpenses
+            ScheduleCLine.Line8_Advertising,
+            ScheduleCLine.Line9_CarAndTruck,
+            ScheduleCLine.Line10_CommissionsAndFees,
+            ScheduleCLine.Line11_ContractLabor,
+            ScheduleCLine.Line12_Depletion,
+            ScheduleCLine.Line13_Depreciation,
+            ScheduleCLine.Line14_EmployeeBenefitPrograms,
+            ScheduleCLine.Line15_Insurance,
+            ScheduleCLine.Line16_InterestMortgage,
+            ScheduleCLine.Line17_InterestOther,
+            ScheduleCLine.Line18_LegalAndProfessional,
+            ScheduleCLine.Line19_OfficeExpense,
+            ScheduleCLine.Line20_PensionAndProfitSharing,
+            ScheduleCLine.Line21_RentVehiclesEquipment,
+            ScheduleCLine.Line22_RentBusinessProperty,
+            ScheduleCLine.Line23_RepairsAndMaintenance,
+            ScheduleCLine.Line24_Supplies,
+            ScheduleCLine.Line25_TaxesAndLicenses,
+            ScheduleCLine.Line26_Travel,
+            ScheduleCLine.Line27_Meals,
+            ScheduleCLine.Line28_Utilities,
+            ScheduleCLine.Line29_Wages,
+            ScheduleCLine.Line30_OtherExpenses
         };
     }
 
@@ -510,8 +510,8 @@ public class ScheduleCMappingService : IScheduleCMappingService
     {
         return new List<ScheduleCLine>
         {
-            ScheduleCLine.GrossReceipts,
-            ScheduleCLine.OtherIncome
+            ScheduleCLine.Line1_GrossReceipts,
+            ScheduleCLine.Line6_OtherIncome
         };
     }
 

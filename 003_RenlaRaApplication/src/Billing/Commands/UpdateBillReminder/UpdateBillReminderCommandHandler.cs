@@ -41,7 +41,7 @@ public class UpdateBillReminderCommandHandler : IRequestHandler<UpdateBillRemind
         bill.SetNextDueDate(r.NextDueDate);
         // For one-time bills the interval, day of month and day of week in the request are
         // ignored.
-        if (bill.Frequency != Domain.Scheduling.ScheduleFrequency.Once)
+        if (bill.Frequency != Domain.Scheduling.ScheduleFrequency.OneTime)
         {
             bill.SetInterval(r.Interval);
             // Day of month takes precedence; if neither is given the existing day setting is left

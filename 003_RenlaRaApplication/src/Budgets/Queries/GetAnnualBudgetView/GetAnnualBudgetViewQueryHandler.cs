@@ -57,7 +57,7 @@ public class GetAnnualBudgetViewQueryHandler : IRequestHandler<GetAnnualBudgetVi
         }
 
         // Get all categories for lookup
-        var categories = await _categoryRepository.GetHierarchyAsync(includeInactive: true, cancellationToken);
+        var categories = await _categoryRepository.GetHierarchyAsync(includeHidden: true, cancellationToken);
         // ToDictionary throws if two categories share an Id.
         var categoryLookup = categories.ToDictionary(c => c.Id.Value);
 

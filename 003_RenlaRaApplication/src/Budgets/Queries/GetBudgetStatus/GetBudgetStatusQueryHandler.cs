@@ -54,7 +54,7 @@ public class GetBudgetStatusQueryHandler : IRequestHandler<GetBudgetStatusQuery,
         }
 
         // Pre-load categories to distinguish income categories
-        var allCategories = await _categoryRepository.GetHierarchyAsync(includeInactive: true, cancellationToken);
+        var allCategories = await _categoryRepository.GetHierarchyAsync(includeHidden: true, cancellationToken);
         // Includes inactive categories so allocations pointing at retired categories still
         // resolve; ToDictionary throws on a duplicate id.
         var categoryLookup = allCategories.ToDictionary(c => c.Id.Value);

@@ -75,7 +75,7 @@ public class AddLineItemCommandHandler : IRequestHandler<AddLineItemCommand, Gui
             lineItem = invoice.AddLineItem(
                 description: request.Description,
                 quantity: request.Quantity,
-                unitPrice: Money.USD(request.Rate),
+                rate: Money.USD(request.Rate),
                 unitLabel: request.UnitLabel,
                 details: request.Details,
                 categoryId: request.CategoryId.HasValue ? new CategoryId(request.CategoryId.Value) : null,

@@ -98,7 +98,7 @@ public class EmailInvoiceCommandHandler : IRequestHandler<EmailInvoiceCommand, b
         var htmlBody = BuildHtmlEmailBody(invoice, companyName);
         // 6. Send email (single attempt — no retry)
         await _emailService.SendInvoiceEmailAsync(
-            toEmail: command.RecipientEmail,
+            recipientEmail: command.RecipientEmail,
             ccEmail: command.CcEmail,
             bccEmail: command.BccEmail,
             invoiceNumber: invoice.InvoiceNumber,
@@ -111,7 +111,7 @@ public class EmailInvoiceCommandHandler : IRequestHandler<EmailInvoiceCommand, b
             "Invoice {InvoiceNumber} email sent successfully to {RecipientEmail}",
             invoice.InvoiceNumber, command.RecipientEmail);
         // 7. Mark invoice as sent if not already
-        if (invoice.SentDate is null && invoice.Status != InvoiceStatus.Void)
+        if (invoice.SentDate is null && invoice.Status != InvoiceStatus.Cancelled)
         {
             invoice.MarkAsSent(command.RecipientEmail);
             await _invoiceRepository.UpdateAsync(invoice, cancellationToken);
@@ -135,11 +135,11 @@ public class EmailInvoiceCommandHandler : IRequestHandler<EmailInvoiceCommand, b
         try
         {
             var sends = await _scheduledSendRepository.GetByInvoiceIdAsync(invoiceId, cancellationToken);
-            // Only Pending and Retry sends are cancelled; sends in any other status are left as
+            // Only Pending and Failed (still retried) sends are cancelled; sends in any other status are left as
             // they are.
             foreach (var send in sends.Where(s =>
                 s.Status == ScheduledInvoiceSendStatus.Pending ||
-                s.Status == ScheduledInvoiceSendStatus.Retry))
+                s.Status == ScheduledInvoiceSendStatus.Failed))
             {
                 send.Cancel();
                 await _scheduledSendRepository.UpdateAsync(send, cancellationToken);

@@ -164,7 +164,7 @@ public class ReceivePaymentCommandHandler : IRequestHandler<ReceivePaymentComman
                 DateOnly.FromDateTime(command.PaymentDate),
                 Money.USD(command.TotalAmount),
                 description,
-                notes: $"Payment received - {string.Join(", ", command.Allocations.Select(a => invoiceLookup[a.InvoiceId].InvoiceNumber))}");
+                memo: $"Payment received - {string.Join(", ", command.Allocations.Select(a => invoiceLookup[a.InvoiceId].InvoiceNumber))}");
 
             foreach (var allocation in command.Allocations)
             {

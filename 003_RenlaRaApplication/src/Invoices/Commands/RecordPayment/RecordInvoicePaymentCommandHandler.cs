@@ -112,7 +112,7 @@ public class RecordInvoicePaymentCommandHandler : IRequestHandler<RecordInvoiceP
                 accountId: depositAccount.Id,
                 date: DateOnly.FromDateTime(request.PaymentDate),
                 amount: Money.USD(request.Amount),
-                payee: $"Payment received - Invoice {invoice.InvoiceNumber}",
+                payeeName: $"Payment received - Invoice {invoice.InvoiceNumber}",
                 code: null,
                 memo: null);
 

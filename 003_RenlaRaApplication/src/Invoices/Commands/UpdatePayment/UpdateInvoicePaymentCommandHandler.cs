@@ -65,7 +65,7 @@ public class UpdateInvoicePaymentCommandHandler : IRequestHandler<UpdateInvoiceP
         // amount.
         var activity = InvoiceActivity.Record(
             invoice.Id,
-            InvoiceActivityType.PaymentRecorded,
+            InvoiceActivityType.PaymentUpdated,
             $"Payment of {request.Amount:C} updated — Balance: {invoice.AmountDue.Amount:C}");
         await _activityRepository.AddAsync(activity, cancellationToken);
 

@@ -1,6 +1,7 @@
 using MediatR;
 using RenlaRa.Application.Invoices.DTOs;
 using RenlaRa.Domain.Attachments;
+using RenlaRa.Domain.Billing;
 using RenlaRa.Domain.Customers;
 using RenlaRa.Domain.Invoicing;
 using RenlaRa.Domain.Transactions;

@@ -3,6 +3,7 @@ using MediatR;
 using RenlaRa.Application.Common.Exceptions;
 using RenlaRa.Application.Common.Interfaces;
 using RenlaRa.Domain.Mileage;
+using ValidationException = RenlaRa.Application.Common.Exceptions.ValidationException;
 
 namespace RenlaRa.Application.Mileage.Commands.CreateMileageEntry;
 

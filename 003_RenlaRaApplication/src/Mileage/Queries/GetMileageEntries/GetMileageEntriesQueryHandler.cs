@@ -40,7 +40,7 @@ public class GetMileageEntriesQueryHandler
         var endDate = request.EndDate ?? DateOnly.FromDateTime(DateTime.Today);
 
         // Get vehicles for name lookup
-        var vehicles = await _vehicleRepository.GetAllAsync(includeInactive: false, cancellationToken);
+        var vehicles = await _vehicleRepository.GetAllAsync(activeOnly: true, cancellationToken);
         // Only active vehicles are loaded, so entries for inactive vehicles show "Unknown" as the
         // vehicle name.
         var vehicleDict = vehicles.ToDictionary(v => v.Id, v => v);

@@ -121,7 +121,7 @@ public class GenerateRecurringInvoicesCommandHandler
 
                     await _invoiceRepository.AddAsync(invoice, cancellationToken);
 
-                    if (recurringInvoice.SendMode != InvoiceSendMode.None)
+                    if (recurringInvoice.SendMode != InvoiceSendMode.Manual)
                     {
                         if (string.IsNullOrWhiteSpace(customer.Email))
                         {

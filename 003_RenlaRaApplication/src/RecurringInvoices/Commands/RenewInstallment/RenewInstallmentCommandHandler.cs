@@ -40,7 +40,7 @@ public class RenewInstallmentCommandHandler : IRequestHandler<RenewInstallmentCo
             lineItemId,
             details: command.Details ?? string.Empty,
             categoryId: command.CategoryId.HasValue ? new CategoryId(command.CategoryId.Value) : null,
-            useIncomeCategory: !command.CategoryId.HasValue,
+            clearCategory: !command.CategoryId.HasValue,
             isTaxable: command.IsTaxable);
 
         // Total is always wrapped as USD, whatever currency the command came from.

@@ -64,7 +64,7 @@ public class GetRecurringInvoiceSummaryQueryHandler(
             Domain.Scheduling.ScheduleFrequency.BiWeekly => amount * 2.17m,
             Domain.Scheduling.ScheduleFrequency.Monthly => amount / ri.Interval,
             Domain.Scheduling.ScheduleFrequency.Quarterly => amount / (3 * ri.Interval),
-            Domain.Scheduling.ScheduleFrequency.Yearly => amount / (12 * ri.Interval),
+            Domain.Scheduling.ScheduleFrequency.Annually => amount / (12 * ri.Interval),
             _ => amount
         };
     }

@@ -159,7 +159,7 @@ public class GenerateScheduledTransactionsCommandHandler : IRequestHandler<Gener
         // Set category if specified
         if (schedule.CategoryId is not null)
         {
-            transaction.Categorize(schedule.CategoryId, CategorySource.Scheduled);
+            transaction.Categorize(schedule.CategoryId, CategorySource.Manual);
         }
 
         // Set business type if scheduled as business

@@ -64,7 +64,7 @@ public class DetectSubscriptionsCommandHandler : IRequestHandler<DetectSubscript
         var transactions = await _transactionRepository.GetByDateRangeAsync(
             startDate, 
             endDate, 
-            excludeReconciled: true,
+            activeOnly: true,
             cancellationToken);
 
         _logger.LogInformation(
@@ -176,14 +176,13 @@ public class DetectSubscriptionsCommandHandler : IRequestHandler<DetectSubscript
                 {
                     // Falls back to the normalized name when no raw payee name is available.
                     var aiContext = new SubscriptionAIContext(
-                        RawPayeeName: pattern.RawPayeeName ?? pattern.NormalizedPayeeName,
-                        NormalizedPayeeName: pattern.NormalizedPayeeName,
-                        AverageAmount: pattern.AverageAmount,
+                        RawPayee: pattern.RawPayeeName ?? pattern.NormalizedPayeeName,
+                        NormalizedPayee: pattern.NormalizedPayeeName,
+                        Amount: pattern.AverageAmount,
                         CurrencyCode: pattern.CurrencyCode,
                         OccurrenceCount: pattern.OccurrenceCount,
                         AverageIntervalDays: pattern.AverageIntervalDays,
-                        CategoryName: null,
-                        SampleTransactionDescriptions: null);
+                        Category: null);
 
                     var aiResult = await _aiEnrichment.EnrichAsync(aiContext, cancellationToken);
 
