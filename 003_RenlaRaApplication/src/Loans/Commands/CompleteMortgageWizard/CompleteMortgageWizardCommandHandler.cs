@@ -275,7 +275,7 @@ public class CompleteMortgageWizardCommandHandler : IRequestHandler<CompleteMort
             _logger?.LogDebug("CompleteMortgageWizard: Auto-reconcile: StatementBal={SB}, BeginBal={BB}",
                 statementBalance.Amount, beginningBalance.Amount);
 
-            var loanRec = Reconciliation.Start(
+            var loanRec = RenlaRa.Domain.Reconciliation.Reconciliation.Start(
                 account.Id,
                 cmd.StatementDate.Value,
                 statementBalance,
