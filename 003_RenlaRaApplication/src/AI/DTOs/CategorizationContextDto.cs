@@ -1,5 +1,3 @@
-using RenlaRa.Domain.Interfaces;
-
 namespace RenlaRa.Application.AI.DTOs;
 
 /// <summary>

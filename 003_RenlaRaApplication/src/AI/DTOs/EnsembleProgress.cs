@@ -9,4 +9,4 @@ public record EnsembleProgress(
     int Total,
     string CurrentPayee,
     string Phase,
-    string CurrentProvider);
+    string CurrentProvider = "");

@@ -28,13 +28,13 @@ public interface IAICategorizationService
     /// </summary>
     /// <param name="contexts">Transaction contexts to categorize.</param>
     /// <param name="useFastProvidersOnly">If true, only use rule-based and local ML providers.</param>
-    /// <param name="progress">Progress reporter (completed, total, provider, payee).</param>
+    /// <param name="progress">Progress reporter (completed, total, payee, provider).</param>
     /// <param name="useCloudFallback">If true and fast providers fail, fall back to cloud.</param>
     /// <param name="ct">Cancellation token.</param>
     Task<IReadOnlyList<CategorizationSuggestionDto>> GetBatchSuggestionsAsync(
         IReadOnlyList<CategorizationContextDto> contexts,
         bool useFastProvidersOnly,
-        IProgress<(int completed, int total, string provider, string payee)>? progress,
+        IProgress<(int completed, int total, string payee, string provider)>? progress,
         bool useCloudFallback = true,
         CancellationToken ct = default);
 

@@ -31,5 +31,5 @@ public interface ILearningRulesService
     /// <summary>
     /// Gets statistics about learned rules.
     /// </summary>
-    Task<(int total, int enabled, int corrections)> GetStatisticsAsync(CancellationToken ct = default);
+    Task<(int TotalRules, int WithCategory, int WithoutCategory)> GetStatisticsAsync(CancellationToken ct = default);
 }

@@ -99,11 +99,10 @@ public class LearningRulesService : ILearningRulesService
                 var newPayee = PayeeMaster.Create(
                     CleanMerchantName(merchantDescription),
                     categoryIdTyped,
-                    businessType,
-                    isInternalTransfer: false);
+                    businessType);
                 // The raw description is stored as a literal pattern, not a regex, so any regex
                 // metacharacters in it are matched as plain text.
-                newPayee.AddPattern(merchantDescription, isRegex: false);
+                newPayee.AddPattern(merchantDescription);
                 await _payeeMasterRepository.AddAsync(newPayee, ct);
                 await _unitOfWork.SaveChangesAsync(ct);
                 payeeUpdated = newPayee.Name;

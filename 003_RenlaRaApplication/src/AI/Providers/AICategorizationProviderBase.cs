@@ -42,7 +42,7 @@ public abstract class AICategorizationProviderBase : IAICategorizationProvider
     public virtual async Task<IReadOnlyList<CategorizationSuggestionDto>> CategorizeBatchAsync(
         IReadOnlyList<CategorizationContextDto> contexts,
         CancellationToken ct = default,
-        IProgress<(int completed, int total, int matched)>? progress = null)
+        IProgress<(int completed, int total, int retriesUsed)>? progress = null)
     {
         // Results keep input order: slot i holds the suggestion for contexts[i].
         var results = new CategorizationSuggestionDto[contexts.Count];

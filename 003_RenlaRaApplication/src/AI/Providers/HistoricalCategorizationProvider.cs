@@ -163,7 +163,7 @@ public class HistoricalCategorizationProvider : IAICategorizationProvider
     public async Task<IReadOnlyList<CategorizationSuggestionDto>> CategorizeBatchAsync(
         IReadOnlyList<CategorizationContextDto> contexts,
         CancellationToken ct = default,
-        IProgress<(int Completed, int Total, int SuccessCount)>? progress = null)
+        IProgress<(int completed, int total, int retriesUsed)>? progress = null)
     {
         // For an empty batch, nothing is loaded and no progress is reported.
         if (contexts.Count == 0)

@@ -283,7 +283,7 @@ public class KeywordCategorizationProvider : IAICategorizationProvider
     public async Task<IReadOnlyList<CategorizationSuggestionDto>> CategorizeBatchAsync(
         IReadOnlyList<CategorizationContextDto> contexts,
         CancellationToken ct = default,
-        IProgress<(int Current, int Total, int Categorized)>? progress = null)
+        IProgress<(int completed, int total, int retriesUsed)>? progress = null)
     {
         // Items run one at a time and in order; result i always corresponds to context i.
         var results = new CategorizationSuggestionDto[contexts.Count];

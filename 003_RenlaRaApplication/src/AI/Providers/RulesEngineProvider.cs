@@ -80,7 +80,7 @@ public class RulesEngineProvider : IAICategorizationProvider
     public async Task<IReadOnlyList<CategorizationSuggestionDto>> CategorizeBatchAsync(
         IReadOnlyList<CategorizationContextDto> contexts,
         CancellationToken ct = default,
-        IProgress<(int processed, int total, int newItems)>? progress = null)
+        IProgress<(int completed, int total, int retriesUsed)>? progress = null)
     {
         if (contexts.Count == 0)
             return [];

@@ -15,7 +15,7 @@ public record GetAISuggestionQuery(
     DateOnly Date,
     string? Memo = null,
     Guid? AccountId = null,
-    AccountType? AccountType = null) : IRequest<CategorizationSuggestionDto>;
+    string? AccountType = null) : IRequest<CategorizationSuggestionDto>;
 
 /// <summary>
 /// Handler for GetAISuggestionQuery.

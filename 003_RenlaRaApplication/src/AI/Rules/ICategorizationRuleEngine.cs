@@ -2,32 +2,7 @@ using RenlaRa.Application.AI.DTOs;
 
 namespace RenlaRa.Application.AI.Rules;
 
-/// <summary>
-/// Interface for a categorization rule.
-/// Rules are evaluated in priority order until one matches.
-/// </summary>
-public interface ICategorizationRule
-{
-    /// <summary>
-    /// Unique name for this rule.
-    /// </summary>
-    string Name { get; }
-
-    /// <summary>
-    /// Priority (0 = highest, evaluated first).
-    /// </summary>
-    int Priority { get; }
-
-    /// <summary>
-    /// Whether this rule is currently enabled.
-    /// </summary>
-    bool IsEnabled { get; }
-
-    /// <summary>
-    /// Evaluates whether this rule matches the given transaction context.
-    /// </summary>
-    Task<RuleMatch> EvaluateAsync(TransactionContext context, CancellationToken ct = default);
-}
+// ICategorizationRule is built from ICategorizationRule.cs (its rules return RuleMatch?, higher priority first).
 
 /// <summary>
 /// Interface for the categorization rule engine.

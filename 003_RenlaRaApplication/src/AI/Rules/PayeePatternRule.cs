@@ -20,7 +20,7 @@ public class PayeePatternRule : CategorizationRuleBase
         int priority,
         string[] patterns,
         string categoryKeyword,
-        BusinessType businessType = BusinessType.Unknown,
+        BusinessType businessType = default,
         decimal confidence = 0.70m)
     {
         _name = name;

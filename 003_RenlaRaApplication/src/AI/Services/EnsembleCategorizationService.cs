@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
 
 using RenlaRa.Application.AI.DTOs;
-using RenlaRa.Application.AI.Infrastructure;
 using RenlaRa.Application.AI.Interfaces;
 using RenlaRa.Application.Categorization.Services;
 using RenlaRa.Domain.Banking.Specifications;
@@ -619,7 +618,7 @@ public class EnsembleCategorizationService : IEnsembleCategorizationService
 				var outcome = await _evaluator.EvaluateAsync(suggestion, contextForProvider, minVoteConfidence, ct);
 
 				ProviderVote vote;
-				if (outcome.Result == EvaluationResult.Accepted && outcome.Suggestion is not null)
+				if (outcome.Result == EvaluationResult.Pass && outcome.Suggestion is not null)
 				{
 					var validSuggestion = outcome.Suggestion;
 					vote = new ProviderVote(

@@ -8,4 +8,4 @@ namespace RenlaRa.Application.AI.Validation;
 public record ValidationResult(
     bool IsValid,
     CategorizationSuggestionDto? Suggestion,
-    string? ErrorReason);
+    string? ErrorReason = null);

@@ -141,16 +141,17 @@ public class ApplyRecategorizationCommandHandler : IRequestHandler<ApplyRecatego
                     transaction.CategoryId, transaction.CategorySource,
                     transaction.CategoryMethod, transaction.CategoryConfidence,
                     transaction.IsSplit,
-                    proposedSplitLinesJson: null,
-                    proposedCategoryId: categoryId,
-                    proposedMethod: method,
-                    proposedConfidence: group.ConsensusConfidence,
-                    proposedAgreementDetailsJson: consensusJson);
+                    previousSplitsJson: null,
+                    newCategoryId: categoryId,
+                    newCategoryMethod: method,
+                    newConfidence: group.ConsensusConfidence,
+                    consensusDetails: consensusJson,
+                    isAmazonMatch: false);
                 snapshots.Add(snapshot);
 
                 transaction.Categorize(
                     categoryId,
-                    CategorySource.BatchAI, method,
+                    CategorySource.AI, method,
                     group.ConsensusConfidence);
                 changedCount++;
             }

@@ -4,9 +4,9 @@ using RenlaRa.Domain.Chat;
 namespace RenlaRa.Application.Chat.Commands.CreateChatSession;
 
 /// <summary>
-/// When Mode is omitted, the session is created in cloud mode.
+/// When Mode is omitted, the session is about the application's own data (the Domain's default mode).
 /// </summary>
 public record CreateChatSessionCommand(
     string? Title,
     AIProvider Provider,
-    ChatMode Mode = ChatMode.Cloud) : ICommand<Guid>;
+    ChatMode Mode = ChatMode.RenlaRa) : ICommand<Guid>;
