@@ -26,7 +26,7 @@ public class AssetAccountCalculator : IAccountBalanceCalculator
     public bool CanHandle(AccountType accountType) =>
         accountType is AccountType.RealEstate
                     or AccountType.Vehicle
-                    or AccountType.Other;
+                    or AccountType.OtherAsset;
 
     /// <inheritdoc />
     public int Priority => 10;

@@ -30,9 +30,6 @@ public class BankingAccountCalculator : IAccountBalanceCalculator
         accountType is AccountType.Checking
                     or AccountType.Savings
                     or AccountType.MoneyMarket
-                    or AccountType.CertificateOfDeposit
-                    or AccountType.Investment
-                    or AccountType.Retirement
                     or AccountType.Cash;
 
     /// <inheritdoc />
@@ -56,8 +53,7 @@ public class BankingAccountCalculator : IAccountBalanceCalculator
         // positive and withdrawals negative.
         var transactionSum = (await _transactionRepository.GetByAccountAsync(
             accountId,
-            includeNotReconciled: true,
-            ct: ct)).Sum(t => t.Amount.Amount);
+            cancellationToken: ct)).Sum(t => t.Amount.Amount);
 
         var balance = account.OpeningBalance.Amount + transactionSum;
 
@@ -87,8 +83,7 @@ public class BankingAccountCalculator : IAccountBalanceCalculator
             accountId,
             startDate: DateOnly.MinValue,
             endDate: asOfDate,
-            includeNotReconciled: true,
-            ct: ct);
+            cancellationToken: ct);
 
         var transactionSum = transactions.Sum(t => t.Amount.Amount);
         var balance = account.OpeningBalance.Amount + transactionSum;
@@ -110,8 +105,7 @@ public class BankingAccountCalculator : IAccountBalanceCalculator
 
         var transactions = (await _transactionRepository.GetByAccountAsync(
             accountId,
-            includeNotReconciled: true,
-            ct: ct)).ToList();
+            cancellationToken: ct)).ToList();
 
         var transactionSum = transactions.Sum(t => t.Amount.Amount);
 

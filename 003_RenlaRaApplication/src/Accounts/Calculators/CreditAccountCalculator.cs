@@ -47,8 +47,7 @@ public class CreditAccountCalculator : IAccountBalanceCalculator
 
         var transactionSum = (await _transactionRepository.GetByAccountAsync(
             accountId,
-            includeNotReconciled: true,
-            ct: ct)).Sum(t => t.Amount.Amount);
+            cancellationToken: ct)).Sum(t => t.Amount.Amount);
 
         // Uses the same signed sum as banking accounts. Charges are negative, so a card with a
         // zero opening balance and 500 in charges has a balance of -500.
@@ -78,8 +77,7 @@ public class CreditAccountCalculator : IAccountBalanceCalculator
             accountId,
             startDate: DateOnly.MinValue,
             endDate: asOfDate,
-            includeNotReconciled: true,
-            ct: ct);
+            cancellationToken: ct);
 
         var transactionSum = transactions.Sum(t => t.Amount.Amount);
         var balance = account.OpeningBalance.Amount + transactionSum;
@@ -101,8 +99,7 @@ public class CreditAccountCalculator : IAccountBalanceCalculator
 
         var transactions = (await _transactionRepository.GetByAccountAsync(
             accountId,
-            includeNotReconciled: true,
-            ct: ct)).ToList();
+            cancellationToken: ct)).ToList();
 
         var transactionSum = transactions.Sum(t => t.Amount.Amount);
         var balance = account.OpeningBalance.Amount + transactionSum;

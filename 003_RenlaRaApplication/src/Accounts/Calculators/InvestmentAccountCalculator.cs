@@ -48,7 +48,7 @@ public class InvestmentAccountCalculator : IAccountBalanceCalculator
         }
 
         // Sum current value of all holdings
-        var holdings = await _holdingRepository.GetWithSecuritiesAsync(accountId, onlyOpenHoldings: false, ct);
+        var holdings = await _holdingRepository.GetWithSecuritiesAsync(accountId, includeZeroShares: true, ct);
         
         // With no holdings the stored opening balance is returned unchanged, keeping manually
         // entered balances for accounts with no securities.
@@ -89,7 +89,7 @@ public class InvestmentAccountCalculator : IAccountBalanceCalculator
         if (account is null)
             return Money.Zero(Currency.USD);
 
-        var holdings = await _holdingRepository.GetWithSecuritiesAsync(accountId, onlyOpenHoldings: false, ct);
+        var holdings = await _holdingRepository.GetWithSecuritiesAsync(accountId, includeZeroShares: true, ct);
         
         if (!holdings.Any())
             return account.OpeningBalance;
@@ -135,7 +135,7 @@ public class InvestmentAccountCalculator : IAccountBalanceCalculator
         if (account is null)
             return BalanceCalculationResult.Simple(Money.Zero(Currency.USD));
 
-        var holdings = await _holdingRepository.GetWithSecuritiesAsync(accountId, onlyOpenHoldings: false, ct);
+        var holdings = await _holdingRepository.GetWithSecuritiesAsync(accountId, includeZeroShares: true, ct);
         
         if (!holdings.Any())
         {

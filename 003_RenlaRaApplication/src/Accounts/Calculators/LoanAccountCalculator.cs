@@ -43,7 +43,7 @@ public class LoanAccountCalculator : IAccountBalanceCalculator
         }
 
         // Get all transactions
-        var transactions = await _transactionRepository.GetByAccountAsync(accountId, ct: ct);
+        var transactions = await _transactionRepository.GetByAccountAsync(accountId, cancellationToken: ct);
 
         // Sum all transaction amounts
         var transactionSum = transactions.Sum(t => t.Amount.Amount);
@@ -73,7 +73,7 @@ public class LoanAccountCalculator : IAccountBalanceCalculator
         // DateOnly.MinValue as the start makes this the running balance from the first transaction
         // up to and including asOfDate, assuming the range is inclusive.
         var transactions = await _transactionRepository.GetByAccountAndDateRangeAsync(
-            accountId, DateOnly.MinValue, asOfDate, ct: ct);
+            accountId, DateOnly.MinValue, asOfDate, cancellationToken: ct);
 
         var transactionSum = transactions.Sum(t => t.Amount.Amount);
         var balance = account.OpeningBalance.Amount + transactionSum;
@@ -88,7 +88,7 @@ public class LoanAccountCalculator : IAccountBalanceCalculator
             return BalanceCalculationResult.Simple(Money.Zero());
         }
 
-        var transactions = (await _transactionRepository.GetByAccountAsync(accountId, ct: ct)).ToList();
+        var transactions = (await _transactionRepository.GetByAccountAsync(accountId, cancellationToken: ct)).ToList();
         var transactionSum = transactions.Sum(t => t.Amount.Amount);
         var balance = account.OpeningBalance.Amount + transactionSum;
 

@@ -90,15 +90,15 @@ public partial class LoanTransferDetectionService : ILoanTransferDetectionServic
                     ?? date.AddMonths(-loanData.TermMonths);
 
                 var schedule = LoanAmortizationCalculator.GenerateSchedule(
-                    originalAmount: loanData.OriginalAmount,
-                    interestRate: loanData.InterestRate,
+                    principal: loanData.OriginalAmount,
+                    annualRate: loanData.InterestRate,
                     termMonths: loanData.TermMonths,
                     startDate: startDate,
                     frequency: loanData.PaymentFrequency ?? "Monthly",
-                    regularPaymentAmount: loanData.PaymentAmount > 0 ? loanData.PaymentAmount : null,
+                    fixedPayment: loanData.PaymentAmount > 0 ? loanData.PaymentAmount : null,
                     ratePeriods: loanData.RatePeriods,
-                    escrowAmount: loanData.EscrowAmount ?? 0,
-                    extraPaymentAmount: loanData.ExtraPaymentAmount);
+                    defaultEscrow: loanData.EscrowAmount ?? 0,
+                    extraPayment: loanData.ExtraPaymentAmount);
 
                 // Find the closest scheduled payment to the transfer date
                 // Allow a tolerance of ±15 days for matching
@@ -169,7 +169,7 @@ public partial class LoanTransferDetectionService : ILoanTransferDetectionServic
             accountId: targetAccountId,
             date: date,
             amount: new Money(Math.Abs(amount), targetAccount.Currency),
-            payee: payee ?? "Payment from transfer");
+            payeeName: payee ?? "Payment from transfer");
 
         paymentTransaction.UpdateMemo($"Loan payment {groupTag}");
         // All generated entries are marked cleared straight away, since they are derived from a
@@ -187,7 +187,7 @@ public partial class LoanTransferDetectionService : ILoanTransferDetectionServic
                 accountId: targetAccountId,
                 date: date,
                 amount: new Money(-interestPortion, targetAccount.Currency),
-                payee: "Interest Charge");
+                payeeName: "Interest Charge");
 
             interestTransaction.UpdateMemo($"Interest portion {groupTag}");
             interestTransaction.Clear();
@@ -196,7 +196,7 @@ public partial class LoanTransferDetectionService : ILoanTransferDetectionServic
             var interestCategory = await GetOrCreateCategoryAsync("Interest Expense", CategoryType.Expense, ct);
             if (interestCategory is not null)
             {
-                interestTransaction.Categorize(interestCategory.Id, CategorySource.Import, "LoanTransferDetection");
+                interestTransaction.Categorize(interestCategory.Id, CategorySource.Rule, "LoanTransferDetection");
             }
 
             await _transactionRepository.AddAsync(interestTransaction, ct);
@@ -211,7 +211,7 @@ public partial class LoanTransferDetectionService : ILoanTransferDetectionServic
                 accountId: targetAccountId,
                 date: date,
                 amount: new Money(-escrowPortion, targetAccount.Currency),
-                payee: "Escrow Payment");
+                payeeName: "Escrow Payment");
 
             escrowTransaction.UpdateMemo($"Escrow portion {groupTag}");
             escrowTransaction.Clear();
@@ -220,7 +220,7 @@ public partial class LoanTransferDetectionService : ILoanTransferDetectionServic
             var escrowCategory = await GetOrCreateCategoryAsync("Escrow", CategoryType.Transfer, ct);
             if (escrowCategory is not null)
             {
-                escrowTransaction.Categorize(escrowCategory.Id, CategorySource.Import, "LoanTransferDetection");
+                escrowTransaction.Categorize(escrowCategory.Id, CategorySource.Rule, "LoanTransferDetection");
             }
 
             await _transactionRepository.AddAsync(escrowTransaction, ct);
@@ -242,14 +242,13 @@ public partial class LoanTransferDetectionService : ILoanTransferDetectionServic
             sourceTransaction.UpdatePayeeDisplayName($"Transfer to {targetAccount.Name}");
 
             // 9. Create transfer link
-            var transferLink = TransferLink.CreateConfirmed(
-                outflowTransactionId: sourceTransaction.Id,
-                inflowTransactionId: paymentTransaction.Id,
-                fromAccountId: sourceAccountId,
-                toAccountId: targetAccountId,
-                amount: Math.Abs(amount),
-                outflowPostDate: date,
-                inflowPostDate: date);
+            var transferLink = new TransferLink(
+                TransferLinkId.New(),
+                outgoingTransactionId: sourceTransaction.Id,
+                incomingTransactionId: paymentTransaction.Id,
+                outgoingAccountId: sourceAccountId,
+                incomingAccountId: targetAccountId);
+            transferLink.Confirm();
 
             await _transferLinkRepository.AddAsync(transferLink, ct);
 
@@ -322,7 +321,7 @@ public partial class LoanTransferDetectionService : ILoanTransferDetectionServic
 
         // A new category is created as a root category that can be used both ways, and it is not
         // saved here.
-        var category = Category.CreateRoot(name, type, CategoryUsageType.Both);
+        var category = Category.CreateRoot(name, type, CategoryUsageType.Either);
         await _categoryRepository.AddAsync(category, ct);
         // Don't save yet — the main SaveChangesAsync will be called later
         return category;

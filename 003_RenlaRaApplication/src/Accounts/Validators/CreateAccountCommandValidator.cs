@@ -63,6 +63,6 @@ public class CreateAccountCommandValidator : AbstractValidator<CreateAccountComm
 
         // Uniqueness is checked at validation time only; two concurrent requests can both pass
         // this check.
-        return !await _accountRepository.NameExistsAsync(name, cancellationToken: cancellationToken);
+        return !await _accountRepository.NameExistsAsync(name, ct: cancellationToken);
     }
 }

@@ -8,10 +8,10 @@ public record CreateCategoryRequest
     public Guid? ParentId { get; init; }
     public required CategoryType Type { get; init; }
     /// <summary>
-    /// Omitting UsageType yields Standard; Name and Type must be set, and a null ParentId leaves
+    /// Omitting UsageType yields Either; Name and Type must be set, and a null ParentId leaves
     /// the category without a parent.
     /// </summary>
-    public CategoryUsageType UsageType { get; init; } = CategoryUsageType.Standard;
+    public CategoryUsageType UsageType { get; init; } = CategoryUsageType.Either;
     public string? Icon { get; init; }
     public string? Color { get; init; }
 }

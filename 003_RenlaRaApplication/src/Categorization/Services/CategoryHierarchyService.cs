@@ -319,7 +319,7 @@ public class CategoryHierarchyService : ICategoryHierarchyService
         {
             CategorySetPreference.Personal => CategoryUsageType.Personal,
             CategorySetPreference.Business => CategoryUsageType.Business,
-            _ => CategoryUsageType.PersonalAndBusiness
+            _ => CategoryUsageType.Either
         };
     }
 

@@ -54,6 +54,6 @@ public class CreateTagCommandValidator : AbstractValidator<CreateTagCommand>
         if (string.IsNullOrWhiteSpace(name))
             return true;
 
-        return !await _tagRepository.ExistsWithNameAsync(name, cancellationToken: cancellationToken);
+        return !await _tagRepository.ExistsWithNameAsync(name, ct: cancellationToken);
     }
 }

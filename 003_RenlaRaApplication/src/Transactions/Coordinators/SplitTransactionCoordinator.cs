@@ -150,7 +150,7 @@ public class SplitTransactionCoordinator(
 			try
 			{
 				categories = await _mediator.Send(
-					new GetAllCategoriesQuery(IncludeInactive: false),
+					new GetAllCategoriesQuery(IncludeHidden: false),
 					ct);
 			}
 			catch (Exception ex)
@@ -214,7 +214,7 @@ public class SplitTransactionCoordinator(
 						// Reloading lets a later line with the same shop category match the
 						// category just created instead of creating a duplicate.
 						categories = await _mediator.Send(
-							new GetAllCategoriesQuery(IncludeInactive: false),
+							new GetAllCategoriesQuery(IncludeHidden: false),
 							ct);
 					}
 					catch
@@ -381,7 +381,7 @@ public class SplitTransactionCoordinator(
 		{
 			// Find Shopping parent category
 			var allCategories = await _mediator.Send(
-				new GetAllCategoriesQuery(IncludeInactive: false),
+				new GetAllCategoriesQuery(IncludeHidden: false),
 				ct);
 
 			// The first category named "Shopping" becomes the parent; with none, the new category

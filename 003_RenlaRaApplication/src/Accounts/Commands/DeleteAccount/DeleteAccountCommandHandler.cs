@@ -37,7 +37,7 @@ public class DeleteAccountCommandHandler : IRequestHandler<DeleteAccountCommand,
             ?? throw new NotFoundException("Account", command.Id);
 
         // Check if account has transactions (including reconciled ones)
-        var transactionCount = await _transactionRepository.GetCountByAccountAsync(accountId, includeReconciled: true, cancellationToken);
+        var transactionCount = await _transactionRepository.GetCountByAccountAsync(accountId, activeOnly: false, cancellationToken);
 
         // Order matters: this zero-count check must come before the refusal branch and the archive
         // fallback, or a forced delete of an empty account would be archived instead.

@@ -39,7 +39,7 @@ public class GetAccountBalanceBreakdownQueryHandler : IRequestHandler<GetAccount
 
         // Fetch all transactions for this account
         var transactions = await _transactionRepository.GetByAccountAsync(
-            accountId, includeSplits: true, cancellationToken);
+            accountId, cancellationToken: cancellationToken);
 
         // The three balances add up signed amounts as they stand, so a part can come out negative.
         // An account with no transactions returns all zeros.

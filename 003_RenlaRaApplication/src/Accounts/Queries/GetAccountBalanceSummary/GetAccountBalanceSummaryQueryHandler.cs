@@ -159,14 +159,12 @@ public class GetAccountBalanceSummaryQueryHandler : IRequestHandler<GetAccountBa
             AccountType.Checking or AccountType.Savings or
             AccountType.MoneyMarket or AccountType.Cash => "Cash & Banking",
 
-            AccountType.Brokerage or AccountType.Retirement401k or AccountType.TraditionalIRA or
-            AccountType.RothIRA or AccountType.Pension or AccountType.CDAccount or
-            AccountType.Annuity or AccountType.Investment or
-            AccountType.Stock => "Investments",
+            AccountType.Brokerage or AccountType.Account401k or AccountType.TraditionalIRA or
+            AccountType.RothIRA => "Investments",
 
-            AccountType.Credit or AccountType.CreditLine => "Credit",
+            AccountType.CreditCard => "Credit",
 
-            AccountType.Loan or AccountType.Mortgage or AccountType.PersonalLoan or
+            AccountType.Mortgage or AccountType.PersonalLoan or
             AccountType.LineOfCredit or AccountType.StudentLoan => "Loans",
 
             AccountType.RealEstate => "Real Estate",

@@ -24,15 +24,11 @@ public class GetAccountLastTransactionDateQueryHandler : IRequestHandler<GetAcco
         GetAccountLastTransactionDateQuery request,
         CancellationToken cancellationToken)
     {
-        // Sub-account transactions count too, so an account whose only activity is in its
-        // sub-accounts still returns a date.
         var accountId = new AccountId(request.AccountId);
 
-        // Get the last transaction date, including sub-account transactions
-        // This ensures stock accounts show the last trade date even if it involves sub-accounts
+        // Get the last transaction date of the account's active transactions
         var lastTransactionDate = await _transactionRepository.GetLastTransactionDateByAccountAsync(
             accountId,
-            includeSubAccounts: true,
             cancellationToken: cancellationToken);
 
         return lastTransactionDate;

@@ -42,6 +42,6 @@ public class GetAccountTransactionCountQueryHandler : IRequestHandler<GetAccount
         // an unknown account id is passed through unchanged.
         var accountId = new AccountId(request.AccountId);
         // Count all transactions, including ignored ones, to prevent accidental orphans.
-        return await _transactionRepository.GetCountByAccountAsync(accountId, includeIgnored: true, cancellationToken);
+        return await _transactionRepository.GetCountByAccountAsync(accountId, activeOnly: false, cancellationToken);
     }
 }

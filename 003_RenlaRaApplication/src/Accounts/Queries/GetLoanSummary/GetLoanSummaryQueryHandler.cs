@@ -19,8 +19,7 @@ public class GetLoanSummaryQueryHandler : IRequestHandler<GetLoanSummaryQuery, L
     private static readonly HashSet<AccountType> LoanTypes = new()
     {
         AccountType.Mortgage,
-        AccountType.HomeEquityLoan,
-        AccountType.HomeEquityLine,
+        AccountType.HELOC,
         AccountType.AutoLoan,
         AccountType.LineOfCredit
     };

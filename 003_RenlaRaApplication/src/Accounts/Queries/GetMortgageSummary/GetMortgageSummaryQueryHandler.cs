@@ -129,7 +129,7 @@ public partial class GetMortgageSummaryQueryHandler : IRequestHandler<GetMortgag
 
         // --- Build year-by-year payment/interest/principal history from transactions ---
         var transactions = await _transactionRepository.GetByAccountAsync(
-            account.Id, includeSplits: false, cancellationToken);
+            account.Id, cancellationToken: cancellationToken);
 
         var paymentHistory = BuildPaymentHistory(transactions, originalAmount);
         var annualSummary = BuildAnnualSummary(paymentHistory);

@@ -92,7 +92,7 @@ public class BatchRecategorizeCommandHandler : IRequestHandler<BatchRecategorize
                     continue;
                 }
 
-                if (transaction.Status == TransactionStatus.Voided)
+                if (transaction.Status == TransactionStatus.Void)
                 {
                     errors.Add($"Transaction {item.TransactionId} is voided and cannot be recategorized.");
                     continue;

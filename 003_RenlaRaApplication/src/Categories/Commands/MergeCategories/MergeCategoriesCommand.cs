@@ -67,9 +67,9 @@ public class MergeCategoriesCommandHandler : IRequestHandler<MergeCategoriesComm
         }
 
         // Reassign all transactions from source to target
-        // Get all transactions with the source category (including subcategories)
+        // Get the active transactions with the source category; its children move below
         var sourceTransactions = await _transactionRepository.GetByCategoryAsync(
-            sourceId, null, null, includeSubcategories: true, cancellationToken);
+            sourceId, null, null, cancellationToken: cancellationToken);
 
         foreach (var transaction in sourceTransactions)
         {

@@ -44,19 +44,19 @@ public class GetCategoryLookupQueryHandler
         // IncomeOnly wins when both flags are set, and ExpenseOnly is then ignored.
         if (query.IncomeOnly)
         {
-            // Income can also be posted to applied/unbilled categories in addition to actual income
+            // Income can also be posted to other-income categories in addition to actual income
             var income = await _repository.GetByTypeAsync(CategoryType.Income, cancellationToken);
-            var applied = await _repository.GetByTypeAsync(CategoryType.AppliedIncome, cancellationToken);
+            var applied = await _repository.GetByTypeAsync(CategoryType.OtherIncome, cancellationToken);
             // A category returned for both types would appear twice, since nothing removes
             // duplicates.
             categories = income.Concat(applied);
         }
         else if (query.ExpenseOnly)
         {
-            // Expenses can also be posted to COGS and unbilled categories in addition to actual expenses
+            // Expenses can also be posted to COGS and other-expense categories in addition to actual expenses
             var cogs = await _repository.GetByTypeAsync(CategoryType.CostOfGoodsSold, cancellationToken);
             var expense = await _repository.GetByTypeAsync(CategoryType.Expense, cancellationToken);
-            var unbilled = await _repository.GetByTypeAsync(CategoryType.Unbilled, cancellationToken);
+            var unbilled = await _repository.GetByTypeAsync(CategoryType.OtherExpense, cancellationToken);
             categories = cogs.Concat(expense).Concat(unbilled);
         }
         else

@@ -53,8 +53,8 @@ public class CreateCategoryRuleCommandHandler : IRequestHandler<CreateCategoryRu
                 {
                     rule = CategoryRule.CreateManualReviewRule(
                         name: command.Name,
-                        payeePattern: command.PayeePattern,
-                        patternMatchType: command.PatternMatchType,
+                        pattern: command.PayeePattern,
+                        matchType: command.PatternMatchType,
                         priority: command.Priority,
                         description: command.Description,
                         applicableAccountIds: command.ApplicableAccountIds);
@@ -70,11 +70,11 @@ public class CreateCategoryRuleCommandHandler : IRequestHandler<CreateCategoryRu
 
                     rule = CategoryRule.CreatePayeePatternRule(
                         name: command.Name,
-                        payeePattern: command.PayeePattern,
-                        patternMatchType: command.PatternMatchType,
+                        pattern: command.PayeePattern,
+                        matchType: command.PatternMatchType,
                         categoryId: CategoryId.From(command.CategoryId.Value),
                         priority: command.Priority,
-                        defaultBusinessType: command.DefaultBusinessType,
+                        businessType: command.DefaultBusinessType,
                         description: command.Description,
                         applicableAccountIds: command.ApplicableAccountIds);
                 }
@@ -109,7 +109,7 @@ public class CreateCategoryRuleCommandHandler : IRequestHandler<CreateCategoryRu
                     isExpense: command.IsExpense.Value,
                     categoryId: CategoryId.From(command.CategoryId.Value),
                     priority: command.Priority,
-                    defaultBusinessType: command.DefaultBusinessType,
+                    businessType: command.DefaultBusinessType,
                     description: command.Description,
                     applicableAccountIds: command.ApplicableAccountIds);
                 break;

@@ -37,9 +37,9 @@ public class ScanDuplicatePayeesQueryHandler : IRequestHandler<ScanDuplicatePaye
         if (visiblePayees.Count < 2)
             return Array.Empty<PayeeDuplicateGroupDto>();
 
-        // Inactive categories are loaded too, so a payee whose default category was retired still
+        // Hidden categories are loaded too, so a payee whose default category was hidden still
         // shows its name.
-        var categories = await _categoryRepository.GetHierarchyAsync(includeInactive: true, cancellationToken);
+        var categories = await _categoryRepository.GetHierarchyAsync(includeHidden: true, cancellationToken);
         var categoryLookup = categories.ToDictionary(c => c.Id, c => c.Name);
 
         var grouped = new HashSet<Domain.Transactions.PayeeId>();

@@ -189,10 +189,9 @@ public class AutoCategorizeTransactionsCommandHandler
 
             var suggestions = await _aiCategorizationService.GetBatchSuggestionsAsync(
                 contextList,
-                generateExplanations: false, // Skip explanations for faster batch processing
+                useFastProvidersOnly: false, // Every provider, cloud included
                 progress: progressAdapter,
-                logRequests: true, // Log all AI requests for auto-categorization for user awareness
-                cancellationToken);
+                ct: cancellationToken);
 
             // Apply suggestions to transactions
             for (var i = 0; i < contexts.Count; i++)
@@ -306,7 +305,7 @@ public class AutoCategorizeTransactionsCommandHandler
             // Verify category still exists
             if (await _categoryRepository.ExistsAsync(categoryId, cancellationToken))
             {
-                transaction.Categorize(categoryId, CategorySource.AIAutoApplied);
+                transaction.Categorize(categoryId, CategorySource.AI);
 
                 await _transactionRepository.UpdateAsync(transaction, cancellationToken);
                 wasApplied = true;
@@ -394,7 +393,7 @@ public class AutoCategorizeTransactionsCommandHandler
             matchedAccount.Id,
             inverseAmount,
             transaction.Date,
-            daysTolerance: 3,
+            dateToleranceDays: 3,
             cancellationToken);
 
         if (matchingTransaction != null)
@@ -482,7 +481,7 @@ public class AutoCategorizeTransactionsCommandHandler
 
             if (newCategory != null)
             {
-                transaction.Categorize(newCategory.Id, CategorySource.AIAutoApplied);
+                transaction.Categorize(newCategory.Id, CategorySource.AI);
                 await _transactionRepository.UpdateAsync(transaction, cancellationToken);
 
                 _logger.LogInformation(
@@ -583,7 +582,7 @@ public class AutoCategorizeTransactionsCommandHandler
                 {
                     // A newly created parent takes the child's inferred type; an existing parent's
                     // type overrides the inference so child and parent always agree.
-                    parentCategory = Category.CreateRoot(parentCategoryName, categoryType, CategoryUsageType.Both);
+                    parentCategory = Category.CreateRoot(parentCategoryName, categoryType, CategoryUsageType.Either);
                     // Parent and child are only added to the repository here; nothing is persisted
                     // until the batch save, so a later failure in this method can leave an unsaved
                     // parent that still goes out with that save.
@@ -605,11 +604,11 @@ public class AutoCategorizeTransactionsCommandHandler
                     categoryName,
                     parentCategory.Id,
                     categoryType,
-                    CategoryUsageType.Both);
+                    CategoryUsageType.Either);
             }
             else
             {
-                newCategory = Category.CreateRoot(categoryName, categoryType, CategoryUsageType.Both);
+                newCategory = Category.CreateRoot(categoryName, categoryType, CategoryUsageType.Either);
             }
 
             await _categoryRepository.AddAsync(newCategory, cancellationToken);

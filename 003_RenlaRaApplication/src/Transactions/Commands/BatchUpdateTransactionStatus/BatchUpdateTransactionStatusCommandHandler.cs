@@ -96,10 +96,10 @@ public class BatchUpdateTransactionStatusCommandHandler
                 switch (request.TargetStatus)
                 {
                     case TransactionStatus.Cleared:
-                        // Both Pending and ImportedPending can be cleared; any other source status
+                        // Both Pending and Downloaded can be cleared; any other source status
                         // is skipped without adding an error.
                         if (transaction.Status == TransactionStatus.Pending ||
-                            transaction.Status == TransactionStatus.ImportedPending)
+                            transaction.Status == TransactionStatus.Downloaded)
                         {
                             transaction.Clear();
                             updatedCount++;
@@ -113,7 +113,7 @@ public class BatchUpdateTransactionStatusCommandHandler
                         break;
 
                     case TransactionStatus.Pending:
-                        // Only Cleared can move back to Pending, so ImportedPending cannot become
+                        // Only Cleared can move back to Pending, so Downloaded cannot become
                         // Pending here.
                         if (transaction.Status == TransactionStatus.Cleared)
                         {

@@ -71,7 +71,7 @@ public class CategorizeTransactionCommandHandler : IRequestHandler<CategorizeTra
         // Apply manual categorization
         transaction.Categorize(
             categoryId,
-            categorySource: CategorySource.Manual);
+            source: CategorySource.Manual);
 
         // Set business type if specified
         if (command.BusinessType != BusinessType.Personal)

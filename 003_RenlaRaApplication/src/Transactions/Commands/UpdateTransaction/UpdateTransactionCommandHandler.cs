@@ -192,7 +192,7 @@ public class UpdateTransactionCommandHandler : IRequestHandler<UpdateTransaction
             {
                 // This is currently a transfer — block editing linkage on confirmed transfers
                 var transferLink = await _transferLinkRepository.GetByTransactionIdAsync(transaction.Id, cancellationToken);
-                if (transferLink != null && transferLink.IsConfirmed)
+                if (transferLink != null && transferLink.TransferStatus == TransferStatus.Confirmed)
                 {
                     throw new ConflictException("Cannot change category on a confirmed transfer. Unlink the transfer first.");
                 }
@@ -237,7 +237,7 @@ public class UpdateTransactionCommandHandler : IRequestHandler<UpdateTransaction
                 );
                 // Inherit businessType from category if not explicitly provided
                 if (!request.BusinessType.HasValue &&
-                    category.UsageType != CategoryUsageType.NA)
+                    category.UsageType != CategoryUsageType.Either)
                 {
                     var inherited = category.UsageType == CategoryUsageType.Business
                         ? BusinessType.Business
@@ -618,7 +618,7 @@ public class UpdateTransactionCommandHandler : IRequestHandler<UpdateTransaction
         CancellationToken cancellationToken)
     {
         var candidatesList = await _transactionRepository.FindTransferMatchCandidatesAsync(
-            targetAccountId, absoluteAmount, sourceDate, excludeTransactionId, maxResults: 5, cancellationToken);
+            targetAccountId, absoluteAmount, sourceDate, excludeTransactionId, cancellationToken: cancellationToken);
         var candidates = candidatesList.ToList();
 
         if (candidates.Count == 0) return null;

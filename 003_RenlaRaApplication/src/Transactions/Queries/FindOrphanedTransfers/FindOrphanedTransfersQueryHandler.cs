@@ -51,7 +51,7 @@ public class FindOrphanedTransfersQueryHandler : IRequestHandler<FindOrphanedTra
             {
                 problem = OrphanedTransferProblem.PairMissing;
             }
-            else if (pairTxn.Status == TransactionStatus.Void || pairTxn.Status == TransactionStatus.Exception)
+            else if (pairTxn.Status == TransactionStatus.Void || pairTxn.Status == TransactionStatus.Excluded)
             {
                 problem = OrphanedTransferProblem.PairExcluded;
             }

@@ -54,15 +54,13 @@ public class GetTransactionsByAccountQueryHandler : IRequestHandler<GetTransacti
                 accountId,
                 query.DateRange.Start,
                 query.DateRange.End,
-                includeSplits: true,
-                cancellationToken);
+                cancellationToken: cancellationToken);
         }
         else
         {
             allTransactions = await _transactionRepository.GetByAccountAsync(
                 accountId,
-                includeSplits: true,
-                cancellationToken);
+                cancellationToken: cancellationToken);
         }
 
         // Sort by date descending for running balance calculation
@@ -165,9 +163,9 @@ public class GetTransactionsByAccountQueryHandler : IRequestHandler<GetTransacti
             var pairNullable = await _transactionRepository.GetByIdAsync(transferPairId, cancellationToken);
             if (pairNullable is not null)
             {
-                if (pairNullable.Status == TransactionStatus.Voided || pairNullable.Status == TransactionStatus.Deleted)
+                if (pairNullable.Status == TransactionStatus.Void || pairNullable.Status == TransactionStatus.Excluded)
                 {
-                    // Linked transaction exists but is voided/deleted — treat as broken link
+                    // Linked transaction exists but is voided/excluded — treat as broken link
                     brokenTransferPairIds.Add(transferPairId.Value);
                 }
                 else

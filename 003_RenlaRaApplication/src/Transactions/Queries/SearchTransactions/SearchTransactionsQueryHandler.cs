@@ -41,8 +41,8 @@ public class SearchTransactionsQueryHandler : IRequestHandler<SearchTransactions
         bool isServerSearch = !string.IsNullOrWhiteSpace(query.SearchText);
         var serverFiltersApplied = false;
 
-        // When filtering by status, include Excluded transactions from the repository query
-        var activeOnly = query.Status is not (TransactionStatus.Excluded or TransactionStatus.Rejected);
+        // When filtering by status, include Excluded and Void transactions from the repository query
+        var activeOnly = query.Status is not (TransactionStatus.Excluded or TransactionStatus.Void);
 
         // Text search results are returned whole. Page and PageSize are not used to slice them
         // later, so PageSize acts as the batch size here.
@@ -73,8 +73,8 @@ public class SearchTransactionsQueryHandler : IRequestHandler<SearchTransactions
                 query.CategoryMethod,
                 query.Status,
                 activeOnly,
-                take: int.MaxValue,
-                cancellationToken);
+                limit: int.MaxValue,
+                cancellationToken: cancellationToken);
             serverFiltersApplied = true;
         }
         else if (!string.IsNullOrWhiteSpace(query.PayeeContains))
@@ -464,8 +464,8 @@ public class SearchTransactionsQueryHandler : IRequestHandler<SearchTransactions
             var pairTx = await _transactionRepository.GetByIdAsync(transferPairId, cancellationToken);
             if (pairTx is not null)
             {
-                // A pair that is Excluded or Rejected is marked broken and gets no account name.
-                if (pairTx.Status is TransactionStatus.Excluded or TransactionStatus.Rejected)
+                // A pair that is Excluded or Void is marked broken and gets no account name.
+                if (pairTx.Status is TransactionStatus.Excluded or TransactionStatus.Void)
                 {
                     brokenTransferPairIds.Add(transferPairId.Value);
                 }
