@@ -37,7 +37,9 @@ public class DistanceLookupService : IDistanceLookupService
         {
             // units=imperial only changes the text the API returns; miles are computed below from
             // the meter value.
-            var url = $"https://maps.googleapis.com/maps/api/distancematrix/json" +
+            // The path is relative: the client's BaseAddress, set from the caller's settings, names
+            // the distance service host.
+            var url = $"maps/api/distancematrix/json" +
                       $"?origins={Uri.EscapeDataString(origin)}&destinations={Uri.EscapeDataString(destination)}&units=imperial" +
                       $"&key={_googleMapsApiKey}";
 

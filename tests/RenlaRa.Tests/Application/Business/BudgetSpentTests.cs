@@ -1,0 +1,93 @@
+using MediatR;
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using RenlaRa.Application;
+using RenlaRa.Application.Budgets.Commands.AddBudgetCategory;
+using RenlaRa.Application.Budgets.Commands.CreateBudget;
+using RenlaRa.Application.Budgets.DTOs;
+using RenlaRa.Application.Budgets.Queries.GetBudgetStatus;
+using RenlaRa.Application.Common.Interfaces;
+using RenlaRa.Domain.Accounts;
+using RenlaRa.Domain.Budgeting;
+using RenlaRa.Domain.Categorization;
+using RenlaRa.Domain.Common;
+using RenlaRa.Domain.Transactions;
+using RenlaRa.Infrastructure.Data;
+using RenlaRa.Infrastructure.Data.Services;
+using Xunit;
+
+namespace RenlaRa.Tests.Application.Business;
+
+public class BudgetSpentTests
+{
+    [Fact]
+    public async Task Budget_spent_sums_the_months_live_expenses_of_its_category()
+    {
+        using var connection = new SqliteConnection("DataSource=:memory:");
+        connection.Open();
+        var options = new DbContextOptionsBuilder<RenlaRaDbContext>().UseSqlite(connection).Options;
+        await using (var seed = new RenlaRaDbContext(options))
+        {
+            seed.Database.EnsureCreated();
+        }
+
+        var services = new ServiceCollection().AddLogging().AddApplication();
+        var (budgets, budgetStore) = InMemoryStore.Create<IBudgetRepository>();
+        budgetStore.Answers["ExistsByNameAndYearAsync"] = _ => false;
+        var (categories, categoryStore) = InMemoryStore.Create<ICategoryRepository>();
+        services.AddSingleton(budgets);
+        services.AddSingleton(categories);
+        services.AddSingleton<IUnitOfWork, CountingUnitOfWork>();
+        services.AddScoped(_ => new RenlaRaDbContext(options));
+        services.AddScoped<IBudgetCalculationService, BudgetCalculationService>();
+        await using var provider = services.BuildServiceProvider();
+        var mediator = provider.GetRequiredService<IMediator>();
+
+        var groceries = Category.CreateRoot("Groceries", CategoryType.Expense);
+        var dining = Category.CreateRoot("Dining", CategoryType.Expense);
+        await categories.AddAsync(groceries);
+        await categories.AddAsync(dining);
+        var account = Account.CreateChecking("Checking", Money.USD(0), new DateOnly(2025, 1, 1));
+
+        Transaction Spend(CategoryId category, DateOnly date, decimal amount)
+        {
+            var transaction = Transaction.Create(account.Id, date, Money.USD(amount), "Store");
+            transaction.Categorize(category);
+            return transaction;
+        }
+
+        var cleared = Spend(groceries.Id, new DateOnly(2025, 3, 12), -60.25m);
+        cleared.Clear();
+        var voided = Spend(groceries.Id, new DateOnly(2025, 3, 20), -500m);
+        voided.Void();
+        await using (var db = new RenlaRaDbContext(options))
+        {
+            db.Accounts.Add(account);
+            db.Categories.AddRange(groceries, dining);
+            db.Transactions.AddRange(
+                Spend(groceries.Id, new DateOnly(2025, 3, 3), -40m),
+                cleared,
+                voided,
+                Spend(groceries.Id, new DateOnly(2025, 3, 15), 15m),
+                Spend(groceries.Id, new DateOnly(2025, 4, 1), -70m),
+                Spend(dining.Id, new DateOnly(2025, 3, 5), -25m));
+            await db.SaveChangesAsync();
+        }
+
+        var budgetId = await mediator.Send(new CreateBudgetCommand(new CreateBudgetRequest { Name = "Household", Year = 2025 }));
+        await mediator.Send(new AddBudgetCategoryCommand(new AddBudgetCategoryRequest
+        {
+            BudgetId = budgetId,
+            CategoryId = groceries.Id.Value,
+            CategoryName = "Groceries",
+            Amount = 400m
+        }));
+        var status = await mediator.Send(new GetBudgetStatusQuery(budgetId, 2025, 3));
+
+        // March's pending 40 and cleared 60.25 count; the void, the refund, April and Dining do not.
+        Assert.NotNull(status);
+        Assert.Equal(100.25m, status.TotalSpent);
+        Assert.Equal(400m, status.TotalBudget);
+    }
+}

@@ -1,0 +1,53 @@
+using MediatR;
+using Microsoft.Extensions.DependencyInjection;
+using RenlaRa.Application;
+using RenlaRa.Application.Common.Interfaces;
+using RenlaRa.Application.Customers.Commands.CreateCustomer;
+using RenlaRa.Application.Customers.DTOs;
+using RenlaRa.Application.Invoices.Commands.CreateInvoice;
+using RenlaRa.Application.Invoices.DTOs;
+using RenlaRa.Application.Invoices.Queries.GetInvoiceById;
+using RenlaRa.Domain.Customers;
+using RenlaRa.Domain.Invoicing;
+using RenlaRa.Domain.Services;
+using Xunit;
+
+namespace RenlaRa.Tests.Application.Business;
+
+public class InvoiceTotalTests
+{
+    [Fact]
+    public async Task Invoice_total_adds_tax_on_taxable_lines_only()
+    {
+        var services = new ServiceCollection().AddLogging().AddApplication();
+        var (invoices, invoiceStore) = InMemoryStore.Create<IInvoiceRepository>();
+        invoiceStore.Answers["InvoiceNumberExistsAsync"] = _ => false;
+        services.AddSingleton(invoices);
+        services.AddSingleton(InMemoryStore.Create<ICustomerRepository>().Repository);
+        services.AddSingleton(InMemoryStore.Create<IServiceRepository>().Repository);
+        services.AddSingleton<IUnitOfWork, CountingUnitOfWork>();
+        using var provider = services.BuildServiceProvider();
+        var mediator = provider.GetRequiredService<IMediator>();
+
+        var customerId = await mediator.Send(new CreateCustomerCommand(new CreateCustomerRequest { Name = "Acme Co" }));
+        var invoiceId = await mediator.Send(new CreateInvoiceCommand(new CreateInvoiceRequest
+        {
+            CustomerId = customerId,
+            InvoiceNumber = "INV-1001",
+            ApplyTax = true,
+            TaxRate = 8.25m,
+            LineItems =
+            [
+                new CreateInvoiceLineItemRequest { Description = "Consulting", Quantity = 2, Rate = 99.99m },
+                new CreateInvoiceLineItemRequest { Description = "Travel", Quantity = 1, Rate = 50m, IsTaxable = false }
+            ]
+        }));
+        var invoice = await mediator.Send(new GetInvoiceByIdQuery(invoiceId));
+
+        // 8.25% of the taxable 199.98 is 16.49835, rounded to 16.50; the untaxed 50 is added as is.
+        Assert.Equal(249.98m, invoice.Subtotal);
+        Assert.Equal(16.50m, invoice.TaxAmount);
+        Assert.Equal(266.48m, invoice.Total);
+        Assert.Equal("Acme Co", invoice.CustomerName);
+    }
+}
