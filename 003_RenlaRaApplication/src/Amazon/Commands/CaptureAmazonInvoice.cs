@@ -182,13 +182,13 @@ public class CaptureAmazonInvoiceCommandHandler : IRequestHandler<CaptureAmazonI
                 {
                     // No category is set at capture time.
                     invoice.AddItem(
-                        name: item.Description,
+                        description: item.Description,
                         quantity: item.Quantity,
                         unitPrice: item.UnitPrice,
                         totalPrice: item.TotalPrice,
                         asin: item.ASIN,
-                        seller: item.Seller,
-                        category: null);
+                        sellerName: item.Seller,
+                        suggestedCategoryId: null);
                 }
 
                 await _invoiceRepository.AddAsync(invoice, cancellationToken);

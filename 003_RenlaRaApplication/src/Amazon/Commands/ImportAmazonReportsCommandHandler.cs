@@ -2,6 +2,7 @@ using System.Linq;
 using AutoMapper;
 using MediatR;
 using Microsoft.Extensions.Logging;
+using RenlaRa.Application.Amazon.DTOs;
 using RenlaRa.Application.Amazon.Interfaces;
 using RenlaRa.Application.Amazon.Services;
 using RenlaRa.Application.Common.Interfaces;
@@ -286,7 +287,7 @@ public partial class ImportAmazonReportsCommandHandler : IRequestHandler<ImportA
                         tax: itemDto.Tax,
                         asin: itemDto.ASIN,
                         seller: itemDto.Seller,
-                        category: itemDto.AmazonCategory
+                        amazonCategory: itemDto.AmazonCategory
                     );
                 }
 
@@ -447,7 +448,7 @@ public partial class ImportAmazonReportsCommandHandler : IRequestHandler<ImportA
             // unmatched list. A single Completed shipment then marks all unmatched shipments of
             // that order as duplicates.
             var seriesOrders = await _orderRepository.GetByOrderIdAsync(order.OrderId, ct);
-            if (seriesOrders.Any(o => o.MatchStatus == AmazonMatchStatus.Completed))
+            if (seriesOrders.Any(o => o.MatchStatus == AmazonMatchStatus.SplitCreated))
             {
                 completedOrderIds.Add(order.OrderId);
             }

@@ -136,7 +136,7 @@ public class AmazonMatchingCoordinator : IAmazonMatchingCoordinator
 
             // A failure here is logged and swallowed, so per-transaction matching still runs.
             // Later lookups may then see orders that this step would have claimed.
-            var bulkMatched = await _matchingService.AutoMatchUnmatchedOrdersAsync(ct: ct);
+            var bulkMatched = await _matchingService.AutoMatchUnmatchedOrdersAsync(cancellationToken: ct);
             if (bulkMatched > 0)
             {
                 _logger.LogInformation("[AmazonBatch] Bulk charge matching: {Count} orders matched", bulkMatched);
@@ -269,7 +269,7 @@ public class AmazonMatchingCoordinator : IAmazonMatchingCoordinator
                     // throws, the match stays recorded, yet the transaction is counted as
                     // unmatched and an error is added.
                     await _matchingService.CreateSplitTransactionAsync(
-                        order.OrderId, itemCategories, defaultCategoryId, defaultCategoryId, ct: ct);
+                        order.OrderId, itemCategories, defaultCategoryId, defaultCategoryId, cancellationToken: ct);
 
                     matchedIds.Add(transaction.Id);
                     // This counts one split per order item. Any shipping split that
@@ -436,8 +436,8 @@ public class AmazonMatchingCoordinator : IAmazonMatchingCoordinator
                         defaultCategoryId,
                         returnItemAmounts,
                         ct,
-                        existingTransactionId: transaction.Id,
-                        isRefundMatch: true);
+                        transactionIdOverride: transaction.Id,
+                        preserveOrderState: true);
 
                     matchedIds.Add(transaction.Id);
                     splitsCreated += refundItems.Count;
@@ -464,7 +464,7 @@ public class AmazonMatchingCoordinator : IAmazonMatchingCoordinator
                         order.Score,
                         "Auto-matched return via Amazon Batch Processing (Return Pipe)", ct);
                     await _matchingService.CreateSplitTransactionAsync(
-                        order.OrderId, itemCategories, defaultCategoryId, defaultCategoryId, ct: ct);
+                        order.OrderId, itemCategories, defaultCategoryId, defaultCategoryId, cancellationToken: ct);
 
                     matchedIds.Add(transaction.Id);
                     splitsCreated += orderItems.Count;
@@ -616,8 +616,8 @@ public class AmazonMatchingCoordinator : IAmazonMatchingCoordinator
             await _matchingService.CreateSplitTransactionAsync(
                 orderId, itemCategories, shippingCategoryId ?? defaultCategoryId, defaultCategoryId,
                 filteredItemAmounts, ct,
-                existingTransactionId: isRefundMatch ? transactionId : null,
-                isRefundMatch: isRefundMatch);
+                transactionIdOverride: isRefundMatch ? transactionId : null,
+                preserveOrderState: isRefundMatch);
 
             _logger.LogInformation(
                 "Applied Amazon match: Order {OrderId} -> Transaction {TransactionId} (filtered={IsFiltered}, refund={IsRefund})",

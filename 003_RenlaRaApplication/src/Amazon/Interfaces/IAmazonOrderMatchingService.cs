@@ -39,6 +39,10 @@ public interface IAmazonOrderMatchingService
         Guid orderId,
         CancellationToken cancellationToken = default);
 
+    Task DismissOrderAsync(
+        Guid orderId,
+        CancellationToken cancellationToken = default);
+
     /// <summary>
     /// Creates a split transaction from an Amazon order and matched transaction.
     /// Optionally assigns categories to items. When refund round-trips filtered items,

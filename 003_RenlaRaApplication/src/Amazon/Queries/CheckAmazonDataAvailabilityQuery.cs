@@ -4,16 +4,6 @@ using RenlaRa.Domain.Amazon;
 namespace RenlaRa.Application.Amazon.Queries;
 
 /// <summary>
-/// Result of checking Amazon data availability for a given date range.
-/// </summary>
-public record AmazonDataAvailabilityResult(
-    bool HasData,
-    int OrderCount,
-    DateOnly? EarliestDate,
-    DateOnly? LatestDate,
-    DateTime? LastSyncTime);
-
-/// <summary>
 /// Query to check if Amazon order data is available for a given date range.
 /// Used to warn users during import if Amazon data hasn't been synced.
 /// </summary>
@@ -53,18 +43,18 @@ public class CheckAmazonDataAvailabilityQueryHandler : IRequestHandler<CheckAmaz
         if (orders.Count == 0)
         {
             return new AmazonDataAvailabilityResult(
-                HasData: false,
-                OrderCount: 0,
-                EarliestDate: null,
-                LatestDate: null,
-                LastSyncTime: lastSync);
+                HasDataInRange: false,
+                OrdersInRange: 0,
+                EarliestOrder: null,
+                LatestOrder: null,
+                LastImport: lastSync);
         }
 
         return new AmazonDataAvailabilityResult(
-            HasData: true,
-            OrderCount: orders.Count,
-            EarliestDate: orders.Min(o => o.ShipDate),
-            LatestDate: orders.Max(o => o.ShipDate),
-            LastSyncTime: lastSync);
+            HasDataInRange: true,
+            OrdersInRange: orders.Count,
+            EarliestOrder: orders.Min(o => o.ShipDate),
+            LatestOrder: orders.Max(o => o.ShipDate),
+            LastImport: lastSync);
     }
 }

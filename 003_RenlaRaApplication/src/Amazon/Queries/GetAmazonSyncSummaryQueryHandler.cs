@@ -26,10 +26,8 @@ public class GetAmazonSyncSummaryQueryHandler : IRequestHandler<GetAmazonSyncSum
         // A status with no orders is absent from the dictionary and reads as zero.
         var matchedCount = statusCounts.GetValueOrDefault(AmazonMatchStatus.Matched, 0);
         var splitCreatedCount = statusCounts.GetValueOrDefault(AmazonMatchStatus.SplitCreated, 0);
-        var needsReviewCount = statusCounts.GetValueOrDefault(AmazonMatchStatus.NeedsReview, 0);
-        // Orders marked OrderMissing are counted as unmatched, so UnmatchedCount can exceed the
-        // Unmatched status alone; e.g. 3 Unmatched plus 2 OrderMissing reports 5.
-        var unmatchedCount = statusCounts.GetValueOrDefault(AmazonMatchStatus.Unmatched, 0) + statusCounts.GetValueOrDefault(AmazonMatchStatus.OrderMissing, 0);
+        var needsReviewCount = statusCounts.GetValueOrDefault(AmazonMatchStatus.ReviewRequired, 0);
+        var unmatchedCount = statusCounts.GetValueOrDefault(AmazonMatchStatus.Unmatched, 0);
 
         var lastSyncTime = await _repository.GetLastSyncTimeAsync(ct);
         var totalSpent = await _repository.GetTotalSpentAsync(ct);

@@ -32,23 +32,23 @@ public class AmazonCsvRow
     public string? ShipDateStr { get; set; }
 
     [Name("Order Subtotal", "order subtotal", "OrderSubtotal")]
-    [TypeConverter<SafeDecimalConverter>]
+    [TypeConverter(typeof(SafeDecimalConverter))]
     public decimal OrderSubtotal { get; set; }
 
     [Name("Order Shipping & Handling", "order shipping & handling", "Order Shipping", "Shipping Charge", "shipping charge")]
-    [TypeConverter<SafeDecimalConverter>]
+    [TypeConverter(typeof(SafeDecimalConverter))]
     public decimal ShippingCharge { get; set; }
 
     [Name("Order Promotion", "order promotion", "OrderPromotion")]
-    [TypeConverter<SafeDecimalConverter>]
+    [TypeConverter(typeof(SafeDecimalConverter))]
     public decimal OrderPromotion { get; set; }
 
     [Name("Order Tax", "order tax", "OrderTax")]
-    [TypeConverter<SafeDecimalConverter>]
+    [TypeConverter(typeof(SafeDecimalConverter))]
     public decimal OrderTax { get; set; }
 
     [Name("Order Net Total", "order net total", "OrderNetTotal", "Total", "total", "Grand Total", "grand total", "Order Total", "order total", "Total Charged", "total charged")]
-    [TypeConverter<SafeDecimalConverter>]
+    [TypeConverter(typeof(SafeDecimalConverter))]
     public decimal Total { get; set; }
 
     [Name("Payment Instrument Type", "payment instrument type", "PaymentInstrumentType", "Payment Method", "payment method")]
@@ -60,7 +60,7 @@ public class AmazonCsvRow
     public string? PaymentIdentifier { get; set; }
 
     [Name("Payment Amount", "payment amount", "PaymentAmount")]
-    [TypeConverter<SafeDecimalConverter>]
+    [TypeConverter(typeof(SafeDecimalConverter))]
     public decimal PaymentAmount { get; set; }
 
     [Name("Payment Reference ID", "payment reference id", "PaymentReferenceID", "Charge Identifier", "charge identifier", "ChargeIdentifier", "Charge ID", "charge id")]
@@ -75,23 +75,23 @@ public class AmazonCsvRow
     public string? ProductTitle { get; set; }
 
     [Name("Item Subtotal", "item subtotal", "ItemSubtotal", "Purchase PPU", "purchase ppu")]
-    [TypeConverter<SafeDecimalConverter>]
+    [TypeConverter(typeof(SafeDecimalConverter))]
     public decimal UnitPrice { get; set; }
 
     [Name("Item Net Total", "item net total", "ItemNetTotal", "Item Total", "item total", "Shipment Item Subtotal", "shipment item subtotal", "Total Owed", "total owed", "Item Amount", "item amount", "Total Amount", "total amount")]
-    [TypeConverter<SafeDecimalConverter>]
+    [TypeConverter(typeof(SafeDecimalConverter))]
     public decimal ItemTotal { get; set; }
 
     [Name("Item Tax", "item tax", "ItemTax", "Tax", "tax")]
-    [TypeConverter<SafeDecimalConverter>]
+    [TypeConverter(typeof(SafeDecimalConverter))]
     public decimal Tax { get; set; }
 
     [Name("Item Shipping & Handling", "item shipping & handling", "ItemShipping")]
-    [TypeConverter<SafeDecimalConverter>]
+    [TypeConverter(typeof(SafeDecimalConverter))]
     public decimal ItemShipping { get; set; }
 
     [Name("Item Promotion", "item promotion", "ItemPromotion")]
-    [TypeConverter<SafeDecimalConverter>]
+    [TypeConverter(typeof(SafeDecimalConverter))]
     public decimal ItemPromotion { get; set; }
 
     // ════════════════════════════════════════════════════════════════════════
@@ -167,6 +167,6 @@ public class AmazonCsvRow
     public string? Status { get; set; } = "Unknown";
 
     [Name("Item Quantity", "item quantity", "ItemQuantity", "Quantity", "quantity", "Order Quantity", "order quantity")]
-    [TypeConverter<SafeIntConverter>]
+    [TypeConverter(typeof(SafeIntConverter))]
     public int Quantity { get; set; } = 1;
 }

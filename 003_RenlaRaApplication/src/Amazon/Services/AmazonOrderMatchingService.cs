@@ -121,7 +121,7 @@ public partial class AmazonOrderMatchingService : IAmazonOrderMatchingService
 
         // Uncategorized transactions are included on purpose, because an unmatched Amazon charge
         // is usually still uncategorized.
-        var transactions = (await _transactionRepository.GetByDateRangeAsync(startDate, endDate, includeUncategorized: true, cancellationToken)).ToList();
+        var transactions = (await _transactionRepository.GetByDateRangeAsync(startDate, endDate, activeOnly: true, cancellationToken)).ToList();
 
         if (transactions.Count == 0)
         {
@@ -2149,7 +2149,7 @@ public partial class AmazonOrderMatchingService : IAmazonOrderMatchingService
         var txnStartDate = minChargeDate.AddDays(-dateTolerance);
         var txnEndDate = maxChargeDate.AddDays(dateTolerance);
 
-        var allAmazonTransactions = await _transactionRepository.GetByDateRangeAsync(txnStartDate, txnEndDate, includeUncategorized: true, ct);
+        var allAmazonTransactions = await _transactionRepository.GetByDateRangeAsync(txnStartDate, txnEndDate, activeOnly: true, ct);
 
         // Filter to just Amazon-pattern transactions
         var amazonSpec = new AmazonTransactionSpecification();

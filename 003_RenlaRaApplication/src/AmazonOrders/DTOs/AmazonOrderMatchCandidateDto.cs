@@ -1,4 +1,4 @@
-namespace RenlaRa.Application.AmazonOrders.DTOs;
+namespace RenlaRa.Application.Amazon.DTOs;
 
 /// <summary>
 /// One scored transaction that may match an order; reason and warning lists default to empty

@@ -16,10 +16,10 @@ internal static class SettlementLineHelper
         // Deferred until ToList, so the date filter below runs in the same single pass.
         var allLines = settlements.SelectMany(s => s.Lines);
 
-        // Only transaction-date mode filters by posting date, with both period ends inclusive; in
+        // Only sale-date mode filters by posting date, with both period ends inclusive; in
         // every other mode all lines of the given settlements are returned unfiltered, so choosing
         // settlements decides the period.
-        if (dateMode == MarketplaceDateMode.TransactionDate)
+        if (dateMode == MarketplaceDateMode.SaleDate)
             allLines = allLines.Where(l => l.PostingDate >= periodStart && l.PostingDate <= periodEnd);
 
         return allLines.ToList();

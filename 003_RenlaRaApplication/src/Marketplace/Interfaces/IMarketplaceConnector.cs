@@ -1,4 +1,3 @@
-using RenlaRa.Application.Interfaces;
 using RenlaRa.Domain.Marketplace;
 
 namespace RenlaRa.Application.Marketplace.Interfaces;
@@ -38,4 +37,4 @@ public record ParsedSettlement(
 public record MarketplaceConnectionStatus(
     bool IsConnected,
     string? ErrorMessage,
-    DateTime? LastSyncAt);
+    DateTime? LastSyncAt = null);

@@ -18,7 +18,7 @@ public class AccrualSplitter : IAccrualSplitter
         }
     }
 
-    public IReadOnlyDictionary<(int FiscalYear, int FiscalMonth), IReadOnlyList<SettlementLine>> GroupByFiscalPeriod(
+    public IReadOnlyDictionary<(int FiscalYear, int FiscalPeriod), IReadOnlyList<SettlementLine>> GroupByFiscalPeriod(
         IEnumerable<SettlementLine> lines)
     {
         ArgumentNullException.ThrowIfNull(lines);

@@ -53,7 +53,7 @@ public class DefaultFeeMappingSeeder : IDefaultFeeMappingSeeder
             MarketplacePlatform.Amazon => AmazonDefaults,
             MarketplacePlatform.Shopify => ShopifyDefaults,
             MarketplacePlatform.Etsy => EtsyDefaults,
-            MarketplacePlatform.Ebay => EbayDefaults,
+            MarketplacePlatform.EBay => EbayDefaults,
             MarketplacePlatform.Walmart => WalmartDefaults,
             MarketplacePlatform.TikTokShop => TikTokShopDefaults,
             _ => []
@@ -75,34 +75,34 @@ public class DefaultFeeMappingSeeder : IDefaultFeeMappingSeeder
         new("Commission", "Referral Fees", SettlementLineCategory.Fee, "Amazon referral fee (commission)"),
         new("RefundCommission", "Referral Fees", SettlementLineCategory.Fee, "Amazon refund commission reversal"),
         new("ShippingChargeback", "Shipping", SettlementLineCategory.Fee, "Amazon shipping chargeback"),
-        new("Principal", "Sales Revenue", SettlementLineCategory.Principal, "Product sale principal amount"),
-        new("PromotionalRebates", "Advertising", SettlementLineCategory.Promotion, "Amazon promotional rebates"),
+        new("Principal", "Sales Revenue", SettlementLineCategory.Sales, "Product sale principal amount"),
+        new("PromotionalRebates", "Advertising", SettlementLineCategory.Advertising, "Amazon promotional rebates"),
         new("StorageFee", "Storage Fees", SettlementLineCategory.Fee, "Amazon FBA storage fee"),
     ];
 
     private static readonly FeeMappingDefinition[] ShopifyDefaults =
     [
-        new("Principal", "Sales Revenue", SettlementLineCategory.Principal, "Shopify order sale amount"),
-        new("Refund", "Returns & Allowances", SettlementLineCategory.Chargeback, "Shopify order refund"),
+        new("Principal", "Sales Revenue", SettlementLineCategory.Sales, "Shopify order sale amount"),
+        new("Refund", "Returns & Allowances", SettlementLineCategory.Refund, "Shopify order refund"),
         new("Processing Fee", "Processing Fees", SettlementLineCategory.Fee, "Shopify payment processing fee"),
         new("Adjustment", "Adjustments", SettlementLineCategory.Adjustment, "Shopify payout adjustment"),
     ];
 
     private static readonly FeeMappingDefinition[] EtsyDefaults =
     [
-        new("sale", "Sales Revenue", SettlementLineCategory.Principal, "Etsy item sale"),
+        new("sale", "Sales Revenue", SettlementLineCategory.Sales, "Etsy item sale"),
         new("fee", "Marketplace Fees", SettlementLineCategory.Fee, "Etsy marketplace fee"),
         new("tax", "Tax Collected", SettlementLineCategory.Tax, "Etsy tax collected"),
-        new("refund", "Returns & Allowances", SettlementLineCategory.Chargeback, "Etsy order refund"),
+        new("refund", "Returns & Allowances", SettlementLineCategory.Refund, "Etsy order refund"),
         new("listing", "Listing Fees", SettlementLineCategory.Fee, "Etsy listing fee"),
     ];
 
     private static readonly FeeMappingDefinition[] EbayDefaults =
     [
-        new("Sale", "Sales Revenue", SettlementLineCategory.Principal, "eBay item sale"),
-        new("Shipping", "Shipping Income", SettlementLineCategory.Principal, "eBay shipping income"),
+        new("Sale", "Sales Revenue", SettlementLineCategory.Sales, "eBay item sale"),
+        new("Shipping", "Shipping Income", SettlementLineCategory.Sales, "eBay shipping income"),
         new("Fee", "Marketplace Fees", SettlementLineCategory.Fee, "eBay marketplace fee"),
-        new("Refund", "Returns & Allowances", SettlementLineCategory.Chargeback, "eBay order refund"),
+        new("Refund", "Returns & Allowances", SettlementLineCategory.Refund, "eBay order refund"),
     ];
 
     /// <summary>

@@ -17,7 +17,7 @@ public class EbayApiClient : IMarketplaceApiClient
         _logger = logger;
     }
 
-    public MarketplacePlatform Platform => MarketplacePlatform.Ebay;
+    public MarketplacePlatform Platform => MarketplacePlatform.EBay;
 
     public Task<bool> ValidateCredentialsAsync(string credentials, CancellationToken ct = default)
     {

@@ -14,7 +14,7 @@ public class EbaySettlementParser : IMarketplaceSettlementParser
         "Transaction date", "Type", "Net amount", "Currency", "Payout date"
     ];
 
-    public MarketplacePlatform Platform => MarketplacePlatform.Ebay;
+    public MarketplacePlatform Platform => MarketplacePlatform.EBay;
     public string[] SupportedExtensions => [".csv"];
     public string ParserName => "eBay Managed Payments";
 
@@ -114,25 +114,25 @@ public class EbaySettlementParser : IMarketplaceSettlementParser
         foreach (var row in rows)
         {
             lines.Add(new ParsedSettlementLine(
-                Date: row.TransactionDate,
-                Category: row.Type,
-                Description: row.Description ?? row.Type,
+                PostingDate: row.TransactionDate,
+                TransactionType: row.Type,
+                AmountDescription: row.Description ?? row.Type,
                 Amount: row.NetAmount,
-                Currency: currency,
+                CurrencyCode: currency,
                 OrderId: row.OrderNumber,
                 Sku: null,
-                AsinOrListingId: null,
-                SourceRowNumber: row.RowNumber
+                Marketplace: null,
+                RowNumber: row.RowNumber
             ));
         }
 
         return new ParsedSettlement(
-            SettlementId: payoutId,
+            ExternalSettlementId: payoutId,
             PeriodStart: periodStart,
             PeriodEnd: periodEnd,
-            PaymentDate: payoutDate,
-            PrintedTotal: printedTotal,
-            Currency: currency,
+            DepositDate: payoutDate,
+            NetPayoutAmount: printedTotal,
+            CurrencyCode: currency,
             Lines: lines.AsReadOnly()
         );
     }

@@ -40,6 +40,6 @@ public class EtsyApiClient : RenlaRa.Application.Marketplace.Interfaces.IMarketp
         // Always reports disconnected and directs users to CSV import.
         return Task.FromResult(new RenlaRa.Application.Marketplace.Interfaces.MarketplaceConnectionStatus(
             IsConnected: false,
-            StatusMessage: "Etsy API integration not yet implemented. Use CSV import."));
+            ErrorMessage: "Etsy API integration not yet implemented. Use CSV import."));
     }
 }

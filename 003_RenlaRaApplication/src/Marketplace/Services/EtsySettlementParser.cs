@@ -107,64 +107,64 @@ public class EtsySettlementParser : IMarketplaceSettlementParser
             {
                 case "sale":
                     lines.Add(new ParsedSettlementLine(
-                        Date: row.Date, Category: row.Type,
-                        Description: "Principal",
+                        PostingDate: row.Date, TransactionType: row.Type,
+                        AmountDescription: "Principal",
                         Amount: row.Amount,
-                        Currency: currency, OrderId: ExtractOrderId(row.Info), Sku: null, AsinOrListingId: null, SourceRowNumber: row.RowNumber));
+                        CurrencyCode: currency, OrderId: ExtractOrderId(row.Info), Sku: null, Marketplace: null, RowNumber: row.RowNumber));
                     // A zero fee yields no line, so a sale may produce one or two lines; e.g.
                     // Amount 20.00 and fees -2.50 give lines 20.00 and -2.50.
                     if (row.FeesAndTaxes != 0)
                         lines.Add(new ParsedSettlementLine(
-                            Date: row.Date, Category: row.Type,
-                            Description: "Marketplace Fee",
+                            PostingDate: row.Date, TransactionType: row.Type,
+                            AmountDescription: "Marketplace Fee",
                             Amount: row.FeesAndTaxes,
-                            Currency: currency, OrderId: ExtractOrderId(row.Info), Sku: null, AsinOrListingId: null, SourceRowNumber: row.RowNumber));
+                            CurrencyCode: currency, OrderId: ExtractOrderId(row.Info), Sku: null, Marketplace: null, RowNumber: row.RowNumber));
                     break;
 
                 case "refund":
                     lines.Add(new ParsedSettlementLine(
-                        Date: row.Date, Category: row.Type, Description: "Refund",
-                        Amount: row.Amount, Currency: currency,
-                        OrderId: ExtractOrderId(row.Info), Sku: null, AsinOrListingId: null, SourceRowNumber: row.RowNumber));
+                        PostingDate: row.Date, TransactionType: row.Type, AmountDescription: "Refund",
+                        Amount: row.Amount, CurrencyCode: currency,
+                        OrderId: ExtractOrderId(row.Info), Sku: null, Marketplace: null, RowNumber: row.RowNumber));
                     // The fee part of a refund keeps the sign from the file; no sign is flipped
                     // here.
                     if (row.FeesAndTaxes != 0)
                         lines.Add(new ParsedSettlementLine(
-                            Date: row.Date, Category: row.Type, Description: "Fee Reversal",
-                            Amount: row.FeesAndTaxes, Currency: currency,
-                            OrderId: ExtractOrderId(row.Info), Sku: null, AsinOrListingId: null, SourceRowNumber: row.RowNumber));
+                            PostingDate: row.Date, TransactionType: row.Type, AmountDescription: "Fee Reversal",
+                            Amount: row.FeesAndTaxes, CurrencyCode: currency,
+                            OrderId: ExtractOrderId(row.Info), Sku: null, Marketplace: null, RowNumber: row.RowNumber));
                     break;
 
                 // Fee, tax and listing rows carry no order reference and use Net, as they have no
                 // gross and fee split.
                 case "fee":
                     lines.Add(new ParsedSettlementLine(
-                        Date: row.Date, Category: row.Type, Description: row.Title ?? "Fee",
-                        Amount: row.Net, Currency: currency,
-                        OrderId: null, Sku: null, AsinOrListingId: null, SourceRowNumber: row.RowNumber));
+                        PostingDate: row.Date, TransactionType: row.Type, AmountDescription: row.Title ?? "Fee",
+                        Amount: row.Net, CurrencyCode: currency,
+                        OrderId: null, Sku: null, Marketplace: null, RowNumber: row.RowNumber));
                     break;
 
                 case "tax":
                     lines.Add(new ParsedSettlementLine(
-                        Date: row.Date, Category: row.Type, Description: row.Title ?? "Tax",
-                        Amount: row.Net, Currency: currency,
-                        OrderId: null, Sku: null, AsinOrListingId: null, SourceRowNumber: row.RowNumber));
+                        PostingDate: row.Date, TransactionType: row.Type, AmountDescription: row.Title ?? "Tax",
+                        Amount: row.Net, CurrencyCode: currency,
+                        OrderId: null, Sku: null, Marketplace: null, RowNumber: row.RowNumber));
                     break;
 
                 case "listing":
                     lines.Add(new ParsedSettlementLine(
-                        Date: row.Date, Category: row.Type, Description: row.Title ?? "Listing Fee",
-                        Amount: row.Net, Currency: currency,
-                        OrderId: null, Sku: null, AsinOrListingId: null, SourceRowNumber: row.RowNumber));
+                        PostingDate: row.Date, TransactionType: row.Type, AmountDescription: row.Title ?? "Listing Fee",
+                        Amount: row.Net, CurrencyCode: currency,
+                        OrderId: null, Sku: null, Marketplace: null, RowNumber: row.RowNumber));
                     break;
 
                 // Unknown types keep their own type as category and still try to link an order
                 // through Info.
                 default:
                     lines.Add(new ParsedSettlementLine(
-                        Date: row.Date, Category: row.Type, Description: row.Title ?? row.Type,
-                        Amount: row.Net, Currency: currency,
-                        OrderId: ExtractOrderId(row.Info), Sku: null, AsinOrListingId: null, SourceRowNumber: row.RowNumber));
+                        PostingDate: row.Date, TransactionType: row.Type, AmountDescription: row.Title ?? row.Type,
+                        Amount: row.Net, CurrencyCode: currency,
+                        OrderId: ExtractOrderId(row.Info), Sku: null, Marketplace: null, RowNumber: row.RowNumber));
                     break;
             }
         }
@@ -175,12 +175,12 @@ public class EtsySettlementParser : IMarketplaceSettlementParser
         var settlementId = $"ETSY-{periodStart:yyyy-MM-dd}-{periodEnd:yyyy-MM-dd}-{lines.Count}lines";
 
         return new ParsedSettlement(
-            SettlementId: settlementId,
+            ExternalSettlementId: settlementId,
             PeriodStart: periodStart,
             PeriodEnd: periodEnd,
-            PaymentDate: null,
-            PrintedTotal: printedTotal,
-            Currency: currency,
+            DepositDate: null,
+            NetPayoutAmount: printedTotal,
+            CurrencyCode: currency,
             Lines: lines.AsReadOnly()
         );
     }

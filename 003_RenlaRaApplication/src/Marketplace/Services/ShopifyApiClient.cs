@@ -40,6 +40,6 @@ public class ShopifyApiClient : IMarketplaceApiClient
         // Always reports disconnected, with a message pointing users to CSV import.
         return Task.FromResult(new MarketplaceConnectionStatus(
             IsConnected: false,
-            Message: "Shopify API integration not yet implemented. Use CSV import."));
+            ErrorMessage: "Shopify API integration not yet implemented. Use CSV import."));
     }
 }

@@ -105,10 +105,10 @@ public class ShopifySettlementParser : IMarketplaceSettlementParser
                         TransactionType: row.Type,
                         AmountDescription: "Principal",
                         Amount: row.Amount,
-                        Currency: currency,
+                        CurrencyCode: currency,
                         OrderId: row.Order,
                         Sku: null,
-                        ExternalCategory: null,
+                        Marketplace: null,
                         RowNumber: row.RowNumber));
 
                     // Processing fee (if non-zero)
@@ -119,10 +119,10 @@ public class ShopifySettlementParser : IMarketplaceSettlementParser
                             TransactionType: row.Type,
                             AmountDescription: "Processing Fee",
                             Amount: row.Fee,
-                            Currency: currency,
+                            CurrencyCode: currency,
                             OrderId: row.Order,
                             Sku: null,
-                            ExternalCategory: null,
+                            Marketplace: null,
                             RowNumber: row.RowNumber));
                     }
                     break;
@@ -133,10 +133,10 @@ public class ShopifySettlementParser : IMarketplaceSettlementParser
                         TransactionType: row.Type,
                         AmountDescription: "Refund",
                         Amount: row.Amount,
-                        Currency: currency,
+                        CurrencyCode: currency,
                         OrderId: row.Order,
                         Sku: null,
-                        ExternalCategory: null,
+                        Marketplace: null,
                         RowNumber: row.RowNumber));
                     break;
 
@@ -146,10 +146,10 @@ public class ShopifySettlementParser : IMarketplaceSettlementParser
                         TransactionType: row.Type,
                         AmountDescription: "Dispute",
                         Amount: row.Amount,
-                        Currency: currency,
+                        CurrencyCode: currency,
                         OrderId: row.Order,
                         Sku: null,
-                        ExternalCategory: null,
+                        Marketplace: null,
                         RowNumber: row.RowNumber));
 
                     // A zero fee is dropped so that no empty fee line is created.
@@ -160,10 +160,10 @@ public class ShopifySettlementParser : IMarketplaceSettlementParser
                             TransactionType: row.Type,
                             AmountDescription: "Dispute Fee",
                             Amount: row.Fee,
-                            Currency: currency,
+                            CurrencyCode: currency,
                             OrderId: row.Order,
                             Sku: null,
-                            ExternalCategory: null,
+                            Marketplace: null,
                             RowNumber: row.RowNumber));
                     }
                     break;
@@ -174,10 +174,10 @@ public class ShopifySettlementParser : IMarketplaceSettlementParser
                         TransactionType: row.Type,
                         AmountDescription: "Adjustment",
                         Amount: row.Amount,
-                        Currency: currency,
+                        CurrencyCode: currency,
                         OrderId: row.Order,
                         Sku: null,
-                        ExternalCategory: null,
+                        Marketplace: null,
                         RowNumber: row.RowNumber));
                     break;
 
@@ -189,10 +189,10 @@ public class ShopifySettlementParser : IMarketplaceSettlementParser
                         TransactionType: row.Type,
                         AmountDescription: row.Type,
                         Amount: row.Amount,
-                        Currency: currency,
+                        CurrencyCode: currency,
                         OrderId: row.Order,
                         Sku: null,
-                        ExternalCategory: null,
+                        Marketplace: null,
                         RowNumber: row.RowNumber));
                     break;
             }
@@ -204,12 +204,12 @@ public class ShopifySettlementParser : IMarketplaceSettlementParser
         var settlementReference = $"SHOPIFY-{payoutReference}-{lines.Count}lines";
 
         return new ParsedSettlement(
-            SettlementReference: settlementReference,
+            ExternalSettlementId: settlementReference,
             PeriodStart: periodStart,
             PeriodEnd: periodEnd,
-            PayoutReference: firstRow.PayoutDate,
-            NetAmount: networkAmount,
-            Currency: currency,
+            DepositDate: firstRow.PayoutDate,
+            NetPayoutAmount: networkAmount,
+            CurrencyCode: currency,
             Lines: lines.AsReadOnly());
     }
 

@@ -65,8 +65,8 @@ public class ApplyFeeMappingCommandHandler : IRequestHandler<ApplyFeeMappingComm
             categoryId: categoryId,
             accountId: accountId,
             lineCategory: targetLine.LineCategory,
-            confidence: MappingConfidence.UserDefined,
-            feeMappingId: null
+            confidence: MappingConfidence.Manual,
+            ruleId: null
         );
 
         // Update only stages the change; nothing is stored until SaveChangesAsync.

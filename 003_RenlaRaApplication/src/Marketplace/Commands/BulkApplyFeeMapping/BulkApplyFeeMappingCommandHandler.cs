@@ -88,8 +88,8 @@ public class BulkApplyFeeMappingCommandHandler : IRequestHandler<BulkApplyFeeMap
                 categoryId: categoryId,
                 accountId: clearingAccountId,
                 lineCategory: line.LineCategory,
-                confidence: MappingConfidence.UserDefined,
-                feeMappingId: null
+                confidence: MappingConfidence.Manual,
+                ruleId: null
             );
 
             // A line id listed twice is mapped twice and counted twice.
@@ -106,12 +106,11 @@ public class BulkApplyFeeMappingCommandHandler : IRequestHandler<BulkApplyFeeMap
         if (request.RememberRule && !string.IsNullOrWhiteSpace(request.FeeDescription))
         {
             var rule = FeeMapping.CreateUserRule(
-                descriptionPattern: request.FeeDescription,
-                categoryId: categoryId,
-                feeCategory: request.LineCategory,
+                marketplaceKey: request.FeeDescription,
+                targetCategoryId: categoryId,
+                lineCategory: request.LineCategory,
                 matchType: FeeMappingMatchType.Exact,
-                platform: null,
-                isGlobal: true
+                platform: null
             );
             await _feeMappingRepo.AddAsync(rule, cancellationToken);
         }

@@ -40,7 +40,7 @@ public class CreateMarketplaceAccountCommandHandler : IRequestHandler<CreateMark
         var clearingAccount = new Account(
             AccountId.New(),
             request.Name + " Clearing",
-            AccountType.MarketplaceClearing,
+            AccountType.OtherAsset,
             FinancialClass.Asset,
             new Money(0m, currency),
             DateOnly.FromDateTime(DateTime.Now));
@@ -56,7 +56,7 @@ public class CreateMarketplaceAccountCommandHandler : IRequestHandler<CreateMark
             name: request.Name,
             platform: request.Platform,
             clearingAccountId: clearingAccount.Id,
-            currency: currency,
+            defaultCurrency: currency,
             isMarketplaceFacilitator: request.IsMarketplaceFacilitator,
             sellerId: request.SellerId,
             storeUrl: request.StoreUrl);

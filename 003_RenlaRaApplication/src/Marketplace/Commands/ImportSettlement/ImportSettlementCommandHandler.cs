@@ -96,12 +96,12 @@ public class ImportSettlementCommandHandler : IRequestHandler<ImportSettlementCo
         
         // 4. Create settlement aggregate
         var settlement = Settlement.Create(
-            accountId: accountId,
+            marketplaceAccountId: accountId,
             externalSettlementId: parsed.ExternalSettlementId,
             periodStart: parsed.PeriodStart,
             periodEnd: parsed.PeriodEnd,
-            netPayoutAmount: new Money(parsed.NetPayoutAmount, currency),
-            source: SettlementImportSource.FileImport,
+            netPayout: new Money(parsed.NetPayoutAmount, currency),
+            importSource: SettlementImportSource.CsvUpload,
             depositDate: parsed.DepositDate);
 
         // 4. Add lines
@@ -114,9 +114,9 @@ public class ImportSettlementCommandHandler : IRequestHandler<ImportSettlementCo
                 transactionType: line.TransactionType,
                 amountDescription: line.AmountDescription,
                 amount: new Money(line.Amount, currency),
-                externalOrderId: line.OrderId,
+                orderId: line.OrderId,
                 sku: line.Sku,
-                marketplaceSite: line.Marketplace);
+                marketplace: line.Marketplace);
         }
         
         // Totals are computed after all lines are added and before mapping, so they don't depend
@@ -136,9 +136,9 @@ public class ImportSettlementCommandHandler : IRequestHandler<ImportSettlementCo
                 line.ApplyMapping(
                     categoryId: mappingResult.Rule.TargetCategoryId,
                     accountId: mappingResult.Rule.TargetAccountId,
-                    category: mappingResult.Rule.LineCategory,
+                    lineCategory: mappingResult.Rule.LineCategory,
                     confidence: mappingResult.Confidence,
-                    autoMappingRuleId: mappingResult.Rule.Id);
+                    ruleId: mappingResult.Rule.Id);
                 // Usage is recorded on the rule object only; it is persisted by the shared save
                 // below.
                 mappingResult.Rule.RecordUsage();

@@ -90,11 +90,11 @@ public class Get1099KReconciliationQueryHandler
         // Revenue is summed with its sign kept, while every other category below is summed as
         // absolute values so that negative and positive entries both reduce net revenue.
         var grossSales = lines
-            .Where(l => l.LineCategory is SettlementLineCategory.Revenue)
+            .Where(l => l.LineCategory is SettlementLineCategory.Sales)
             .Sum(l => l.Amount.Amount);
 
         var fees = lines
-            .Where(l => l.LineCategory is SettlementLineCategory.PlatformFee or SettlementLineCategory.FulfillmentFee)
+            .Where(l => l.LineCategory is SettlementLineCategory.Fee or SettlementLineCategory.Advertising)
             .Sum(l => Math.Abs(l.Amount.Amount));
 
         var refunds = lines
@@ -102,19 +102,18 @@ public class Get1099KReconciliationQueryHandler
             .Sum(l => Math.Abs(l.Amount.Amount));
 
         var salesTaxCollected = lines
-            .Where(l => l.LineCategory is SettlementLineCategory.SalesTaxCollected)
+            .Where(l => l.LineCategory is SettlementLineCategory.Tax)
             .Sum(l => Math.Abs(l.Amount.Amount));
 
         var shippingReimbursements = lines
-            .Where(l => l.LineCategory is SettlementLineCategory.ShippingReimbursement)
+            .Where(l => l.LineCategory is SettlementLineCategory.Shipping)
             .Sum(l => Math.Abs(l.Amount.Amount));
 
-        // Adjustments, chargebacks and uncategorised lines all go into one bucket and are always
+        // Adjustments and uncategorised lines all go into one bucket and are always
         // treated as deductions, whatever their sign.
         var otherAdjustments = lines
             .Where(l => l.LineCategory is SettlementLineCategory.Adjustment
-                or SettlementLineCategory.Chargeback
-                or SettlementLineCategory.Other)
+                or SettlementLineCategory.Unknown)
             .Sum(l => Math.Abs(l.Amount.Amount));
 
         // Net revenue subtracts every non-revenue total from gross. Example: gross 1000, fees 150,
@@ -164,11 +163,11 @@ public class Get1099KReconciliationQueryHandler
             var platformLines = group.SelectMany(s => s.Lines).ToList();
 
             var gross = platformLines
-                .Where(l => l.LineCategory is SettlementLineCategory.Revenue)
+                .Where(l => l.LineCategory is SettlementLineCategory.Sales)
                 .Sum(l => l.Amount.Amount);
 
             var fees = platformLines
-                .Where(l => l.LineCategory is SettlementLineCategory.PlatformFee or SettlementLineCategory.FulfillmentFee)
+                .Where(l => l.LineCategory is SettlementLineCategory.Fee or SettlementLineCategory.Advertising)
                 .Sum(l => Math.Abs(l.Amount.Amount));
 
             var refunds = platformLines
@@ -176,7 +175,7 @@ public class Get1099KReconciliationQueryHandler
                 .Sum(l => Math.Abs(l.Amount.Amount));
 
             var taxCollected = platformLines
-                .Where(l => l.LineCategory is SettlementLineCategory.SalesTaxCollected)
+                .Where(l => l.LineCategory is SettlementLineCategory.Tax)
                 .Sum(l => Math.Abs(l.Amount.Amount));
 
             // Unlike the combined figure, the per-platform net does not subtract shipping or
@@ -202,7 +201,7 @@ public class Get1099KReconciliationQueryHandler
         IReadOnlyList<SettlementLine> lines)
     {
         var taxLines = lines
-            .Where(l => l.LineCategory is SettlementLineCategory.SalesTaxCollected)
+            .Where(l => l.LineCategory is SettlementLineCategory.Tax)
             .ToList();
 
         var totalTax = taxLines.Sum(l => Math.Abs(l.Amount.Amount));
@@ -230,10 +229,10 @@ public class Get1099KReconciliationQueryHandler
         IReadOnlyList<SettlementLine> lines,
         TaxReconciliation1099KDto combined)
     {
-        // Only fulfillment fees are counted here. Line 10 therefore receives platform fees alone
+        // Only advertising fees are counted here. Line 10 therefore receives platform fees alone
         // (combined fees minus this amount), and this amount is reported on Line 27a.
         var adShareFees = lines
-            .Where(l => l.LineCategory is SettlementLineCategory.FulfillmentFee)
+            .Where(l => l.LineCategory is SettlementLineCategory.Advertising)
             .Sum(l => Math.Abs(l.Amount.Amount));
 
         return

@@ -70,7 +70,7 @@ public class GetFeeAnomaliesQueryHandler : IRequestHandler<GetFeeAnomaliesQuery,
             foreach (var settlement in settlements)
             {
                 var principal = settlement.Lines
-                    .Where(l => l.LineCategory == SettlementLineCategory.Principal)
+                    .Where(l => l.LineCategory == SettlementLineCategory.Sales)
                     .Sum(l => l.Amount.Amount);
 
                 // Refunds or fee-only settlements have no positive principal; skipping them avoids
@@ -81,7 +81,7 @@ public class GetFeeAnomaliesQueryHandler : IRequestHandler<GetFeeAnomaliesQuery,
                 // amounts.
                 var fees = settlement.Lines
                     .Where(l => l.LineCategory == SettlementLineCategory.Fee ||
-                                l.LineCategory == SettlementLineCategory.SubscriptionFee)
+                                l.LineCategory == SettlementLineCategory.Subscription)
                     .Sum(l => Math.Abs(l.Amount.Amount));
 
                 // Percentage of principal, e.g. 12 in fees on 300 principal gives 4.0.

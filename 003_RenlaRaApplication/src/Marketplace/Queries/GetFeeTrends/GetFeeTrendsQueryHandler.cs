@@ -95,11 +95,11 @@ public class GetFeeTrendsQueryHandler : IRequestHandler<GetFeeTrendsQuery, GetFe
 	{
 		// Sale amounts keep their sign, so negative sale lines lower gross; gross at or below zero
 		// makes PercentOfGross 0.
-		var grossSales = currentLines.Where(l => l.LineCategory == SettlementLineCategory.Sale).Sum(l => l.Amount.Amount);
+		var grossSales = currentLines.Where(l => l.LineCategory == SettlementLineCategory.Sales).Sum(l => l.Amount.Amount);
 
 		var categories = new[]
 		{
-			("Marketplace Fees", SettlementLineCategory.MarketplaceFee),
+			("Marketplace Fees", SettlementLineCategory.Fee),
 			("Advertising", SettlementLineCategory.Advertising),
 			("Shipping", SettlementLineCategory.Shipping)
 		};
@@ -177,9 +177,9 @@ public class GetFeeTrendsQueryHandler : IRequestHandler<GetFeeTrendsQuery, GetFe
 			// overall totals, so the per-platform figures sum from the same rule.
 			var currentLines = SettlementLineHelper.GetLines(platformGroup.ToList(), dateMode, currentStart, currentEnd);
 
-			var currentGross = currentLines.Where(l => l.LineCategory == SettlementLineCategory.Sale).Sum(l => l.Amount.Amount);
+			var currentGross = currentLines.Where(l => l.LineCategory == SettlementLineCategory.Sales).Sum(l => l.Amount.Amount);
 			var currentFees = currentLines
-				.Where(l => l.LineCategory is SettlementLineCategory.MarketplaceFee or SettlementLineCategory.Advertising or SettlementLineCategory.Shipping)
+				.Where(l => l.LineCategory is SettlementLineCategory.Fee or SettlementLineCategory.Advertising or SettlementLineCategory.Shipping)
 				.Sum(l => Math.Abs(l.Amount.Amount));
 			var effectiveFeeRate = currentGross > 0 ? (currentFees / currentGross) * 100 : 0;
 
@@ -190,9 +190,9 @@ public class GetFeeTrendsQueryHandler : IRequestHandler<GetFeeTrendsQuery, GetFe
 			if (priorByPlatform.TryGetValue(platform, out var priorPlatformSettlements))
 			{
 				var priorLines = SettlementLineHelper.GetLines(priorPlatformSettlements, dateMode, priorStart, priorEnd);
-				var priorGross = priorLines.Where(l => l.LineCategory == SettlementLineCategory.Sale).Sum(l => l.Amount.Amount);
+				var priorGross = priorLines.Where(l => l.LineCategory == SettlementLineCategory.Sales).Sum(l => l.Amount.Amount);
 				var priorFees = priorLines
-					.Where(l => l.LineCategory is SettlementLineCategory.MarketplaceFee or SettlementLineCategory.Advertising or SettlementLineCategory.Shipping)
+					.Where(l => l.LineCategory is SettlementLineCategory.Fee or SettlementLineCategory.Advertising or SettlementLineCategory.Shipping)
 					.Sum(l => Math.Abs(l.Amount.Amount));
 
 				if (priorGross > 0)
@@ -232,18 +232,18 @@ public class GetFeeTrendsQueryHandler : IRequestHandler<GetFeeTrendsQuery, GetFe
 		IReadOnlyList<SettlementLine> currentLines,
 		IReadOnlyList<SettlementLine> priorLines)
 	{
-		var totalGross = currentLines.Where(l => l.LineCategory == SettlementLineCategory.Sale).Sum(l => l.Amount.Amount);
+		var totalGross = currentLines.Where(l => l.LineCategory == SettlementLineCategory.Sales).Sum(l => l.Amount.Amount);
 		var totalFees = currentLines
-			.Where(l => l.LineCategory is SettlementLineCategory.MarketplaceFee or SettlementLineCategory.Advertising or SettlementLineCategory.Shipping)
+			.Where(l => l.LineCategory is SettlementLineCategory.Fee or SettlementLineCategory.Advertising or SettlementLineCategory.Shipping)
 			.Sum(l => Math.Abs(l.Amount.Amount));
 		var feesAsPercentOfGross = totalGross > 0 ? (totalFees / totalGross) * 100 : 0;
 
 		decimal? priorFeesAsPercentOfGross = null;
 		decimal? trendChangePercent = null;
 
-		var priorGross = priorLines.Where(l => l.LineCategory == SettlementLineCategory.Sale).Sum(l => l.Amount.Amount);
+		var priorGross = priorLines.Where(l => l.LineCategory == SettlementLineCategory.Sales).Sum(l => l.Amount.Amount);
 		var priorFees = priorLines
-			.Where(l => l.LineCategory is SettlementLineCategory.MarketplaceFee or SettlementLineCategory.Advertising or SettlementLineCategory.Shipping)
+			.Where(l => l.LineCategory is SettlementLineCategory.Fee or SettlementLineCategory.Advertising or SettlementLineCategory.Shipping)
 			.Sum(l => Math.Abs(l.Amount.Amount));
 
 		if (priorGross > 0)

@@ -77,10 +77,10 @@ public class GetFeeTrendsReportQueryHandler : IRequestHandler<GetFeeTrendsReport
     {
         var grossSales = lines.Where(l => l.LineCategory == SettlementLineCategory.Sales).Sum(l => l.Amount.Amount);
         var tax = lines.Where(l => l.LineCategory == SettlementLineCategory.Tax).Sum(l => Math.Abs(l.Amount.Amount));
-        var refunds = lines.Where(l => l.LineCategory == SettlementLineCategory.Refunds).Sum(l => Math.Abs(l.Amount.Amount));
+        var refunds = lines.Where(l => l.LineCategory == SettlementLineCategory.Refund).Sum(l => Math.Abs(l.Amount.Amount));
 
-        var feeLines = lines.Where(l => l.LineCategory == SettlementLineCategory.Fees);
-        var reimbursement = lines.Where(l => l.LineCategory == SettlementLineCategory.Reimbursements);
+        var feeLines = lines.Where(l => l.LineCategory == SettlementLineCategory.Fee);
+        var reimbursement = lines.Where(l => l.LineCategory == SettlementLineCategory.Advertising);
         var feeBreakdown = FeeClassifier.ClassifyFees(feeLines, reimbursement);
 
         var totalFees = feeBreakdown.TotalFees;

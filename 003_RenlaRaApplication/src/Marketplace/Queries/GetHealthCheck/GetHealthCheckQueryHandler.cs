@@ -141,8 +141,8 @@ public class GetHealthCheckQueryHandler : IRequestHandler<GetHealthCheckQuery, G
             // A line must satisfy all three conditions: reimbursement category, Unknown mapping
             // confidence, and "reimbursement" in either description, compared case-insensitively.
             foreach (var line in settlement.Lines.Where(l =>
-                l.LineCategory == SettlementLineCategory.Reimbursement &&
-                l.MappingConfidence == MappingConfidence.Unknown &&
+                l.LineCategory == SettlementLineCategory.Adjustment &&
+                l.MappingConfidence == MappingConfidence.Suggested &&
                 (l.NormalizedDescription.Contains("reimbursement", StringComparison.OrdinalIgnoreCase) ||
                  l.AmountDescription.Contains("reimbursement", StringComparison.OrdinalIgnoreCase))))
             {

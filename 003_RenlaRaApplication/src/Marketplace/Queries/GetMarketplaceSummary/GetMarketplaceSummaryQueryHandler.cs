@@ -48,7 +48,7 @@ public class GetMarketplaceSummaryQueryHandler : IRequestHandler<GetMarketplaceS
             // total.
             var unmappedCount = settlementList
                 .SelectMany(s => s.Lines)
-                .Count(l => l.MappingConfidence == MappingConfidence.MappingRequired);
+                .Count(l => l.MappingConfidence == MappingConfidence.Unmapped);
 
             // Any status other than Reconciled counts as pending.
             var pendingCount = settlementList

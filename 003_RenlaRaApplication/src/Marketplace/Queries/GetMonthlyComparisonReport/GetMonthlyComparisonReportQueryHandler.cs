@@ -103,15 +103,15 @@ public class GetMonthlyComparisonReportQueryHandler : IRequestHandler<GetMonthly
             .Sum(l => l.Amount.Amount);
 
         var refunds = lines
-            .Where(l => l.LineCategory == SettlementLineCategory.Refunds)
+            .Where(l => l.LineCategory == SettlementLineCategory.Refund)
             .Sum(l => Math.Abs(l.Amount.Amount));
 
         var shippingCosts = lines
             .Where(l => l.LineCategory == SettlementLineCategory.Shipping)
             .Sum(l => Math.Abs(l.Amount.Amount));
 
-        var feeLines = lines.Where(l => l.LineCategory == SettlementLineCategory.Fees);
-        var otherLines = lines.Where(l => l.LineCategory == SettlementLineCategory.Other);
+        var feeLines = lines.Where(l => l.LineCategory == SettlementLineCategory.Fee);
+        var otherLines = lines.Where(l => l.LineCategory == SettlementLineCategory.Advertising);
         var totalFees = ClassifyFees(feeLines, otherLines).TotalFees;
 
         var netProfit = grossSales - totalFees - refunds - shippingCosts;

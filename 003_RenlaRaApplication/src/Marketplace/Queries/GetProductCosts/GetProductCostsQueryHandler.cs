@@ -43,8 +43,7 @@ public class GetProductCostsQueryHandler
             includeLines: true,
             cancellationToken)).ToList();
 
-        // The lookup maps account IDs to platforms; sales from accounts not in it are grouped
-        // under MarketplacePlatform.Unknown.
+        // The lookup maps account IDs to platforms; sales from accounts not in it are left out.
         var accounts = (await _marketplaceAccountRepository.GetActiveAsync(cancellationToken)).ToList();
         var accountLookup = accounts.ToDictionary(a => a.Id);
 
@@ -68,12 +67,12 @@ public class GetProductCostsQueryHandler
         var skuData = settlements
             .SelectMany(s => s.Lines.Select(l => new { Settlement = s, Line = l }))
             .Where(x => !string.IsNullOrWhiteSpace(x.Line.Sku)
-                        && x.Line.LineCategory == SettlementLineCategory.Settlement)
+                        && x.Line.LineCategory == SettlementLineCategory.Sales
+                        && accountLookup.ContainsKey(x.Settlement.MarketplaceAccountId))
             .GroupBy(x => new
             {
                 x.Line.Sku,
-                Platform = accountLookup.TryGetValue(x.Settlement.MarketplaceAccountId, out var acct)
-                    ? acct.Platform : MarketplacePlatform.Unknown
+                Platform = accountLookup[x.Settlement.MarketplaceAccountId].Platform
             })
             .Select(g => new
             {

@@ -117,11 +117,11 @@ public class GetProductProfitabilityReportQueryHandler
             .Where(l => l.LineCategory == SettlementLineCategory.Refund)
             .Sum(l => Math.Abs(l.Amount.Amount));
 
-        // Fees: use FeeClassifier to break down Fees + Storage lines
-        var feeLines = lines.Where(l => l.LineCategory == SettlementLineCategory.Fees);
-        // Storage lines are passed separately to the classifier, then folded into OtherFees on the
-        // DTO.
-        var storageLines = lines.Where(l => l.LineCategory == SettlementLineCategory.Storage);
+        // Fees: use FeeClassifier to break down Fee + Advertising lines
+        var feeLines = lines.Where(l => l.LineCategory == SettlementLineCategory.Fee);
+        // Advertising lines are passed separately to the classifier; storage fees are folded into
+        // OtherFees on the DTO.
+        var storageLines = lines.Where(l => l.LineCategory == SettlementLineCategory.Advertising);
         var breakdown = FeeClassifier.ClassifyFees(feeLines, storageLines);
 
         var totalFees = breakdown.TotalFees;

@@ -78,9 +78,9 @@ public class GetProfitabilityReportQueryHandler : IRequestHandler<GetProfitabili
         MarketplacePlatform? platform,
         IReadOnlyList<SettlementLine> lines)
     {
-        // Product (Order) lines = gross sales
+        // Sales lines = gross sales
         var grossSales = lines
-            .Where(l => l.LineCategory == SettlementLineCategory.Product)
+            .Where(l => l.LineCategory == SettlementLineCategory.Sales)
             .Sum(l => l.Amount.Amount);
 
         // Refund lines = returns
@@ -88,9 +88,9 @@ public class GetProfitabilityReportQueryHandler : IRequestHandler<GetProfitabili
             .Where(l => l.LineCategory == SettlementLineCategory.Refund)
             .Sum(l => Math.Abs(l.Amount.Amount));
 
-        // Shipping Service lines = shipping costs
+        // Shipping lines = shipping costs
         var shippingCosts = lines
-            .Where(l => l.LineCategory == SettlementLineCategory.ShippingService)
+            .Where(l => l.LineCategory == SettlementLineCategory.Shipping)
             .Sum(l => Math.Abs(l.Amount.Amount));
 
         // Fee and Adjustment lines go through the fee classifier

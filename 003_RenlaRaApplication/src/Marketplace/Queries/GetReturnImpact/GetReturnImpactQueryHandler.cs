@@ -62,7 +62,7 @@ public class GetReturnImpactQueryHandler : IRequestHandler<GetReturnImpactQuery,
 
             // Count distinct orders by OrderId
             var allOrders = allLines
-                .Where(l => l.LineCategory == SettlementLineCategory.Product && !string.IsNullOrWhiteSpace(l.OrderId))
+                .Where(l => l.LineCategory == SettlementLineCategory.Sales && !string.IsNullOrWhiteSpace(l.OrderId))
                 .Select(l => l.OrderId!)
                 .Distinct(StringComparer.OrdinalIgnoreCase)
                 .ToHashSet(StringComparer.OrdinalIgnoreCase);
@@ -89,15 +89,15 @@ public class GetReturnImpactQueryHandler : IRequestHandler<GetReturnImpactQuery,
             var feeLines = allLines.Where(l =>
                 l.LineCategory == SettlementLineCategory.Fee ||
                 l.LineCategory == SettlementLineCategory.Adjustment ||
-                l.LineCategory == SettlementLineCategory.ShippingService).ToList();
-            // Fee, adjustment and shipping service lines are summed as magnitudes, so credits and
+                l.LineCategory == SettlementLineCategory.Shipping).ToList();
+            // Fee, adjustment and shipping lines are summed as magnitudes, so credits and
             // charges both add to the total.
             var totalFees = feeLines.Sum(l => Math.Abs(l.Amount.Amount));
 
-            // Product lines keep their sign here, so negative product lines lower total sales and
+            // Sales lines keep their sign here, so negative sales lines lower total sales and
             // can make the ratio below 0.
             var totalSales = allLines
-                .Where(l => l.LineCategory == SettlementLineCategory.Product)
+                .Where(l => l.LineCategory == SettlementLineCategory.Sales)
                 .Sum(l => l.Amount.Amount);
 
             var feeRatio = totalSales > 0

@@ -82,7 +82,7 @@ public class GetSettlementMatchSuggestionsQueryHandler
                 netPayoutAmount,
                 searchDate,
                 excludeTransactionId: null,
-                daysTolerance: 7, // Look at a +/- 7 day window for marketplace settlements
+                dateToleranceDays: 7, // Look at a +/- 7 day window for marketplace settlements
                 cancellationToken);
 
             foreach (var candidate in candidates)

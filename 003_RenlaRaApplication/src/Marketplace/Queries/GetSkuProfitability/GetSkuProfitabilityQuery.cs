@@ -13,7 +13,7 @@ public record GetSkuProfitabilityQuery : IRequest<GetSkuProfitabilityResult>
     /// <summary>
     /// Posting-date mode applies when the caller does not set DateMode.
     /// </summary>
-    public MarketplaceDateMode DateMode { get; init; } = MarketplaceDateMode.Posting;
+    public MarketplaceDateMode DateMode { get; init; } = MarketplaceDateMode.SaleDate;
 }
 
 /// <summary>

@@ -38,9 +38,9 @@ public class GetSkuProfitabilityQueryHandler : IRequestHandler<GetSkuProfitabili
         var accountsById = activeAccounts.ToDictionary(a => a.Id);
         var accountIds = new HashSet<MarketplaceAccountId>(activeAccounts.Select(a => a.Id));
 
-        // Only posted settlements belonging to the selected accounts are used.
+        // Only settlements belonging to the selected accounts are used, with their lines.
         var settlements = (await _settlementRepository.GetAllByDateRangeAsync(
-                request.PeriodStart, request.PeriodEnd, isPosted: true, cancellationToken))
+                request.PeriodStart, request.PeriodEnd, includeLines: true, cancellationToken))
             .Where(s => accountIds.Contains(s.MarketplaceAccountId))
             .ToList();
 
@@ -67,14 +67,14 @@ public class GetSkuProfitabilityQueryHandler : IRequestHandler<GetSkuProfitabili
             if (matchedSettlement != null && accountsById.TryGetValue(matchedSettlement.MarketplaceAccountId, out var matchedAccount))
                 resolvedPlatform = matchedAccount.Platform;
 
-            var revenue = skuLines.Where(l => l.LineCategory == SettlementLineCategory.Order).Sum(l => l.Amount.Amount);
+            var revenue = skuLines.Where(l => l.LineCategory == SettlementLineCategory.Sales).Sum(l => l.Amount.Amount);
             // Fees are summed as absolute values, so a fee line posted as -3 and a refund of +3
             // both add 3.
-            var fees = skuLines.Where(l => l.LineCategory == SettlementLineCategory.OrderFee || l.LineCategory == SettlementLineCategory.PromotionFee).Sum(l => Math.Abs(l.Amount.Amount));
-            // Units are counted as distinct order ids among Order lines, ignoring case, so an
-            // order holding two of the same SKU counts once; Order lines without an order id add
+            var fees = skuLines.Where(l => l.LineCategory == SettlementLineCategory.Fee || l.LineCategory == SettlementLineCategory.Advertising).Sum(l => Math.Abs(l.Amount.Amount));
+            // Units are counted as distinct order ids among Sales lines, ignoring case, so an
+            // order holding two of the same SKU counts once; Sales lines without an order id add
             // revenue but no units.
-            var unitsSold = skuLines.Where(l => l.LineCategory == SettlementLineCategory.Order && !string.IsNullOrWhiteSpace(l.OrderId)).Select(l => l.OrderId!).Distinct(StringComparer.OrdinalIgnoreCase).Count();
+            var unitsSold = skuLines.Where(l => l.LineCategory == SettlementLineCategory.Sales && !string.IsNullOrWhiteSpace(l.OrderId)).Select(l => l.OrderId!).Distinct(StringComparer.OrdinalIgnoreCase).Count();
 
             decimal? costPerUnit = null;
             decimal? totalCogs = null;
