@@ -29,6 +29,7 @@ using RenlaRa.Domain.StatementExtractor;
 using RenlaRa.Domain.RealEstate;
 using RenlaRa.Domain.Subscriptions;
 using RenlaRa.Infrastructure.Data.DataModels;
+using RenlaRa.Application.Common.Interfaces;
 
 namespace RenlaRa.Infrastructure.Data;
 
@@ -36,7 +37,7 @@ namespace RenlaRa.Infrastructure.Data;
 /// EF Core context for all record types. On synchronous save, it stamps creation and modification
 /// times and publishes pending domain events after changes are stored.
 /// </summary>
-public class RenlaRaDbContext : DbContext
+public partial class RenlaRaDbContext : DbContext
 {
     /// <summary>
     /// Null when the options-only constructor is used; SaveChanges then skips dispatch.

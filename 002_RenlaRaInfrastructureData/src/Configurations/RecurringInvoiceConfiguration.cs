@@ -114,7 +114,7 @@ public class RecurringInvoiceConfiguration : IEntityTypeConfiguration<RecurringI
         builder.Property(ri => ri.SendMode)
             .IsRequired()
             .HasConversion<int>()
-            .HasDefaultValue(RenlaRa.Domain.Invoicing.InvoiceSendMode.None);
+            .HasDefaultValue(RenlaRa.Domain.Invoicing.InvoiceSendMode.Manual);
 
         builder.Property(ri => ri.SendOffsetDays)
             .IsRequired()

@@ -49,27 +49,17 @@ public class TransactionSplitConfiguration : IEntityTypeConfiguration<Transactio
         builder.Property(s => s.Memo)
             .HasMaxLength(500);
 
-        // Nullable with the same 18,2 precision as Amount, so a business share never carries more
-        // decimal places than the split total.
-        builder.Property(s => s.BusinessAmount)
+        // Nullable with the same 18,2 precision as Amount; the split stores its business share as
+        // a percentage.
+        builder.Property(s => s.BusinessPortion)
             .HasPrecision(18, 2);
 
-        builder.Property(s => s.IsBusinessExpense)
-            .IsRequired();
+        builder.Ignore(s => s.IsBusinessExpense);
 
-        builder.Property(s => s.VendorId)
-            .HasConversion(new Converters.VendorIdConverter());
-
-        builder.Property(s => s.BusinessId)
-            .HasConversion(new Converters.BusinessIdConverter());
-
-        builder.Property(s => s.SortOrder)
+        builder.Property(s => s.DisplayOrder)
             .IsRequired();
 
         builder.Ignore(s => s.DomainEvents);
-        // Saving a split whose Version no longer matches the stored row throws a concurrency
-        // exception instead of overwriting another change.
-        builder.Property(s => s.Version).IsConcurrencyToken();
 
         // Backs the cascade foreign key declared on the Transaction side, so loading or deleting a
         // transaction's splits avoids a table scan.
