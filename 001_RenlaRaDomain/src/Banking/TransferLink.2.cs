@@ -10,7 +10,7 @@ namespace RenlaRa.Domain.Banking;
 /// E.g., withdrawal description contains "TRANSFER TO CARD -1234"
 /// and deposit description contains "Payment from Checking - 5678"
 /// </summary>
-public class TransferLink : Entity<TransferLinkId>
+public partial class TransferLink : Entity<TransferLinkId>
 {
     /// <summary>
     /// Parameterless constructor for EF Core materialization only.

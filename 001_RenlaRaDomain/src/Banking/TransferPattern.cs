@@ -16,7 +16,7 @@ namespace RenlaRa.Domain.Banking;
 /// - A transfer link is rejected (destination was wrong)
 /// - The account is deleted
 /// </summary>
-public class TransferPattern : Entity<TransferPatternId>
+public partial class TransferPattern : Entity<TransferPatternId>
 {
     /// <summary>
     /// Parameterless constructor for EF Core materialization only.
