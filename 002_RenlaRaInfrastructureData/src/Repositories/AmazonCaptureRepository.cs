@@ -36,7 +36,7 @@ public class AmazonCaptureRepository : IAmazonCaptureRepository
     public async Task<IReadOnlyList<AmazonCapture>> GetUnmatchedAsync(CancellationToken cancellationToken = default)
     {
         return await _context.AmazonCaptures
-            .Where(c => c.Status == AmazonCaptureStatus.Pending || c.Status == AmazonCaptureStatus.Failed)
+            .Where(c => c.Status == AmazonCaptureStatus.Captured || c.Status == AmazonCaptureStatus.ManualReview)
             .OrderByDescending(c => c.InvoiceDate)
             .ToListAsync(cancellationToken);
     }

@@ -162,7 +162,7 @@ public class AmazonChargeRepository : IAmazonChargeRepository
     /// Two separate queries, so a charge added or matched between them can leave the pair
     /// inconsistent with the table at any single moment.
     /// </summary>
-    public async Task<(int matched, int unmatched)> GetMatchCountsAsync(CancellationToken ct = default)
+    public async Task<(int, int)> GetMatchCountsAsync(CancellationToken ct = default)
     {
         var matched = await _context.AmazonCharges.CountAsync(c => c.MatchedTransactionId != null, ct);
         var unmatched = await _context.AmazonCharges.CountAsync(c => c.MatchedTransactionId == null, ct);

@@ -37,13 +37,13 @@ public class AmazonOrderRepository : IAmazonOrderRepository
 
     public async Task<IReadOnlyList<AmazonOrder>> GetUnmatchedAsync(CancellationToken ct = default)
     {
-        // Imported, Unmatched and Suggested all count as not yet matched; Suggested orders appear
-        // here as well as in GetNeedingReviewAsync.
+        // Pending, Unmatched and ReviewRequired all count as not yet matched; ReviewRequired orders
+        // appear here as well as in GetNeedingReviewAsync.
         return await _context.AmazonOrders
             .Include(o => o.Items)
             .Where(o => o.MatchStatus == AmazonMatchStatus.Unmatched ||
-                        o.MatchStatus == AmazonMatchStatus.Imported ||
-                        o.MatchStatus == AmazonMatchStatus.Suggested)
+                        o.MatchStatus == AmazonMatchStatus.Pending ||
+                        o.MatchStatus == AmazonMatchStatus.ReviewRequired)
             .OrderByDescending(o => o.ShipDate)
             .ToListAsync(ct);
     }
@@ -52,7 +52,7 @@ public class AmazonOrderRepository : IAmazonOrderRepository
     {
         return await _context.AmazonOrders
             .Include(o => o.Items)
-            .Where(o => o.MatchStatus == AmazonMatchStatus.Suggested)
+            .Where(o => o.MatchStatus == AmazonMatchStatus.ReviewRequired)
             .OrderByDescending(o => o.ShipDate)
             .ToListAsync(ct);
     }

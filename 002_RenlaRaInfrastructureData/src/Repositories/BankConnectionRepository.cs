@@ -76,7 +76,7 @@ public class BankConnectionRepository : IBankConnectionRepository
     public async Task<IEnumerable<BankConnection>> GetConnectionsRequiringAuthAsync(CancellationToken ct = default)
     {
         return await _context.BankConnections
-            .Where(b => b.Status == BankConnectionStatus.RequiresAuth)
+            .Where(b => b.Status == BankConnectionStatus.AuthenticationRequired)
             .OrderBy(b => b.InstitutionName)
             .ToListAsync(ct);
     }

@@ -101,11 +101,11 @@ public class BankStatementTemplateRepository : IBankStatementTemplateRepository
     /// <returns>Collection of matching templates.</returns>
     public async Task<IEnumerable<BankStatementTemplate>> GetByFingerprintAsync(string fingerprint, CancellationToken ct = default)
     {
-        // Archived templates are left out, and the rest are ordered by absolute success count, not
+        // Deprecated templates are left out, and the rest are ordered by absolute success count, not
         // by rate, so a heavily used template ranks above a small one with a better ratio.
         return await _context.BankStatementTemplates
             .Where(t => t.BankFingerprint == fingerprint)
-            .Where(t => t.Status != TemplateStatus.Archived)
+            .Where(t => t.Status != TemplateStatus.Deprecated)
             .OrderByDescending(t => t.SuccessfulUsageCount)
             .ThenByDescending(t => t.UsageCount)
             .ToListAsync(ct);
@@ -120,10 +120,10 @@ public class BankStatementTemplateRepository : IBankStatementTemplateRepository
     public async Task<IEnumerable<BankStatementTemplate>> GetByBankNameAsync(string bankName, CancellationToken ct = default)
     {
         // Contains is translated by the provider, so whether the match ignores case depends on the
-        // database collation. An empty name matches every template that is not archived.
+        // database collation. An empty name matches every template that is not deprecated.
         return await _context.BankStatementTemplates
             .Where(t => t.BankName.Contains(bankName))
-            .Where(t => t.Status != TemplateStatus.Archived)
+            .Where(t => t.Status != TemplateStatus.Deprecated)
             .OrderByDescending(t => t.SuccessfulUsageCount)
             .ThenByDescending(t => t.UsageCount)
             .ToListAsync(ct);
@@ -136,10 +136,10 @@ public class BankStatementTemplateRepository : IBankStatementTemplateRepository
     /// <returns>Collection of usable templates.</returns>
     public async Task<IEnumerable<BankStatementTemplate>> GetUsableTemplatesAsync(CancellationToken ct = default)
     {
-        // Draft, archived and any other status are excluded; this is the same status set the best
+        // Draft, deprecated and any other status are excluded; this is the same status set the best
         // match uses for its strict tiers.
         return await _context.BankStatementTemplates
-            .Where(t => t.Status == TemplateStatus.Active || t.Status == TemplateStatus.Published)
+            .Where(t => t.Status == TemplateStatus.Approved || t.Status == TemplateStatus.Published)
             .OrderByDescending(t => t.SuccessfulUsageCount)
             .ThenByDescending(t => t.UsageCount)
             .ToListAsync(ct);
@@ -171,10 +171,10 @@ public class BankStatementTemplateRepository : IBankStatementTemplateRepository
     /// <returns>Best matching template, or null if none found.</returns>
     public async Task<BankStatementTemplate?> GetBestMatchAsync(string fingerprint, string? bankName = null, CancellationToken ct = default)
     {
-        // First, try exact fingerprint match with Active or Published status
+        // First, try exact fingerprint match with Approved or Published status
         var exactMatch = await _context.BankStatementTemplates
             .Where(t => t.BankFingerprint == fingerprint)
-            .Where(t => t.Status == TemplateStatus.Active || t.Status == TemplateStatus.Published)
+            .Where(t => t.Status == TemplateStatus.Approved || t.Status == TemplateStatus.Published)
             .Where(t => t.UsageCount >= 5) // Minimum testing threshold
             .OrderByDescending(t => t.SuccessfulUsageCount * 100 / (t.UsageCount == 0 ? 1 : t.UsageCount))
             .ThenByDescending(t => t.ApprovalCount)
@@ -187,10 +187,10 @@ public class BankStatementTemplateRepository : IBankStatementTemplateRepository
         if (exactMatch is not null)
             return exactMatch;
 
-        // If no exact match, try fingerprint-only match (any status except Archived)
+        // If no exact match, try fingerprint-only match (any status except Deprecated)
         var fingerprintOnlyMatch = await _context.BankStatementTemplates
             .Where(t => t.BankFingerprint == fingerprint)
-            .Where(t => t.Status != TemplateStatus.Archived)
+            .Where(t => t.Status != TemplateStatus.Deprecated)
             .OrderByDescending(t => t.Status)
             .ThenByDescending(t => t.ModifiedAt)
             .FirstOrDefaultAsync(ct);
@@ -209,7 +209,7 @@ public class BankStatementTemplateRepository : IBankStatementTemplateRepository
             // never chosen.
             var bankNameMatch = await _context.BankStatementTemplates
                 .Where(t => t.BankName.Contains(bankName))
-                .Where(t => t.Status == TemplateStatus.Active || t.Status == TemplateStatus.Published)
+                .Where(t => t.Status == TemplateStatus.Approved || t.Status == TemplateStatus.Published)
                 .Where(t => t.UsageCount >= 5)
                 .OrderByDescending(t => t.SuccessfulUsageCount * 100 / (t.UsageCount == 0 ? 1 : t.UsageCount))
                 .ThenByDescending(t => t.ApprovalCount)

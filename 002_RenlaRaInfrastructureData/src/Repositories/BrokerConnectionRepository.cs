@@ -67,7 +67,7 @@ public class BrokerConnectionRepository : IBrokerConnectionRepository
     /// <summary>Returns only connections with Active status, ordered by institution name.</summary>
     public async Task<IEnumerable<BrokerConnection>> GetActiveConnectionsAsync(CancellationToken ct = default)
         => await _context.BrokerConnections
-            .Where(b => b.Status == ConnectionStatus.Active)
+            .Where(b => b.Status == BrokerConnectionStatus.Active)
             .OrderBy(b => b.InstitutionName)
             .ToListAsync(ct);
 
@@ -99,7 +99,7 @@ public class BrokerConnectionRepository : IBrokerConnectionRepository
     public async Task<IEnumerable<BrokerConnection>> GetActiveConnectionsWithAccountsAsync(CancellationToken ct = default)
         => await _context.BrokerConnections
             .Include(b => b.LinkedAccounts)
-            .Where(b => b.Status == ConnectionStatus.Active)
+            .Where(b => b.Status == BrokerConnectionStatus.Active)
             .OrderBy(b => b.InstitutionName)
             .ToListAsync(ct);
 
@@ -109,6 +109,6 @@ public class BrokerConnectionRepository : IBrokerConnectionRepository
     public async Task<BrokerConnection?> GetFirstByProviderAsync(BrokerProvider provider, CancellationToken ct = default)
         => await _context.BrokerConnections
             .Include(b => b.LinkedAccounts)
-            .Where(b => b.Provider == provider && b.Status == ConnectionStatus.Active)
+            .Where(b => b.Provider == provider && b.Status == BrokerConnectionStatus.Active)
             .FirstOrDefaultAsync(ct);
 }

@@ -124,7 +124,7 @@ public class ChatSessionRepository : IChatSessionRepository
         return await _context.ChatSessions.CountAsync(cancellationToken);
     }
 
-    public async Task<IReadOnlyList<(ChatSessionId Id, string Title, DateTime LastMessageAt)>> GetLookupAsync(bool activeOnly = true, CancellationToken cancellationToken = default)
+    public async Task<IReadOnlyList<(ChatSessionId Id, string Title, DateTime CreatedAt)>> GetLookupAsync(bool activeOnly = true, CancellationToken cancellationToken = default)
     {
         var query = _context.ChatSessions.AsQueryable();
 

@@ -131,7 +131,7 @@ public class HoldingRepository : IHoldingRepository
                 cancellationToken);
     }
 
-    public async Task<(Money TotalCostBasis, Money? TotalMarketValue)> GetTotalPortfolioValueAsync(
+    public async Task<(Money TotalValue, Money? CostBasis)> GetTotalPortfolioValueAsync(
         CancellationToken cancellationToken = default)
     {
         var holdings = await _context.Holdings
@@ -223,7 +223,7 @@ public class HoldingRepository : IHoldingRepository
     /// <summary>
     /// Gets the total portfolio value grouped by security type.
     /// </summary>
-    public async Task<IReadOnlyList<(SecurityType Type, decimal TotalValue, int Count)>> GetPortfolioSummaryByTypeAsync(
+    public async Task<IReadOnlyList<(SecurityType Type, decimal TotalValue, int HoldingCount)>> GetPortfolioSummaryByTypeAsync(
         AccountId? accountId = null,
         CancellationToken cancellationToken = default)
     {

@@ -85,7 +85,7 @@ public class InvoicePaymentRepository : IInvoicePaymentRepository
             .ToListAsync(cancellationToken);
     }
 
-    public async Task<(IReadOnlyList<InvoicePayment> Items, int TotalCount, decimal TotalAmount)> GetFilteredAsync(
+    public async Task<(IReadOnlyList<InvoicePayment>, int, decimal)> GetFilteredAsync(
         DateTime? startDate,
         DateTime? endDate,
         InvoiceId? invoiceId,

@@ -279,11 +279,11 @@ public class PayeeMasterRepository(RenlaRaDbContext context) : IPayeeMasterRepos
                 var representativeName = g.First().PayeeDisplayName;
 
                 return new PayeeCategoryMapping(
-                    normalizedName: g.Key,
-                    representativeName: representativeName,
-                    categoryId: categoryGroup.Key,
-                    businessType: categoryGroup.First().BusinessType,
-                    occurrenceCount: g.Count());
+                    NormalizedName: g.Key,
+                    DisplayName: representativeName,
+                    CategoryId: categoryGroup.Key,
+                    BusinessType: categoryGroup.First().BusinessType,
+                    TransactionCount: g.Count());
             })
             .ToList();
 

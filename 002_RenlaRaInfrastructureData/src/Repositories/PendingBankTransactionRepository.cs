@@ -105,7 +105,7 @@ public class PendingBankTransactionRepository : IPendingBankTransactionRepositor
     public async Task<IEnumerable<PendingBankTransaction>> GetForReviewAsync(AccountId? accountId = null, CancellationToken ct = default)
     {
         var query = _context.PendingBankTransactions
-            .Where(p => p.Status == PendingTransactionStatus.Pending || p.Status == PendingTransactionStatus.Latent);
+            .Where(p => p.Status == PendingTransactionStatus.ForReview);
 
         if (accountId != null)
         {
@@ -124,7 +124,7 @@ public class PendingBankTransactionRepository : IPendingBankTransactionRepositor
             .CountAsync(p => p.InternalAccountId == accountId && p.Status == status, ct);
     }
 
-    public async Task<(int Pending, int Latent, int Superseded)> GetStatusCountsAsync(AccountId accountId, CancellationToken ct = default)
+    public async Task<(int forReview, int matched, int excluded)> GetStatusCountsAsync(AccountId accountId, CancellationToken ct = default)
     {
         // One grouped query returns a row per status present; statuses with no rows are absent
         // from the list, not zero.
@@ -135,19 +135,19 @@ public class PendingBankTransactionRepository : IPendingBankTransactionRepositor
             .ToListAsync(ct);
 
         // A missing group counts as 0, so an account with no transactions returns (0, 0, 0).
-        var pending = counts.FirstOrDefault(c => c.Status == PendingTransactionStatus.Pending)?.Count ?? 0;
-        var latent = counts.FirstOrDefault(c => c.Status == PendingTransactionStatus.Latent)?.Count ?? 0;
-        var superseded = counts.FirstOrDefault(c => c.Status == PendingTransactionStatus.Superseded)?.Count ?? 0;
+        var forReview = counts.FirstOrDefault(c => c.Status == PendingTransactionStatus.ForReview)?.Count ?? 0;
+        var matched = counts.FirstOrDefault(c => c.Status == PendingTransactionStatus.Matched)?.Count ?? 0;
+        var excluded = counts.FirstOrDefault(c => c.Status == PendingTransactionStatus.Excluded)?.Count ?? 0;
 
-        return (pending, latent, superseded);
+        return (forReview, matched, excluded);
     }
 
     public async Task<decimal> GetForReviewAmountAsync(AccountId accountId, CancellationToken ct = default)
     {
-        // "For review" means Pending or Latent, matching GetForReviewAsync. SumAsync over no rows
+        // "For review" means the ForReview status, matching GetForReviewAsync. SumAsync over no rows
         // returns 0 rather than failing.
         return await _context.PendingBankTransactions
-            .Where(p => p.InternalAccountId == accountId && (p.Status == PendingTransactionStatus.Pending || p.Status == PendingTransactionStatus.Latent))
+            .Where(p => p.InternalAccountId == accountId && (p.Status == PendingTransactionStatus.ForReview))
             .SumAsync(p => p.Amount, ct);
     }
 

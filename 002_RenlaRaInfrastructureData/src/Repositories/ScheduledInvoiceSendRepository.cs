@@ -23,7 +23,7 @@ public class ScheduledInvoiceSendRepository : IScheduledInvoiceSendRepository
     public async Task<IReadOnlyList<ScheduledInvoiceSend>> GetDueAsync(DateOnly asOf, CancellationToken cancellationToken = default)
         => await _context.ScheduledInvoiceSends
             .Where(s => s.DueDate <= asOf
-                          && (s.Status == ScheduledInvoiceSendStatus.Queued || s.Status == ScheduledInvoiceSendStatus.Failed)
+                          && (s.Status == ScheduledInvoiceSendStatus.Pending || s.Status == ScheduledInvoiceSendStatus.Failed)
                           && s.AttemptCount < 3)
             .OrderBy(s => s.DueDate)
             .ToListAsync(cancellationToken);
@@ -34,7 +34,7 @@ public class ScheduledInvoiceSendRepository : IScheduledInvoiceSendRepository
     /// </summary>
     public async Task<IReadOnlyList<ScheduledInvoiceSend>> GetOutstandingAsync(CancellationToken cancellationToken = default)
         => await _context.ScheduledInvoiceSends
-            .Where(s => s.Status == ScheduledInvoiceSendStatus.Queued || s.Status == ScheduledInvoiceSendStatus.Failed)
+            .Where(s => s.Status == ScheduledInvoiceSendStatus.Pending || s.Status == ScheduledInvoiceSendStatus.Failed)
             .OrderBy(s => s.DueDate)
             .ToListAsync(cancellationToken);
 

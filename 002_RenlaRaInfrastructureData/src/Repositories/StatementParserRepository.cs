@@ -56,15 +56,15 @@ public class StatementParserRepository : IStatementParserRepository
             .FirstOrDefaultAsync(p => p.BankFingerprint == fingerprint, ct);
 
     /// <summary>
-    /// Production and StageActive both count as usable; the highest Confidence wins, and ties fall
+    /// Production and Published both count as usable; the highest Confidence wins, and ties fall
     /// to whatever order the database returns.
     /// </summary>
     public async Task<StatementParser?> GetProductionParserForFingerprintAsync(string fingerprint, CancellationToken ct = default)
         => await _context.StatementParsers
             .Include(p => p.Versions)
             .Where(p => p.BankFingerprint == fingerprint
-                     && (p.Status == Domain.StatementExtractor.StatementExtractor.StatementParserStatus.Production
-                      || p.Status == Domain.StatementExtractor.StatementExtractor.StatementParserStatus.StageActive))
+                     && (p.Status == ParserStatus.Production
+                      || p.Status == ParserStatus.Published))
             .OrderByDescending(p => p.Confidence)
             .FirstOrDefaultAsync(ct);
 
@@ -74,8 +74,8 @@ public class StatementParserRepository : IStatementParserRepository
     /// </summary>
     public async Task<IEnumerable<StatementParser>> GetUsableAsync(CancellationToken ct = default)
         => await _context.StatementParsers
-            .Where(p => p.Status == Domain.StatementExtractor.StatementExtractor.StatementParserStatus.Production
-                     || p.Status == Domain.StatementExtractor.StatementExtractor.StatementParserStatus.StageActive)
+            .Where(p => p.Status == ParserStatus.Production
+                     || p.Status == ParserStatus.Published)
             .OrderBy(p => p.BankName)
             .ToListAsync(ct);
     

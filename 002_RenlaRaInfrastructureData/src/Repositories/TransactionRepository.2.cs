@@ -30,14 +30,14 @@ public partial class TransactionRepository : ITransactionRepository
         TransactionStatus? status,
         bool activeOnly)
     {
-        // Here activeOnly excludes both Voided and Draft. The single-purpose getters below exclude
-        // only Voided.
+        // Here activeOnly excludes both Void and Excluded. The single-purpose getters below exclude
+        // only Void.
         if (activeOnly)
         {
-            query = query.Where(t => t.Status != TransactionStatus.Voided && t.Status != TransactionStatus.Draft);
+            query = query.Where(t => t.Status != TransactionStatus.Void && t.Status != TransactionStatus.Excluded);
         }
 
-        // An explicit status is ANDed with activeOnly. Asking for Voided or Draft while activeOnly
+        // An explicit status is ANDed with activeOnly. Asking for Void or Excluded while activeOnly
         // is true therefore returns nothing.
         if (status.HasValue)
         {
@@ -128,14 +128,14 @@ public partial class TransactionRepository : ITransactionRepository
         bool activeOnly = true,
         CancellationToken cancellationToken = default)
     {
-        // Unlike ApplyServerSideFilters, activeOnly here excludes only Voided, so Draft
+        // Unlike ApplyServerSideFilters, activeOnly here excludes only Void, so Excluded
         // transactions are returned.
         var query = _context.Transactions
             .Where(t => t.AccountId == accountId);
 
         if (activeOnly)
         {
-            query = query.Where(t => t.Status != TransactionStatus.Voided);
+            query = query.Where(t => t.Status != TransactionStatus.Void);
         }
 
         // Rows are ordered by date only, so transactions on the same date come back in no
@@ -240,7 +240,7 @@ public partial class TransactionRepository : ITransactionRepository
 
         if (activeOnly)
         {
-            query = query.Where(t => t.Status != TransactionStatus.Voided);
+            query = query.Where(t => t.Status != TransactionStatus.Void);
         }
 
         return await query

@@ -101,12 +101,12 @@ public partial class TransactionRepository : ITransactionRepository
 
         // Filter to active (non-rejected) if requested
         if (activeOnly)
-            query = query.Where(t => t.Status != TransactionStatus.Rejected);
+            query = query.Where(t => t.Status != TransactionStatus.Excluded);
 
         // Search in description and normalized payee name
         query = query.Where(t =>
-            t.Description.Contains(searchTerm) ||
-            (t.NormalizedPayeeName != null && t.NormalizedPayeeName.Contains(searchTerm)));
+            t.PayeeOriginalName.Contains(searchTerm) ||
+            (t.PayeeDisplayName != null && t.PayeeDisplayName.Contains(searchTerm)));
 
         // Filter by account if specified — intentionally WIDER than account-scoped learning.
         // Keeps transfer transactions from being invisible to categorization: outgoing
@@ -142,8 +142,8 @@ public partial class TransactionRepository : ITransactionRepository
     {
         // Filter in memory AFTER fetching the row set.
         var query = _context.Transactions.AsQueryable();
-        // This filter lists the statuses to keep, so Rejected and any status not named here, such
-        // as Excluded, are left out. The other searches only drop Rejected.
+        // This filter lists the statuses to keep, so Excluded and any status not named here, such
+        // as Void, are left out. The other searches only drop Excluded.
         if (activeOnly)
             query = query.Where(t =>
                 t.Status == TransactionStatus.Pending
@@ -163,11 +163,9 @@ public partial class TransactionRepository : ITransactionRepository
         var needle = searchTerm.ToLowerInvariant();
         return rows
             .Where(t =>
-                (t.Description is not null && t.Description.ToLowerInvariant().Contains(needle))
-                || (t.NormalizedPayeeName is not null
-                    && t.NormalizedPayeeName.ToLowerInvariant().Contains(needle))
-                || (t.CategoryName is not null
-                    && t.CategoryName.ToLowerInvariant().Contains(needle))
+                (t.PayeeOriginalName is not null && t.PayeeOriginalName.ToLowerInvariant().Contains(needle))
+                || (t.PayeeDisplayName is not null
+                    && t.PayeeDisplayName.ToLowerInvariant().Contains(needle))
                 || (t.Memo is not null && t.Memo.ToLowerInvariant().Contains(needle))
                 || t.Splits.Any(s => s.Memo is not null
                     && s.Memo.ToLowerInvariant().Contains(needle)))
@@ -196,11 +194,11 @@ public partial class TransactionRepository : ITransactionRepository
             .Where(t =>
                 t.AccountId == accountId &&
                 t.Date == date &&
-                t.Amount == amount &&
-                t.Status != TransactionStatus.Rejected &&
-                (t.NormalizedPayeeName == normalizedPayee ||
-                 t.Description.Contains(payeeName) ||
-                 (t.OriginalPayeeName != null && t.OriginalPayeeName.Contains(payeeName))))
+                t.Amount.Amount == amount &&
+                t.Status != TransactionStatus.Excluded &&
+                (t.PayeeDisplayName == normalizedPayee ||
+                 t.PayeeOriginalName.Contains(payeeName) ||
+                 (t.PayeeOriginalName != null && t.PayeeOriginalName.Contains(payeeName))))
             .FirstOrDefaultAsync(cancellationToken);
     }
 
@@ -217,7 +215,7 @@ public partial class TransactionRepository : ITransactionRepository
         return await _context.Transactions
             .Where(t =>
                 t.AccountId == accountId &&
-                t.ReferenceNumber == importId)
+                t.ImportId == importId)
             .FirstOrDefaultAsync(cancellationToken);
     }
 
@@ -279,12 +277,12 @@ public partial class TransactionRepository : ITransactionRepository
     /// </summary>
     public async Task<int> GetCountByAccountAsync(AccountId accountId, bool activeOnly = true, CancellationToken cancellationToken = default)
     {
-        // With activeOnly false, Rejected rows are counted as well.
+        // With activeOnly false, Excluded rows are counted as well.
         var query = _context.Transactions.Where(t => t.AccountId == accountId);
 
         if (activeOnly)
         {
-            query = query.Where(t => t.Status != TransactionStatus.Rejected);
+            query = query.Where(t => t.Status != TransactionStatus.Excluded);
         }
 
         return await query.CountAsync(cancellationToken);
@@ -300,7 +298,7 @@ public partial class TransactionRepository : ITransactionRepository
 
         if (activeOnly)
         {
-            query = query.Where(t => t.Status != TransactionStatus.Rejected);
+            query = query.Where(t => t.Status != TransactionStatus.Excluded);
         }
 
         // Get the maximum date and convert to DateTime
@@ -326,8 +324,8 @@ public partial class TransactionRepository : ITransactionRepository
             .Where(t => t.AccountId == accountId &&
                        t.Date >= startDate &&
                        t.Date <= endDate &&
-                       t.Status != TransactionStatus.Rejected)
-            .SumAsync(t => t.Amount, cancellationToken);
+                       t.Status != TransactionStatus.Excluded)
+            .SumAsync(t => t.Amount.Amount, cancellationToken);
     }
 
     /// <summary>
@@ -345,9 +343,9 @@ public partial class TransactionRepository : ITransactionRepository
         // Distinct means each id appears once, even if several stored rows share it.
         return await _context.Transactions
             .Where(t => t.AccountId == accountId &&
-                       t.ReferenceNumber != null &&
-                       idList.Contains(t.ReferenceNumber))
-            .Select(t => t.ReferenceNumber!)
+                       t.ImportId != null &&
+                       idList.Contains(t.ImportId))
+            .Select(t => t.ImportId!)
             .Distinct()
             .ToListAsync(cancellationToken);
     }
@@ -366,12 +364,12 @@ public partial class TransactionRepository : ITransactionRepository
         // If alias resolved, search by the resolved name too
         var query = _context.Transactions
             .Where(t =>
-                t.Category != null &&
-                t.NormalizedPayeeName != null &&
+                t.CategoryId != null &&
+                t.PayeeDisplayName != null &&
                 (
-                    t.NormalizedPayeeName == normalizedPayeeName ||
-                    t.NormalizedPayeeName.Contains(normalizedPayeeName) ||
-                    (aliasResolvedName != null && t.NormalizedPayeeName == aliasResolvedName)
+                    t.PayeeDisplayName == normalizedPayeeName ||
+                    t.PayeeDisplayName.Contains(normalizedPayeeName) ||
+                    (aliasResolvedName != null && t.PayeeDisplayName == aliasResolvedName)
                 ))
             .Take(maxResults);
 
@@ -385,11 +383,11 @@ public partial class TransactionRepository : ITransactionRepository
         return results.Where(tx =>
         {
             // An exact match on either name always keeps the row, whatever its length.
-            if (tx.NormalizedPayeeName == normalizedPayeeName) return true;
-            if (aliasResolvedName != null && tx.NormalizedPayeeName == aliasResolvedName) return true;
+            if (tx.PayeeDisplayName == normalizedPayeeName) return true;
+            if (aliasResolvedName != null && tx.PayeeDisplayName == aliasResolvedName) return true;
 
             // Non-null is guaranteed by the query filter above.
-            var txName = tx.NormalizedPayeeName!;
+            var txName = tx.PayeeDisplayName!;
 
             // The display name is only ever compared for exact equality, never by prefix.
             if (normalizedDisplayName != null && txName == normalizedDisplayName) return true;
@@ -436,7 +434,7 @@ public partial class TransactionRepository : ITransactionRepository
         // Matching is exact equality only. A null pattern does not match rows whose payee is null
         // in SQL.
         var query = _context.Transactions
-            .Where(t => t.NormalizedPayeeName == normalizedPayeePattern);
+            .Where(t => t.PayeeDisplayName == normalizedPayeePattern);
 
         // Exclude specific transaction if requested (e.g., the one being categorized)
         if (excludeTransactionId != null)
@@ -484,10 +482,10 @@ public partial class TransactionRepository : ITransactionRepository
         return await _context.Transactions
             .Where(t =>
                 t.AccountId != accountId &&  // Different account
-                t.Status != TransactionStatus.Rejected &&  // Active transaction
+                t.Status != TransactionStatus.Excluded &&  // Active transaction
                 t.TransferPairId == null &&  // Not already linked
-                Math.Sign(t.Amount) != Math.Sign(amount) &&  // Opposite direction
-                Math.Abs(t.Amount) == Math.Abs(amount) &&  // Same amount
+                Math.Sign(t.Amount.Amount) != Math.Sign(amount) &&  // Opposite direction
+                Math.Abs(t.Amount.Amount) == Math.Abs(amount) &&  // Same amount
                 t.Date >= minDate &&
                 t.Date <= maxDate)
             .FirstOrDefaultAsync(cancellationToken);
@@ -515,10 +513,10 @@ public partial class TransactionRepository : ITransactionRepository
         var candidates = await _context.Transactions
             .Where(t =>
                 t.AccountId == targetAccountId &&
-                t.Status != TransactionStatus.Rejected &&
+                t.Status != TransactionStatus.Excluded &&
                 t.TransferPairId == null &&
                 (excludeTransactionId == null || t.Id != excludeTransactionId) &&
-                Math.Abs(t.Amount) == absoluteAmount &&
+                Math.Abs(t.Amount.Amount) == absoluteAmount &&
                 t.Date >= minDate &&
                 t.Date <= maxDate)
             .OrderBy(t => t.Date)
@@ -550,9 +548,9 @@ public partial class TransactionRepository : ITransactionRepository
         return await _context.Transactions
             .Where(t =>
                 t.AccountId == accountId &&
-                t.Status != TransactionStatus.Rejected &&
+                t.Status != TransactionStatus.Excluded &&
                 (excludeTransactionId == null || t.Id != excludeTransactionId) &&
-                t.Amount == amount &&  // Exact match required
+                t.Amount.Amount == amount &&  // Exact match required
                 t.Date >= minDate &&
                 t.Date <= maxDate)
             .ToListAsync(cancellationToken);
@@ -601,8 +599,8 @@ public partial class TransactionRepository : ITransactionRepository
         // The external id is unique only within a linked bank account, so both keys must match.
         return await _context.Transactions
             .FirstOrDefaultAsync(t =>
-                t.LinkedBankAccountId == linkedAccountId &&
-                t.ExternalId == externalId,
+                t.LinkedAccountId == linkedAccountId &&
+                t.ExternalTransactionId == externalId,
                 cancellationToken);
     }
 
@@ -617,8 +615,8 @@ public partial class TransactionRepository : ITransactionRepository
     {
         return await _context.Transactions
             .AnyAsync(t =>
-                t.LinkedBankAccountId == linkedAccountId &&
-                t.ExternalId == externalId,
+                t.LinkedAccountId == linkedAccountId &&
+                t.ExternalTransactionId == externalId,
                 cancellationToken);
     }
 
@@ -631,11 +629,11 @@ public partial class TransactionRepository : ITransactionRepository
         string externalId,
         CancellationToken cancellationToken = default)
     {
-        // Rejected rows still count as existing, so a rejected item is not imported again.
+        // Excluded rows still count as existing, so a excluded item is not imported again.
         return await _context.Transactions
             .AnyAsync(t =>
                 t.AccountId == accountId &&
-                t.ExternalId == externalId,
+                t.ExternalTransactionId == externalId,
                 cancellationToken);
     }
 
@@ -647,11 +645,11 @@ public partial class TransactionRepository : ITransactionRepository
     public async Task<IReadOnlyDictionary<CategoryId, int>> GetTransactionCountsByCategoryAsync(
         CancellationToken cancellationToken = default)
     {
-        // Rejected rows are excluded. Categories with no rows are absent from the dictionary, not
+        // Excluded rows are excluded. Categories with no rows are absent from the dictionary, not
         // present with a count of 0.
         var counts = await _context.Transactions
-            .Where(t => t.Category != null && t.Status != TransactionStatus.Rejected)
-            .GroupBy(t => t.Category!)
+            .Where(t => t.CategoryId != null && t.Status != TransactionStatus.Excluded)
+            .GroupBy(t => t.CategoryId!)
             .Select(g => new { CategoryId = g.Key, Count = g.Count() })
             .ToListAsync(cancellationToken);
 
@@ -727,7 +725,7 @@ public partial class TransactionRepository : ITransactionRepository
 
             // Decimal column doesn't need EF.Functions.* wrapper — plain CLR ABS()
             // is translated directly to SQLite's ABS(column).
-            let amt = System.Math.Abs(tsplit.Amount)
+            let amt = System.Math.Abs(tsplit.Amount.Amount)
             let isThisMonth = t.Date >= thisMonthStart && t.Date <= asOf
             let isLastMonth = t.Date >= lastMonthStart && t.Date < thisMonthStart
             let isThisQtr   = t.Date >= thisQuarterStart && t.Date <= asOf
@@ -788,17 +786,19 @@ public partial class TransactionRepository : ITransactionRepository
 
             // Categories with no qualifying splits get no entry. Callers must treat a missing key
             // as zero.
-            result[categoryId] = new CategoryAmountAggregate(
-                Count: count,
-                AllTimeSpend: allTime,
-                ThisMonthSpend: thisMonth,
-                LastMonthSpend: lastMonth,
-                ThisQuarterSpend: thisQuarter,
-                LastQuarterSpend: lastQuarter,
-                Last30DaysSpend: last30,
-                Last60DaysSpend: last60,
-                Last90DaysSpend: last90,
-                YearToDateSpend: ytd);
+            result[categoryId] = new CategoryAmountAggregate
+            {
+                TransactionCount = (int)count,
+                AllTime = allTime,
+                ThisMonth = thisMonth,
+                LastMonth = lastMonth,
+                ThisQuarter = thisQuarter,
+                LastQuarter = lastQuarter,
+                Last30Days = last30,
+                Last60Days = last60,
+                Last90Days = last90,
+                YearToDate = ytd
+            };
         }
 
         return result;
@@ -814,7 +814,7 @@ public partial class TransactionRepository : ITransactionRepository
         // The rows are not tracked, so changes made to them are not saved by this context.
         return await _context.Transactions
             .AsNoTracking()
-            .Where(t => t.Status != TransactionStatus.Rejected)
+            .Where(t => t.Status != TransactionStatus.Excluded)
             .Where(t => t.Status != TransactionStatus.Excluded)
             .Where(t => t.Splits.Any() == false)
             .OrderByDescending(t => t.Date)

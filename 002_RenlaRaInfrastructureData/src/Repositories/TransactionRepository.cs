@@ -25,10 +25,10 @@ public partial class TransactionRepository : ITransactionRepository
         IQueryable<Transaction> query = _context.Transactions
             .Include(t => t.Splits);
 
-        // Active means any status other than Deleted or Void; the same rule appears in every query
+        // Active means any status other than Excluded or Void; the same rule appears in every query
         // here and should be changed in all of them together.
         if (activeOnly)
-            query = query.Where(t => t.Status != TransactionStatus.Deleted && t.Status != TransactionStatus.Void);
+            query = query.Where(t => t.Status != TransactionStatus.Excluded && t.Status != TransactionStatus.Void);
 
         return await query
             .OrderByDescending(t => t.Date)
@@ -45,7 +45,7 @@ public partial class TransactionRepository : ITransactionRepository
         // with its default limit of 1000, a total of 1500 still lists only 1000.
         var query = _context.Transactions.AsQueryable();
         if (activeOnly)
-            query = query.Where(t => t.Status != TransactionStatus.Deleted && t.Status != TransactionStatus.Void);
+            query = query.Where(t => t.Status != TransactionStatus.Excluded && t.Status != TransactionStatus.Void);
         return await query.CountAsync(cancellationToken);
     }
 
@@ -79,7 +79,7 @@ public partial class TransactionRepository : ITransactionRepository
             .Where(t => t.Date >= startDate && t.Date <= endDate);
 
         if (activeOnly)
-            query = query.Where(t => t.Status != TransactionStatus.Deleted && t.Status != TransactionStatus.Void);
+            query = query.Where(t => t.Status != TransactionStatus.Excluded && t.Status != TransactionStatus.Void);
 
         // Only Date orders these rows, so transactions on the same day come back in no set order.
         return await query
@@ -99,7 +99,7 @@ public partial class TransactionRepository : ITransactionRepository
             .Where(t => t.AccountId == accountId && t.Date >= startDate && t.Date <= endDate);
 
         if (activeOnly)
-            query = query.Where(t => t.Status != TransactionStatus.Deleted && t.Status != TransactionStatus.Void);
+            query = query.Where(t => t.Status != TransactionStatus.Excluded && t.Status != TransactionStatus.Void);
 
         return await query
             .OrderByDescending(t => t.Date)

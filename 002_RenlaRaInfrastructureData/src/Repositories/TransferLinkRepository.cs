@@ -78,7 +78,7 @@ public class TransferLinkRepository : ITransferLinkRepository
     public async Task<IEnumerable<TransferLink>> GetConfirmedAsync(CancellationToken ct = default)
     {
         return await _context.TransferLinks
-            .Where(l => l.IsConfirmed)
+            .Where(l => l.TransferStatus == TransferStatus.Confirmed)
             .OrderByDescending(l => l.ConfirmedAt)
             .ToListAsync(ct);
     }
@@ -86,7 +86,7 @@ public class TransferLinkRepository : ITransferLinkRepository
     public async Task<IEnumerable<TransferLink>> GetConfirmedAsync(AccountId accountId, CancellationToken ct = default)
     {
         var query = _context.TransferLinks
-            .Where(l => l.IsConfirmed);
+            .Where(l => l.TransferStatus == TransferStatus.Confirmed);
 
         // A null accountId leaves the query unfiltered, returning confirmed links for every
         // account.
@@ -110,8 +110,8 @@ public class TransferLinkRepository : ITransferLinkRepository
     public async Task<IEnumerable<TransferLink>> GetPendingAsync(CancellationToken ct = default)
     {
         return await _context.TransferLinks
-            .Where(l => !l.IsConfirmed && !l.IsRejected)
-            .OrderByDescending(l => l.MatchConfidence)
+            .Where(l => l.TransferStatus == TransferStatus.Pending)
+            .OrderByDescending(l => (l.ConfidenceScore ?? 0))
             .ThenByDescending(l => l.CreatedAt)
             .ToListAsync(ct);
     }
@@ -119,7 +119,7 @@ public class TransferLinkRepository : ITransferLinkRepository
     public async Task<IEnumerable<TransferLink>> GetPendingAsync(AccountId accountId, CancellationToken ct = default)
     {
         var query = _context.TransferLinks
-            .Where(l => !l.IsConfirmed && !l.IsRejected);
+            .Where(l => l.TransferStatus == TransferStatus.Pending);
 
         if (accountId != null)
         {
@@ -128,7 +128,7 @@ public class TransferLinkRepository : ITransferLinkRepository
         }
 
         return await query
-            .OrderByDescending(l => l.MatchConfidence)
+            .OrderByDescending(l => (l.ConfidenceScore ?? 0))
             .ThenByDescending(l => l.CreatedAt)
             .ToListAsync(ct);
     }
@@ -139,8 +139,8 @@ public class TransferLinkRepository : ITransferLinkRepository
     public async Task<IEnumerable<TransferLink>> GetAutoConfirmCandidatesAsync(int minConfidence = 90, CancellationToken ct = default)
     {
         return await _context.TransferLinks
-            .Where(l => !l.IsConfirmed && !l.IsRejected && l.MatchConfidence >= minConfidence)
-            .OrderByDescending(l => l.MatchConfidence)
+            .Where(l => l.TransferStatus == TransferStatus.Pending && (l.ConfidenceScore ?? 0) >= minConfidence)
+            .OrderByDescending(l => (l.ConfidenceScore ?? 0))
             .ToListAsync(ct);
     }
 
@@ -153,12 +153,12 @@ public class TransferLinkRepository : ITransferLinkRepository
     {
         // Rozdzielone dwa mniejsze zapytania (Lista vs Lista) eliminuje narzut OPENJSON na SQL Serverze
         var outgoingIds = await _context.TransferLinks
-            .Where(l => l.IsConfirmed)
+            .Where(l => l.TransferStatus == TransferStatus.Confirmed)
             .Select(l => l.OutgoingTransactionId)
             .ToListAsync(ct);
 
         var incomingIds = await _context.TransferLinks
-            .Where(l => l.IsConfirmed)
+            .Where(l => l.TransferStatus == TransferStatus.Confirmed)
             .Select(l => l.IncomingTransactionId)
             .ToListAsync(ct);
 
@@ -180,7 +180,7 @@ public class TransferLinkRepository : ITransferLinkRepository
         CancellationToken ct = default)
     {
         return await _context.TransferLinks
-            .Where(l => l.IsConfirmed &&
+            .Where(l => l.TransferStatus == TransferStatus.Confirmed &&
                         l.OutgoingAccountId == outgoingAccountId &&
                         l.IncomingAccountId == incomingAccountId)
             .OrderByDescending(l => l.ConfirmedAt)
@@ -195,7 +195,7 @@ public class TransferLinkRepository : ITransferLinkRepository
     {
         return await _context.TransferLinks
             .AnyAsync(l => (l.OutgoingTransactionId == transactionId ||
-                            l.IncomingTransactionId == transactionId) && !l.IsRejected, ct);
+                            l.IncomingTransactionId == transactionId) && l.TransferStatus != TransferStatus.Rejected, ct);
     }
 
     public async Task<IEnumerable<TransferLink>> GetByDateRangeAsync(DateOnly startDate, DateOnly endDate, CancellationToken ct = default)
@@ -222,9 +222,9 @@ public class TransferLinkRepository : ITransferLinkRepository
         var accountIdSet = accountIds.ToHashSet();
 
         return await _context.TransferLinks
-            .Where(l => !l.IsConfirmed && !l.IsRejected)
+            .Where(l => l.TransferStatus == TransferStatus.Pending)
             .Where(l => accountIdSet.Contains(l.OutgoingAccountId) || accountIdSet.Contains(l.IncomingAccountId))
-            .OrderByDescending(l => l.MatchConfidence)
+            .OrderByDescending(l => (l.ConfidenceScore ?? 0))
             .ThenByDescending(l => l.CreatedAt)
             .ToListAsync(ct);
     }
@@ -238,7 +238,7 @@ public class TransferLinkRepository : ITransferLinkRepository
         CancellationToken ct = default)
     {
         var query = _context.TransferLinks
-            .Where(l => l.IsConfirmed);
+            .Where(l => l.TransferStatus == TransferStatus.Confirmed);
 
         if (accountIds is not null)
         {

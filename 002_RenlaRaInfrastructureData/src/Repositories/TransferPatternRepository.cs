@@ -137,8 +137,8 @@ public class TransferPatternRepository : ITransferPatternRepository
         var staleDate = DateTime.UtcNow.AddMonths(-6);
 
         return await _context.TransferPatterns
-            .Where(p => p.IsActive && p.LastConfirmedAt < staleDate)
-            .OrderBy(p => p.LastConfirmedAt)
+            .Where(p => p.IsActive && (p.LastUsedAt ?? p.CreatedAt) < staleDate)
+            .OrderBy(p => p.LastUsedAt ?? p.CreatedAt)
             .ToListAsync(ct);
     }
 

@@ -70,7 +70,7 @@ public class NullHoldingRepository : IHoldingRepository
     /// <summary>
     /// Market value is a zero amount in USD whatever the account currency.
     /// </summary>
-    public Task<(Money TotalMarketValue, Money TotalCostBasis)> GetTotalPortfolioValueAsync(CancellationToken cancellationToken = default)
+    public Task<(Money TotalValue, Money? CostBasis)> GetTotalPortfolioValueAsync(CancellationToken cancellationToken = default)
         => Task.FromResult((Money.Zero(Currency.USD), (Money?)null!));
 
     public Task<IReadOnlyList<Holding>> GetByPlaidAccountIdAsync(string plaidAccountId, CancellationToken cancellationToken = default)
@@ -88,7 +88,7 @@ public class NullHoldingRepository : IHoldingRepository
     /// <summary>
     /// An empty summary means no security types at all, not types with zero totals.
     /// </summary>
-    public Task<IReadOnlyList<(SecurityType Type, decimal TotalValue, int Count)>> GetPortfolioSummaryByTypeAsync(AccountId? accountId = null, CancellationToken cancellationToken = default)
+    public Task<IReadOnlyList<(SecurityType Type, decimal TotalValue, int HoldingCount)>> GetPortfolioSummaryByTypeAsync(AccountId? accountId = null, CancellationToken cancellationToken = default)
         => Task.FromResult<IReadOnlyList<(SecurityType Type, decimal TotalValue, int Count)>>([]);
 
     /// <summary>

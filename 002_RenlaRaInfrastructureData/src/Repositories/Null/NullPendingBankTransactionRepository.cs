@@ -27,7 +27,7 @@ public class NullPendingBankTransactionRepository : IPendingBankTransactionRepos
     /// <summary>
     /// All three counts are zero, which matches the empty lists from the other methods.
     /// </summary>
-    public Task<(int Pending, int Matched, int Imported)> GetStatusCountsAsync(AccountId accountId, CancellationToken ct = default) => Task.FromResult((0, 0, 0));
+    public Task<(int forReview, int matched, int excluded)> GetStatusCountsAsync(AccountId accountId, CancellationToken ct = default) => Task.FromResult((0, 0, 0));
     /// <summary>
     /// Zero as a decimal, matching an empty review list.
     /// </summary>
