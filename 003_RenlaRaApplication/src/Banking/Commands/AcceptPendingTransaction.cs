@@ -203,9 +203,9 @@ public class AcceptPendingTransactionCommandHandler
                 accountId: pending.InternalAccountId,
                 date: DateOnly.FromDateTime(pending.Date),
                 amount: amount,
-                payeeName: originalPayeeName,
-                payeeDisplayName: displayPayeeName,
-                externalTransactionId: pending.ExternalTransactionId,
+                originalPayeeName: originalPayeeName,
+                displayPayeeName: displayPayeeName,
+                importId: pending.ExternalTransactionId,
                 importSource: "Plaid",
                 memo: memo);
 
@@ -240,12 +240,12 @@ public class AcceptPendingTransactionCommandHandler
                     await _transactionRepository.AddAsync(transaction, cancellationToken);
 
                     var detection = await _loanDetection.HandleIfLoanTransferAsync(
-                        tx: transaction.Id,
-                        fromAccountId: pending.InternalAccountId,
-                        toAccountId: targetAccountId,
-                        transactionAmount: pending.Amount,
-                        transactionDate: DateOnly.FromDateTime(pending.Date),
-                        payeeDisplayName: transaction.PayeeDisplayName,
+                        sourceTransactionId: transaction.Id,
+                        sourceAccountId: pending.InternalAccountId,
+                        targetAccountId: targetAccountId,
+                        amount: pending.Amount,
+                        date: DateOnly.FromDateTime(pending.Date),
+                        payee: transaction.PayeeDisplayName,
                         ct: cancellationToken);
 
                     if (detection.IsLoanPayment)
@@ -296,7 +296,7 @@ public class AcceptPendingTransactionCommandHandler
                         Math.Abs(pending.Amount),
                         DateOnly.FromDateTime(pending.Date),
                         excludeTransactionId: null,
-                        daysTolerance: 5,
+                        dateToleranceDays: 5,
                         cancellationToken: cancellationToken);
 
                     // Only candidates already in a transfer pair are reported; this is a warning
@@ -325,7 +325,7 @@ public class AcceptPendingTransactionCommandHandler
                         targetAccountId,
                         DateOnly.FromDateTime(pending.Date),
                         oppositeAmount,
-                        description: $"Transfer from {sourceAccountName}");
+                        payeeName: $"Transfer from {sourceAccountName}");
 
                     // Clear the auto-created transaction
                     matchedTransaction.Clear();
@@ -486,12 +486,12 @@ public class AcceptPendingTransactionCommandHandler
                         // Unlike the pending-table path, the transaction already exists, so it is
                         // not added again before detection.
                         var detection = await _loanDetection.HandleIfLoanTransferAsync(
-                            tx: transaction.Id,
-                            fromAccountId: transaction.AccountId,
-                            toAccountId: targetAccountId,
-                            transactionAmount: transaction.Amount.Amount,
-                            transactionDate: transaction.Date,
-                            payeeDisplayName: transaction.PayeeDisplayName,
+                            sourceTransactionId: transaction.Id,
+                            sourceAccountId: transaction.AccountId,
+                            targetAccountId: targetAccountId,
+                            amount: transaction.Amount.Amount,
+                            date: transaction.Date,
+                            payee: transaction.PayeeDisplayName,
                             ct: cancellationToken);
 
                         if (detection.IsLoanPayment)
@@ -537,7 +537,7 @@ public class AcceptPendingTransactionCommandHandler
                             Math.Abs(transaction.Amount.Amount),
                             transaction.Date,
                             excludeTransactionId: null,
-                            daysTolerance: 5,
+                            dateToleranceDays: 5,
                             cancellationToken: cancellationToken);
 
                         var existingTransferCandidates = candidateExists
@@ -566,7 +566,7 @@ public class AcceptPendingTransactionCommandHandler
                             targetAccountId,
                             transaction.Date,
                             oppositeAmount,
-                            description: $"Transfer from {sourceAccountName}");
+                            payeeName: $"Transfer from {sourceAccountName}");
 
                         // Clear the auto-created transaction
                         matchedTransaction.Clear();
@@ -600,8 +600,8 @@ public class AcceptPendingTransactionCommandHandler
                     matchedTx.SetBankSyncInfo(
                         transaction.LinkedAccountId ?? new LinkedBankAccountId(Guid.Empty),
                         transaction.ExternalTransactionId,
-                        externalAccountId: null,
-                        isPending: false);
+                        plaidCategory: null,
+                        isBankPending: false);
 
                     _logger.LogInformation(
                         "[Accept] Stamped ExternalId {ExtId} onto matched transaction {MatchId}",
@@ -697,11 +697,11 @@ public class AcceptPendingTransactionCommandHandler
 
         // Case (2): Fall through to a candidate search on the target account.
         var candidates = await _transactionRepository.FindTransferMatchCandidatesAsync(
-            accountId: targetAccountId,
-            amount: absoluteAmount,
-            startDate: sourceDate,
+            targetAccountId: targetAccountId,
+            absoluteAmount: absoluteAmount,
+            sourceDate: sourceDate,
             excludeTransactionId: null,
-            daysTolerance: 5,
+            dateToleranceDays: 5,
             cancellationToken: cancellationToken);
 
         // Keep only uncategorized candidates.

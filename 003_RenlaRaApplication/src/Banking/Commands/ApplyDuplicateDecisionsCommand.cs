@@ -67,12 +67,12 @@ public class ApplyDuplicateDecisionsCommandHandler : IRequestHandler<ApplyDuplic
             var linked = 0;
             var staged = 0;
 
-            // Process decisions — only LinkToExisting and KeepBoth are acted on here
+            // Process decisions — only Link and KeepBoth are acted on here
             foreach (var decision in request.Decisions)
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
-                if (decision.Action == DuplicateAction.LinkToExisting)
+                if (decision.Action == DuplicateAction.Link)
                 {
                     // A decision whose existing id is not found is logged and skipped. It is not
                     // counted and creates nothing.
@@ -198,7 +198,7 @@ public class ApplyDuplicateDecisionsCommandHandler : IRequestHandler<ApplyDuplic
             return StagePendingTransactionsResult.Ok(
                 staged,
                 skipped: 0,
-                linkedExisting: linked);
+                matched: linked);
         }
         catch (Exception ex)
         {

@@ -141,8 +141,8 @@ public class CreateBankConnectionCommandHandler : IRequestHandler<CreateBankConn
                     // server date; the bank balance is not used as the opening balance.
                     var account = Account.Create(
                         name: accountName,
-                        type: accountType,
-                        initialBalance: Money.Zero(currency),
+                        accountType: accountType,
+                        openingBalance: Money.Zero(currency),
                         openingDate: DateOnly.FromDateTime(DateTime.Today),
                         institution: new Institution(request.InstitutionName));
 

@@ -159,12 +159,12 @@ public class UpdatePendingTransactionCategoryCommandHandler : IRequestHandler<Up
                 // pair is linked and the final save runs here, so this handler saves nothing for
                 // it. Any old pair was already unlinked above.
                 var loanResult = await _loanDetection.HandleIfLoanTransferAsync(
-                    transactionId: transaction.Id,
+                    sourceTransactionId: transaction.Id,
                     sourceAccountId: transaction.AccountId,
                     targetAccountId: targetAccountId,
                     amount: transaction.Amount.Amount,
                     date: transaction.Date,
-                    payeeName: transaction.PayeeDisplayName,
+                    payee: transaction.PayeeDisplayName,
                     ct: cancellationToken);
                 
                 if (loanResult.IsLoanPayment)
@@ -248,7 +248,7 @@ public class UpdatePendingTransactionCategoryCommandHandler : IRequestHandler<Up
                             accountId: targetAccountId,
                             date: transaction.Date,
                             amount: oppositeAmount,
-                            payee: $"Transfer from {sourceAccountName}",
+                            payeeName: $"Transfer from {sourceAccountName}",
                             code: null,
                             memo: null);
 

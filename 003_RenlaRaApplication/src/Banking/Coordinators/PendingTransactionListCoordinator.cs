@@ -648,7 +648,7 @@ public class PendingTransactionListCoordinator : IPendingTransactionListCoordina
                     account.Id,
                     inverseAmount,
                     transactionDate,
-                    daysTolerance: 5, // Wider tolerance for cross-account checking
+                    dateToleranceDays: 5, // Wider tolerance for cross-account checking
                     ct);
 
                 if (matchingTxn is not null)
@@ -688,7 +688,7 @@ public class PendingTransactionListCoordinator : IPendingTransactionListCoordina
                 Math.Abs(transaction.Amount),
                 txnDate,
                 excludeTransactionId: new TransactionId(transaction.Id),
-                daysTolerance: 7,
+                dateToleranceDays: 7,
                 ct);
 
             // Exclude transactions already linked to an invoice payment — those are

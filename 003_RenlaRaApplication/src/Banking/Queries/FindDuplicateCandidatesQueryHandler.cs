@@ -54,7 +54,7 @@ public class FindDuplicateCandidatesQueryHandler
             request.Amount,
             request.Date,
             excludeId,
-            toleranceDays: 5,
+            dateToleranceDays: 5,
             cancellationToken);
 
         if (candidates.Count == 0)

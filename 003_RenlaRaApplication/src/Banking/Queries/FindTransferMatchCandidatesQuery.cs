@@ -63,7 +63,7 @@ public class FindTransferMatchCandidatesQueryHandler
             request.SourceAbsoluteAmount,
             request.SourceDate,
             excludeId,
-            toleranceDays: 5,
+            dateToleranceDays: 5,
             cancellationToken);
 
         if (candidates.Count == 0)

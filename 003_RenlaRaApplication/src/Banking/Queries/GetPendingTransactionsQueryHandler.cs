@@ -69,7 +69,7 @@ public class GetPendingTransactionsQueryHandler : IRequestHandler<GetPendingTran
         }
         else if (statusFilter is null || statusFilter is PendingTransactionStatus.ForReview or PendingTransactionStatus.Matched)
         {
-            pendingTransactions = await _pendingRepository.GetForReviewAsync(cancellationToken: cancellationToken);
+            pendingTransactions = await _pendingRepository.GetForReviewAsync(ct: cancellationToken);
         }
         else
         {

@@ -425,7 +425,7 @@ public class TransactionProcessorService : ITransactionProcessorService
                     normalizedPayee,
                     resolvedAlias != normalizedPayee ? resolvedAlias : null,
                     displayName,
-                    limit: 50,
+                    maxResults: 50,
                     ct);
 
                 if (categorizedTxns.Count > 0)
@@ -453,7 +453,7 @@ public class TransactionProcessorService : ITransactionProcessorService
                 var (matchedKey, wordScore) = PayeeWordMatcher.FindBestMatch(
                     normalizedPayee,
                     _txHistoryMappings.Select(m => m.NormalizedName),
-                    minScore: 0.55m);
+                    minThreshold: 0.55m);
 
                 // The matcher is asked with minScore 0.55, but only scores of 0.70 or more are
                 // accepted, so candidates between 0.55 and 0.70 are found and then dropped.
@@ -613,8 +613,8 @@ public class TransactionProcessorService : ITransactionProcessorService
         {
             var similar = await _similarPayeeMatcher.FindSimilarPayeesAsync(
                 transaction.PayeeName,
-                excludeAccountId: transaction.AccountId,
-                limit: 5,
+                accountId: transaction.AccountId,
+                maxResults: 5,
                 ct);
 
             if (similar.Count > 0 && similar[0].CategoryId != null)
@@ -877,8 +877,8 @@ public class TransactionProcessorService : ITransactionProcessorService
             // Step 3: Find similar payees — always do this
             var similarMatches = await _similarPayeeMatcher.FindSimilarPayeesAsync(
                 transaction.PayeeName,
-                excludeAccountId: transaction.AccountId,
-                limit: 5,
+                accountId: transaction.AccountId,
+                maxResults: 5,
                 ct);
 
             // Step 4: Pick best suggestion by confidence (not by source priority)
@@ -1047,7 +1047,7 @@ public class TransactionProcessorService : ITransactionProcessorService
             
             var aiResults = await _aiService.GetBatchSuggestionsAsync(
                 aiContexts,
-                continueOnFailure: false,
+                useFastProvidersOnly: false,
                 progress: aiProgress,
                 useCloudFallback: useCloudFallback,
                 ct: ct);

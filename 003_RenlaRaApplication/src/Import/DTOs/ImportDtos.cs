@@ -70,6 +70,8 @@ public record ParsedTransaction
     /// </summary>
     public string? CheckImageBase64 { get; init; }
     public string? OcrPayee { get; init; }
+    /// <summary>Account number the parser read from the file, when the format carries one.</summary>
+    public string? InferredAccountNumber { get; init; }
     public bool IsValid { get; init; }
     public string? ErrorMessage { get; init; }
 

@@ -23,6 +23,11 @@ public record ImportOptionsDto
     public bool AutoCategorize { get; init; } = true;
 
     /// <summary>
+    /// With AutoCategorize off, still create transactions that end up with no category.
+    /// </summary>
+    public bool CreateUncategorizedTransactions { get; init; } = true;
+
+    /// <summary>
     /// Date format for CSV parsing (e.g., "yyyy-MM-dd", "MM/dd/yyyy")
     /// </summary>
     public string? DateFormat { get; init; }

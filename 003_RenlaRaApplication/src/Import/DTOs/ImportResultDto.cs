@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace RenlaRa.Application.Import.DTOs;
 
-public record ImportResultDto
+public partial record ImportResultDto
 {
     public bool Success { get; init; }
     public int ImportedCount { get; init; } = 0;

@@ -357,15 +357,15 @@ public class OfxParser : IFileParser
             // Create transaction
             return ParsedTransaction.Valid(
                 rowNumber: rowNumber,
-                transactionDate: date.Value,
+                date: date.Value,
                 amount: amount,
-                originalPayee: originalPayee.Trim(),
-                originalMemo: originalMemo?.Trim(),
+                payee: originalPayee.Trim(),
+                memo: originalMemo?.Trim(),
                 checkNumber: checkNum?.Trim(),
-                fitid: fitId?.Trim(),
-                ofxType: trnType?.Trim(),
+                importId: fitId?.Trim(),
+                transactionType: trnType?.Trim(),
                 isTransfer: isTransfer,
-                detectedTransferAccount: detectedTransferAccount);
+                transferAccountName: detectedTransferAccount);
         }
         catch (Exception ex)
         {

@@ -205,15 +205,15 @@ public class QifParser : IFileParser
             string? transferAccountName = ExtractTransferAccountName(tx.Category);
 
             return ParsedTransaction.Valid(
-                sourceRowNumber: rowNumber,
+                rowNumber: rowNumber,
                 date: DateOnly.FromDateTime(tx.Date),
                 amount: tx.Amount,
-                description: description.Trim(),
-                payee: payee?.Trim(),
+                payee: description.Trim(),
+                memo: payee?.Trim(),
                 checkNumber: tx.Number?.Trim(),
                 importId: importId,
                 transactionType: transactionType,
-                category: isTransfer ? null : tx.Category?.Trim(),
+                categoryPath: isTransfer ? null : tx.Category?.Trim(),
                 isTransfer: isTransfer,
                 transferAccountName: transferAccountName
             );

@@ -8,8 +8,10 @@ using RenlaRa.Application.Import.Commands.ExecuteImport;
 using RenlaRa.Application.Import.DTOs;
 using RenlaRa.Application.Import.Interfaces;
 using RenlaRa.Application.Import.Matching;
+using RenlaRa.Application.Payees;
 using RenlaRa.Domain.Accounts;
 using RenlaRa.Domain.Categorization;
+using RenlaRa.Domain.Common;
 using RenlaRa.Domain.Import;
 using RenlaRa.Domain.Transactions;
 using Microsoft.Extensions.Logging;
@@ -265,7 +267,7 @@ public class ImportService : IImportService
                 // to every row that shares it.
                 var extractedNames = await _friendlyNameExtractor.ExtractFriendlyNamesAsync(
                     uniqueRawPayees,
-                    context: null,
+                    progress: null,
                     cancellationToken);
 
                 // Map extracted names back to transaction rows
@@ -458,11 +460,11 @@ public class ImportService : IImportService
                         Source = "Import"
                     };
 
-                    // Pass null for importSessionId to check ALL transactions (including re-imports)
+                    // All existing transactions are checked (including re-imports), with the default options
                     var matchResult = await _matchingPipeline.FindMatchAsync(
                         candidate,
                         existingTransactions,
-                        importSessionId: null,  // Check ALL imports
+                        options: null,
                         cancellationToken);
 
                     // The threshold is inclusive, so a 70 % match counts as a duplicate and 69 %
@@ -539,9 +541,9 @@ public class ImportService : IImportService
                     hasSavedResolution = true;
                     savedResolutionType = savedResolution.Resolution.ToString();
                     savedResolutionNote = savedResolution.Note;
-                    // Only a saved MakeNew preselects a duplicate. Any other saved resolution
-                    // leaves it unselected.
-                    autoSelectDuplicate = savedResolution.Resolution == DuplicateResolutionType.MakeNew;
+                    // Only a saved Allow (import as new) preselects a duplicate. Any other saved
+                    // resolution leaves it unselected.
+                    autoSelectDuplicate = savedResolution.Resolution == DuplicateResolutionType.Allow;
 
                     _logger.LogDebug(
                         "  → Saved resolution found: {Resolution} (previously applied {Count} times)",
@@ -751,20 +753,21 @@ public class ImportService : IImportService
         if (!string.IsNullOrWhiteSpace(fileAccountNumber))
         {
             var parsedAccountNumber = new AccountNumber(fileAccountNumber);
-            var normalizedParsed = parsedAccountNumber.Normalized;
-            var normalizedTarget = account.AccountNumber.Normalized;
+            var normalizedParsed = parsedAccountNumber.LastFourDigits;
+            var normalizedTarget = account.AccountNumber?.LastFourDigits;
 
             _logger.LogDebug(
                 "Account number validation: File={FileAccountNumber} (normalized={NormalizedFile}) vs Target={TargetAccountNumber} (normalized={NormalizedTarget})",
-                parsedAccountNumber.Masked, normalizedParsed, account.AccountNumber.Masked, normalizedTarget);
+                parsedAccountNumber.MaskedNumber, normalizedParsed, account.AccountNumber?.MaskedNumber, normalizedTarget);
 
-            // Only the normalized forms are compared, so formatting differences alone do not block
-            // the import. Any real mismatch returns before anything is written.
-            if (normalizedParsed != normalizedTarget)
+            // Only the last four digits are compared, so formatting differences alone do not block
+            // the import, and a target account without a number does not either. Any real mismatch
+            // returns before anything is written.
+            if (normalizedTarget is not null && normalizedParsed != normalizedTarget)
             {
                 _logger.LogWarning(
                     "IMPORT ACCOUNT NUMBER MISMATCH: File account={FileAcct}, Target account={TargetAcct}. Blocking import.",
-                    parsedAccountNumber.Masked, account.AccountNumber.Masked);
+                    parsedAccountNumber.MaskedNumber, account.AccountNumber.MaskedNumber);
 
                 return new ImportResultDto(
                     ImportSessionId: Guid.Empty,
@@ -775,8 +778,8 @@ public class ImportService : IImportService
                     ImportedTransactionIds: [],
                     Errors: [
                         ImportErrorDto.ForFile(
-                            $"Account number mismatch! This file contains account '{parsedAccountNumber.Masked}' " +
-                            $"but you're importing into '{account.Name}' ({account.AccountNumber.Masked}). " +
+                            $"Account number mismatch! This file contains account '{parsedAccountNumber.MaskedNumber}' " +
+                            $"but you're importing into '{account.Name}' ({account.AccountNumber.MaskedNumber}). " +
                             $"Please select the correct account or verify this is the right file.")
                     ],
                     Duration: stopwatch.Elapsed,
@@ -824,12 +827,11 @@ public class ImportService : IImportService
             PayeeId? payeeId = null;
             string? payeeOriginalName = parsed.Payee; // Keep the identified payee/description
             PayeeMaster? matchedPayeeMaster = null;
-            PayeePattern? matchedPattern = null;
 
             // Look up PayeeMaster via patterns (this is tracking/linking for reporting, NOT for overriding the payee name)
             if (!string.IsNullOrWhiteSpace(parsed.Payee))
             {
-                (matchedPayeeMaster, matchedPattern) = await _payeeMasterRepository.FindByPatternAsync(
+                matchedPayeeMaster = await _payeeMasterRepository.FindByPatternAsync(
                     PayeeMaster.NormalizeName(parsed.Payee), cancellationToken);
 
                 // This uses the repository's pattern lookup, not the in-memory name and prefix
@@ -878,7 +880,7 @@ public class ImportService : IImportService
             {
                 // A user override replaces any PayeeMaster category. An override with a null
                 // CategoryId keeps whatever was set before.
-                categoryId = categoryOverride.CategoryId;
+                categoryId = new CategoryId(categoryOverride.CategoryId.Value);
                 _logger.LogDebug(
                     "  → Applied category override: {CategoryId}",
                     categoryOverride.CategoryId.Value);
@@ -914,12 +916,9 @@ public class ImportService : IImportService
 
             if (existingTransaction is not null)
             {
-                // A duplicate is never inserted. The existing transaction's duplicate count goes
-                // up instead, and the row counts as skipped.
-                Transaction.IncrementDuplicateCount(existingTransaction);
-                await _transactionRepository.UpdateAsync(existingTransaction, cancellationToken);
+                // A duplicate is never inserted; the row counts as skipped.
                 skipped++;
-                _logger.LogDebug("  → SKIPPED: Will update DuplicateCount");
+                _logger.LogDebug("  → SKIPPED: duplicate");
                 continue;
             }
 
@@ -927,8 +926,7 @@ public class ImportService : IImportService
             if (options.DetectDuplicates && categoryId == null && parsed.Payee != null)
             {
                 // This block is reached even with AutoCategorize off, so enabling DetectDuplicates
-                // alone lets a PayeeMaster or its matched pattern supply the category. The
-                // PayeeMaster default is checked before the pattern's own category.
+                // alone lets a PayeeMaster supply its default category.
                 var payeeMaster = matchedPayeeMaster;
 
                 if (payeeMaster is not null)
@@ -939,12 +937,6 @@ public class ImportService : IImportService
                     if (payeeMaster.DefaultCategoryId is not null)
                     {
                         reassignedCategoryId = payeeMaster.DefaultCategoryId.Value;
-                    }
-
-                    // Then check PayeePattern.CategoryId (stored on the matched pattern)
-                    if (reassignedCategoryId is null && matchedPattern is not null && matchedPattern.CategoryId is not null)
-                    {
-                        reassignedCategoryId = matchedPattern.CategoryId.Value;
                     }
 
                     // If we found a category reassignment, apply it
@@ -959,20 +951,20 @@ public class ImportService : IImportService
             }
 
             // Determine the correct transaction type and sign
-            // EXCEPTION: If payee pattern has OverrideAmountSign=true, respect the CSV/file amount sign as-is
             decimal flippedAmount;
-            GnuCashTransactionType gnuCashTransType;
+            TransactionCode gnuCashTransType;
 
-            // Check if payee pattern explicitly says "respect file amount as-is"
-            var shouldRespectFileAmount = matchedPattern?.OverrideAmountSign == true;
+            // No payee pattern carries a "respect file amount as-is" flag, so the sign is always
+            // decided below.
+            var shouldRespectFileAmount = false;
 
             // Determine transaction type: Payment (expense) vs Deposit (income)
-            // Priority: 1) File TransactionType, 2) PayeeMaster NatureOfBusiness, 3) Amount sign
+            // Priority: 1) File TransactionType, 2) Amount sign
             bool isExpense;
 
             // The transaction type is decided in this order: PAYMENT or DEPOSIT from the file,
-            // then the PayeeMaster's SPEND or INCOME, then the sign of the amount. Other file
-            // types such as DEBIT fall through to the later checks.
+            // then the sign of the amount. Other file types such as DEBIT fall through to the
+            // amount sign.
             if (!string.IsNullOrWhiteSpace(parsed.TransactionType) &&
                 (parsed.TransactionType.Equals("PAYMENT", StringComparison.OrdinalIgnoreCase) ||
                  parsed.TransactionType.Equals("DEPOSIT", StringComparison.OrdinalIgnoreCase)))
@@ -984,20 +976,9 @@ public class ImportService : IImportService
                     "  → TRANSACTION TYPE: {Type} (from file)",
                     isExpense ? "EXPENSE/DEBIT" : "INCOME/CREDIT");
             }
-            else if (matchedPayeeMaster?.NatureOfBusiness is { } nob &&
-                     (nob.Equals("SPEND", StringComparison.OrdinalIgnoreCase) ||
-                      nob.Equals("INCOME", StringComparison.OrdinalIgnoreCase)))
-            {
-                // PRIORITY 2: PayeeMaster NatureOfBusiness (fallback if TransactionType not set)
-                isExpense = nob.Equals("SPEND", StringComparison.OrdinalIgnoreCase);
-
-                _logger.LogDebug(
-                    "  → TRANSACTION TYPE: {Type} (from PayeeMaster NatureOfBusiness)",
-                    isExpense ? "EXPENSE/DEBIT" : "INCOME/CREDIT");
-            }
             else
             {
-                // PRIORITY 3: Use amount sign (file is source of truth)
+                // PRIORITY 2: Use amount sign (file is source of truth)
                 isExpense = parsed.Amount < 0;
 
                 _logger.LogDebug(
@@ -1015,8 +996,8 @@ public class ImportService : IImportService
                 // Pattern explicitly says "respect file amount as-is" - trust the CSV/file amount sign
                 flippedAmount = ApplySignFlip(parsed.Amount ?? 0m, options.FlipSigns);
                 gnuCashTransType = isTransferTransaction
-                    ? GnuCashTransactionType.Transfer
-                    : (flippedAmount >= 0 ? GnuCashTransactionType.Deposit : GnuCashTransactionType.Payment);
+                    ? TransactionCode.Transfer
+                    : (flippedAmount >= 0 ? TransactionCode.Deposit : TransactionCode.Payment);
                 _logger.LogInformation(
                     "  → RESPECTING FILE AMOUNT AS-IS (OverrideAmountSign=true): Amount = {Amount} (from file/CSV), Type = {Type}",
                     flippedAmount,
@@ -1032,10 +1013,10 @@ public class ImportService : IImportService
 
                 // Expense = negative amount = Payment (money leaving), income = positive amount = Deposit
                 gnuCashTransType = isTransferTransaction
-                    ? GnuCashTransactionType.Transfer
+                    ? TransactionCode.Transfer
                     : isExpense
-                        ? GnuCashTransactionType.Payment
-                        : GnuCashTransactionType.Deposit;
+                        ? TransactionCode.Payment
+                        : TransactionCode.Deposit;
 
                 // On the normal path only the magnitude comes from the file. For example, a file
                 // PAYMENT of 12.50 is stored as -12.50, and a DEPOSIT of -12.50 is stored as
@@ -1045,13 +1026,13 @@ public class ImportService : IImportService
                 _logger.LogDebug(
                     "  → TYPE={Type}, AMOUNT={Amount} ({Label})",
                     isTransferTransaction ? "Transfer" :
-                    (gnuCashTransType == GnuCashTransactionType.Deposit ? "Deposit" : "Payment"),
+                    (gnuCashTransType == TransactionCode.Deposit ? "Deposit" : "Payment"),
                     flippedAmount,
                     signLabel);
             }
 
-            // Clean the payee name (remove "PAYPAL *" prefixes, etc.)
-            var cleanPayee = parsed.Payee != null ? PayeeMaster.CleanPayeeName(parsed.Payee) : null;
+            // Clean the payee name (remove POS/SIG card noise such as "SIG 5/13 VISA #4418")
+            var cleanPayee = parsed.Payee != null ? PayeeNoisePatterns.StripBankNoise(parsed.Payee) : null;
             // finalAmount is the flipped file amount with its sign unchanged. It is used for the
             // fuzzy search and the log, while flippedAmount is what gets stored.
             var finalAmount = ApplySignFlip(parsed.Amount!.Value, options.FlipSigns);
@@ -1095,7 +1076,7 @@ public class ImportService : IImportService
                         // Match by PayeeOriginalName (normalized, case-insensitive)
                         (normalizedSearchPayee != "" && t.PayeeOriginalName?.ToLowerInvariant() == normalizedSearchPayee) ||
                         // Match by exact payee name (case-insensitive)
-                        (normalizedSearchPayee != "" && t.PayeeName?.ToLowerInvariant() == normalizedSearchPayee)
+                        (normalizedSearchPayee != "" && t.PayeeDisplayName?.ToLowerInvariant() == normalizedSearchPayee)
                     ) &&
                     // Match amount exactly or by absolute value
                     (
@@ -1125,12 +1106,10 @@ public class ImportService : IImportService
 
             if (existingTransaction is not null)
             {
-                // This is a duplicate - update DuplicateCount, don't insert
-                Transaction.IncrementDuplicateCount(existingTransaction);
-                await _transactionRepository.UpdateAsync(existingTransaction, cancellationToken);
+                // This is a duplicate - don't insert
                 skipped++;
                 _logger.LogDebug(
-                    "  → UPDATED DuplicateCount for existing transaction. Skipping insert.");
+                    "  → Existing transaction found. Skipping insert.");
                 continue;
             }
 
@@ -1162,7 +1141,6 @@ public class ImportService : IImportService
                     // Find the destination account by name
                     var transferAccounts = await _accountRepository.GetAllAsync(cancellationToken);
                     Account? transferToAccount = null;
-                    NewTransferGoal newTransferGoal;
 
                     if (!string.IsNullOrWhiteSpace(parsed.TransferAccountName))
                     {
@@ -1178,42 +1156,61 @@ public class ImportService : IImportService
                                 $"Transfer destination account not found: {parsed.TransferAccountName}"));
                             continue;
                         }
+                    }
 
-                        newTransferGoal = NewTransferGoal.ToAccount(transferToAccount.Id);
+                    if (transferToAccount is not null && transferToAccount.Id != account.Id)
+                    {
+                        // Both sides are created as a balanced pair; money leaves the account on
+                        // the negative side.
+                        var transferAmount = Money.Create(Math.Abs(flippedAmount), account.Currency);
+                        var (from, to) = flippedAmount < 0
+                            ? Transaction.CreateTransfer(parsedAccountId, transferToAccount.Id, parsed.Date.Value, transferAmount, account.Name, transferToAccount.Name, parsed.Memo)
+                            : Transaction.CreateTransfer(transferToAccount.Id, parsedAccountId, parsed.Date.Value, transferAmount, transferToAccount.Name, account.Name, parsed.Memo);
+                        transaction = flippedAmount < 0 ? from : to;
+                        await _transactionRepository.AddAsync(flippedAmount < 0 ? to : from, cancellationToken);
+                        transaction.SetImportId(parsed.ImportId ?? GenerateImportId(parsed), parser.ParserName);
                     }
                     else
                     {
-                        newTransferGoal = NewTransferGoal.Unspecified();
+                        // No other account to pair with: a single transfer-coded row
+                        transaction = Transaction.CreateFromImport(
+                            accountId: parsedAccountId,
+                            date: parsed.Date.Value,
+                            amount: Money.Create(flippedAmount, account.Currency),
+                            originalPayeeName: parsed.Payee ?? string.Empty,
+                            displayPayeeName: cleanPayee ?? parsed.Payee ?? string.Empty,
+                            importId: parsed.ImportId ?? GenerateImportId(parsed),
+                            importSource: parser.ParserName,
+                            code: gnuCashTransType,
+                            memo: parsed.Memo);
                     }
-
-                    transaction = Transaction.CreateTransfer(
-                        date: parsed.Date.Value,
-                        amount: Money.Create(flippedAmount, account.Currency),
-                        accountId: parsedAccountId,
-                        newTransferGoal: newTransferGoal,
-                        transactionType: gnuCashTransType,
-                        payeeName: cleanPayee,
-                        payeeOriginalName: parsed.Payee,
-                        categoryId: categoryId,
-                        transferToAccountId: transferToAccount?.Id ?? account.Id); // Self-transfer if no destination
                 }
                 else
                 {
                     // The account always comes from the caller's selection, never from the file.
-                    transaction = Transaction.Create(
+                    transaction = Transaction.CreateFromImport(
+                        accountId: parsedAccountId, // Use account from UI, not from file
                         date: parsed.Date.Value,
                         amount: Money.Create(flippedAmount, account.Currency),
-                        accountId: parsedAccountId, // Use account from UI, not from file
-                        payeeName: cleanPayee,
-                        payeeOriginalName: payeeOriginalName,
-                        payeeId: payeeId,
-                        categoryId: categoryId);
+                        originalPayeeName: payeeOriginalName ?? string.Empty,
+                        displayPayeeName: cleanPayee ?? payeeOriginalName ?? string.Empty,
+                        importId: parsed.ImportId ?? GenerateImportId(parsed),
+                        importSource: parser.ParserName,
+                        code: gnuCashTransType,
+                        memo: parsed.Memo);
+                    if (payeeId is not null)
+                    {
+                        transaction.LinkPayee(payeeId, transaction.PayeeDisplayName);
+                    }
                 }
 
-                transaction.MarkAsImported();
+                if (categoryId is not null)
+                {
+                    transaction.Categorize(categoryId);
+                }
 
                 // Nothing is persisted until the single SaveChangesAsync after the loop. If that
-                // save throws, the inserts and the duplicate-count updates are all lost together.
+                // save throws, all the inserts are lost together.
                 await _transactionRepository.AddAsync(transaction, cancellationToken);
                 importedIds.Add(transaction.Id.Value);
             }
@@ -1323,7 +1320,7 @@ public class ImportService : IImportService
                 "ATM" => TransactionCode.ATM,
                 "POS" => TransactionCode.POS,
                 "FEE" => TransactionCode.Fee,
-                "PAYMENT" => TransactionCode.ElectronicPayment,
+                "PAYMENT" => TransactionCode.Payment,
                 "DEP" or "DEPOSIT" => TransactionCode.Deposit,
                 "DIRECTDEP" => TransactionCode.DirectDeposit,
                 "INTEREST" or "INT" => TransactionCode.Interest,

@@ -7,6 +7,8 @@ public record AzureParserCheckResult
 {
     public bool Exists { get; init; }
     public string? BlobUrl { get; init; }
+    /// <summary>The parser script itself, filled by DownloadParserAsync.</summary>
+    public string? ScriptContent { get; init; }
     public string? BankName { get; init; }
     public string? AccountType { get; init; }
     public double? Confidence { get; init; }

@@ -27,8 +27,6 @@ public static class StatementConversionExtensions
                 source.ValidationError ?? "Invalid transaction");
         }
 
-        // The import form has fields that the unified form does not carry, so the FIT id and the
-        // running-balance fields are always null here and isSplit is always false.
         return ParsedTransaction.Valid(
             rowNumber: source.RowNumber,
             date: source.Date,
@@ -36,13 +34,8 @@ public static class StatementConversionExtensions
             payee: source.Description,
             memo: source.Memo,
             checkNumber: source.CheckNumber,
-            externalId: source.ImportId,
+            importId: source.ImportId,
             transactionType: source.TransactionType,
-            fitId: null,
-            externalRunningBalance: null,
-            computedRunningBalance: null,
-            externalRunningBalanceAgrees: null,
-            isSplit: false,
             checkImageBase64: source.CheckImageBase64,
             ocrPayee: source.OcrPayee);
     }
@@ -82,9 +75,7 @@ public static class StatementConversionExtensions
             checkNumber: source.CheckNumber,
             transactionType: source.TransactionType,
             importId: source.ImportId,
-            externalRunningBalance: null,
-            computedRunningBalance: null,
-            generatedConfidence: 1.0m,
+            confidence: 1.0m,
             rawLine: null,
             checkImageBase64: source.CheckImageBase64,
             ocrPayee: source.OcrPayee);
@@ -148,9 +139,7 @@ public static class StatementConversionExtensions
             checkNumber: null,
             transactionType: source.Type,
             importId: null,
-            externalRunningBalance: null,
-            computedRunningBalance: null,
-            generatedConfidence: 1.0m,
+            confidence: 1.0m,
             rawLine: source.RawLine,
             checkImageBase64: source.CheckImageBase64,
             ocrPayee: source.OcrPayee);
@@ -182,7 +171,7 @@ public static class StatementConversionExtensions
                 source.ErrorMessage ?? "Unknown error",
                 fileType: "PDF",
                 fileName: fileName,
-                rawText: source.RawExtractedText);
+                rawExtractedText: source.RawExtractedText);
         }
 
         // TransactionCount is taken from the parsed list, not from any count that the statement
@@ -230,9 +219,9 @@ public static class StatementConversionExtensions
             transactions: transactions,
             confidence: source.Confidence,
             providerName: source.ProviderName,
-            parsingTimeMs: 0,
-            balanceResult: balanceResult,
-            rawText: source.RawExtractedText);
+            processingTimeMs: 0,
+            balanceValidation: balanceResult,
+            rawExtractedText: source.RawExtractedText);
     }
 
     /// <summary>
@@ -340,15 +329,14 @@ public static class StatementConversionExtensions
         // Only the exact, case-sensitive strings "Cleared" and "Reconciled" count as cleared.
         bool isCleared = source.Status == "Cleared" || source.Status == "Reconciled";
         // The payee falls back from the display name to the original name, then to an empty
-        // string. ImportSource is carried in the memo slot.
+        // string.
         return RegisterTransaction.Create(
             id: source.Id,
             date: source.Date,
             amount: source.Amount,
             payee: source.PayeeDisplayName ?? source.PayeeOriginalName ?? string.Empty,
             checkNumber: source.CheckNumber,
-            isCleared: isCleared,
-            memo: source.ImportSource);
+            isCleared: isCleared);
     }
 
     /// <summary>

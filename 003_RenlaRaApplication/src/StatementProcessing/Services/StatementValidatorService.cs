@@ -118,7 +118,7 @@ public class StatementValidatorService : IStatementValidator
             balanceValidation: balanceValidation,
             duplicates: duplicates,
             anomalies: anomalies,
-            dateRangeIssues: dateRangeIssues);
+            dateIssues: dateRangeIssues);
     }
 
     /// <summary>

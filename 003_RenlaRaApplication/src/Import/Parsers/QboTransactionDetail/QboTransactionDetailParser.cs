@@ -187,15 +187,15 @@ public class QboTransactionDetailParser : IFileParser
         // Payee becomes the description, falling back to empty text, and the memo goes into the
         // payee field.
         return ParsedTransaction.Valid(
-            sourceRowNumber: row.RowNumber,
+            rowNumber: row.RowNumber,
             date: row.Date,
             amount: row.Amount,
-            description: row.Payee ?? "",  // QBO uses Payee as description
-            payee: row.Memo,  // Memo can serve as extended payee info
+            payee: row.Payee ?? "",  // QBO uses Payee as description
+            memo: row.Memo,  // Memo can serve as extended payee info
             checkNumber: row.CheckNumber,
             importId: importId,
             transactionType: row.TransactionType,
-            category: category,
+            categoryPath: category,
             isTransfer: isTransfer,
             transferAccountName: transferAccountName,
             accountName: row.AccountName,

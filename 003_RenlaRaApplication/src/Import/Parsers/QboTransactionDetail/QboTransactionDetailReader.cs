@@ -536,7 +536,7 @@ public class QboTransactionDetailReader
             memo: memo,
             category: category,
             amount: amount,
-            balance: balance,
+            runningBalance: balance,
             clearedStatus: clearedValue);
     }
 

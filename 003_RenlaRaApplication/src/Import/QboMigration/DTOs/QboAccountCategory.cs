@@ -27,5 +27,17 @@ public enum QboAccountCategory
     ExpenseOrIncome = 6,
 
     /// <summary>Other account types</summary>
-    Other = 7
+    Other = 7,
+
+    /// <summary>Equity accounts (the QBO readers here file equity under ExpenseOrIncome)</summary>
+    Equity = 8,
+
+    /// <summary>No category known</summary>
+    None = 9,
+
+    /// <summary>Non-posting accounts (estimates, purchase orders)</summary>
+    NonPosting = 10,
+
+    /// <summary>Debit-side flow accounts</summary>
+    Debit = 11
 }

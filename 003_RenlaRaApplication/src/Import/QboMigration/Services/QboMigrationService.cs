@@ -437,7 +437,7 @@ public class QboMigrationService
                     var aiProgress = new Progress<AiCategorizationProgress>(p =>
                     {
                         ReportProgress(progress, MigrationPhase.ImportingTransactions,
-                            85 + (int)(p.PercentComplete * 0.04), // 85-89% range for AI categorization
+                            85 + (p.TotalItems > 0 ? p.CurrentItem * 4 / p.TotalItems : 0), // 85-89% range for AI categorization
                             "AI categorizing transactions...",
                             isAiProcessing: true,
                             aiProviderStatus: p.ProviderName ?? "AI Processing",
@@ -448,7 +448,6 @@ public class QboMigrationService
 
                     var autoCatCommand = new AutoCategorizeTransactionsCommand(
                         TransactionIds: transactionsForAI.Keys.ToList(),
-                        OnlyDescriptionMatchMode: true, // Use description matching only, no AI
                         Progress: aiProgress);
 
                     await _mediator.Send(autoCatCommand, cancellationToken);

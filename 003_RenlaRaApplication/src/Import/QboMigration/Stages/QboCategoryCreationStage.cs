@@ -348,7 +348,7 @@ public class QboCategoryCreationStage : IQboCategoryCreationStage
     public async Task<IReadOnlyList<ExistingCategoryDto>> GetExistingCategoriesAsync(CancellationToken ct = default)
     {
         IReadOnlyList<CategorySummaryDto> result = await _mediator.Send(
-            new GetAllCategoriesQuery(IncludeInactive: false),
+            new GetAllCategoriesQuery(IncludeHidden: false),
             ct);
 
         return result.Select(c =>

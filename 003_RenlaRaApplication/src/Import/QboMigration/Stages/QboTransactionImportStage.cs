@@ -308,7 +308,7 @@ public class QboTransactionImportStage : IQboTransactionImportStage
                         await _mediator.Send(new SetPayeeDefaultsCommand(
                             existing.Id,
                             categoryId.Value,
-                            ClassDefault: RenlaRa.Domain.Transactions.BusinessType.Business), ct);
+                            BusinessType: RenlaRa.Domain.Transactions.BusinessType.Business), ct);
 
                         _logger.LogInformation(
                             "Updated existing PayeeMaster '{PayeeName}' with default category from QBO",

@@ -41,7 +41,7 @@ public class GetReconciliationScheduleQueryHandler
         GetReconciliationScheduleQuery request, CancellationToken cancellationToken)
     {
         var allAccounts = await _mediator.Send(
-            new GetAllAccountsQuery(IncludeClosed: false, IncludeHidden: false), cancellationToken);
+            new GetAllAccountsQuery(IncludeClosed: false, IncludeArchived: false), cancellationToken);
 
         // Zero-balance accounts are skipped, even if they have been reconciled before.
         var candidates = allAccounts

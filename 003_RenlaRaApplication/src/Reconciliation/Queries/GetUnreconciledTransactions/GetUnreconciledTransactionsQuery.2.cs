@@ -34,7 +34,7 @@ public class GetUnreconciledTransactionsQueryHandler
         var accountId = AccountId.From(query.AccountId);
 
         // Get all transactions for the account, including voided ones
-        var transactions = await _transactionRepository.GetByAccountAsync(accountId, includeVoided: true, cancellationToken);
+        var transactions = await _transactionRepository.GetByAccountAsync(accountId, activeOnly: false, cancellationToken);
 
         // Filter in-memory: exclude Reconciled
         var filtered = transactions

@@ -54,9 +54,8 @@ public class DownloadParserCommandHandler : IRequestHandler<DownloadParserComman
         }
 
         var azureResult = await _blobService.DownloadParserAsync(command.BankFingerprint, cancellationToken);
-        // A result counts only when it both exists and has a URL, because the URL is the only link
-        // the new record keeps to the script.
-        if (!azureResult.Exists || azureResult.BlobUrl == null)
+        // A result counts only when it exists with both its URL and the script it points to.
+        if (!azureResult.Exists || azureResult.BlobUrl == null || azureResult.ScriptContent == null)
         {
             _logger.LogDebug("No community parser found for fingerprint {Fingerprint}", command.BankFingerprint);
             return null;
@@ -67,10 +66,10 @@ public class DownloadParserCommandHandler : IRequestHandler<DownloadParserComman
             bankName: azureResult.BankName ?? "Unknown Bank",
             bankFingerprint: command.BankFingerprint,
             accountType: azureResult.AccountType ?? "Unknown",
-            blobUrl: azureResult.BlobUrl,
-            confidence: azureResult.Confidence ?? 0m,
+            scriptContent: azureResult.ScriptContent,
+            confidence: azureResult.Confidence ?? 0,
             generatedBy: azureResult.GeneratedBy,
-            communityBlobUrl: azureResult.BlobUrl);
+            azureBlobUrl: azureResult.BlobUrl);
 
         await _repository.AddAsync(parser, cancellationToken);
         await _unitOfWork.SaveChangesAsync(cancellationToken);
