@@ -2,7 +2,7 @@ using RenlaRa.Domain.Marketplace;
 
 namespace RenlaRa.Application.Marketplace.DTOs;
 
-public record ClearingAccountBalanceDto
+public partial record ClearingAccountBalanceDto
 {
     public Guid AccountId { get; init; }
     public string AccountName { get; init; }

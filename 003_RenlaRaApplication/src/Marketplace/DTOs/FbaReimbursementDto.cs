@@ -1,7 +1,7 @@
 namespace RenlaRa.Application.Marketplace.DTOs;
 
 /// <summary>One row of FBA reimbursement history for the insight card.</summary>
-public record FbaReimbursementDto
+public partial record FbaReimbursementDto
 {
     /// <summary>The posting date of the reimbursement.</summary>
     public DateOnly PostingDate { get; init; }

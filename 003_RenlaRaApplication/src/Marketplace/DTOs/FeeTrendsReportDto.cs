@@ -1,7 +1,7 @@
 namespace RenlaRa.Application.Marketplace.DTOs;
 
 /// <summary>Monthly Amazon fee trend entry with category breakdown.</summary>
-public record MonthlyFeeTrendDto
+public partial record MonthlyFeeTrendDto
 {
     public int Year { get; init; }
     public int Month { get; init; }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace RenlaRa.Application.Marketplace.DTOs;
 
 /// <summary>Monthly-snapshot DTO used in the Monthly Comparison Report.</summary>
-public record MonthlySnapshotDto
+public partial record MonthlySnapshotDto
 {
     /// <summary>Calendar year of the snapshot.</summary>
     public int Year { get; init; }
