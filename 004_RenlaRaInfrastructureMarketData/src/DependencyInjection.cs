@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using RenlaRa.Application.Investments.Interfaces;
 using RenlaRa.Application.Investments.Services;
 using RenlaRa.Domain.Investments;
@@ -20,13 +21,15 @@ public static class DependencyInjection
         // AddMemoryCache more than once is harmless because it only adds services that are not
         // already present.
         services.AddMemoryCache();
+        services.AddOptions<MarketDataOptions>().BindConfiguration(MarketDataOptions.SectionName);
 
         // A singleton, so one CoinGeckoProvider instance serves every price request. The second
         // argument is a delegate that always returns null.
         services.AddSingleton<CoinGeckoProvider>(sp =>
             new CoinGeckoProvider(
                 sp.GetRequiredService<Microsoft.Extensions.Logging.ILogger<CoinGeckoProvider>>(),
-                () => null));
+                () => null,
+                sp.GetRequiredService<IOptions<MarketDataOptions>>().Value.CoinGeckoBaseUrl));
 
         services.AddHttpClient<AlphaVantageProvider>(client =>
         {
@@ -40,11 +43,11 @@ public static class DependencyInjection
             client.DefaultRequestHeaders.Add("Accept", "application/json");
         });
 
-        services.AddHttpClient<CryptoCompareProvider>(client =>
+        services.AddHttpClient<CryptoCompareProvider>((sp, client) =>
         {
             // The trailing slash matters. Without it, relative request paths would replace the
             // last path segment instead of being appended.
-            client.BaseAddress = new Uri("https://min-api.cryptocompare.com/");
+            client.BaseAddress = new Uri(sp.GetRequiredService<IOptions<MarketDataOptions>>().Value.CryptoCompareBaseUrl);
             client.Timeout = TimeSpan.FromSeconds(30);
             client.DefaultRequestHeaders.Add("Accept", "application/json");
         });
@@ -64,7 +67,7 @@ public static class DependencyInjection
         var evmChains = new[]
         {
             BlockchainNetwork.Ethereum,
-            BlockchainNetwork.BinanceSmartChain,
+            BlockchainNetwork.BnbSmartChain,
             BlockchainNetwork.Polygon,
             BlockchainNetwork.Avalanche,
             BlockchainNetwork.Arbitrum,
@@ -72,20 +75,15 @@ public static class DependencyInjection
             BlockchainNetwork.Base,
             BlockchainNetwork.Fantom,
             BlockchainNetwork.Linea,
-            BlockchainNetwork.Kava,
-            BlockchainNetwork.Scroll,
-            BlockchainNetwork.Aurora,
-            BlockchainNetwork.Celo,
             BlockchainNetwork.Gnosis,
             BlockchainNetwork.Mantle,
             BlockchainNetwork.Moonbeam,
-            BlockchainNetwork.Rootstock,
             BlockchainNetwork.ZkSync,
             BlockchainNetwork.Cronos,
         };
 
         // Each pass adds another IWalletBalanceProvider registration rather than replacing the
-        // previous one, so this loop adds 19. Resolving IEnumerable<IWalletBalanceProvider> yields
+        // previous one, so this loop adds 14. Resolving IEnumerable<IWalletBalanceProvider> yields
         // every provider registered below, while resolving a single instance yields only the last
         // one (Cardano).
         foreach (var chain in evmChains)

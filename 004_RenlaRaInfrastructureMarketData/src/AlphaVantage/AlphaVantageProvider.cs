@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
 using RenlaRa.Application.Investments.DTOs;
 using RenlaRa.Domain.Common;
 using RenlaRa.Domain.Investments;
@@ -13,7 +14,7 @@ namespace RenlaRa.Infrastructure.MarketData.AlphaVantage;
 /// </summary>
 internal class AlphaVantageProvider
 {
-    private const string BaseUrl = "https://www.alphavantage.co/query";
+    private readonly string BaseUrl;
     /// <summary>
     /// Pause of 1.5 s between quote requests to keep a batch within the service's call frequency.
     /// </summary>
@@ -22,9 +23,10 @@ internal class AlphaVantageProvider
     private readonly HttpClient _httpClient;
     private readonly ILogger<AlphaVantageProvider> _logger;
 
-    public AlphaVantageProvider(HttpClient httpClient, ILogger<AlphaVantageProvider> logger)
+    public AlphaVantageProvider(HttpClient httpClient, ILogger<AlphaVantageProvider> logger, IOptions<MarketDataOptions> options)
     {
         _httpClient = httpClient;
+        BaseUrl = options.Value.AlphaVantageBaseUrl;
         _logger = logger;
     }
 

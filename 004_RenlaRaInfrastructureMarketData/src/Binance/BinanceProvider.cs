@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
 using RenlaRa.Application.Investments.DTOs;
 
 namespace RenlaRa.Infrastructure.MarketData.Binance;
@@ -11,15 +12,17 @@ namespace RenlaRa.Infrastructure.MarketData.Binance;
 /// </summary>
 internal class BinanceProvider
 {
-    private static readonly string[] BaseUrls = ["https://api.binance.com/", "https://api.binance.us/"];
+    private static readonly string[] DefaultBaseUrls = ["https://api.binance.com/", "https://api.binance.us/"];
+    private readonly string[] BaseUrls;
 
     private readonly HttpClient _httpClient;
     private readonly ILogger<BinanceProvider> _logger;
     private const int MaxCandlesPerRequest = 1000;
 
-    public BinanceProvider(HttpClient httpClient, ILogger<BinanceProvider> logger)
+    public BinanceProvider(HttpClient httpClient, ILogger<BinanceProvider> logger, IOptions<MarketDataOptions> options)
     {
         _httpClient = httpClient;
+        BaseUrls = options.Value.BinanceBaseUrls ?? DefaultBaseUrls;
         _logger = logger;
     }
 

@@ -12,7 +12,8 @@ namespace RenlaRa.Infrastructure.MarketData.CoinGecko;
 /// </summary>
 internal class CoinGeckoProvider(
     ILogger<CoinGeckoProvider> logger,
-    Func<string> apiKeyProvider)
+    Func<string> apiKeyProvider,
+    string baseAddress)
 {
     /// <summary>
     /// Never throws for API or network failure or cancellation; it logs and returns whatever prices
@@ -104,8 +105,8 @@ internal class CoinGeckoProvider(
         var key = apiKeyProvider();
 
         if (!string.IsNullOrWhiteSpace(key))
-            return new CoinGeckoRestClient(o => o.ApiCredentials = new CoinGeckoApiCredentials(key, true));
+            return new CoinGeckoRestClient(o => { o.BaseAddress = baseAddress; o.ApiCredentials = new CoinGeckoApiCredentials(key, true); });
 
-        return new CoinGeckoRestClient();
+        return new CoinGeckoRestClient(o => o.BaseAddress = baseAddress);
     }
 }

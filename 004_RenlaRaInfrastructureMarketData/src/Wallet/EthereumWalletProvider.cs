@@ -63,7 +63,7 @@ internal sealed class EthereumWalletProvider : IWalletBalanceProvider
             {
                 balances.Add(new WalletTokenBalance(
                     Symbol: "ETH",
-                    TokenName: "Ethereum",
+                    Name: "Ethereum",
                     Balance: nativeBalance.Value,
                     Decimals: 18,
                     ContractAddress: null));
@@ -170,7 +170,7 @@ internal sealed class EthereumWalletProvider : IWalletBalanceProvider
 
                     balances.Add(new WalletTokenBalance(
                         Symbol: symbol,
-                        TokenName: name,
+                        Name: name,
                         Balance: humanReadable,
                         Decimals: decimals,
                         ContractAddress: contractAddress));

@@ -87,7 +87,7 @@ internal sealed class EvmWalletProvider : IWalletBalanceProvider
             {
                 new(
                     Symbol: _config.Network.GetNativeSymbol(),
-                    TokenName: _config.Network.GetNativeTokenName(),
+                    Name: _config.Network.GetNativeTokenName(),
                     Balance: balance,
                     Decimals: _config.NativeDecimals,
                     ContractAddress: null)

@@ -54,7 +54,7 @@ internal sealed class SolanaWalletProvider : IWalletBalanceProvider
             // A null result, from an RPC error or a missing value, only leaves SOL out of the
             // list. It does not fail the sync.
             if (solBalance.HasValue)
-                balances.Add(new WalletTokenBalance("SOL", "Solana", solBalance.Value, 9));
+                balances.Add(new WalletTokenBalance("SOL", "Solana", solBalance.Value, 9, null));
 
             // Fetch SPL token balances
             var splBalances = await this.GetSplTokenBalancesAsync(address, ct);

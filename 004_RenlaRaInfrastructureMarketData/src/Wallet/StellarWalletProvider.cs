@@ -73,7 +73,7 @@ internal sealed class StellarWalletProvider : IWalletBalanceProvider
                     {
                         // The native XLM balance is always added, even at zero, and uses 7
                         // decimals.
-                        balances.Add(new WalletTokenBalance("XLM", "Stellar Lumens", amount, 7));
+                        balances.Add(new WalletTokenBalance("XLM", "Stellar Lumens", amount, 7, null));
                         continue;
                     }
 
