@@ -78,6 +78,8 @@ using RenlaRa.Infrastructure.Licensing.Services;
 using RenlaRa.Infrastructure.MarketData;
 using RenlaRa.Domain.AI;
 using Serilog;
+// The options class, not the Domain.AI entity of the same name.
+using AISettings = RenlaRa.Application.Common.Settings.AISettings;
 
 namespace RenlaRa.Desktop;
 

@@ -15,7 +15,6 @@ using MediatR;
 using RenlaRa.Application;
 using RenlaRa.Application.Common.Models;
 using RenlaRa.Application.Common.Interfaces;
-using RenlaRa.Application.Common.Utilities;
 using RenlaRa.Infrastructure.Data;
 using RenlaRa.Infrastructure.Data.SqlServer;
 using RenlaRa.Infrastructure.Data.PostgreSql;

@@ -148,7 +148,7 @@ public partial class MoneyDisplay : UserControl, System.ComponentModel.INotifyPr
         // The brush is looked up against the theme variant current at read time. It is refreshed
         // only when AmountBrush is notified, not when the theme changes. A missing key yields
         // null.
-        if (Application.Current?.TryGetResource(resourceKey, Application.Current.ActualThemeVariant, out var resource) == true)
+        if (Avalonia.Application.Current?.TryGetResource(resourceKey, Avalonia.Application.Current.ActualThemeVariant, out var resource) == true)
             return resource as IBrush;
         return null;
     }

@@ -120,7 +120,7 @@ public partial class TransactionStatusIcon : UserControl
     private static IBrush? GetBrush(string resourceKey)
     {
         // Requires an Application instance; throws if none exists.
-        if (Application.Current!.TryGetResource(resourceKey, Application.Current.ActualThemeVariant, out var resource))
+        if (Avalonia.Application.Current!.TryGetResource(resourceKey, Avalonia.Application.Current.ActualThemeVariant, out var resource))
         {
             // A resource under this key that is not a brush gives null, leaving the text with no
             // foreground set here.

@@ -112,7 +112,7 @@ public partial class TrendIndicator : UserControl
 
             // The brush is looked up for the current theme variant. The result is null when there
             // is no application, the key is missing, or the resource is not a brush.
-            if (Application.Current?.TryGetResource(resourceKey, Application.Current.ActualThemeVariant, out var resource) == true)
+            if (Avalonia.Application.Current?.TryGetResource(resourceKey, Avalonia.Application.Current.ActualThemeVariant, out var resource) == true)
             {
                 return resource as IBrush;
             }

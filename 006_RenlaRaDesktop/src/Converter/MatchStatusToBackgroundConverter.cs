@@ -33,7 +33,7 @@ public class MatchStatusToBackgroundConverter : IMultiValueConverter
     {
         // Looked up per call against the current theme variant, so theme switches take effect on
         // the next conversion.
-        if (Application.Current?.TryGetResource(resourceKey, Application.Current.ActualThemeVariant, out var resource) == true)
+        if (Avalonia.Application.Current?.TryGetResource(resourceKey, Avalonia.Application.Current.ActualThemeVariant, out var resource) == true)
         {
             return resource as IBrush;
         }

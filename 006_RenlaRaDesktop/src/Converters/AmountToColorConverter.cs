@@ -43,9 +43,9 @@ public class AmountToColorConverter : IMultiValueConverter
     {
         // Looks up the resource for the current theme variant, so light and dark themes can define
         // different brushes. Application.Current must already exist.
-        if (Application.Current!.TryGetResource(
+        if (Avalonia.Application.Current!.TryGetResource(
                 resourceKey,
-                Application.Current.ActualThemeVariant,
+                Avalonia.Application.Current.ActualThemeVariant,
                 out var ressource))
         {
             // Returns null when the key is missing or the resource is not a brush.

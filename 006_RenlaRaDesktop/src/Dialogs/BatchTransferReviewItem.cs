@@ -1,5 +1,3 @@
-using RenlaRa.Application.Features.Reconciliations.Commands.ImportBankFeed;
-using RenlaRa.Application.Search;
 using RenlaRa.Desktop.Views;
 
 namespace RenlaRa.Desktop.Dialogs;

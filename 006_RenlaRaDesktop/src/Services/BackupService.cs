@@ -11,7 +11,6 @@ using RenlaRa.Application.Common.Interfaces;
 using RenlaRa.Application.Common.Models;
 using Microsoft.Extensions.Logging;
 using Npgsql;
-using RenlaRa.Desktop.Services.Configuration;
 
 namespace RenlaRa.Desktop.Services;
 

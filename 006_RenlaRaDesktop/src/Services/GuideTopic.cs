@@ -1,6 +1,5 @@
 using FluentIcons.Common;
 using Microsoft.Extensions.DependencyInjection;
-using RenlaRa.Infrastructure.AI.Options;
 
 namespace RenlaRa.Desktop.Services;
 

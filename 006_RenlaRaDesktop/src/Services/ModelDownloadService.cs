@@ -6,7 +6,6 @@ using System.Net.Http.Headers;
 using System.Text.Json;
 using System.Threading;
 using Microsoft.Extensions.Logging;
-using RenlaRa.Desktop.Services.AI;
 
 namespace RenlaRa.Desktop.Services;
 

@@ -5,7 +5,6 @@ using System.Text.Json;
 using Avalonia.Media.Imaging;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
-using RenlaRa.Application.Interfaces;
 
 namespace RenlaRa.Desktop.Services;
 

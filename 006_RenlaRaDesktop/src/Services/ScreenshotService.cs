@@ -105,7 +105,7 @@ public class ScreenshotService : IScreenshotService
     {
         // "Unknown" is returned when the app is not a classic desktop lifetime, when the main
         // window's content is not the app shell, or when no navigation item is selected.
-        if (Application.Current?.ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime desktop)
+        if (Avalonia.Application.Current?.ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime desktop)
             return "Unknown";
 
         var window = desktop.MainWindow;
@@ -181,7 +181,7 @@ public class ScreenshotService : IScreenshotService
     /// </summary>
     private static (Window? window, string? dialogName) GetTopmostWindow()
     {
-        if (Application.Current?.ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime desktop)
+        if (Avalonia.Application.Current?.ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime desktop)
             return (null, null);
 
         var mainWindow = desktop.MainWindow;

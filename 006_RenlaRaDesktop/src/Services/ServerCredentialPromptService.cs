@@ -12,7 +12,7 @@ public sealed class ServerCredentialPromptService : IServerCredentialPromptServi
     public async Task<ServerCredentialResult> PromptAsync(ServerCredentialRequest request)
     {
         var owner =
-            (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;
+            (Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;
 
         // Without a main window there is nothing to own a modal dialog, so the prompt is reported
         // as cancelled rather than shown.

@@ -1,12 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using RenlaRa.Application.Common.Interfaces.Services;
 using RenlaRa.Application.Investments.DTOs;
 using RenlaRa.Application.Investments.Records;
-using RenlaRa.Application.Investments.UseCases.Brokerage.FetchConnectionAccounts;
-using RenlaRa.Application.Investments.UseCases.Brokerage.FetchExternalHoldings;
-using RenlaRa.Application.Investments.UseCases.Brokerage.GetLinkedBrokerAccounts;
-using RenlaRa.Application.Investments.UseCases.Brokerage.SyncBrokerHoldings;
 using RenlaRa.Desktop.ViewModels.BankSync;
 
 namespace RenlaRa.Desktop.Services;

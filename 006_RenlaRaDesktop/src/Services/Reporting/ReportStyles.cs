@@ -118,21 +118,53 @@ public static class ReportStyles
 
     /// <summary>
     /// Formats an amount with $ and accounting-convention (parens) negative formatting.
+    /// showSymbol and showDollarSign both choose whether the currency symbol is printed; isTotal
+    /// marks a total line, which prints the same text (callers style totals themselves);
+    /// abbreviate shortens thousands and millions ("$12.3K", "$1.2M"); showSign prints "+" before
+    /// positive amounts and a minus sign, not parentheses, before negative ones.
     /// </summary>
-    public static string FormatCurrency(decimal amount, bool showParensForNegative = true)
+    public static string FormatCurrency(decimal amount, bool showParensForNegative = true,
+        bool showSymbol = true, bool showDollarSign = true, bool isTotal = false,
+        bool abbreviate = false, bool showSign = false)
     {
+        var withSymbol = showSymbol && showDollarSign;
+        var magnitude = Math.Abs(amount);
+        string text;
+        if (abbreviate && magnitude >= 1_000_000m)
+            text = FormatMagnitude(magnitude / 1_000_000m, withSymbol, "N1") + "M";
+        else if (abbreviate && magnitude >= 1_000m)
+            text = FormatMagnitude(magnitude / 1_000m, withSymbol, "N1") + "K";
+        else
+            text = FormatMagnitude(magnitude, withSymbol, "N2");
+
+        if (showSign)
+            return amount > 0 ? "+" + text : amount < 0 ? "-" + text : text;
         // With parentheses, -1234.5 becomes "($1,234.50)" under a US culture; with
-        // showParensForNegative false, the culture's own negative "C" format is used.
-        if (amount < 0 && showParensForNegative)
-            return $"({Math.Abs(amount):C})";
-        // The currency symbol and separators come from the current culture, not from a fixed "$".
-        return amount.ToString("C");
+        // showParensForNegative false, a leading minus sign is used.
+        if (amount < 0)
+            return showParensForNegative ? $"({text})" : "-" + text;
+        return text;
     }
 
     /// <summary>
-    /// Formats a percentage change for display (e.g., "+12.5%" or "-3.2%").
+    /// Formats a non-negative amount with the current culture's separators and, when asked, its
+    /// currency symbol in the culture's position.
     /// </summary>
-    public static string FormatPercent(decimal? percent, bool showSign = true)
+    private static string FormatMagnitude(decimal magnitude, bool withSymbol, string numberFormat)
+    {
+        if (!withSymbol)
+            return magnitude.ToString(numberFormat);
+        var nfi = (System.Globalization.NumberFormatInfo)System.Globalization.NumberFormatInfo.CurrentInfo.Clone();
+        nfi.CurrencyDecimalDigits = numberFormat == "N1" ? 1 : 2;
+        // The currency symbol and separators come from the current culture, not from a fixed "$".
+        return magnitude.ToString("C", nfi);
+    }
+
+    /// <summary>
+    /// Formats a percentage change for display (e.g., "+12.5%" or "-3.2%"). signed asks for the
+    /// "+" as showSign does.
+    /// </summary>
+    public static string FormatPercent(decimal? percent, bool showSign = true, bool signed = false)
     {
         // A null percent, for example when there is no comparison base, prints as a dash instead
         // of "0.0%".
@@ -140,7 +172,7 @@ public static class ReportStyles
             return "—";
         // Only positive values get "+", so 0 prints "0.0%" and negatives keep their own minus
         // sign, for example -3.24 becomes "-3.2%".
-        var sign = showSign && percent.Value > 0 ? "+" : "";
+        var sign = (showSign || signed) && percent.Value > 0 ? "+" : "";
         return $"{sign}{percent.Value:F1}%";
     }
 

@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia.Threading;
-using RenlaRa.Application.Queries.Banking;
 using RenlaRa.Desktop.ViewModels.Banking;
 
 namespace RenlaRa.Desktop.AvaloniaUi.Views.Dialogs;

@@ -1,4 +1,3 @@
-using RenlaRa.Desktop.Services.Reporting.Services;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;

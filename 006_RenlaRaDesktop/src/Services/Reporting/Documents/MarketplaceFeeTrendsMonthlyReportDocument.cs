@@ -1,5 +1,4 @@
 using System.Linq;
-using RenlaRa.Desktop.Services.Analytics;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;

@@ -1,4 +1,3 @@
-using RenlaRa.Application.Features.Marketplace.Integrations.DTOs;
 using QuestPDF.Drawing;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;

@@ -1,4 +1,3 @@
-using RenlaRa.Application.Reporting.MarketplaceTaxCenter.GetTaxCenterSummary;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;

@@ -1,4 +1,3 @@
-using RenlaRa.ViewModels.Reports;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;

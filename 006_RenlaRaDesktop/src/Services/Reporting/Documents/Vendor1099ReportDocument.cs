@@ -1,4 +1,3 @@
-using RenlaRa.Application.Features.Reports.Queries.GetVendorSummaryReport;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
