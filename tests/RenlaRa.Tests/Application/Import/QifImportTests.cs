@@ -1,0 +1,115 @@
+using System.Text;
+using MediatR;
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using RenlaRa.Application;
+using RenlaRa.Application.Common.Interfaces;
+using RenlaRa.Application.Import.Commands.ExecuteImport;
+using RenlaRa.Application.Import.DTOs;
+using RenlaRa.Application.Import.Parsers;
+using RenlaRa.Domain.Accounts;
+using RenlaRa.Domain.Categorization;
+using RenlaRa.Domain.Common;
+using RenlaRa.Domain.Import;
+using RenlaRa.Domain.Transactions;
+using RenlaRa.Infrastructure.Data;
+using RenlaRa.Infrastructure.Data.Repositories;
+using RenlaRa.Tests.Application.Business;
+using Xunit;
+
+namespace RenlaRa.Tests.Application.Import;
+
+public sealed class QifImportTests : IAsyncLifetime
+{
+    private const string Qif = """
+        !Type:Bank
+        D03/01/2025
+        T-42.50
+        PCORNER MARKET
+        ^
+        D03/03/2025
+        T1,250.00
+        PACME PAYROLL
+        ^
+        """;
+
+    private readonly SqliteConnection _connection = new("DataSource=:memory:");
+    private ServiceProvider _provider = null!;
+    private Account _checking = null!;
+
+    public async Task InitializeAsync()
+    {
+        await _connection.OpenAsync();
+        var services = new ServiceCollection().AddLogging().AddApplication();
+        // The PDF parser needs the AI statement reader of the AI part; QIF import does not use it.
+        services.Remove(services.Single(d => d.ImplementationType == typeof(PdfStatementParser)));
+        services.AddSingleton(new RenlaRaDbContext(new DbContextOptionsBuilder<RenlaRaDbContext>().UseSqlite(_connection).Options));
+        services.AddScoped<ITransactionRepository, TransactionRepository>();
+        services.AddScoped<IPayeeMasterRepository, PayeeMasterRepository>();
+        services.AddScoped<IDuplicateResolutionRepository, DuplicateResolutionRepository>();
+        services.AddScoped<IUnitOfWork, ContextUnitOfWork>();
+        var (accounts, _) = InMemoryStore.Create<IAccountRepository>();
+        services.AddSingleton(accounts);
+        services.AddSingleton(InMemoryStore.Create<ICategoryRepository>().Repository);
+        _provider = services.BuildServiceProvider();
+
+        var context = _provider.GetRequiredService<RenlaRaDbContext>();
+        await context.Database.EnsureCreatedAsync();
+        _checking = Account.CreateChecking("Everyday Checking", Money.USD(0), new DateOnly(2025, 1, 1));
+        context.Accounts.Add(_checking);
+        await context.SaveChangesAsync();
+        await accounts.AddAsync(_checking);
+    }
+
+    public async Task DisposeAsync()
+    {
+        await _provider.DisposeAsync();
+        await _connection.DisposeAsync();
+    }
+
+    private Task<ImportResultDto> ImportAsync() =>
+        _provider.GetRequiredService<IMediator>().Send(new ExecuteImportCommand(
+            new MemoryStream(Encoding.UTF8.GetBytes(Qif)),
+            "march.qif",
+            _checking.Id.Value,
+            new ImportOptionsDto { AutoCategorize = false }));
+
+    [Fact]
+    public async Task Qif_rows_become_transactions_of_the_chosen_account()
+    {
+        var result = await ImportAsync();
+
+        Assert.True(result.Success);
+        Assert.Equal(2, result.ImportedCount);
+        var saved = await _provider.GetRequiredService<ITransactionRepository>().GetByAccountAsync(_checking.Id);
+        Assert.Equal(
+            [(new DateOnly(2025, 3, 1), -42.50m, "CORNER MARKET"), (new DateOnly(2025, 3, 3), 1250.00m, "ACME PAYROLL")],
+            saved.OrderBy(t => t.Date).Select(t => (t.Date, t.Amount.Amount, t.PayeeOriginalName)));
+    }
+
+    [Fact]
+    public async Task Importing_the_same_file_again_skips_every_row_as_a_duplicate()
+    {
+        await ImportAsync();
+
+        var again = await ImportAsync();
+
+        Assert.Equal(0, again.ImportedCount);
+        Assert.Equal(2, again.SkippedCount);
+        Assert.Equal(2, (await _provider.GetRequiredService<ITransactionRepository>().GetByAccountAsync(_checking.Id)).Count);
+    }
+
+    /// <summary>Saves through the test's context (the first commit has no IUnitOfWork implementation).</summary>
+    private sealed class ContextUnitOfWork(RenlaRaDbContext context) : IUnitOfWork
+    {
+        public Task<int> SaveChangesAsync(CancellationToken cancellationToken = default) => context.SaveChangesAsync(cancellationToken);
+        public IEnumerable<IDomainEvent> GetPendingDomainEvents() => [];
+        public Task BeginTransactionAsync(CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task CommitTransactionAsync(CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task RollbackTransactionAsync(CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task ExecuteInTransactionAsync(Func<CancellationToken, Task> work, CancellationToken cancellationToken = default) => work(cancellationToken);
+        public void ClearChangeTracker() => context.ChangeTracker.Clear();
+        public void Dispose() { }
+    }
+}
