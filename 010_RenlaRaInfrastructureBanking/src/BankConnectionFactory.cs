@@ -22,8 +22,8 @@ public class BankConnectionFactory : IBankConnectionFactory
         // Preference order is SimpleFin, then Plaid, then whichever key the dictionary yields
         // first; Manual or any other provider is only chosen when neither of the first two is
         // registered.
-        _defaultProvider = _adapters.ContainsKey(BankProvider.SimpleFin)
-            ? BankProvider.SimpleFin
+        _defaultProvider = _adapters.ContainsKey(BankProvider.SimpleFIN)
+            ? BankProvider.SimpleFIN
             : _adapters.ContainsKey(BankProvider.Plaid)
                 ? BankProvider.Plaid
                 : _adapters.Keys.FirstOrDefault();
@@ -92,38 +92,38 @@ public class BankConnectionFactory : IBankConnectionFactory
     public BankProviderInfo GetProviderInfo(BankProvider provider)
     {
         // These details are fixed per enum value and do not check registration, so
-        // SupportsLinkFlow can be true here while GetLinkFlowAdapter returns null for an
-        // unregistered provider.
+        // SupportsInvestments can be true here while no adapter is registered for the
+        // provider.
         return provider switch
         {
-            BankProvider.SimpleFin => new BankProviderInfo(
+            BankProvider.SimpleFIN => new BankProviderInfo(
                 Provider: provider,
                 DisplayName: "SimpleFin",
                 Description: "Connect via SimpleFin Bridge - supports most US banks",
-                RequiresOAuth: false,
-                SupportsLinkFlow: false,
-                SignupUrl: "https://beta-bridge.simplefin.org/"),
+                RequiresBrowser: false,
+                SupportsInvestments: false,
+                SetupUrl: "https://beta-bridge.simplefin.org/"),
             BankProvider.Plaid => new BankProviderInfo(
                 Provider: provider,
                 DisplayName: "Plaid",
                 Description: "Direct bank connection via Plaid (12,000+ institutions)",
-                RequiresOAuth: true,
-                SupportsLinkFlow: true,
-                SignupUrl: null),
+                RequiresBrowser: true,
+                SupportsInvestments: true,
+                SetupUrl: null),
             BankProvider.Manual => new BankProviderInfo(
                 Provider: provider,
                 DisplayName: "Manual",
                 Description: "Manual entry - no automatic sync",
-                RequiresOAuth: false,
-                SupportsLinkFlow: false,
-                SignupUrl: null),
+                RequiresBrowser: false,
+                SupportsInvestments: false,
+                SetupUrl: null),
             _ => new BankProviderInfo(
                 Provider: provider,
                 DisplayName: provider.ToString(),
                 Description: "Unknown provider",
-                RequiresOAuth: false,
-                SupportsLinkFlow: false,
-                SignupUrl: null)
+                RequiresBrowser: false,
+                SupportsInvestments: false,
+                SetupUrl: null)
         };
     }
 }

@@ -47,7 +47,7 @@ public class BankSyncService : IBankSyncService
         {
             // Only the SimpleFin adapter is asked for. If the factory returns null, the stub
             // format checks below run instead.
-            var adapter = _bankConnectionFactory.GetSetupTokenAdapter(BankProvider.SimpleFin);
+            var adapter = _bankConnectionFactory.GetSetupTokenAdapter(BankProvider.SimpleFIN);
             if (adapter != null)
             {
                 var result = await adapter.ExchangeSetupTokenAsync(setupToken);
@@ -76,18 +76,18 @@ public class BankSyncService : IBankSyncService
                 }
                 else
                 {
-                    // Two adapter errors are merged here: InvalidToken is reported as
-                    // InvalidFormat, and AuthenticationFailed as Revoked. Any other or newer error
-                    // kind becomes UnknownError, so the result is still a failure with an error
+                    // Adapter errors are merged here: InvalidUrl and InvalidToken are both reported
+                    // as InvalidToken, and AuthFailed as ExpiredToken. Any other or newer error
+                    // kind becomes Unknown, so the result is still a failure with an error
                     // type set.
                     var errorType = result.ErrorType switch
                     {
-                        SetupTokenErrorType.InvalidFormat => TokenErrorType.InvalidFormat,
-                        SetupTokenErrorType.InvalidToken => TokenErrorType.InvalidFormat,
-                        SetupTokenErrorType.ExpiredToken => TokenErrorType.Expired,
-                        SetupTokenErrorType.AuthenticationFailed => TokenErrorType.Revoked,
+                        SetupTokenErrorType.InvalidUrl => TokenErrorType.InvalidToken,
+                        SetupTokenErrorType.InvalidToken => TokenErrorType.InvalidToken,
+                        SetupTokenErrorType.ExpiredToken => TokenErrorType.ExpiredToken,
+                        SetupTokenErrorType.AuthFailed => TokenErrorType.ExpiredToken,
                         SetupTokenErrorType.NetworkError => TokenErrorType.NetworkError,
-                        _ => TokenErrorType.UnknownError
+                        _ => TokenErrorType.Unknown
                     };
                     
                     return new TokenValidationResult
@@ -107,7 +107,7 @@ public class BankSyncService : IBankSyncService
             {
                 Success = false,
                 ErrorMessage = "Token is required",
-                ErrorType = TokenErrorType.InvalidFormat
+                ErrorType = TokenErrorType.InvalidToken
             };
         }
 
@@ -118,7 +118,7 @@ public class BankSyncService : IBankSyncService
             {
                 Success = false,
                 ErrorMessage = "Invalid token format. Token should be a SimpleFin URL starting with https://",
-                ErrorType = TokenErrorType.InvalidFormat
+                ErrorType = TokenErrorType.InvalidToken
             };
         }
 
@@ -129,7 +129,7 @@ public class BankSyncService : IBankSyncService
         {
             Success = false,
             ErrorMessage = "SimpleFin adapter not available",
-            ErrorType = TokenErrorType.UnknownError
+            ErrorType = TokenErrorType.Unknown
         };
     }
 
@@ -150,7 +150,7 @@ public class BankSyncService : IBankSyncService
             Id = Guid.NewGuid(),
             InstitutionName = "Chase Bank & American Express",
             InstitutionDomain = "chase.com",
-            Status = BankConnectionStatusInfo.Ok,
+            Status = BankConnectionStatusInfo.Active,
             LastSuccessfulSync = null, // Don't sync yet
             CreatedAt = DateTime.UtcNow,
             TokenExpirationDate = DateTime.UtcNow.AddDays(30),
@@ -214,7 +214,7 @@ public class BankSyncService : IBankSyncService
             {
                 ConnectionId = connectionId,
                 AccountName = account.Name,
-                Status = SyncProgressStatus.Transferring,
+                Status = SyncProgressStatus.Downloading,
                 CompletedAccounts = i,
                 TotalAccounts = totalAccounts,
                 StatusMessage = $"Downloading transactions from {account.Name}..."
@@ -260,7 +260,7 @@ public class BankSyncService : IBankSyncService
             });
         }
 
-        connection.Status = BankConnectionStatusInfo.Ok;
+        connection.Status = BankConnectionStatusInfo.Active;
         connection.LastSuccessfulSync = DateTime.UtcNow;
         connection.LastAttemptedSync = DateTime.UtcNow;
         // The count is replaced on each sync, not added to, so it holds only the latest sync's
@@ -364,7 +364,7 @@ public class BankSyncService : IBankSyncService
         connection.TokenExpirationDate = DateTime.UtcNow.AddDays(30);
         // A refresh moves the expiry 30 days ahead and clears the error state, so the connection
         // stops counting toward Error or expiring in GetGlobalSyncStatus.
-        connection.Status = BankConnectionStatusInfo.Ok;
+        connection.Status = BankConnectionStatusInfo.Active;
         connection.LastError = null;
 
         return new TokenRefreshResult
@@ -393,7 +393,7 @@ public class BankSyncService : IBankSyncService
     public GlobalSyncStatus GetGlobalSyncStatus()
     {
         var hasError = _connections.Any(c => c.Status == BankConnectionStatusInfo.Error);
-        var needsAttention = _connections.Any(c => c.Status == BankConnectionStatusInfo.NeedsAttention);
+        var needsAttention = _connections.Any(c => c.Status == BankConnectionStatusInfo.AuthenticationRequired);
         // A token that expires within 7 days counts as expiring, and so does one that has already
         // expired. If it is now noon UTC on the 1st, an expiry at noon on the 8th counts, but one
         // minute later does not.
@@ -405,8 +405,8 @@ public class BankSyncService : IBankSyncService
         var pendingCount = 0;
         string? errorMessage = null;
 
-        // The priority is Syncing, then Error, then NeedsAttention, then Idle. PendingIssuesCount
-        // is set only in the Error and NeedsAttention branches, so it stays 0 while syncing even
+        // The priority is Syncing, then Error, then HasIssues, then Idle. PendingIssuesCount
+        // is set only in the Error and HasIssues branches, so it stays 0 while syncing even
         // if some connections have errors.
         if (_globalState == GlobalSyncState.Syncing)
         {
@@ -420,11 +420,11 @@ public class BankSyncService : IBankSyncService
         }
         else if (needsAttention || hasExpiringToken)
         {
-            state = GlobalSyncState.NeedsAttention;
+            state = GlobalSyncState.HasIssues;
             // This repeats the 7-day test from above. A connection that both needs attention and
             // has an expiring token is counted once.
             pendingCount = _connections.Count(c =>
-                c.Status == BankConnectionStatusInfo.NeedsAttention ||
+                c.Status == BankConnectionStatusInfo.AuthenticationRequired ||
                 (c.TokenExpirationDate.HasValue && c.TokenExpirationDate.Value <= DateTime.UtcNow.AddDays(7)));
         }
         else
@@ -474,7 +474,7 @@ public class BankSyncService : IBankSyncService
                 ExistingAmount = amount,
                 ExistingTransactionId = Guid.NewGuid(),
                 ExistingSource = random.Next(2) == 0 ? "manual entry" : "imported",
-                SuggestedResolution = DuplicateResolutionChoice.MarkAsDuplicate
+                SuggestedResolution = DuplicateResolutionChoice.Skip
             });
         }
 

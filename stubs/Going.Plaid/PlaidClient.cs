@@ -1,8 +1,9 @@
 // Stand-in for the Going.Plaid package, written from its callers in
 // 010_RenlaRaInfrastructureBanking (PlaidAdapter, PlaidOptions); not the real library.
 // Sends Plaid's public REST calls (POST, JSON snake_case, client_id/secret in the body) to the
-// host of the chosen environment, or to the address in the PLAID_BASE_URL environment variable
-// when that is set (e.g. http://127.0.0.1:5181 for stubs/BankServer).
+// base URL the caller passes (PlaidOptions.BaseUrl), else to the address in the PLAID_BASE_URL
+// environment variable when that is set (e.g. http://127.0.0.1:5181 for stubs/BankServer), else
+// to the host of the chosen environment.
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -58,8 +59,15 @@ public class PlaidClient
     private readonly string _secret;
 
     public PlaidClient(Environment environment, string clientId, string secret)
+        : this(environment, clientId, secret, null)
     {
-        var baseUrl = System.Environment.GetEnvironmentVariable(BaseUrlVariable);
+    }
+
+    /// <summary>baseUrl, when set, is used before PLAID_BASE_URL and the environment's host.</summary>
+    public PlaidClient(Environment environment, string clientId, string secret, string? baseUrl)
+    {
+        if (string.IsNullOrWhiteSpace(baseUrl))
+            baseUrl = System.Environment.GetEnvironmentVariable(BaseUrlVariable);
         if (string.IsNullOrWhiteSpace(baseUrl))
         {
             baseUrl = environment switch

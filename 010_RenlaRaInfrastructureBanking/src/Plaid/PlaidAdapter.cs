@@ -35,7 +35,8 @@ public class PlaidAdapter : ILinkFlowAdapter, IBankConnectionAdapter, IInvestmen
         _client = new PlaidClient(
             _options.PlaidEnvironment,
             _options.ClientId,
-            _options.Secret);
+            _options.Secret,
+            _options.BaseUrl);
     }
 
     public async Task<LinkTokenResult> CreateLinkTokenAsync(string userId, CancellationToken ct = default)
@@ -217,9 +218,9 @@ public class PlaidAdapter : ILinkFlowAdapter, IBankConnectionAdapter, IInvestmen
                 ExternalId: a.AccountId,
                 Name: a.Name,
                 Balance: a.Balances.Current ?? a.Balances.Available ?? 0,
-                Type: MapAccountType(a.Type, a.Subtype),
-                Mask: a.Mask,
-                CurrencyCode: a.Balances.IsoCurrencyCode ?? "USD",
+                AccountType: MapAccountType(a.Type, a.Subtype),
+                MaskedNumber: a.Mask,
+                Currency: a.Balances.IsoCurrencyCode ?? "USD",
                 InstitutionName: institutionName));
         }
         catch (OperationCanceledException)
@@ -300,13 +301,12 @@ public class PlaidAdapter : ILinkFlowAdapter, IBankConnectionAdapter, IInvestmen
                         ExternalId: txn.TransactionId ?? Guid.NewGuid().ToString(),
                         Date: txn.Date?.ToDateTime(TimeOnly.MinValue) ?? DateTime.Today,
                         Amount: -(txn.Amount ?? 0m), // Plaid uses positive for debits
-                        Name: txn.MerchantName ?? "Unknown",
-                        Merchant: txn.MerchantName,
+                        PayeeName: txn.MerchantName ?? "Unknown",
+                        MerchantName: txn.MerchantName,
                         Category: txn.PersonalFinanceCategory?.Primary,
-                        Pending: txn.Pending ?? false,
+                        IsPending: txn.Pending ?? false,
                         CheckNumber: txn.CheckNumber,
-                        AccountId: txn.AccountId,
-                        RawData: null));
+                        AccountId: txn.AccountId));
                 }
 
                 // Advances by the number of rows actually returned, not by the page size of 500.
@@ -355,18 +355,17 @@ public class PlaidAdapter : ILinkFlowAdapter, IBankConnectionAdapter, IInvestmen
                 ExternalId: s.SecurityId ?? "",
                 Name: s.Name ?? "Unknown Security",
                 Ticker: s.TickerSymbol,
-                Isin: s.Isin,
-                Cusip: s.Cusip,
-                Sedol: s.Sedol,
-                Type: s.Type?.ToString() ?? "other",
+                ISIN: s.Isin,
+                CUSIP: s.Cusip,
+                SEDOL: s.Sedol,
+                SecurityType: s.Type?.ToString() ?? "other",
                 ClosePrice: s.ClosePrice ?? 0m,
-                PriceAsOf: s.ClosePriceAsOf?.ToDateTime(TimeOnly.MinValue),
-                CurrencyCode: s.IsoCurrencyCode ?? "USD",
-                IsCashEquivalent: s.IsCashEquivalent ?? false)).ToList();
+                ClosePriceDate: s.ClosePriceAsOf?.ToDateTime(TimeOnly.MinValue),
+                CurrencyCode: s.IsoCurrencyCode ?? "USD")).ToList();
 
             var holdings = (response.Holdings ?? Array.Empty<Going.Plaid.Entity.Holding>()).Select(h => new ExternalHolding(
-                AccountId: h.AccountId ?? "",
-                SecurityId: h.SecurityId ?? "",
+                AccountExternalId: h.AccountId ?? "",
+                SecurityExternalId: h.SecurityId ?? "",
                 Quantity: h.Quantity,
                 CostBasis: h.CostBasis ?? 0m,
                 InstitutionPrice: h.InstitutionPrice,
@@ -379,9 +378,9 @@ public class PlaidAdapter : ILinkFlowAdapter, IBankConnectionAdapter, IInvestmen
                 ExternalId: a.AccountId,
                 Name: a.Name,
                 Balance: a.Balances.Current ?? a.Balances.Available ?? 0,
-                Type: MapAccountType(a.Type, a.Subtype),
-                Mask: a.Mask,
-                CurrencyCode: a.Balances.IsoCurrencyCode ?? "USD")).ToList();
+                AccountType: MapAccountType(a.Type, a.Subtype),
+                MaskedNumber: a.Mask,
+                Currency: a.Balances.IsoCurrencyCode ?? "USD")).ToList();
 
             _logger.LogInformation(
                 "Retrieved {SecurityCount} securities and {HoldingCount} holdings from Plaid",
@@ -449,8 +448,8 @@ public class PlaidAdapter : ILinkFlowAdapter, IBankConnectionAdapter, IInvestmen
                 {
                     transactions.Add(new ExternalInvestmentTransaction(
                         ExternalId: txn.InvestmentTransactionId ?? Guid.NewGuid().ToString(),
-                        AccountId: txn.AccountId ?? "",
-                        SecurityId: txn.SecurityId,
+                        AccountExternalId: txn.AccountId ?? "",
+                        SecurityExternalId: txn.SecurityId,
                         Date: txn.Date,
                         Name: txn.Name ?? "Investment Transaction",
                         Type: txn.Type.ToString() ?? "",

@@ -31,6 +31,11 @@ public class PlaidOptions
     public string EnvironmentName { get; set; } = "Sandbox";
 
     /// <summary>
+    /// Address of the Plaid API; unset means the host of the chosen environment.
+    /// </summary>
+    public string? BaseUrl { get; set; }
+
+    /// <summary>
     /// Client name displayed in Plaid Link UI.
     /// </summary>
     public string ClientName { get; set; } = "RenlaRa";

@@ -20,7 +20,7 @@ public class SimpleFinAdapter : ISetupTokenAdapter, IBankConnectionAdapter
     private readonly SimpleFinOptions _options;
     private readonly ILogger<SimpleFinAdapter> _logger;
 
-    public BankProvider Provider => BankProvider.SimpleFin;
+    public BankProvider Provider => BankProvider.SimpleFIN;
     public string SetupPortalUrl => _options.BridgeUrl;
 
     public string SetupInstructions => "1. Click 'Open SimpleFin' to visit SimpleFin Bridge\n2. Link your bank accounts on SimpleFin's website\n3. Copy the setup token that SimpleFin generates\n4. Paste the token below and click Connect";
@@ -49,7 +49,7 @@ public class SimpleFinAdapter : ISetupTokenAdapter, IBankConnectionAdapter
     {
         if (string.IsNullOrWhiteSpace(setupToken))
         {
-            return SetupTokenExchangeResult.Failed("Please paste your SimpleFin setup token.", SetupTokenErrorType.ValidationError);
+            return SetupTokenExchangeResult.Failed("Please paste your SimpleFin setup token.", SetupTokenErrorType.InvalidUrl);
         }
 
         // The setup token is Base64-encoded claim URL
@@ -61,7 +61,7 @@ public class SimpleFinAdapter : ISetupTokenAdapter, IBankConnectionAdapter
         catch (Exception ex)
         {
             _logger.LogWarning(ex, "Failed to decode SimpleFin setup token");
-            return SetupTokenExchangeResult.Failed("Invalid setup token format. Please copy the complete token from SimpleFin.", SetupTokenErrorType.ValidationError);
+            return SetupTokenExchangeResult.Failed("Invalid setup token format. Please copy the complete token from SimpleFin.", SetupTokenErrorType.InvalidUrl);
         }
 
         if (!IsValidClaimUrl(claimUrl))
@@ -90,9 +90,9 @@ public class SimpleFinAdapter : ISetupTokenAdapter, IBankConnectionAdapter
             {
                 var result = response.StatusCode switch
                 {
-                    System.Net.HttpStatusCode.Forbidden => SetupTokenExchangeResult.Failed("This setup token has expired. Please generate a new one from SimpleFin.", SetupTokenErrorType.TokenExpired),
-                    System.Net.HttpStatusCode.NotFound => SetupTokenExchangeResult.Failed("Setup token not found. Please check the URL and try again.", SetupTokenErrorType.ValidationError),
-                    System.Net.HttpStatusCode.Gone => SetupTokenExchangeResult.Failed("This setup token has already been used. Please generate a new one from SimpleFin.", SetupTokenErrorType.TokenAlreadyUsed),
+                    System.Net.HttpStatusCode.Forbidden => SetupTokenExchangeResult.Failed("This setup token has expired. Please generate a new one from SimpleFin.", SetupTokenErrorType.ExpiredToken),
+                    System.Net.HttpStatusCode.NotFound => SetupTokenExchangeResult.Failed("Setup token not found. Please check the URL and try again.", SetupTokenErrorType.InvalidUrl),
+                    System.Net.HttpStatusCode.Gone => SetupTokenExchangeResult.Failed("This setup token has already been used. Please generate a new one from SimpleFin.", SetupTokenErrorType.AlreadyUsed),
                     _ => SetupTokenExchangeResult.Failed($"SimpleFin returned an error: {response.StatusCode}", SetupTokenErrorType.Unknown)
                 };
 
@@ -487,7 +487,7 @@ public class SimpleFinAdapter : ISetupTokenAdapter, IBankConnectionAdapter
         }
 
         return new ExternalAccount(
-            Id: account.Id,
+            ExternalId: account.Id,
             Name: account.Name,
             Balance: balance,
             AccountType: accountType,
@@ -528,10 +528,9 @@ public class SimpleFinAdapter : ISetupTokenAdapter, IBankConnectionAdapter
             ExternalId: txn.Id,
             Date: date,
             Amount: amount,
-            Description: description,
             PayeeName: payeeName,
             Category: null, // SimpleFin doesn't provide categorization
-            Pending: txn.Pending,
+            IsPending: txn.Pending,
             MerchantName: null,
             AccountId: accountId,
             Memo: memo

@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using RenlaRa.Domain.Entities;
-using RenlaRa.Domain.Interfaces;
 
 namespace RenlaRa.Infrastructure.Banking.SnapTrade;
 
