@@ -34,7 +34,7 @@ public class AccountBalanceService : IAccountBalanceService
 
     /// <summary>
     /// Gets the calculated balance for an account from opening balance + all transactions
-    /// Includes Pending (Confirmed=0), Cleared (1), and Reconciled (2) transactions
+    /// Includes Pending (0), Cleared (1), and Reconciled (2) transactions
     /// For investment accounts, uses holdings to calculate balance
     /// </summary>
     public async Task<decimal> CalculateBalanceAsync(AccountId accountId, CancellationToken cancellationToken = default)
@@ -77,7 +77,7 @@ public class AccountBalanceService : IAccountBalanceService
         // Sum all transactions for this account that should be included in balance
         var transactionSum = await _context.Transactions
             .Where(t => t.AccountId == accountId &&
-                       (t.Status == TransactionStatus.Confirmed ||
+                       (t.Status == TransactionStatus.Pending ||
                         t.Status == TransactionStatus.Cleared ||
                         t.Status == TransactionStatus.Reconciled))
             .SumAsync(t => t.Amount.Amount, cancellationToken);
@@ -129,7 +129,7 @@ public class AccountBalanceService : IAccountBalanceService
             // Non-investment account - use transactions
             var transactionSum = await _context.Transactions
                 .Where(t => t.AccountId == accountId &&
-                           (t.Status == TransactionStatus.Confirmed ||
+                           (t.Status == TransactionStatus.Pending ||
                             t.Status == TransactionStatus.Cleared ||
                             t.Status == TransactionStatus.Reconciled))
                 .SumAsync(t => t.Amount.Amount, cancellationToken);
@@ -186,7 +186,7 @@ public class AccountBalanceService : IAccountBalanceService
             // Calculate from transactions
             var transactionSum = await _context.Transactions
                 .Where(t => t.AccountId == account.Id &&
-                           (t.Status == TransactionStatus.Confirmed ||
+                           (t.Status == TransactionStatus.Pending ||
                             t.Status == TransactionStatus.Cleared ||
                             t.Status == TransactionStatus.Reconciled))
                 .SumAsync(t => t.Amount.Amount, cancellationToken);
@@ -236,7 +236,7 @@ public class AccountBalanceService : IAccountBalanceService
         // Get transaction count and sum using a single grouped query
         var transactionStats = await _context.Transactions
             .Where(t => t.AccountId == accountId &&
-                       (t.Status == TransactionStatus.Confirmed ||
+                       (t.Status == TransactionStatus.Pending ||
                         t.Status == TransactionStatus.Cleared ||
                         t.Status == TransactionStatus.Reconciled))
             .GroupBy(t => 1)
@@ -276,7 +276,7 @@ public class AccountBalanceService : IAccountBalanceService
         var transactionSum = await _context.Transactions
             .Where(t => t.AccountId == accountId &&
                        t.Date <= asOfDate &&
-                       (t.Status == TransactionStatus.Confirmed ||
+                       (t.Status == TransactionStatus.Pending ||
                         t.Status == TransactionStatus.Cleared ||
                         t.Status == TransactionStatus.Reconciled))
             .SumAsync(t => t.Amount.Amount, cancellationToken);
@@ -317,7 +317,7 @@ public class AccountBalanceService : IAccountBalanceService
                 var transactionSum = await _context.Transactions
                     .Where(t => t.AccountId == account.Id &&
                                t.Date <= asOfDate &&
-                               (t.Status == TransactionStatus.Confirmed ||
+                               (t.Status == TransactionStatus.Pending ||
                                 t.Status == TransactionStatus.Cleared ||
                                 t.Status == TransactionStatus.Reconciled))
                     .SumAsync(t => t.Amount.Amount, cancellationToken);
@@ -364,7 +364,7 @@ public class AccountBalanceService : IAccountBalanceService
 
         // Calculate transaction sums in bulk
         var sums = await _context.Transactions
-            .Where(t => t.Status == TransactionStatus.Confirmed ||
+            .Where(t => t.Status == TransactionStatus.Pending ||
                        t.Status == TransactionStatus.Cleared ||
                        t.Status == TransactionStatus.Reconciled)
             .GroupBy(t => t.AccountId)

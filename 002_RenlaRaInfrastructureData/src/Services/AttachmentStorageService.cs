@@ -39,7 +39,7 @@ public class AttachmentStorageService : IAttachmentStorageService
     /// <summary>
     /// Stores a file and returns the storage path and content hash.
     /// </summary>
-    public async Task<(string storagePath, string contentHash)> StoreFileAsync(string fileName, byte[] content, CancellationToken ct = default)
+    public async Task<(string Sha256, string? Extension)> StoreFileAsync(string fileName, byte[] content, CancellationToken ct = default)
     {
         var extension = Path.GetExtension(fileName).ToLowerInvariant();
         // The store returns the hash; the stored name is that hash plus the lowercased extension,
@@ -51,7 +51,7 @@ public class AttachmentStorageService : IAttachmentStorageService
     /// <summary>
     /// Stores a file from a stream (memory efficient) and returns the storage path and content hash.
     /// </summary>
-    public async Task<(string storagePath, string contentHash)> StoreFileAsync(string fileName, Stream stream, CancellationToken ct = default)
+    public async Task<(string Sha256, string? Extension)> StoreFileAsync(string fileName, Stream stream, CancellationToken ct = default)
     {
         var extension = Path.GetExtension(fileName).ToLowerInvariant();
         var hash = await _blobStore.PutAsync(stream, extension, ct);

@@ -61,14 +61,14 @@ public class BudgetCalculationService : IBudgetCalculationService
                          t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Reconciled ||
                          t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Void));
         
-        // Rows tagged Both count under either filter value, so they appear in both the business
+        // Rows tagged Mixed count under either filter value, so they appear in both the business
         // and the personal totals.
         if (btFilter != null)
         {
             // The value is copied into a local so the query captures a plain value rather than the
             // nullable.
             var filterValue = btFilter.Value;
-            transactionQuery = transactionQuery.Where(t => t.BusinessType == filterValue || t.BusinessType == RenlaRa.Domain.Transactions.BusinessType.Both);
+            transactionQuery = transactionQuery.Where(t => t.BusinessType == filterValue || t.BusinessType == RenlaRa.Domain.Transactions.BusinessType.Mixed);
         }
         
         var transactionTotal = await transactionQuery
@@ -94,7 +94,7 @@ public class BudgetCalculationService : IBudgetCalculationService
         {
             var filterValue = btFilter.Value;
             // Splits are filtered on their own business type, not the parent transaction's.
-            splitQuery = splitQuery.Where(x => x.BusinessType == filterValue || x.BusinessType == RenlaRa.Domain.Transactions.BusinessType.Both);
+            splitQuery = splitQuery.Where(x => x.BusinessType == filterValue || x.BusinessType == RenlaRa.Domain.Transactions.BusinessType.Mixed);
         }
         
         var splitTotal = await splitQuery
@@ -128,7 +128,7 @@ public class BudgetCalculationService : IBudgetCalculationService
         if (btFilter != null)
         {
             var filterValue = btFilter.Value;
-            transactionQuery = transactionQuery.Where(t => t.BusinessType == filterValue || t.BusinessType == RenlaRa.Domain.Transactions.BusinessType.Both);
+            transactionQuery = transactionQuery.Where(t => t.BusinessType == filterValue || t.BusinessType == RenlaRa.Domain.Transactions.BusinessType.Mixed);
         }
         
         var transactionTotal = await transactionQuery
@@ -153,7 +153,7 @@ public class BudgetCalculationService : IBudgetCalculationService
         if (btFilter != null)
         {
             var filterValue = btFilter.Value;
-            splitQuery = splitQuery.Where(x => x.BusinessType == filterValue || x.BusinessType == RenlaRa.Domain.Transactions.BusinessType.Both);
+            splitQuery = splitQuery.Where(x => x.BusinessType == filterValue || x.BusinessType == RenlaRa.Domain.Transactions.BusinessType.Mixed);
         }
         
         var splitTotal = await splitQuery

@@ -114,9 +114,9 @@ public class InvestmentBalanceService : IInvestmentBalanceService
 
         // Get all investment accounts (exclude soft-deleted accounts).
         // AccountType is a C#-only extension method (IsInvestmentAccount) and cannot be
-        // translated to SQL, so the type filter is done in memory after the Deleted filter.
+        // translated to SQL, so the type filter is done in memory after the Archived filter.
         var accounts = (await _context.Accounts
-            .Where(a => a.Status != Domain.Common.AccountStatus.Deleted)
+            .Where(a => a.Status != Domain.Accounts.AccountStatus.Archived)
             .ToListAsync(cancellationToken))
             .Where(a => a.AccountType.IsInvestmentAccount())
             .ToList();

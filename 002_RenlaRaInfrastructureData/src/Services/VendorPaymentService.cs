@@ -1,6 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using RenlaRa.Application.Common.Interfaces;
-using RenlaRa.Domain.Enums;
+using RenlaRa.Domain.Transactions;
 using RenlaRa.Domain.Vendors;
 
 namespace RenlaRa.Infrastructure.Data.Services;
@@ -42,8 +42,8 @@ public class VendorPaymentService : IVendorPaymentService
                        t.Date >= startDate &&
                        t.Date <= endDate &&
                        (t.Status == TransactionStatus.Pending ||
-                        t.Status == TransactionStatus.Approved ||
-                        t.Status == TransactionStatus.Paid))
+                        t.Status == TransactionStatus.Cleared ||
+                        t.Status == TransactionStatus.Reconciled))
             .Select(t => new { t.VendorId, t.Amount.Amount })
             .ToListAsync(cancellationToken);
 
@@ -68,8 +68,8 @@ public class VendorPaymentService : IVendorPaymentService
             .Where(t => t.VendorId != null &&
                        vendorIdList.Contains(t.VendorId!) &&
                        (t.Status == TransactionStatus.Pending ||
-                        t.Status == TransactionStatus.Approved ||
-                        t.Status == TransactionStatus.Paid))
+                        t.Status == TransactionStatus.Cleared ||
+                        t.Status == TransactionStatus.Reconciled))
             .Select(t => new { t.VendorId, t.Amount.Amount })
             .ToListAsync(cancellationToken);
 
@@ -91,8 +91,8 @@ public class VendorPaymentService : IVendorPaymentService
             .Where(t => t.VendorId != null &&
                        vendorIdList.Contains(t.VendorId!) &&
                        (t.Status == TransactionStatus.Pending ||
-                        t.Status == TransactionStatus.Approved ||
-                        t.Status == TransactionStatus.Paid))
+                        t.Status == TransactionStatus.Cleared ||
+                        t.Status == TransactionStatus.Reconciled))
             .Select(t => new { t.VendorId, t.Amount.Amount, t.Date })
             .ToListAsync(cancellationToken);
 
@@ -116,8 +116,8 @@ public class VendorPaymentService : IVendorPaymentService
             .Where(t => t.VendorId != null &&
                        vendorIdList.Contains(t.VendorId!) &&
                        (t.Status == TransactionStatus.Pending ||
-                        t.Status == TransactionStatus.Approved ||
-                        t.Status == TransactionStatus.Paid))
+                        t.Status == TransactionStatus.Cleared ||
+                        t.Status == TransactionStatus.Reconciled))
             .Select(t => new { t.VendorId })
             .ToListAsync(cancellationToken);
 
