@@ -19,6 +19,7 @@ using RenlaRa.Application.Import.Interfaces;
 using RenlaRa.Application.Import.Matching;
 using RenlaRa.Application.Import.Parsers;
 using RenlaRa.Application.Import.Parsers.QboTransactionDetail;
+using RenlaRa.Application.Import.QboMigration.Services;
 using RenlaRa.Application.Import.QboMigration.Stages;
 using RenlaRa.Application.Import.Services;
 using RenlaRa.Application.Marketplace.Interfaces;
@@ -29,6 +30,7 @@ using RenlaRa.Application.RecurringInvoices.Services;
 using RenlaRa.Application.Reports.Services;
 using RenlaRa.Application.Subscriptions.Services;
 using RenlaRa.Application.Transactions.Coordinators;
+using RenlaRa.Domain.Marketplace;
 
 namespace RenlaRa.Application;
 
@@ -114,18 +116,28 @@ public static class DependencyInjection
         services.AddScoped<IDatabaseSchemaProvider, DatabaseSchemaProvider>();
         services.AddScoped<INaturalLanguageSqlGenerator, NaturalLanguageSqlGenerator>();
         services.AddScoped<IInsightGenerator, InsightGenerator>();
+        services.AddScoped<IQueryIntentDetector, QueryIntentDetector>();
+        services.AddScoped<ISqlQueryValidator, SqlQueryValidator>();
+        services.AddScoped<IQueryResultFormatter, QueryResultFormatter>();
+
+        services.AddScoped<QboTransactionDetailAnalyzer>();
+        services.AddScoped<QboMigrationService>();
+        services.AddScoped<IQboMigrationValidator, QboMigrationValidator>();
 
         services.AddScoped<IAmazonOrderMatchingService, AmazonOrderMatchingService>();
         services.AddScoped<IAmazonMatchingService, AmazonMatchingService>();
         services.AddScoped<IAmazonMatchingCoordinator, AmazonMatchingCoordinator>();
         services.AddScoped<IAmazonExtractionService, AmazonExtractionService>();
         services.AddScoped<IAmazonAnalyticsCsvParser, AmazonAnalyticsCsvParser>();
+        services.AddScoped<AmazonReconciliationCsvParser>();
 
         services.AddScoped<IAccrualSplitter, AccrualSplitter>();
         services.AddScoped<IDefaultFeeMappingSeeder, DefaultFeeMappingSeeder>();
         services.AddScoped<IMarketplaceSyncService, MarketplaceSyncService>();
         services.AddScoped<IMarketplaceApiClient, EbayApiClient>();
         services.AddScoped<IMarketplaceApiClient, ShopifyApiClient>();
+        services.AddScoped<IMarketplaceApiClient, EtsyApiClient>();
+        services.AddScoped<MappingEngine>();
         services.AddScoped<IMarketplaceSettlementParser, AmazonSettlementParser>();
         services.AddScoped<IMarketplaceSettlementParser, EbaySettlementParser>();
         services.AddScoped<IMarketplaceSettlementParser, EtsySettlementParser>();
