@@ -1,7 +1,7 @@
 // A stand-in for CoinGecko.Net's client options, written from their callers: RenlaRa's
-// CoinGeckoProvider sets ApiCredentials. It creates its clients without options, so the address
-// comes from the environment variable COINGECKO_BASE_URL when set (127.0.0.1 in tests and local
-// runs, see stubs/MarketDataServer), else the public API.
+// CoinGeckoProvider sets ApiCredentials and BaseAddress (from MarketData:CoinGeckoBaseUrl). A client
+// created without a BaseAddress takes the environment variable COINGECKO_BASE_URL when set, else
+// the public API.
 namespace CoinGecko.Net.Objects.Options;
 
 public class CoinGeckoRestOptions
