@@ -70,7 +70,7 @@ public partial class TrendIndicator : UserControl
     /// </summary>
     public Symbol TrendIcon => Value switch
     {
-        > 0 => Symbol.ArrowTrendingUp,
+        > 0 => Symbol.ArrowTrending,
         < 0 => Symbol.ArrowTrendingDown,
         _ => Symbol.ArrowCircleRight
     };

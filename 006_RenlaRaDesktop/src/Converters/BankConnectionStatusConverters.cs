@@ -88,7 +88,7 @@ public class BankConnectionStatusToIconConverter : IValueConverter
                 BankConnectionStatusInfo.Connected => Symbol.CheckmarkCircle,
                 BankConnectionStatusInfo.AuthRequired => Symbol.Warning,
                 BankConnectionStatusInfo.Error => Symbol.ErrorCircle,
-                BankConnectionStatusInfo.Syncing => Symbol.Sync,
+                BankConnectionStatusInfo.Syncing => Symbol.ArrowSync,
                 BankConnectionStatusInfo.Disabled => Symbol.PauseCircle,
                 _ => Symbol.Question
             };
@@ -173,7 +173,7 @@ public class TokenStatusToIconConverter : IValueConverter
             {
                 TokenTestStatus.Success => Symbol.CheckmarkCircle,
                 TokenTestStatus.Error => Symbol.ErrorCircle,
-                TokenTestStatus.Testing => Symbol.Sync,
+                TokenTestStatus.Testing => Symbol.ArrowSync,
                 TokenTestStatus.NotTested => Symbol.Warning,
                 _ => Symbol.Question
             };
@@ -233,7 +233,7 @@ public class SyncProgressToIconConverter : IValueConverter
             {
                 AccountSyncProgress.Complete => Symbol.CheckmarkCircle,
                 AccountSyncProgress.Error => Symbol.ErrorCircle,
-                AccountSyncProgress.Syncing => Symbol.Sync,
+                AccountSyncProgress.Syncing => Symbol.ArrowSync,
                 AccountSyncProgress.Waiting => Symbol.Clock,
                 _ => Symbol.Clock
             };

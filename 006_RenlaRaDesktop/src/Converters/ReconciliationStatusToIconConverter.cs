@@ -22,7 +22,7 @@ public class ReconciliationStatusToIconConverter : IValueConverter
                 RenlaRa.Desktop.ViewModels.Reconciliation.ReconciliationStatus.Check => Symbol.Warning,
                 RenlaRa.Desktop.ViewModels.Reconciliation.ReconciliationStatus.Missing => Symbol.Question,
                 RenlaRa.Desktop.ViewModels.Reconciliation.ReconciliationStatus.Duplicate => Symbol.Question,
-                RenlaRa.Desktop.ViewModels.Reconciliation.ReconciliationStatus.Error => Symbol.Error,
+                RenlaRa.Desktop.ViewModels.Reconciliation.ReconciliationStatus.Error => Symbol.ErrorCircle,
                 _ => Symbol.Eye
             };
         }
