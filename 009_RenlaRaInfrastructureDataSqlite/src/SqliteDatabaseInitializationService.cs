@@ -266,10 +266,10 @@ public class SqliteDatabaseInitializationService : IDatabaseInitializationServic
             // different Type do not change it.
             var type = first.Type;
             var usageTypes = group.Select(c => c.UsageType).Distinct().ToList();
-            // Use 'Both' if both Income and Expense subcategories exist; otherwise the uniform value
+            // Use 'Either' if the subcategories differ in usage; otherwise the uniform value
             var usageType = usageTypes.Count == 1
                 ? usageTypes[0]
-                : CategoryUsageType.Both;
+                : CategoryUsageType.Either;
 
             var command = new CreateCategoryCommand(new CreateCategoryRequest
             {

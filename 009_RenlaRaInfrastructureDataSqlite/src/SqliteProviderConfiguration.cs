@@ -32,7 +32,7 @@ public class SqliteProviderConfiguration : IDatabaseProviderConfiguration {
       }
 
       try {
-        SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_e_sqlcipher());
+        SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_sqlite3mc());
       } catch (InvalidOperationException) {
       }
 
@@ -40,17 +40,17 @@ public class SqliteProviderConfiguration : IDatabaseProviderConfiguration {
         using var conn = new SqliteConnection("Data Source=:memory:");
         conn.Open();
         using var pragma = conn.CreateCommand();
-        pragma.CommandText = "PRAGMA cipher_version;";
+        pragma.CommandText = "PRAGMA cipher;";
         var version = pragma.ExecuteScalar()?.ToString();
-        // Only SQLCipher answers cipher_version, so plain e_sqlite3 returns nothing here and is
-        // caught before any password is applied.
+        // Only SQLite3 Multiple Ciphers answers the cipher pragma, so plain e_sqlite3 returns
+        // nothing here and is caught before any password is applied.
         if (string.IsNullOrEmpty(version)) {
           throw new InvalidOperationException(
-              "SQLCipher is required for database encryption but e_sqlite3 loaded instead. " +
-              "Ensure SQLitePCLRaw.bundle_e_sqlcipher is referenced and e_sqlite3 is excluded.");
+              "SQLite3 Multiple Ciphers is required for database encryption but e_sqlite3 loaded instead. " +
+              "Ensure SQLite3MC.PCLRaw.bundle is referenced and e_sqlite3 is excluded.");
         }
       } catch (InvalidOperationException) {
-        // This clause must stay ahead of the general catch, or the missing-SQLCipher error thrown
+        // This clause must stay ahead of the general catch, or the missing-cipher error thrown
         // above would be swallowed and startup would go on without encryption.
         throw;
       } catch (Exception) {
