@@ -75,15 +75,20 @@ public static class DependencyInjection
             BlockchainNetwork.Base,
             BlockchainNetwork.Fantom,
             BlockchainNetwork.Linea,
+            BlockchainNetwork.Kava,
+            BlockchainNetwork.Scroll,
+            BlockchainNetwork.Aurora,
+            BlockchainNetwork.Celo,
             BlockchainNetwork.Gnosis,
             BlockchainNetwork.Mantle,
             BlockchainNetwork.Moonbeam,
+            BlockchainNetwork.Rootstock,
             BlockchainNetwork.ZkSync,
             BlockchainNetwork.Cronos,
         };
 
         // Each pass adds another IWalletBalanceProvider registration rather than replacing the
-        // previous one, so this loop adds 14. Resolving IEnumerable<IWalletBalanceProvider> yields
+        // previous one, so this loop adds 19. Resolving IEnumerable<IWalletBalanceProvider> yields
         // every provider registered below, while resolving a single instance yields only the last
         // one (Cardano).
         foreach (var chain in evmChains)

@@ -42,5 +42,14 @@ public enum BlockchainNetwork
     Mantle,                 // MNT — 0x
     PulseChain,             // PLSC — 0x
     Ronin,                  // RON — ronin:
-    OpBnb                   // BNB — 0x (low volume alt BNB network)
+    OpBnb,                  // BNB — 0x (low volume alt BNB network)
+
+    // Networks the wallet providers register (EVM, 0x addresses)
+    Kava,
+    Scroll,
+    Aurora,
+    Celo,
+    Rootstock,
+    Harmony,
+    Hedera
 }

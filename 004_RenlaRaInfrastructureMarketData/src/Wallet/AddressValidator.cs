@@ -69,8 +69,12 @@ internal static class AddressValidator
             BlockchainNetwork.Base => EthereumPattern.IsMatch(address),
             BlockchainNetwork.Blast => EthereumPattern.IsMatch(address),
             BlockchainNetwork.Gnosis => EthereumPattern.IsMatch(address),
+            BlockchainNetwork.Celo => EthereumPattern.IsMatch(address),
+            BlockchainNetwork.Harmony => EthereumPattern.IsMatch(address),
             BlockchainNetwork.Cronos => EthereumPattern.IsMatch(address),
+            BlockchainNetwork.Hedera => EthereumPattern.IsMatch(address),
             BlockchainNetwork.Linea => EthereumPattern.IsMatch(address),
+            BlockchainNetwork.Scroll => EthereumPattern.IsMatch(address),
             BlockchainNetwork.Mantle => EthereumPattern.IsMatch(address),
             BlockchainNetwork.Moonbeam => EthereumPattern.IsMatch(address),
             _ => false
