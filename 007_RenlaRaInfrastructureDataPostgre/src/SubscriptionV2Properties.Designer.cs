@@ -1,7 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
-using RenlaRa.Infrastructure.Data.PostgreSql.Data;
+using RenlaRa.Infrastructure.Data.PostgreSql;
 
 #nullable disable
 

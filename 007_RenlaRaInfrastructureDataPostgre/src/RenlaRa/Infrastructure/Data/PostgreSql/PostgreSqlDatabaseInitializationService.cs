@@ -219,7 +219,7 @@ public class PostgreSqlDatabaseInitializationService : IDatabaseInitializationSe
             var distinctUsageTypes = children.Select(c => c.UsageType).Distinct().ToList();
             var usageType = distinctUsageTypes.Count == 1
                 ? distinctUsageTypes[0]
-                : CategoryUsageType.Both;
+                : CategoryUsageType.Either;
 
             var request = new CreateCategoryRequest
             {

@@ -117,12 +117,12 @@ public class PostgreSqlProviderConfiguration : IDatabaseProviderConfiguration
             await connection.OpenAsync(ct);
 
             if (string.IsNullOrEmpty(databaseName))
-                return DatabaseConnectionTestResult.Reachable(dataExists: false);
+                return DatabaseConnectionTestResult.Reachable(databaseExists: false);
 
             await using var cmd = new NpgsqlCommand(@"SELECT 1 FROM pg_database WHERE datname = @dbName;", connection);
             cmd.Parameters.AddWithValue("@dbName", databaseName);
             var exists = await cmd.ExecuteScalarAsync(ct);
-            return DatabaseConnectionTestResult.Reachable(dataExists: exists != null);
+            return DatabaseConnectionTestResult.Reachable(databaseExists: exists != null);
         }
         catch (Exception ex)
         {
