@@ -240,9 +240,9 @@ public partial class AttachmentPanel : UserControl
 
     private void OnDragOver(object? sender, DragEventArgs e)
     {
-        if (e.Data.Contains(DataFormats.Files))
+        if (e.DataTransfer.Contains(DataFormat.File))
         {
-            var items = e.Data.GetFiles();
+            var items = e.DataTransfer.TryGetFiles();
             if (items != null)
             {
                 foreach (var item in items)
@@ -274,10 +274,10 @@ public partial class AttachmentPanel : UserControl
     /// </summary>
     private async void OnDrop(object? sender, DragEventArgs e)
     {
-        if (!e.Data.Contains(DataFormats.Files))
+        if (!e.DataTransfer.Contains(DataFormat.File))
             return;
 
-        var files = e.Data.GetFiles();
+        var files = e.DataTransfer.TryGetFiles();
         if (files == null)
             return;
 

@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using RenlaRa.Application;
-using RenlaRa.Domain.Enums;
+using RenlaRa.Desktop.Converters;
 using RenlaRa.Desktop.Helpers;
 using RenlaRa.Desktop.ViewModels.Accounts;
 using RenlaRa.Desktop.ViewModels.Categories;
@@ -18,6 +18,8 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using FluentIcons.Avalonia.Fluent;
+// LedgerFlowApp is this program's App under its former name.
+using LedgerFlowApp = RenlaRa.Desktop.App;
 
 namespace RenlaRa.Desktop.Controls;
 

@@ -92,7 +92,7 @@ public partial class InlineDateEditor : UserControl
         }
     }
 
-    private void DateTextBox_GotFocus(object? sender, GotFocusEventArgs e)
+    private void DateTextBox_GotFocus(object? sender, FocusChangedEventArgs e)
     {
         _isEditing = true;
         if (sender is TextBox textBox)
@@ -190,7 +190,7 @@ public partial class InlineDateEditor : UserControl
     private void CalendarButton_Click(object? sender, RoutedEventArgs e)
     {
         var popup = this.FindControl<Popup>("CalendarPopup");
-        var calendar = this.FindControl<Calendar>("DateCalendar");
+        var calendar = this.FindControl<Avalonia.Controls.Calendar>("DateCalendar");
         if (popup != null && calendar != null)
         {
             // The calendar is synced before the popup toggles, so it opens on the current date.

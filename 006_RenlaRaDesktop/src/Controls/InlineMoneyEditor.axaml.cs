@@ -118,7 +118,7 @@ public partial class InlineMoneyEditor : UserControl
         }
     }
 
-    private void AmountTextBox_GotFocus(object? sender, GotFocusEventArgs e)
+    private void AmountTextBox_GotFocus(object? sender, FocusChangedEventArgs e)
     {
         _isEditing = true;
     }

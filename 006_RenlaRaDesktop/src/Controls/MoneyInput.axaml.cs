@@ -139,7 +139,7 @@ public partial class MoneyInput : UserControl
         }
     }
 
-    private void AmountTextBox_GotFocus(object? sender, GotFocusEventArgs e)
+    private void AmountTextBox_GotFocus(object? sender, FocusChangedEventArgs e)
     {
         _isEditing = true;
     }

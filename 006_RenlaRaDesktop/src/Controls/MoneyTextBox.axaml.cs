@@ -194,7 +194,7 @@ public partial class MoneyTextBox : UserControl
 
     #region Event Handlers
 
-    private void InnerTextBox_GotFocus(object? sender, Avalonia.Input.GotFocusEventArgs e)
+    private void InnerTextBox_GotFocus(object? sender, Avalonia.Input.FocusChangedEventArgs e)
     {
         _isEditing = true;
     }
@@ -215,7 +215,7 @@ public partial class MoneyTextBox : UserControl
             CommitValue();
             // Focus moves to the next element in tab order; the LostFocus that follows commits
             // again with the already formatted text.
-            if (sender is TextBox tb && KeyboardNavigationHandler.GetNext(tb, NavigationDirection.Next) is
+            if (sender is TextBox tb && TopLevel.GetTopLevel(tb)?.FocusManager?.FindNextElement(NavigationDirection.Next) is
                     InputElement next)
             {
                 next.Focus();

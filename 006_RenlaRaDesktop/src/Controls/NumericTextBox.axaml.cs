@@ -196,7 +196,7 @@ public partial class NumericTextBox : UserControl
         UpdateDisplayText();
     }
 
-    private void InnerTextBox_GotFocus(object? sender, GotFocusEventArgs e)
+    private void InnerTextBox_GotFocus(object? sender, FocusChangedEventArgs e)
     {
         _isEditing = true;
     }
@@ -219,7 +219,7 @@ public partial class NumericTextBox : UserControl
             // Move focus to next control
             if (sender is TextBox tb)
             {
-                var next = KeyboardNavigationHandler.GetNext(tb, NavigationDirection.Next);
+                var next = TopLevel.GetTopLevel(tb)?.FocusManager?.FindNextElement(NavigationDirection.Next);
                 (next as InputElement)?.Focus();
             }
             e.Handled = true;

@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using Avalonia.Media;
+using Avalonia.Media.Immutable;
 
 namespace RenlaRa.Desktop.Converters;
 

@@ -207,7 +207,7 @@ public class AppSettingsService : IAppSettingsService
 
             var recentFile = new RecentFile
             {
-                FilePath = connectionInfo.BuildConnectionIdentifier(includePassword: false),
+                FilePath = connectionInfo.BuildConnectionIdentifier(includeSecrets: false),
                 DisplayName = connectionInfo.DisplayName,
                 LastOpened = DateTime.UtcNow,
                 BaseCurrency = baseCurrency,

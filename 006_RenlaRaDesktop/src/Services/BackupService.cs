@@ -691,7 +691,7 @@ public class BackupService : IBackupService
                 // The current file must be closed before its files can be moved aside. Every
                 // failure path after this point reopens connectionId so the user is not left with
                 // nothing open.
-                var closeResult = await _fileManagementService.CloseFileAsync(saveChanges: false);
+                var closeResult = await _fileManagementService.CloseFileAsync(confirmUnsavedChanges: false);
                 if (!closeResult.Success)
                 {
                     return BackupResult.Failed($"Failed to close current file: {closeResult.ErrorMessage}");
@@ -1045,7 +1045,7 @@ public class BackupService : IBackupService
                     FileName: file.Name,
                     FilePath: file.FullName,
                     CreatedDate: file.CreationTime,
-                    SizeInBytes: file.Length,
+                    FileSize: file.Length,
                     Description: entry?.Description
                 ));
             }
@@ -1341,7 +1341,7 @@ public class BackupService : IBackupService
                 FileName: kv.Key,
                 FilePath: kv.Value.ServerPath ?? kv.Key,
                 CreatedDate: kv.Value.CreatedUtc!.Value.ToLocalTime(),
-                SizeInBytes: kv.Value.SizeBytes ?? 0,
+                FileSize: kv.Value.SizeBytes ?? 0,
                 Description: kv.Value.Description))
             .ToList();
     }

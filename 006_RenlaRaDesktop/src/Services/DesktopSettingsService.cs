@@ -1110,7 +1110,7 @@ public class DesktopSettingsService : IDesktopSettingsService, IAppearanceSettin
         set => SetProperty(ref _accountCardDisplayMode, value);
     }
 
-    private Models.CategoryDisplayMode _categoryDisplayMode = Models.CategoryDisplayMode.Hierarchical;
+    private Models.CategoryDisplayMode _categoryDisplayMode = Models.CategoryDisplayMode.FullPath;
     /// <inheritdoc />
     public Models.CategoryDisplayMode CategoryDisplayMode
     {

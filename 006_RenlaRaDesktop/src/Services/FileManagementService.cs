@@ -773,7 +773,7 @@ public class FileManagementService : IFileManagementService
 
             // The identifier includes the password because it is used to connect. The form without
             // a password is what gets persisted as the last opened file.
-            var connIdentifier = connectionInfo.BuildConnectionIdentifier(includePassword: true);
+            var connIdentifier = connectionInfo.BuildConnectionIdentifier(includeSecrets: true);
 
             // ActiveProvider is set before resolving services, so any later failure must reset it
             // to Sqlite. Both error paths below do so.
@@ -830,7 +830,7 @@ public class FileManagementService : IFileManagementService
                 await _appSettingsService.AddRecentConnectionAsync(connectionInfo, baseCurrency, true);
                 // The password-free identifier is stored, so the saved last-opened entry does not
                 // contain the server password.
-                await _appSettingsService.SetLastOpenedFileAsync(connectionInfo.BuildConnectionIdentifier(includePassword: false));
+                await _appSettingsService.SetLastOpenedFileAsync(connectionInfo.BuildConnectionIdentifier(includeSecrets: false));
                 return FileOperationResult.Succeeded();
             }
             catch
@@ -875,7 +875,7 @@ public class FileManagementService : IFileManagementService
                 if (!closeResult.Success) return closeResult;
             }
 
-            var connIdentifier = connectionInfo.BuildConnectionIdentifier(includePassword: true);
+            var connIdentifier = connectionInfo.BuildConnectionIdentifier(includeSecrets: true);
 
             _providerFactory.ActiveProvider = connectionInfo.Provider;
             var initService = _providerFactory.GetInitializationService(connectionInfo.Provider);
@@ -912,7 +912,7 @@ public class FileManagementService : IFileManagementService
                 // savePassword controls only whether the recent-connection entry keeps the
                 // password. The live connection always uses it.
                 await _appSettingsService.AddRecentConnectionAsync(connectionInfo, settings.BaseCurrency, savePassword);
-                await _appSettingsService.SetLastOpenedFileAsync(connectionInfo.BuildConnectionIdentifier(includePassword: false));
+                await _appSettingsService.SetLastOpenedFileAsync(connectionInfo.BuildConnectionIdentifier(includeSecrets: false));
                 return FileOperationResult.Succeeded();
             }
             catch

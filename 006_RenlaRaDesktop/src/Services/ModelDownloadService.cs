@@ -741,7 +741,7 @@ public class ModelDownloadService : IModelDownloadService
             Name: "qwen-2.5-7b",
             FileName: "Qwen2.5-7B-Instruct-Q4_K_M.gguf",
             DisplayName: "Qwen 2.5 7B",
-            ExpectedSize: 4_680_000_000L, // 4.68 GB
+            SizeBytes: 4_680_000_000L, // 4.68 GB
             MinVramMB: 6144, // 6 GB
             MinRamMB: 16384, // 16 GB
             DownloadUrl: $"{BaseDownloadUrl}/Qwen2.5-7B-Instruct-Q4_K_M.gguf"
@@ -750,7 +750,7 @@ public class ModelDownloadService : IModelDownloadService
             Name: "llama-3.1-8b",
             FileName: "Llama-3.1-8B-Instruct-Q4_K_M.gguf",
             DisplayName: "Llama 3.1 8B",
-            ExpectedSize: 4_920_000_000L, // 4.92 GB
+            SizeBytes: 4_920_000_000L, // 4.92 GB
             MinVramMB: 6144, // 6 GB
             MinRamMB: 16384, // 16 GB
             DownloadUrl: $"{BaseDownloadUrl}/Llama-3.1-8B-Instruct-Q4_K_M.gguf"
@@ -759,7 +759,7 @@ public class ModelDownloadService : IModelDownloadService
             Name: "llama-3.2-3b",
             FileName: "Llama-3.2-3B-Instruct-Q4_K_M.gguf",
             DisplayName: "Llama 3.2 3B",
-            ExpectedSize: 2_019_000_000L, // 2.019 GB
+            SizeBytes: 2_019_000_000L, // 2.019 GB
             MinVramMB: 3072, // 3 GB
             MinRamMB: 8192, // 8 GB
             DownloadUrl: $"{BaseDownloadUrl}/Llama-3.2-3B-Instruct-Q4_K_M.gguf"

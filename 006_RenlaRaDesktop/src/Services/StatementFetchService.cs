@@ -1088,7 +1088,7 @@ public sealed class StatementFetchService : IStatementFetchService
             if (html != null)
             {
                 // A default token is passed, so cancelling the fetch does not stop this AI call.
-                var navLinks = await _pageAnalyzer.FindStatementNavigationAsync(html, cancellationToken: default);
+                var navLinks = await _pageAnalyzer.FindStatementNavigationAsync(html, ct: default);
                 if (navLinks != null && navLinks.Count > 0)
                 {
                     var aiResults = new List<ElementInfo>();

@@ -151,7 +151,7 @@ public sealed class StatementFileWatcherService : IStatementFileWatcherService, 
                 FileName: fileName,
                 SizeBytes: info.Length,
                 Score: scoreResult.Score,
-                Reason: scoreResult.Reason,
+                MatchReason: scoreResult.Reason,
                 DetectedAtUtc: DateTime.UtcNow,
                 Sha256Hash: hash);
 

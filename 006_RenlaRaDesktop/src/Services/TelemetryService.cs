@@ -117,9 +117,9 @@ public sealed class TelemetryService : ITelemetryService, IDisposable
                 consentRequired = true
             };
 
-            await Countly.Instance.Init(config);
+            await CountlySDK.Countly.Instance.Init(config);
 
-            await Countly.Instance.SetConsent(new Dictionary<CountlyBase.ConsentFeatures, bool>
+            await CountlySDK.Countly.Instance.SetConsent(new Dictionary<CountlyBase.ConsentFeatures, bool>
             {
                 { CountlyBase.ConsentFeatures.Events, true },
                 { CountlyBase.ConsentFeatures.Sessions, true },
@@ -155,7 +155,7 @@ public sealed class TelemetryService : ITelemetryService, IDisposable
             AddToLocalLog("feature_used", featureName);
             // featureName is forwarded as the event name unchecked, so callers must pass one of
             // the TelemetryEvents constants.
-            Countly.RecordEvent(featureName);
+            CountlySDK.Countly.RecordEvent(featureName);
         }
         catch (Exception ex)
         {
@@ -180,7 +180,7 @@ public sealed class TelemetryService : ITelemetryService, IDisposable
             AddToLocalLog("import_completed", importType);
             var segments = new Segmentation();
             segments.Add("type", importType);
-            Countly.RecordEvent(TelemetryEvents.ImportCompleted, 1, segments);
+            CountlySDK.Countly.RecordEvent(TelemetryEvents.ImportCompleted, 1, segments);
         }
         catch (Exception ex)
         {
@@ -203,7 +203,7 @@ public sealed class TelemetryService : ITelemetryService, IDisposable
             AddToLocalLog("ai_categorization", $"tier_{tier}");
             var segments = new Segmentation();
             segments.Add("tier", tier.ToString());
-            Countly.RecordEvent(TelemetryEvents.AiCategorizationUsed, 1, segments);
+            CountlySDK.Countly.RecordEvent(TelemetryEvents.AiCategorizationUsed, 1, segments);
         }
         catch (Exception ex)
         {
@@ -218,7 +218,7 @@ public sealed class TelemetryService : ITelemetryService, IDisposable
         try
         {
             AddToLocalLog("session", "start");
-            Countly.Instance.SessionBegin();
+            CountlySDK.Countly.Instance.SessionBegin();
         }
         catch (Exception ex)
         {
@@ -233,7 +233,7 @@ public sealed class TelemetryService : ITelemetryService, IDisposable
         try
         {
             AddToLocalLog("session", "end");
-            Countly.Instance.SessionEnd();
+            CountlySDK.Countly.Instance.SessionEnd();
         }
         catch (Exception ex)
         {
@@ -354,7 +354,7 @@ public sealed class TelemetryService : ITelemetryService, IDisposable
         {
             try
             {
-                Countly.Instance.SessionEnd();
+                CountlySDK.Countly.Instance.SessionEnd();
             }
             catch
             {

@@ -14,7 +14,7 @@ public sealed class VelopackSerilogLogger : IVelopackLogger
         {
             VelopackLogLevel.Trace => LogEventLevel.Verbose,
             VelopackLogLevel.Debug => LogEventLevel.Debug,
-            VelopackLogLevel.Info => LogEventLevel.Information,
+            VelopackLogLevel.Information => LogEventLevel.Information,
             VelopackLogLevel.Warning => LogEventLevel.Warning,
             VelopackLogLevel.Error => LogEventLevel.Error,
             _ => LogEventLevel.Fatal
