@@ -1,0 +1,166 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using RenlaRa.Application.Common.Interfaces;
+using RenlaRa.Application.Common.Models;
+using RenlaRa.Domain.Accounts;
+using RenlaRa.Domain.Common;
+using RenlaRa.Domain.Transactions;
+using RenlaRa.Infrastructure.Data;
+using RenlaRa.Infrastructure.Data.PostgreSql;
+using RenlaRa.Infrastructure.Data.Sqlite;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace RenlaRa.Tests.Data;
+
+/// <summary>
+/// A new company file is made the way the Desktop's file service makes one: the provider's
+/// initialization service writes the settings and runs the migrations, the connection service
+/// opens it, and repositories resolved from the Data part's registrations write and read it.
+/// </summary>
+public sealed class CompanyFileTests(ITestOutputHelper output)
+{
+    [Fact]
+    public async Task Sqlite_new_company_file_has_the_whole_schema_and_keeps_a_transaction()
+    {
+        var dir = Directory.CreateTempSubdirectory("renlara-data-");
+        try
+        {
+            var services = new ServiceCollection()
+                .AddLogging()
+                .AddSingleton<IDatabasePasswordProvider, PasswordHolder>()
+                .AddSqliteProvider();
+            services.AddInfrastructureDataWithDynamicPath();
+            await using var provider = services.BuildServiceProvider();
+
+            var file = Path.Combine(dir.FullName, "Books.renlara");
+            await CreateCompanyFileAsync(provider, file);
+
+            await AssertWholeSchemaAsync(provider);
+            await AssertTransactionRoundTripAsync(provider);
+            await provider.GetRequiredService<IDatabaseConnectionService>().DisconnectAsync();
+        }
+        finally
+        {
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            dir.Delete(recursive: true);
+        }
+    }
+
+    [Fact]
+    public async Task PostgreSql_new_company_database_has_the_whole_schema_and_keeps_a_transaction()
+    {
+        var server = Environment.GetEnvironmentVariable("RENLARA_TEST_PG");
+        if (string.IsNullOrWhiteSpace(server))
+        {
+            output.WriteLine("RENLARA_TEST_PG is not set; the PostgreSQL company database test is skipped.");
+            return;
+        }
+
+        // Each run makes its own database on the server and drops it afterwards.
+        var database = "renlara_" + Guid.NewGuid().ToString("N");
+        var connection = new Npgsql.NpgsqlConnectionStringBuilder(server) { Database = database }.ConnectionString;
+        var config = new PostgreSqlProviderConfiguration();
+
+        var services = new ServiceCollection()
+            .AddLogging()
+            .AddSingleton<IDatabaseProviderConfiguration>(config);
+        services.AddInfrastructureDataWithDynamicPath();
+        services.AddSingleton<IDatabaseInitializationService>(sp => new PostgreSqlDatabaseInitializationService(
+            sp.GetRequiredService<IDatabasePathProvider>(), sp.GetRequiredService<IServiceScopeFactory>(), config));
+        services.AddSingleton<IDatabaseConnectionService>(sp =>
+            new PostgreSqlDatabaseConnectionService(sp.GetRequiredService<IDatabasePathProvider>()));
+        await using var provider = services.BuildServiceProvider();
+        try
+        {
+            await CreateCompanyFileAsync(provider, connection);
+
+            await AssertWholeSchemaAsync(provider);
+            await AssertTransactionRoundTripAsync(provider);
+            await provider.GetRequiredService<IDatabaseConnectionService>().DisconnectAsync();
+        }
+        finally
+        {
+            Npgsql.NpgsqlConnection.ClearAllPools();
+            await using var admin = new Npgsql.NpgsqlConnection(server);
+            await admin.OpenAsync();
+            await using var drop = admin.CreateCommand();
+            drop.CommandText = $"DROP DATABASE IF EXISTS \"{database}\" WITH (FORCE)";
+            await drop.ExecuteNonQueryAsync();
+        }
+    }
+
+    /// <summary>The order of the Desktop's FileManagementService: settings, path, schema, connection.</summary>
+    private static async Task CreateCompanyFileAsync(IServiceProvider provider, string identifier)
+    {
+        var init = provider.GetRequiredService<IDatabaseInitializationService>();
+        await init.CreateDatabaseSettingsAsync(identifier, new DatabaseSettings { DisplayName = "Books", BaseCurrency = "USD" });
+        provider.GetRequiredService<IDatabasePathProvider>().SetPath(identifier);
+        await init.InitializeSchemaAsync();
+
+        var connected = await provider.GetRequiredService<IDatabaseConnectionService>().ConnectAsync(identifier);
+        Assert.True(connected.Success, connected.ErrorMessage);
+        Assert.Equal("Books", connected.Settings?.DisplayName);
+    }
+
+    /// <summary>
+    /// Every migration is applied and every column the model maps exists in the file.
+    /// </summary>
+    private static async Task AssertWholeSchemaAsync(IServiceProvider provider)
+    {
+        using var scope = provider.CreateScope();
+        var context = scope.ServiceProvider.GetRequiredService<RenlaRaDbContext>();
+        Assert.Empty(await context.Database.GetPendingMigrationsAsync());
+
+        var missing = new List<string>();
+        foreach (var table in context.Model.GetRelationalModel().Tables)
+        {
+            var columns = table.Columns.Select(c => $"\"{c.Name}\"");
+            try
+            {
+                await context.Database.ExecuteSqlRawAsync($"SELECT {string.Join(", ", columns)} FROM \"{table.Name}\" WHERE 1 = 0");
+            }
+            catch (Exception ex)
+            {
+                missing.Add($"{table.Name}: {ex.Message}");
+            }
+        }
+        Assert.Empty(missing);
+    }
+
+    private static async Task AssertTransactionRoundTripAsync(IServiceProvider provider)
+    {
+        var date = new DateOnly(2025, 3, 14);
+        TransactionId id;
+        using (var scope = provider.CreateScope())
+        {
+            var accounts = scope.ServiceProvider.GetRequiredService<IAccountRepository>();
+            var transactions = scope.ServiceProvider.GetRequiredService<ITransactionRepository>();
+            var account = Account.CreateChecking("Checking", Money.USD(1000m), date.AddDays(-10));
+            await accounts.AddAsync(account);
+            var transaction = Transaction.Create(account.Id, date, Money.USD(-42.17m), "Corner Grocery", memo: "weekly shop");
+            id = transaction.Id;
+            await transactions.AddAsync(transaction);
+            await scope.ServiceProvider.GetRequiredService<IUnitOfWork>().SaveChangesAsync();
+        }
+
+        using (var scope = provider.CreateScope())
+        {
+            var read = await scope.ServiceProvider.GetRequiredService<ITransactionRepository>().GetByIdAsync(id);
+            Assert.NotNull(read);
+            Assert.Equal(date, read.Date);
+            Assert.Equal(Money.USD(-42.17m), read.Amount);
+            Assert.Equal("Corner Grocery", read.PayeeOriginalName);
+            Assert.Equal("weekly shop", read.Memo);
+            Assert.NotEqual(default, read.CreatedAt);
+        }
+    }
+
+    private sealed class PasswordHolder : IDatabasePasswordProvider
+    {
+        public string? CurrentPassword { get; private set; }
+        public bool HasPassword => CurrentPassword != null;
+        public void SetPassword(string password) => CurrentPassword = password;
+        public void ClearPassword() => CurrentPassword = null;
+    }
+}
