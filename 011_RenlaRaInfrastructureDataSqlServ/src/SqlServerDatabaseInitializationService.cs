@@ -198,9 +198,9 @@ public class SqlServerDatabaseInitializationService : IDatabaseInitializationSer
 
             var parentType = parentGroup.First().Type;
             var parentUsageTypes = parentGroup.Select(c => c.UsageType).Distinct().ToList();
-            // A parent whose children mix usage types becomes Both; e.g. one Income-only and one
-            // Both child give two distinct values, so Both.
-            var parentUsage = parentUsageTypes.Count == 1 ? parentUsageTypes[0] : Domain.Categorization.CategoryUsageType.Both;
+            // A parent whose children mix usage types becomes Either; e.g. one Personal and one
+            // Either child give two distinct values, so Either.
+            var parentUsage = parentUsageTypes.Count == 1 ? parentUsageTypes[0] : Domain.Categorization.CategoryUsageType.Either;
 
             var parentRequest = new RenlaRa.Application.Categories.DTOs.CreateCategoryRequest
             {

@@ -1,8 +1,6 @@
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
-using RenlaRa.Application.Reporting.Dtos;
-using RenlaRa.Application.Settings.Dtos;
 
 namespace RenlaRa.Infrastructure.Data.SqlServer.Migrations;
 
