@@ -12,6 +12,7 @@ namespace RenlaRa.Infrastructure.Data.PostgreSql.Migrations
 {
     // The model as the last migration leaves it. Migrations whose own operations need a model (the
     // SQLite table rebuilds) build theirs from it.
+    [DbContext(typeof(RenlaRaDbContext))]
     partial class RenlaRaDbContextModelSnapshot
     {
         protected override void BuildModel(ModelBuilder modelBuilder) => Build(modelBuilder);
