@@ -5,6 +5,7 @@ using System.Net.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using RenlaRa.Application.AI.Interfaces;
+using RenlaRa.Application.Interfaces;
 using RenlaRa.Application.Reconciliation.Services;
 using RenlaRa.Application.StatementExtractor.Services;
 using RenlaRa.Application.StatementProcessing;
@@ -82,6 +83,7 @@ public static class DependencyInjection
         services.AddClaude(configuration);
 
         // DuckDuckGo Web Research Service (for Banking contractor research - no API key required)
+        services.Configure<WebResearchSettings>(configuration.GetSection(WebResearchSettings.SectionName));
         services.AddDuckDuckGo();
 
         // AI Usage Tracker (singleton - thread-safe token tracking)

@@ -142,7 +142,7 @@ public class ClaudeProvider : AICategorizationProviderBase
                 .ToList();
 
             // Use centralized prompt builder — returns SystemMessage + UserMessage
-            var prompt = _promptBuilder.BuildCategorizationPrompt(context, leafCategories, accountNames, PromptMode.Cloud);
+            var prompt = _promptBuilder.BuildCategorizationPrompt(context, leafCategories, accountNames, PromptMode.CloudSmart);
             systemPrompt = prompt.SystemMessage;
             userPrompt = prompt.UserMessage;
 
@@ -380,7 +380,7 @@ public class ClaudeProvider : AICategorizationProviderBase
         CancellationToken ct)
     {
         // Use centralized prompt builder
-        var batchPrompt = _promptBuilder.BuildBatchPrompt(batchContexts, categoryNames, accountNames, PromptMode.Cloud);
+        var batchPrompt = _promptBuilder.BuildBatchPrompt(batchContexts, categoryNames, accountNames, PromptMode.CloudSmart);
 
         var response = await _claudeService.GenerateAsync(batchPrompt.SystemMessage, batchPrompt.UserMessage, ct);
 

@@ -122,7 +122,7 @@ public class GeminiProvider : AICategorizationProviderBase
                 context,
                 leafCategories,
                 accountNames,
-                PromptMode.SlmCategorization);
+                PromptMode.Local3B);
 
             systemPrompt = promptResult.SystemMessage;
             userPrompt = promptResult.UserMessage;
@@ -217,7 +217,7 @@ public class GeminiProvider : AICategorizationProviderBase
     public override async Task<IReadOnlyList<CategorizationSuggestionDto>> CategorizeBatchAsync(
         IReadOnlyList<CategorizationContextDto> contexts,
         CancellationToken ct = default,
-        IProgress<(int processedBatches, int totalBatches, int itemsProcessed)>? progress = null)
+        IProgress<(int completed, int total, int retriesUsed)>? progress = null)
     {
         if (contexts.Count == 0)
             return [];
@@ -348,7 +348,7 @@ public class GeminiProvider : AICategorizationProviderBase
             batchContexts,
             categoryNames,
             accountNames,
-            PromptMode.SlmCategorization);
+            PromptMode.Local3B);
 
         var response = await _geminiService.GenerateAsync(promptResult.SystemMessage, promptResult.UserMessage, ct);
 

@@ -4,6 +4,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using RenlaRa.Application.AI.DTOs;
 using RenlaRa.Application.AI.Prompting;
+using RenlaRa.Application.AI.Prompting.Models;
 using RenlaRa.Application.AI.Providers;
 using RenlaRa.Application.AI.Validation;
 using RenlaRa.Application.AI.Interfaces;
@@ -159,8 +160,8 @@ public class LocalLlamaProvider : AICategorizationProviderBase
             // batch split.
             var isExpense = context.Amount < 0;
             var allowedTypes = isExpense
-                ? new[] { CategoryType.Expense, CategoryType.Both }
-                : new[] { CategoryType.Income, CategoryType.Both };
+                ? new[] { CategoryType.Expense, CategoryType.CostOfGoodsSold, CategoryType.OtherExpense }
+                : new[] { CategoryType.Income, CategoryType.OtherIncome };
             
             var leafCategories = categories
                 .Where(c => !c.IsSystem && !parentIds.Contains(c.Id.Value) && allowedTypes.Contains(c.Type))
@@ -215,8 +216,8 @@ public class LocalLlamaProvider : AICategorizationProviderBase
             // A description picks the prompt variant that includes it. An empty-string description
             // still counts as present here.
             var prompt = payeeDescription is not null
-                ? _promptBuilder.BuildCategorizationPromptWithDescription(context, payeeDescription, leafCategories, accountNames)
-                : _promptBuilder.BuildCategorizationPrompt(context, leafCategories, accountNames);
+                ? _promptBuilder.BuildCategorizationPromptWithDescription(context, payeeDescription, leafCategories, accountNames, PromptMode.Local3B)
+                : _promptBuilder.BuildCategorizationPrompt(context, leafCategories, accountNames, PromptMode.Local3B);
 
             var llmSw = Stopwatch.StartNew();
             var response = await _llamaService.GenerateAsync(prompt.SystemMessage, prompt.UserMessage, ct);
@@ -314,7 +315,7 @@ public class LocalLlamaProvider : AICategorizationProviderBase
     public override async Task<IReadOnlyList<CategorizationSuggestionDto>> CategorizeBatchAsync(
         IReadOnlyList<CategorizationContextDto> contexts,
         CancellationToken ct = default,
-        IProgress<(int batch, int total, int processed)>? progress = null)
+        IProgress<(int completed, int total, int retriesUsed)>? progress = null)
     {
         if (contexts.Count == 0)
             return Array.Empty<CategorizationSuggestionDto>();
@@ -413,13 +414,13 @@ public class LocalLlamaProvider : AICategorizationProviderBase
 
         var expenseCategories = categories
             .Where(c => !c.IsSystem && !parentIds.Contains(c.Id.Value))
-            .Where(c => c.Type == CategoryType.Expense || c.Type == CategoryType.Both)
+            .Where(c => c.Type is CategoryType.Expense or CategoryType.CostOfGoodsSold or CategoryType.OtherExpense)
             .Select(c => c.GetFullPath())
             .ToList();
 
         var incomeCategories = categories
             .Where(c => !c.IsSystem && !parentIds.Contains(c.Id.Value))
-            .Where(c => c.Type == CategoryType.Income || c.Type == CategoryType.Both)
+            .Where(c => c.Type is CategoryType.Income or CategoryType.OtherIncome)
             .Select(c => c.GetFullPath())
             .ToList();
         
@@ -471,7 +472,7 @@ public class LocalLlamaProvider : AICategorizationProviderBase
                 Logger.LogDebug("[LocalLlama] Processing {Type} batch {BatchNum}/{TotalBatches} with {Count} items",
                     type, batchNumber, totalBatches, batchContexts.Count);
 
-                var prompt = _promptBuilder.BuildBatchPrompt(batchContexts, leafCategories, accountNames);
+                var prompt = _promptBuilder.BuildBatchPrompt(batchContexts, leafCategories, accountNames, PromptMode.Local3B);
                 var response = await _llamaService.GenerateAsync(prompt.SystemMessage, prompt.UserMessage, ct);
 
                 var validationResults = _validator.ValidateBatch(response, batchContexts.Count, leafCategories, accountNames, Name, Tier);

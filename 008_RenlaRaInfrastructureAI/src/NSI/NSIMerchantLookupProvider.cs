@@ -126,16 +126,16 @@ public class NSIMerchantLookupProvider : AICategorizationProviderBase
         return CreateSuggestion(
             categoryId: null,
             categoryName: result.Merchant.TaxCategory,
-            categoryCode: result.Merchant.TaxCategory,
+            categoryPath: result.Merchant.TaxCategory,
             businessType: businessType,
-            confidenceScore: result.Confidence,
+            confidence: result.Confidence,
             reasoning: $"Matched '{result.Merchant.DisplayName}' from NSI ({result.MatchType} match)");
     }
 
     public override async Task<IReadOnlyList<CategorizationSuggestionDto>> CategorizeBatchAsync(
         IReadOnlyList<CategorizationContextDto> contexts,
         CancellationToken ct = default,
-        IProgress<(int current, int total, int batchIndex)>? progress = null)
+        IProgress<(int completed, int total, int retriesUsed)>? progress = null)
     {
         // An empty or disabled run still returns one empty suggestion per input so callers can zip
         // results with contexts.
@@ -201,9 +201,9 @@ public class NSIMerchantLookupProvider : AICategorizationProviderBase
             suggestions[i] = CreateSuggestion(
                 categoryId: null,
                 categoryName: lookupResult.Merchant.TaxCategory,
-                categoryCode: lookupResult.Merchant.TaxCategory,
+                categoryPath: lookupResult.Merchant.TaxCategory,
                 businessType: businessType,
-                confidenceScore: lookupResult.Confidence,
+                confidence: lookupResult.Confidence,
                 reasoning: $"Matched '{lookupResult.Merchant.DisplayName}' from NSI ({lookupResult.MatchType} match)");
 
             matchCount++;

@@ -434,7 +434,7 @@ public class NSIMerchantLookupService : INSIMerchantLookupService
         return previous[m];
     }
 
-    private static string NormalizeName(string name)
+    internal static string NormalizeName(string name)
     {
         if (string.IsNullOrWhiteSpace(name))
             return string.Empty;

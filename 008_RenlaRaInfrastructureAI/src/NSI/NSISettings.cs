@@ -27,4 +27,9 @@ public class NSISettings
     public int MinSamplesForRejection { get; set; } = 5;
 
     public int HttpTimeoutSeconds { get; set; } = 30;
+
+    /// <summary>
+    /// Where the name-suggestion-index brand data (nsi.json) is downloaded from on refresh.
+    /// </summary>
+    public string DataUrl { get; set; } = "https://cdn.jsdelivr.net/npm/name-suggestion-index@latest/dist/nsi.min.json";
 }

@@ -3,7 +3,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using RenlaRa.Application.AI.DTOs;
 using RenlaRa.Application.AI.Interfaces;
-using RenlaRa.Application.AI.Parsing;
 using RenlaRa.Application.AI.Prompting;
 using RenlaRa.Application.AI.Prompting.Models;
 using RenlaRa.Application.AI.Providers;
@@ -163,7 +162,7 @@ public class OpenAIProvider : AICategorizationProviderBase
             Logger.LogDebug("[OpenAI] Filtered to {LeafCount} leaf categories from {TotalCount} total",
                 leafCategories.Count, categories.Count);
 
-            var prompt = _promptBuilder.BuildCategorizationPrompt(context, leafCategories, accountNames, PromptMode.Categorize);
+            var prompt = _promptBuilder.BuildCategorizationPrompt(context, leafCategories, accountNames, PromptMode.CloudSmart);
             systemPrompt = prompt.SystemMessage;
             userPrompt = prompt.UserMessage;
 
@@ -319,7 +318,7 @@ public class OpenAIProvider : AICategorizationProviderBase
     public override async Task<IReadOnlyList<CategorizationSuggestionDto>> CategorizeBatchAsync(
         IReadOnlyList<CategorizationContextDto> contexts,
         CancellationToken ct = default,
-        IProgress<(int BatchNum, int TotalBatches, int ItemsProcessed)>? progress = null)
+        IProgress<(int completed, int total, int retriesUsed)>? progress = null)
     {
         if (contexts.Count == 0)
         {
@@ -389,7 +388,7 @@ public class OpenAIProvider : AICategorizationProviderBase
                 try
                 {
                     // Pass Categorize mode (full list) - OpenAI will return appropriate suggestions
-                    var prompt = _promptBuilder.BuildBatchPrompt(batchContexts, leafCategories, accountNames, PromptMode.Categorize);
+                    var prompt = _promptBuilder.BuildBatchPrompt(batchContexts, leafCategories, accountNames, PromptMode.CloudSmart);
                     var response = await _openAIService.GenerateAsync(prompt.SystemMessage, prompt.UserMessage, ct);
 
                     var validationResults = _validator.ValidateBatch(

@@ -21,7 +21,7 @@ public static class PdfExtractionResultExtensions
         {
             return BankStatementParseResult.Failed(
                 result.ErrorMessage ?? "PDF extraction failed",
-                detectedBank: null);
+                rawText: null);
         }
 
         // Raw diagnostic — Python parser output before any mapping.
@@ -59,7 +59,7 @@ public static class PdfExtractionResultExtensions
                 rowNumber: tx.RowNumber,
                 date: tx.Date!.Value,
                 amount: tx.Amount,
-                description: tx.Description,
+                payee: tx.Description,
                 memo: BuildMemo(tx),
                 transactionType: tx.TransactionType,
                 checkImageBase64: tx.CheckImageBase64,
@@ -84,11 +84,11 @@ public static class PdfExtractionResultExtensions
             // principal and interest portions are passed with their signs unchanged.
             var rawBreakdowns = breakdownRows
                 .Select(tx => new LoanStatementPaymentBreakdown(
-                    paymentDate: tx.Date!.Value,
-                    totalPayment: Math.Abs(tx.Amount),
-                    principalPortion: tx.PrincipalAmount!.Value,
-                    interestPortion: tx.InterestAmount!.Value,
-                    escrowPortion: tx.EscrowAmount ?? 0m))
+                    PaymentDate: tx.Date!.Value,
+                    TotalPayment: Math.Abs(tx.Amount),
+                    PrincipalPortion: tx.PrincipalAmount!.Value,
+                    InterestPortion: tx.InterestAmount!.Value,
+                    EscrowPortion: tx.EscrowAmount ?? 0m))
                 .ToList();
 
             // The merge can fold several rows into one, so the list lengths may differ, as the log
@@ -137,7 +137,7 @@ public static class PdfExtractionResultExtensions
                 .Select(t => new InstallmentPurchase(
                     PurchaseDate: t.Date!.Value,
                     Description: t.Description,
-                    TotalFinanced: t.TotalFinanced!.Value))
+                    FullPrincipal: t.TotalFinanced!.Value))
                 .ToList();
 
             if (logger is not null)

@@ -45,7 +45,7 @@ public class AIUsageTracker : IAIUsageTracker
             try
             {
                 // Resolve ambient feature if not explicitly provided
-                var resolvedFeature = feature == AIUsageFeature.Generation ? CurrentFeature.Value : feature;
+                var resolvedFeature = feature == AIUsageFeature.Other ? CurrentFeature.Value : feature;
                 var estimatedCost = AITokenPricingService.EstimateCost(modelName, inputTokens, outputTokens);
 
                 var record = AIUsageRecord.Create(

@@ -66,7 +66,7 @@ public class FriendlyNameExtractor : IFriendlyNameExtractor
     /// </summary>
     public async Task<Dictionary<string, string?>> ExtractFriendlyNamesAsync(
         IReadOnlyList<string> rawDescriptions,
-        IProgress<(int completed, int total, string current)>? progress = null,
+        IProgress<(int completed, int total, string description)>? progress = null,
         CancellationToken ct = default)
     {
         var results = new Dictionary<string, string?>();

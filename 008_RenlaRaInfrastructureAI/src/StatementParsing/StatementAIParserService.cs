@@ -519,10 +519,10 @@ public class StatementAIParserService : IStatementAIParser
 
             return BankStatementParseResult.Successful(
                 transactions: transactions,
-                confidenceScore: Math.Clamp(confidence, 0.1m, 1.0m),
+                confidence: Math.Clamp(confidence, 0.1m, 1.0m),
                 providerName: providerName,
-                statementStartDate: startDate,
-                statementEndDate: endDate,
+                startDate: startDate,
+                endDate: endDate,
                 beginningBalance: beginningBalance,
                 endingBalance: endingBalance,
                 accountNumber: accountNumber,

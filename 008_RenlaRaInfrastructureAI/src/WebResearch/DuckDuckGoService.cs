@@ -6,6 +6,7 @@ using Polly;
 using Polly.Retry;
 using RenlaRa.Application.AI.Interfaces;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
 
 namespace RenlaRa.Infrastructure.AI.WebResearch;
 
@@ -25,10 +26,11 @@ public class DuckDuckGoService : IDuckDuckGoService
     public DuckDuckGoService(
         HttpClient httpClient,
         ILogger<DuckDuckGoService> logger,
-        Application.AI.Interfaces.ICategoryAuditLogger? auditLogger = null)
+        Application.AI.Interfaces.ICategoryAuditLogger? auditLogger = null,
+        IOptions<WebResearchSettings>? settings = null)
     {
         _httpClient = httpClient;
-        _httpClient.BaseAddress = new Uri("https://api.duckduckgo.com/");
+        _httpClient.BaseAddress = new Uri(settings?.Value.DuckDuckGoBaseUrl ?? WebResearchSettings.DefaultDuckDuckGoBaseUrl);
         _httpClient.DefaultRequestHeaders.Add("User-Agent", "RenlaRa/1.0 (Personal Finance App)");
         _httpClient.Timeout = TimeSpan.FromSeconds(10);
         _logger = logger;
@@ -109,7 +111,7 @@ public class DuckDuckGoService : IDuckDuckGoService
         {
             var searchQuery = cleanedName;
             var url = $"?q={Uri.EscapeDataString(searchQuery)}&format=json&no_html=1&skip_disambig=1";
-            var fullUrl = $"https://api.duckduckgo.com/{url}";
+            var fullUrl = $"{_httpClient.BaseAddress}{url}";
 
             _logger.LogDebug("Searching DuckDuckGo for: {Query}", searchQuery);
 
@@ -178,7 +180,7 @@ public class DuckDuckGoService : IDuckDuckGoService
 
     public async Task<Dictionary<string, PayeeResearchResult>> ResearchPayeesBatchAsync(
         IEnumerable<string> payeeNames,
-        IProgress<(int completed, int total, string currentPayee)>? progress = null,
+        IProgress<(int Current, int Total, string? CurrentPayee)>? progress = null,
         CancellationToken ct = default)
     {
         var results = new Dictionary<string, PayeeResearchResult>(StringComparer.OrdinalIgnoreCase);

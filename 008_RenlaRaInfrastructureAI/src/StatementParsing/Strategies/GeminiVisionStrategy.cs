@@ -283,10 +283,10 @@ internal sealed class GeminiVisionStrategy : IStatementExtractionStrategy
                 rowNumber: rowNumber,
                 date: date,
                 amount: amount!.Value,
-                payeeName: payee,
-                reference: null,
+                payee: payee,
+                memo: null,
                 checkNumber: checkNumber,
-                externalId: null,
+                importId: null,
                 transactionType: transactionType);
         }
         catch (Exception ex)

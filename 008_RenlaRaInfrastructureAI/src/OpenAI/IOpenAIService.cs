@@ -1,0 +1,15 @@
+namespace RenlaRa.Infrastructure.AI.OpenAI;
+
+/// <summary>
+/// Client for OpenAI's Chat Completions API.
+/// </summary>
+public interface IOpenAIService
+{
+    /// <summary>True when an API key is set.</summary>
+    bool IsConfigured { get; }
+
+    Task<bool> TestConnectionAsync(CancellationToken ct = default);
+
+    /// <summary>Sends one system and one user message and returns the model's text.</summary>
+    Task<string> GenerateAsync(string systemPrompt, string userPrompt, CancellationToken ct = default);
+}
