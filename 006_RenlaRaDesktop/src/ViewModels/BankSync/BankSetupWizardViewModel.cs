@@ -913,12 +913,9 @@ public partial class BankSetupWizardViewModel : ViewModelBase
 /// <summary>
 /// Option for existing account in dropdown
 /// </summary>
-public class ExistingAccountOption
+public partial class ExistingAccountOption
 {
-    public Guid? Id { get; set; }
-    public string Name { get; set; } = "";
-    public string Type { get; set; } = "";
-    public decimal Balance { get; set; }
+    // Id, Name, Type, Balance: built from ExistingAccountOption.cs
 
     /// <summary>
     /// The dollar sign is fixed, whatever the account's currency.

@@ -5,7 +5,7 @@ namespace RenlaRa.Desktop.ViewModels.BankSync;
 /// <summary>
 /// Option for linking to an existing account
 /// </summary>
-public class ExistingAccountOption
+public partial class ExistingAccountOption
 {
     /// <summary>
     /// Null marks an entry that stands for no existing account; DiscoveredAccountViewModel treats

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using RenlaRa.Application.BankSync.DTOs;
 using Microsoft.Extensions.Logging;
 
 namespace RenlaRa.Desktop.ViewModels.BankSync;

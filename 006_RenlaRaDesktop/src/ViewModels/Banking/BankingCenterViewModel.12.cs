@@ -5,13 +5,7 @@ using Microsoft.Extensions.Logging;
 using RenlaRa.Application.Banking.Commands;
 using RenlaRa.Application.Banking.Coordinators;
 using RenlaRa.Application.Banking.Queries;
-using RenlaRa.Application.Bills.Commands.GetBillById;
-using RenlaRa.Application.Bills.DTOs;
-using RenlaRa.Application.Bills.Queries.GetBills;
 using RenlaRa.Desktop.ViewModels.BankSync;
-using RenlaRa.Domain.Bills;
-using RenlaRa.Application.Commands.AutoCategorize;
-using RenlaRa.Application.DTOs;
 using RenlaRa.Domain.Entities;
 
 namespace RenlaRa.Desktop.ViewModels.Banking;
@@ -95,7 +89,7 @@ public partial class BankingCenterViewModel : ViewModelBase, RenlaRa.Desktop.Ser
         {
             // The progress dialog is hidden first so the review dialog is not stacked over it.
             IsSyncProgressDialogOpen = false;
-            var accountName = SyncProgressDialog?.Accounts.FirstOrDefault(a => a.AccountId == internalAccountId)?.DisplayName ?? string.Empty;
+            var accountName = SyncProgressDialog?.Accounts.FirstOrDefault(a => a.InternalAccountId == internalAccountId)?.DisplayName ?? string.Empty;
 
             DuplicateReviewDialog = new DuplicateReviewDialogViewModel
             {

@@ -7,15 +7,11 @@ using RenlaRa.Application.Banking.DTOs;
 using RenlaRa.Application.Banking.Queries;
 using RenlaRa.Application.Tags.DTOs;
 using RenlaRa.Application.Transactions.DTOs;
-using RenlaRa.Desktop.Extensions;
 using RenlaRa.Desktop.Services;
-using RenlaRa.Desktop.Services.AI;
 using RenlaRa.Desktop.Services.Banking;
-using RenlaRa.Desktop.Services.Widget;
 using RenlaRa.Desktop.ViewModels.Common;
 using RenlaRa.Desktop.ViewModels.Transactions;
 using RenlaRa.Desktop.Views.Banking;
-using SettingsView = RenlaRa.Desktop.Views.Settings.SettingsView;
 using System;
 using System.Buffers;
 using System.Collections.Generic;
@@ -24,6 +20,7 @@ using System.Net.Http;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
+using RenlaRa.Domain.Banking;
 
 namespace RenlaRa.Desktop.ViewModels.Banking;
 
@@ -54,7 +51,7 @@ public partial class BankingCenterViewModel
             IsTransfer = vm.IsTransfer,
             TransferAccountId = vm.TransferAccountId,
             TransferAccountName = vm.TransferAccountName,
-            Splits = vm.Splits.Select(s => new TransactionSplitDto
+            Splits = vm.Splits.Select(s => new Application.Banking.DTOs.TransactionSplitDto
             {
                 CategoryId = s.CategoryId,
                 CategoryName = s.CategoryName,
@@ -98,8 +95,8 @@ public partial class BankingCenterViewModel
             // by the handler; lower ones come back as suggestions only.
             var result = await _mediator.Send(new Application.Transactions.Commands.AutoCategorizeTransactions.AutoCategorizeTransactionsCommand(
                 transactionIds,
-                AutoApplyHighConfidence: true,
-                HighConfidenceThreshold: 0.7m), CancellationToken.None);
+                ApplyHighConfidence: true,
+                ConfidenceThreshold: 0.7m), CancellationToken.None);
 
             var autoApplied = 0;
             var suggestions = 0;

@@ -15,12 +15,7 @@ using RenlaRa.Application.Common.Interfaces;
 using RenlaRa.Application.Transactions.Coordinators;
 using RenlaRa.Desktop.Collections;
 using RenlaRa.Desktop.Services;
-using RenlaRa.Desktop.Services.AI;
-using RenlaRa.Desktop.Services.BankSync;
-using RenlaRa.Desktop.Services.CategoryMapping;
 using RenlaRa.Desktop.Services.Export;
-using RenlaRa.Desktop.Services.Interfaces;
-using RenlaRa.Desktop.Services.PayeeProcessing;
 using RenlaRa.Desktop.Services.Transactions;
 using RenlaRa.Desktop.ViewModels.Accounts;
 using RenlaRa.Desktop.ViewModels.BankSync;
@@ -31,17 +26,11 @@ using RenlaRa.Desktop.ViewModels.Reconciliation;
 using RenlaRa.Desktop.ViewModels.Transactions;
 using RenlaRa.Domain.Banking;
 using RenlaRa.Domain.Categorization;
-using RenlaRa.Domain.Common.Enums;
 using System.Linq;
 
-using RenlaRa.Application.AI.Commands.SuggestCategory;
-using RenlaRa.Application.AI.Commands.GenerateAIText;
-using RenlaRa.Application.AI.Commands.AnalyzeQualityInsights;
-using RenlaRa.Application.AI.Commands.ReviewFinancialHealth;
 using RenlaRa.Application.AI.Models;
 using RenlaRa.Application.AI.Services;
 using RenlaRa.Application.Accounts.DTOs;
-using RenlaRa.Application.Accounts.Queries.GetAccount;
 using RenlaRa.Application.Accounts.Queries.GetAllAccounts;
 using RenlaRa.Application.Categories.Commands.CreateCategory;
 using RenlaRa.Application.Categories.Commands.MergeCategories;
@@ -54,12 +43,10 @@ using RenlaRa.Application.Tags.Queries.GetAllTags;
 using RenlaRa.Application.Tags.Commands.CreateTag;
 using RenlaRa.Application.Tags.Commands.UpdateTag;
 using RenlaRa.Application.Tags.Commands.DeleteTag;
-using RenlaRa.Application.Tags.Commands.MergeTag;
 using RenlaRa.Application.Transactions.Commands;
-using RenlaRa.Application.Transactions.Commands.BulkUpdateTransactions;
 using RenlaRa.Application.Transactions.DTOs;
 using RenlaRa.Application.Transactions.Queries;
-using RenlaRa.Desktop.ViewModels.PaymentPatterns;
+using TransactionType = RenlaRa.Domain.Transactions.BusinessType;
 
 namespace RenlaRa.Desktop.ViewModels.Banking
 {
@@ -533,7 +520,7 @@ namespace RenlaRa.Desktop.ViewModels.Banking
                 await UpdateMatchedTransactionCategoriesAsync();
 
                 // Load account cards
-                await LoadAccountCardsAsync();
+                await LoadAccountTabsAsync();
 
                 // Load categories and account names for lookup
                 await LoadCategoriesAsync();
@@ -665,7 +652,7 @@ namespace RenlaRa.Desktop.ViewModels.Banking
             CategoryPaths.Clear();
 
             // Load categories from database
-            var categories = await _mediator.Send(new GetAllCategoriesQuery(IncludeInactive: false));
+            var categories = await _mediator.Send(new GetAllCategoriesQuery(IncludeHidden: false));
 
             foreach (var cat in categories)
             {

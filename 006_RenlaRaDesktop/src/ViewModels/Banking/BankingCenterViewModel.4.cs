@@ -3,24 +3,19 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MediatR;
 using Microsoft.Extensions.Logging;
-using RenlaRa.Application.AccountInterfaces.Queries.GetReconciliationTransactions;
 using RenlaRa.Application.Accounts.DTOs;
-using RenlaRa.Application.Accounts.Queries.GetAccountBalanceHistory;
-using RenlaRa.Application.Accounts.Queries.GetAccounts;
-using RenlaRa.Application.Accounts.Queries.GetReconciliationData;
 using RenlaRa.Application.Banking.Coordinators;
 using RenlaRa.Application.Banking.Commands;
 using RenlaRa.Application.Banking.DTOs;
 using RenlaRa.Application.Banking.Queries;
 using RenlaRa.Application.Banking.Services;
-using RenlaRa.Application.Categories.Queries.GetCategories;
 using RenlaRa.Application.Common;
 using RenlaRa.Application.Transactions.Commands.UpdateTransaction;
 using RenlaRa.Application.Transactions.DTOs;
-using RenlaRa.Application.Transactions.Queries.GetAccountTransactions;
 using RenlaRa.Desktop.Dialogs;
 using RenlaRa.Desktop.Services;
-using RenlaRa.Domain.Enums;
+using RenlaRa.Domain.Banking;
+using RenlaRa.Desktop.Models;
 
 namespace RenlaRa.Desktop.ViewModels.Banking;
 
@@ -152,10 +147,10 @@ public partial class BankingCenterViewModel
 
     private PendingTransactionRowViewModel MapToViewModel(PendingTransactionDto dto)
     {
-        // Unknown or missing status strings fall back to Pending rather than failing the mapping.
+        // Unknown or missing status strings fall back to ForReview rather than failing the mapping.
         var status = Enum.TryParse<PendingTransactionStatus>(dto.Status, out var s)
             ? s
-            : PendingTransactionStatus.Pending;
+            : PendingTransactionStatus.ForReview;
 
         // Transfers are shown in brackets as an account, not as a category path. A detected
         // transfer with no resolved account shows the last digits if known, for example "[Account
@@ -364,7 +359,7 @@ public partial class BankingCenterViewModel
                     transaction.PayeeName ?? "");
 
                 // Cancelling the dialog undoes the whole edit locally, and nothing is saved.
-                if (matchResult.Item1 == Dialogs.TransferMatchResult.Cancelled)
+                if (matchResult.Item1 == Desktop.Dialogs.TransferMatchResult.Cancel)
                 {
                     transaction.IsTransfer = false;
                     transaction.TransferAccountId = null;
@@ -512,8 +507,8 @@ public partial class BankingCenterViewModel
 
                 return result switch
                 {
-                    Dialogs.TransferMatchResult.LinkMatch => selectedId,
-                    Dialogs.TransferMatchResult.CreateNew => null,
+                    Desktop.Dialogs.TransferMatchResult.LinkMatch => selectedId,
+                    Desktop.Dialogs.TransferMatchResult.CreateNew => null,
                     _ => null
                 };
             }
@@ -527,7 +522,7 @@ public partial class BankingCenterViewModel
         }
     }
 
-    private async Task<(Dialogs.TransferMatchResult result, Guid? selectedTransactionId)> CheckForTransferMatchWithResultAsync(
+    private async Task<(Desktop.Dialogs.TransferMatchResult result, Guid? selectedTransactionId)> CheckForTransferMatchWithResultAsync(
         Guid sourceTransactionId,
         Guid targetAccountId,
         decimal absoluteAmount,
@@ -541,15 +536,15 @@ public partial class BankingCenterViewModel
                 sourceTransactionId, targetAccountId, absoluteAmount, sourceDate))).ToList();
 
             // No candidates means a new counterpart transfer is created, not a cancellation.
-            if (candidates.Count == 0) return (Dialogs.TransferMatchResult.CreateNew, null);
+            if (candidates.Count == 0) return (Desktop.Dialogs.TransferMatchResult.CreateNew, null);
 
             if (candidates.Count == 1 && candidates[0].Date == sourceDate)
-                return (Dialogs.TransferMatchResult.LinkMatch, candidates[0].TransactionId);
+                return (Desktop.Dialogs.TransferMatchResult.LinkMatch, candidates[0].TransactionId);
 
             var uniquePayees = candidates.Select(c => (c.PayeeName ?? "").Trim())
                 .Distinct(StringComparer.OrdinalIgnoreCase).ToList();
             if (uniquePayees.Count <= 1 && candidates[0].Date == sourceDate)
-                return (Dialogs.TransferMatchResult.LinkMatch, candidates[0].TransactionId);
+                return (Desktop.Dialogs.TransferMatchResult.LinkMatch, candidates[0].TransactionId);
 
             // Without a main window to own the dialog, it falls back to CreateNew rather than
             // Cancelled, so the edit is still saved.
@@ -562,12 +557,12 @@ public partial class BankingCenterViewModel
                 return (result, selectedId);
             }
 
-            return (Dialogs.TransferMatchResult.CreateNew, null);
+            return (Desktop.Dialogs.TransferMatchResult.CreateNew, null);
         }
         catch (Exception ex)
         {
             _logger?.LogWarning(ex, "Failed to check for transfer match candidates");
-            return (Dialogs.TransferMatchResult.CreateNew, null);
+            return (Desktop.Dialogs.TransferMatchResult.CreateNew, null);
         }
     }
 }

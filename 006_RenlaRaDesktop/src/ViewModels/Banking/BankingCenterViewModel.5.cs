@@ -9,33 +9,20 @@ using Avalonia.Controls;
 using RenlaRa.Application.Accounts.Commands;
 using RenlaRa.Application.Accounts.DTOs;
 using RenlaRa.Application.Accounts.Queries;
-using RenlaRa.Application.ActionHistory.DTOs;
-using RenlaRa.Application.Amazon.Commands.MatchOrdersToTransactions;
-using RenlaRa.Application.Amazon.Commands.SimplifyOrders;
-using RenlaRa.Application.Amazon.Commands.SimplifyOrder;
-using RenlaRa.Application.Amazon.Commands.ExportSimplifiedOrders;
-using RenlaRa.Application.Amazon.Commands.CancelMatch;
-using RenlaRa.Application.Amazon.Commands.SetItemOverrideCategory;
 using RenlaRa.Application.Amazon.DTOs;
 using RenlaRa.Application.Payees.DTOs;
 using RenlaRa.Application.Payees.Queries.GetMostUsedPayees;
 using RenlaRa.Application.Banking.DTOs;
 using RenlaRa.Application.Banking.Commands;
-using RenlaRa.Application.Banking.DirectConnect;
-using RenlaRa.Application.Banking.Import;
 using RenlaRa.Application.Banking.Queries;
 using RenlaRa.Application.Categories;
 using RenlaRa.Application.Categories.Commands;
 using RenlaRa.Application.Categories.DTOs;
 using RenlaRa.Application.Categories.Queries;
 using RenlaRa.Desktop.Dialogs;
-using RenlaRa.Application.AI.Commands.GetTransactionCategorySuggestion;
 using RenlaRa.Application.Payees.Queries;
 using RenlaRa.Desktop.Helpers;
-using RenlaRa.Desktop.Models.Modes;
 using RenlaRa.Desktop.Services;
-using RenlaRa.Desktop.Services.Actions;
-using RenlaRa.Desktop.Shell;
 using RenlaRa.Domain;
 using RenlaRa.Domain.Banking;
 using RenlaRa.Domain.Entities;
@@ -234,11 +221,10 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
         t.Status == PendingTransactionStatus.Matched;
 
     /// <summary>
-    /// A NeedsReview row without a potential match fits none of the status filters, so it shows
-    /// only under "All".
+    /// A row still for review that has a potential match also counts as a partial match.
     /// </summary>
     private static bool IsPartialMatchRow(PendingTransactionRowViewModel t) =>
-        t.Status == PendingTransactionStatus.NeedsReview && t.HasPotentialMatch;
+        t.Status == PendingTransactionStatus.ForReview && t.HasPotentialMatch;
 
     private static bool IsExcludedRow(PendingTransactionRowViewModel t) =>
         t.Status == PendingTransactionStatus.Excluded;

@@ -17,7 +17,8 @@ using RenlaRa.Desktop.Helpers;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.ViewModels.Amazon;
 using RenlaRa.Desktop.ViewModels.Common;
-using RenlaRa.Shared.Enums;
+using TransactionType = RenlaRa.Domain.Transactions.BusinessType;
+using RenlaRa.Domain.Banking;
 
 namespace RenlaRa.Desktop.ViewModels.Banking;
 
@@ -373,7 +374,7 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
                     transaction.Id,
                     CategoryId: transaction.IsTransfer ? null : transaction.SelectedCategoryId,
                     TransferAccountId: transaction.IsTransfer ? transaction.TransferAccountId : null,
-                    TransferMatchId: transferMatchId);
+                    TransferMatchTransactionId: transferMatchId);
                 var result = await _mediator.Send(command);
                 // An item that fails or throws stays in the list with its status unchanged, so it
                 // can be retried; the loop goes on with the rest.
@@ -501,7 +502,7 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
         TransactionEditorViewModel.Amount = Math.Abs(transaction.Amount);
         TransactionEditorViewModel.IsExpense = transaction.Amount < 0;
         TransactionEditorViewModel.Memo = transaction.Memo;
-        TransactionEditorViewModel.IsBusiness = transaction.TransactionType == Shared.Enums.TransactionType.Business;
+        TransactionEditorViewModel.IsBusiness = transaction.TransactionType == TransactionType.Business;
 
         // Set account - use the card's AccountId if available, otherwise transaction's AccountId
         var accountIdToMatch = SelectedAccount?.AccountId is { } accountId && accountId != Guid.Empty

@@ -10,16 +10,14 @@ using RenlaRa.Application.Banking.Interfaces;
 using RenlaRa.Application.Banking.Queries;
 using RenlaRa.Application.Banking.Services;
 using RenlaRa.Application.Categories.DTOs;
-using RenlaRa.Application.Categories.Queries.GetCategories;
 using RenlaRa.Application.Export.Interfaces;
 using RenlaRa.Application.Tags.Commands.DeleteTag;
 using RenlaRa.Application.Tags.Queries.GetAllTags;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.Services.Export;
-using RenlaRa.Desktop.Services.Accounts;
 using RenlaRa.Desktop.ViewModels.Common;
-using RenlaRa.Desktop.ViewModels.Placeholder;
 using RenlaRa.Desktop.ViewModels.Transactions;
+using TransactionType = RenlaRa.Domain.Transactions.BusinessType;
 
 namespace RenlaRa.Desktop.ViewModels.Banking;
 

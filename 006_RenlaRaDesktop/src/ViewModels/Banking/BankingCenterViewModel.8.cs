@@ -54,7 +54,7 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
                     ShowProgressDialog = OnShowSyncProgressDialog,
                     HideProgressDialog = OnHideSyncProgressDialog,
                     OnSyncCompleted = OnSimpleFinSyncCompleted,
-                    ShowDuplicateReviewDialog = ShowDuplicateReviewDialogAsync
+                    ShowDuplicateReviewDialog = (reviewItems, _, _, internalAccountId) => ShowDuplicateReviewDialogAsync(reviewItems, internalAccountId)!
                 };
 
                 var simpleFinResult = await _simpleFinSyncService.SyncAsync(callbacks);
@@ -352,7 +352,7 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
                 accessUrl,
                 _encryptionService,
                 logger: _logger as ILogger<SimpleFinAccountMappingDialogViewModel>,
-                existingConnectionId: existingConnectionId)
+                existingBankConnectionId: existingConnectionId)
             {
                 OnCompleted = (created, mapped, accountsToSync) =>
                 {

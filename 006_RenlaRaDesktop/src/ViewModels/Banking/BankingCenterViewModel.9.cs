@@ -12,101 +12,12 @@ using RenlaRa.Desktop.Controls;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.ViewModels.Common;
 using RenlaRa.Desktop.ViewModels.Transactions;
-using RenlaRa.Domain.Enums;
 
 namespace RenlaRa.Desktop.ViewModels.Banking;
 
 public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, ICacheableViewModel
 {
-    [ObservableProperty]
-    private BankAccountCardViewModel? _selectedAccount;
-
-    [ObservableProperty]
-    private PendingTransactionRowViewModel? _selectedTransaction;
-
-    [ObservableProperty]
-    private bool _showAll;
-
-    [ObservableProperty]
-    private bool _showForReview;
-
-    [ObservableProperty]
-    private bool _showMatched;
-
-    [ObservableProperty]
-    private bool _showPartialMatch;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(IsExcludedView))]
-    [NotifyPropertyChangedFor(nameof(ShowNormalActions))]
-    private bool _showExcluded;
-
-    [ObservableProperty]
-    private bool _showSplitsOnly;
-
-    [ObservableProperty]
-    private bool _showSplits;
-
-    [ObservableProperty]
-    private bool _showUncategorizedOnly;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(NotInCategoryReviewMode))]
-    [NotifyPropertyChangedFor(nameof(ShowNormalActions))]
-    private bool _categoryReviewMode;
-
-    [ObservableProperty]
-    private bool _showMemoColumn;
-
-    [ObservableProperty]
-    private string _sortColumn;
-
-    [ObservableProperty]
-    private bool _sortAscending;
-
-    [ObservableProperty]
-    private bool _allowSorting;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(ShowAmountColumn))]
-    [NotifyPropertyChangedFor(nameof(ShowSpentReceivedColumns))]
-    private AmountDisplayMode _amountDisplayMode;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(ShowLargeCards))]
-    [NotifyPropertyChangedFor(nameof(ShowCompactCards))]
-    [NotifyPropertyChangedFor(nameof(ShowDropdownList))]
-    private AccountCardDisplayMode _accountCardDisplayMode;
-
-    [ObservableProperty]
-    private bool _isAccountDetailsExpanded;
-
-    [ObservableProperty]
-    private int _filteredRecordCount;
-
-    [ObservableProperty]
-    private decimal _filteredDebitsTotal;
-
-    [ObservableProperty]
-    private decimal _filteredCreditsTotal;
-
-    [ObservableProperty]
-    private string _payeeSearch;
-
-    [ObservableProperty]
-    private string _categorySearch;
-
-    [ObservableProperty]
-    private string _amountSearch;
-
-    [ObservableProperty]
-    private DateRangePreset _selectedDateRange;
-
-    [ObservableProperty]
-    private DateRangePresetItem? _selectedDateRangePreset;
-
-    [ObservableProperty]
-    private DateTime? _customStartDate;
+    // _selectedAccount, _selectedTransaction, _showAll, _showForReview, _showMatched, _showPartialMatch, _showExcluded, _showSplitsOnly, _showSplits, _showUncategorizedOnly, _categoryReviewMode, _showMemoColumn, _sortColumn, _sortAscending, _allowSorting, _amountDisplayMode, _accountCardDisplayMode, _isAccountDetailsExpanded, _filteredRecordCount, _filteredDebitsTotal, _filteredCreditsTotal, _payeeSearch, _categorySearch, _amountSearch, _selectedDateRange, _selectedDateRangePreset, _customStartDate: built from BankingCenterViewModel.cs and BankingCenterViewModel.3.cs (with their initial values)
 
     /// <summary>
     /// Permanently deletes the selected excluded transactions from the database.
@@ -179,7 +90,7 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
     /// Decrements the pending count on the matching account card and on the
     /// "All Accounts" aggregate card.
     /// </summary>
-    private void DecrementAccountPendingCount(Guid accountId, int count)
+    private void DecrementAccountPendingCount(Guid accountId, int count = 1)
     {
         // Zero or negative counts are ignored so a card total is never raised.
         if (count <= 0) return;

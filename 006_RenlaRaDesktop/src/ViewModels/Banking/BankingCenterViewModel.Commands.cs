@@ -5,9 +5,9 @@ using RenlaRa.Application.Banking.Coordinators;
 using RenlaRa.Application.Banking.Queries;
 using RenlaRa.Desktop.Dialogs;
 using RenlaRa.Desktop.Services;
-using RenlaRa.Domain.Transactions.Enums;
 using MediatR;
 using Microsoft.Extensions.Logging;
+using RenlaRa.Domain.Banking;
 
 namespace RenlaRa.Desktop.ViewModels.Banking;
 
@@ -44,7 +44,7 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
                     transaction.AccountName ?? SelectedAccount?.AccountName ?? "",
                     transaction.PayeeName ?? transaction.Description);
 
-                if (transferResult == TransferMatchResult.Cancelled)
+                if (transferResult == TransferMatchResult.Cancel)
                     return;
 
                 // Stays null when no match was chosen, and then the accept creates the transfer

@@ -12,31 +12,24 @@ using Microsoft.Extensions.Logging;
 using RenlaRa.Application.Amazon.Coordinators;
 using RenlaRa.Application.Amazon.DTOs;
 using RenlaRa.Application.Amazon.Interfaces;
-using RenlaRa.Application.AI.CQRS;
 using RenlaRa.Application.AI.Commands;
 using RenlaRa.Application.AI.Interfaces;
 using RenlaRa.Application.AI.Queries;
-using RenlaRa.Application.AmazonReports.DTOs;
-using RenlaRa.Application.AmazonReports.Queries;
 using RenlaRa.Application.Accounts.Commands;
 using RenlaRa.Application.Accounts.DTOs;
 using RenlaRa.Application.Banking.Commands;
-using RenlaRa.Application.Banking.CQRS;
 using RenlaRa.Application.Banking.Coordinators;
 using RenlaRa.Application.Banking.DTOs;
 using RenlaRa.Application.Banking.Interfaces;
 using RenlaRa.Application.Banking.Queries;
 using RenlaRa.Application.Banking.Services;
 using RenlaRa.Application.Common.Interfaces;
-using RenlaRa.Application.Dashboard.DTOs;
-using RenlaRa.Application.Dashboard.Queries;
 using RenlaRa.Application.Transactions.Coordinators;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.ViewModels.BankSync;
 using RenlaRa.Desktop.ViewModels.Common;
 using RenlaRa.Desktop.ViewModels.Transactions;
 using RenlaRa.Domain.Entities;
-using RenlaRa.Domain.Enums;
 
 namespace RenlaRa.Desktop.ViewModels.Banking;
 
@@ -76,7 +69,7 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
     private bool _dateRangeInitialized = false;
     private bool _isUpdatingFilters = false;
     private System.Timers.Timer? _searchDebounceTimer;
-    private TaskCompletionSource<(int imported, int skipped, bool betaDemoDetected)>? _syncDialogCloseTcs;
+    private TaskCompletionSource<(int totalNew, int totalSkipped, bool wasCancelled)>? _syncDialogCloseTcs;
 
     #region Observable Properties
 
@@ -124,7 +117,7 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
     [NotifyPropertyChangedFor(nameof(ShowLargeCards))]
     [NotifyPropertyChangedFor(nameof(ShowCompactCards))]
     [NotifyPropertyChangedFor(nameof(ShowDropdownList))]
-    private AccountCardDisplayMode _accountCardDisplayMode = AccountCardDisplayMode.Large;
+    private AccountCardDisplayMode _accountCardDisplayMode = AccountCardDisplayMode.LargeCards;
 
     [ObservableProperty]
     private int _filteredRecordCount;
@@ -288,7 +281,7 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(ShowReturnToReconciliationBanner))]
     private Guid? _returnToReconciliationAccountId;
-    private Guid? _pendingAccountSelection;
+    // _pendingAccountSelection: built from BankingCenterViewModel.3.cs
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(IsAnyDialogOpen))]

@@ -8,12 +8,9 @@ using RenlaRa.Application.Banking.Commands;
 using RenlaRa.Application.Banking.DTOs;
 using RenlaRa.Application.Banking.Queries;
 using RenlaRa.Application.Banking.Services;
-using RenlaRa.Application.Banking.Services.MultiCategorySplit;
 using RenlaRa.Application.Categories.DTOs;
 using RenlaRa.Application.Categories.Queries;
 using RenlaRa.Application.Transactions.DTOs;
-using RenlaRa.Desktop.Constants;
-using RenlaRa.Domain.ValueObjects;
 
 namespace RenlaRa.Desktop.ViewModels.Banking;
 

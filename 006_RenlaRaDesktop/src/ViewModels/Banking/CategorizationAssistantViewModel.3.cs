@@ -1,28 +1,19 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MediatR;
-using RenlaRa.Domain.Banking.Interfaces;
 using RenlaRa.Application.Banking.Coordinators;
 using RenlaRa.Application.Banking.DTOs;
 using RenlaRa.Application.Categories.Commands.CreateCategory;
 using RenlaRa.Application.Categories.DTOs;
 using Microsoft.Extensions.Logging;
-using RenlaRa.Application.Configuration;
 using Microsoft.Extensions.Options;
 using RenlaRa.Domain.Categorization;
-using RenlaRa.Domain.Categorization.Entities;
-using RenlaRa.Domain.Banking.Entities;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.Services.Banking;
-using RenlaRa.Domain.BudgetGoals.Entities;
-using RenlaRa.Domain.BudgetGoals.Interfaces;
-using RenlaRa.Domain.Categorization.Interfaces;
 using RenlaRa.Application.Transactions.DTOs;
 using TransactionMatchCandidate = RenlaRa.Domain.Banking.Entities.TransactionMatchCandidate;
 using TransactionMatchConfidence = RenlaRa.Domain.Banking.Enums.TransactionMatchConfidence;
 using TransactionMatchMethod = RenlaRa.Domain.Banking.Enums.TransactionMatchMethod;
-using RenlaRa.Domain.Banking.Enums;
-using RenlaRa.Domain.Banking.Services;
 using RenlaRa.Domain.Banking.Specifications;
 using AppMatchSuggestionRefreshedEvent = RenlaRa.Application.Banking.DTOs.MatchSuggestionRefreshedEvent;
 

@@ -8,7 +8,6 @@ using Avalonia.Threading;
 using RenlaRa.Application.AI.DTOs;
 using RenlaRa.Application.AI.Interfaces;
 using RenlaRa.Application.Amazon.Coordinators;
-using RenlaRa.Application.Amazon.Enums;
 using RenlaRa.Application.Amazon.Interfaces;
 using RenlaRa.Application.Banking.Coordinators;
 using RenlaRa.Application.Banking.DTOs;

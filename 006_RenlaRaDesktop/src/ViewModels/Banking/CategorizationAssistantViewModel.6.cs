@@ -2,8 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MediatR;
 using Microsoft.Extensions.Logging;
-using RenlaRa.Application.AmazonHistory.DTOs;
-using RenlaRa.Application.AmazonHistory.Queries;
 using RenlaRa.Application.Banking.Commands;
 using RenlaRa.Application.Banking.DTOs;
 using RenlaRa.Application.Banking.Queries;

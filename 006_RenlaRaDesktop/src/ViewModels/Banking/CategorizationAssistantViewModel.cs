@@ -9,7 +9,6 @@ using RenlaRa.Application.Banking.Coordinators;
 using RenlaRa.Application.Banking.DTOs;
 using RenlaRa.Application.Banking.Services;
 using RenlaRa.Application.Categories.Commands.CreateCategory;
-using RenlaRa.Application.Payees.Commands.CreatePayee;
 using RenlaRa.Application.Transactions.Coordinators;
 using RenlaRa.Application.Transactions.DTOs;
 using System.Diagnostics;

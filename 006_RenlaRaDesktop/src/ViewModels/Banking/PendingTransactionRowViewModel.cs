@@ -5,6 +5,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using RenlaRa.Application.Banking.DTOs;
 using RenlaRa.Desktop.ViewModels.Transactions;
 using RenlaRa.Desktop.Services;
+using TransactionType = RenlaRa.Domain.Transactions.BusinessType;
 
 namespace RenlaRa.Desktop.ViewModels.Banking;
 

@@ -6,7 +6,6 @@ using MediatR;
 using Microsoft.Extensions.Logging;
 using RenlaRa.Application.Accounts.DTOs;
 using RenlaRa.Application.Accounts.Queries.GetAllAccounts;
-using RenlaRa.Application.Import.Commands.ParseFile;
 
 namespace RenlaRa.Desktop.ViewModels.Import;
 

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using RenlaRa.Desktop.Intuit;
 using RenlaRa.Desktop.Services;
 
 namespace RenlaRa.Desktop.ViewModels.Import;

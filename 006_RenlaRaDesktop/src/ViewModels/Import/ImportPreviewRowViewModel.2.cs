@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using RenlaRa.Domain.Enums;
 
 namespace RenlaRa.Desktop.ViewModels.Import;
 
@@ -9,16 +8,7 @@ namespace RenlaRa.Desktop.ViewModels.Import;
 /// </summary>
 public partial class ImportPreviewRowViewModel : ViewModelBase
 {
-    /// <summary>
-    /// Row number in the imported file (1-based).
-    /// </summary>
-    public int RowNumber { get; set; }
-
-    /// <summary>
-    /// Transaction date.
-    /// </summary>
-    [ObservableProperty]
-    private DateTime _date;
+    // RowNumber, _date: built from ImportPreviewRowViewModel.cs
 
     /// <summary>
     /// Raw payee text from the file (uncensored original).
@@ -26,95 +16,7 @@ public partial class ImportPreviewRowViewModel : ViewModelBase
     [ObservableProperty]
     private string? _rawPayee;
 
-    /// <summary>
-    /// Display payee from the file (may be friendly name if researched, otherwise raw).
-    /// </summary>
-    [ObservableProperty]
-    private string? _payee;
-
-    /// <summary>
-    /// AI-researched friendly name (if available).
-    /// </summary>
-    [ObservableProperty]
-    private string? _friendlyName;
-
-    /// <summary>
-    /// Transaction amount.
-    /// </summary>
-    [ObservableProperty]
-    private decimal _amount;
-
-    /// <summary>
-    /// Transaction memo/description.
-    /// </summary>
-    [ObservableProperty]
-    private string? _memo;
-
-    /// <summary>
-    /// Check number if applicable (for check payments).
-    /// </summary>
-    [ObservableProperty]
-    private string? _checkNumber;
-
-    /// <summary>
-    /// Selected category name.
-    /// </summary>
-    [ObservableProperty]
-    private string? _category;
-
-    /// <summary>
-    /// Selected category ID.
-    /// </summary>
-    [ObservableProperty]
-    private Guid? _categoryId;
-
-    /// <summary>
-    /// Whether this row has an AI categorization suggestion.
-    /// </summary>
-    [ObservableProperty]
-    private bool _hasAISuggestion;
-
-    /// <summary>
-    /// Whether AI returned a new category suggestion (not existing).
-    /// </summary>
-    [ObservableProperty]
-    private bool _isNewCategorySuggestion;
-
-    /// <summary>
-    /// Suggested parent category for a new category suggestion.
-    /// </summary>
-    [ObservableProperty]
-    private string? _suggestedParentCategoryName;
-
-    /// <summary>
-    /// Whether this row is a transfer transaction (e.g. starts with "Transfer" / "Online Transfer").
-    /// </summary>
-    [ObservableProperty]
-    private bool _isTransfer;
-
-    /// <summary>
-    /// The original transfer account name text.
-    /// </summary>
-    [ObservableProperty]
-    private string? _transferAccountName;
-
-    /// <summary>
-    /// The detected transaction type string (e.g. DEBIT).
-    /// </summary>
-    [ObservableProperty]
-    private string? _transactionType;
-
-    /// <summary>
-    /// The tier used for AI categorization (e.g. 0=Builtin, 1=Local, 2=RemoteApi, 3=WebSearch).
-    /// </summary>
-    [ObservableProperty]
-    private int _categorizationTier;
-
-    /// <summary>
-    /// The name of the provider used for AI categorization.
-    /// </summary>
-    [ObservableProperty]
-    private string? _categorizationProvider;
+    // _payee, _friendlyName, _amount, _memo, _checkNumber, _category, _categoryId, _hasAISuggestion, _isNewCategorySuggestion, _suggestedParentCategoryName, _isTransfer, _transferAccountName, _transactionType, _categorizationTier, _categorizationProvider: built from ImportPreviewRowViewModel.cs
 
     /// <summary>
     /// AI categorization confidence (0.0 to 1.0).
@@ -122,22 +24,7 @@ public partial class ImportPreviewRowViewModel : ViewModelBase
     [ObservableProperty]
     private decimal _categorizationConfidence;
 
-    /// <summary>
-    /// AI categorization confidence as a percentage (0 to 100).
-    /// </summary>
-    [ObservableProperty]
-    private int _aiConfidence;
-
-    /// <summary>
-    /// Short textual reasoning for the suggested categorization.
-    /// </summary>
-    [ObservableProperty]
-    private string? _categorizationReasoning;
-
-    /// <summary>
-    /// Whether this transaction is dated in the future.
-    /// </summary>
-    public bool IsFutureDate => Date.Date > DateTime.Today;
+    // _aiConfidence, _categorizationReasoning, IsFutureDate: built from ImportPreviewRowViewModel.cs
 
     /// <summary>
     /// Whether this transaction is dated more than 7 days in the future (timezone issue likely).
@@ -165,38 +52,14 @@ public partial class ImportPreviewRowViewModel : ViewModelBase
         }
     }
 
-    /// <summary>
-    /// Whether this transaction is a duplicate.
-    /// </summary>
-    public bool IsDuplicate => Status == ImportRowStatus.Duplicate;
+    // IsDuplicate: built from ImportPreviewRowViewModel.cs
 
     /// <summary>
     /// For display: whether the row carries an AI suggestion.
     /// </summary>
     public bool IsAIEnhanced => HasAISuggestion;
 
-    // Status
-    [ObservableProperty]
-    private ImportRowStatus _status = ImportRowStatus.New;
-
-    /// <summary>
-    /// Rows start selected unless the loader sets a value from the parsed item.
-    /// </summary>
-    [ObservableProperty]
-    private bool _isSelected = true;
-
-    /// <summary>
-    /// Duplicate match info if this row is a duplicate.
-    /// </summary>
-    [ObservableProperty]
-    private DuplicateInfo? _duplicateMatch;
-
-    // Categories offered in the row's dropdown
-    public List<string> AvailableCategories { get; set; } = [];
-
-    // Callbacks
-    public Action<ImportPreviewRowViewModel>? SelectionChangedCallback { get; set; }
-    public Action<ImportPreviewRowViewModel>? CategoryChangedCallback { get; set; }
+    // _status, _isSelected, _duplicateMatch, AvailableCategories, SelectionChangedCallback, CategoryChangedCallback: built from ImportPreviewRowViewModel.cs
 }
 
 /// <summary>
@@ -217,5 +80,8 @@ public enum ImportRowStatus
     NeedsReview,
 
     /// <summary>Currently being processed.</summary>
-    Processing
+    Processing,
+
+    /// <summary>The row could not be read or validated.</summary>
+    Error
 }

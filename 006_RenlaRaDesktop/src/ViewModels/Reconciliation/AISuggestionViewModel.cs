@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using RenlaRa.Application.Features.Reconciliation.Queries.GetReconciliationSession;
 
 namespace RenlaRa.Desktop.ViewModels.Reconciliation;
 

@@ -33,10 +33,6 @@ using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.ViewModels.Accounts;
 using RenlaRa.Desktop.ViewModels.Banking;
 using RenlaRa.Desktop.ViewModels.Loans;
-using RenlaRa.Desktop.ViewModels.RegisterGroup;
-using RenlaRa.Desktop.ViewModels.RegisterGroup.Shared;
-using RenlaRa.Desktop.ViewModels.RegisterGroup.Shared.Filtering;
-using RenlaRa.Domain.Enums;
 using RenlaRa.Shared.Utilities;
 
 namespace RenlaRa.Desktop.ViewModels.Reconciliation;

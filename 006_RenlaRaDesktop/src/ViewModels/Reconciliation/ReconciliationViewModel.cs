@@ -7,7 +7,6 @@ using RenlaRa.Application.Reconciliation.Coordinators;
 using RenlaRa.Application.Reconciliation.Services;
 using RenlaRa.Application.Reconciliation.Models;
 using RenlaRa.Application.Reconciliation.DTOs;
-using RenlaRa.Application.Reconciliation.Queries.GetSuggestedTransactions;
 using MediatR;
 using RenlaRa.Application.Transactions.Commands.CreateTransaction;
 using RenlaRa.Application.Transactions.DTOs;

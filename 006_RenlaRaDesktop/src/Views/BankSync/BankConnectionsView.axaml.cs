@@ -10,8 +10,6 @@ namespace RenlaRa.Desktop.Views.BankSync
     using Avalonia.Threading;
     using MediatR;
     using Microsoft.Extensions.DependencyInjection;
-    using RenlaRa.Application.Interfaces;
-    using RenlaRa.Desktop.Services.Navigation;
     using RenlaRa.Desktop.ViewModels;
     using RenlaRa.Desktop.ViewModels.BankSync;
     using RenlaRa.Desktop.Views;

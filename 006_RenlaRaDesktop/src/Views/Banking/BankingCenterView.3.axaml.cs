@@ -6,7 +6,6 @@ using Avalonia.Layout;
 using Avalonia.VisualTree;
 using RenlaRa.Desktop.ViewModels.Banking;
 using RenlaRa.Desktop.ViewModels.Shell;
-using RenlaRa.Desktop.Views.Banking.Tabs;
 using RenlaRa.Desktop.Views.BankSync;
 using System;
 using System.Linq;

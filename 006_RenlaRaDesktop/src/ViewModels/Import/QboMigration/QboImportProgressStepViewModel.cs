@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using RenlaRa.Application.Common.Exceptions;
 using RenlaRa.Application.Import.QboMigration.DTOs;
-using RenlaRa.Application.Import.QboMigration.Helpers;
 using RenlaRa.Application.Import.QboMigration.Services;
 
 namespace RenlaRa.Desktop.ViewModels.Import.QboMigration;
