@@ -3,7 +3,8 @@
 // prompt the caller sends and builds the answer from it. For a categorization prompt
 // (RenlaRa.Application.AI.Prompting.PromptFactory) it picks, from the categories the prompt
 // offers, the one sharing the most words with each transaction's text and answers in the JSON
-// the prompt asks for; any other prompt gets a plain text reply derived from the request.
+// the prompt asks for; for a statement parsing prompt it reads the dated rows and the balances
+// out of the statement text; any other prompt gets a plain text reply derived from the request.
 // Loopback addresses only.
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -189,10 +190,66 @@ static string Answer(string system, IReadOnlyList<string> userTexts, int attachm
             return Categorize(string.Join(" ", fields.Select(f => f.Groups[1].Value)), categories, hints, key).ToJsonString(Relaxed);
     }
 
+    // Statement parsing prompts (the statement's text between ---BEGIN STATEMENT--- and
+    // ---END STATEMENT---): the rows and balances read from the text, in the JSON asked for.
+    var statement = Regex.Match(user, @"---BEGIN STATEMENT---(.*)---END STATEMENT---", RegexOptions.Singleline);
+    if (statement.Success && prompt.Contains("\"transactions\""))
+        return ReadStatement(statement.Groups[1].Value).ToJsonString(Relaxed);
+
     var firstLine = userTexts.LastOrDefault()?.Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.Length > 0) ?? "";
     if (firstLine.Length > 200) firstLine = firstLine[..200] + "…";
     var attached = attachments > 0 ? $" {attachments} attached file(s) were not read." : "";
     return $"Local stand-in, not a language model: it reads no meaning into this request. Your request begins: \"{firstLine}\".{attached}";
+}
+
+// Reads a statement's text (as a PDF text extractor gives it, lines possibly run together):
+// each date followed by a description and an amount is a row; amounts keep the sign as printed
+// ("(12.00)", "12.00-" and "12.00 CR" are negative); a second number right after the amount is
+// the running balance and is skipped. Beginning/ending balances and the statement period come
+// from their labels.
+static JsonObject ReadStatement(string text)
+{
+    const string Date = @"\d{1,2}/\d{1,2}/\d{4}|\d{4}-\d{2}-\d{2}";
+    const string Amount = @"\(?-?\$?\d[\d,]*\.\d{2}\)?-?(?:\s?CR\b)?";
+    var rows = new JsonArray();
+    foreach (Match row in Regex.Matches(text, $@"(?<date>{Date})\s*(?<desc>[^\d$(\-\s][^$]*?)\s*(?<amount>{Amount})"))
+    {
+        var description = Regex.Replace(row.Groups["desc"].Value, @"\s+", " ").Trim();
+        if (description.Contains("balance", StringComparison.OrdinalIgnoreCase) || description.Contains("period", StringComparison.OrdinalIgnoreCase))
+            continue;
+        rows.Add(new JsonObject
+        {
+            ["date"] = IsoDate(row.Groups["date"].Value),
+            ["description"] = description,
+            ["amount"] = SignedAmount(row.Groups["amount"].Value)
+        });
+    }
+
+    var period = Regex.Match(text, $@"(?:Statement Period|Period)\s*:?\s*(?<from>{Date})\s*(?:-|to|through)\s*(?<to>{Date})", RegexOptions.IgnoreCase);
+    var opening = Regex.Match(text, $@"(?:Beginning|Opening|Previous) Balance\s*:?\s*(?<v>{Amount})", RegexOptions.IgnoreCase);
+    var closing = Regex.Match(text, $@"(?:Ending|Closing|New) Balance\s*:?\s*(?<v>{Amount})", RegexOptions.IgnoreCase);
+    return new JsonObject
+    {
+        ["statementStartDate"] = period.Success ? IsoDate(period.Groups["from"].Value) : null,
+        ["statementEndDate"] = period.Success ? IsoDate(period.Groups["to"].Value) : null,
+        ["beginningBalance"] = opening.Success ? SignedAmount(opening.Groups["v"].Value) : null,
+        ["endingBalance"] = closing.Success ? SignedAmount(closing.Groups["v"].Value) : null,
+        ["bankName"] = null,
+        ["accountNumber"] = Regex.Match(text, @"Account(?: Number)?\s*:?\s*[*xX]*(\d{4})\b") is { Success: true } acct ? acct.Groups[1].Value : null,
+        ["accountType"] = null,
+        ["transactions"] = rows,
+        ["confidence"] = rows.Count > 0 ? 0.8 : 0.1
+    };
+}
+
+static string IsoDate(string date) =>
+    DateTime.ParseExact(date, ["M/d/yyyy", "yyyy-MM-dd"], System.Globalization.CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
+
+static decimal SignedAmount(string printed)
+{
+    var negative = printed.Contains('(') || printed.TrimEnd().EndsWith('-') || printed.Contains("CR") || printed.TrimStart('(', '$').StartsWith('-');
+    var value = decimal.Parse(Regex.Replace(printed, @"[^\d.]", ""), System.Globalization.CultureInfo.InvariantCulture);
+    return negative ? -value : value;
 }
 
 // The categories a prompt offers: the quoted list on the line after one that introduces the
