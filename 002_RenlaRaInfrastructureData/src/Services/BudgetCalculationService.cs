@@ -7,7 +7,7 @@ namespace RenlaRa.Infrastructure.Data.Services;
 
 /// <summary>
 /// Computes budget totals from the ledger. Transfers are always excluded. Every query counts only
-/// Pending, Reconciled and Void statuses.
+/// Pending, Cleared and Reconciled statuses.
 /// </summary>
 public class BudgetCalculationService : IBudgetCalculationService
 {
@@ -59,7 +59,7 @@ public class BudgetCalculationService : IBudgetCalculationService
                         t.Amount.Amount < 0 &&
                         (t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Pending ||
                          t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Reconciled ||
-                         t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Void));
+                         t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Cleared));
         
         // Rows tagged Mixed count under either filter value, so they appear in both the business
         // and the personal totals.
@@ -87,7 +87,7 @@ public class BudgetCalculationService : IBudgetCalculationService
                         x.s.Amount.Amount < 0 &&
                         (x.t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Pending ||
                          x.t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Reconciled ||
-                         x.t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Void))
+                         x.t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Cleared))
             .Select(x => new { SplitAmount = x.s.Amount.Amount, x.s.BusinessType });
         
         if (btFilter != null)
@@ -123,7 +123,7 @@ public class BudgetCalculationService : IBudgetCalculationService
                         t.Amount.Amount > 0 &&
                         (t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Pending ||
                          t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Reconciled ||
-                         t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Void));
+                         t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Cleared));
         
         if (btFilter != null)
         {
@@ -147,7 +147,7 @@ public class BudgetCalculationService : IBudgetCalculationService
                         x.s.Amount.Amount > 0 &&
                         (x.t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Pending ||
                          x.t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Reconciled ||
-                         x.t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Void))
+                         x.t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Cleared))
             .Select(x => new { SplitAmount = x.s.Amount.Amount, x.s.BusinessType });
         
         if (btFilter != null)
@@ -179,7 +179,7 @@ public class BudgetCalculationService : IBudgetCalculationService
                         t.TransferPairId == null && // Exclude transfers
                         (t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Pending ||
                          t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Reconciled ||
-                         t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Void))
+                         t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Cleared))
             .GroupBy(t => t.CategoryId)
             .Select(g => new
             {
@@ -201,7 +201,7 @@ public class BudgetCalculationService : IBudgetCalculationService
                         x.t.TransferPairId == null && // Exclude transfers
                         (x.t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Pending ||
                          x.t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Reconciled ||
-                         x.t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Void))
+                         x.t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Cleared))
             .GroupBy(x => x.s.CategoryId, x => x.s)
             .Select(g => new
             {
@@ -328,7 +328,7 @@ public class BudgetCalculationService : IBudgetCalculationService
                         !t.Splits.Any() &&
                         (t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Pending ||
                          t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Reconciled ||
-                         t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Void))
+                         t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Cleared))
             .Select(t => new IncomeTransactionInfo(
                 t.Date,
                 t.Amount.Amount,
@@ -351,7 +351,7 @@ public class BudgetCalculationService : IBudgetCalculationService
                         x.s.Amount.Amount > 0 &&
                         (x.t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Pending ||
                          x.t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Reconciled ||
-                         x.t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Void))
+                         x.t.Status == RenlaRa.Domain.Transactions.TransactionStatus.Cleared))
             .Select(x => new IncomeTransactionInfo(
                 x.t.Date,
                 x.s.Amount.Amount,
