@@ -520,7 +520,7 @@ public partial class AccountEditorViewModel : ViewModelBase
     {
         AttachmentPanel = new AttachmentPanelViewModel(mediator, storageService)
         {
-            DefaultLinkType = AttachmentLinkType.Evidence
+            DefaultLinkType = AttachmentLinkType.Supporting
         };
     }
 

@@ -181,7 +181,7 @@ public partial class AccountListViewModel : ViewModelBase, INavigationAware, ICa
     /// Whether the selected account is a loan (can show amortization)
     /// </summary>
     public bool IsSelectedAccountLoan =>
-        SelectedAccount?.AccountType is AppServices.AccountType.Mortgage or AppServices.AccountType.AutoLoan or AppServices.AccountType.StudentLoan or AppServices.AccountType.PersonalLoan or AppServices.AccountType.HomeEquity;
+        SelectedAccount?.AccountType is AppServices.AccountType.Mortgage or AppServices.AccountType.AutoLoan or AppServices.AccountType.StudentLoan or AppServices.AccountType.PersonalLoan or AppServices.AccountType.HELOC;
 
     /// <summary>
     /// Whether there are any accounts to display
@@ -335,7 +335,7 @@ public partial class AccountListViewModel : ViewModelBase, INavigationAware, ICa
             using (_perfMetrics?.TimeOperation("LoadAccounts"))
             {
                 // Fetch all accounts, then leave out marketplace clearing accounts
-                var allFromDb = await _mediator.Send(new GetAllAccountsQuery(IncludeMarketplaceAccounts: true));
+                var allFromDb = await _mediator.Send(new GetAllAccountsQuery(IncludeClosed: true));
                 var clearingAccountIds = new HashSet<Guid>();
                 // Failures here are swallowed on purpose so that a marketplace lookup error cannot
                 // stop the account list from loading. The only cost is that clearing accounts stay
@@ -681,7 +681,9 @@ public partial class AccountListViewModel : ViewModelBase, INavigationAware, ICa
                 editor.Bedrooms,
                 editor.Bathrooms,
                 editor.SquareFeet,
-                editor.YearBuilt);
+                editor.YearBuilt,
+                lotSizeAcres: null,
+                purchaseDate: null);
 
             // The section is assigned before LoadAsync, so the editor shows it while its data
             // loads.

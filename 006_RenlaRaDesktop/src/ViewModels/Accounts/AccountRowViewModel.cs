@@ -292,7 +292,7 @@ public partial class AccountRowViewModel : ViewModelBase
     private static Symbol GetIconForAccountType(string accountType) => accountType switch
     {
         "Checking" => Symbol.Wallet,
-        "Savings" or "MoneyMarket" => Symbol.PiggyBank,
+        "Savings" or "MoneyMarket" => Symbol.Savings,
         "CreditCard" => Symbol.Payment,
         "Cash" => Symbol.Money,
         "RothIRA" or "Plan529" or "Account401k" or "Account403b" or "Brokerage" or "TraditionalIRA" or "HSA" or "RSU" or "CryptoWallet" => Symbol.ChartMultiple,

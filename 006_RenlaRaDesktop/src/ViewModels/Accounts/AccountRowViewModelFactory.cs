@@ -1,7 +1,5 @@
 using CommunityToolkit.Mvvm.Input;
-using RenlaRa.Application.Accounts.ListAccounts;
 using RenlaRa.Desktop.Models;
-using RenlaRa.Desktop.Navigation;
 
 namespace RenlaRa.Desktop.ViewModels.Accounts;
 

@@ -90,7 +90,7 @@ public partial class AttachmentItemViewModel : ObservableObject
             if (SourceType == RenlaRa.Domain.Attachments.AttachmentSourceType.Url)
                 return "Link";
 
-            if (SourceType == RenlaRa.Domain.Attachments.AttachmentSourceType.File)
+            if (SourceType == RenlaRa.Domain.Attachments.AttachmentSourceType.LinkedFile)
                 return "DocumentLink";
 
             // Extension matching ignores case, so ".PDF" picks the same icon as ".pdf"; unknown

@@ -52,7 +52,7 @@ public partial class AttachmentManagerViewModel : ViewModelBase
 
     public IReadOnlyList<string> FileTypeOptions { get; } = new[] { "All", "PDF", "Images", "Documents", "Spreadsheets" };
     public IReadOnlyList<LinkStatusFilter> LinkStatusOptions { get; } = Enum.GetValues<LinkStatusFilter>();
-    public IReadOnlyList<AttachmentLinkType?> LinkTypeOptions { get; } = new AttachmentLinkType?[] { null, AttachmentLinkType.JournalEntry, AttachmentLinkType.Transaction, AttachmentLinkType.Account, AttachmentLinkType.Contact, AttachmentLinkType.RecurringJournal, AttachmentLinkType.Invoice };
+    public IReadOnlyList<AttachmentLinkType?> LinkTypeOptions { get; } = [null, .. Enum.GetValues<AttachmentLinkType>().Cast<AttachmentLinkType?>()];
 
     public AttachmentManagerViewModel()
     {

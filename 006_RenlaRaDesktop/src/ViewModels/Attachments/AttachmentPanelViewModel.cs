@@ -461,8 +461,8 @@ public partial class AttachmentPanelViewModel : ViewModelBase
 
         try
         {
-            // DeleteFile true removes the stored file as well as the record.
-            var command = new DeleteAttachmentCommand(attachment.Id, DeleteFile: true);
+            // PermanentDelete true removes the stored file as well as the record.
+            var command = new DeleteAttachmentCommand(attachment.Id, PermanentDelete: true);
             await _mediator.Send(command);
 
             Attachments.Remove(attachment);
@@ -508,7 +508,7 @@ public partial class AttachmentPanelViewModel : ViewModelBase
             // The local file path is passed as is, with no size check and no read here, unlike
             // UploadFileAsync.
             var command = new AddLinkedFileAttachmentCommand(
-                LocalFilePath: filePath,
+                FilePath: filePath,
                 EntityType: EntityType,
                 EntityId: EntityId,
                 LinkType: DefaultLinkType);

@@ -284,7 +284,7 @@ public partial class AttachmentViewerViewModel : ViewModelBase
         FullThumbnailPath = resolvedThumbnailPath;
 
         // A link has no local content, so there's no file to resolve here.
-        if (Attachment.SourceType == RenlaRa.Domain.Attachments.AttachmentSourceType.Link)
+        if (Attachment.SourceType == RenlaRa.Domain.Attachments.AttachmentSourceType.Url)
         {
             FullFilePath = null;
             return;

@@ -39,7 +39,7 @@ public partial class BillReminderDialogViewModel : ViewModelBase
     [
         new FrequencyOption(ScheduleFrequency.OneTime, "One Time"),
         new FrequencyOption(ScheduleFrequency.Weekly, "Weekly"),
-        new FrequencyOption(ScheduleFrequency.Biweekly, "Every 2 Weeks"),
+        new FrequencyOption(ScheduleFrequency.BiWeekly, "Every 2 Weeks"),
         new FrequencyOption(ScheduleFrequency.Monthly, "Monthly"),
         new FrequencyOption(ScheduleFrequency.Quarterly, "Quarterly"),
         new FrequencyOption(ScheduleFrequency.Annually, "Annually")

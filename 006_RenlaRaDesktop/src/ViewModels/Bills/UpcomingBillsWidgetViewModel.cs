@@ -53,7 +53,7 @@ public partial class UpcomingBillsWidgetViewModel : ViewModelBase
         try
         {
             // Load summary of upcoming bills (next 30 days)
-            var query = new GetUpcomingBillsQuery(DaysAhead: 30);
+            var query = new GetUpcomingBillsQuery(Days: 30);
             // Any failure here leaves the previous counts and list in place and only sets the
             // error message.
             var result = await _mediator.Send(query);

@@ -9,7 +9,6 @@ using RenlaRa.Application.Budgets.Commands.DeleteBudget;
 using RenlaRa.Application.Budgets.Commands.UpdateBudgetCategory;
 using RenlaRa.Application.Budgets.Commands.RemoveBudgetCategory;
 using RenlaRa.Application.Budgets.Commands.AdjustRollover;
-using RenlaRa.Application.Budgets.Commands.ApplySuggestions;
 using RenlaRa.Application.Budgets.Queries.GetBudgets;
 using RenlaRa.Application.Budgets.Queries.GetAnnualBudgetView;
 using RenlaRa.Application.Budgets.Services;

@@ -25,7 +25,7 @@ public partial class BudgetAlertDialogViewModel : ViewModelBase
     /// and message.
     /// </summary>
     public bool IsApproachingLimit => Alert?.AlertType == BudgetAlertType.ApproachingLimit;
-    public bool IsExceeded => Alert?.AlertType == BudgetAlertType.Exceeded;
+    public bool IsExceeded => Alert?.AlertType == BudgetAlertType.BudgetExceeded;
 
     public string AlertTitle => IsExceeded ? "Budget Exceeded" : "Budget Alert";
     /// <summary>

@@ -316,7 +316,7 @@ public partial class BudgetWizardViewModel : ViewModelBase
         BudgetHealthScore.Good => "Good - Manageable budget",
         BudgetHealthScore.Concerning => "Concerning - Budget is tight",
         BudgetHealthScore.Critical => "Critical - Spending exceeds income",
-        BudgetHealthScore.Warning => "Warning - Cannot cover essential expenses",
+        BudgetHealthScore.Insufficient => "Warning - Cannot cover essential expenses",
         _ => ""
     };
 
@@ -326,7 +326,7 @@ public partial class BudgetWizardViewModel : ViewModelBase
         BudgetHealthScore.Good => "SemanticSuccessBrush",
         BudgetHealthScore.Concerning => "SemanticWarningBrush",
         BudgetHealthScore.Critical => "SemanticErrorBrush",
-        BudgetHealthScore.Warning => "SemanticErrorBrush",
+        BudgetHealthScore.Insufficient => "SemanticErrorBrush",
         _ => "TextSecondaryBrush"
     };
 
@@ -484,7 +484,7 @@ public partial class BudgetWizardViewModel : ViewModelBase
                     // Run AI requests one after the other
                     AiSuggestions = await _aiBudgetService.GetBudgetSuggestionsAsync(
                         SpendingAnalysis,
-                        totalIncome: EffectiveIncome > 0 ? EffectiveIncome : null);
+                        monthlyIncome: EffectiveIncome > 0 ? EffectiveIncome : null);
 
                     SpendingInsights = await _aiBudgetService.GetSpendingInsightsAsync(SpendingAnalysis);
 

@@ -91,7 +91,7 @@ public partial class BatchReassignTabViewModel : ViewModelBase
             CategoryOptions.Add(option);
             // The target list offers every category. The source list is filled separately, with
             // in-use categories only.
-            ToCategoryLookupItems.Add(new CategoryLookupItemWrapper(option.Id, option.Name));
+            ToCategoryLookupItems.Add(new CategoryLookupItemWrapper(option.Id, option.Name, null));
         }
     }
 
@@ -100,7 +100,7 @@ public partial class BatchReassignTabViewModel : ViewModelBase
         FromCategoryLookupItems.Clear();
         foreach (var option in inUseOptions)
         {
-            FromCategoryLookupItems.Add(new CategoryLookupItemWrapper(option.Id, option.Name));
+            FromCategoryLookupItems.Add(new CategoryLookupItemWrapper(option.Id, option.Name, null));
         }
     }
 
@@ -162,7 +162,7 @@ public partial class BatchReassignTabViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            HandleOperationError(ex, "search transactions", showToast: true);
+            HandleOperationError(ex, "search transactions", showNotification: true);
         }
         finally
         {
@@ -233,7 +233,7 @@ public partial class BatchReassignTabViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            HandleOperationError(ex, "apply batch recategorization", showToast: true);
+            HandleOperationError(ex, "apply batch recategorization", showNotification: true);
         }
         finally
         {
@@ -293,7 +293,7 @@ public partial class BatchReassignTabViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            HandleOperationError(ex, "undo batch recategorization", showToast: true);
+            HandleOperationError(ex, "undo batch recategorization", showNotification: true);
         }
         finally
         {

@@ -86,7 +86,7 @@ public partial class CategoryEditorViewModel : ViewModelBase
 
     // === Available Lists ===
     public CategoryType[] CategoryTypes { get; } =
-        Enum.GetValues<CategoryType>().Where(t => t != CategoryType.Uncategorized).ToArray();
+        Enum.GetValues<CategoryType>();
 
     public ObservableCollection<CategoryTreeItemViewModel> AvailableParents { get; } = new();
 

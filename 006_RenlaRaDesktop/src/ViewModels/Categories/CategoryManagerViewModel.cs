@@ -291,7 +291,7 @@ public partial class CategoryManagerViewModel : ViewModelBase, INavigationAware,
         var viewModel = new CategoryTreeItemViewModel(dto.Id)
         {
             Name = dto.Name,
-            Type = Enum.TryParse<CategoryType>(dto.Type, out var parsedType) ? parsedType : CategoryType.Discretionary,
+            Type = Enum.TryParse<CategoryType>(dto.Type, out var parsedType) ? parsedType : CategoryType.Expense,
             Icon = dto.Icon ?? icon,
             Color = dto.Color ?? "#3B82F6",
             IsHidden = dto.IsHidden,
@@ -492,13 +492,12 @@ public partial class CategoryManagerViewModel : ViewModelBase, INavigationAware,
     private static (Symbol icon, string iconColorKey) GetTypeIconAndColor(CategoryType type) => type switch
     {
         CategoryType.Income => (Symbol.CalendarMonth, "SemanticSuccessBrush"),
-        CategoryType.Necessity => (Symbol.Home, "SemanticWarningBrush"),
-        CategoryType.Discretionary => (Symbol.ShoppingBag, "SemanticErrorBrush"),
-        CategoryType.LongTermIncome => (Symbol.CalendarMonth, "SemanticSuccessBrush"),
-        CategoryType.LongTermNecessity => (Symbol.ShoppingBag, "SemanticWarningBrush"),
-        CategoryType.LongTermDiscretionary => (Symbol.Laptop, "SemanticInfoBrush"),
-        CategoryType.Purchase => (Symbol.Cart, "AccentSecondaryBrush"),
-        CategoryType.Debt => (Symbol.CreditCard, "SemanticErrorBrush"),
+        CategoryType.Expense => (Symbol.ShoppingBag, "SemanticErrorBrush"),
+        CategoryType.OtherIncome => (Symbol.CalendarMonth, "SemanticSuccessBrush"),
+        CategoryType.OtherExpense => (Symbol.ShoppingBag, "SemanticWarningBrush"),
+        CategoryType.Asset => (Symbol.Laptop, "SemanticInfoBrush"),
+        CategoryType.CostOfGoodsSold => (Symbol.Cart, "AccentSecondaryBrush"),
+        CategoryType.Liability => (Symbol.WalletCreditCard, "SemanticErrorBrush"),
         CategoryType.Transfer => (Symbol.ArrowSync, "AccentPrimaryBrush"),
         _ => (Symbol.Tag, "TextSecondaryBrush")
     };

@@ -7,7 +7,6 @@ using RenlaRa.Application.Categories.DTOs;
 using RenlaRa.Application.Categories.Queries.GetCategoryIdsInUse;
 using RenlaRa.Application.Categories.Queries.GetCategoryTree;
 using RenlaRa.Desktop.Services;
-using RenlaRa.Domain.AI.Payees;
 
 namespace RenlaRa.Desktop.ViewModels.Categories;
 

@@ -150,7 +150,7 @@ public partial class PayeeConsistencyTabViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            HandleOperationError(ex, "load payee consistency report", showToUser: true);
+            HandleOperationError(ex, "load payee consistency report", showNotification: true);
         }
         finally
         {
@@ -170,13 +170,13 @@ public partial class PayeeConsistencyTabViewModel : ViewModelBase
         {
             // Get all transactions for this payee
             var transactionsResult = await _mediator.Send(new GetTransactionsForReassignmentQuery(
-                CategoryId: null,
-                SearchText: null,
+                FromCategoryId: null,
+                PayeeSearch: null,
                 AccountId: null,
                 StartDate: null,
                 EndDate: null,
-                PageSize: int.MaxValue,
-                PayeeContains: row.NormalizedPayee));
+                Limit: int.MaxValue,
+                NormalizedPayeeName: row.NormalizedPayee));
 
             // Transactions already in the target category are left out, so the command and the
             // undo snapshot hold only real changes.
@@ -218,7 +218,7 @@ public partial class PayeeConsistencyTabViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            HandleOperationError(ex, $"apply fix for \"{row.DisplayPayee}\"", showToUser: true);
+            HandleOperationError(ex, $"apply fix for \"{row.DisplayPayee}\"", showNotification: true);
         }
         finally
         {
@@ -275,13 +275,13 @@ public partial class PayeeConsistencyTabViewModel : ViewModelBase
                     // payees are gathered into a single list so one command and one undo entry
                     // cover the whole batch.
                     var transactionsResult = await _mediator.Send(new GetTransactionsForReassignmentQuery(
-                        CategoryId: null,
-                        SearchText: null,
+                        FromCategoryId: null,
+                        PayeeSearch: null,
                         AccountId: null,
                         StartDate: null,
                         EndDate: null,
-                        PageSize: int.MaxValue,
-                        PayeeContains: row.NormalizedPayee));
+                        Limit: int.MaxValue,
+                        NormalizedPayeeName: row.NormalizedPayee));
 
                     foreach (var txn in transactionsResult.Transactions)
                     {
@@ -337,7 +337,7 @@ public partial class PayeeConsistencyTabViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            HandleOperationError(ex, "apply payee consistency fixes", showToUser: true);
+            HandleOperationError(ex, "apply payee consistency fixes", showNotification: true);
         }
         finally
         {
@@ -384,7 +384,7 @@ public partial class PayeeConsistencyTabViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            HandleOperationError(ex, "undo batch recategorization", showToUser: true);
+            HandleOperationError(ex, "undo batch recategorization", showNotification: true);
         }
         finally
         {

@@ -61,7 +61,7 @@ public partial class PayeeEditorViewModel : ViewModelBase
     {
         try
         {
-            var query = new RenlaRa.Application.Categories.Queries.GetAllCategories.GetAllCategoriesQuery(IncludeInactive: false);
+            var query = new RenlaRa.Application.Categories.Queries.GetAllCategories.GetAllCategoriesQuery(IncludeHidden: false);
             var categories = await _mediator.Send(query);
 
             foreach (var cat in categories.OrderBy(c => c.FullPath))

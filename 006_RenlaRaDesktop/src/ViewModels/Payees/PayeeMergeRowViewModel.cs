@@ -17,10 +17,10 @@ public partial class PayeeMergeRowViewModel : ObservableObject
 
     public string AlgorithmLabel => MatchAlgorithm switch
     {
-        MatchAlgorithm.Exact => "Exact",
-        MatchAlgorithm.Fuzzy => "Fuzzy",
-        MatchAlgorithm.Prefix => "Prefix",
-        MatchAlgorithm.AI => "AI",
+        MatchAlgorithm.NormalizedName => "Exact",
+        MatchAlgorithm.FuzzyMatch => "Fuzzy",
+        MatchAlgorithm.CommonPrefix => "Prefix",
+        MatchAlgorithm.AIConsensus => "AI",
         _ => "Unknown"
     };
 

@@ -51,7 +51,7 @@ public partial class PayeeToolsViewModel : ViewModelBase
         {
             // A failed load leaves the tool unusable, so the error is reported and the owner is
             // asked to close it.
-            HandleOperationError(ex, "initialize payee tools", isLoadOperation: true);
+            HandleOperationError(ex, "initialize payee tools", showNotification: true);
             OnClose?.Invoke();
         }
         finally

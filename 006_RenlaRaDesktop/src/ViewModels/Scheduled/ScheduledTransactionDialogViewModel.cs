@@ -154,9 +154,9 @@ public partial class ScheduledTransactionDialogViewModel : ViewModelBase
     {
         try
         {
-            var accounts = await _mediator.Send(new GetAllAccountsQuery(IncludeHidden: false));
+            var accounts = await _mediator.Send(new GetAllAccountsQuery(IncludeClosed: false));
             foreach (var a in accounts.Where(a => a.Status != "Closed"))
-                Accounts.Add(new AccountOption(a.Id, a.Name));
+                Accounts.Add(new AccountOption(a.Id, a.Name, a.AccountNumberMasked ?? ""));
             // The first open account is preselected, so a new schedule passes the account check by
             // default.
             if (Accounts.Count > 0) SelectedAccount = Accounts[0];

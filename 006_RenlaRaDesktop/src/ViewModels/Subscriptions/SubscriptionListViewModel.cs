@@ -207,7 +207,7 @@ public partial class SubscriptionListViewModel : ViewModelBase, INavigationAware
                 endDate = DateOnly.FromDateTime(endDateTime);
             }
 
-            var query = new GetDetectedSubscriptionsQuery(StatusFilter: statusFilter, FrequencyFilter: frequencyFilter, IsBusinessFilter: businessFilter, StartDate: startDate, EndDate: endDate);
+            var query = new GetDetectedSubscriptionsQuery(Status: statusFilter, Frequency: frequencyFilter, IsBusiness: businessFilter, StartDate: startDate, EndDate: endDate);
 
             var subscriptionsTask = _mediator.Send(query);
             var summaryTask = _mediator.Send(new GetSubscriptionSummaryQuery());

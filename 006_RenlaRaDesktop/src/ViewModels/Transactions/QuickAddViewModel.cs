@@ -63,7 +63,7 @@ public partial class QuickAddViewModel : ViewModelBase
         Accounts.Clear();
         try
         {
-            var query = new GetAllAccountsQuery(IncludeArchived: false, IncludeSystemAccounts: false);
+            var query = new GetAllAccountsQuery(IncludeArchived: false);
             var accounts = await _mediator.Send(query);
             
             // Archived accounts are filtered again here even though the query already excludes
@@ -112,7 +112,7 @@ public partial class QuickAddViewModel : ViewModelBase
         Categories.Clear();
         try
         {
-            var query = new GetCategoryTreeQuery(IncludeInactive: false);
+            var query = new GetCategoryTreeQuery(IncludeHidden: false);
             var categoryTree = await _mediator.Send(query);
 
             foreach (var category in categoryTree)
@@ -151,7 +151,7 @@ public partial class QuickAddViewModel : ViewModelBase
         PayeeSuggestions.Clear();
         try
         {
-            var query = new GetMostUsedPayeesQuery(Count: 100);
+            var query = new GetMostUsedPayeesQuery(Limit: 100);
             var payees = await _mediator.Send(query);
 
             foreach (var payee in payees)
@@ -209,7 +209,7 @@ public partial class QuickAddViewModel : ViewModelBase
 
         try
         {
-            var query = new SearchPayeesQuery(SearchText: searchText, Count: 15);
+            var query = new SearchPayeesQuery(SearchTerm: searchText, Limit: 15);
             var results = await _mediator.Send(query, ct);
 
             return results.Select(static p => new PayeeSuggestion
@@ -240,7 +240,7 @@ public partial class QuickAddViewModel : ViewModelBase
         try
         {
             var createPayeeCommand = new RenlaRa.Application.Payees.Commands.CreatePayeeMaster.CreatePayeeMasterCommand(
-                DisplayName: payeeName.Trim());
+                Name: payeeName.Trim());
             var createdId = await _mediator.Send(createPayeeCommand);
 
             PayeeSuggestions.Add(new PayeeSuggestion

@@ -23,7 +23,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
     /// Result contract: a candidate id links to an existing transaction, null means create a new
     /// opposite leg, and Guid.Empty means the user cancelled. Any failure also yields null.
     /// </summary>
-    private async Task<Guid?> TryCompleteAsCreateNewSplitLeg(
+    private async Task<Guid?> CheckForTransferMatchInEditorAsync(
         TransactionEditorViewModel editor)
     {
         try
@@ -108,7 +108,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
     /// Same contract as the editor version: candidate id to link, null to create new, Guid.Empty
     /// when cancelled. It works from the row's own date, amount and transfer account.
     /// </summary>
-    private async Task<Guid?> TryCompleteAsCreateNewTransferInline(
+    private async Task<Guid?> CheckForTransferMatchInlineAsync(
         TransactionRowViewModel row)
     {
         try
@@ -235,7 +235,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
     /// if that fails, the distinct categories used by loaded transactions),
     /// followed by every other account as a transfer target.
     /// </summary>
-    private async Task LoadCachedCategoriesAsync()
+    private async Task LoadCategoriesFromDatabaseAsync()
     {
         // The list is rebuilt from scratch on every call, so repeated loads never duplicate
         // entries.

@@ -14,38 +14,21 @@ using Microsoft.Extensions.Configuration;
 using RenlaRa.Application.Accounts.Queries;
 using RenlaRa.Application.Categories.Queries;
 using RenlaRa.Application.Common.Exceptions;
-using RenlaRa.Application.Transactions.Commands.BulkImportTransactions;
-using RenlaRa.Application.Transactions.Commands.BulkUpdateCategory;
 using RenlaRa.Application.Transactions.Commands.CreateTransaction;
 using RenlaRa.Application.Transactions.Commands.DeleteTransaction;
 using RenlaRa.Application.Transactions.Commands.UpdateTransaction;
-using RenlaRa.Application.Transactions.Commands.UpdateTransactionStatus;
 using RenlaRa.Application.Transactions.DTOs;
 using RenlaRa.Application.Transactions.Queries.GetTransactionById;
-using RenlaRa.Application.Transactions.Queries.GetTransactionForEdit;
-using RenlaRa.Application.Transactions.Queries.GetTransactions;
 using RenlaRa.Application.Transactions.Queries.GetTransactionSummary;
-using RenlaRa.Desktop.Authorization;
-using RenlaRa.Desktop.Configuration;
-using RenlaRa.Desktop.Handlers;
 using RenlaRa.Desktop.Helpers;
-using RenlaRa.Desktop.Messages;
 using RenlaRa.Desktop.Models;
 using RenlaRa.Desktop.Services;
-using RenlaRa.Desktop.Services.Print;
-using RenlaRa.Desktop.Services.Print.Renderers;
 using RenlaRa.Desktop.ViewModels.Accounts;
-using RenlaRa.Desktop.ViewModels.RegisterColumns;
 using RenlaRa.Desktop.ViewModels.Reconciliation;
-using RenlaRa.Desktop.ViewModels.Shared;
 using RenlaRa.Desktop.Views.Dialogs;
-using RenlaRa.Desktop.Views.Shared;
-using RenlaRa.Desktop.Views.Transactions.Dialogs;
-using RenlaRa.Desktop.Views.Transactions.Widgets;
 using RenlaRa.Domain.Accounts;
 using RenlaRa.Domain.Transactions;
 using DataGridSelectionMode = Avalonia.Controls.DataGridSelectionMode;
-using PdfImportResult = RenlaRa.Application.Transactions.Commands.BulkImportTransactions.PdfImportResult;
 
 namespace RenlaRa.Desktop.ViewModels.Transactions;
 
@@ -68,17 +51,17 @@ public class AccountFilterItem
         "Savings" => Symbol.Savings,
         "Cash" => Symbol.Money,
         "MoneyMarket" => Symbol.Wallet,
-        "CreditCard" => Symbol.CreditCard,
-        "LineOfCredit" => Symbol.CreditCard,
+        "CreditCard" => Symbol.Payment,
+        "LineOfCredit" => Symbol.Payment,
         "Mortgage" => Symbol.Home,
-        "AutoLoan" => Symbol.Vehicle,
-        "StudentLoan" => Symbol.Hat,
+        "AutoLoan" => Symbol.VehicleCar,
+        "StudentLoan" => Symbol.HatGraduation,
         "PersonalLoan" => Symbol.Handshake,
         "HELOC" => Symbol.Home,
         "RothIRA" or "Plan529" or "Account401k" or "Account403b" or "CryptoWallet" or "Brokerage"
             or "TraditionalIRA" or "HSA" or "RSU" => Symbol.ChartMultiple,
         "RealEstate" => Symbol.Building,
-        "Vehicle" => Symbol.Vehicle,
+        "Vehicle" => Symbol.VehicleCar,
         "OtherAsset" => Symbol.Box,
         "AccountsReceivable" => Symbol.MoneyHand,
         "AccountsPayable" => Symbol.MoneyHand,
@@ -369,7 +352,7 @@ public partial class TransactionListViewModel
             if (fullReload)
             {
                 _dataCache.Invalidate();
-                await LoadTransactionsAsync(clearCache: true, preservePosition: true);
+                await LoadTransactionsAsync(forceReload: true);
             }
             else
             {

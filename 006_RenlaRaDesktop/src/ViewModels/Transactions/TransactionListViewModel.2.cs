@@ -11,6 +11,7 @@ using RenlaRa.Application.Transactions.Queries.SearchTransactions;
 using RenlaRa.Domain.Transactions;
 using RenlaRa.Desktop.ViewModels.Settings;
 using RenlaRa.Desktop.Services;
+using RenlaRa.Desktop.Models;
 using TransactionSplitDto = RenlaRa.Application.Banking.DTOs.TransactionSplitDto;
 
 namespace RenlaRa.Desktop.ViewModels.Transactions;
@@ -129,7 +130,7 @@ public partial class TransactionListViewModel : ViewModelBase
     /// </summary>
     private async Task<IReadOnlyList<(Guid AccountId, string AccountName, IReadOnlyList<PendingTransactionDto> Transactions)>> GetAllAccountsUncategorizedAsync(DateRange dateRange)
     {
-        var result = new List<(Guid, string, IReadOnlyList<PendingTransactionDto>)>();
+        var result = new List<(Guid AccountId, string AccountName, IReadOnlyList<PendingTransactionDto> Transactions)>();
 
         // Capture the earliest Amazon order date so Amazon-like payees that predate
         // any order can be filtered out below.
@@ -149,9 +150,7 @@ public partial class TransactionListViewModel : ViewModelBase
 
         // Get all non-archived accounts
         var allAccounts = await _mediator.Send(
-            new RenlaRa.Application.Accounts.Queries.GetAllAccounts.GetAllAccountsQuery(
-                isExternal: false,
-                isHidden: false));
+            new RenlaRa.Application.Accounts.Queries.GetAllAccounts.GetAllAccountsQuery());
 
         // Query each account separately so an exception from one bad account
         // doesn't abort all accounts
@@ -474,7 +473,7 @@ public partial class TransactionListViewModel : ViewModelBase
                     await _mediator.Send(new UpdateTransactionCommand(
                         transaction.Id,
                         new UpdateTransactionRequest { Status = TransactionStatus.Cleared },
-                        IsStatusChange: true));
+                        AllowReconciledModification: true));
                     transaction.Status = TransactionStatus.Cleared;
                 }
             }
@@ -491,7 +490,7 @@ public partial class TransactionListViewModel : ViewModelBase
             {
                 // Rows already Cleared keep their status. The batch may report them as skipped,
                 // and the local state matches that.
-                if (t.Status == TransactionStatus.Uncleared || t.Status == TransactionStatus.Pending)
+                if (t.Status == TransactionStatus.Pending || t.Status == TransactionStatus.Pending)
                     t.Status = TransactionStatus.Cleared;
             }
             

@@ -4,18 +4,15 @@ using CommunityToolkit.Mvvm.Input;
 using RenlaRa.Application.Common.Interfaces;
 using RenlaRa.Application.Common.Models;
 using RenlaRa.Application.Transactions.Commands.CreateTransaction;
-using RenlaRa.Application.Transactions.Commands.Reconcile;
 using RenlaRa.Application.Transactions.Commands.SwapTransactionStatuses;
 using RenlaRa.Application.Transactions.Coordinators;
 using RenlaRa.Application.Transactions.DTOs;
-using RenlaRa.Application.Transactions.Queries.GetAllTransactions;
-using RenlaRa.Application.Transactions.Queries.GetTransactions;
 using RenlaRa.Domain.Common;
 using RenlaRa.Domain.Transactions;
 using RenlaRa.Desktop.Controls;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.ViewModels.Common;
-using RenlaRa.Desktop.ViewModels.Transactions.RowRenderers;
+using RenlaRa.Desktop.ViewModels.Banking;
 using MediatR;
 using Microsoft.Extensions.Logging;
 
@@ -42,7 +39,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
             var ids = checkedTransactions.Select(t => t.Id).ToList();
             // Only suggestions with confidence at or above 0.7 are applied. A result below that
             // threshold comes back with WasApplied false and leaves its row unchanged.
-            var result = await _bulkCoordinator.AutoCategorizeAsync(ids, applyCategories: true, minConfidence: 0.7m);
+            var result = await _bulkCoordinator.AutoCategorizeAsync(ids, applyHighConfidence: true, confidenceThreshold: 0.7m);
 
             // Apply results to the UI rows
             foreach (var txResult in result.Results.Where(r => r.WasApplied))
@@ -264,8 +261,8 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
             // Void and any other status fail both tests, so a pair that includes such a row cannot
             // be swapped.
             bool bReconciled = b.Status == TransactionStatus.Reconciled;
-            bool aLower = a.Status == TransactionStatus.Cleared || a.Status == TransactionStatus.Uncleared;
-            bool bLower = b.Status == TransactionStatus.Cleared || b.Status == TransactionStatus.Uncleared;
+            bool aLower = a.Status == TransactionStatus.Cleared || a.Status == TransactionStatus.Pending;
+            bool bLower = b.Status == TransactionStatus.Cleared || b.Status == TransactionStatus.Pending;
 
             // Exactly one row must be Reconciled. If both are Reconciled, or neither is, the
             // result is false.
@@ -655,7 +652,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
         }
 
         // Create filter VM with shared state
-        var defaultPreset = desktopSettingsService?.DefaultDateRangePreset ?? DateRangePreset.ThreeMonths;
+        var defaultPreset = desktopSettingsService?.DefaultDateRangePreset ?? DateRangePreset.Last90Days;
         // The filter VM calls back into this VM when filters change or the panel expands, so it
         // must be built after the fields those callbacks use.
         _filterViewModel = new TransactionFilterViewModel(OnFilterChanged, OnFilterExpandedChanged, defaultPreset);
@@ -716,7 +713,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
             _dataCache.Invalidate();
             // Category display changes how rows are built, so the cached rows cannot be reused.
             // The fetch bypasses the cache and keeps the current page.
-            _ = LoadTransactionsAsync(resetPage: false, bypassCache: true);
+            _ = LoadTransactionsAsync(forceReload: true);
         }
     }
 
@@ -736,7 +733,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
 
         // Refresh dropdowns when metadata changes (categories, payees)
         if (e.CacheType == CacheType.All || e.CacheType == CacheType.Categories ||
-            e.CacheType == CacheType.None ||  // Transaction add/update/delete doesn't specify cache type
+            e.CacheType == CacheType.Transactions ||  // Transaction add/update/delete
             e.CacheType == CacheType.Payees)
         {
             // QuickAdd dropdowns (Issue #262)
@@ -828,7 +825,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
         // Invalidate cache and reload to show newly added transaction
         _dataCache.Invalidate();
         // This is an async void event handler, so exceptions from the load are not caught here.
-        await LoadTransactionsAsync(resetPage: false, bypassCache: true);
+        await LoadTransactionsAsync(forceReload: true);
     }
 
     #endregion

@@ -12,25 +12,15 @@ using RenlaRa.Application.Accounts.Queries.GetAccountById;
 using RenlaRa.Application.Accounts.Queries.GetAllAccounts;
 using RenlaRa.Application.Attachments.Queries.GetAttachmentsByEntity;
 using RenlaRa.Application.Common.Models;
-using RenlaRa.Application.Concerns.DTOs;
-using RenlaRa.Application.Concerns.Queries.GetConcerns;
-using RenlaRa.Application.Dtos;
 using RenlaRa.Application.Transactions.Commands.DeleteTransaction;
-using RenlaRa.Application.Transactions.Commands.LinkTransfer;
-using RenlaRa.Application.Transactions.Commands.MergeTransfer;
-using RenlaRa.Application.Transactions.Commands.SetTransactionStarted;
-using RenlaRa.Application.Transactions.Commands.SwapStatus;
 using RenlaRa.Application.Transactions.Commands.UpdateTransaction;
-using RenlaRa.Application.Transactions.Commands.UnlinkTransfer;
 using RenlaRa.Application.Transactions.DTOs;
 using RenlaRa.Application.Transactions.Queries.GetAccountBalanceBeforeDate;
 using RenlaRa.Application.Transactions.Queries.SearchTransactions;
 using RenlaRa.Desktop.Services;
-using RenlaRa.Desktop.Services.DataTransfer;
 using RenlaRa.Desktop.ViewModels.Common;
 using RenlaRa.Domain.Attachments;
 using RenlaRa.Domain.Transactions;
-using RenlaRa.Domain.ValueObjects;
 
 namespace RenlaRa.Desktop.ViewModels.Transactions;
 
@@ -203,9 +193,9 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
 
         // Open editor with only the tags currently on this transaction
         TagsEditorViewModel.Open(
-            payeeName: transaction.Payee,
-            currentTags: transaction.TagNames,
-            allAvailableTags: GetAllAvailableTags()
+            description: transaction.Payee,
+            existingTags: transaction.TagNames,
+            availableTags: GetAllAvailableTags()
         );
 
         IsTagsDialogOpen = true;
@@ -353,7 +343,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
                 // Cleared before the UI pass so filtering and sorting treat the data as settled;
                 // the finally block clears it again for the other exit paths.
                 _isLoadingData = false;
-                await Dispatcher.UIThread.InvokeAsync(ApplyFiltersAndSort);
+                await Dispatcher.UIThread.InvokeAsync(ApplyFiltersAndSorting);
                 return;
             }
 
@@ -361,29 +351,18 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
             var dateRange = GetCurrentDateRange();
 
             // Every client-side filter is left null or false so one fetch can serve any later
-            // filter change within the same date range from cache. Transfers are excluded on the
-            // server, and the page size is set high so that in practice the whole range comes back
-            // in one page.
+            // filter change within the same date range from cache. The page size is set high so
+            // that in practice the whole range comes back in one page.
             var query = new SearchTransactionsQuery(
                 AccountId: null, // Always fetch all accounts — AccountId applied client-side
                 DateRange: dateRange,
-                AmountMin: null,
-                AmountMax: null,
-                Search: null, // Always fetch all, filter client-side
-                PayeeSearch: null,
+                MinAmount: null,
+                MaxAmount: null,
+                SearchText: null, // Always fetch all, filter client-side
+                PayeeContains: null,
                 CategoryId: null,
-                Type: null,
+                BusinessType: null,
                 Status: null,
-                ExcludeTransfers: true,
-                TagSearch: null, // Always fetch all, filter client-side
-                OnlyCleared: false,
-                OnlyReconciled: false,
-                OnlySplits: false,
-                OnlyRecurring: false,
-                Concern: null, // Fetch all, apply client-side
-                ExcludedAccountIds: null,
-                ExcludeProjected: false,
-                ExitOnly: false,
                 Page: 1,
                 PageSize: 100000
             );
@@ -450,7 +429,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
             // Single UI update — fully populate and render the transaction grid
             await Dispatcher.UIThread.InvokeAsync(() =>
             {
-                ApplyFiltersAndSort();
+                ApplyFiltersAndSorting();
             });
         }
         catch (OperationCanceledException)
@@ -731,14 +710,14 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
         // Cycle: Uncleared → Cleared → Reconciled → Cleared (reconciled steps only when unlocked)
         var newStatus = transaction.Status switch
         {
-            TransactionStatus.Uncleared => TransactionStatus.Cleared,
+            TransactionStatus.Pending => TransactionStatus.Cleared,
             TransactionStatus.Cleared => IsReconciledEditingUnlocked
                 ? TransactionStatus.Reconciled
-                : TransactionStatus.Uncleared,
+                : TransactionStatus.Pending,
             TransactionStatus.Reconciled => IsReconciledEditingUnlocked
                 ? TransactionStatus.Cleared
                 : TransactionStatus.Reconciled,
-            _ => TransactionStatus.Uncleared
+            _ => TransactionStatus.Pending
         };
 
         LogInfo("[StatusToggle] Computed newStatus={NewStatus}, willChange={WillChange}",

@@ -298,10 +298,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
 
             // Each row stores every available field by name, so grouping and writing can choose
             // columns from the configuration.
-            var rows = Transactions.Select(t => new RenlaRa.Application.Export.Models.ExportRow
-            {
-                Values = dataSource.AvailableFields.ToDictionary(f => f.Name, f => (object?)f.Extract(t))
-            }).ToList();
+            var rows = Transactions.Select(ToExportRow).ToList();
 
             var grouping = new RenlaRa.Application.Export.Services.ExportGroupingService();
             var grouped = grouping.GroupRows(rows, config.GroupLevels);
@@ -313,9 +310,9 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
 
             var ext = config.Format switch
             {
-                RenlaRa.Application.Export.Models.ExportFormat.PDF => "pdf",
+                RenlaRa.Application.Export.Models.ExportFormat.Pdf => "pdf",
                 RenlaRa.Application.Export.Models.ExportFormat.Excel => "xlsx",
-                RenlaRa.Application.Export.Models.ExportFormat.CSV => "csv",
+                RenlaRa.Application.Export.Models.ExportFormat.Csv => "csv",
                 _ => "pdf"
             };
             var dateStr = System.DateTime.Now.ToString("yyyyMMdd-HHmmss");
@@ -401,19 +398,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
         }
 
         // Exports only the rows in Transactions as currently displayed, not the whole result set.
-        var rows = Transactions.Select(t => new RenlaRa.Desktop.Services.Export.TransactionExportRow
-        {
-            Date = t.DateString,
-            Payee = t.Payee,
-            Memo = t.Memo ?? "",
-            Category = t.Category ?? "",
-            Account = t.AccountName ?? "",
-            Debit = t.DebitAmount,
-            Credit = t.CreditAmount,
-            Balance = t.Balance,
-            ReferenceNumber = t.ReferenceNumber ?? "",
-            AmazonProductUrl = t.AmazonProductUrl ?? "",
-        }).ToList();
+        var rows = Transactions.Select(ToDesktopExportRow).ToList();
 
         return new RenlaRa.Desktop.Services.Export.TransactionExportData
         {

@@ -80,9 +80,9 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
             IEnumerable<TransactionRowViewModel> filtered = FilterViewModel.ApplyFilters(allTransactions, serverFiltersApplied);
 
             // Filter by view mode
-            if (viewModeService != null && viewModeService.CurrentMode != ViewMode.Combined)
+            if (viewModeService != null && viewModeService.CurrentMode != RenlaRa.Desktop.Services.ViewMode.All)
             {
-                var isBusiness = viewModeService.CurrentMode == ViewMode.Business;
+                var isBusiness = viewModeService.CurrentMode == RenlaRa.Desktop.Services.ViewMode.Business;
                 filtered = filtered.Where(t => t.IsBusiness == isBusiness);
             }
 
@@ -157,7 +157,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
                         }
 
                         // Apply client-side filters to split lines
-                        var filteredLines = FilterViewModel.ApplyFilters(splitDisplayRows, applyDropdownFilters: false);
+                        var filteredLines = FilterViewModel.ApplyFilters(splitDisplayRows, serverFiltersAlreadyApplied: true);
                         // Split lines go through the non-dropdown filters only. If every line is
                         // filtered out, the parent contributes no rows at all, because of the
                         // continue below.
@@ -316,7 +316,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
         UpdateColumnHeaders();
         // The reload happens after the opening balance is stored, so the balance recalculation
         // that follows the reload sees the new account's starting value.
-        await LoadTransactionsAsync(reset: false);
+        await LoadTransactionsAsync();
     }
 
     [RelayCommand]
@@ -413,10 +413,10 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
                 row.ParentTransaction.Id,
                 row.SplitLineIndex.Value,
                 row.CategoryId,
-                CategoryChanged: categoryChanged,
+                UpdateCategory: categoryChanged,
                 Memo: memoChanged ? row.Memo : null,
-                MemoChanged: memoChanged,
-                Payee: payeeChanged ? row.Payee : null));
+                UpdateMemo: memoChanged,
+                PayeeDisplayName: payeeChanged ? row.Payee : null));
 
             if (!success)
             {
@@ -458,7 +458,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
             row.CancelEdit();
             row.HasValidationErrors = true;
             row.ValidationMessage = $"Save failed: {ex.Message}";
-            HandleOperationError(ex, "save split inline", showToast: true);
+            HandleOperationError(ex, "save split inline", showNotification: true);
         }
     }
 
@@ -492,7 +492,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
                     match.ParentTransaction!.Id,
                     match.SplitLineIndex!.Value,
                     sourceRow.CategoryId,
-                    CategoryChanged: true));
+                    UpdateCategory: true));
 
                 if (success)
                 {
@@ -526,7 +526,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
     private async Task RefreshAsync()
     {
         _cacheInvalidationService?.InvalidateAll("ManualRefresh");
-        await LoadTransactionsAsync(reset: false);
+        await LoadTransactionsAsync();
         ShowSuccess("Transactions refreshed");
     }
 
@@ -697,7 +697,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
                             splitRow.ParentTransaction.Id,
                             splitRow.SplitLineIndex.Value,
                             targetRow.CategoryId,
-                            CategoryChanged: true));
+                            UpdateCategory: true));
                         _cacheInvalidationService?.InvalidateAll("SplitPayeeLookup");
                         // Auto-apply same category to other matching splits
                         if (targetRow.CategoryId.HasValue)

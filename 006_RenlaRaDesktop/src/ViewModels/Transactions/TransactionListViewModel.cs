@@ -12,13 +12,7 @@ using RenlaRa.Application.AI.Interfaces;
 using RenlaRa.Application.Amazon.Interfaces;
 using RenlaRa.Application.Common.Interfaces;
 using RenlaRa.Application.Common.Models;
-using RenlaRa.Application.Transactions.Commands.BatchUpdateTransactions;
-using RenlaRa.Application.Transactions.Commands.DeleteTransactions;
-using RenlaRa.Application.Transactions.Commands.UpdateTransactions;
-using RenlaRa.Application.Transactions.Commands.UpdateTransactionsTags;
-using RenlaRa.Application.Transactions.Commands.UpdateTransactionType;
 using RenlaRa.Application.Transactions.DTOs;
-using RenlaRa.Application.Transactions.Queries.GetTransactionStatusCounts;
 using RenlaRa.Application.Transactions.Queries.SearchTransactions;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.Services.Performance;
@@ -504,7 +498,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
             _cacheInvalidationService?.InvalidateAll("CategorizationAssistantCompleted");
 
             // Reload the transaction list to reflect changes made in the assistant
-            await LoadTransactionsAsync(loadAll: false, clearCache: true);
+            await LoadTransactionsAsync(forceReload: true);
         }
         catch (Exception ex)
         {

@@ -1,11 +1,9 @@
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
-using RenlaRa.Application.Features.Accounts.Models;
 using RenlaRa.Desktop.Converters;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.ViewModels.Accounts;
-using RenlaRa.Domain.Enums;
 
 namespace RenlaRa.Desktop.Views.Accounts;
 

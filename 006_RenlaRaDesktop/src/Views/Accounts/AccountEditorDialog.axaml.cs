@@ -3,7 +3,6 @@ using Avalonia.Markup.Xaml;
 using RenlaRa.Desktop.Models;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.ViewModels.Accounts;
-using RenlaRa.Domain.Enums;
 
 namespace RenlaRa.Desktop.Views.Accounts;
 

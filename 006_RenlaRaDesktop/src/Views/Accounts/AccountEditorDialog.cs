@@ -4,16 +4,10 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using FluentIcons.Avalonia;
 using RenlaRa.Application.Accounts;
-using RenlaRa.Application.Authorization;
-using RenlaRa.Application.DTOs;
-using RenlaRa.Application.Reporting;
 using RenlaRa.Application.RealEstate;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.Views.RealEstate;
-using RenlaRa.Desktop.Views.Reporting;
-using RenlaRa.Desktop.Views.TransactionTemplates;
 using RenlaRa.Domain.Entities;
-using RenlaRa.Domain.Enums;
 using Serilog;
 
 namespace RenlaRa.Desktop.Views.Accounts;

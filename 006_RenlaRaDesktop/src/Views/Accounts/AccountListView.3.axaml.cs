@@ -1,5 +1,4 @@
 using Avalonia.Controls;
-using RenlaRa.Desktop.UiMessages;
 using RenlaRa.Desktop.ViewModels.Accounts;
 
 namespace RenlaRa.Desktop.Views.Accounts;

@@ -6,7 +6,7 @@ namespace RenlaRa.Desktop.Views.Accounts;
 /// <summary>
 /// Binds state from the enclosing AccountListView's view model, not its own DataContext.
 /// </summary>
-public class DeleteAccountDialog : UserControl
+public partial class DeleteAccountDialog : UserControl
 {
     public DeleteAccountDialog()
     {

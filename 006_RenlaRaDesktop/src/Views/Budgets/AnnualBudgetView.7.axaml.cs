@@ -5,8 +5,6 @@ using Avalonia.Controls.Templates;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
 using Avalonia.VisualTree;
-using RenlaRa.Application.Features.Budgets;
-using RenlaRa.Application.Features.Dashboard;
 using RenlaRa.Application.Interfaces;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.ViewModels.Budgets;

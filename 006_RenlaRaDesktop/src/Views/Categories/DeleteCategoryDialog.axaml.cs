@@ -10,7 +10,7 @@ namespace RenlaRa.Desktop.Views.Categories;
 /// Code-behind for the delete-category dialog; all behaviour comes from bindings to
 /// DeleteCategoryDialogViewModel in the XAML.
 /// </summary>
-public class DeleteCategoryDialog : UserControl
+public partial class DeleteCategoryDialog : UserControl
 {
     public DeleteCategoryDialog()
     {

@@ -4,7 +4,6 @@ using System.Linq;
 using Avalonia.Controls;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.Messaging;
-using RenlaRa.Desktop.Messages;
 using RenlaRa.Desktop.ViewModels.Transactions;
 
 namespace RenlaRa.Desktop.Views.Transactions;

@@ -6,11 +6,8 @@ using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
-using RenlaRa.Application.Templates.Extensions;
 using RenlaRa.Desktop.ViewModels.Transactions;
-using RenlaRa.Desktop.ViewModels.Templates;
 using RenlaRa.Desktop.Converters;
-using RenlaRa.Domain.Templates.Entities;
 
 namespace RenlaRa.Desktop.Views.Transactions;
 

@@ -16,8 +16,6 @@ using FluentIcons.Common;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using RenlaRa.Desktop.ViewModels.Transactions;
-using RenlaRa.Desktop.ViewModels.Transactions.BulkEdit;
-using RenlaRa.Desktop.Views.Features;
 using FAIconElement = FluentAvalonia.UI.Controls.FAIconElement;
 
 namespace RenlaRa.Desktop.Views.Transactions.Components;
