@@ -1,7 +1,6 @@
 using System.Globalization;
 using System.Text;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using Microsoft.Extensions.Logging;
 using RenlaRa.Application.Reconciliation.Models;
 using RenlaRa.Application.Reconciliation.Services;
