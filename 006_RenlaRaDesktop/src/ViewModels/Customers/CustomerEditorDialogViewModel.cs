@@ -24,6 +24,11 @@ public partial class CustomerEditorDialogViewModel : ViewModelBase
     /// </summary>
     private Guid? _editingId;
 
+    public CustomerEditorDialogViewModel(IMediator mediator)
+    {
+        _mediator = mediator;
+    }
+
     /// <summary>Action to invoke when customer is saved.</summary>
     public Action? OnSaved { get; set; }
 

@@ -89,9 +89,9 @@ public partial class CustomersViewModel : ViewModelBase, INavigationAware, ICach
     /// Only a CacheType.All invalidation marks the list stale. The reload itself waits for the next
     /// navigation or cache restore.
     /// </summary>
-    private void OnCacheInvalidated(object? sender, Services.CacheInvalidatedEventArgs e)
+    private void OnCacheInvalidated(object? sender, CacheInvalidatedEventArgs e)
     {
-        if (e.CacheType == Services.CacheType.All)
+        if (e.CacheType == CacheType.All)
         {
             _needsReload = true;
         }
@@ -107,7 +107,7 @@ public partial class CustomersViewModel : ViewModelBase, INavigationAware, ICach
         if (_needsReload)
         {
             _needsReload = false;
-            _cacheInvalidationService?.ClearDirty(Services.CacheType.All);
+            _cacheInvalidationService?.ClearDirty(CacheType.All);
         }
         _ = LoadCustomersAsync();
     }
@@ -171,7 +171,7 @@ public partial class CustomersViewModel : ViewModelBase, INavigationAware, ICach
             // and ApplyFilterAndSort then narrows Inactive down to rows where IsActive is false.
             var query = new GetCustomersQuery(
                 IncludeInactive: Filter == CustomerFilter.All || Filter == CustomerFilter.Inactive,
-                IncludeActive: Filter == CustomerFilter.Active
+                ActiveOnly: Filter == CustomerFilter.Active
             );
 
             var customerList = await _mediator.Send(query);
@@ -217,7 +217,7 @@ public partial class CustomersViewModel : ViewModelBase, INavigationAware, ICach
         {
             var query = new SearchCustomersQuery(
                 SearchText,
-                IncludeInactive: Filter == CustomerFilter.Active
+                ActiveOnly: Filter == CustomerFilter.Active
             );
 
             var results = await _mediator.Send(query);

@@ -140,22 +140,22 @@ public partial class InvoiceDetailViewModel : ViewModelBase, INavigationAware
     public string FormattedPaidDate => Invoice?.PaidDate?.ToString("MMM d, yyyy") ?? string.Empty;
     public bool ShowTaxLine => Invoice?.ApplyTax == true && Invoice.TaxAmount > 0;
     /// <summary>
-    /// The number of times an invoice was emailed is inferred from status-change activity text
+    /// The number of times an invoice was emailed is inferred from "sent" activity text
     /// containing "sent to", compared without regard to case, so if that wording changes, this
     /// check, TimesEmailed and the resend warning all stop counting emails.
     /// </summary>
-    public bool HasBeenEmailed => Activities.Any(a => a.ActivityType == InvoiceActivityType.StatusChanged && a.Description.Contains("sent to", StringComparison.OrdinalIgnoreCase));
+    public bool HasBeenEmailed => Activities.Any(a => a.ActivityType == InvoiceActivityType.Sent && a.Description.Contains("sent to", StringComparison.OrdinalIgnoreCase));
     /// <summary>
     /// This picks the newest matching activity on its own rather than relying on the order of
     /// Activities, and shows empty text when there is none.
     /// </summary>
     public string FormattedEmailedDate =>
         Activities
-            .Where(a => a.ActivityType == InvoiceActivityType.StatusChanged && a.Description.Contains("sent to", StringComparison.OrdinalIgnoreCase))
+            .Where(a => a.ActivityType == InvoiceActivityType.Sent && a.Description.Contains("sent to", StringComparison.OrdinalIgnoreCase))
             .OrderByDescending(a => a.OccurredAt)
             .FirstOrDefault()?.OccurredAt.ToLocalTime()
             .ToString("MMM d, yyyy h:mm tt") ?? string.Empty;
-    public int TimesEmailed => Activities.Count(a => a.ActivityType == InvoiceActivityType.StatusChanged && a.Description.Contains("sent to", StringComparison.OrdinalIgnoreCase));
+    public int TimesEmailed => Activities.Count(a => a.ActivityType == InvoiceActivityType.Sent && a.Description.Contains("sent to", StringComparison.OrdinalIgnoreCase));
     public string AlreadyEmailedWarning
     {
         get

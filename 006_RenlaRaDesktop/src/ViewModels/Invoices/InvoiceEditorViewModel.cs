@@ -404,7 +404,7 @@ public partial class InvoiceEditorViewModel : ViewModelBase, INavigationAware, I
     private async Task LoadCustomersAsync()
     {
         // Load customers from the database
-        var customerViewModels = await _mediator.Send(new GetCustomersQuery(IncludeInactive: false, IncludeArchived: true));
+        var customerViewModels = await _mediator.Send(new GetCustomersQuery(IncludeInactive: false, ActiveOnly: true));
         Customers.Clear();
         foreach (var c in customerViewModels)
         {

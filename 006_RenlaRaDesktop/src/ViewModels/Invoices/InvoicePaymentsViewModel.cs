@@ -174,7 +174,7 @@ public partial class InvoicePaymentsViewModel : ViewModelBase
             DateRangePresets.Add(preset);
 
         // Set default date range from settings
-        var defaultPreset = (DateRangePreset)(_settingsService?.DefaultDateRangePreset ?? (int)DateRangePreset.AllTime);
+        var defaultPreset = _settingsService?.DefaultDateRangePreset ?? DateRangePreset.AllTime;
         // Falls back to All Time when the saved preset number matches no entry in the list.
         SelectedDateRange = DateRangePresets.FirstOrDefault(d => d.Preset == defaultPreset)
                           ?? DateRangePresets.FirstOrDefault(d => d.Preset == DateRangePreset.AllTime);
@@ -223,7 +223,7 @@ public partial class InvoicePaymentsViewModel : ViewModelBase
                 EndDate: FilterEndDate,
                 CustomerId: SelectedCustomer?.Id is { } cId && cId != Guid.Empty ? cId : null,
                 Method: SelectedMethodFilter?.Method,
-                IsLinked: SelectedLinkFilter?.Value,
+                LinkedOnly: SelectedLinkFilter?.Value,
                 SortBy: SortBy,
                 SortDescending: SortDescending);
 
@@ -262,7 +262,7 @@ public partial class InvoicePaymentsViewModel : ViewModelBase
     {
         try
         {
-            var result = await _mediator.Send(new GetCustomerLookupQuery(IncludeInactive: true));
+            var result = await _mediator.Send(new GetCustomerLookupQuery(ActiveOnly: false));
             Customers.Clear();
             // Add "All Customers" option
             Customers.Add(new CustomerLookupDto { Id = Guid.Empty, Name = "All Customers" });

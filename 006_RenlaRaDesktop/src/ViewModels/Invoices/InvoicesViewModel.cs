@@ -756,7 +756,7 @@ public partial class InvoicesViewModel : ViewModelBase, INavigationAware, ICache
             // Load customer filters first
             if (CustomerFilters.Count == 0)
             {
-                var customersQuery = new GetCustomerLookupQuery(IncludeInactive: true);
+                var customersQuery = new GetCustomerLookupQuery(ActiveOnly: false);
                 var customers = await _mediator.Send(customersQuery);
                 CustomerFilters.Clear();
                 // The Guid.Empty "All Customers" entry goes first; both query builders read
@@ -791,8 +791,8 @@ public partial class InvoicesViewModel : ViewModelBase, INavigationAware, ICache
                 statusFilter,
                 startDate,
                 endDate,
-                SearchText: string.IsNullOrWhiteSpace(SearchText) ? null : SearchText,
-                IsOverdueOnly: Filter == InvoiceFilter.Overdue);
+                SearchTerm: string.IsNullOrWhiteSpace(SearchText) ? null : SearchText,
+                IncludeOverdueOnly: Filter == InvoiceFilter.Overdue);
 
             var result = await _mediator.Send(query);
             _allInvoices = result.ToList();
@@ -1550,7 +1550,7 @@ public partial class InvoicesViewModel : ViewModelBase, INavigationAware, ICache
             {
                 Domain.Invoicing.InvoiceStatus.Draft => false,
                 Domain.Invoicing.InvoiceStatus.Paid => false,
-                Domain.Invoicing.InvoiceStatus.Voided => false,
+                Domain.Invoicing.InvoiceStatus.Cancelled => false,
                 _ => true
             };
         }

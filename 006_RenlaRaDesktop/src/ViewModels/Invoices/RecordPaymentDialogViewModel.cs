@@ -229,7 +229,7 @@ public partial class RecordPaymentDialogViewModel : ViewModelBase
     {
         try
         {
-            var result = await _mediator.Send(new GetAllAccountsQuery(IncludeHidden: false));
+            var result = await _mediator.Send(new GetAllAccountsQuery(IncludeClosed: false));
             Accounts.Clear();
             foreach (var a in result.Where(a => a.Status == "Active"))
                 Accounts.Add(new AccountItem(a.Id, a.Name, a.AccountType));
@@ -286,16 +286,16 @@ public partial class RecordPaymentDialogViewModel : ViewModelBase
             // 150.01, capped at the first five results.
             var query = new SearchTransactionsQuery(
                 DateRange: DateRange.Custom(InvoiceIssueDate, DateOnly.FromDateTime(DateTime.Today)),
-                AmountMin: BalanceDue - 0.01m,
-                AmountMax: BalanceDue + 0.01m,
-                OnlyCategorized: true,
-                PageNumber: 1,
+                MinAmount: BalanceDue - 0.01m,
+                MaxAmount: BalanceDue + 0.01m,
+                Page: 1,
                 PageSize: 5);
 
             var result = await _mediator.Send(query);
 
             AutoMatchedTransactions.Clear();
-            foreach (var tx in result.Items)
+            // Only categorized transactions are suggested (the query has no such filter).
+            foreach (var tx in result.Items.Where(t => t.CategoryId != null))
             {
                 // Accounts must already be loaded for the names to resolve, which is why both
                 // initializers load accounts before calling this; any unmatched account shows as

@@ -155,9 +155,9 @@ public partial class RecurringInvoiceEditorViewModel : ViewModelBase, INavigatio
             {
                 case InvoiceSendMode.Manual:
                     return "Manual — created as drafts";
-                case InvoiceSendMode.SendAfterGeneration:
+                case InvoiceSendMode.OnGeneration:
                     return "Automatic — sent when created";
-                case InvoiceSendMode.Scheduled:
+                case InvoiceSendMode.DaysAfterGeneration:
                     // This branch uses the singular for exactly 1. Any other value, including 0,
                     // gets "days".
                     return SendOffsetDays == 1

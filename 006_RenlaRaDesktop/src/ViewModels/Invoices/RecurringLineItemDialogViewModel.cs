@@ -164,7 +164,7 @@ public partial class RecurringLineItemDialogViewModel : ViewModelBase
         {
             // Inactive services are included here so lines that already use them can still be
             // shown, while the search only offers active ones.
-            var query = new GetServiceLookupQuery(IncludeInactive: true, RecentOnly: true, RecentCount: 5);
+            var query = new GetServiceLookupQuery(ActiveOnly: false, IncludeRecentlyUsed: true, RecentCount: 5);
             var result = await _mediator.Send(query);
 
             RecentServices.Clear();
@@ -192,7 +192,7 @@ public partial class RecurringLineItemDialogViewModel : ViewModelBase
     {
         try
         {
-            var query = new GetCategoryLookupQuery(IncludeInactive: true, FormAreaOnly: false);
+            var query = new GetCategoryLookupQuery(IncomeOnly: true, ExpenseOnly: false);
             var categories = await _mediator.Send(query);
 
             Categories.Clear();
@@ -280,7 +280,7 @@ public partial class RecurringLineItemDialogViewModel : ViewModelBase
     {
         try
         {
-            var query = new SearchServicesQuery(ServiceSearchText, OnlyActive: true);
+            var query = new SearchServicesQuery(ServiceSearchText, ActiveOnly: true);
             var results = await _mediator.Send(query);
 
             FilteredServices.Clear();

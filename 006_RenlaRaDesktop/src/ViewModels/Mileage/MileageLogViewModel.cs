@@ -9,7 +9,7 @@ using RenlaRa.Application.Mileage.Queries.GetVehicleLookup;
 
 namespace RenlaRa.Desktop.ViewModels.Mileage;
 
-public partial class MileageLogViewModel : ViewModelBase, RenlaRa.Desktop.Services.INavigationAware, Services.ICacheableViewModel
+public partial class MileageLogViewModel : ViewModelBase, RenlaRa.Desktop.Services.INavigationAware, RenlaRa.Desktop.Services.ICacheableViewModel
 {
     private readonly IMediator _mediator;
     private readonly RenlaRa.Desktop.Services.IDesktopSettingsService? _settingsService;

@@ -15,6 +15,7 @@ using RenlaRa.Desktop.Services;
 using RenlaRa.Domain.Chat;
 using RenlaRa.Domain.Mileage;
 using System.Net.Http;
+using Microsoft.Extensions.Configuration;
 
 namespace RenlaRa.Desktop.ViewModels.Mileage;
 
@@ -558,13 +559,15 @@ public partial class MileageTripDialogViewModel : ViewModelBase
         {
             decimal? distance = null;
 
-            // 1) Prefer the distance lookup service when a key is configured.
+            // 1) Prefer the distance lookup service when a key and the service's address
+            // (setting Mileage:DistanceLookupBaseUrl) are configured.
             var apiKey = _settingsService?.GoogleMapsApiKey;
-            if (!string.IsNullOrWhiteSpace(apiKey))
+            var baseUrl = App.GetService<IConfiguration>()?["Mileage:DistanceLookupBaseUrl"];
+            if (!string.IsNullOrWhiteSpace(apiKey) && Uri.TryCreate(baseUrl, UriKind.Absolute, out var baseAddress))
             {
                 // The client is created and disposed for each calculation, and the 10-second limit
                 // bounds how long the button stays busy.
-                using var httpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+                using var httpClient = new HttpClient { BaseAddress = baseAddress, Timeout = TimeSpan.FromSeconds(10) };
                 var lookupService = new DistanceLookupService(httpClient, apiKey);
                 var result = await lookupService.GetDrivingDistanceAsync(StartLocation, EndLocation);
                 if (result != null)
@@ -619,7 +622,7 @@ public partial class MileageTripDialogViewModel : ViewModelBase
         {
             AIProvider? provider = null;
             // The order sets the preference, and the first provider reported as available is used.
-            foreach (var candidate in new[] { AIProvider.AnthropicClaude, AIProvider.OpenAI, AIProvider.GoogleAI })
+            foreach (var candidate in new[] { AIProvider.Claude, AIProvider.OpenAI, AIProvider.Gemini })
             {
                 if (_chatAIService.IsProviderAvailable(candidate))
                 {

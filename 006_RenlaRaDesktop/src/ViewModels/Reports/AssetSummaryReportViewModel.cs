@@ -61,8 +61,8 @@ public partial class AssetSummaryReportViewModel : ReportViewModelBase
 
     public AssetSummaryReportViewModel(
         IMediator mediator,
-        Services.INavigationService? navigationService = null,
-        Services.ICacheInvalidationService? cacheInvalidationService = null)
+        RenlaRa.Desktop.Services.INavigationService? navigationService = null,
+        RenlaRa.Desktop.Services.ICacheInvalidationService? cacheInvalidationService = null)
         : base(mediator, navigationService, null, cacheInvalidationService)
     {
         ReportTitle = "Property & Asset Summary";

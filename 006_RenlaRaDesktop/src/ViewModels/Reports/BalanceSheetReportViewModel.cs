@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using RenlaRa.Application.Accounts.Queries.GetAccountBalancesAsOfDate;
 using RenlaRa.Application.Transactions.DTOs;
+using RenlaRa.Application.Export.Models;
 
 namespace RenlaRa.Desktop.ViewModels.Reports;
 

@@ -8,6 +8,7 @@ using RenlaRa.Application.Budgets.Queries.GetBudgets;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.Services.Reporting;
 using RenlaRa.Desktop.Services.Reporting.Documents;
+using RenlaRa.Application.Export.Models;
 
 namespace RenlaRa.Desktop.ViewModels.Reports;
 

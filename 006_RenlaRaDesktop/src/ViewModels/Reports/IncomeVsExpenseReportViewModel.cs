@@ -11,6 +11,7 @@ using RenlaRa.Application.Transactions.DTOs;
 using RenlaRa.Desktop.Services.Reporting;
 using RenlaRa.Desktop.Services.Reporting.Documents;
 using SkiaSharp;
+using RenlaRa.Application.Export.Models;
 
 namespace RenlaRa.Desktop.ViewModels.Reports;
 
@@ -81,9 +82,9 @@ public partial class IncomeVsExpenseReportViewModel : ReportViewModelBase
 
     public IncomeVsExpenseReportViewModel(
         IMediator mediator,
-        Services.INavigationService? navigationService = null,
-        Services.IDesktopSettingsService? settingsService = null,
-        Services.ICacheInvalidationService? cacheInvalidationService = null)
+        RenlaRa.Desktop.Services.INavigationService? navigationService = null,
+        RenlaRa.Desktop.Services.IDesktopSettingsService? settingsService = null,
+        RenlaRa.Desktop.Services.ICacheInvalidationService? cacheInvalidationService = null)
         : base(mediator, navigationService, settingsService, cacheInvalidationService)
     {
         ReportTitle = "Income vs Expenses";

@@ -8,6 +8,7 @@ using MediatR;
 using RenlaRa.Application.Invoices.DTOs;
 using RenlaRa.Application.Invoices.Queries.GetInvoicePaymentsReport;
 using RenlaRa.Desktop.Services;
+using RenlaRa.Application.Export.Models;
 
 namespace RenlaRa.Desktop.ViewModels.Reports;
 

@@ -4,13 +4,14 @@ using System.Diagnostics;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MediatR;
-using RenlaRa.Application.Reports.Queries.TransactionRegister;
 using RenlaRa.Application.Reports.Services;
 using RenlaRa.Application.Transactions.DTOs;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.Services.Reporting;
 using RenlaRa.Desktop.Services.Reporting.Documents;
 using QuestPDF.Fluent;
+using RenlaRa.Application.Export.Models;
+using ServicePLSectionType = RenlaRa.Application.Reports.Services.PLSectionType;
 
 namespace RenlaRa.Desktop.ViewModels.Reports;
 
@@ -363,19 +364,19 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
 
         // Distinct category names per section, across current and comparison data.
         var revenueCategories = allClassifications
-            .Where(c => c.C.Section == PLSectionType.Revenue)
+            .Where(c => c.C.Section == ServicePLSectionType.Revenue)
             .Select(c => c.C.DisplayName).Distinct()
             .OrderBy(n => n, StringComparer.OrdinalIgnoreCase).ToList();
 
         var cogsCategories = allClassifications
-            .Where(c => c.C.Section == PLSectionType.COGS)
+            .Where(c => c.C.Section == ServicePLSectionType.CostOfGoodsSold)
             .Select(c => c.C.DisplayName).Distinct()
             .OrderBy(n => n, StringComparer.OrdinalIgnoreCase).ToList();
 
         // Index of the TOTAL column, skipped when checking rows for non-zero amounts.
         var totalColIndex = colCount > 0 && columns[colCount - 1].IsTotal ? colCount - 1 : -1;
 
-        var revenueTotals = GetSectionTotals(PLSectionType.Revenue, null, columns, periodData, true);
+        var revenueTotals = GetSectionTotals(ServicePLSectionType.Revenue, null, columns, periodData, true);
         // The array is shared, not copied, so the TOTAL fix-up below also changes revenueTotals.
         // GROSS PROFIT and NET OPERATING INCOME therefore see the summed TOTAL revenue too.
         _totalRevenuePerColumn = revenueTotals;
@@ -403,7 +404,7 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
             items.Add(revHeader);
             foreach (var cat in revenueCategories)
             {
-                var line = MakeLineItem(cat, PLSectionType.Revenue, null, cat, columns, periodData, comparisonData, hasPY, 1, true);
+                var line = MakeLineItem(cat, ServicePLSectionType.Revenue, null, cat, columns, periodData, comparisonData, hasPY, 1, true);
                 // Rows that are zero in every period and comparison column are dropped. A category
                 // whose amounts net to zero in every column disappears even though it had
                 // transactions.
@@ -413,7 +414,7 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
             }
             // The subtotal is computed from the raw data, not from the visible rows, so hidden
             // all-zero rows cannot change it.
-            var revSub = MakeSubtotal("Total Revenue", PLSectionType.Revenue, null, columns, periodData, comparisonData, hasPY, true);
+            var revSub = MakeSubtotal("Total Revenue", ServicePLSectionType.Revenue, null, columns, periodData, comparisonData, hasPY, true);
             revSub.SectionKey = "REVENUE";
             items.Add(revSub);
             items.Add(MakeSeparator(colCount, hasPY));
@@ -429,19 +430,19 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
             {
                 // Passing false for isPositiveNatural negates COGS amounts so costs show as
                 // positive figures, and subtraction in GROSS PROFIT gives revenue minus cost.
-                var line = MakeLineItem(cat, PLSectionType.COGS, null, cat, columns, periodData, comparisonData, hasPY, 1, false);
+                var line = MakeLineItem(cat, ServicePLSectionType.CostOfGoodsSold, null, cat, columns, periodData, comparisonData, hasPY, 1, false);
                 if (!HasNonZeroAmounts(line, totalColIndex)) continue;
                 line.SectionKey = "COGS";
                 items.Add(line);
             }
-            var cogsSub = MakeSubtotal("Total COGS", PLSectionType.COGS, null, columns, periodData, comparisonData, hasPY, false);
+            var cogsSub = MakeSubtotal("Total COGS", ServicePLSectionType.CostOfGoodsSold, null, columns, periodData, comparisonData, hasPY, false);
             cogsSub.SectionKey = "COGS";
             items.Add(cogsSub);
             items.Add(MakeSeparator(colCount, hasPY));
 
             // Totals are taken here only when COGS rows exist. Otherwise cogsTotals stays empty
             // and gross profit equals revenue.
-            cogsTotals = GetSectionTotals(PLSectionType.COGS, null, columns, periodData, false);
+            cogsTotals = GetSectionTotals(ServicePLSectionType.CostOfGoodsSold, null, columns, periodData, false);
         }
 
         // ── GROSS PROFIT = Revenue - COGS ──
@@ -450,7 +451,7 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
 
         // ── Operating Expenses (sub-grouped by GroupName) ──
         var opexGroupNames = allClassifications
-            .Where(c => c.C.Section == PLSectionType.OperatingExpenses && c.C.GroupName != null)
+            .Where(c => c.C.Section == ServicePLSectionType.OperatingExpense && c.C.GroupName != null)
             .Select(c => c.C.GroupName!)
             .Distinct().OrderBy(g => g).ToList();
 
@@ -460,7 +461,7 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
 
         // The header is added when any operating expense exists, even if no group rows end up
         // under it. Total Operating Expenses is added only when at least one group was emitted.
-        if (allClassifications.Where(c => c.C.Section == PLSectionType.OperatingExpenses).ToList().Count > 0)
+        if (allClassifications.Where(c => c.C.Section == ServicePLSectionType.OperatingExpense).ToList().Count > 0)
         {
             var opexHeader = MakeSectionHeader("OPERATING EXPENSES", colCount, hasPY);
             opexHeader.SectionKey = "OPEX";
@@ -469,7 +470,7 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
             foreach (var groupName in opexGroupNames)
             {
                 var groupCats = allClassifications
-                    .Where(c => c.C.Section == PLSectionType.OperatingExpenses && c.C.GroupName == groupName)
+                    .Where(c => c.C.Section == ServicePLSectionType.OperatingExpense && c.C.GroupName == groupName)
                     .Select(c => c.C.DisplayName).Distinct()
                     .OrderBy(n => n, StringComparer.OrdinalIgnoreCase).ToList();
                 if (groupCats.Count == 0) continue;
@@ -482,16 +483,16 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
                 items.Add(groupHeader);
                 foreach (var cat in groupCats)
                 {
-                    var line = MakeLineItem(cat, PLSectionType.OperatingExpenses, groupName, cat, columns, periodData, comparisonData, hasPY, 2, false);
+                    var line = MakeLineItem(cat, ServicePLSectionType.OperatingExpense, groupName, cat, columns, periodData, comparisonData, hasPY, 2, false);
                     if (!HasNonZeroAmounts(line, totalColIndex)) continue;
                     line.SectionKey = "OPEX";
                     line.GroupKey = groupName;
                     items.Add(line);
                 }
-                var groupTotals = GetGroupTotals(PLSectionType.OperatingExpenses, groupName, columns, periodData, false);
+                var groupTotals = GetGroupTotals(ServicePLSectionType.OperatingExpense, groupName, columns, periodData, false);
                 // Without a comparison, a zero array keeps the per-column accumulation below
                 // uniform.
-                var groupCompTotals = hasPY ? GetGroupTotals(PLSectionType.OperatingExpenses, groupName, columns, comparisonData, false) : new decimal[colCount];
+                var groupCompTotals = hasPY ? GetGroupTotals(ServicePLSectionType.OperatingExpense, groupName, columns, comparisonData, false) : new decimal[colCount];
                 // IndentLevel 1 together with GroupKey makes this the group subtotal. It stays
                 // visible when only the group is collapsed, and hides when the whole OPEX section
                 // is collapsed.
@@ -534,10 +535,10 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
         var netOperatingComp = new decimal[colCount];
         if (hasPY)
         {
-            var revComp = GetSectionTotals(PLSectionType.Revenue, null, columns, comparisonData, true);
+            var revComp = GetSectionTotals(ServicePLSectionType.Revenue, null, columns, comparisonData, true);
             // Comparison COGS is only fetched when the COGS section exists, which mirrors the
             // current-period branch.
-            var cogsComp = cogsCategories.Count > 0 ? GetSectionTotals(PLSectionType.COGS, null, columns, comparisonData, false) : new decimal[colCount];
+            var cogsComp = cogsCategories.Count > 0 ? GetSectionTotals(ServicePLSectionType.CostOfGoodsSold, null, columns, comparisonData, false) : new decimal[colCount];
             totalCompGross = ComputeGrossProfit(revComp, cogsComp);
             for (int i = 0; i < colCount; i++)
                 netOperatingComp[i] = totalCompGross[i] - totalOpexCompAmounts[i];
@@ -554,11 +555,11 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
 
         // ── Other Income / Expenses ──
         var otherIncomeCategories = allClassifications
-            .Where(c => c.C.Section == PLSectionType.OtherIncome)
+            .Where(c => c.C.Section == ServicePLSectionType.OtherIncome)
             .Select(c => c.C.DisplayName).Distinct()
             .OrderBy(n => n, StringComparer.OrdinalIgnoreCase).ToList();
         var otherExpenseCategories = allClassifications
-            .Where(c => c.C.Section == PLSectionType.OtherExpense)
+            .Where(c => c.C.Section == ServicePLSectionType.OtherExpense)
             .Select(c => c.C.DisplayName).Distinct()
             .OrderBy(n => n, StringComparer.OrdinalIgnoreCase).ToList();
         var totalOtherPeriod = new decimal[colCount];
@@ -571,7 +572,7 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
 
             foreach (var cat in otherIncomeCategories)
             {
-                var line = MakeLineItem(cat, PLSectionType.OtherIncome, null, cat, columns, periodData, comparisonData, hasPY, 1, true);
+                var line = MakeLineItem(cat, ServicePLSectionType.OtherIncome, null, cat, columns, periodData, comparisonData, hasPY, 1, true);
                 // Other totals are accumulated before the zero-row check, so a row that is then
                 // skipped still feeds the subtotal and NET INCOME.
                 for (int i = 0; i < colCount; i++)
@@ -588,7 +589,7 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
                 // keepSign leaves other expenses at their signed amounts, so they can simply be
                 // added to other income in one net figure. Income of 500 and an expense of -120
                 // give a subtotal of 380.
-                var line = MakeLineItem(cat, PLSectionType.OtherExpense, null, cat, columns, periodData, comparisonData, hasPY, 1, false, true);
+                var line = MakeLineItem(cat, ServicePLSectionType.OtherExpense, null, cat, columns, periodData, comparisonData, hasPY, 1, false, true);
                 for (int i = 0; i < colCount; i++)
                 {
                     totalOtherPeriod[i] += line.PeriodAmounts[i];
@@ -853,7 +854,7 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
     /// cost/expense sections negate the signed amount so they display as positive magnitudes.
     /// The TOTAL column is left at zero.
     /// </summary>
-    private decimal[] GetSectionTotals(PLSectionType section, string? groupName, List<PeriodColumn> columns,
+    private decimal[] GetSectionTotals(ServicePLSectionType section, string? groupName, List<PeriodColumn> columns,
         Dictionary<int, List<(PLClassification C, decimal Amount)>> data, bool isPositiveNatural)
     {
         var totals = new decimal[columns.Count];
@@ -876,10 +877,10 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
         return totals;
     }
 
-    private decimal[] GetGroupTotals(PLSectionType section, string groupName, List<PeriodColumn> columns,
+    private decimal[] GetGroupTotals(ServicePLSectionType section, string groupName, List<PeriodColumn> columns,
         Dictionary<int, List<(PLClassification C, decimal Amount)>> data, bool isPositiveNatural) => GetSectionTotals(section, groupName, columns, data, isPositiveNatural);
 
-    private ComparisonLineItem MakeLineItem(string name, PLSectionType section, string? groupName,
+    private ComparisonLineItem MakeLineItem(string name, ServicePLSectionType section, string? groupName,
         string displayName, List<PeriodColumn> columns,
         Dictionary<int, List<(PLClassification C, decimal Amount)>> periodData,
         Dictionary<int, List<(PLClassification C, decimal Amount)>> comparisonData,
@@ -922,7 +923,7 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
         };
     }
 
-    private ComparisonLineItem MakeSubtotal(string name, PLSectionType section, string? groupName,
+    private ComparisonLineItem MakeSubtotal(string name, ServicePLSectionType section, string? groupName,
         List<PeriodColumn> columns,
         Dictionary<int, List<(PLClassification C, decimal Amount)>> periodData,
         Dictionary<int, List<(PLClassification C, decimal Amount)>> comparisonData,
@@ -965,10 +966,10 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
         var compTotals = new decimal[colCount];
         if (hasPY)
         {
-            var cA = GetSectionTotals(PLSectionType.Revenue, null, columns, comparisonData, true);
+            var cA = GetSectionTotals(ServicePLSectionType.Revenue, null, columns, comparisonData, true);
             // An empty totalsB means there is no COGS section, so comparison COGS is treated as
             // zero as well.
-            var cB = totalsB.Length > 0 ? GetSectionTotals(PLSectionType.COGS, null, columns, comparisonData, false) : new decimal[colCount];
+            var cB = totalsB.Length > 0 ? GetSectionTotals(ServicePLSectionType.CostOfGoodsSold, null, columns, comparisonData, false) : new decimal[colCount];
             for (int i = 0; i < colCount; i++)
             {
                 compTotals[i] = subtract
@@ -1068,7 +1069,7 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
 
     protected override async Task PerformExportAsync(ExportFormat format)
     {
-        if (format == ExportFormat.CSV)
+        if (format == ExportFormat.Csv)
         {
             await ExportToCsvAsync();
             return;
@@ -1156,10 +1157,10 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
     }
 
     protected override byte[] GenerateScaledPdfBytes(
-        Services.Reporting.ScalingResult scalingResult,
-        Services.PaperSize paperSize,
-        Services.PageOrientation orientation,
-        Services.PageMargins margins)
+        RenlaRa.Desktop.Services.Reporting.ScalingResult scalingResult,
+        RenlaRa.Desktop.Services.PaperSize paperSize,
+        RenlaRa.Desktop.Services.PageOrientation orientation,
+        RenlaRa.Desktop.Services.PageMargins margins)
     {
         var reportData = BuildReportData();
         if (reportData == null)

@@ -7,6 +7,7 @@ using RenlaRa.Application.Transactions.DTOs;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.Services.Reporting;
 using RenlaRa.Desktop.Services.Reporting.Documents;
+using RenlaRa.Application.Export.Models;
 using ServicePLSectionType = RenlaRa.Application.Reports.Services.PLSectionType;
 
 namespace RenlaRa.Desktop.ViewModels.Reports;
@@ -263,13 +264,13 @@ public partial class ProfitLossReportViewModel : ReportViewModelBase
 
     private List<ClassifiedTransaction> ClassifyTransactions(IReadOnlyList<TransactionListItemDto> transactions)
     {
-        // Transfers are dropped before classifying; Excluded and Income sections are dropped
+        // Transfers are dropped before classifying; Transfer and Uncategorized sections are dropped
         // after, so neither reaches any section total.
         return transactions
             .Where(t => !_classificationService.IsTransfer(t.CategoryName, t.IsTransfer, t.CategoryType))
             .Select(t => new ClassifiedTransaction(
                 _classificationService.Classify(t.CategoryName, t.Amount, t.CategoryType), t))
-            .Where(ct => ct.Classification.Section != ServicePLSectionType.Excluded && ct.Classification.Section != ServicePLSectionType.Income)
+            .Where(ct => ct.Classification.Section != ServicePLSectionType.Transfer && ct.Classification.Section != ServicePLSectionType.Uncategorized)
             .ToList();
     }
 
@@ -353,17 +354,17 @@ public partial class ProfitLossReportViewModel : ReportViewModelBase
 
         // Operating expenses without a GroupName are never placed in any group, so they are left
         // out of totalOpEx and operating income.
-        var allGroupNames = current.Where(ct => ct.Classification.Section == ServicePLSectionType.OperatingExpenses && ct.Classification.GroupName is not null)
+        var allGroupNames = current.Where(ct => ct.Classification.Section == ServicePLSectionType.OperatingExpense && ct.Classification.GroupName is not null)
             .Select(ct => ct.Classification.GroupName!)
-            .Concat(comparison.Where(ct => ct.Classification.Section == ServicePLSectionType.OperatingExpenses && ct.Classification.GroupName is not null).Select(ct => ct.Classification.GroupName!))
+            .Concat(comparison.Where(ct => ct.Classification.Section == ServicePLSectionType.OperatingExpense && ct.Classification.GroupName is not null).Select(ct => ct.Classification.GroupName!))
             .Distinct()
             .OrderBy(g => g)
             .ToList();
 
         foreach (var groupName in allGroupNames)
         {
-            var currentInGroup = current.Where(ct => ct.Classification.Section == ServicePLSectionType.OperatingExpenses && ct.Classification.GroupName == groupName).ToList();
-            var compInGroup = comparison.Where(ct => ct.Classification.Section == ServicePLSectionType.OperatingExpenses && ct.Classification.GroupName == groupName).ToList();
+            var currentInGroup = current.Where(ct => ct.Classification.Section == ServicePLSectionType.OperatingExpense && ct.Classification.GroupName == groupName).ToList();
+            var compInGroup = comparison.Where(ct => ct.Classification.Section == ServicePLSectionType.OperatingExpense && ct.Classification.GroupName == groupName).ToList();
 
             var subCategoryNames = currentInGroup.Select(ct => ct.Classification.DisplayName)
                 .Union(compInGroup.Select(ct => ct.Classification.DisplayName))
@@ -423,7 +424,7 @@ public partial class ProfitLossReportViewModel : ReportViewModelBase
         var otherIncomeLines = BuildSectionLines(current, comparison, ServicePLSectionType.OtherIncome, ViewModels.Reports.PLSectionType.OtherIncomeExpenses, false);
         lines.AddRange(otherIncomeLines);
 
-        var otherExpenseLines = BuildSectionLines(current, comparison, ServicePLSectionType.OtherExpenses, ViewModels.Reports.PLSectionType.OtherIncomeExpenses, false);
+        var otherExpenseLines = BuildSectionLines(current, comparison, ServicePLSectionType.OtherExpense, ViewModels.Reports.PLSectionType.OtherIncomeExpenses, false);
         lines.AddRange(otherExpenseLines);
 
         return lines;

@@ -14,6 +14,7 @@ using RenlaRa.Desktop.ViewModels.Common;
 using RenlaRa.Application.Categories.DTOs;
 using RenlaRa.Domain.Categorization;
 using System.Linq;
+using RenlaRa.Application.Export.Models;
 
 namespace RenlaRa.Desktop.ViewModels.Reports;
 
@@ -686,7 +687,7 @@ public abstract partial class ReportViewModelBase : ViewModelBase
     /// Gets the layout information for print scaling.
     /// Override in derived classes to provide report-specific layout info.
     /// </summary>
-    protected virtual Services.Reporting.ReportLayoutInfo? GetLayoutInfo()
+    protected virtual RenlaRa.Desktop.Services.Reporting.ReportLayoutInfo? GetLayoutInfo()
     {
         return null;
     }
@@ -696,7 +697,7 @@ public abstract partial class ReportViewModelBase : ViewModelBase
     /// Override in derived classes to provide scaled PDF generation.
     /// </summary>
     protected virtual byte[]? GenerateScaledPdfBytes(
-        Services.Reporting.ScalingResult scalingResult,
+        RenlaRa.Desktop.Services.Reporting.ScalingResult scalingResult,
         PaperSize paperSize,
         PageOrientation orientation,
         PageMargins margins)

@@ -8,17 +8,7 @@ using LiveChartsCore.SkiaSharpView.Avalonia;
 using LiveChartsCore.SkiaSharpView.Painting;
 using MediatR;
 using Microsoft.Extensions.DependencyInjection;
-using RenlaRa.Application.Finances.Accounts;
-using RenlaRa.Application.Finances.Budgets;
-using RenlaRa.Application.Finances.Categories;
-using RenlaRa.Application.Finances.Contacts;
-using RenlaRa.Application.Finances.Currencies;
-using RenlaRa.Application.Finances.Reports;
-using RenlaRa.Application.Finances.Transactions;
-using RenlaRa.Domain.Entities;
-using RenlaRa.Domain.Extensions;
 using RenlaRa.Desktop.Services;
-using RenlaRa.Domain.ValueObjects;
 using Serilog;
 using SkiaSharp;
 

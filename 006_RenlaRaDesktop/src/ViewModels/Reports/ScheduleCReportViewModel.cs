@@ -18,6 +18,7 @@ using RenlaRa.Desktop.Services.Reporting.Documents;
 using RenlaRa.Domain.Tax;
 using RenlaRa.Domain.Accounts;
 using Avalonia.Threading;
+using RenlaRa.Application.Export.Models;
 
 namespace RenlaRa.Desktop.ViewModels.Reports;
 

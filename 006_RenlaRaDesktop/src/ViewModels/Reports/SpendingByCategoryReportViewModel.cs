@@ -10,6 +10,7 @@ using RenlaRa.Application.Transactions.Queries;
 using SkiaSharp;
 using System.Text;
 using RenlaRa.Desktop.Services;
+using RenlaRa.Application.Export.Models;
 
 namespace RenlaRa.Desktop.ViewModels.Reports;
 
@@ -673,18 +674,18 @@ public partial class SpendingByCategoryReportViewModel : ReportViewModelBase
     protected override byte[] GeneratePdfBytes()
     {
         var report = BuildReportData();
-        var document = new Services.Reporting.Documents.SpendingByCategoryReportDocument(report, ReportCompanyName);
+        var document = new RenlaRa.Desktop.Services.Reporting.Documents.SpendingByCategoryReportDocument(report, ReportCompanyName);
         return document.GeneratePdf();
     }
 
-    internal Services.Reporting.SpendingByCategoryReportData BuildReportData()
+    internal RenlaRa.Desktop.Services.Reporting.SpendingByCategoryReportData BuildReportData()
     {
         // Any view mode not listed prints as Summary.
         var printViewMode = ViewMode switch
         {
-            SpendingReportViewMode.Detail => Services.Reporting.SpendingReportPrintViewMode.Detail,
-            SpendingReportViewMode.Transactions => Services.Reporting.SpendingReportPrintViewMode.Transactions,
-            _ => Services.Reporting.SpendingReportPrintViewMode.Summary
+            SpendingReportViewMode.Detail => RenlaRa.Desktop.Services.Reporting.SpendingReportPrintViewMode.Detail,
+            SpendingReportViewMode.Transactions => RenlaRa.Desktop.Services.Reporting.SpendingReportPrintViewMode.Transactions,
+            _ => RenlaRa.Desktop.Services.Reporting.SpendingReportPrintViewMode.Summary
         };
 
         if (ViewMode == SpendingReportViewMode.Detail)
@@ -694,13 +695,13 @@ public partial class SpendingByCategoryReportViewModel : ReportViewModelBase
                 ? CategoryDetailGroups.ToList()
                 : ComputeDetailGroups();
 
-            var detailGroups = detailSnapshot.Select(g => new Services.Reporting.CategoryDetailGroupData
+            var detailGroups = detailSnapshot.Select(g => new RenlaRa.Desktop.Services.Reporting.CategoryDetailGroupData
             {
                 Category = g.CategoryName,
                 Amount = g.Amount,
                 Percentage = g.Percentage,
                 TransactionCount = g.TransactionCount,
-                Subcategories = g.Subcategories.Select(s => new Services.Reporting.SubcategoryDetailData
+                Subcategories = g.Subcategories.Select(s => new RenlaRa.Desktop.Services.Reporting.SubcategoryDetailData
                 {
                     Subcategory = s.SubcategoryName,
                     Amount = s.Amount,
@@ -709,7 +710,7 @@ public partial class SpendingByCategoryReportViewModel : ReportViewModelBase
                 }).ToList()
             }).ToList();
 
-            return new Services.Reporting.SpendingByCategoryReportData
+            return new RenlaRa.Desktop.Services.Reporting.SpendingByCategoryReportData
             {
                 Title = ReportTitle,
                 StartDate = StartDate,
@@ -733,20 +734,20 @@ public partial class SpendingByCategoryReportViewModel : ReportViewModelBase
             // and counts still cover every transaction.
             var includeAll = PdfTransactionScope == PdfTransactionScope.IncludeAll;
 
-            var transactionGroups = transactionSnapshot.Select(g => new Services.Reporting.CategoryDetailGroupData
+            var transactionGroups = transactionSnapshot.Select(g => new RenlaRa.Desktop.Services.Reporting.CategoryDetailGroupData
             {
                 Category = g.CategoryName,
                 Amount = g.Amount,
                 Percentage = g.Percentage,
                 TransactionCount = g.TransactionCount,
-                Subcategories = g.Subcategories.Select(s => new Services.Reporting.SubcategoryDetailData
+                Subcategories = g.Subcategories.Select(s => new RenlaRa.Desktop.Services.Reporting.SubcategoryDetailData
                 {
                     Subcategory = s.SubcategoryName,
                     Amount = s.Amount,
                     Percentage = s.Percentage,
                     TransactionCount = s.TransactionCount,
                     Transactions = includeAll || s.IsExpanded
-                        ? s.Transactions.Select(t => new Services.Reporting.TransactionDetailData
+                        ? s.Transactions.Select(t => new RenlaRa.Desktop.Services.Reporting.TransactionDetailData
                         {
                             Date = t.Date,
                             Payee = t.Payee,
@@ -754,11 +755,11 @@ public partial class SpendingByCategoryReportViewModel : ReportViewModelBase
                             AccountName = t.AccountName,
                             Amount = t.Amount
                         }).ToList()
-                        : new List<Services.Reporting.TransactionDetailData>()
+                        : new List<RenlaRa.Desktop.Services.Reporting.TransactionDetailData>()
                 }).ToList()
             }).ToList();
 
-            return new Services.Reporting.SpendingByCategoryReportData
+            return new RenlaRa.Desktop.Services.Reporting.SpendingByCategoryReportData
             {
                 Title = ReportTitle,
                 StartDate = StartDate,
@@ -772,14 +773,14 @@ public partial class SpendingByCategoryReportViewModel : ReportViewModelBase
         }
 
         // Summary rows follow the current on-screen sort and use the adjusted percentages.
-        var categories = CategorySpending.Select(c => new Services.Reporting.CategorySpendingData
+        var categories = CategorySpending.Select(c => new RenlaRa.Desktop.Services.Reporting.CategorySpendingData
         {
             Category = c.CategoryName,
             Amount = c.Amount,
             Percentage = c.Percentage,
         }).ToList();
 
-        return new Services.Reporting.SpendingByCategoryReportData
+        return new RenlaRa.Desktop.Services.Reporting.SpendingByCategoryReportData
         {
             Title = ReportTitle,
             StartDate = StartDate,
@@ -795,10 +796,10 @@ public partial class SpendingByCategoryReportViewModel : ReportViewModelBase
     /// Any value not listed, including DatePayeeAmount itself, maps to the plain date, payee and
     /// amount set.
     /// </summary>
-    private static Services.Reporting.SpendingTransactionColumnSet MapColumnSet(TransactionColumnSet columnSet) => columnSet switch
+    private static RenlaRa.Desktop.Services.Reporting.SpendingTransactionColumnSet MapColumnSet(TransactionColumnSet columnSet) => columnSet switch
     {
-        TransactionColumnSet.DatePayeeMemoAmount => Services.Reporting.SpendingTransactionColumnSet.DatePayeeMemoAmount,
-        TransactionColumnSet.DatePayeeAccountMemoAmount => Services.Reporting.SpendingTransactionColumnSet.DatePayeeAccountMemoAmount,
-        _ => Services.Reporting.SpendingTransactionColumnSet.DatePayeeAmount
+        TransactionColumnSet.DatePayeeMemoAmount => RenlaRa.Desktop.Services.Reporting.SpendingTransactionColumnSet.DatePayeeMemoAmount,
+        TransactionColumnSet.DatePayeeAccountMemoAmount => RenlaRa.Desktop.Services.Reporting.SpendingTransactionColumnSet.DatePayeeAccountMemoAmount,
+        _ => RenlaRa.Desktop.Services.Reporting.SpendingTransactionColumnSet.DatePayeeAmount
     };
 }

@@ -14,6 +14,7 @@ using RenlaRa.Desktop.Services.Reporting.Documents;
 using RenlaRa.Domain.Enums;
 using SkiaSharp;
 using System.Text;
+using RenlaRa.Application.Export.Models;
 
 namespace RenlaRa.Desktop.ViewModels.Reports;
 

@@ -100,7 +100,7 @@ public partial class ServiceEditorDialogViewModel : ViewModelBase
     /// Fixed price shows no unit: 150 shows as "$150.00"; hourly 75 with a blank label shows
     /// "$75.00 / " followed by the hourly default unit label.
     /// </summary>
-    public string RatePreview => RateType == RateType.FixedPrice
+    public string RatePreview => RateType == RateType.Fixed
         ? $"${Rate:N2}"
         : $"${Rate:N2} / {EffectiveUnitLabel}";
 
@@ -112,14 +112,14 @@ public partial class ServiceEditorDialogViewModel : ViewModelBase
     public IReadOnlyList<RateTypeOption> RateTypeOptions { get; } = new[]
     {
         new RateTypeOption(RateType.Hourly, "Hourly", "Rate × Hours"),
-        new RateTypeOption(RateType.FixedPrice, "Fixed Price", "Flat fee"),
+        new RateTypeOption(RateType.Fixed, "Fixed Price", "Flat fee"),
         new RateTypeOption(RateType.PerUnit, "Per Unit", "Rate × Quantity"),
     };
 
     public string UnitLabelPlaceholder => RateType switch
     {
         RateType.Hourly => "e.g., hour",
-        RateType.FixedPrice => "e.g., project, flat",
+        RateType.Fixed => "e.g., project, flat",
         RateType.PerUnit => "e.g., each, session, unit",
         _ => "unit",
     };
@@ -206,7 +206,7 @@ public partial class ServiceEditorDialogViewModel : ViewModelBase
         // new type; a custom label the user typed is kept.
         if (string.IsNullOrWhiteSpace(UnitLabel) ||
             UnitLabel == RateType.Hourly.GetDefaultUnitLabel() ||
-            UnitLabel == RateType.FixedPrice.GetDefaultUnitLabel() ||
+            UnitLabel == RateType.Fixed.GetDefaultUnitLabel() ||
             UnitLabel == RateType.PerUnit.GetDefaultUnitLabel())
         {
             UnitLabel = value.GetDefaultUnitLabel();

@@ -37,8 +37,8 @@ public partial class ServicePickerViewModel : ViewModelBase
             // Only active services are requested, and at most five of them as recent ones.
             var query = new GetServiceLookupQuery(
                 ActiveOnly: true,
-                RecentOnly: true,
-                RecentLimit: 5);
+                IncludeRecentlyUsed: true,
+                RecentCount: 5);
 
             var result = await _mediator.Send(query);
 
@@ -82,7 +82,7 @@ public partial class ServicePickerViewModel : ViewModelBase
         try
         {
             var query = new SearchServicesQuery(
-                SearchText: SearchText,
+                SearchTerm: SearchText,
                 ActiveOnly: true
             );
             var results = await _mediator.Send(query);

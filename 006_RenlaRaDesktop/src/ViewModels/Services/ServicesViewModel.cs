@@ -10,7 +10,6 @@ using RenlaRa.Application.Services.Commands.ReactivateService;
 using RenlaRa.Application.Services.Commands.DuplicateService;
 using RenlaRa.Application.Services.Commands.DeactivateService;
 using RenlaRa.Application.Services.Queries.GetServices;
-using RenlaRa.Application.Services.Queries.GetServiceUsage;
 using RenlaRa.Application.Services.Queries.GetServiceSummary;
 using RenlaRa.Application.Services.Queries.SearchServices;
 using RenlaRa.Desktop.Services;
@@ -283,7 +282,7 @@ namespace RenlaRa.Desktop.ViewModels.Services
             {
                 // Group by rate type
                 var hourlyServices = filteredList.Where(s => s.RateType == RateType.Hourly).ToList();
-                var fixedPriceServices = filteredList.Where(s => s.RateType == RateType.FixedPrice).ToList();
+                var fixedPriceServices = filteredList.Where(s => s.RateType == RateType.Fixed).ToList();
                 var perUnitServices = filteredList.Where(s => s.RateType == RateType.PerUnit).ToList();
 
                 if (hourlyServices.Count > 0)

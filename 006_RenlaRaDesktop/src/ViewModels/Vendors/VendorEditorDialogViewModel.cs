@@ -18,6 +18,11 @@ public partial class VendorEditorDialogViewModel : ViewModelBase
     private readonly IMediator _mediator;
     private Guid? _editingId;
 
+    public VendorEditorDialogViewModel(IMediator mediator)
+    {
+        _mediator = mediator;
+    }
+
     public Action? OnSaved { get; set; }
     public Action? OnCancelled { get; set; }
 

@@ -5,6 +5,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
@@ -58,7 +59,7 @@ public partial class CustomerEditorDialog : UserControl
         {
             FontSize = 20,
             FontWeight = FontWeight.SemiBold,
-            [!TextBlock.TextProperty] = new Binding("DialogTitle")
+            [!TextBlock.TextProperty] = new Binding("Title")
         };
         SetResource(title, TextBlock.ForegroundProperty, "TextPrimaryBrush");
 
@@ -127,30 +128,30 @@ public partial class CustomerEditorDialog : UserControl
             Padding = InputPadding,
             ItemTemplate = new FuncDataTemplate<PaymentTerms>((terms, _) => BuildPaymentTermsItem(terms)),
             [!ItemsControl.ItemsSourceProperty] = new Binding("PaymentTermsOptions"),
-            [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedPaymentTerms")
+            [!SelectingItemsControl.SelectedItemProperty] = new Binding("DefaultPaymentTerms")
         };
 
         // DecimalPlaces 0 keeps the day count whole, and the thousands separator is off so a count
         // like 1000 is not shown as "1,000". The binding is explicitly two-way so typed values
-        // reach PaymentTermsDays.
+        // reach CustomPaymentTermsDays.
         var daysInput = new NumericTextBox
         {
             DecimalPlaces = 0,
             UseThousandSeparator = false,
             Watermark = "0",
             Width = 100,
-            [!NumericTextBox.ValueProperty] = new Binding("PaymentTermsDays") { Mode = BindingMode.TwoWay }
+            [!NumericTextBox.ValueProperty] = new Binding("CustomPaymentTermsDays") { Mode = BindingMode.TwoWay }
         };
         // Placed in column 2 of the "*,16,Auto" grid beside the picker; it is shown only while
-        // IsCustomPaymentTerms is true, and the Auto column then collapses to nothing.
+        // ShowCustomDays is true, and the Auto column then collapses to nothing.
         var daysField = At(Field(FieldLabel("Days"), daysInput), 2);
-        daysField[!Visual.IsVisibleProperty] = new Binding("IsCustomPaymentTerms");
+        daysField[!Visual.IsVisibleProperty] = new Binding("ShowCustomDays");
 
         var sameAsBilling = new CheckBox
         {
             Content = "Same as billing address",
             FontSize = 14,
-            [!ToggleButton.IsCheckedProperty] = new Binding("ShippingSameAsBilling")
+            [!ToggleButton.IsCheckedProperty] = new Binding("ShippingAddressSameAsBilling")
         };
         var sameAsBillingCard = new Border
         {
@@ -250,28 +251,28 @@ public partial class CustomerEditorDialog : UserControl
 
         var saveContent = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
         // The spinner sits beside the label rather than replacing it, so the button keeps its text
-        // while IsSaving is true.
-        saveContent.Children.Add(new ProgressRing
+        // while IsLoading is true.
+        saveContent.Children.Add(new FAProgressRing
         {
             Width = 16,
             Height = 16,
             IsIndeterminate = true,
-            [!Visual.IsVisibleProperty] = new Binding("IsSaving")
+            [!Visual.IsVisibleProperty] = new Binding("IsLoading")
         });
         saveContent.Children.Add(new TextBlock
         {
             Text = "Save",
-            [!Visual.IsVisibleProperty] = new Binding("IsEditMode")
+            [!Visual.IsVisibleProperty] = new Binding("IsEditing")
         });
-        // Save and Create are both present and bound to opposite values of IsEditMode, so exactly
+        // Save and Create are both present and bound to opposite values of IsEditing, so exactly
         // one label shows. The "!" prefix negates the bound value.
         saveContent.Children.Add(new TextBlock
         {
             Text = "Create",
-            [!Visual.IsVisibleProperty] = new Binding("!IsEditMode")
+            [!Visual.IsVisibleProperty] = new Binding("!IsEditing")
         });
 
-        // Enablement comes from CanSave through a direct binding on IsEnabled, in addition to
+        // Enablement comes from IsValid through a direct binding on IsEnabled, in addition to
         // whatever the bound SaveCommand reports.
         var saveButton = At(new Button
         {
@@ -280,7 +281,7 @@ public partial class CustomerEditorDialog : UserControl
             CornerRadius = new CornerRadius(6),
             Content = saveContent,
             [!Button.CommandProperty] = new Binding("SaveCommand"),
-            [!InputElement.IsEnabledProperty] = new Binding("CanSave")
+            [!InputElement.IsEnabledProperty] = new Binding("IsValid")
         }, 2);
         SetResource(saveButton, TemplatedControl.BackgroundProperty, "AccentPrimaryBrush");
         SetResource(saveButton, TemplatedControl.ForegroundProperty, "TextInverseBrush");

@@ -14,7 +14,6 @@ using Avalonia.Styling;
 using FluentIcons.Avalonia.Fluent;
 using FluentIcons.Common;
 using RenlaRa.Desktop.ViewModels.Customers;
-using RenlaRa.Application.DTOs;
 
 namespace RenlaRa.Desktop.Views.Customers;
 
@@ -207,20 +206,5 @@ public partial class CustomersView : UserControl
         });
     }
 
-    private void OnCustomerCardPressed(object? sender, PointerPressedEventArgs e)
-    {
-        // Selection happens only when the card's Tag is a CustomerSummaryDto and the view's
-        // DataContext is a CustomersViewModel. Otherwise the press is ignored.
-        if (sender is Border border && border.Tag is CustomerSummaryDto customer)
-        {
-            if (DataContext is CustomersViewModel viewModel)
-            {
-                // CanExecute is checked first so a disabled selection command is never run.
-                if (viewModel.SelectCustomerCommand.CanExecute(customer))
-                {
-                    viewModel.SelectCustomerCommand.Execute(customer);
-                }
-            }
-        }
-    }
+    // OnCustomerCardPressed is the one in CustomersView.axaml.cs (cards bound to CustomerItemViewModel).
 }

@@ -6,7 +6,7 @@ public partial class ScheduledSendsDialog : UserControl
 {
     public ScheduledSendsDialog()
     {
-        // Loads the paired XAML, whose bindings expect a ScheduledSendsDialogViewModel
+        // Loads the paired XAML, whose bindings expect a ScheduledSendsViewModel
         // DataContext.
         InitializeComponent();
     }

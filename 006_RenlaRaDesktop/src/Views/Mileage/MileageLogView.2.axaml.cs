@@ -17,7 +17,7 @@ using RenlaRa.Desktop.Converters;
 using RenlaRa.Desktop.ViewModels.Mileage;
 using DynamicResourceExtension = Avalonia.Markup.Xaml.MarkupExtensions.DynamicResourceExtension;
 using FAIconElement = FluentAvalonia.UI.Controls.FAIconElement;
-using ProgressRing = FluentAvalonia.UI.Controls.ProgressRing;
+using ProgressRing = FluentAvalonia.UI.Controls.FAProgressRing;
 
 namespace RenlaRa.Desktop.Views.Mileage;
 
@@ -30,15 +30,9 @@ public partial class MileageLogView : UserControl
     /// </summary>
     private const string DialogShadow = "0 8 32 0 #40000000";
 
-    /// <summary>
-    /// The whole visual tree is built in code rather than loaded from markup, so every binding path
-    /// below must match a property or command name on the bound view model exactly; a typo fails
-    /// silently at runtime.
-    /// </summary>
-    public MileageLogView()
-    {
-        InitializeComponent();
-    }
+    // The whole visual tree is built in code rather than loaded from markup, so every binding path
+    // below must match a property or command name on the bound view model exactly. The constructor
+    // is the one in MileageLogView.axaml.cs.
 
     /// <summary>
     /// Order matters here. The two data templates must be registered before the dialog hosts are
@@ -55,7 +49,7 @@ public partial class MileageLogView : UserControl
         DataTemplates.Add(new FuncDataTemplate<MileageTripDialogViewModel>((_, _) => BuildTripDialogContent()));
         DataTemplates.Add(new FuncDataTemplate<VehicleManagementViewModel>((_, _) => BuildVehicleManagementContent()));
 
-        var monospaceFont = (this.FindResource("MonospaceFont") ?? Application.Current?.FindResource("MonospaceFont")) as FontFamily;
+        var monospaceFont = (this.FindResource("MonospaceFont") ?? Avalonia.Application.Current?.FindResource("MonospaceFont")) as FontFamily;
 
         var root = new Panel();
         Content = root;

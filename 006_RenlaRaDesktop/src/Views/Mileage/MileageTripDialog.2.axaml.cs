@@ -5,12 +5,13 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using RenlaRa.Desktop.Controls;
 using FAIconElement = FluentAvalonia.UI.Controls.FAIconElement;
-using ProgressRing = FluentAvalonia.UI.Controls.ProgressRing;
+using ProgressRing = FluentAvalonia.UI.Controls.FAProgressRing;
 using Symbol = FluentIcons.Common.Symbol;
 using SymbolIcon = FluentIcons.Avalonia.Fluent.SymbolIcon;
 
@@ -200,7 +201,7 @@ public partial class MileageTripDialog : UserControl
         };
         // TwoWay is explicit so typed miles flow back to the view model; one decimal place, so
         // 12.34 is shown as 12.3.
-        milesInput.Bind(NumericTextBox.ValueProperty, new Binding("Miles", BindingMode.TwoWay));
+        milesInput.Bind(NumericTextBox.ValueProperty, new Binding("Miles") { Mode = BindingMode.TwoWay });
         AutomationProperties.SetAutomationId(milesInput, "MileageTripMilesInput");
 
         var roundTrip = new CheckBox
@@ -274,7 +275,7 @@ public partial class MileageTripDialog : UserControl
             UseThousandSeparator = true,
             Watermark = "0"
         };
-        input.Bind(NumericTextBox.ValueProperty, new Binding(valuePath, BindingMode.TwoWay));
+        input.Bind(NumericTextBox.ValueProperty, new Binding(valuePath) { Mode = BindingMode.TwoWay });
         return input;
     }
 
@@ -286,7 +287,7 @@ public partial class MileageTripDialog : UserControl
             FilterMode = AutoCompleteFilterMode.Contains,
             FontSize = 14
         };
-        box.Bind(AutoCompleteBox.TextProperty, new Binding(textPath, BindingMode.TwoWay));
+        box.Bind(AutoCompleteBox.TextProperty, new Binding(textPath) { Mode = BindingMode.TwoWay });
         // Both location boxes share one LocationSuggestions list, filtered by substring
         // ("Contains") rather than prefix.
         box.Bind(AutoCompleteBox.ItemsSourceProperty, new Binding("LocationSuggestions"));
@@ -382,7 +383,7 @@ public partial class MileageTripDialog : UserControl
             FilterMode = AutoCompleteFilterMode.Contains,
             FontSize = 14
         };
-        purposeBox.Bind(AutoCompleteBox.TextProperty, new Binding("Purpose", BindingMode.TwoWay));
+        purposeBox.Bind(AutoCompleteBox.TextProperty, new Binding("Purpose") { Mode = BindingMode.TwoWay });
         purposeBox.Bind(AutoCompleteBox.ItemsSourceProperty, new Binding("PurposeSuggestions"));
         AutomationProperties.SetAutomationId(purposeBox, "MileageTripPurposeInput");
         column.Children.Add(CreateField(CreateFieldLabel("Purpose", true), purposeBox, 0));
@@ -417,7 +418,7 @@ public partial class MileageTripDialog : UserControl
         // Unlike the brushes, the monospace font is looked up once at build time; if the resource
         // is missing or not a FontFamily the amount keeps the default font, and a later theme
         // change does not update it.
-        if (Application.Current?.FindResource("MonospaceFont") is FontFamily monospace)
+        if (Avalonia.Application.Current?.FindResource("MonospaceFont") is FontFamily monospace)
         {
             amount.FontFamily = monospace;
         }

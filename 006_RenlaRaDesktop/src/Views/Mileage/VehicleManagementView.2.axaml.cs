@@ -5,6 +5,7 @@ using Avalonia.Controls.Documents;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
@@ -138,7 +139,7 @@ public partial class VehicleManagementView : UserControl
             Spacing = 12
         };
         BindPath(loading, Visual.IsVisibleProperty, "IsLoading");
-        loading.Children.Add(new FluentAvalonia.UI.Controls.ProgressRing
+        loading.Children.Add(new FluentAvalonia.UI.Controls.FAProgressRing
         {
             IsIndeterminate = true,
             Width = 32,
@@ -637,7 +638,7 @@ public partial class VehicleManagementView : UserControl
         // While IsSaving is true, the ring and "Saving..." are shown and "Save" is hidden.
         // Otherwise only "Save" shows. The three visibility bindings must stay complementary, or
         // both labels can appear at once.
-        var savingRing = new FluentAvalonia.UI.Controls.ProgressRing
+        var savingRing = new FluentAvalonia.UI.Controls.FAProgressRing
         {
             Width = 16,
             Height = 16,

@@ -9,7 +9,7 @@ using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using RenlaRa.Desktop.ViewModels.Reports;
 using RenlaRa.Desktop.Views.Reports.Components;
-using ProgressRing = FluentAvalonia.UI.Controls.ProgressRing;
+using ProgressRing = FluentAvalonia.UI.Controls.FAProgressRing;
 using Symbol = FluentIcons.Common.Symbol;
 using SymbolIcon = FluentIcons.Avalonia.Fluent.SymbolIcon;
 
@@ -24,10 +24,7 @@ public partial class ProfitLossComparisonReport : UserControl
     private ScrollViewer CategoryScroller;
     private ScrollViewer DataScroller;
 
-    public ProfitLossComparisonReport()
-    {
-        InitializeComponent();
-    }
+    // The constructor is the one in ProfitLossComparisonReport.axaml.cs.
 
     /// <summary>
     /// Builds the tree in code; NameScope registration lets lookups by

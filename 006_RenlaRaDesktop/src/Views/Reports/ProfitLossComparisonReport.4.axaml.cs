@@ -23,10 +23,7 @@ public partial class ProfitLossComparisonReport : UserControl
     private static readonly FuncTemplate<Panel?> PeriodRowPanelTemplate =
         new(() => new StackPanel { Orientation = Orientation.Horizontal });
 
-    public ProfitLossComparisonReport()
-    {
-        InitializeComponent();
-    }
+    // The constructor is the one in ProfitLossComparisonReport.axaml.cs.
 
     private static Control CreatePeriodHeaderCell()
     {
@@ -36,9 +33,9 @@ public partial class ProfitLossComparisonReport : UserControl
             BorderThickness = new Thickness(0, 0, 0, 1),
             Margin = new Thickness(0, 0, 1, 0)
         };
-        // Width binds to ColumnWidth on the cell's DataContext, the period item, so each header
+        // Width binds to GroupWidth on the cell's DataContext, the period item, so each header
         // matches its column; an item without that property leaves the width unset.
-        header.Bind(Layoutable.WidthProperty, new Binding("ColumnWidth"));
+        header.Bind(Layoutable.WidthProperty, new Binding("GroupWidth"));
         // Theme brushes come through DynamicResourceExtension so headers re-style when the theme's
         // resources change, not only at creation.
         header.Bind(Border.BackgroundProperty, new DynamicResourceExtension("BackgroundTertiaryBrush"));

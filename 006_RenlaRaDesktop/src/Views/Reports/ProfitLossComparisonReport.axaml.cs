@@ -15,18 +15,7 @@ public partial class ProfitLossComparisonReport : UserControl
         InitializeComponent();
     }
 
-    protected override async void OnLoaded(RoutedEventArgs e)
-    {
-        base.OnLoaded(e);
-
-        // Restore any saved window position/size right before the
-        // window is first shown — earlier than this would fight Avalonia
-        // with a frame that hasn't been laid out yet. One-shot.
-        if (Application.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime life)
-        {
-            await WindowGeometryStore.RestoreNextNewWindowAsync(life);
-        }
-    }
+    // OnLoaded is the one in ProfitLossComparisonReport.3.axaml.cs (it initializes the view model and links the scrollers).
 
     /// <summary>
     /// Toggle section/group expansion when the user clicks an

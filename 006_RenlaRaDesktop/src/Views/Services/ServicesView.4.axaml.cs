@@ -6,10 +6,7 @@ namespace RenlaRa.Desktop.Views.Services
 {
     public partial class ServicesView : UserControl
     {
-        public ServicesView()
-        {
-            InitializeComponent();
-        }
+        // The constructor is the one in ServicesView.axaml.cs.
 
         /// <summary>
         /// Builds the vertical item panel for a service entry; the service provider is accepted but

@@ -6,21 +6,12 @@ namespace RenlaRa.Desktop.Views.Vendors;
 /// <summary>
 /// Code-behind only loads the XAML; all state and commands come from VendorEditorViewModel.
 /// </summary>
-public class VendorEditorDialog : UserControl
+public partial class VendorEditorDialog : UserControl
 {
     public VendorEditorDialog()
     {
         InitializeComponent();
     }
 
-    /// <summary>
-    /// Passing false skips loading the markup, leaving the control empty.
-    /// </summary>
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
-    }
+    // InitializeComponent(bool loadXaml = true) is generated from VendorEditorDialog.axaml.
 }

@@ -1,19 +1,13 @@
 using Avalonia.Controls;
 using Avalonia.Input;
 using RenlaRa.Desktop.ViewModels.Vendors;
-using RenlaRa.Application.Features.Vendors.Models;
 using RenlaRa.Desktop.ViewModels.Customers;
-using RenlaRa.Desktop.Views.Shared;
 
 namespace RenlaRa.Desktop.Views.Vendors;
 
 public partial class VendorsView : UserControl
 {
-    public VendorsView()
-    {
-        // Loads the AXAML layout.
-        InitializeComponent();
-    }
+    // The constructor is the one in VendorsView.axaml.cs.
 
     /// <summary>
     /// Builds a vertical stack whose children sit 8 units apart, so stacked items are spaced evenly

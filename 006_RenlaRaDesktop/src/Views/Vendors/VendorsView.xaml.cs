@@ -18,28 +18,11 @@ namespace RenlaRa.Desktop.Views.Vendors;
 
 public partial class VendorsView : UserControl
 {
-    /// <summary>
-    /// Selects the vendor whose card was pressed by setting SelectedVendor. Presses from anything
-    /// other than a card bound to a VendorCardViewModel are ignored and left unhandled.
-    /// </summary>
-    private void OnVendorCardPressed(object? sender, PointerPressedEventArgs e)
-    {
-        if (sender is Border border && border.DataContext is VendorCardViewModel card)
-        {
-            // The press is marked handled before the view model check, so it stops bubbling here
-            // even when this view has no VendorsViewModel.
-            e.Handled = true;
-            
-            if (DataContext is VendorsViewModel vm)
-            {
-                vm.SelectedVendor = card;
-            }
-        }
-    }
+    // OnVendorCardPressed is the one in VendorsView.axaml.cs (cards bound to VendorItemViewModel).
 
     /// <summary>
     /// Builds one vendor card. Every Binding below resolves against the card's inherited
-    /// DataContext, which OnVendorCardPressed expects to be a VendorCardViewModel.
+    /// DataContext, which OnVendorCardPressed expects to be a VendorItemViewModel.
     /// </summary>
     private Border BuildVendorCard()
     {
