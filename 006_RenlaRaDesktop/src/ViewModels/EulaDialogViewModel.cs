@@ -6,7 +6,6 @@ using PDFtoImage;
 using SkiaSharp;
 using System;
 using System.Collections.ObjectModel;
-using System.Drawing;
 using System.IO;
 using System.Runtime.Versioning;
 using System.Threading.Tasks;

@@ -241,11 +241,11 @@ public partial class RootViewModel : ViewModelBase
     {
         // Keeps the scale in step when the setting is changed elsewhere, such as on the settings
         // page.
-        if (e.SettingName == nameof(DesktopSettings.InterfaceScale))
+        if (e.SettingName == nameof(IDesktopSettingsService.InterfaceScale))
         {
             InterfaceScaleFactor = _desktopSettingsService.InterfaceScale / 100.0;
         }
-        else if (e.SettingName == nameof(DesktopSettings.Density))
+        else if (e.SettingName == nameof(IDesktopSettingsService.Density))
         {
             ApplyDensity(_desktopSettingsService.Density);
         }
@@ -532,7 +532,7 @@ public partial class RootViewModel : ViewModelBase
             };
 
             // Give up after the timeout instead of blocking startup.
-            var openTask = _fileManagementService.ConnectToDatabaseAsync(info, testFirst: !string.IsNullOrEmpty(password));
+            var openTask = _fileManagementService.ConnectToDatabaseAsync(info, savePassword: !string.IsNullOrEmpty(password));
             // ScaleStep is 10, so this waits up to 10 seconds, the same as the file-open timeout.
             var completed = await Task.WhenAny(openTask, Task.Delay(TimeSpan.FromSeconds(ScaleStep)));
             if (completed != openTask)
@@ -1181,13 +1181,13 @@ public partial class RootViewModel : ViewModelBase
     [RelayCommand]
     private async Task CloseFileAsync()
     {
-        var result = await _fileManagementService.CloseFileAsync(showUnsavedPrompt: true);
+        var result = await _fileManagementService.CloseFileAsync(confirmUnsavedChanges: true);
         // When the first close only asks for confirmation, the second call closes without
         // prompting, so this command always closes the file.
         if (result.ConfirmRequired)
         {
             // Force close after prompt is shown
-            await _fileManagementService.CloseFileAsync(showUnsavedPrompt: false);
+            await _fileManagementService.CloseFileAsync(confirmUnsavedChanges: false);
         }
     }
 

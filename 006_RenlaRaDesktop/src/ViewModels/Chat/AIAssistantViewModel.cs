@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Input.Platform;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MediatR;
@@ -55,7 +56,7 @@ public partial class AIAssistantViewModel : ViewModelBase
     public ObservableCollection<ChatSessionListItemDto> Sessions { get; } = [];
     public ObservableCollection<ChatMessageDto> Messages { get; } = [];
 
-    public IReadOnlyList<ChatMode> AvailableModes { get; } = [ChatMode.FreeChat, ChatMode.Grounded];
+    public IReadOnlyList<ChatMode> AvailableModes { get; } = [ChatMode.General, ChatMode.RenlaRa];
 
     public AIAssistantViewModel(IMediator mediator, IChatAIService chatAIService)
     {

@@ -203,7 +203,7 @@ public partial class FileSecurityDialogViewModel : ObservableObject
             _logger.LogInformation("[FileSecurity] Removing password protection from {FilePath}", filePath);
 
             // Close the current file
-            await _fileManagementService.CloseFileAsync(saveChanges: false);
+            await _fileManagementService.CloseFileAsync(confirmUnsavedChanges: false);
             // This flag marks the point after which a failure leaves the ledger closed and must
             // trigger a reopen.
             fileClosed = true;
@@ -276,7 +276,7 @@ public partial class FileSecurityDialogViewModel : ObservableObject
             _logger.LogInformation("[FileSecurity] Adding password protection to {FilePath}", filePath);
 
             // Close the current file
-            await _fileManagementService.CloseFileAsync(saveChanges: false);
+            await _fileManagementService.CloseFileAsync(confirmUnsavedChanges: false);
             fileClosed = true;
 
             _logger.LogDebug("[FileSecurity] File closed, starting encryption");
@@ -357,7 +357,7 @@ public partial class FileSecurityDialogViewModel : ObservableObject
             _logger.LogInformation("[FileSecurity] Changing password for {FilePath}", filePath);
 
             // Close the current file (release database connections before PRAGMA rekey)
-            await _fileManagementService.CloseFileAsync(saveChanges: false);
+            await _fileManagementService.CloseFileAsync(confirmUnsavedChanges: false);
             fileClosed = true;
 
             _logger.LogDebug("[FileSecurity] File closed, starting rekey");

@@ -48,7 +48,7 @@ public class DashboardPlaceholderViewModel : PlaceholderViewModel
 public class AccountsPlaceholderViewModel : PlaceholderViewModel
 {
     public AccountsPlaceholderViewModel()
-        : base("Accounts", "Coming in Session 16", FluentIcons.Common.Symbol.CreditCard)
+        : base("Accounts", "Coming in Session 16", FluentIcons.Common.Symbol.Payment)
     { }
 }
 
@@ -76,7 +76,7 @@ public class InvestmentsPlaceholderViewModel : PlaceholderViewModel
 public class ReportsPlaceholderViewModel : PlaceholderViewModel
 {
     public ReportsPlaceholderViewModel()
-        : base("Reports", "Coming in Session 23", FluentIcons.Common.Symbol.DocumentChartArrow)
+        : base("Reports", "Coming in Session 23", FluentIcons.Common.Symbol.DocumentData)
     { }
 }
 

@@ -315,7 +315,7 @@ public partial class AboutViewModel : ViewModelBase
                 return;
 
             // Create the EULA dialog in view-only mode
-            var eulaViewModel = new ViewModels.Setup.EulaDialogViewModel(settingsService)
+            var eulaViewModel = new EulaDialogViewModel(settingsService)
             {
                 IsViewOnly = true
             };

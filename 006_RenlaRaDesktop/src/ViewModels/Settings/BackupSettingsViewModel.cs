@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using RenlaRa.Application.Common.Interfaces;
+using RenlaRa.Application.Common.Models;
 using RenlaRa.Desktop.Dialogs;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.Views.Settings;

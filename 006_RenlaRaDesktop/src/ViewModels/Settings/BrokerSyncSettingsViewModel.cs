@@ -369,7 +369,7 @@ public partial class BrokerSyncSettingsViewModel : ViewModelBase
 
             // These callbacks let the sync service drive this screen's dialogs. The mapping dialog
             // callback stays pending until the user finishes or cancels it.
-            var callbacks = new Services.SnapTradeSyncCallbacks
+            var callbacks = new RenlaRa.Desktop.Services.SnapTradeSyncCallbacks
             {
                 ShowAccountMappingDialog = ShowAccountMappingDialogAsync,
                 ShowBrokenLinksDialog = ShowBrokenLinksDialogAsync,

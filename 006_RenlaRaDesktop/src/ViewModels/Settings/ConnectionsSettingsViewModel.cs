@@ -540,7 +540,7 @@ public partial class ConnectionsSettingsViewModel : ViewModelBase
         {
             // The provider adapter's portal URL wins when available. The built-in address is used
             // only when there is no factory or adapter.
-            var portalUrl = _bankConnectionFactory?.GetSetupTokenAdapter(BankProvider.SimpleFin)?.SetupPortalUrl
+            var portalUrl = _bankConnectionFactory?.GetSetupTokenAdapter(BankProvider.SimpleFIN)?.SetupPortalUrl
                 ?? "https://beta-bridge.simplefin.org/simplefin/create";
             Process.Start(new ProcessStartInfo
             {
@@ -599,7 +599,7 @@ public partial class ConnectionsSettingsViewModel : ViewModelBase
 
         // The factory is optional in the constructor, so a missing adapter is reported to the user
         // instead of throwing.
-        var adapter = _bankConnectionFactory?.GetSetupTokenAdapter(BankProvider.SimpleFin);
+        var adapter = _bankConnectionFactory?.GetSetupTokenAdapter(BankProvider.SimpleFIN);
         if (adapter == null)
         {
             HasSimpleFinSetupError = true;
@@ -688,7 +688,7 @@ public partial class ConnectionsSettingsViewModel : ViewModelBase
             return;
         }
 
-        var adapter = _bankConnectionFactory?.GetSetupTokenAdapter(BankProvider.SimpleFin);
+        var adapter = _bankConnectionFactory?.GetSetupTokenAdapter(BankProvider.SimpleFIN);
         if (adapter == null)
         {
             HasSimpleFinSetupError = true;
@@ -943,7 +943,7 @@ public partial class ConnectionsSettingsViewModel : ViewModelBase
         {
             Console.WriteLine("[ConnectionsSettingsVM] Testing SimpleFin connection...");
 
-            var adapter = _bankConnectionFactory?.GetSetupTokenAdapter(BankProvider.SimpleFin);
+            var adapter = _bankConnectionFactory?.GetSetupTokenAdapter(BankProvider.SimpleFIN);
             if (adapter != null)
             {
                 // Try to validate the access URL by calling the SimpleFin API

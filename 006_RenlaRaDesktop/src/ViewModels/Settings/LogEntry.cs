@@ -1,4 +1,5 @@
 using Avalonia.Media;
+using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.Services.Logging;
 
 namespace RenlaRa.Desktop.ViewModels.Settings;

@@ -6,9 +6,11 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Input.Platform;
 using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.Services.Logging;
 
 namespace RenlaRa.Desktop.ViewModels.Settings;

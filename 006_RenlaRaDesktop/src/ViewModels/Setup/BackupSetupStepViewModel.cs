@@ -1,6 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using RenlaRa.Domain.Models;
+using RenlaRa.Desktop.Services;
 
 namespace RenlaRa.Desktop.ViewModels.Setup;
 

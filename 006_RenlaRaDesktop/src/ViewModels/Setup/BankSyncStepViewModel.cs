@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using RenlaRa.Domain.Models;
 
 namespace RenlaRa.Desktop.ViewModels.Setup;
 

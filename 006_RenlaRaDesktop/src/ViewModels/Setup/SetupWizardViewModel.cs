@@ -443,8 +443,8 @@ public partial class SetupWizardViewModel : ViewModelBase
         {
             var telemetryLevel = privacyStep.GetSelectedLevel();
             _desktopSettingsService.TelemetryLevel = telemetryLevel;
-            // Crash reporting follows the privacy level, turned on at AnonymousUsage or above.
-            _desktopSettingsService.CrashReportingEnabled = telemetryLevel >= PrivacyLevel.AnonymousUsage;
+            // Crash reporting follows the privacy level, turned on at CrashReports or above.
+            _desktopSettingsService.CrashReportingEnabled = telemetryLevel >= TelemetryLevel.CrashReports;
         }
     }
 

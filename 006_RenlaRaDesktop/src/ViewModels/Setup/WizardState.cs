@@ -1,5 +1,6 @@
 using System;
 using RenlaRa.Domain.Entities;
+using RenlaRa.Desktop.Services;
 
 namespace RenlaRa.Desktop.ViewModels.Setup;
 

@@ -12,7 +12,6 @@ using RenlaRa.Application.AI.Commands.RevertRecategorization;
 using RenlaRa.Application.AI.Services;
 using RenlaRa.Application.Categories.Commands.CreateCategory;
 using RenlaRa.Application.Categories.DTOs;
-using RenlaRa.Application.Categories.Interfaces;
 using RenlaRa.Application.Categorization.Services;
 using RenlaRa.Desktop.Controls;
 using RenlaRa.Domain.Categorization;
@@ -126,7 +125,7 @@ public partial class RecategorizationToolViewModel : ViewModelBase, INavigationA
     }
 
     [ObservableProperty]
-    private CategorySetPreference _selectedCategorySet = CategorySetPreference.AiDecides;
+    private CategorySetPreference _selectedCategorySet = CategorySetPreference.AiDecide;
 
     // ========================================
     // Dynamic Provider Selection
@@ -432,13 +431,13 @@ public partial class RecategorizationToolViewModel : ViewModelBase, INavigationA
         try
         {
             var options = new EnsembleOptions(
-                EnabledProviders: [.. SelectedProviders],
+                ProviderNames: [.. SelectedProviders],
                 AutoApplyThreshold: AutoApplyThreshold,
                 SkipTransfers: SkipTransfers,
                 SkipSplits: SkipSplits,
                 IncludeAmazonMatching: IncludeAmazonMatching,
                 ReplaceExistingCategories: ReplaceExistingCategories,
-                CategorySetPreference: SelectedCategorySet,
+                CategorySet: SelectedCategorySet,
                 MinimumVoteConfidence: MinimumVoteConfidence);
 
             var query = new GetTransactionsForRecategorizationQuery(
@@ -954,10 +953,10 @@ public partial class RecategorizationToolViewModel : ViewModelBase, INavigationA
             // All groups are sent, included and excluded. Choosing which to apply from IsIncluded
             // and the overrides happens in the command handler.
             var command = new ApplyRecategorizationCommand(
-                GroupResults: [.. PayeeGroupResults],
+                PayeeGroupResults: [.. PayeeGroupResults],
                 AmazonResults: [.. AmazonResults],
-                Provider: string.Join(",", SelectedProviders),
-                CategorySetPreference: SelectedCategorySet);
+                ProvidersUsed: string.Join(",", SelectedProviders),
+                CategorySet: SelectedCategorySet);
 
             var applyResult = await _mediator.Send(command);
 
@@ -1082,8 +1081,8 @@ public partial class RecategorizationToolViewModel : ViewModelBase, INavigationA
             try
             {
                 await _mediator.Send(new DeleteCategoryCommand(
-                    CategoryId: cat.CategoryId,
-                    ReassignToCategoryId: null));
+                    Id: cat.CategoryId,
+                    ReplacementCategoryId: null));
                 UnusedCategories.Remove(cat);
                 deleted++;
             }

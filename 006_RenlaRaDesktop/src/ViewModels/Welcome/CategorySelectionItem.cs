@@ -16,7 +16,7 @@ namespace RenlaRa.Desktop.ViewModels.Welcome
         public string Name { get; init; } = string.Empty;
         public string FullPath { get; init; } = string.Empty;
         public CategoryType Type { get; init; } = CategoryType.Expense;
-        public CategoryUsageType UsageType { get; init; } = CategoryUsageType.Both;
+        public CategoryUsageType UsageType { get; init; } = CategoryUsageType.Either;
         public CategoryPreset IncludedInPresets { get; init; }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Avalonia.Data.Converters;
+using RenlaRa.Desktop.ViewModels.Settings;
 
 namespace RenlaRa.Desktop.ViewModels.Welcome
 {

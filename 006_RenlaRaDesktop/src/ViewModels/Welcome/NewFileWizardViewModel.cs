@@ -9,6 +9,7 @@ using RenlaRa.Application.Common.Interfaces;
 using RenlaRa.Application.Common.Models;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.ViewModels.BankSync;
+using RenlaRa.Desktop.ViewModels.Settings;
 using RenlaRa.Desktop.Views.Dialogs;
 using RenlaRa.Domain.Common;
 using RenlaRa.Domain.Categorization;
@@ -309,8 +310,8 @@ public partial class NewFileWizardViewModel : ViewModelBase
     /// Parameterless constructor for design-time support.
     /// </summary>
     public NewFileWizardViewModel() : this(
-        new Services.AppSettingsService(
-            Microsoft.Extensions.Logging.Abstractions.NullLogger<Services.AppSettingsService>.Instance,
+        new RenlaRa.Desktop.Services.AppSettingsService(
+            Microsoft.Extensions.Logging.Abstractions.NullLogger<RenlaRa.Desktop.Services.AppSettingsService>.Instance,
             null),
         new DesignTimeFileManagementService(),
         new DatabasePasswordProvider())
@@ -386,7 +387,7 @@ public partial class NewFileWizardViewModel : ViewModelBase
                             FullFilePath,
                             currencyCode,
                             FileName,
-                            enablePasswordProtection: EnablePasswordProtection,
+                            isPasswordProtected: EnablePasswordProtection,
                             passwordHint: EnablePasswordProtection ? PasswordHint : null);
                     }
                     else
@@ -508,13 +509,7 @@ public partial class NewFileWizardViewModel : ViewModelBase
             Currency.MXN
         })
         {
-            Currencies.Add(new CurrencyOption
-            {
-                Code = currency.Code,
-                Symbol = currency.Symbol,
-                Name = GetCurrencyName(currency.Code),
-                DisplayText = $"{currency.Code} - {GetCurrencyName(currency.Code)} ({currency.Symbol})"
-            });
+            Currencies.Add(new CurrencyOption(currency.Code, GetCurrencyName(currency.Code), currency.Symbol));
         }
 
         // Default selection is USD
@@ -726,7 +721,7 @@ public partial class NewFileWizardViewModel : ViewModelBase
                     FullFilePath,
                     currencyCode,
                     FileName,
-                    enablePasswordProtection: EnablePasswordProtection,
+                    isPasswordProtected: EnablePasswordProtection,
                     passwordHint: EnablePasswordProtection ? PasswordHint : null);
             }
             else
@@ -799,7 +794,7 @@ public partial class NewFileWizardViewModel : ViewModelBase
 
             // This only validates the configuration locally through the identifier build; no
             // server is contacted, and any exception becomes the shown message.
-            connectionInfo.BuildConnectionIdentifier(validate: true);
+            connectionInfo.BuildConnectionIdentifier();
             ConnectionTestResult = $"Configuration valid: {connectionInfo.DisplaySubtitle}";
         }
         catch (Exception ex)
@@ -886,28 +881,28 @@ public partial class NewFileWizardViewModel : ViewModelBase
             CategoryType.Income, CategoryUsageType.Business);
         AddCategory("Income", "Freelance/Consulting",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.Income, CategoryUsageType.Both);
+            CategoryType.Income, CategoryUsageType.Either);
         AddCategory("Income", "Business Revenue",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
             CategoryType.Income, CategoryUsageType.Business);
         AddCategory("Income", "Investment Income",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.Income, CategoryUsageType.Both);
+            CategoryType.Income, CategoryUsageType.Either);
         AddCategory("Income", "Dividends",
             CategoryPreset.Comprehensive,
-            CategoryType.Income, CategoryUsageType.Both);
+            CategoryType.Income, CategoryUsageType.Either);
         AddCategory("Income", "Interest Income",
             CategoryPreset.Minimum | CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.Income, CategoryUsageType.Both);
+            CategoryType.Income, CategoryUsageType.Either);
         AddCategory("Income", "Rental Income",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.Income, CategoryUsageType.Both);
+            CategoryType.Income, CategoryUsageType.Either);
         AddCategory("Income", "Refunds & Reimbursements",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.Income, CategoryUsageType.Both);
+            CategoryType.Income, CategoryUsageType.Either);
         AddCategory("Income", "Other Income",
             CategoryPreset.Minimum | CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.Income, CategoryUsageType.Both);
+            CategoryType.Income, CategoryUsageType.Either);
 
         // ── HOUSING ─────────────────────────────────────────────
         AddCategory("Housing", "Mortgage/Rent",
@@ -1089,10 +1084,10 @@ public partial class NewFileWizardViewModel : ViewModelBase
         // ── PROFESSIONAL SERVICES ───────────────────────────────
         AddCategory("Professional Services", "Legal Services",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.Expense, CategoryUsageType.Both);
+            CategoryType.Expense, CategoryUsageType.Either);
         AddCategory("Professional Services", "Accounting",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.Expense, CategoryUsageType.Both);
+            CategoryType.Expense, CategoryUsageType.Either);
         AddCategory("Professional Services", "Consulting",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
             CategoryType.Expense, CategoryUsageType.Business);
@@ -1145,7 +1140,7 @@ public partial class NewFileWizardViewModel : ViewModelBase
             CategoryPreset.Comprehensive);
         AddCategory("Taxes", "Estimated Tax Payments",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.Expense, CategoryUsageType.Both);
+            CategoryType.Expense, CategoryUsageType.Either);
         AddCategory("Taxes", "Payroll Tax",
             CategoryPreset.Comprehensive,
             CategoryType.Expense, CategoryUsageType.Business);
@@ -1157,21 +1152,21 @@ public partial class NewFileWizardViewModel : ViewModelBase
             CategoryPreset.Minimum | CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive);
         AddCategory("Miscellaneous", "Cash & ATM",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.Expense, CategoryUsageType.Both);
+            CategoryType.Expense, CategoryUsageType.Either);
 
         // ── TRANSFERS ───────────────────────────────────────────
         AddCategory("Transfers", "Transfer Between Accounts",
             CategoryPreset.Minimum | CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.Transfer, CategoryUsageType.Both);
+            CategoryType.Transfer, CategoryUsageType.Either);
         AddCategory("Transfers", "Credit Card Payment",
             CategoryPreset.Minimum | CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.Transfer, CategoryUsageType.Both);
+            CategoryType.Transfer, CategoryUsageType.Either);
         AddCategory("Transfers", "Loan Payment",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.Transfer, CategoryUsageType.Both);
+            CategoryType.Transfer, CategoryUsageType.Either);
         AddCategory("Transfers", "Savings Transfer",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.Transfer, CategoryUsageType.Both);
+            CategoryType.Transfer, CategoryUsageType.Either);
 
         // ── COST OF GOODS SOLD ──────────────────────────────────
         AddCategory("Cost of Goods Sold", "Materials & Supplies",
@@ -1187,25 +1182,25 @@ public partial class NewFileWizardViewModel : ViewModelBase
         // ── OTHER INCOME & EXPENSES ─────────────────────────────
         AddCategory("Other Income", "Interest Income (Non-operating)",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.OtherIncome, CategoryUsageType.Both);
+            CategoryType.OtherIncome, CategoryUsageType.Either);
         AddCategory("Other Income", "Dividend Income",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.OtherIncome, CategoryUsageType.Both);
+            CategoryType.OtherIncome, CategoryUsageType.Either);
         AddCategory("Other Income", "Rental Income (Non-operating)",
             CategoryPreset.Comprehensive,
-            CategoryType.OtherIncome, CategoryUsageType.Both);
+            CategoryType.OtherIncome, CategoryUsageType.Either);
         AddCategory("Other Expense", "Bank Service Charges",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.OtherExpense, CategoryUsageType.Both);
+            CategoryType.OtherExpense, CategoryUsageType.Either);
         AddCategory("Other Expense", "Interest Expense",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.OtherExpense, CategoryUsageType.Both);
+            CategoryType.OtherExpense, CategoryUsageType.Either);
         AddCategory("Other Expense", "Depreciation",
             CategoryPreset.Comprehensive,
             CategoryType.OtherExpense, CategoryUsageType.Business);
         AddCategory("Other Expense", "Penalties & Late Fees",
             CategoryPreset.Comprehensive,
-            CategoryType.OtherExpense, CategoryUsageType.Both);
+            CategoryType.OtherExpense, CategoryUsageType.Either);
 
         // ── ASSETS ──────────────────────────────────────────────
         AddCategory("Assets", "Accounts Receivable",
@@ -1213,13 +1208,13 @@ public partial class NewFileWizardViewModel : ViewModelBase
             CategoryType.Asset, CategoryUsageType.Business);
         AddCategory("Assets", "Undeposited Funds",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.Asset, CategoryUsageType.Both);
+            CategoryType.Asset, CategoryUsageType.Either);
         AddCategory("Assets", "Escrow",
             CategoryPreset.Comprehensive,
-            CategoryType.Asset, CategoryUsageType.Both);
+            CategoryType.Asset, CategoryUsageType.Either);
         AddCategory("Assets", "Security Deposits",
             CategoryPreset.Comprehensive,
-            CategoryType.Asset, CategoryUsageType.Both);
+            CategoryType.Asset, CategoryUsageType.Either);
 
         // ── LIABILITIES ─────────────────────────────────────────
         AddCategory("Liabilities", "Accounts Payable",
@@ -1233,12 +1228,12 @@ public partial class NewFileWizardViewModel : ViewModelBase
             CategoryType.Liability, CategoryUsageType.Business);
         AddCategory("Liabilities", "Loans Payable",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.Liability, CategoryUsageType.Both);
+            CategoryType.Liability, CategoryUsageType.Either);
 
         // ── EQUITY ──────────────────────────────────────────────
         AddCategory("Equity", "Owner's Equity",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.Equity, CategoryUsageType.Both);
+            CategoryType.Equity, CategoryUsageType.Either);
         AddCategory("Equity", "Owner's Draw",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
             CategoryType.Equity, CategoryUsageType.Business);
@@ -1247,7 +1242,7 @@ public partial class NewFileWizardViewModel : ViewModelBase
             CategoryType.Equity, CategoryUsageType.Business);
         AddCategory("Equity", "Opening Balance Equity",
             CategoryPreset.PersonalSmallBusiness | CategoryPreset.Comprehensive,
-            CategoryType.Equity, CategoryUsageType.Both);
+            CategoryType.Equity, CategoryUsageType.Either);
 
         // Grouping and counting run once after all items are added; adding items later would need
         // both redone.
@@ -1311,7 +1306,7 @@ public partial class NewFileWizardViewModel : ViewModelBase
     /// Categories default to Expense used for both personal and business unless a type and usage
     /// are given.
     /// </summary>
-    private void AddCategory(string parentName, string name, CategoryPreset includedInPresets, CategoryType type = CategoryType.Expense, CategoryUsageType usageType = CategoryUsageType.Both)
+    private void AddCategory(string parentName, string name, CategoryPreset includedInPresets, CategoryType type = CategoryType.Expense, CategoryUsageType usageType = CategoryUsageType.Either)
     {
         var item = new CategorySelectionItem
         {

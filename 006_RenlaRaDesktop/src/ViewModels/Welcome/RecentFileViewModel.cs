@@ -33,6 +33,16 @@ public partial class RecentFileViewModel : ObservableObject
     [ObservableProperty] private int _providerType;
     [ObservableProperty] private string _connectionSubtitle = string.Empty;
 
+    /// <summary>
+    /// The store's name for the card's badge; ProviderType holds the DatabaseProvider value.
+    /// </summary>
+    public string DatabaseTypeLabel => ProviderType switch
+    {
+        1 => "SQL Server",
+        2 => "PostgreSQL",
+        _ => "SQLite"
+    };
+
     // UI display helpers for card styling
     public bool IsStyle0 => IconStyleIndex == 0;
     public bool IsStyle1 => IconStyleIndex == 1;

@@ -109,7 +109,7 @@ public partial class AIAssistantView : UserControl
         }, DispatcherPriority.Background);
     }
 
-    protected override void OnDetachedFromVisualTree(VisualTreeAttachmentEventArgs e)
+    protected override void OnDetachedFromVisualTree(Avalonia.VisualTreeAttachmentEventArgs e)
     {
         if (_viewModel != null)
         {

@@ -6,7 +6,7 @@ namespace RenlaRa.Desktop.Views.Settings;
 /// <summary>
 /// View only; all content and commands bind to AboutViewModel via compiled bindings.
 /// </summary>
-public class AboutView : UserControl
+public partial class AboutView : UserControl
 {
     public AboutView()
     {

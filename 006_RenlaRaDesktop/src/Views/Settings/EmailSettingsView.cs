@@ -5,7 +5,7 @@ namespace RenlaRa.Desktop.Views.Settings;
 /// <summary>
 /// Code-behind for the email settings XAML; bindings come from SettingsViewModel.
 /// </summary>
-public class EmailSettingsView : UserControl
+public partial class EmailSettingsView : UserControl
 {
     public EmailSettingsView()
     {

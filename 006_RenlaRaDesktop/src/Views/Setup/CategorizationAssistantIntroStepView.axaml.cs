@@ -4,7 +4,7 @@ using Avalonia.Markup.Xaml;
 
 namespace RenlaRa.Desktop.Views.Setup;
 
-public class CategorizationAssistantIntroStepView : UserControl
+public partial class CategorizationAssistantIntroStepView : UserControl
 {
     public CategorizationAssistantIntroStepView()
     {

@@ -12,13 +12,5 @@ public partial class PrivacySetupStepView : UserControl
         InitializeComponent();
     }
 
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.14.0")]
-    [ExcludeFromCodeCoverage]
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
-    }
+    // InitializeComponent is the one Avalonia's name generator writes from the .axaml.
 }

@@ -8,13 +8,5 @@ public partial class NavigationSidebar : UserControl
 {
     public NavigationSidebar() => InitializeComponent();
 
-    /// <summary>
-    /// Passing false skips loading the markup, leaving the control without its visual tree.
-    /// </summary>
-    [ExcludeFromCodeCoverage]
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-            AvaloniaXamlLoader.Load(this);
-    }
+    // InitializeComponent is the one Avalonia's name generator writes from the .axaml.
 }

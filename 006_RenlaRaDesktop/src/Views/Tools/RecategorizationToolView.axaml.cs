@@ -1,5 +1,4 @@
 using Avalonia.Controls;
-using RenlaRa.Application.Features.Tools.Recategorization;
 
 namespace RenlaRa.Desktop.Views.Tools;
 

@@ -22,8 +22,8 @@ public partial class WelcomeView : UserControl
     /// </summary>
     public WelcomeView()
     {
-        // Loads the controls declared in the paired XAML file, so named elements exist only after
-        // this call returns.
-        InitializeComponent();
+        // The view has no XAML; BuildLayout creates the whole tree, so named elements exist only
+        // after this call returns.
+        BuildLayout();
     }
 }

@@ -341,7 +341,7 @@ namespace RenlaRa.Desktop.Views.Welcome
                 "CreateNewFileCommand", "PrimaryLightBrush", (Symbol)900, "PrimaryBrush",
                 "Create New File", "Start fresh with a new data file"));
             getStartedPanel.Children.Add(CreateActionButton(
-                "OpenFileCommand", "PrimaryLightBrush", (Symbol)355, "PrimaryBrush",
+                "OpenExistingFileCommand", "PrimaryLightBrush", (Symbol)355, "PrimaryBrush",
                 "Open Existing File", "Browse for a file on your computer"));
             getStartedPanel.Children.Add(CreateActionButton(
                 "RestoreFromBackupCommand", "WarningLightBrush", (Symbol)1299, "WarningBrush",
@@ -355,7 +355,7 @@ namespace RenlaRa.Desktop.Views.Welcome
             var connectButton = CreateActionButton(
                 "ConnectToDatabaseCommand", "AccentLightBrush", (Symbol)1668, "AccentPrimaryBrush",
                 "Connect to Database", "Open an existing SQL Server or PostgreSQL database");
-            connectButton.Bind(Visual.IsVisibleProperty, new Binding("IsConnectToDatabaseVisible"));
+            connectButton.Bind(Visual.IsVisibleProperty, new Binding("ShowConnectToDatabase"));
             getStartedPanel.Children.Add(connectButton);
 
             panel.Children.Add(CreateSampleDataButton(nameScope));
@@ -368,7 +368,7 @@ namespace RenlaRa.Desktop.Views.Welcome
                 Content = "Open last file automatically on startup",
                 FontSize = 13,
             };
-            autoOpenCheckBox.Bind(ToggleButton.IsCheckedProperty, new Binding("AutoOpenLastFile"));
+            autoOpenCheckBox.Bind(ToggleButton.IsCheckedProperty, new Binding("OpenLastFileOnStartup"));
             BindResource(autoOpenCheckBox, TemplatedControl.ForegroundProperty, "TextSecondaryBrush");
             panel.Children.Add(autoOpenCheckBox);
 
@@ -456,7 +456,7 @@ namespace RenlaRa.Desktop.Views.Welcome
                 CornerRadius = new CornerRadius(10),
                 Cursor = new Cursor(StandardCursorType.Hand),
             };
-            button.Bind(Button.CommandProperty, new Binding("OpenSampleDataCommand"));
+            button.Bind(Button.CommandProperty, new Binding("OpenSampleCommand"));
 
             var sampleCallout = new Border
             {
@@ -582,7 +582,7 @@ namespace RenlaRa.Desktop.Views.Welcome
             };
             Grid.SetColumn(clearButton, 1);
             clearButton.Bind(Button.CommandProperty, new Binding("ClearRecentFilesCommand"));
-            // HasRecentFiles and HasNoRecentFiles should always be opposites. If both are true,
+            // HasRecentFiles and ShowNoRecentFilesMessage should always be opposites. If both are true,
             // both the list and the empty-state box show. If both are false, neither shows.
             clearButton.Bind(Visual.IsVisibleProperty, new Binding("HasRecentFiles"));
             // The "hyperlink" class only has an effect if a style for it exists somewhere up the
@@ -595,7 +595,7 @@ namespace RenlaRa.Desktop.Views.Welcome
                 CornerRadius = new CornerRadius(8),
                 Padding = new Thickness(24, 20, 24, 20),
             };
-            emptyBorder.Bind(Visual.IsVisibleProperty, new Binding("HasNoRecentFiles"));
+            emptyBorder.Bind(Visual.IsVisibleProperty, new Binding("ShowNoRecentFilesMessage"));
             BindResource(emptyBorder, Border.BackgroundProperty, "BackgroundElevatedBrush");
             recentPanel.Children.Add(emptyBorder);
 
@@ -632,12 +632,10 @@ namespace RenlaRa.Desktop.Views.Welcome
             BindResource(emptyHint, TextBlock.ForegroundProperty, "TextTertiaryBrush");
             emptyPanel.Children.Add(emptyHint);
 
-            // Each item in RecentFiles is expected to be a RecentFileViewModel. The template is
-            // typed to that class, so other item types will not match it.
+            // Each item in RecentFiles is a RecentFileViewModel, shown as a RecentFileCard.
             var recentFilesList = new ItemsControl
             {
-                ItemTemplate = new FuncDataTemplate<RecentFileViewModel>(
-                    (item, itemNameScope) => BuildRecentFileItem(item, itemNameScope)),
+                ItemTemplate = RecentFileTemplate,
             };
             recentFilesList.Bind(ItemsControl.ItemsSourceProperty, new Binding("RecentFiles"));
             recentFilesList.Bind(Visual.IsVisibleProperty, new Binding("HasRecentFiles"));
@@ -666,7 +664,7 @@ namespace RenlaRa.Desktop.Views.Welcome
             };
             themePanel.Children.Add(themeButtons);
 
-            // The first argument is sent as CommandParameter to ChangeThemeCommand, so it must
+            // The first argument is sent as CommandParameter to ChooseThemeCommand, so it must
             // match a theme name that command accepts. The second argument is only the tooltip
             // text.
             themeButtons.Children.Add(CreateThemeButton("Light", "Light",
@@ -713,7 +711,7 @@ namespace RenlaRa.Desktop.Views.Welcome
                     BorderThickness = new Thickness(1),
                 },
             };
-            button.Bind(Button.CommandProperty, new Binding("ChangeThemeCommand"));
+            button.Bind(Button.CommandProperty, new Binding("ChooseThemeCommand"));
             ToolTip.SetTip(button, toolTip);
             BindResource(button, TemplatedControl.BorderBrushProperty, "BorderDefaultBrush");
             return button;
@@ -863,7 +861,7 @@ namespace RenlaRa.Desktop.Views.Welcome
         private static Control CreateDialogOverlay()
         {
             var overlay = new Border { CornerRadius = new CornerRadius(12) };
-            overlay.Bind(Visual.IsVisibleProperty, new Binding("IsDialogVisible"));
+            overlay.Bind(Visual.IsVisibleProperty, new Binding("ShowWizard"));
             BindResource(overlay, Border.BackgroundProperty, "DialogOverlayBrush");
 
             // With a 20-pixel margin on each side, the overlay needs at least 840 by 790 pixels to
@@ -886,7 +884,7 @@ namespace RenlaRa.Desktop.Views.Welcome
             // Whatever object DialogContent holds is shown here. When it is null the dialog box is
             // empty, but it still shows as long as IsDialogVisible is true.
             var dialogContent = new ContentControl();
-            dialogContent.Bind(ContentControl.ContentProperty, new Binding("DialogContent"));
+            dialogContent.Bind(ContentControl.ContentProperty, new Binding("NewFileWizardViewModel"));
             dialogBorder.Child = dialogContent;
 
             return overlay;

@@ -101,13 +101,13 @@ public partial class AccountsSummaryWidgetViewModel : ViewModelBase
         return accountType switch
         {
             "Checking" => Symbol.BuildingBank,
-            "Savings" or "MoneyMarket" => Symbol.PiggyBank,
-            "CreditCard" => Symbol.CreditCard,
+            "Savings" or "MoneyMarket" => Symbol.Savings,
+            "CreditCard" => Symbol.Payment,
             "Cash" => Symbol.Money,
             "RothIRA" or "Plan529" or "Account401k" or "Account403b" or "Brokerage"
                 or "TraditionalIRA" or "HSA" or "RSU" or "CryptoWallet" => Symbol.ChartPerson,
             "Mortgage" or "RealEstate" => Symbol.Home,
-            "LineOfCredit" => Symbol.CreditCard,
+            "LineOfCredit" => Symbol.Payment,
             "AutoLoan" or "StudentLoan" or "PersonalLoan" or "HELOC" => Symbol.DocumentText,
             _ => Symbol.Wallet
         };

@@ -100,32 +100,13 @@ public partial class CashFlowChartWidgetViewModel : ViewModelBase
             // that page.
             var query = new SearchTransactionsQuery(
                 DateRange: chartRange,
-                TransactionType: null,
-                MinAmount: null,
-                MaxAmount: null,
-                SearchText: null,
-                CategoryType: null,
-                CategoryId: null,
-                BusinessType: null,
-                Status: null,
-                ExcludeTransfers: true,
-                TransferFilter: null,
-                HasReceipt: false,
-                BriefsOnly: false,
-                PendingBriefReviewOnly: false,
-                TaxReferenceOnly: false,
-                EntityId: null,
-                AccountIds: null,
-                GstOnly: false,
-                CategoryPendingConfirmation: false,
-                PageNumber: 1,
+                Page: 1,
                 PageSize: 10_000);
 
             var result = await _mediator.Send(query);
-            // Rows with this category name are dropped as well, on top of ExcludeTransfers in the
-            // query.
+            // Transfers are dropped, and rows with this category name as well.
             var allTransactions = result.Items
-                .Where(t => t.CategoryName != "[Transfer]").ToList();
+                .Where(t => !t.IsTransfer && t.CategoryName != "[Transfer]").ToList();
 
             // Sign decides the side: positive amounts are income, negative ones count as expenses
             // by absolute value, and zero amounts land in neither.

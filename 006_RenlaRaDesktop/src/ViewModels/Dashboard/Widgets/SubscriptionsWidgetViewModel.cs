@@ -93,20 +93,16 @@ public partial class SubscriptionsWidgetViewModel : ViewModelBase
                 new GetDetectedSubscriptionsQuery(
                     AccountId: null,
                     Status: "Active",
-                    TransactionType: null,
-                    IsVariableAmount: null,
                     MinConfidence: 0.5m,
-                    PageSize: 5));
+                    MaxResults: 5));
 
             var summaryTask = _mediator.Send(new GetSubscriptionSummaryQuery());
             var pendingTask = _mediator.Send(
                 new GetDetectedSubscriptionsQuery(
                     AccountId: null,
                     Status: "Pending Review",
-                    TransactionType: null,
-                    IsVariableAmount: null,
                     MinConfidence: 0.5m,
-                    PageSize: null));
+                    MaxResults: null));
 
             // All three queries run at once. If any one fails, the awaited WhenAll throws into the
             // catch and none of the results are applied.
