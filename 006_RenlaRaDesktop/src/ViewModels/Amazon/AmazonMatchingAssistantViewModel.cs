@@ -161,9 +161,9 @@ public partial class AmazonMatchingAssistantViewModel : ViewModelBase
             }
 
             _decisionQueue.Clear();
-            // Only orders in CandidateFound status get a decision step. Orders in any other status
+            // Only orders in ReviewRequired status get a decision step. Orders in any other status
             // are neither queued nor counted here.
-            var needsReview = orders.Where(o => o.MatchStatus == AmazonMatchStatus.CandidateFound).ToList();
+            var needsReview = orders.Where(o => o.MatchStatus == AmazonMatchStatus.ReviewRequired).ToList();
             foreach (var o in needsReview) _decisionQueue.Enqueue(o);
             DecisionQueueTotal = _decisionQueue.Count;
             NeedsReviewCount = DecisionQueueTotal;

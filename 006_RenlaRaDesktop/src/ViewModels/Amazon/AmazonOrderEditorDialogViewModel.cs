@@ -102,9 +102,9 @@ public partial class AmazonOrderEditorDialogViewModel : ViewModelBase
         ItemsSummary = order.ItemsSummary;
         ItemCount = order.ItemCount;
         MatchStatus = order.MatchStatus.ToString();
-        // Only Linked and Verified count as linked; every other match status leaves IsLinked
+        // Only Matched and SplitCreated count as linked; every other match status leaves IsLinked
         // false.
-        IsLinked = order.MatchStatus == AmazonMatchStatus.Linked || order.MatchStatus == AmazonMatchStatus.Verified;
+        IsLinked = order.MatchStatus == AmazonMatchStatus.Matched || order.MatchStatus == AmazonMatchStatus.SplitCreated;
 
         // Initialize subtotal/tax if not provided
         SubTotal = GrandTotal;

@@ -11,7 +11,6 @@ using RenlaRa.Application.Amazon.DTOs;
 using RenlaRa.Application.Amazon.Queries;
 using RenlaRa.Application.Amazon.Services;
 using RenlaRa.Domain.Amazon;
-using RenlaRa.Domain.Services.Matching;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.ViewModels.Settings;
 using RenlaRa.Desktop.Views.Amazon;
@@ -246,7 +245,7 @@ public partial class AmazonSyncViewModel : ViewModelBase
                 AmazonMatchStatusFilter.Pending => AmazonMatchStatus.Pending,
                 AmazonMatchStatusFilter.Matched => AmazonMatchStatus.Matched,
                 AmazonMatchStatusFilter.SplitCreated => AmazonMatchStatus.SplitCreated,
-                AmazonMatchStatusFilter.NeedsReview => AmazonMatchStatus.Review,
+                AmazonMatchStatusFilter.NeedsReview => AmazonMatchStatus.ReviewRequired,
                 AmazonMatchStatusFilter.Dismissed => AmazonMatchStatus.Dismissed,
                 _ => (AmazonMatchStatus?)null
             };

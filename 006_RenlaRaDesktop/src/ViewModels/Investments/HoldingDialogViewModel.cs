@@ -206,7 +206,7 @@ public partial class HoldingDialogViewModel : ViewModelBase {
         ClearError();
 
         try {
-            var accountsQuery = new GetAllAccountsQuery(IncludeInactive: false, IncludeExcludedFromBudget: false);
+            var accountsQuery = new GetAllAccountsQuery(IncludeClosed: false, IncludeArchived: false);
             var accounts = await _mediator.Send(accountsQuery);
 
             // Both lists are cleared and refilled so a reload leaves no duplicate entries. Only

@@ -558,7 +558,7 @@ public partial class HoldingsViewModel : ViewModelBase, INavigationAware, ICache
 			// Only connected bank links are offered, and only when one of their linked accounts
 			// has a type containing investment, brokerage, 401k or ira, matched
 			// case-insensitively.
-			foreach (var conn in connections.Where(c => c.Status == BankConnectionStatusInfo.Connected))
+			foreach (var conn in connections.Where(c => c.Status == BankConnectionStatusInfo.Active))
 			{
 				// Only show connections that have investment-type linked accounts
 				if (conn.LinkedAccounts.Any(a =>
@@ -785,11 +785,11 @@ public partial class HoldingsViewModel : ViewModelBase, INavigationAware, ICache
 		// Apply security type filter
 		filtered = Filter switch
 		{
-			HoldingsFilter.Stocks => filtered.Where(h => h.SecurityType == SecurityType.Stock),
+			HoldingsFilter.Stocks => filtered.Where(h => h.SecurityType == SecurityType.Equity),
 			HoldingsFilter.ETFs => filtered.Where(h => h.SecurityType == SecurityType.Etf),
 			HoldingsFilter.MutualFunds => filtered.Where(h => h.SecurityType == SecurityType.MutualFund),
-			HoldingsFilter.Bonds => filtered.Where(h => h.SecurityType == SecurityType.Bond),
-			HoldingsFilter.Crypto => filtered.Where(h => h.SecurityType == SecurityType.Cryptocurrency),
+			HoldingsFilter.Bonds => filtered.Where(h => h.SecurityType == SecurityType.FixedIncome),
+			HoldingsFilter.Crypto => filtered.Where(h => h.SecurityType == SecurityType.Crypto),
 			_ => filtered
 		};
 

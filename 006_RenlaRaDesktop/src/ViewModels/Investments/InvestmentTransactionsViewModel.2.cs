@@ -75,7 +75,7 @@ public class InvestmentTransactionItemViewModel : ObservableObject
     /// Interest income counts as a dividend here, so both kinds share the dividend styling.
     /// </summary>
     public bool IsDividend => _dto.Type == InvestmentTransactionType.Dividend ||
-                               _dto.Type == InvestmentTransactionType.InterestIncome;
+                               _dto.Type == InvestmentTransactionType.Interest;
 
     public InvestmentTransactionItemViewModel(InvestmentTransactionDto dto)
     {
@@ -90,7 +90,7 @@ public class InvestmentTransactionItemViewModel : ObservableObject
             InvestmentTransactionType.Buy => "Buy",
             InvestmentTransactionType.Sell => "Sell",
             InvestmentTransactionType.Dividend => "Dividend",
-            InvestmentTransactionType.InterestIncome => "Interest",
+            InvestmentTransactionType.Interest => "Interest",
             InvestmentTransactionType.Transfer => "Transfer",
             InvestmentTransactionType.Contribution => "Contribution",
             InvestmentTransactionType.Distribution => "Distribution",

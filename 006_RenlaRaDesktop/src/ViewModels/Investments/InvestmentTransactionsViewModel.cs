@@ -160,7 +160,7 @@ public partial class InvestmentTransactionsViewModel : ViewModelBase, INavigatio
                 // investment type are listed. Unparseable types are skipped.
                 var accounts = await _mediator.Send(new GetAllAccountsQuery(IncludeArchived: false));
                 foreach (var account in accounts.Where(a =>
-                    Enum.TryParse<AccountType>(a.AccountType, true, out var type) && type.IsInvestmentAccount()))
+                    Enum.TryParse<RenlaRa.Domain.Accounts.AccountType>(a.AccountType, true, out var type) && type.IsInvestmentAccount()))
                 {
                     AccountFilters.Add(new AccountFilterItem(account.Id, account.Name));
                 }
@@ -192,8 +192,8 @@ public partial class InvestmentTransactionsViewModel : ViewModelBase, INavigatio
         {
             InvestmentTransactionFilter.Buys => filtered.Where(t => t.Type == InvestmentTransactionType.Buy),
             InvestmentTransactionFilter.Sells => filtered.Where(t => t.Type == InvestmentTransactionType.Sell),
-            InvestmentTransactionFilter.Dividends => filtered.Where(t => t.Type == InvestmentTransactionType.Dividend || t.Type == InvestmentTransactionType.ReturnOfCapital),
-            InvestmentTransactionFilter.Transfers => filtered.Where(t => t.Type == InvestmentTransactionType.TransferIn || t.Type == InvestmentTransactionType.TransferOut || t.Type == InvestmentTransactionType.SecurityTransfer),
+            InvestmentTransactionFilter.Dividends => filtered.Where(t => t.Type == InvestmentTransactionType.Dividend || t.Type == InvestmentTransactionType.Distribution),
+            InvestmentTransactionFilter.Transfers => filtered.Where(t => t.Type == InvestmentTransactionType.Transfer),
             InvestmentTransactionFilter.Fees => filtered.Where(t => t.Type == InvestmentTransactionType.Fee || t.Type == InvestmentTransactionType.Interest),
             InvestmentTransactionFilter.Other => filtered.Where(t => t.Type == InvestmentTransactionType.Other),
             _ => filtered
@@ -254,7 +254,7 @@ public partial class InvestmentTransactionsViewModel : ViewModelBase, INavigatio
             .Sum(t => Math.Abs(t.Amount));
 
         TotalDividends = _allTransactions
-            .Where(t => t.Type == InvestmentTransactionType.Dividend || t.Type == InvestmentTransactionType.ReturnOfCapital)
+            .Where(t => t.Type == InvestmentTransactionType.Dividend || t.Type == InvestmentTransactionType.Distribution)
             .Sum(t => Math.Abs(t.Amount));
     }
 

@@ -33,7 +33,7 @@ public partial class SecurityLookupDialogViewModel : ViewModelBase
     private string _newName = string.Empty;
 
     [ObservableProperty]
-    private SecurityType _newType = SecurityType.Stock;
+    private SecurityType _newType = SecurityType.Equity;
 
     [ObservableProperty]
     private string _newExchange = string.Empty;
@@ -42,6 +42,14 @@ public partial class SecurityLookupDialogViewModel : ViewModelBase
     private decimal? _newInitialPrice;
 
     public ObservableCollection<SecurityItemViewModel> Securities { get; } = new();
+
+    public SecurityLookupDialogViewModel(IMediator mediator)
+    {
+        _mediator = mediator;
+        // The dialog opens on the full list of active securities; LoadSecuritiesAsync reports its
+        // own failures through SetError.
+        _ = LoadSecuritiesAsync();
+    }
 
     public bool HasResults => Securities.Count > 0;
 
@@ -216,7 +224,7 @@ public partial class SecurityLookupDialogViewModel : ViewModelBase
         IsCreateMode = false;
         NewSymbol = string.Empty;
         NewName = string.Empty;
-        NewType = SecurityType.Stock;
+        NewType = SecurityType.Equity;
         NewExchange = string.Empty;
         NewInitialPrice = null;
         OnPropertyChanged(nameof(NewPriceText));

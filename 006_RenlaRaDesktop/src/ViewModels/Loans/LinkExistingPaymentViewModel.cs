@@ -219,9 +219,9 @@ public partial class LinkExistingPaymentViewModel : ViewModelBase
 
                 // Step 2: Confirm the transfer match (marks both as linked, no new transfer transaction)
                 var confirmResult = await _mediator.Send(new ConfirmTransferMatchCommand(
-                    CandidateTransactionId: null,
-                    NewTransactionId: item.Id,
-                    ExistingTransactionId: loanTxnId));
+                    TransferLinkId: null,
+                    OutgoingTransactionId: item.Id,
+                    IncomingTransactionId: loanTxnId));
 
                 // A failed match is only logged. It still counts toward the total reported as
                 // linked below.

@@ -439,8 +439,8 @@ public partial class MortgageWizardViewModel : ViewModelBase
     {
         var entries = new List<ClosingCostEntry>();
 
-        // Detailed config costs (default mode)
-        if (_state.CostMode == ClosingCostMode.DetailedConfig)
+        // Itemized costs (default mode)
+        if (_state.CostMode == ClosingCostMode.Itemize)
         {
             // Zero-valued fees are omitted, but negative amounts are kept as entries, so credits
             // pass through.

@@ -15,7 +15,7 @@ public partial class ConnectionItemViewModel : ObservableObject
     /// notifications, and a new SyncStatus-based flag must be added there too.
     /// </summary>
     public bool IsConnected => SyncStatus == SyncStatus.Connected;
-    public bool IsDisconnected => SyncStatus == SyncStatus.Disconnected;
+    public bool IsDisconnected => SyncStatus == SyncStatus.NotConnected;
     public bool HasError => SyncStatus == SyncStatus.Error;
 
     /// <summary>
@@ -25,7 +25,7 @@ public partial class ConnectionItemViewModel : ObservableObject
     {
         MarketplacePlatform.Amazon => false,
         MarketplacePlatform.Walmart => false,
-        MarketplacePlatform.TikTok => false,
+        MarketplacePlatform.TikTokShop => false,
         _ => true
     };
 
@@ -33,10 +33,10 @@ public partial class ConnectionItemViewModel : ObservableObject
     {
         MarketplacePlatform.Shopify => "Custom App access token",
         MarketplacePlatform.Etsy => "API key (OAuth authorization coming soon)",
-        MarketplacePlatform.Ebay => "Application token (OAuth authorization coming soon)",
+        MarketplacePlatform.EBay => "Application token (OAuth authorization coming soon)",
         MarketplacePlatform.Amazon => "API not available - use CSV import",
         MarketplacePlatform.Walmart => "API not available - use CSV import",
-        MarketplacePlatform.TikTok => "API not available - use CSV import",
+        MarketplacePlatform.TikTokShop => "API not available - use CSV import",
         _ => "API credentials"
     };
 
@@ -48,7 +48,7 @@ public partial class ConnectionItemViewModel : ObservableObject
     {
         MarketplacePlatform.Shopify => "shpat_xxxxxxxxxxxxxxxxxxxxx",
         MarketplacePlatform.Etsy => "Enter your Etsy API key",
-        MarketplacePlatform.Ebay => "Enter your eBay application token",
+        MarketplacePlatform.EBay => "Enter your eBay application token",
         _ => "Enter credentials"
     };
 
@@ -59,10 +59,10 @@ public partial class ConnectionItemViewModel : ObservableObject
     {
         MarketplacePlatform.Shopify => "Go to Shopify Admin > Settings > Apps and sales channels > Develop apps",
         MarketplacePlatform.Etsy => "Go to etsy.com/developers > Create App to get your API key",
-        MarketplacePlatform.Ebay => "Go to developer.ebay.com > Application Keys",
+        MarketplacePlatform.EBay => "Go to developer.ebay.com > Application Keys",
         MarketplacePlatform.Amazon => "Amazon SP-API requires a $1,400/yr fee. Use settlement CSV export instead.",
         MarketplacePlatform.Walmart => "Walmart Marketplace API is under development. Use settlement CSV export from Seller Center.",
-        MarketplacePlatform.TikTok => "TikTok Shop API is under development. Use settlement CSV export from Seller Center.",
+        MarketplacePlatform.TikTokShop => "TikTok Shop API is under development. Use settlement CSV export from Seller Center.",
         _ => string.Empty
     };
 

@@ -135,7 +135,7 @@ public partial class ConnectionManagementViewModel : ViewModelBase
         {
             await _mediator.Send(new DisconnectMarketplaceAccountCommand(item.AccountId));
 
-            item.SyncStatus = Domain.Marketplace.SyncStatus.Disconnected;
+            item.SyncStatus = Domain.Marketplace.SyncStatus.NotConnected;
             item.StatusMessage = "Disconnected.";
             item.LastSyncAt = null;
 

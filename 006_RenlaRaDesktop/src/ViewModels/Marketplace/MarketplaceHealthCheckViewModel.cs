@@ -10,7 +10,6 @@ using Microsoft.Extensions.DependencyInjection;
 using RenlaRa.Application.Marketplace.DTOs;
 using RenlaRa.Application.Marketplace.Queries.GetHealthCheck;
 using RenlaRa.Application.Marketplace.Queries.GetMarketplaceInsights;
-using RenlaRa.Desktop.Extensions;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.Services.Reporting.Documents;
 

@@ -19,10 +19,10 @@ public partial class MarketplaceShellViewModel : ViewModelBase, INavigationAware
     private int _selectedTabIndex;
 
     [ObservableProperty]
-    private MarketplaceDateMode _dateMode = MarketplaceDateMode.Settlement;
+    private MarketplaceDateMode _dateMode = MarketplaceDateMode.SettlementDate;
 
-    public bool IsSettlementDateMode => DateMode == MarketplaceDateMode.Settlement;
-    public bool IsSaleDateMode => DateMode == MarketplaceDateMode.Sale;
+    public bool IsSettlementDateMode => DateMode == MarketplaceDateMode.SettlementDate;
+    public bool IsSaleDateMode => DateMode == MarketplaceDateMode.SaleDate;
 
     [ObservableProperty]
     private MarketplaceDashboardViewModel? _dashboardViewModel;
@@ -233,8 +233,8 @@ public partial class MarketplaceShellViewModel : ViewModelBase, INavigationAware
         // Only "sale", in any letter case, selects sale dates. Null, empty or any other text falls
         // back to settlement.
         DateMode = string.Equals(mode, "sale", StringComparison.OrdinalIgnoreCase)
-            ? MarketplaceDateMode.Sale
-            : MarketplaceDateMode.Settlement;
+            ? MarketplaceDateMode.SaleDate
+            : MarketplaceDateMode.SettlementDate;
     }
 
     /// <summary>

@@ -60,9 +60,9 @@ public partial class AmazonSyncView : UserControl
     private void OnTopLevelKeyDown(object? sender, KeyEventArgs e)
     {
         // When the drawer is closed, Escape is left unhandled so other handlers still receive it.
-        if (e.Key == Key.Escape && DataContext is AmazonSyncViewModel vm && vm.IsOrderDrawerOpen)
+        if (e.Key == Key.Escape && DataContext is AmazonSyncViewModel vm && vm.HasSelectedOrder)
         {
-            vm.CloseOrderDrawer();
+            vm.SelectedOrder = null;
             // Marking it handled keeps the same Escape press from reaching later handlers.
             e.Handled = true;
         }

@@ -7,7 +7,7 @@ namespace RenlaRa.Desktop.Views.Loans;
 
 public partial class LoanCenterView : UserControl
 {
-    public LoanCenterView() => InitializeComponent();
+    // The constructor is in LoanCenterView.axaml.cs.
 
     /// <summary>
     /// Bindings name only a path, so each TextBlock reads Title, Description or Status from the

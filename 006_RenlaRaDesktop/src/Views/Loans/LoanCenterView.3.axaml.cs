@@ -22,10 +22,7 @@ public partial class LoanCenterView : UserControl
     internal static readonly FuncDataTemplate<object> ScheduleRowTemplate =
         new((_, _) => BuildScheduleRow(), true);
 
-    public LoanCenterView()
-    {
-        this.InitializeComponent();
-    }
+    // The constructor is in LoanCenterView.axaml.cs.
 
     private static Control BuildScheduleRow()
     {

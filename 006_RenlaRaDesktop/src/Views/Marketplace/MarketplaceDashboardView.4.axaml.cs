@@ -10,10 +10,7 @@ namespace RenlaRa.Desktop.Views.Marketplace;
 
 public partial class MarketplaceDashboardView : UserControl
 {
-    public MarketplaceDashboardView()
-    {
-        InitializeComponent();
-    }
+    // The constructor is in MarketplaceDashboardView.2.axaml.cs.
 
     /// <summary>
     /// async void because it is an event handler; an exception thrown by the refresh is not caught
@@ -22,7 +19,7 @@ public partial class MarketplaceDashboardView : UserControl
     private async void OnRequestRefresh(object? sender, EventArgs e)
     {
         if (DataContext is MarketplaceDashboardViewModel vm)
-            await vm.RefreshCommand.ExecuteAsync(null);
+            await vm.LoadDataCommand.ExecuteAsync(null);
     }
 
     private Control BuildNetAmountCell() => CreateSignedAmountCell("NetAmount");

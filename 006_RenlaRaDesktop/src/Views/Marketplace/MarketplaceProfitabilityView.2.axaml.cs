@@ -5,6 +5,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
@@ -14,10 +15,7 @@ using RenlaRa.Application.Marketplace.DTOs;
 
 public partial class MarketplaceProfitabilityView : UserControl
 {
-    public MarketplaceProfitabilityView()
-    {
-        InitializeComponent();
-    }
+    // The constructor is in MarketplaceProfitabilityView.axaml.cs.
 
     /// <summary>
     /// Builds the whole visual tree in code and sets it as Content, replacing anything

@@ -10,7 +10,7 @@ namespace RenlaRa.Desktop.Views.Marketplace
 {
     public partial class MarketplaceProfitabilityView : UserControl
     {
-        public MarketplaceProfitabilityView() => InitializeComponent();
+        // The constructor is in MarketplaceProfitabilityView.axaml.cs.
 
         /// <summary>
         /// Each getter builds a new template on every read.

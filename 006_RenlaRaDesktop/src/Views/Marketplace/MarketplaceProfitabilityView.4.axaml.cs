@@ -9,10 +9,7 @@ namespace RenlaRa.Desktop.Views.Marketplace;
 
 public partial class MarketplaceProfitabilityView : UserControl
 {
-    public MarketplaceProfitabilityView()
-    {
-        InitializeComponent();
-    }
+    // The constructor is in MarketplaceProfitabilityView.axaml.cs.
 
     private static Control CreateMarginPercentCell()
     {

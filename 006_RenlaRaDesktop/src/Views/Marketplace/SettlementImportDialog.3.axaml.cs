@@ -6,10 +6,7 @@ namespace RenlaRa.Desktop.Views.Marketplace
 {
     public partial class SettlementImportDialog : Window
     {
-        public SettlementImportDialog()
-        {
-            InitializeComponent();
-        }
+        // The constructor is in SettlementImportDialog.axaml.cs.
 
         private static TextBlock BuildItemText()
         {

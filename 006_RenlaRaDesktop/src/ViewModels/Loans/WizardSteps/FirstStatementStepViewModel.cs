@@ -7,7 +7,6 @@ using Avalonia.Platform.Storage;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using RenlaRa.Application.AI.Interfaces;
-using RenlaRa.Desktop.Services.Loans;
 using RenlaRa.Desktop.ViewModels.Setup;
 
 namespace RenlaRa.Desktop.ViewModels.Loans.WizardSteps;

@@ -61,7 +61,7 @@ public partial class PlatformSelectionStepViewModel : ViewModelBase, IWizardStep
             case MarketplacePlatform.Amazon: IsAmazon = true; break;
             case MarketplacePlatform.Shopify: IsShopify = true; break;
             case MarketplacePlatform.Etsy: IsEtsy = true; break;
-            case MarketplacePlatform.eBay: IsEBay = true; break;
+            case MarketplacePlatform.EBay: IsEBay = true; break;
             case MarketplacePlatform.Walmart: IsWalmart = true; break;
             case MarketplacePlatform.TikTokShop: IsTikTokShop = true; break;
             default: IsAmazon = true; break;
@@ -135,7 +135,7 @@ public partial class PlatformSelectionStepViewModel : ViewModelBase, IWizardStep
             if (IsAmazon) return MarketplacePlatform.Amazon;
             if (IsShopify) return MarketplacePlatform.Shopify;
             if (IsEtsy) return MarketplacePlatform.Etsy;
-            if (IsEBay) return MarketplacePlatform.eBay;
+            if (IsEBay) return MarketplacePlatform.EBay;
             if (IsWalmart) return MarketplacePlatform.Walmart;
             if (IsTikTokShop) return MarketplacePlatform.TikTokShop;
             return MarketplacePlatform.Amazon;

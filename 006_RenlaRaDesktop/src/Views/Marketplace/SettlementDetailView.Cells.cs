@@ -1,0 +1,13 @@
+using Avalonia.Controls;
+
+namespace RenlaRa.Desktop.Views.Marketplace;
+
+// The cell builders the grids of SettlementDetailView.xaml.cs name, made from the amount and
+// percent cells of SettlementDetailView.2.axaml.cs.
+public partial class SettlementDetailView
+{
+    private Control BuildLineAmountCell() => CreateAmountCell("Amount");
+    private Control BuildDepositAmountCell() => CreateAmountCell("Amount");
+    private Control BuildDepositVarianceCell() => CreateAmountCell("Variance");
+    private Control BuildDepositConfidenceCell() => CreatePercentCell("Confidence");
+}
