@@ -1,8 +1,6 @@
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using RenlaRa.Desktop.Data;
-using RenlaRa.Infrastructure.Data;
-using RenlaRa.Infrastructure.Data.Sqlite;
 
 namespace RenlaRa.Desktop.Services;
 

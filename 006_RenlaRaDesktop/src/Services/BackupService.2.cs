@@ -3,8 +3,6 @@ using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
 using RenlaRa.Application.Common.Interfaces;
-using RenlaRa.Infrastructure.Data.SqlServer;
-using RenlaRa.Infrastructure.Data.PostgreSql;
 
 namespace RenlaRa.Desktop.Services;
 

@@ -1102,7 +1102,7 @@ public class DesktopSettingsService : IDesktopSettingsService, IAppearanceSettin
         set => SetProperty(ref _amountDisplayMode, value);
     }
 
-    private AccountCardDisplayMode _accountCardDisplayMode = AccountCardDisplayMode.Compact;
+    private AccountCardDisplayMode _accountCardDisplayMode = AccountCardDisplayMode.CompactCards;
     /// <inheritdoc />
     public AccountCardDisplayMode AccountCardDisplayMode
     {
@@ -1178,7 +1178,7 @@ public class DesktopSettingsService : IDesktopSettingsService, IAppearanceSettin
 
     #region Logging
 
-    private LogLevel _minimumLogLevel = Application.Common.Interfaces.LogLevel.Information;
+    private LogLevel _minimumLogLevel = LogLevel.Information;
     /// <inheritdoc />
     public LogLevel MinimumLogLevel
     {

@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.EntityFrameworkCore;
 using RenlaRa.Application.Common.Interfaces;
-using RenlaRa.Infrastructure.Data;
 
 namespace RenlaRa.Desktop.Services;
 

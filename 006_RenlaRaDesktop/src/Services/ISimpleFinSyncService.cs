@@ -16,7 +16,7 @@ public interface ISimpleFinSyncService
     /// <summary>
     /// Performs a sync for a specific set of SimpleFIN account mappings.
     /// </summary>
-    Task<(int Imported, int Duplicates, int Failed)> SyncAccountsAsync(
+    Task<(int NewTransactions, int SkippedTransactions, int AutoLinkedTransactions)> SyncAccountsAsync(
         IReadOnlyList<SyncAccountInfo> accountsToSync,
         ViewModels.BankSync.SyncProgressDialogViewModel progressDialog,
         CancellationToken cancellationToken = default,

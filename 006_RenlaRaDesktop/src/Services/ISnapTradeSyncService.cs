@@ -17,7 +17,7 @@ public interface ISnapTradeSyncService
     /// <summary>
     /// Performs a holdings refresh for a specific set of account mappings.
     /// </summary>
-    Task<(int Imported, int Failed)> SyncAccountsAsync(
+    Task<(int UpdatedHoldings, int NewSecurities)> SyncAccountsAsync(
         IReadOnlyList<BrokerSyncAccountInfo> accountsToSync,
         ViewModels.BankSync.SyncProgressDialogViewModel progressDialog,
         CancellationToken cancellationToken = default);

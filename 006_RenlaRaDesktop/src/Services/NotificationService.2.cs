@@ -20,7 +20,10 @@ public enum LogLevel
     Debug = 1,
     Information = 2,
     Warning = 3,
-    Error = 4
+    Error = 4,
+    Fatal = 5,
+    /// <summary>A log line whose level could not be read.</summary>
+    Unknown = 6
 }
 public enum PageOrientation
 {
@@ -73,10 +76,14 @@ public enum TransactionSaveMode
 /// </summary>
 public enum TelemetryLevel
 {
+    /// <summary>Nothing is sent.</summary>
+    Off,
     /// <summary>App version string + OS type only. NEVER financial data.</summary>
     Essential,
     /// <summary>Essential + categorized exception types.</summary>
     CrashReports,
     /// <summary>CrashReports + feature/tier/import-type counters. No finance values.</summary>
-    UsageAnalytics
+    UsageAnalytics,
+    /// <summary>The level at which anonymous feature events are sent (the telemetry service's on/off switch).</summary>
+    Anonymous = UsageAnalytics
 }
