@@ -228,7 +228,7 @@ public class CreateBankConnectionCommandHandler : IRequestHandler<CreateBankConn
     /// Maps a provider type and subtype to an internal account type; it never fails, falling back
     /// to a per-type default and Other for unknown types.
     /// </summary>
-    private static AccountType MapExternalTypeToAccountType(string externalType, string? subtype)
+    internal static AccountType MapExternalTypeToAccountType(string externalType, string? subtype)
     {
         // Try to parse direct mapping first (handles new extended types)
         if (Enum.TryParse<AccountType>(externalType, ignoreCase: true, out var directType))

@@ -590,10 +590,10 @@ public partial class BankConnectionsViewModel : ViewModelBase
     /// </summary>
     public static string GetFrequencyDisplayText(SyncFrequency frequency) => frequency switch
     {
-        SyncFrequency.Every1Hour => "Every hour",
+        SyncFrequency.EveryHour => "Every hour",
         SyncFrequency.Every4Hours => "Every 4 hours",
         SyncFrequency.Every12Hours => "Every 12 hours",
-        SyncFrequency.OncePerDay => "Daily",
+        SyncFrequency.Daily => "Daily",
         SyncFrequency.ManualOnly => "Manual only",
         _ => frequency.ToString()
     };

@@ -143,7 +143,7 @@ public partial class BankSetupWizardViewModel : ViewModelBase
     /// <summary>
     /// True when SimpleFin provider is selected.
     /// </summary>
-    public bool IsSimpleFinFlow => SelectedProvider == BankProvider.SimpleFin;
+    public bool IsSimpleFinFlow => SelectedProvider == BankProvider.SimpleFIN;
 
     /// <summary>
     /// True when Plaid provider is selected.
@@ -324,7 +324,7 @@ public partial class BankSetupWizardViewModel : ViewModelBase
     {
         try
         {
-            var setupTokenAdapter = _bankConnectionFactory?.GetSetupTokenAdapter(BankProvider.SimpleFin);
+            var setupTokenAdapter = _bankConnectionFactory?.GetSetupTokenAdapter(BankProvider.SimpleFIN);
             var url = setupTokenAdapter?.SetupPortalUrl ?? "https://beta-bridge.simplefin.org/";
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
             {
@@ -356,7 +356,7 @@ public partial class BankSetupWizardViewModel : ViewModelBase
             return;
         }
 
-        var setupTokenAdapter = _bankConnectionFactory.GetSetupTokenAdapter(BankProvider.SimpleFin);
+        var setupTokenAdapter = _bankConnectionFactory.GetSetupTokenAdapter(BankProvider.SimpleFIN);
         if (setupTokenAdapter == null)
         {
             SetSimpleFinError("SimpleFin is not available.");
@@ -515,7 +515,7 @@ public partial class BankSetupWizardViewModel : ViewModelBase
         {
             InitializePlaid();
         }
-        else if (value == BankProvider.SimpleFin)
+        else if (value == BankProvider.SimpleFIN)
         {
             SimpleFinStatusMessage = "Paste your SimpleFin setup token URL to connect";
         }
@@ -735,10 +735,10 @@ public partial class BankSetupWizardViewModel : ViewModelBase
             var accountMappings = DiscoveredAccounts
                 .Where(a => a.EnableSync)
                 .Select(a => new BankAccountMappingDto(
-                    ExternalId: a.ExternalId,
-                    DiscoveredName: a.Name,
+                    ExternalAccountId: a.ExternalId,
+                    AccountName: a.Name,
                     AccountType: a.AccountType,
-                    SubType: a.AccountType.ToLowerInvariant() switch
+                    Subtype: a.AccountType.ToLowerInvariant() switch
                     {
                         "checking" => "checking",
                         "savings" => "savings",
@@ -746,13 +746,13 @@ public partial class BankSetupWizardViewModel : ViewModelBase
                         _ => null
                     },
                     Mask: a.MaskedNumber,
-                    Currency: a.Currency,
-                    ExistingAccountId: a.LinkOption == AccountLinkOption.LinkToExisting
+                    CurrencyCode: a.Currency,
+                    InternalAccountId: a.LinkOption == AccountLinkOption.LinkToExisting
                         ? a.SelectedExistingAccount?.Id
                         : null,
-                    CreateNew: a.LinkOption == AccountLinkOption.CreateNew,
+                    CreateNewAccount: a.LinkOption == AccountLinkOption.CreateNew,
                     NewAccountName: a.LinkOption == AccountLinkOption.CreateNew ? a.Name : null,
-                    IsDefaultSync: a.EnableSync
+                    EnableSync: a.EnableSync
                 ))
                 .ToList();
 
@@ -770,8 +770,8 @@ public partial class BankSetupWizardViewModel : ViewModelBase
             var createCommand = new CreateBankConnectionCommand(
                 AccessToken: accessTokenOrUrl,
                 InstitutionName: InstitutionName ?? "Unknown Bank",
-                ItemId: InstitutionId ?? Guid.NewGuid().ToString(),
-                Accounts: accountMappings,
+                InstitutionId: InstitutionId ?? Guid.NewGuid().ToString(),
+                AccountMappings: accountMappings,
                 Provider: SelectedProvider
             );
 

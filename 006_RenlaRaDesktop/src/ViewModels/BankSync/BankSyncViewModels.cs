@@ -79,7 +79,7 @@ public partial class ConnectionCardViewModel : ObservableObject
         // Default constructor for design-time preview
         Id = Guid.NewGuid();
         InstitutionName = "Sample Bank";
-        Status = BankConnectionStatusInfo.Connected;
+        Status = BankConnectionStatusInfo.Active;
         CreatedAt = DateTime.Now.AddDays(-30);
         TokenExpirationDate = DateTime.Now.AddDays(30);
         LastSyncText = "2 hours ago";
@@ -154,7 +154,7 @@ public partial class ConnectionCardViewModel : ObservableObject
         // are left as they were.
         LastSyncText = "Just now";
         NewTransactionsCount = newTransactions;
-        Status = BankConnectionStatusInfo.Connected;
+        Status = BankConnectionStatusInfo.Active;
         StatusMessage = null;
     }
 
@@ -222,13 +222,13 @@ public partial class LinkedAccountCardViewModel : ObservableObject
     [ObservableProperty]
     private string? _lastSyncText;
 
-    public bool IsSyncing => SyncProgress == SyncProgressStatus.Fetching || SyncProgress == SyncProgressStatus.Importing;
+    public bool IsSyncing => SyncProgress == SyncProgressStatus.Downloading || SyncProgress == SyncProgressStatus.Processing;
 
     [ObservableProperty]
     private int _newTransactionsCount;
 
     [ObservableProperty]
-    private SyncProgressStatus _syncProgress = SyncProgressStatus.Idle;
+    private SyncProgressStatus _syncProgress = SyncProgressStatus.Waiting;
 
     /// <summary>
     /// IsSyncing is computed from SyncProgress and has no backing field, so bindings only see it

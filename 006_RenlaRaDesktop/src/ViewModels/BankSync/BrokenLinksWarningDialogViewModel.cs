@@ -84,11 +84,11 @@ public partial class BrokenLinksWarningDialogViewModel : ViewModelBase
             if (toDelete.Count > 0)
             {
                 _logger?.LogDebug("[BrokenLinks] Removing {Count} linked accounts", toDelete.Count);
-                // Same command as the keep path; disableSync false removes the link outright.
+                // Same command as the keep path; DisableOnly false removes the link outright.
                 var deleteCommand = new RemoveLinkedAccountsCommand(
                     _bankConnectionId,
                     toDelete.Select(l => l.LinkedAccountId).ToList(),
-                    disableSync: false);
+                    DisableOnly: false);
 
                 var deleteResult = await _mediator.Send(deleteCommand);
                 
@@ -104,12 +104,12 @@ public partial class BrokenLinksWarningDialogViewModel : ViewModelBase
             if (toKeep.Count > 0)
             {
                 _logger?.LogDebug("[BrokenLinks] Disabling sync for {Count} linked accounts", toKeep.Count);
-                // disableSync true keeps the link and its history but stops syncing; the result's
+                // DisableOnly true keeps the link and its history but stops syncing; the result's
                 // RemovedCount is logged as the number disabled.
                 var keepCommand = new RemoveLinkedAccountsCommand(
                     _bankConnectionId,
                     toKeep.Select(l => l.LinkedAccountId).ToList(),
-                    disableSync: true);
+                    DisableOnly: true);
 
                 var keepResult = await _mediator.Send(keepCommand);
 

@@ -8,6 +8,7 @@ using RenlaRa.Application.Accounts.Queries.GetAllAccounts;
 using RenlaRa.Application.Investments.Records;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Domain.Accounts;
+using AccountType = RenlaRa.Domain.Accounts.AccountType;
 
 namespace RenlaRa.Desktop.ViewModels.BankSync;
 
@@ -46,7 +47,7 @@ public partial class BrokerAccountMappingDialogViewModel : ViewModelBase
     {
         try
         {
-            var accounts = await _mediator.Send(new GetAllAccountsQuery(ActiveOnly: false, IncludeHidden: false));
+            var accounts = await _mediator.Send(new GetAllAccountsQuery(IncludeClosed: true, IncludeArchived: false));
 
             // These are compared against AccountType, so a ledger account only shows up as a link
             // target when its type is one of these four. HSA and 403(b) accounts can still be

@@ -13,6 +13,7 @@ using RenlaRa.Application.Common.Exceptions;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Domain.Accounts;
 using RenlaRa.Domain.Banking;
+using AccountType = RenlaRa.Domain.Accounts.AccountType;
 
 namespace RenlaRa.Desktop.ViewModels.BankSync;
 
@@ -845,12 +846,10 @@ public partial class SimpleFinAccountMappingDialogViewModel : ViewModelBase
                     // Add a SKIPPED record (sync disabled, no internal account)
                     var skipDto = new BankAccountMappingDto(
                         ExternalAccountId: mapping.ExternalId,
-                        ExternalName: mapping.ExternalName,
+                        AccountName: mapping.ExternalName,
                         AccountType: mapping.AccountType,
-                        InstitutionOrg: null,
-                        InstitutionUrl: null,
-                        Currency: mapping.Currency,
-                        InitialBalance: mapping.Balance,
+                        CurrencyCode: mapping.Currency,
+                        Balance: mapping.Balance,
                         InternalAccountId: null, // No account created
                         CreateNewAccount: false,
                         NewAccountName: null,
@@ -869,12 +868,10 @@ public partial class SimpleFinAccountMappingDialogViewModel : ViewModelBase
 
                 var dto = new BankAccountMappingDto(
                     ExternalAccountId: mapping.ExternalId,
-                    ExternalName: mapping.ExternalName,
+                    AccountName: mapping.ExternalName,
                     AccountType: accountTypeToUse,
-                    InstitutionOrg: null,
-                    InstitutionUrl: null,
-                    Currency: mapping.Currency,
-                    InitialBalance: mapping.Balance,
+                    CurrencyCode: mapping.Currency,
+                    Balance: mapping.Balance,
                     InternalAccountId: (mapping.SelectedAccount?.IsCreateNew ?? false) ? null : mapping.SelectedAccount?.Id,
                     CreateNewAccount: mapping.SelectedAccount?.IsCreateNew ?? false,
                     NewAccountName: (mapping.SelectedAccount?.IsCreateNew ?? false) ? mapping.NewAccountName : null,
@@ -1030,7 +1027,7 @@ public partial class SimpleFinAccountMappingDialogViewModel : ViewModelBase
                     institutionName,
                     serverHost,
                     mappings,
-                    BankProvider.SimpleFin);
+                    BankProvider.SimpleFIN);
 
                 var connectionResult = await _mediator.Send(connectionCommand);
 

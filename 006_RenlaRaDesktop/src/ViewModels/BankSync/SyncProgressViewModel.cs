@@ -103,7 +103,7 @@ public partial class SyncProgressViewModel : ObservableObject
             AccountItems.Add(new AccountSyncProgressItem
             {
                 AccountName = name,
-                Status = SyncProgressStatus.Pending,
+                Status = SyncProgressStatus.Waiting,
                 StatusText = "Waiting..."
             });
         }
@@ -149,9 +149,9 @@ public partial class SyncProgressViewModel : ObservableObject
         ProgressPercentage = 100;
 
         // Mark all items that have not finished or failed as complete
-        foreach (var item in AccountItems.Where(a => a.Status != SyncProgressStatus.Completed && a.Status != SyncProgressStatus.Failed))
+        foreach (var item in AccountItems.Where(a => a.Status != SyncProgressStatus.Complete && a.Status != SyncProgressStatus.Error))
         {
-            item.Status = SyncProgressStatus.Completed;
+            item.Status = SyncProgressStatus.Complete;
             item.StatusText = "Complete";
         }
 
@@ -170,7 +170,7 @@ public partial class SyncProgressViewModel : ObservableObject
         // Mark any in-progress items as failed
         foreach (var item in AccountItems.Where(a => a.Status == SyncProgressStatus.Downloading || a.Status == SyncProgressStatus.Processing))
         {
-            item.Status = SyncProgressStatus.Failed;
+            item.Status = SyncProgressStatus.Error;
             item.StatusText = "Failed";
         }
     }
@@ -209,11 +209,11 @@ public partial class SyncProgressViewModel : ObservableObject
 
     private static string GetStatusText(SyncProgressStatus status) => status switch
     {
-        SyncProgressStatus.Pending => "Waiting...",
+        SyncProgressStatus.Waiting => "Waiting...",
         SyncProgressStatus.Downloading => "Downloading...",
         SyncProgressStatus.Processing => "Processing...",
-        SyncProgressStatus.Completed => "Complete",
-        SyncProgressStatus.Failed => "Error",
+        SyncProgressStatus.Complete => "Complete",
+        SyncProgressStatus.Error => "Error",
         _ => "Unknown"
     };
 }
@@ -255,12 +255,12 @@ public partial class AccountSyncProgressItem : ObservableObject
     /// <summary>
     /// Whether this account has completed.
     /// </summary>
-    public bool IsComplete => Status == SyncProgressStatus.Completed;
+    public bool IsComplete => Status == SyncProgressStatus.Complete;
 
     /// <summary>
     /// Whether this account sync failed.
     /// </summary>
-    public bool HasError => Status == SyncProgressStatus.Failed;
+    public bool HasError => Status == SyncProgressStatus.Error;
 
     /// <summary>
     /// The derived flags have no backing fields, so they must be announced whenever Status changes

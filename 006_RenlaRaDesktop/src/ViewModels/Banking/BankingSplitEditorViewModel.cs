@@ -127,7 +127,7 @@ public partial class BankingSplitEditorViewModel : ViewModelBase
         SplitEditor.Categories.Clear();
 
         var categories = await _mediator.Send(
-            new GetAllCategoriesQuery(IncludeArchived: false));
+            new GetAllCategoriesQuery(IncludeHidden: false));
 
         foreach (var cat in categories.OrderBy(c => c.FullPath))
         {

@@ -161,7 +161,7 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
                     CurrentTransaction.AccountId,
                     CurrentTransaction.Date,
                     _cts?.Token ?? default,
-                    splitItemProgress: null);
+                    progress: null);
 
                var suggestion = suggestions.FirstOrDefault();
                // Suggestions below 0.3 (30%) confidence are ignored, and the split keeps its

@@ -264,7 +264,7 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
         catch (OperationCanceledException)
         {
             _logger.LogInformation("AI for remaining was cancelled");
-            // On cancellation or error, the run still ends in the Complete phase and the running,
+            // On cancellation or error, the run still ends in the Summary phase and the running,
             // stop and Amazon state is reset.
             await FinishAIForRemainingAsync();
         }
@@ -296,7 +296,7 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
         _batchResults = null;
         ResetAmazonState();
         IsCategoringSplits = false;
-        CurrentPhase = AssistantPhase.Complete;
+        CurrentPhase = AssistantPhase.Summary;
         return Task.CompletedTask;
     }
 

@@ -11,11 +11,7 @@ using RenlaRa.Domain.Categorization;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.Services.Banking;
 using RenlaRa.Application.Transactions.DTOs;
-using TransactionMatchCandidate = RenlaRa.Domain.Banking.Entities.TransactionMatchCandidate;
-using TransactionMatchConfidence = RenlaRa.Domain.Banking.Enums.TransactionMatchConfidence;
-using TransactionMatchMethod = RenlaRa.Domain.Banking.Enums.TransactionMatchMethod;
 using RenlaRa.Domain.Banking.Specifications;
-using AppMatchSuggestionRefreshedEvent = RenlaRa.Application.Banking.DTOs.MatchSuggestionRefreshedEvent;
 
 namespace RenlaRa.Desktop.ViewModels.Banking;
 
@@ -305,7 +301,7 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
                     {
                         Name = parentCategoryName,
                         Type = categoryType,
-                        UsageType = Domain.Categorization.CategoryUsageType.Standard
+                        UsageType = Domain.Categorization.CategoryUsageType.Either
                     };
 
                     // A missing parent gets the type guessed from the child's name, and it is
@@ -321,7 +317,7 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
                 Name = categoryName,
                 ParentId = parentId,
                 Type = categoryType,
-                UsageType = Domain.Categorization.CategoryUsageType.Standard
+                UsageType = Domain.Categorization.CategoryUsageType.Either
             };
 
             var newCategoryId = await _mediator.Send(new CreateCategoryCommand(request));
@@ -469,7 +465,7 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
         {
             // With no AI requests the assistant finishes here without moving on to any remaining
             // accounts in the queue.
-            CurrentPhase = AssistantPhase.Complete;
+            CurrentPhase = AssistantPhase.Summary;
             return;
         }
 
@@ -525,7 +521,7 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
             }
             else
             {
-                CurrentPhase = AssistantPhase.Complete;
+                CurrentPhase = AssistantPhase.Summary;
             }
         }
     }

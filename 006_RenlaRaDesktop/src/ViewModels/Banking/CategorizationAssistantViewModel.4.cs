@@ -87,7 +87,7 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
         TotalTransactions = _pendingTransactions.Count;
         // With zero uncategorized transactions, Start stays disabled.
         CanStart = TotalTransactions > 0;
-        CurrentPhase = AssistantPhase.Ready;
+        CurrentPhase = AssistantPhase.Intro;
 
         // Warm the categorization cache
         if (_categorizationCache != null)

@@ -22,8 +22,6 @@ using RenlaRa.Domain.Banking;
 using RenlaRa.Desktop.Controls;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.Dialogs;
-using AppDialogs = RenlaRa.Application.Common.Dialogs;
-using DesktopConstants = RenlaRa.Desktop.Constants;
 using RenlaRa.Domain.Investments;
 
 namespace RenlaRa.Desktop.ViewModels.Banking;
@@ -68,7 +66,7 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
             }
 
             // Load accounts as category items (transfers)
-            var accounts = await _mediator.Send(new GetAllAccountsQuery(IncludeInactive: false));
+            var accounts = await _mediator.Send(new GetAllAccountsQuery(IncludeClosed: false));
             // Accounts are added after the categories and marked with the "Account" type, so
             // choosing one means a transfer, not a category.
             foreach (var account in accounts.OrderBy(a => a.Name))
@@ -439,9 +437,10 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
 
         // The transfer is removed from the list only after the command reports success. On failure
         // it stays pending so it can be tried again.
+        var sourceIsOutgoing = transfer.Source.Amount < 0;
         var result = await _mediator.Send(new ConfirmTransferMatchCommand(
-            SourceTransactionId: transfer.SourceTransactionId,
-            TargetTransactionId: transfer.TargetTransactionId));
+            OutgoingTransactionId: sourceIsOutgoing ? transfer.SourceTransactionId : transfer.TargetTransactionId,
+            IncomingTransactionId: sourceIsOutgoing ? transfer.TargetTransactionId : transfer.SourceTransactionId));
 
         if (result.Success)
         {

@@ -33,8 +33,8 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
             // pending for the user.
             var result = await _mediator.Send(new RunTransferMatchingCommand(
                 AccountIds: allAccountIds,
-                DateFrom: null,
-                DateTo: null,
+                StartDate: null,
+                EndDate: null,
                 AutoConfirmThreshold: 95), ct);
 
             _logger.LogInformation(

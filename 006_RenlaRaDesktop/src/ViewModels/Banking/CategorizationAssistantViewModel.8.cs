@@ -14,7 +14,6 @@ using RenlaRa.Application.Banking;
 using RenlaRa.Application.Banking.Commands;
 using RenlaRa.Application.Banking.DTOs;
 using RenlaRa.Application.Banking.Queries;
-using static RenlaRa.Desktop.Services.Localization.TransactionLocalizer;
 
 namespace RenlaRa.Desktop.ViewModels.Banking;
 

@@ -12,7 +12,6 @@ using RenlaRa.Application.Categories.Commands.CreateCategory;
 using RenlaRa.Application.Transactions.Coordinators;
 using RenlaRa.Application.Transactions.DTOs;
 using System.Diagnostics;
-using TransactionMatchConfidence = RenlaRa.Application.Transactions.DTOs.MatchConfidence;
 
 namespace RenlaRa.Desktop.ViewModels.Banking;
 
@@ -42,7 +41,7 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
     private readonly ISplitTransactionCoordinator _splitCoordinator;
     private readonly ICategorizationCache _categorizationCache;
     private readonly IChatAISettingsProvider _aiSettingsProvider;
-    private readonly Services.ICacheInvalidationService _cacheInvalidationService;
+    private readonly Desktop.Services.ICacheInvalidationService _cacheInvalidationService;
     private readonly ILogger<CategorizationAssistantViewModel> _logger;
     /// <summary>
     /// Replaced per run and used to stop long-running work. It is null when nothing is running.
@@ -408,9 +407,8 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
         if (CurrentTransaction == null) return;
 
         _logger.LogInformation("Let AI Decide requested for '{Payee}'", CurrentTransaction.PayeeDisplayName);
-        // forceAI: true sends this item to the AI even when a rule or history match would
-        // otherwise decide it, which is the point of the "Let AI Decide" button.
-        await CategorizeCurrentTransactionAsync(forceAI: true);
+        // The user asked for this item explicitly, so a failed categorization is shown.
+        await CategorizeCurrentTransactionAsync(showErrors: true);
     }
 
     #endregion

@@ -207,7 +207,7 @@ public partial class CategoryResolveDialogViewModel : ObservableObject
                     Name = name,
                     ParentId = SelectedParentCategory?.Id,
                     Type = CategoryType.Expense,
-                    UsageType = CategoryUsageType.Both
+                    UsageType = CategoryUsageType.Either
                 });
 
                 // Directly create category using IMediator

@@ -83,7 +83,7 @@ public partial class PayeeLookupDialogViewModel : ObservableObject
         try
         {
             _categories = await _mediator.Send(
-                new GetCategoryLookupQuery(BankAccountOnly: false, ExpenseOnly: false), _cts.Token);
+                new GetCategoryLookupQuery(ExpenseOnly: false), _cts.Token);
         }
         catch
         {
@@ -301,7 +301,7 @@ public partial class PayeeLookupDialogViewModel : ObservableObject
             if (_categories == null)
             {
                 _categories = await _mediator.Send(
-                    new GetCategoryLookupQuery(BankAccountOnly: false, ExpenseOnly: false), _cts.Token);
+                    new GetCategoryLookupQuery(ExpenseOnly: false), _cts.Token);
             }
 
             // Category names are full paths joined by " > ". Only the last segment is matched
@@ -343,7 +343,7 @@ public partial class PayeeLookupDialogViewModel : ObservableObject
                 // The dialog may have created a new category, so the list is reloaded. Later
                 // suggestions can then match it without asking again.
                 _categories = await _mediator.Send(
-                    new GetCategoryLookupQuery(BankAccountOnly: false, ExpenseOnly: false), _cts.Token);
+                    new GetCategoryLookupQuery(ExpenseOnly: false), _cts.Token);
             }
             return result;
         }
@@ -360,7 +360,7 @@ public partial class PayeeLookupDialogViewModel : ObservableObject
         if (_categories == null)
         {
             _categories = await _mediator.Send(
-                new GetCategoryLookupQuery(BankAccountOnly: false, ExpenseOnly: false), _cts.Token);
+                new GetCategoryLookupQuery(ExpenseOnly: false), _cts.Token);
         }
 
         var vm = new CategoryResolveDialogViewModel(_mediator, suggestedName, _categories);

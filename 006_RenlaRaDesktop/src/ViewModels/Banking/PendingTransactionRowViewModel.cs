@@ -6,6 +6,7 @@ using RenlaRa.Application.Banking.DTOs;
 using RenlaRa.Desktop.ViewModels.Transactions;
 using RenlaRa.Desktop.Services;
 using TransactionType = RenlaRa.Domain.Transactions.BusinessType;
+using RenlaRa.Domain.Banking;
 
 namespace RenlaRa.Desktop.ViewModels.Banking;
 
@@ -703,11 +704,11 @@ public partial class PendingTransactionRowViewModel : ObservableObject
             // Map suggestion source to display string
             CategorySource = suggestion.Source switch
             {
-                SuggestionSource.MatchingRule => "Rule",
+                SuggestionSource.Rule => "Rule",
                 SuggestionSource.History => "History",
                 SuggestionSource.NSI => "NSI",
-                SuggestionSource.SimilarPayee => "Similar",
-                SuggestionSource.AISuggested => "AI",
+                SuggestionSource.Similar => "Similar",
+                SuggestionSource.AI => "AI",
                 SuggestionSource.WebEnriched => "WebEnriched",
                 _ => null
             };

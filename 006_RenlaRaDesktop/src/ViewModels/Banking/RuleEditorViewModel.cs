@@ -386,16 +386,16 @@ public partial class RuleEditorViewModel : ViewModelBase
     {
         return MatchType switch
         {
-            RuleMatchType.DescriptionContains => (CategoryRuleType.Pattern, PatternMatchType.Contains, MatchValue, null, null, null),
-            RuleMatchType.DescriptionStartsWith => (CategoryRuleType.Pattern, PatternMatchType.StartsWith, MatchValue, null, null, null),
-            RuleMatchType.DescriptionEndsWith => (CategoryRuleType.Pattern, PatternMatchType.EndsWith, MatchValue, null, null, null),
-            RuleMatchType.DescriptionEquals => (CategoryRuleType.Pattern, PatternMatchType.Exact, MatchValue, null, null, null),
-            RuleMatchType.PayeeEquals => (CategoryRuleType.Pattern, PatternMatchType.Exact, MatchValue, null, null, null),
+            RuleMatchType.DescriptionContains => (CategoryRuleType.PayeePattern, PatternMatchType.Contains, MatchValue, null, null, null),
+            RuleMatchType.DescriptionStartsWith => (CategoryRuleType.PayeePattern, PatternMatchType.StartsWith, MatchValue, null, null, null),
+            RuleMatchType.DescriptionEndsWith => (CategoryRuleType.PayeePattern, PatternMatchType.EndsWith, MatchValue, null, null, null),
+            RuleMatchType.DescriptionEquals => (CategoryRuleType.PayeePattern, PatternMatchType.Equals, MatchValue, null, null, null),
+            RuleMatchType.PayeeEquals => (CategoryRuleType.PayeePattern, PatternMatchType.Equals, MatchValue, null, null, null),
             RuleMatchType.AmountGreaterThan => (CategoryRuleType.AmountRange, PatternMatchType.Contains, null,
                 decimal.TryParse(MatchValue, out var min) ? min : null, null, true),
             RuleMatchType.AmountLessThan => (CategoryRuleType.AmountRange, PatternMatchType.Contains, null, null,
                 decimal.TryParse(MatchValue, out var max) ? max : null, true),
-            _ => (CategoryRuleType.Pattern, PatternMatchType.Contains, MatchValue, null, null, null)
+            _ => (CategoryRuleType.PayeePattern, PatternMatchType.Contains, MatchValue, null, null, null)
         };
     }
 

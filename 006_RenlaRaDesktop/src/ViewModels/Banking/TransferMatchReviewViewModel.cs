@@ -85,7 +85,7 @@ public partial class TransferMatchReviewViewModel : ViewModelBase
 
             var query = new GetPendingTransferMatchesQuery(
                 AccountId: null,
-                MinimumConfidence: MinimumConfidence);
+                MinConfidence: MinimumConfidence);
 
             var matches = await _mediator.Send(query);
 
@@ -129,7 +129,7 @@ public partial class TransferMatchReviewViewModel : ViewModelBase
                 AccountIds: null,
                 StartDate: null,
                 EndDate: null,
-                DateToleranceDays: 90);
+                AutoConfirmThreshold: 90);
 
             var result = await _mediator.Send(command);
 
@@ -165,7 +165,7 @@ public partial class TransferMatchReviewViewModel : ViewModelBase
         try
         {
             var result = await _mediator.Send(new ConfirmTransferMatchCommand(
-                MatchId: null,
+                TransferLinkId: null,
                 OutgoingTransactionId: match.OutgoingTransactionId,
                 IncomingTransactionId: match.IncomingTransactionId));
 
@@ -234,7 +234,7 @@ public partial class TransferMatchReviewViewModel : ViewModelBase
             foreach (var match in highConfidenceMatches)
             {
                 var result = await _mediator.Send(new ConfirmTransferMatchCommand(
-                    MatchId: null,
+                    TransferLinkId: null,
                     OutgoingTransactionId: match.OutgoingTransactionId,
                     IncomingTransactionId: match.IncomingTransactionId));
 
