@@ -15,7 +15,7 @@ public partial class FileSelectionStepViewModel : ViewModelBase
 {
     private readonly IEnumerable<IFileParser> _parsers;
     private readonly IMediator _mediator;
-    private readonly Services.IPdfRendererService? _pdfRendererService;
+    private readonly Desktop.Services.IPdfRendererService? _pdfRendererService;
     private readonly IChatAISettingsProvider? _settingsProvider;
     private byte[]? _pdfBytes;
     private string? _detectedFingerprint;
@@ -119,7 +119,7 @@ public partial class FileSelectionStepViewModel : ViewModelBase
     public FileSelectionStepViewModel(
         IEnumerable<IFileParser> parsers,
         IMediator mediator,
-        Services.IPdfRendererService? pdfRendererService = null,
+        Desktop.Services.IPdfRendererService? pdfRendererService = null,
         IChatAISettingsProvider? settingsProvider = null)
     {
         _parsers = parsers;
@@ -321,14 +321,14 @@ public partial class FileSelectionStepViewModel : ViewModelBase
 
                         Serilog.Log.Information("[FileSelection] Found {Count} templates matching fingerprint", templates.Count());
 
-                        // Pick best template: most trusted status (Active > Learning > Draft > Retired), then highest success rate
+                        // Pick best template: most trusted status (Published > Approved/Testing > Draft > Deprecated), then highest success rate
                         var bestTemplate = templates
                             .OrderByDescending(t => t.Status switch
                             {
-                                Domain.Import.TemplateStatus.Active => 4,
-                                Domain.Import.TemplateStatus.Learning => 3,
+                                Domain.Import.TemplateStatus.Published => 4,
+                                Domain.Import.TemplateStatus.Approved or Domain.Import.TemplateStatus.Testing => 3,
                                 Domain.Import.TemplateStatus.Draft => 2,
-                                Domain.Import.TemplateStatus.Retired => 1,
+                                Domain.Import.TemplateStatus.Deprecated => 1,
                                 _ => 0
                             })
                             .ThenByDescending(t => t.SuccessRate)

@@ -6,15 +6,11 @@ namespace RenlaRa.Desktop.ViewModels.Import;
 /// <summary>
 /// ViewModel for a single import preview row.
 /// </summary>
-public partial class ImportPreviewRowViewModel : ViewModelBase
+public partial class ImportPreviewRowViewModel
 {
     // RowNumber, _date: built from ImportPreviewRowViewModel.cs
 
-    /// <summary>
-    /// Raw payee text from the file (uncensored original).
-    /// </summary>
-    [ObservableProperty]
-    private string? _rawPayee;
+    // _rawPayee: built from ImportPreviewRowViewModel.cs (RawPayee)
 
     // _payee, _friendlyName, _amount, _memo, _checkNumber, _category, _categoryId, _hasAISuggestion, _isNewCategorySuggestion, _suggestedParentCategoryName, _isTransfer, _transferAccountName, _transactionType, _categorizationTier, _categorizationProvider: built from ImportPreviewRowViewModel.cs
 

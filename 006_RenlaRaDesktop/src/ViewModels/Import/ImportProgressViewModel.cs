@@ -208,11 +208,11 @@ public partial class ImportProgressViewModel : ViewModelBase
                         CategoryName: t.Category,
                         IsNewCategory: t.IsNewCategorySuggestion,
                         ParentCategoryName: t.SuggestedParentCategoryName,
-                        TransactionDate: DateOnly.FromDateTime(t.Date),
-                        Amount: t.Amount,
+                        CorrectedDate: DateOnly.FromDateTime(t.Date),
+                        CorrectedAmount: t.Amount,
                         FriendlyName: t.FriendlyName,
-                        ImportedPayee: t.RawPayee,
-                        MappedPayee: t.Payee
+                        RawPayee: t.RawPayee,
+                        EditedDescription: t.Payee
                     ));
 
             // Create import command
@@ -239,7 +239,7 @@ public partial class ImportProgressViewModel : ViewModelBase
                 Options: options,
                 SelectedRows: selectedRows,
                 CategoryOverrides: categoryOverrides,
-                AccountInFile: FileInfo.AccountInFile
+                AccountNumberFromFile: FileInfo.AccountInFile
             );
 
             // Execute import

@@ -7,7 +7,6 @@ using RenlaRa.Application.AI.Interfaces;
 using RenlaRa.Application.Categories.Queries.GetCategoryLookup;
 using RenlaRa.Application.Import.Commands.PreviewImport;
 using RenlaRa.Application.Import.DTOs;
-using RenlaRa.Domain.Enums;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Infrastructure.AI.WebResearch;
 
@@ -1062,7 +1061,7 @@ public partial class PreviewStepViewModel : ViewModelBase
             });
 
             var researchResults = await _duckDuckGoService.ResearchPayeesBatchAsync(
-                uniquePayees, progress, cancellationToken: ct);
+                uniquePayees, progress, ct: ct);
 
             // With no successful research, the keyword fallback runs, and it also finds nothing to
             // match.
@@ -1567,10 +1566,10 @@ public partial class PreviewStepViewModel : ViewModelBase
         foreach (var msg in ValidationResult.Messages)
         {
             // Any severity that is neither Error nor Warning is logged as INFO.
-            var level = msg.Severity == ValidationSeverity.Error ? "ERROR" : 
-                        msg.Severity == ValidationSeverity.Warning ? "WARN" : "INFO";
+            var level = msg.Severity == ImportValidationSeverity.Error ? "ERROR" : 
+                        msg.Severity == ImportValidationSeverity.Warning ? "WARN" : "INFO";
             // Debug.WriteLine is compiled out of release builds, so this is diagnostics only.
-            System.Diagnostics.Debug.WriteLine($"[{level}] {msg.Message} {msg.Details}");
+            System.Diagnostics.Debug.WriteLine($"[{level}] {msg.Message}");
         }
     }
 

@@ -658,7 +658,7 @@ public partial class AdvancedReconciliationViewModel : ViewModelBase
             // empty and the defaults are not set.
             if (_sender is not IMediator mediator) return;
 
-            var categories = await mediator.Send(new GetAllCategoriesQuery(IncludeInactive: false));
+            var categories = await mediator.Send(new GetAllCategoriesQuery(IncludeHidden: false));
             ChargesCategoryItems.Clear();
             foreach (var cat in categories.OrderBy(c => c.FullPath))
             {

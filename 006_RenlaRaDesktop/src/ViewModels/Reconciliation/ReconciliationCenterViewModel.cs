@@ -519,9 +519,8 @@ public partial class ReconciliationCenterViewModel : ViewModelBase, INavigationA
 
     private async Task LoadLastReconciliationAsync(ReconciliationAccountViewModel accountVm)
     {
-        // Voided reconciliations are included in the query but match neither status check below,
-        // so they only count as history.
-        var allQuery = new GetReconciliationsQuery(accountVm.AccountId, IncludeVoided: true);
+        // In-progress reconciliations are included so an open session is found below.
+        var allQuery = new GetReconciliationsQuery(accountVm.AccountId, IncludeInProgress: true);
         var reconciliations = await _mediator.Send(allQuery);
 
         // FirstOrDefault assumes the query returns the most recent reconciliation first.
@@ -1162,7 +1161,7 @@ public partial class ReconciliationCenterViewModel : ViewModelBase, INavigationA
                     session.AccountId, session.AccountName, stmtTx);
                 // Cancelled is also what the duplicate check returns when detection itself throws,
                 // so a failed lookup blocks the create instead of risking a second copy.
-                if (duplicateDecision.Decision == DuplicateDecision.Cancelled)
+                if (duplicateDecision.Decision == DuplicateDecision.Cancel)
                 {
                     _logger?.LogInformation("User cancelled Add to Register due to duplicate detection");
                     return null;
@@ -1360,7 +1359,7 @@ public partial class ReconciliationCenterViewModel : ViewModelBase, INavigationA
             // Guid.Empty is passed as the incoming id because the statement line has no register
             // row yet. Candidates are searched by account, amount and date only.
             var query = new FindDuplicateCandidatesQuery(
-                IncomingTransactionId: Guid.Empty,
+                SourceTransactionId: Guid.Empty,
                 AccountId: accountId,
                 Amount: stmtTx.Amount,
                 Date: stmtTx.Date);
@@ -1383,7 +1382,7 @@ public partial class ReconciliationCenterViewModel : ViewModelBase, INavigationA
                 return DuplicateDetectionResult.Accepted;
             }
 
-            return await Dialogs.DuplicateDetectionDialog.ShowAsync(
+            return await Desktop.Dialogs.DuplicateDetectionDialog.ShowAsync(
                 owner, accountName, stmtTx.Date, stmtTx.Description, stmtTx.Amount, candidates);
         }
         catch (Exception ex)

@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MediatR;
 using RenlaRa.Desktop.Services;
+using ReconciliationCompletionStatus = RenlaRa.Domain.Reconciliation.ReconciliationStatus;
 
 namespace RenlaRa.Desktop.ViewModels.Reconciliation;
 

@@ -775,7 +775,7 @@ public partial class ReconciliationViewModel : ViewModelBase, ICacheableViewMode
             .Select(t => (t.Id, t.Amount, t.Date))
             .ToList();
 
-        var result = Services.Reconciliation.ReconciliationAutoBalanceService.FindOptimalSelection(allInScopeData, difference);
+        var result = Desktop.Services.Reconciliation.ReconciliationAutoBalanceService.FindOptimalSelection(allInScopeData, difference);
 
         if (result.TransactionIdsToDeselect.Count > 0)
         {
@@ -969,7 +969,7 @@ public partial class ReconciliationViewModel : ViewModelBase, ICacheableViewMode
                 return;
             }
 
-            // Negation mutates the parsed items in place and runs once per parse, so parsing the
+            // Negation replaces the parsed items in the list and runs once per parse, so parsing the
             // same list again would flip signs back.
             if (Session.NegateStatementAmounts)
             {
@@ -980,7 +980,8 @@ public partial class ReconciliationViewModel : ViewModelBase, ICacheableViewMode
                 {
                     var tx = parsedTransactions[i];
                     var before = tx.Amount;
-                    tx.Amount = -tx.Amount;
+                    tx = tx with { Amount = -tx.Amount };
+                    parsedTransactions[i] = tx;
                     // Logs only the first five items and the last to keep log volume bounded.
                     if (i < 5 || i == parsedTransactions.Count - 1)
                     {
@@ -1183,18 +1184,18 @@ public partial class ReconciliationViewModel : ViewModelBase, ICacheableViewMode
                 statementStartDate,
                 statementEndDate);
 
-            foreach (var missing in missingAnalysis.Where(m => m.LikelyLegitimate))
+            foreach (var missing in missingAnalysis.Where(m => m.Confidence >= 0.5m))
             {
                 Suggestions.Add(new ReconciliationSuggestion
                 {
                     Type = ReconciliationSuggestionType.MissingTransaction,
                     Title = "Missing Transaction Detected",
-                    Description = $"{missing.Description} - {missing.Amount:C2}",
-                    DetailedExplanation = missing.Analysis,
-                    Amount = missing.Amount,
+                    Description = $"{missing.SuggestedDescription} - {missing.EstimatedAmount:C2}",
+                    DetailedExplanation = missing.Reasoning,
+                    Amount = missing.EstimatedAmount,
                     PrimaryAction = "Add Transaction",
                     SecondaryAction = "Ignore",
-                    ConfidencePercent = missing.LikelyLegitimate ? 80 : 50
+                    ConfidencePercent = missing.Confidence >= 0.5m ? 80 : 50
                 });
             }
         }
@@ -1208,7 +1209,7 @@ public partial class ReconciliationViewModel : ViewModelBase, ICacheableViewMode
         List<ParsedStatementTransaction> statementTransactions,
         List<TransactionDto> registerTransactions)
     {
-        return Services.Reconciliation.SimpleTransactionMatcher.Match(statementTransactions, registerTransactions);
+        return Desktop.Services.Reconciliation.SimpleTransactionMatcher.Match(statementTransactions, registerTransactions);
     }
 
     public async Task EnsureStatementParsedAsync()
@@ -1304,7 +1305,7 @@ public partial class ReconciliationViewModel : ViewModelBase, ICacheableViewMode
                     Content = imageBytes,
                     EntityType = RenlaRa.Domain.Attachments.AttachmentEntityType.Transaction,
                     EntityId = match.RegisterTransactionId,
-                    LinkType = RenlaRa.Domain.Attachments.AttachmentLinkType.CheckImage,
+                    LinkType = RenlaRa.Domain.Attachments.AttachmentLinkType.Supporting,
                     Description = "Check #" + checkNum + " image from bank statement"
                 });
 
@@ -1328,7 +1329,7 @@ public partial class ReconciliationViewModel : ViewModelBase, ICacheableViewMode
             ? DateOnly.FromDateTime(FilterEndDate.Value)
             : null;
 
-        var filtered = Services.Reconciliation.ReconciliationTransactionFilter
+        var filtered = Desktop.Services.Reconciliation.ReconciliationTransactionFilter
             .FilterAndSort(
                 Transactions,
                 SearchText,
@@ -1348,7 +1349,7 @@ public partial class ReconciliationViewModel : ViewModelBase, ICacheableViewMode
 
         // The visible list is rebuilt only when order or membership changed, which avoids
         // resetting the grid on no-op refreshes.
-        if (!Services.Reconciliation.ReconciliationTransactionFilter.AreSequencesEqual(filtered, FilteredTransactions.ToList()))
+        if (!Desktop.Services.Reconciliation.ReconciliationTransactionFilter.AreSequencesEqual(filtered, FilteredTransactions.ToList()))
         {
             FilteredTransactions.Clear();
             foreach (var t in filtered)

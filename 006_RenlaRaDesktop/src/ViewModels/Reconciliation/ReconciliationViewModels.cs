@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using RenlaRa.Application.Reconciliation.DTOs;
+using ReconciliationCompletionStatus = RenlaRa.Domain.Reconciliation.ReconciliationStatus;
 
 namespace RenlaRa.Desktop.ViewModels.Reconciliation;
 

@@ -506,8 +506,8 @@ public partial class StartReconciliationViewModel : ViewModelBase
         }
         catch { }
 
-        // Get the non-voided reconciliations for the account
-        var query = new GetReconciliationsQuery(AccountId, IncludeVoided: false);
+        // Get the completed reconciliations for the account
+        var query = new GetReconciliationsQuery(AccountId, IncludeInProgress: false);
         var reconciliations = await _sender.Send(query);
         // Whatever row the query returns first is treated as the last reconciliation; this method
         // applies no ordering itself.
@@ -644,10 +644,10 @@ public partial class StartReconciliationViewModel : ViewModelBase
                 
                 // Update the existing reconciliation with new data
                 await _sender.Send(new UpdateReconciliationCommand(
-                    reconciliationId: reconciliationId,
-                    statementDate: DateOnly.FromDateTime(StatementDate.Value),
-                    statementBalance: statementBalance,
-                    openingBalance: beginningBalance));
+                    ReconciliationId: reconciliationId,
+                    StatementDate: DateOnly.FromDateTime(StatementDate.Value),
+                    StatementBalance: statementBalance,
+                    OpeningBalance: beginningBalance));
             }
             else
             {
@@ -1382,8 +1382,8 @@ public partial class StartReconciliationViewModel : ViewModelBase
 
                 var saveLinesCommand = new RenlaRa.Application.Statements.Commands.SaveStatementParsedLines.SaveStatementParsedLinesCommand(
                     StatementId: statementId,
-                    ParsedLines: parsedLines,
-                    ExpectedStartingBalance: beginningBalance);
+                    Lines: parsedLines,
+                    BeginningBalance: beginningBalance);
 
                 await _sender.Send(saveLinesCommand);
             }

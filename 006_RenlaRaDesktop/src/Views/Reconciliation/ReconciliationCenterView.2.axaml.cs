@@ -128,7 +128,7 @@ public partial class ReconciliationCenterView : UserControl
 
         // All three buttons share the group name "GroupMode", so checking one unchecks the others.
         // The bound GroupMode value decides which one starts checked.
-        groupModePanel.Children.Add(CreateGroupModeButton("Normal", ReconciliationGroupMode.Normal));
+        groupModePanel.Children.Add(CreateGroupModeButton("Normal", ReconciliationGroupMode.None));
         groupModePanel.Children.Add(CreateGroupModeButton("By Type", ReconciliationGroupMode.ByAccountType));
         groupModePanel.Children.Add(CreateGroupModeButton("By Bank", ReconciliationGroupMode.ByBank));
 

@@ -44,14 +44,9 @@ public partial class QboAccountMappingStepViewModel : ViewModelBase
 
     public ObservableCollection<AccountType> AccountTypes { get; } =
     [
-        AccountType.Bank,
+        AccountType.Checking,
         AccountType.CreditCard,
-        AccountType.Income,
-        AccountType.OtherIncome,
-        AccountType.CostOfGoodsSold,
-        AccountType.Expense,
-        AccountType.OtherExpense,
-        AccountType.Liability
+        AccountType.OtherLiability
     ];
 
     public ObservableCollection<AccountMappingAction> MappingActions { get; } =
@@ -89,7 +84,7 @@ public partial class QboAccountMappingStepViewModel : ViewModelBase
 
             switch (mapping.AccountInfo.InferredCategory)
             {
-                case QboAccountCategory.Bank:
+                case QboAccountCategory.BankAccount:
                     BankAccounts.Add(item);
                     break;
                 case QboAccountCategory.CreditCard:

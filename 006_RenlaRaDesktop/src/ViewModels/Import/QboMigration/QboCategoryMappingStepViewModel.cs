@@ -176,7 +176,7 @@ public partial class QboCategoryMappingStepViewModel : ViewModelBase
         {
             if (vm.Action != CategoryMappingAction.MapToExisting)
             {
-                vm.Action = CategoryMappingAction.MarkAsUncategorized;
+                vm.Action = CategoryMappingAction.LeaveUncategorized;
             }
         }
     }
@@ -191,7 +191,7 @@ public partial class QboCategoryMappingStepViewModel : ViewModelBase
         {
             if (vm.Action != CategoryMappingAction.MapToExisting)
             {
-                vm.Action = CategoryMappingAction.MarkForAICategorization;
+                vm.Action = CategoryMappingAction.UseAI;
             }
         }
     }
@@ -270,8 +270,8 @@ public partial class QboCategoryMappingStepViewModel : ViewModelBase
         var allMappings = ExpenseCategories.Concat(IncomeCategories);
         NewCategoryCount = allMappings.Count(m => m.Action == CategoryMappingAction.CreateNew);
         MappedCategoryCount = allMappings.Count(m => m.Action == CategoryMappingAction.MapToExisting);
-        UseAiCount = allMappings.Count(m => m.Action == CategoryMappingAction.MarkForAICategorization);
-        UncategorizedCount = allMappings.Count(m => m.Action == CategoryMappingAction.MarkAsUncategorized);
+        UseAiCount = allMappings.Count(m => m.Action == CategoryMappingAction.UseAI);
+        UncategorizedCount = allMappings.Count(m => m.Action == CategoryMappingAction.LeaveUncategorized);
     }
 
     /// <summary>
@@ -307,7 +307,7 @@ public partial class QboCategoryMappingStepViewModel : ViewModelBase
                     var dto = vm.ToDto();
                     // Unlike UseExisting, this also replaces MapToExisting. Every exported row
                     // goes to AI, whatever the user set per category.
-                    return dto with { Action = CategoryMappingAction.MarkForAICategorization };
+                    return dto with { Action = CategoryMappingAction.UseAI };
                 }).ToList(),
 
             CategoryImportMode.Custom =>

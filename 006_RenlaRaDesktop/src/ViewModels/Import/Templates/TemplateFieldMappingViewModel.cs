@@ -23,10 +23,10 @@ public partial class TemplateFieldMappingViewModel : ViewModelBase
     private string _anchorKeyword;
 
     /// <summary>
-    /// Defaults to RightOf so a new anchor mapping has a direction before the user picks one.
+    /// Defaults to Right so a new anchor mapping has a direction before the user picks one.
     /// </summary>
     [ObservableProperty]
-    private AnchorDirection? _direction = AnchorDirection.RightOf;
+    private AnchorDirection? _direction = AnchorDirection.Right;
 
     [ObservableProperty]
     private string _regexPattern;

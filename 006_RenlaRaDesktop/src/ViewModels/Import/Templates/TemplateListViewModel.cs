@@ -340,7 +340,7 @@ public partial class TemplateListViewModel : ViewModelBase
     public static string GetStatusDisplay(TemplateStatus status) => status switch
     {
         TemplateStatus.Draft => "Draft",
-        TemplateStatus.InTesting => "Testing",
+        TemplateStatus.Testing => "Testing",
         TemplateStatus.Approved => "Approved",
         TemplateStatus.Published => "Published",
         TemplateStatus.Deprecated => "Deprecated",
