@@ -20,7 +20,7 @@ namespace RenlaRa.Desktop.ViewModels.Transactions
         /// failure has to be caught in this method, and each early return calls ResetSaveGuard so
         /// the editor can save again.
         /// </summary>
-        private async void SaveTransactionAsync(TransactionEditorViewModel editor)
+        private async void OnEditorSaveAsync(TransactionEditorViewModel editor)
         {
             try
             {
@@ -179,13 +179,13 @@ namespace RenlaRa.Desktop.ViewModels.Transactions
                     // existing split data is left as it is.
                     if (editor.IsSplit && editor.SplitEditor.Splits.Count >= 2)
                     {
-                        var splits = editor.SplitEditor.Splits.Select(s => new SplitItem(
-                            s.Category?.Id,
-                            s.Amount,
-                            s.Memo,
-                            s.TransferAccount?.Id,
-                            s.Delete
-                        )).ToList();
+                        var splits = editor.SplitEditor.Splits.Select(s => new SplitItem
+                        {
+                            CategoryId = ResolveSplitCategoryId(editor, s.Category) ?? Guid.Empty,
+                            Amount = s.Amount,
+                            Memo = s.Memo,
+                            IsBusiness = s.IsBusiness
+                        }).ToList();
 
                         await _mediator.Send(new UpdateTransactionSplitsCommand
                         {
@@ -215,10 +215,10 @@ namespace RenlaRa.Desktop.ViewModels.Transactions
                         Splits = editor.IsSplit && editor.SplitEditor.Splits.Count >= 2
                             ? editor.SplitEditor.Splits.Select(s => new CreateSplitRequest
                             {
-                                CategoryId = s.Category?.Id,
+                                CategoryId = ResolveSplitCategoryId(editor, s.Category),
                                 Amount = s.Amount,
                                 Memo = s.Memo,
-                                TransferAccountId = s.TransferAccount?.Id
+                                BusinessType = s.IsBusiness ? BusinessType.Business : BusinessType.Personal
                             }).ToList()
                             : null
                     };
@@ -306,7 +306,7 @@ namespace RenlaRa.Desktop.ViewModels.Transactions
                 // cached ones.
                 _dataCache.Invalidate();
 
-                await LoadTransactionsAsync(retainScroll: false, clearSelection: true);
+                await LoadTransactionsAsync(forceReload: true);
 
                 ShowSuccess("Transaction saved successfully");
                 LogInfo("[EditorSave] SUCCESS — Full reload (structural/create change)");

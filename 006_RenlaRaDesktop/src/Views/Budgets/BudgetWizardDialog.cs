@@ -3,8 +3,6 @@ using Avalonia.Interactivity;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using RenlaRa.Desktop.Services;
-using RenlaRa.Domain.Enums;
-using RenlaRa.Infrastructure.Data.Models;
 
 namespace RenlaRa.Desktop.Views.Budgets;
 

@@ -328,7 +328,7 @@ public partial class CategoryToolsDialog : UserControl
         transactions.Columns.Add(new DataGridTextColumn
         {
             Header = "Payee",
-            Binding = new Binding("Payee"),
+            Binding = new Binding("PayeeDisplayName"),
             Width = new DataGridLength(1, DataGridLengthUnitType.Star)
         });
         // A template column has no Binding to sort by. Without SortMemberPath, clicking this

@@ -49,7 +49,7 @@ public class PillBackgroundConverter : IValueConverter
         // Looked up per call against the current theme variant, so a theme switch picks up new
         // brushes on the next conversion; a missing key or a non-brush resource falls through to
         // the built-in colours.
-        if (Application.Current!.TryGetResource(resourceKey, Application.Current.ActualThemeVariant, out var res) 
+        if (Avalonia.Application.Current!.TryGetResource(resourceKey, Avalonia.Application.Current.ActualThemeVariant, out var res) 
             && res is IBrush brush)
         {
             return brush;
@@ -74,7 +74,7 @@ public class PillForegroundConverter : IValueConverter
         bool shouldHighlight = isActive == isTrueParam;
 
         string resourceKey = shouldHighlight ? "TextPrimaryBrush" : "TextSecondaryBrush";
-        if (Application.Current!.TryGetResource(resourceKey, Application.Current.ActualThemeVariant, out var res) 
+        if (Avalonia.Application.Current!.TryGetResource(resourceKey, Avalonia.Application.Current.ActualThemeVariant, out var res) 
             && res is IBrush brush)
         {
             return brush;

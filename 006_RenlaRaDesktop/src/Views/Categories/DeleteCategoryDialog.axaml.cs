@@ -18,12 +18,5 @@ public partial class DeleteCategoryDialog : UserControl
         InitializeComponent();
     }
 
-    [ExcludeFromCodeCoverage]
-    public void InitializeComponent(global::System.Boolean loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
-    }
+    // InitializeComponent is generated from DeleteCategoryDialog.axaml.
 }

@@ -13,7 +13,7 @@ using Avalonia.Media.Immutable;
 using RenlaRa.Desktop.Controls;
 using RenlaRa.Desktop.ViewModels.Payees;
 using FAIconElement = FluentAvalonia.UI.Controls.FAIconElement;
-using ProgressRing = FluentAvalonia.UI.Controls.ProgressRing;
+using ProgressRing = FluentAvalonia.UI.Controls.FAProgressRing;
 using Symbol = FluentIcons.Common.Symbol;
 using SymbolIcon = FluentIcons.Avalonia.Fluent.SymbolIcon;
 
@@ -90,8 +90,8 @@ namespace RenlaRa.Desktop.Views.Payees
         {
             // Application.Current can be null when the control is built outside a running app. The
             // font is then left as the default.
-            if (Application.Current != null
-                && Application.Current.TryFindResource("MonospaceFont", out var value)
+            if (Avalonia.Application.Current != null
+                && Avalonia.Application.Current.TryFindResource("MonospaceFont", out var value)
                 && value is FontFamily font)
             {
                 // This is a one-time assignment, not a resource binding. The count keeps this font
@@ -244,7 +244,7 @@ namespace RenlaRa.Desktop.Views.Payees
 
             var toolsButton = new Button
             {
-                [!Button.CommandProperty] = new Binding("OpenToolsCommand"),
+                [!Button.CommandProperty] = new Binding("OpenPayeeToolsCommand"),
                 Padding = new Thickness(16, 8, 16, 8),
                 Content = new StackPanel
                 {
@@ -298,7 +298,7 @@ namespace RenlaRa.Desktop.Views.Payees
             return new Panel
             {
                 [Grid.RowProperty] = 3,
-                [!Visual.IsVisibleProperty] = new Binding("IsBusy"),
+                [!Visual.IsVisibleProperty] = new Binding("IsLoading"),
                 Children =
                 {
                     new StackPanel
@@ -426,21 +426,21 @@ namespace RenlaRa.Desktop.Views.Payees
             };
         }
 
-        private static Control BuildPayeeList()
+        private Control BuildPayeeList()
         {
             // Horizontal scrolling is disabled, so items are measured to the viewport width and
             // must wrap or trim instead of widening the page.
             return new ScrollViewer
             {
                 [Grid.RowProperty] = 3,
-                [!Visual.IsVisibleProperty] = new Binding("ShowPayeeList"),
+                [!Visual.IsVisibleProperty] = new Binding("HasPayees"),
                 HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled,
                 VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
                 Content = new ItemsControl
                 {
                     [!ItemsControl.ItemsSourceProperty] = new Binding("Payees"),
-                    ItemsPanel = new FuncTemplate<Panel>(BuildItemsPanel),
-                    ItemTemplate = new FuncDataTemplate<PayeeItemViewModel>((_, _) => BuildPayeeItem())
+                    ItemsPanel = ItemsPanelTemplate,
+                    ItemTemplate = new FuncDataTemplate<PayeeItemViewModel>((_, _) => BuildPayeeRow())
                 }
             };
         }
@@ -482,7 +482,7 @@ namespace RenlaRa.Desktop.Views.Payees
                 [!Border.BackgroundProperty] = Resource("SemanticWarningMutedBrush"),
                 CornerRadius = new CornerRadius(8),
                 Padding = new Thickness(16),
-                [!Visual.IsVisibleProperty] = new Binding("PayeeToDeleteHasTransactions"),
+                [!Visual.IsVisibleProperty] = new Binding("PayeeHasUsage"),
                 Child = new StackPanel
                 {
                     Spacing = 8,
@@ -532,7 +532,7 @@ namespace RenlaRa.Desktop.Views.Payees
                         [!TextBlock.ForegroundProperty] = Resource("TextSecondaryBrush"),
                         TextWrapping = TextWrapping.Wrap,
                         TextAlignment = TextAlignment.Center,
-                        [!Visual.IsVisibleProperty] = new Binding("!PayeeToDeleteHasTransactions")
+                        [!Visual.IsVisibleProperty] = new Binding("!PayeeHasUsage")
                     }
                 }
             };
@@ -548,18 +548,18 @@ namespace RenlaRa.Desktop.Views.Payees
                     {
                         // Cancel has no enable condition, so the dialog can always be dismissed.
                         Content = "Cancel",
-                        [!Button.CommandProperty] = new Binding("CancelDeleteCommand"),
+                        [!Button.CommandProperty] = new Binding("CloseDeleteDialogCommand"),
                         Padding = new Thickness(24, 10, 24, 10),
                         MinWidth = 100
                     },
                     new Button
                     {
-                        [!Button.CommandProperty] = new Binding("ConfirmDeleteCommand"),
+                        [!Button.CommandProperty] = new Binding("DeletePayeeCommand"),
                         [!TemplatedControl.BackgroundProperty] = Resource("SemanticErrorBrush"),
                         [!TemplatedControl.ForegroundProperty] = Resource("TextInverseBrush"),
                         Padding = new Thickness(24, 10, 24, 10),
                         MinWidth = 100,
-                        [!InputElement.IsEnabledProperty] = new Binding("!PayeeToDeleteHasTransactions"),
+                        [!InputElement.IsEnabledProperty] = new Binding("!PayeeHasUsage"),
                         Content = new TextBlock { Text = "Delete" }
                     }
                 }
@@ -569,7 +569,7 @@ namespace RenlaRa.Desktop.Views.Payees
             // an explicit ZIndex.
             return new Panel
             {
-                [!Visual.IsVisibleProperty] = new Binding("IsDeleteConfirmationOpen"),
+                [!Visual.IsVisibleProperty] = new Binding("IsDeleteDialogOpen"),
                 Children =
                 {
                     new Border { Background = OverlayBrush },
@@ -604,7 +604,7 @@ namespace RenlaRa.Desktop.Views.Payees
             var dialogGrid = new Grid
             {
                 RowDefinitions = new RowDefinitions("Auto,*,Auto"),
-                [!StyledElement.DataContextProperty] = new Binding("EditingPayee")
+                [!StyledElement.DataContextProperty] = new Binding("EditorViewModel")
             };
             // Rows are Auto, star, Auto: header and footer stay fixed while the body between them
             // scrolls.
@@ -650,7 +650,7 @@ namespace RenlaRa.Desktop.Views.Payees
                 {
                     new Run("Used in"),
                     " ",
-                    new Run { [!Run.TextProperty] = new Binding("TransactionCount") },
+                    new Run { [!Run.TextProperty] = new Binding("UsageCount") },
                     " ",
                     new Run("transactions"),
                     " ",
@@ -745,8 +745,8 @@ namespace RenlaRa.Desktop.Views.Payees
                     FieldLabel("Default Category"),
                     new CategoryAutoComplete
                     {
-                        [!CategoryAutoComplete.CategoriesProperty] = new Binding("Categories"),
-                        [!CategoryAutoComplete.SelectedCategoryIdProperty] = new Binding("DefaultCategoryId"),
+                        [!CategoryAutoComplete.CategoriesProperty] = new Binding("CategoryLookupItems"),
+                        [!CategoryAutoComplete.SelectedCategoryIdProperty] = new Binding("SelectedCategoryId"),
                         Watermark = "Search categories...",
                         IncludeNoCategoryOption = true
                     },
@@ -778,8 +778,8 @@ namespace RenlaRa.Desktop.Views.Payees
                     FieldLabel("Type"),
                     new ComboBox
                     {
-                        [!ItemsControl.ItemsSourceProperty] = new Binding("PayeeTypes"),
-                        [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedPayeeType"),
+                        [!ItemsControl.ItemsSourceProperty] = new Binding("BusinessTypes"),
+                        [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedBusinessType"),
                         HorizontalAlignment = HorizontalAlignment.Stretch,
                         FontSize = 14,
                         Padding = new Thickness(12, 10, 12, 10)
@@ -897,14 +897,14 @@ namespace RenlaRa.Desktop.Views.Payees
                 Padding = new Thickness(24, 10, 24, 10),
                 MinWidth = 100,
                 Margin = new Thickness(0, 0, 12, 0),
-                [!InputElement.IsEnabledProperty] = new Binding("!IsBusy")
+                [!InputElement.IsEnabledProperty] = new Binding("!IsLoading")
             };
 
             var saveButton = new Button
             {
                 [Grid.ColumnProperty] = 2,
                 [!Button.CommandProperty] = new Binding("SaveCommand"),
-                [!InputElement.IsEnabledProperty] = new Binding("!IsBusy"),
+                [!InputElement.IsEnabledProperty] = new Binding("!IsLoading"),
                 [!TemplatedControl.BackgroundProperty] = Resource("AccentPrimaryBrush"),
                 [!TemplatedControl.ForegroundProperty] = Resource("TextInverseBrush"),
                 Padding = new Thickness(24, 10, 24, 10),
@@ -923,7 +923,7 @@ namespace RenlaRa.Desktop.Views.Payees
                             Width = 16,
                             Height = 16,
                             IsIndeterminate = true,
-                            [!Visual.IsVisibleProperty] = new Binding("IsBusy")
+                            [!Visual.IsVisibleProperty] = new Binding("IsLoading")
                         },
                         new TextBlock { Text = "Save" }
                     }
@@ -953,7 +953,7 @@ namespace RenlaRa.Desktop.Views.Payees
         {
             return new Panel
             {
-                [!Visual.IsVisibleProperty] = new Binding("IsToolsDialogOpen"),
+                [!Visual.IsVisibleProperty] = new Binding("IsPayeeToolsOpen"),
                 ZIndex = 101,
                 Background = OverlayBrush,
                 Children =
@@ -963,7 +963,7 @@ namespace RenlaRa.Desktop.Views.Payees
                         // The dialog gets ToolsViewModel as its DataContext. While that is null,
                         // its bindings fall back to defaults. The 32 px margin leaves the dimmed
                         // page visible around it.
-                        [!StyledElement.DataContextProperty] = new Binding("ToolsViewModel"),
+                        [!StyledElement.DataContextProperty] = new Binding("PayeeToolsViewModel"),
                         HorizontalAlignment = HorizontalAlignment.Stretch,
                         VerticalAlignment = VerticalAlignment.Stretch,
                         Margin = new Thickness(32)

@@ -30,7 +30,7 @@ public partial class PayeesView : UserControl
         card.Bind(Border.CornerRadiusProperty, new DynamicResourceExtension("RadiusMedium"));
         // The card's opacity follows IsHidden through a resource converter, so hidden payees are
         // dimmed as a whole, including their badges and buttons.
-        card.Bind(Visual.OpacityProperty, new Binding(nameof(PayeesRowViewModel.IsHidden))
+        card.Bind(Visual.OpacityProperty, new Binding(nameof(PayeeItemViewModel.IsHidden))
         {
             Converter = FindConverter("BoolToOpacityConverter")
         });
@@ -62,7 +62,7 @@ public partial class PayeesView : UserControl
         details.Children.Add(nameRow);
 
         var name = new TextBlock { FontSize = 16, FontWeight = FontWeight.SemiBold };
-        name.Bind(TextBlock.TextProperty, new Binding(nameof(PayeesRowViewModel.Name)));
+        name.Bind(TextBlock.TextProperty, new Binding(nameof(PayeeItemViewModel.Name)));
         name.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextPrimaryBrush"));
         nameRow.Children.Add(name);
 
@@ -74,7 +74,7 @@ public partial class PayeesView : UserControl
         hiddenBadge.Bind(Border.BackgroundProperty, new DynamicResourceExtension("TextTertiaryBrush"));
         // The badge binds IsVisible straight to IsHidden, so it shows only for hidden payees. When
         // collapsed, the horizontal stack gives it no space.
-        hiddenBadge.Bind(Visual.IsVisibleProperty, new Binding(nameof(PayeesRowViewModel.IsHidden)));
+        hiddenBadge.Bind(Visual.IsVisibleProperty, new Binding(nameof(PayeeItemViewModel.IsHidden)));
         var hiddenText = new TextBlock
         {
             Text = "Hidden",
@@ -91,7 +91,7 @@ public partial class PayeesView : UserControl
         details.Children.Add(infoRow);
 
         var categoryRun = new Run { FontWeight = FontWeight.Medium };
-        categoryRun.Bind(Run.TextProperty, new Binding(nameof(PayeesRowViewModel.CategoryName)));
+        categoryRun.Bind(Run.TextProperty, new Binding(nameof(PayeeItemViewModel.CategoryDisplay)));
         // A Run keeps the label and the bound name in one TextBlock, so they wrap and align as a
         // single line of text.
         var category = new TextBlock
@@ -103,7 +103,7 @@ public partial class PayeesView : UserControl
         infoRow.Children.Add(category);
 
         var countRun = new Run();
-        countRun.Bind(Run.TextProperty, new Binding(nameof(PayeesRowViewModel.TransactionCount)));
+        countRun.Bind(Run.TextProperty, new Binding(nameof(PayeeItemViewModel.UsageCount)));
         var transactions = new TextBlock
         {
             FontSize = 13,
@@ -123,7 +123,7 @@ public partial class PayeesView : UserControl
         };
         // This is bound directly to IsBusiness, so non-business payees collapse column 1 to zero
         // width and leave only its margin out of layout.
-        businessBadge.Bind(Visual.IsVisibleProperty, new Binding(nameof(PayeesRowViewModel.IsBusiness)));
+        businessBadge.Bind(Visual.IsVisibleProperty, new Binding(nameof(PayeeItemViewModel.IsBusiness)));
         businessBadge.Bind(Border.BackgroundProperty, new DynamicResourceExtension("AccentPrimaryMutedBrush"));
         var businessText = new TextBlock
         {
@@ -153,7 +153,7 @@ public partial class PayeesView : UserControl
             FontSize = 13,
             HorizontalAlignment = HorizontalAlignment.Right
         };
-        lastUsedValue.Bind(TextBlock.TextProperty, new Binding(nameof(PayeesRowViewModel.LastUsedDisplay)));
+        lastUsedValue.Bind(TextBlock.TextProperty, new Binding(nameof(PayeeItemViewModel.LastUsedDisplay)));
         lastUsedValue.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextSecondaryBrush"));
         lastUsed.Children.Add(lastUsedValue);
 
@@ -164,13 +164,13 @@ public partial class PayeesView : UserControl
             Background = Brushes.Transparent,
             Padding = new Thickness(8)
         };
-        toggleButton.Bind(Button.CommandProperty, AncestorCommand("DataContext.ToggleBusinessCommand"));
+        toggleButton.Bind(Button.CommandProperty, AncestorCommand("DataContext.ToggleHiddenCommand"));
         // The buttons pass only the row's Id, not the row view model. The page command has to find
         // the payee by Id.
-        toggleButton.Bind(Button.CommandParameterProperty, new Binding(nameof(PayeesRowViewModel.Id)));
+        toggleButton.Bind(Button.CommandParameterProperty, new Binding(nameof(PayeeItemViewModel.Id)));
         // The tooltip and the icon both come from IsHidden through separate converters, so they
         // update whenever the row's hidden state changes.
-        toggleButton.Bind(ToolTip.TipProperty, new Binding(nameof(PayeesRowViewModel.IsHidden))
+        toggleButton.Bind(ToolTip.TipProperty, new Binding(nameof(PayeeItemViewModel.IsHidden))
         {
             Converter = FindConverter("BoolToHideToggleTipConverter")
         });
@@ -178,7 +178,7 @@ public partial class PayeesView : UserControl
         {
             FontSize = 16
         };
-        toggleIcon.Bind(SymbolIcon.SymbolProperty, new Binding(nameof(PayeesRowViewModel.IsHidden))
+        toggleIcon.Bind(SymbolIcon.SymbolProperty, new Binding(nameof(PayeeItemViewModel.IsHidden))
         {
             Converter = FindConverter("BoolToHideSymbolConverter")
         });
@@ -198,7 +198,7 @@ public partial class PayeesView : UserControl
             }
         };
         editButton.Bind(Button.CommandProperty, AncestorCommand("DataContext.EditPayeeCommand"));
-        editButton.Bind(Button.CommandParameterProperty, new Binding(nameof(PayeesRowViewModel.Id)));
+        editButton.Bind(Button.CommandParameterProperty, new Binding(nameof(PayeeItemViewModel.Id)));
         ToolTip.SetTip(editButton, "Edit");
         grid.Children.Add(editButton);
 
@@ -209,8 +209,8 @@ public partial class PayeesView : UserControl
             Background = Brushes.Transparent,
             Padding = new Thickness(8)
         };
-        deleteButton.Bind(Button.CommandProperty, AncestorCommand("DataContext.DeletePayeeCommand"));
-        deleteButton.Bind(Button.CommandParameterProperty, new Binding(nameof(PayeesRowViewModel.Id)));
+        deleteButton.Bind(Button.CommandProperty, AncestorCommand("DataContext.ConfirmDeletePayeeCommand"));
+        deleteButton.Bind(Button.CommandParameterProperty, new Binding(nameof(PayeeItemViewModel.Id)));
         ToolTip.SetTip(deleteButton, "Delete payee");
         var deleteIcon = new SymbolIcon
         {
@@ -227,7 +227,7 @@ public partial class PayeesView : UserControl
     }
 
     /// <summary>
-    /// Each row's DataContext is its PayeesRowViewModel, so row buttons search up the visual tree
+    /// Each row's DataContext is its PayeeItemViewModel, so row buttons search up the visual tree
     /// for the enclosing ItemsControl and bind through its DataContext to reach commands on the
     /// page view model. The path must therefore start with "DataContext.".
     /// </summary>
