@@ -573,7 +573,7 @@ public partial class AppShellViewModel : ViewModelBase, IRecipient<Marketplace.M
 
         var accountsItem = new NavigationItemViewModel(
             "Accounts",
-            Symbol.VehicleBank,
+            Symbol.BuildingBank,
             typeof(Accounts.AccountListViewModel))
         {
             OnSelected = SelectNavigationItem,
@@ -661,7 +661,7 @@ public partial class AppShellViewModel : ViewModelBase, IRecipient<Marketplace.M
         // Amazon Business vendor sync — shown only when the feature setting is on.
         var amazonItem = new NavigationItemViewModel(
             "Amazon Business",
-            Symbol.Shop,
+            Symbol.BuildingShop,
             typeof(Amazon.AmazonSyncViewModel))
         {
             OnSelected = SelectNavigationItem,
@@ -697,13 +697,13 @@ public partial class AppShellViewModel : ViewModelBase, IRecipient<Marketplace.M
                 planningItem.AddChild(new NavigationItemViewModel("Budget", Symbol.Money,
                     typeof(Budgets.AnnualBudgetViewModel)) { IconColorKey = "SemanticInfoBrush" });
             if (showScheduled)
-                planningItem.AddChild(new NavigationItemViewModel("Scheduled", Symbol.ClockTimeZone,
+                planningItem.AddChild(new NavigationItemViewModel("Scheduled", Symbol.CalendarClock,
                     typeof(Scheduled.ScheduledTransactionsViewModel)) { IconColorKey = "AccentPrimaryBrush" });
             if (showBills)
                 planningItem.AddChild(new NavigationItemViewModel("Bills", Symbol.AlertOn,
                     typeof(Bills.BillRemindersViewModel)) { IconColorKey = "SemanticErrorBrush" });
             if (showSubscriptions)
-                planningItem.AddChild(new NavigationItemViewModel("Subscriptions", Symbol.ShopSale,
+                planningItem.AddChild(new NavigationItemViewModel("Subscriptions", Symbol.ShoppingBagPercent,
                     typeof(Subscriptions.SubscriptionListViewModel)) { IconColorKey = "SemanticWarningBrush" });
 
             NavigationItems.Add(planningItem);
@@ -712,14 +712,14 @@ public partial class AppShellViewModel : ViewModelBase, IRecipient<Marketplace.M
         // Contacts
         var contactsItem = new NavigationItemViewModel(
             "Contacts",
-            Symbol.PersonContact,
+            Symbol.ContactCard,
             null)
         {
             OnSelected = SelectNavigationItem,
             IconColorKey = "AccentPrimaryBrush"
         };
 
-        contactsItem.AddChild(new NavigationItemViewModel("Payees", Symbol.PersonPlay,
+        contactsItem.AddChild(new NavigationItemViewModel("Payees", Symbol.PersonAccounts,
             typeof(Payees.PayeesViewModel))
             { IconColorKey = "AccentPrimaryBrush" });
         // Customers is tied to the invoices feature, the same flag that shows the Sales group.
@@ -1694,9 +1694,9 @@ public partial class AppShellViewModel : ViewModelBase, IRecipient<Marketplace.M
     [RelayCommand]
     private async Task CloseFileAsync()
     {
-        // forceClose is false, so the service can refuse to close. Only on success does the shell
+        // Unsaved changes are confirmed, so the service can refuse to close. Only on success does the shell
         // leave for the file selection screen.
-        var result = await _fileManagementService.CloseFileAsync(forceClose: false);
+        var result = await _fileManagementService.CloseFileAsync(confirmUnsavedChanges: true);
         if (result.Success)
         {
             CloseFileRequested?.Invoke(this, EventArgs.Empty);

@@ -1,0 +1,133 @@
+using System.Collections.ObjectModel;
+using System.Net.Http;
+using System.Text.Json;
+using CommunityToolkit.Mvvm.ComponentModel;
+using RenlaRa.Desktop.Services;
+
+namespace RenlaRa.Desktop.ViewModels.Settings;
+
+/// <summary>
+/// The AI Models page: which local model server to use (Ollama, or LM Studio's OpenAI-style
+/// endpoint) and which of its models the app asks. The server address and the model are the
+/// OllamaUrl and OllamaModel settings; the model list is read from the server at that address.
+/// </summary>
+public partial class AISettingsViewModel : ViewModelBase
+{
+    private const string OllamaDefaultUrl = "http://localhost:11434";
+    private const string LmStudioDefaultUrl = "http://localhost:1234/v1";
+
+    private readonly IDesktopSettingsService _settingsService;
+    private bool _loadingSelection;
+
+    public string Subtitle => $"Local model server at {OllamaHostUrl}";
+
+    /// <summary>
+    /// The two local servers offered, plus the address in the settings when it is another one.
+    /// </summary>
+    public ObservableCollection<string> HostUrls { get; } = [OllamaDefaultUrl, LmStudioDefaultUrl];
+
+    public ObservableCollection<ModelOption> AvailableModels { get; } = [];
+
+    [ObservableProperty]
+    private string _ollamaHostUrl;
+
+    [ObservableProperty]
+    private bool _ollamaAvailable;
+
+    [ObservableProperty]
+    private string _statusMessage = string.Empty;
+
+    [ObservableProperty]
+    private ModelOption? _selectedReportingModel;
+
+    public AISettingsViewModel(IDesktopSettingsService settingsService)
+    {
+        _settingsService = settingsService;
+        _ollamaHostUrl = string.IsNullOrWhiteSpace(settingsService.OllamaUrl) ? OllamaDefaultUrl : settingsService.OllamaUrl;
+        if (!HostUrls.Contains(_ollamaHostUrl))
+            HostUrls.Add(_ollamaHostUrl);
+
+        _ = LoadModelsAsync();
+    }
+
+    partial void OnOllamaHostUrlChanged(string value)
+    {
+        OnPropertyChanged(nameof(Subtitle));
+        if (string.IsNullOrWhiteSpace(value))
+            return;
+
+        _settingsService.OllamaUrl = value;
+        _ = LoadModelsAsync();
+    }
+
+    partial void OnSelectedReportingModelChanged(ModelOption? value)
+    {
+        // Filling the list restores the saved choice; only a pick by the user is written back.
+        if (value != null && !_loadingSelection)
+            _settingsService.OllamaModel = value.ModelName;
+    }
+
+    /// <summary>
+    /// Asks the server for its models: Ollama lists them at /api/tags, an OpenAI-style server
+    /// (an address ending in /v1) at /models.
+    /// </summary>
+    private async Task LoadModelsAsync()
+    {
+        var host = OllamaHostUrl.TrimEnd('/');
+        IsLoading = true;
+        StatusMessage = $"Contacting {host}...";
+
+        try
+        {
+            using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
+            var isOpenAiStyle = host.EndsWith("/v1", StringComparison.OrdinalIgnoreCase);
+            var json = await http.GetStringAsync(isOpenAiStyle ? $"{host}/models" : $"{host}/api/tags");
+
+            var models = new List<ModelOption>();
+            using (var document = JsonDocument.Parse(json))
+            {
+                var root = document.RootElement;
+                if (isOpenAiStyle && root.TryGetProperty("data", out var data))
+                {
+                    foreach (var item in data.EnumerateArray())
+                    {
+                        var id = item.GetProperty("id").GetString() ?? string.Empty;
+                        models.Add(new ModelOption { ModelName = id, DisplayName = id, DisplayText = id, IsDownloaded = true });
+                    }
+                }
+                else if (root.TryGetProperty("models", out var list))
+                {
+                    foreach (var item in list.EnumerateArray())
+                    {
+                        var name = item.GetProperty("name").GetString() ?? string.Empty;
+                        var size = item.TryGetProperty("size", out var sizeElement) && sizeElement.TryGetInt64(out var bytes)
+                            ? $"{bytes / (1024.0 * 1024 * 1024):F1} GB"
+                            : string.Empty;
+                        models.Add(new ModelOption { ModelName = name, DisplayName = name, FormattedSize = size, DisplayText = name, IsDownloaded = true });
+                    }
+                }
+            }
+
+            _loadingSelection = true;
+            AvailableModels.Clear();
+            foreach (var model in models)
+                AvailableModels.Add(model);
+            SelectedReportingModel = AvailableModels.FirstOrDefault(m => m.ModelName == _settingsService.OllamaModel);
+            _loadingSelection = false;
+
+            OllamaAvailable = true;
+            StatusMessage = $"{AvailableModels.Count} models at {host}";
+        }
+        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException or JsonException or InvalidOperationException or KeyNotFoundException)
+        {
+            _loadingSelection = false;
+            AvailableModels.Clear();
+            OllamaAvailable = false;
+            StatusMessage = $"No model server answered at {host}: {ex.Message}";
+        }
+        finally
+        {
+            IsLoading = false;
+        }
+    }
+}
