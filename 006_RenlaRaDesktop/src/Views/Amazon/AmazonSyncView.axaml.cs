@@ -19,7 +19,12 @@ public partial class AmazonSyncView : UserControl
     {
         base.OnDataContextChanged(e);
         if (DataContext is AmazonSyncViewModel vm)
+        {
             vm.TopLevel = TopLevel.GetTopLevel(this);
+            // The page loads its orders when its view model arrives; load errors are shown by the
+            // view model.
+            _ = vm.InitializeAsync();
+        }
     }
 
     protected override async void OnAttachedToVisualTree(Avalonia.VisualTreeAttachmentEventArgs e)
