@@ -109,7 +109,7 @@ public partial class TransactionListView : UserControl
         // Without a TransactionListViewModel as DataContext, the save is skipped with no error.
         if (DataContext is TransactionListViewModel vm)
         {
-            await vm.SaveRowAsync(row);
+            await vm.SaveRowCommand.ExecuteAsync(row);
         }
     }
 
