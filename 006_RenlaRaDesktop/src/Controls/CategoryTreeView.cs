@@ -18,64 +18,12 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using FluentIcons.Avalonia.Fluent;
-// LedgerFlowApp is this program's App under its former name.
-using LedgerFlowApp = RenlaRa.Desktop.App;
 
 namespace RenlaRa.Desktop.Controls;
 
 public partial class CategoryTreeView : UserControl
 {
-    public CategoryTreeView()
-    {
-        InitializeComponent();
-    }
-
-    /// <summary>
-    /// This is async void because it is an event handler. Exceptions from the navigation are caught
-    /// inside TryNavigateTransactionsByCategoryAsync, so they do not escape here.
-    /// </summary>
-    private async void OnCategoryPointerPressed(object? sender, PointerPressedEventArgs e)
-    {
-        if (sender is not Control c) return;
-        if (c.DataContext is not CategoryTreeItemViewModel item) return;
-        // The navigation target is taken from this control's own DataContext when it is a
-        // CategoryTreeItemViewModel, and from the pressed row's item otherwise.
-        var vm = DataContext as CategoryTreeItemViewModel ?? item;
-        // Only a pressed left button navigates. Right and middle presses fall through, so other
-        // pointer handling on the row still gets them.
-        if (!e.GetCurrentPoint(null).Properties.IsLeftButtonPressed) return;
-
-        int? categoryId = vm.Id;
-
-        await TryNavigateTransactionsByCategoryAsync(categoryId);
-    }
-
-    /// <summary>
-    /// Asks the shell navigator, resolved from the application's services,
-    /// to open the transactions view filtered by the given category.
-    /// </summary>
-    private async Task TryNavigateTransactionsByCategoryAsync(int? categoryId)
-    {
-        try
-        {
-            var app = Avalonia.Application.Current;
-            if (app == null) return;
-            // Either application type can host this control, so both are tried. If neither
-            // matches, sp is null and the click does nothing.
-            IServiceProvider? sp = (app as LedgerFlowApp)?.Services
-                                   ?? (app as RenlaRa.Desktop.App)?.Services;
-            if (sp == null) return;
-
-            var nav = sp.GetService(typeof(RenlaRa.Application.IShellNavigator)) as RenlaRa.Application.IShellNavigator;
-            // If no navigator is registered, the click is silently ignored.
-            if (nav != null)
-                await nav.NavigateTransactionsAsync(categoryId: categoryId);
-        }
-        catch (System.Exception ex)
-        {
-            LoggerHelper.Error($"TransactionsJumpByCategory dispatch failed: {ex.Message}");
-        }
-    }
+    // The constructor and the row click handler are built from CategoryTreeView.axaml.cs.
 
     private Control BuildChildCategoryItem()
     {

@@ -86,7 +86,7 @@ public partial class SyncStatusBadge : UserControl
     /// </summary>
     public bool IsIdle => State == GlobalSyncState.Idle;
     public bool IsSyncing => State == GlobalSyncState.Syncing;
-    public bool HasIssues => State == GlobalSyncState.NeedsIntervention;
+    public bool HasIssues => State == GlobalSyncState.HasIssues;
     public bool HasError => State == GlobalSyncState.Error;
 
     public SyncStatusBadge()
@@ -127,7 +127,7 @@ public partial class SyncStatusBadge : UserControl
                 TooltipText = "Bank sync in progress";
                 break;
 
-            case GlobalSyncState.NeedsIntervention:
+            case GlobalSyncState.HasIssues:
                 // Any count of 1 or less, including 0, shows "1 issue". Only counts above 1 show
                 // the number.
                 StatusText = IssuesCount > 1 

@@ -19,10 +19,10 @@ public class AmazonStatusToBrushConverter : IValueConverter
         {
             return status switch
             {
-                AmazonMatchStatus.NotMatched => GetBrush("SemanticWarningBrush") ?? new SolidColorBrush(Color.Parse("#F59E0B")),
-                AmazonMatchStatus.Queued => GetBrush("SemanticInfoBrush") ?? new SolidColorBrush(Color.Parse("#3B82F6")),
-                AmazonMatchStatus.Matched => GetBrush("SemanticSuccessBrush") ?? new SolidColorBrush(Color.Parse("#10B981")),
-                AmazonMatchStatus.NeedsReview => GetBrush("SemanticErrorBrush") ?? new SolidColorBrush(Color.Parse("#EF4444")),
+                AmazonMatchStatus.Pending => GetBrush("SemanticWarningBrush") ?? new SolidColorBrush(Color.Parse("#F59E0B")),
+                AmazonMatchStatus.Matched => GetBrush("SemanticInfoBrush") ?? new SolidColorBrush(Color.Parse("#3B82F6")),
+                AmazonMatchStatus.SplitCreated => GetBrush("SemanticSuccessBrush") ?? new SolidColorBrush(Color.Parse("#10B981")),
+                AmazonMatchStatus.ReviewRequired => GetBrush("SemanticErrorBrush") ?? new SolidColorBrush(Color.Parse("#EF4444")),
                 AmazonMatchStatus.Dismissed => GetBrush("TextTertiaryBrush") ?? new SolidColorBrush(Color.Parse("#94A3B8")),
                 _ => GetBrush("TextTertiaryBrush") ?? new SolidColorBrush(Color.Parse("#94A3B8"))
             };

@@ -10,8 +10,7 @@ namespace RenlaRa.Desktop.Converters;
 public class AmazonStatusToTextConverter : IValueConverter
 {
     /// <summary>
-    /// The labels differ from the enum names: Queued shows as "Matched" and Matched shows as "Split
-    /// Created".
+    /// The labels are the status names in words; ReviewRequired shows as "Needs Review".
     /// </summary>
     public object? Convert(object? value, Type targetType, object? parameter, System.Globalization.CultureInfo culture)
     {
@@ -19,10 +18,10 @@ public class AmazonStatusToTextConverter : IValueConverter
         {
             return status switch
             {
-                AmazonMatchStatus.NotMatched => "Pending",
-                AmazonMatchStatus.Queued => "Matched",
-                AmazonMatchStatus.Matched => "Split Created",
-                AmazonMatchStatus.NeedsReview => "Needs Review",
+                AmazonMatchStatus.Pending => "Pending",
+                AmazonMatchStatus.Matched => "Matched",
+                AmazonMatchStatus.SplitCreated => "Split Created",
+                AmazonMatchStatus.ReviewRequired => "Needs Review",
                 AmazonMatchStatus.Dismissed => "Dismissed",
                 _ => status.ToString()
             };

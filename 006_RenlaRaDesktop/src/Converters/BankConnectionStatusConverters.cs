@@ -15,8 +15,8 @@ public class BankConnectionStatusToTextConverter : IValueConverter
         {
             return status switch
             {
-                BankConnectionStatusInfo.Connected => "Connected",
-                BankConnectionStatusInfo.AuthRequired => "Auth Required",
+                BankConnectionStatusInfo.Active => "Connected",
+                BankConnectionStatusInfo.AuthenticationRequired => "Auth Required",
                 BankConnectionStatusInfo.Error => "Error",
                 BankConnectionStatusInfo.Syncing => "Syncing...",
                 BankConnectionStatusInfo.Disabled => "Disabled",
@@ -44,8 +44,8 @@ public class BankConnectionStatusToColorConverter : IValueConverter
         {
             var color = status switch
             {
-                BankConnectionStatusInfo.Connected => Color.Parse("#10B981"), // Green
-                BankConnectionStatusInfo.AuthRequired => Color.Parse("#F59E0B"), // Orange
+                BankConnectionStatusInfo.Active => Color.Parse("#10B981"), // Green
+                BankConnectionStatusInfo.AuthenticationRequired => Color.Parse("#F59E0B"), // Orange
                 BankConnectionStatusInfo.Error => Color.Parse("#EF4444"), // Red
                 BankConnectionStatusInfo.Syncing => Color.Parse("#3B82F6"), // Blue
                 BankConnectionStatusInfo.Disabled => Color.Parse("#64748B"), // Gray
@@ -85,8 +85,8 @@ public class BankConnectionStatusToIconConverter : IValueConverter
         {
             return status switch
             {
-                BankConnectionStatusInfo.Connected => Symbol.CheckmarkCircle,
-                BankConnectionStatusInfo.AuthRequired => Symbol.Warning,
+                BankConnectionStatusInfo.Active => Symbol.CheckmarkCircle,
+                BankConnectionStatusInfo.AuthenticationRequired => Symbol.Warning,
                 BankConnectionStatusInfo.Error => Symbol.ErrorCircle,
                 BankConnectionStatusInfo.Syncing => Symbol.ArrowSync,
                 BankConnectionStatusInfo.Disabled => Symbol.PauseCircle,
@@ -258,11 +258,11 @@ public class SyncFrequencyToTextConverter : IValueConverter
         {
             return frequency switch
             {
-                SyncFrequency.Hourly => "Every hour",
+                SyncFrequency.EveryHour => "Every hour",
                 SyncFrequency.Every4Hours => "Every 4 hours",
                 SyncFrequency.Every12Hours => "Every 12 hours",
                 SyncFrequency.Daily => "Daily",
-                SyncFrequency.Manual => "Manual only",
+                SyncFrequency.ManualOnly => "Manual only",
                 _ => frequency.ToString()
             };
         }

@@ -30,7 +30,6 @@ public class InvoiceStatusBadgeBackgroundConverter : IValueConverter
                 InvoiceStatus.Overdue => GetBrush("SemanticWarningMutedBrush"),
                 InvoiceStatus.Paid => GetBrush("SemanticSuccessMutedBrush"),
                 InvoiceStatus.Cancelled => GetBrush("SemanticErrorMutedBrush"),
-                InvoiceStatus.Deleted => GetBrush("BackgroundTertiaryBrush"),
                 _ => GetBrush("BackgroundTertiaryBrush")
             };
         }
@@ -81,7 +80,6 @@ public class InvoiceStatusBadgeForegroundConverter : IValueConverter
                 InvoiceStatus.Overdue => GetBrush("SemanticWarningOnMutedBrush"),
                 InvoiceStatus.Paid => GetBrush("SemanticSuccessBrush"),
                 InvoiceStatus.Cancelled => GetBrush("SemanticErrorBrush"),
-                InvoiceStatus.Deleted => GetBrush("TextSecondaryBrush"),
                 _ => GetBrush("TextPrimaryBrush")
             };
         }

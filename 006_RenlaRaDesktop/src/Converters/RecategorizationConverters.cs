@@ -32,10 +32,9 @@ public class ConsensusTypeToBrushConverter : IValueConverter
             return consensusType switch
             {
                 ConsensusType.Unanimous => GetBrush("SemanticSuccessBrush") ?? Brushes.Gray,
-                ConsensusType.ForceConsensus => GetBrush("AccentBrush") ?? GetBrush("SemanticSuccessBrush") ?? Brushes.Gray,
+                ConsensusType.SessionInherited => GetBrush("AccentBrush") ?? GetBrush("SemanticSuccessBrush") ?? Brushes.Gray,
                 ConsensusType.Majority => GetBrush("AccentPrimaryBrush") ?? Brushes.Gray,
-                ConsensusType.Split => GetBrush("SemanticWarningBrush") ?? Brushes.Gray,
-                ConsensusType.Error => GetBrush("SemanticErrorBrush") ?? Brushes.Gray,
+                ConsensusType.NoConsensus => GetBrush("SemanticWarningBrush") ?? Brushes.Gray,
                 _ => GetBrush("TextSecondaryBrush") ?? Brushes.Gray
             };
         }

@@ -69,7 +69,7 @@ public static class SettingsHelper
     /// Deserializes a stored value to the appropriate type.
     /// Uses defensive parsing to avoid casting errors.
     /// </summary>
-    public static T? FromStorageValue<T>(string value, string valueType)
+    public static T? FromStorageValue<T>(string? value, string? valueType = null)
     {
         // Empty and null stored text both map to default(T), so a stored "" for a string setting
         // reads back as null, not as an empty string.

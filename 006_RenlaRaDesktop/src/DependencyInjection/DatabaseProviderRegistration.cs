@@ -84,13 +84,11 @@ public static class DatabaseProviderRegistration
         // Resolve the current log provider when a log provider is getting injected into another service
         services.AddTransient<ILogProvider>(sp =>
         {
-            var factory = sp.GetRequiredService<IDatabaseProviderFactory>();
             var dbPathProvider = sp.GetRequiredService<IDatabasePathProvider>();
 
-            // Database logging needs both an active provider and a non-empty open path; otherwise
-            // logging falls back to files, so logging still works before a database is opened.
-            return (factory.ActiveProvider != DatabaseProvider.None &&
-                   !string.IsNullOrEmpty(dbPathProvider.CurrentPath))
+            // Database logging needs an open database (a non-empty open path); otherwise logging
+            // falls back to files, so logging still works before a database is opened.
+            return !string.IsNullOrEmpty(dbPathProvider.CurrentPath)
                 ? sp.GetRequiredService<DatabaseLogProvider>()
                 : sp.GetRequiredService<FileLogProvider>();
         });

@@ -27,10 +27,10 @@ public partial class OrphanedTransferItem : ObservableObject
     /// </summary>
     public string ProblemDescription => Problem switch
     {
-        OrphanedTransferProblem.PairDeleted => "Pair deleted",
+        OrphanedTransferProblem.PairMissing => "Pair deleted",
         OrphanedTransferProblem.PairNotLinkedBack => "Not linked back",
-        OrphanedTransferProblem.ExcludedPair => "Pair excluded",
-        OrphanedTransferProblem.Orphaned => "Orphaned (no pair)",
+        OrphanedTransferProblem.PairExcluded => "Pair excluded",
+        OrphanedTransferProblem.OrphanedCode => "Orphaned (no pair)",
         _ => "Unknown"
     };
 }

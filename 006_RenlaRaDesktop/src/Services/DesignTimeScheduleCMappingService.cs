@@ -14,37 +14,37 @@ internal class DesignTimeScheduleCMappingService : IScheduleCMappingService
     // Default category-name to Schedule C line mappings.
     private static readonly Dictionary<string, ScheduleCLine> DefaultMappings = new(StringComparer.OrdinalIgnoreCase)
     {
-        { "Advertising", ScheduleCLine.Advertising },
-        { "Marketing", ScheduleCLine.Advertising },
-        { "Transportation", ScheduleCLine.CarAndTruck },
-        { "Gas", ScheduleCLine.CarAndTruck },
-        { "Commissions", ScheduleCLine.CommissionsAndFees },
-        { "Contract Labor", ScheduleCLine.ContractLabor },
-        { "Business Insurance", ScheduleCLine.Insurance },
-        { "Legal", ScheduleCLine.LegalAndProfessionalServices },
-        { "Office Supplies", ScheduleCLine.OfficeExpense },
-        { "Rent", ScheduleCLine.RentOrLeaseVehicles },
-        { "Travel", ScheduleCLine.Travel },
-        { "Meals", ScheduleCLine.DeductibleMeals },
-        { "Utilities", ScheduleCLine.Utilities },
-        { "Software", ScheduleCLine.SuppliesOrOtherExpenses },
+        { "Advertising", ScheduleCLine.Line8_Advertising },
+        { "Marketing", ScheduleCLine.Line8_Advertising },
+        { "Transportation", ScheduleCLine.Line9_CarAndTruck },
+        { "Gas", ScheduleCLine.Line9_CarAndTruck },
+        { "Commissions", ScheduleCLine.Line10_CommissionsAndFees },
+        { "Contract Labor", ScheduleCLine.Line11_ContractLabor },
+        { "Business Insurance", ScheduleCLine.Line15_Insurance },
+        { "Legal", ScheduleCLine.Line18_LegalAndProfessional },
+        { "Office Supplies", ScheduleCLine.Line19_OfficeExpense },
+        { "Rent", ScheduleCLine.Line21_RentVehiclesEquipment },
+        { "Travel", ScheduleCLine.Line26_Travel },
+        { "Meals", ScheduleCLine.Line27_Meals },
+        { "Utilities", ScheduleCLine.Line28_Utilities },
+        { "Software", ScheduleCLine.Line30_OtherExpenses },
     };
 
     // Schedule C expense lines offered for mapping.
     private static readonly List<ScheduleCLine> ExpenseLines =
     [
-        ScheduleCLine.Advertising,
-        ScheduleCLine.CarAndTruck,
-        ScheduleCLine.CommissionsAndFees,
-        ScheduleCLine.ContractLabor,
-        ScheduleCLine.Insurance,
-        ScheduleCLine.LegalAndProfessionalServices,
-        ScheduleCLine.OfficeExpense,
-        ScheduleCLine.RentOrLeaseVehicles,
-        ScheduleCLine.Travel,
-        ScheduleCLine.DeductibleMeals,
-        ScheduleCLine.Utilities,
-        ScheduleCLine.SuppliesOrOtherExpenses,
+        ScheduleCLine.Line8_Advertising,
+        ScheduleCLine.Line9_CarAndTruck,
+        ScheduleCLine.Line10_CommissionsAndFees,
+        ScheduleCLine.Line11_ContractLabor,
+        ScheduleCLine.Line15_Insurance,
+        ScheduleCLine.Line18_LegalAndProfessional,
+        ScheduleCLine.Line19_OfficeExpense,
+        ScheduleCLine.Line21_RentVehiclesEquipment,
+        ScheduleCLine.Line26_Travel,
+        ScheduleCLine.Line27_Meals,
+        ScheduleCLine.Line28_Utilities,
+        ScheduleCLine.Line30_OtherExpenses,
     ];
 
     /// <summary>
@@ -53,8 +53,8 @@ internal class DesignTimeScheduleCMappingService : IScheduleCMappingService
     /// </summary>
     private static readonly List<ScheduleCLine> IncomeLines =
     [
-        ScheduleCLine.GrossReceiptsOrSales,
-        ScheduleCLine.OtherIncome,
+        ScheduleCLine.Line1_GrossReceipts,
+        ScheduleCLine.Line6_OtherIncome,
     ];
 
     /// <summary>
@@ -135,7 +135,7 @@ internal class DesignTimeScheduleCMappingService : IScheduleCMappingService
             return line;
 
         // Unknown category - fall back to Other Expenses.
-        return ScheduleCLine.SuppliesOrOtherExpenses;
+        return ScheduleCLine.Line30_OtherExpenses;
     }
 
     public void ResetToDefaults()

@@ -2093,7 +2093,7 @@ public class DesktopSettingsService : IDesktopSettingsService, IAppearanceSettin
         if (_providerFactory == null || _instanceSettings == null)
             return false;
         // File mode never shares settings, even for keys that are instance-scoped.
-        if (_providerFactory.ActiveProvider == DatabaseProvider.File)
+        if (_providerFactory.ActiveProvider == DatabaseProvider.Sqlite)
             return false;
         // Only keys listed as instance-scoped go to the server. All other keys fall through to the
         // local write.
@@ -2142,7 +2142,7 @@ public class DesktopSettingsService : IDesktopSettingsService, IAppearanceSettin
         // Instance settings exist only when a non-file provider and an instance store are both
         // present. Otherwise local values stay as loaded.
         if (_providerFactory == null || _instanceSettings == null) return;
-        if (_providerFactory.ActiveProvider == DatabaseProvider.File) return;
+        if (_providerFactory.ActiveProvider == DatabaseProvider.Sqlite) return;
 
         try
         {

@@ -130,8 +130,7 @@ public class DocSearchService : IDocSearchService
     private AIProvider? GetBestProvider()
     {
         // Try cloud providers in priority order - never use local LLM.
-        // Ollama = local network LLM server, not CPU-bound on the app itself
-        foreach (var provider in new[] { AIProvider.Claude, AIProvider.Gemini, AIProvider.OpenAI, AIProvider.Ollama })
+        foreach (var provider in new[] { AIProvider.Claude, AIProvider.Gemini, AIProvider.OpenAI })
         {
             // The array order sets priority: the first provider reporting available is used and
             // the rest are not checked.

@@ -98,7 +98,7 @@ public class SimpleFinSyncService : ISimpleFinSyncService
             }
             _logger.LogDebug("[SimpleFinSync] Access URL retrieved ({Elapsed}ms)", stopwatch.ElapsedMilliseconds);
 
-            var adapter = _bankConnectionFactory.GetSetupTokenAdapter(BankProvider.SimpleFin);
+            var adapter = _bankConnectionFactory.GetSetupTokenAdapter(BankProvider.SimpleFIN);
             if (adapter == null)
             {
                 _logger.LogWarning("[SimpleFinSync] SimpleFin adapter not available");
@@ -341,7 +341,7 @@ public class SimpleFinSyncService : ISimpleFinSyncService
         if (string.IsNullOrEmpty(accessUrl))
             throw new InvalidOperationException("SimpleFin access URL not configured");
 
-        var adapter = _bankConnectionFactory.GetSetupTokenAdapter(BankProvider.SimpleFin);
+        var adapter = _bankConnectionFactory.GetSetupTokenAdapter(BankProvider.SimpleFIN);
         if (adapter == null)
             throw new InvalidOperationException("SimpleFin adapter not available");
 
@@ -567,11 +567,11 @@ public class SimpleFinSyncService : ISimpleFinSyncService
             {
                 _logger.LogWarning("[SimpleFinSync] No duplicate review dialog callback - auto-processing {Count} review items", result.ReviewItems.Count);
 
-                // Auto-process with conservative defaults: clear high-confidence, add low-confidence
+                // Auto-process with conservative defaults: link high-confidence, keep both for low-confidence
                 var autoDecisions = result.ReviewItems.Select(r => new DuplicateReviewDecision(
                     r.ExternalTransactionId,
                     r.ExistingTransactionId,
-                    r.ConfidencePercent >= 85 ? DuplicateAction.ClearExisting : DuplicateAction.AddNew)).ToList();
+                    r.ConfidencePercent >= 85 ? DuplicateAction.Link : DuplicateAction.KeepBoth)).ToList();
 
                 var autoResult = await _mediator.Send(new ApplyDuplicateDecisionsCommand(
                     linkedBankAccountId,

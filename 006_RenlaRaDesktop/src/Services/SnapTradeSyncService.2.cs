@@ -64,10 +64,10 @@ public class SnapTradeSyncService : ISnapTradeSyncService
                 },
                 cancellationToken);
 
-            // A stored connection counts as connected only when its status is Connected. Any error
+            // A stored connection counts as connected only when its status is Active. Any error
             // while querying is logged and reported as not connected.
             return connection is not null
-                && connection.Status == BrokerConnectionStatus.Connected;
+                && connection.Status == BrokerConnectionStatus.Active;
         }
         catch (Exception ex)
         {
@@ -348,7 +348,7 @@ public class SnapTradeSyncService : ISnapTradeSyncService
                 totalNewSecurities += newSecurities;
                 totalDeleted += deleted;
 
-                progressDialog.SetAccountComplete(account.ExternalId, updated);
+                progressDialog.SetAccountComplete(account.ExternalId, updated, 0);
                 completedCount++;
 
                 SyncProgressChanged?.Invoke(
@@ -435,12 +435,12 @@ public class SnapTradeSyncService : ISnapTradeSyncService
         {
             // No connection in database - all accounts are unmapped
             var unmapped = allSnapTradeAccounts.Select(a => new ExternalBrokerAccount(
-                ExternalAccountId: a.Id,
+                ExternalId: a.Id,
                 Name: a.Name,
                 InstitutionName: a.InstitutionName,
                 AccountType: a.Meta?.Type,
-                AccountNumberMask: ExtractMask(a.Number),
-                Balance: a.Balance?.Total?.Amount,
+                Mask: ExtractMask(a.Number),
+                TotalValue: a.Balance?.Total?.Amount,
                 CashBalance: a.Balance?.Cash?.Amount,
                 Currency: a.Balance?.Total?.Currency ?? "USD"
             )).ToList();
@@ -494,12 +494,12 @@ public class SnapTradeSyncService : ISnapTradeSyncService
             if (!linkedExternalIds.Contains(snapTradeAccount.Id))
             {
                 unmappedAccounts.Add(new ExternalBrokerAccount(
-                    ExternalAccountId: snapTradeAccount.Id,
+                    ExternalId: snapTradeAccount.Id,
                     Name: snapTradeAccount.Name,
                     InstitutionName: snapTradeAccount.InstitutionName,
                     AccountType: snapTradeAccount.Meta?.Type,
-                    AccountNumberMask: ExtractMask(snapTradeAccount.Number),
-                    Balance: snapTradeAccount.Balance?.Total?.Amount,
+                    Mask: ExtractMask(snapTradeAccount.Number),
+                    TotalValue: snapTradeAccount.Balance?.Total?.Amount,
                     CashBalance: snapTradeAccount.Balance?.Cash?.Amount,
                     Currency: snapTradeAccount.Balance?.Total?.Currency ?? "USD"
                 ));
@@ -684,16 +684,16 @@ public class SnapTradeSyncService : ISnapTradeSyncService
             return SecurityType.Other;
         }
 
-        // Codes are compared after converting to upper case, so "etf" and "Etf" both map to ETF.
+        // Codes are compared after converting to upper case, so "etf" and "Etf" both map to Etf.
         // Unknown, null or empty codes become Other.
         return code.ToUpperInvariant() switch
         {
-            "STOCK" or "EQ" or "EQUITY" => SecurityType.Stock,
-            "ETF" => SecurityType.ETF,
+            "STOCK" or "EQ" or "EQUITY" => SecurityType.Equity,
+            "ETF" => SecurityType.Etf,
             "MF" or "MUTUAL_FUND" or "MUTUALFUND" => SecurityType.MutualFund,
-            "BOND" => SecurityType.Bond,
+            "BOND" => SecurityType.FixedIncome,
             "OPTION" => SecurityType.Option,
-            "CRYPTO" or "CRYPTOCURRENCY" => SecurityType.Cryptocurrency,
+            "CRYPTO" or "CRYPTOCURRENCY" => SecurityType.Crypto,
             "CASH" => SecurityType.Cash,
             _ => SecurityType.Other,
         };

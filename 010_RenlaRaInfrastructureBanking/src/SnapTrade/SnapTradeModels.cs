@@ -53,6 +53,16 @@ public record SnapTradeAccount
 
     [JsonPropertyName("balance")]
     public SnapTradeBalance? Balance { get; init; }
+
+    [JsonPropertyName("meta")]
+    public SnapTradeAccountMeta? Meta { get; init; }
+}
+
+/// <summary>Descriptive fields of an account; Type is the brokerage's account type (e.g. "TFSA").</summary>
+public record SnapTradeAccountMeta
+{
+    [JsonPropertyName("type")]
+    public string? Type { get; init; }
 }
 
 public record SnapTradeBalance

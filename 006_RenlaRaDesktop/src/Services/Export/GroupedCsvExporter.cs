@@ -237,8 +237,8 @@ public static class GroupedCsvExporter
             {
                 // The synthetic columns read the row's "Amount" value, so the rows need no Charge
                 // or Credit values of their own.
-                visible.Add(new ExportFieldDefinition("Charge", "Charge", ExportFieldType.Decimal, false));
-                visible.Add(new ExportFieldDefinition("Credit", "Credit", ExportFieldType.Decimal, false));
+                visible.Add(new ExportFieldDefinition("Charge", "Charge", ExportFieldType.Currency, false));
+                visible.Add(new ExportFieldDefinition("Credit", "Credit", ExportFieldType.Currency, false));
             }
             else
             {
@@ -250,7 +250,7 @@ public static class GroupedCsvExporter
         {
             // The balance column is always last and is read from the row by the key
             // "RunningBalance".
-            visible.Add(new ExportFieldDefinition("RunningBalance", "Balance", ExportFieldType.Decimal, false));
+            visible.Add(new ExportFieldDefinition("RunningBalance", "Balance", ExportFieldType.Currency, false));
         }
 
         return visible;

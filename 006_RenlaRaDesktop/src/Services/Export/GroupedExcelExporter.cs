@@ -241,7 +241,7 @@ public static class GroupedExcelExporter
                             continue;
                         }
                         break;
-                    case ExportFieldType.Decimal:
+                    case ExportFieldType.Currency:
                         if (value is decimal dec)
                         {
                             cell.Value = dec;
@@ -251,8 +251,8 @@ public static class GroupedExcelExporter
                             continue;
                         }
                         break;
-                    case ExportFieldType.Integer:
-                        // The Integer case matches only decimal values; other numeric types fall
+                    case ExportFieldType.Number:
+                        // The Number case matches only decimal values; other numeric types fall
                         // back to text.
                         if (value is decimal intValue)
                         {
@@ -282,8 +282,8 @@ public static class GroupedExcelExporter
 
             if (field.Key == "Amount" && config.UseDebitCreditMode)
             {
-                visible.Add(new ExportFieldDefinition("Charge", "Charge", ExportFieldType.Decimal, false));
-                visible.Add(new ExportFieldDefinition("Credit", "Credit", ExportFieldType.Decimal, false));
+                visible.Add(new ExportFieldDefinition("Charge", "Charge", ExportFieldType.Currency, false));
+                visible.Add(new ExportFieldDefinition("Credit", "Credit", ExportFieldType.Currency, false));
             }
             else
             {
@@ -293,7 +293,7 @@ public static class GroupedExcelExporter
 
         if (config.ShowRunningBalance)
         {
-            visible.Add(new ExportFieldDefinition("RunningBalance", "Balance", ExportFieldType.Decimal, false));
+            visible.Add(new ExportFieldDefinition("RunningBalance", "Balance", ExportFieldType.Currency, false));
         }
 
         return visible;

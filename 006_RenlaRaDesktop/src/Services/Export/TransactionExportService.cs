@@ -50,17 +50,17 @@ public class TransactionExportDataSource : IExportDataSource
 
     public IReadOnlyList<ExportFieldDefinition> AvailableFields { get; } = new[]
     {
-        new ExportFieldDefinition("Date", "Date", ExportFieldType.Date, isDefaultVisible: true),
-        new ExportFieldDefinition("CheckNumber", "Check #", ExportFieldType.Text),
-        new ExportFieldDefinition("Account", "Account", ExportFieldType.Text, isDefaultVisible: true),
-        new ExportFieldDefinition("Payee", "Payee", ExportFieldType.Text, isDefaultVisible: true),
-        new ExportFieldDefinition("Category", "Category", ExportFieldType.Text, isDefaultVisible: true),
-        new ExportFieldDefinition("Memo", "Memo", ExportFieldType.Text),
-        new ExportFieldDefinition("Amount", "Amount", ExportFieldType.Currency),
-        new ExportFieldDefinition("Tags", "Tags", ExportFieldType.Text, isDefaultVisible: true),
-        new ExportFieldDefinition("Balance", "Balance", ExportFieldType.Currency),
-        new ExportFieldDefinition("Type", "Type", ExportFieldType.Text, isDefaultVisible: true),
-        new ExportFieldDefinition("Status", "Status", ExportFieldType.Text, isDefaultVisible: true),
+        new ExportFieldDefinition("Date", "Date", ExportFieldType.Date, IsGroupable: true),
+        new ExportFieldDefinition("CheckNumber", "Check #", ExportFieldType.Text, IsGroupable: false),
+        new ExportFieldDefinition("Account", "Account", ExportFieldType.Text, IsGroupable: true),
+        new ExportFieldDefinition("Payee", "Payee", ExportFieldType.Text, IsGroupable: true),
+        new ExportFieldDefinition("Category", "Category", ExportFieldType.Text, IsGroupable: true),
+        new ExportFieldDefinition("Memo", "Memo", ExportFieldType.Text, IsGroupable: false),
+        new ExportFieldDefinition("Amount", "Amount", ExportFieldType.Currency, IsGroupable: false),
+        new ExportFieldDefinition("Tags", "Tags", ExportFieldType.Text, IsGroupable: true),
+        new ExportFieldDefinition("Balance", "Balance", ExportFieldType.Currency, IsGroupable: false),
+        new ExportFieldDefinition("Type", "Type", ExportFieldType.Text, IsGroupable: true),
+        new ExportFieldDefinition("Status", "Status", ExportFieldType.Text, IsGroupable: true),
     };
 
     public IReadOnlyList<ExportFieldDefinition> AvailableGroupingFields =>

@@ -93,7 +93,7 @@ public static class ReconciliationTransactionFilter
             "Cleared" => transactions.Where(t => isClearedSelector(t)),
             "Uncleared" => transactions.Where(t => !isClearedSelector(t)),
             "Checks" => transactions.Where(t => isCheckSelector(t)),
-            "Issues" => transactions.Where(t => statusSelector(t) != ReconciliationStatus.None),
+            "Issues" => transactions.Where(t => statusSelector(t) != ReconciliationStatus.Matched),
             _ => transactions,
         };
     }
