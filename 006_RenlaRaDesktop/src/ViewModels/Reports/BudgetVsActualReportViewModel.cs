@@ -12,28 +12,7 @@ using RenlaRa.Application.Export.Models;
 
 namespace RenlaRa.Desktop.ViewModels.Reports;
 
-/// <summary>
-/// Category row for the Budget vs Actual report (with monthly data).
-/// </summary>
-public class BudgetVsActualCategoryRow
-{
-    public Guid CategoryId { get; set; }
-    public string CategoryName { get; set; } = string.Empty;
-    public string? ParentCategoryName { get; set; }
-    public decimal TotalBudget { get; set; }
-    public decimal TotalActual { get; set; }
-    public decimal TotalVariance { get; set; }
-    public bool AllowRollover { get; set; }
-    public decimal RolloverAmount { get; set; }
-    public List<MonthlyBudgetCellDto> Months { get; set; } = [];
-    /// <summary>
-    /// Same rounding as the summary percentage, so rows and totals display consistently; 0 when the
-    /// category has no budget.
-    /// </summary>
-    public decimal PercentageUsed => TotalBudget > 0 
-        ? Math.Round((TotalActual / TotalBudget) * 100, 1) 
-        : 0;
-}
+// BudgetVsActualCategoryRow is the one in BudgetVsActualCategoryRow.cs.
 
 /// <summary>
 /// Budget vs Actual report showing budgeted vs actual spending by category.
@@ -128,7 +107,7 @@ public partial class BudgetVsActualReportViewModel : ReportViewModelBase, INavig
 
         try
         {
-            var query = new GetBudgetsQuery(SelectedYear, IncludeInactive: false);
+            var query = new GetBudgetsQuery(SelectedYear, ActiveOnly: true);
             var budgets = await Mediator.Send(query);
 
             AvailableBudgets.Clear();
@@ -162,7 +141,7 @@ public partial class BudgetVsActualReportViewModel : ReportViewModelBase, INavig
 
         // Year is passed as null so the query takes the year from the budget itself rather than
         // from SelectedYear.
-        var query = new GetAnnualBudgetViewQuery(BudgetId: SelectedBudget.Id, Year: null, BusinessType: businessType);
+        var query = new GetAnnualBudgetViewQuery(BudgetId: SelectedBudget.Id, Year: null, BusinessTypeFilter: businessType);
         var data = await Mediator.Send(query);
 
         ReportData = data;

@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using RenlaRa.Domain.Tax;
-using RenlaRa.Features.Reports;
 
 namespace RenlaRa.Desktop.ViewModels.Reports;
 

@@ -42,7 +42,7 @@ public partial class CreditCardSummaryReportViewModel : ReportViewModelBase
 
     protected override async Task LoadReportDataAsync()
     {
-        var accounts = await Mediator.Send(new GetAllAccountsQuery(IncludeArchived: false, AllTenants: false));
+        var accounts = await Mediator.Send(new GetAllAccountsQuery(IncludeArchived: false));
 
         var creditAccounts = accounts.Where(a => CreditTypes.Contains(a.AccountType)).ToList();
 

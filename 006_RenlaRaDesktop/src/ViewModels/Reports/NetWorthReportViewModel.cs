@@ -342,7 +342,7 @@ public partial class NetWorthReportViewModel : ReportViewModelBase
     /// </summary>
     protected override byte[] GeneratePdfBytes()
     {
-        var data = new NetWorthReportData
+        var data = new RenlaRa.Desktop.Services.Reporting.NetWorthReportData
         {
             Title = ReportTitle,
             AsOfDate = EndDate,

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using RenlaRa.Features.Reports;
 
 namespace RenlaRa.Desktop.ViewModels.Reports;
 

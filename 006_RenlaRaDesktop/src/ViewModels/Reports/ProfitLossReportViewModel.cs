@@ -581,7 +581,7 @@ public partial class ProfitLossReportViewModel : ReportViewModelBase
 
     protected override byte[] GeneratePdfBytes()
     {
-        var reportData = new ProfitLossReportData
+        var reportData = new RenlaRa.Desktop.Services.Reporting.ProfitLossReportData
         {
             Title = ReportTitle,
             StartDate = StartDate,

@@ -18,7 +18,7 @@ public class Report1099StatusBgConverter : IValueConverter
         var key = value is true ? "SemanticSuccessMutedBrush" : "SemanticWarningMutedBrush";
         // Looked up for the active theme variant; returns null when there is no application or the
         // key is missing.
-        if (Application.Current?.TryGetResource(key, Application.Current.ActualThemeVariant, out var res) == true)
+        if (Avalonia.Application.Current?.TryGetResource(key, Avalonia.Application.Current.ActualThemeVariant, out var res) == true)
             return res as IBrush;
         return null;
     }

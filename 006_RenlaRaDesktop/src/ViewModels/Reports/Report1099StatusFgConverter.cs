@@ -16,7 +16,7 @@ public class Report1099StatusFgConverter : IValueConverter
     {
         // Only a boxed true is success; anything else, null included, gets warning.
         var key = value is true ? "SemanticSuccessBrush" : "SemanticWarningBrush";
-        if (Application.Current?.TryGetResource(key, Application.Current.ActualThemeVariant, out var res) == true)
+        if (Avalonia.Application.Current?.TryGetResource(key, Avalonia.Application.Current.ActualThemeVariant, out var res) == true)
             return res as IBrush;
         return null;
     }

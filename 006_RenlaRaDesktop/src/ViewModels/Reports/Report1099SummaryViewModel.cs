@@ -2,7 +2,6 @@ using System.Text;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MediatR;
-using RenlaRa.Desktop.Services.Reporting.Reports;
 using RenlaRa.Application.Vendors.DTOs;
 using RenlaRa.Application.Vendors.Queries.GetVendor1099Report;
 using RenlaRa.Desktop.Services;

@@ -272,9 +272,8 @@ public abstract partial class ReportViewModelBase : ViewModelBase
 
     private void OnCacheInvalidated(object? sender, CacheInvalidatedEventArgs e)
     {
-        // CacheType.None is treated like All, so an invalidation without a specific type still
-        // refreshes reports. Other cache types are ignored.
-        if (e.CacheType == CacheType.All || e.CacheType == CacheType.Transactions || e.CacheType == CacheType.None)
+        // Only All and Transactions invalidations refresh reports. Other cache types are ignored.
+        if (e.CacheType == CacheType.All || e.CacheType == CacheType.Transactions)
         {
             _dataStale = true;
             // Before InitializeAsync runs, only the stale mark is recorded. The first load will

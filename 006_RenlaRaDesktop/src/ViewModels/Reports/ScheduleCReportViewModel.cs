@@ -271,20 +271,9 @@ public partial class ScheduleCReportViewModel : ReportViewModelBase
             DateRange: dateRange,
             MinAmount: null,
             MaxAmount: null,
-            PayeeSearch: null,
-            CategorySearch: null,
-            PayeeId: null,
             BusinessType: null,
             Status: null,
-            IncludeArchived: true,
-            CategoryFilter: null,
             UncategorizedOnly: false,
-            IncludeTransfers: false,
-            ExcludeTransfers: false,
-            MemoSearch: null,
-            PayeeIds: null,
-            ShowHidden: false,
-            BypassBusinessTypeFilter: false,
             Page: 1,
             PageSize: 50000);
 
@@ -329,7 +318,7 @@ public partial class ScheduleCReportViewModel : ReportViewModelBase
         {
             // An AccountType string that does not parse to the enum excludes the account, the same
             // as an ineligible type.
-            if (Enum.TryParse<AccountType>(acc.AccountType, out var accountType) &&
+            if (Enum.TryParse<RenlaRa.Domain.Accounts.AccountType>(acc.AccountType, out var accountType) &&
                 accountType.IsScheduleCEligible())
             {
                 eligibleAccountIds.Add(acc.Id);
@@ -391,8 +380,8 @@ public partial class ScheduleCReportViewModel : ReportViewModelBase
 
         // Both totals are read back from the built lines instead of being recomputed, so the
         // summary always matches the displayed Line 7 and Line 28. A missing line yields 0.
-        var grossIncome = incomeLines.FirstOrDefault(l => l.Line == ScheduleCLine.GrossIncome)?.Amount ?? 0;
-        var totalExpenses = expenseLines.FirstOrDefault(l => l.Line == ScheduleCLine.TotalExpenses)?.Amount ?? 0;
+        var grossIncome = incomeLines.FirstOrDefault(l => l.Line == ScheduleCLine.Line7_GrossIncome)?.Amount ?? 0;
+        var totalExpenses = expenseLines.FirstOrDefault(l => l.Line == ScheduleCLine.Line31_TotalExpenses)?.Amount ?? 0;
         GetLogger()?.LogInformation("[ScheduleC] Final totals: GrossIncome={Income:F2}, TotalExpenses={Expenses:F2}, NetProfit={Net:F2}",
             grossIncome, totalExpenses, grossIncome - totalExpenses);
         GetLogger()?.LogInformation("[ScheduleC] OtherExpenses count={OtherCount}, UnmappedGroups count={UnmappedCount}",
@@ -405,14 +394,14 @@ public partial class ScheduleCReportViewModel : ReportViewModelBase
             IncomeLines.Clear();
             foreach (var line in incomeLines)
             {
-                IncomeLines.Add(new ScheduleCLineItemViewModel(line, SelectLineCommand, isIncomeSection: true));
+                IncomeLines.Add(new ScheduleCLineItemViewModel(line, SelectLineCommand, isIncome: true));
             }
 
             // Populate expense lines
             ExpenseLines.Clear();
             foreach (var line in expenseLines)
             {
-                ExpenseLines.Add(new ScheduleCLineItemViewModel(line, SelectLineCommand, isIncomeSection: false));
+                ExpenseLines.Add(new ScheduleCLineItemViewModel(line, SelectLineCommand, isIncome: false));
             }
 
             // Populate other expenses
@@ -472,7 +461,7 @@ public partial class ScheduleCReportViewModel : ReportViewModelBase
         // Separate business income transactions from other income
         // Line 6 (Other Income) should be explicitly mapped, not a catch-all
         var otherIncomeTransactionsForLine6 = incomeTransactions
-            .Where(t => _mappingService?.GetMapping(t.Category ?? "") == ScheduleCLine.OtherIncome)
+            .Where(t => _mappingService?.GetMapping(t.Category ?? "") == ScheduleCLine.Line6_OtherIncome)
             .ToList();
 
         // Line 1 and Line 6 are split by transaction Id, so an income row lands on Line 6 only
@@ -486,7 +475,7 @@ public partial class ScheduleCReportViewModel : ReportViewModelBase
         // Line 1: Gross receipts or sales (business income only)
         lines.Add(new ScheduleCLineItem
         {
-            Line = ScheduleCLine.GrossReceiptsOrSales,
+            Line = ScheduleCLine.Line1_GrossReceipts,
             Amount = grossReceiptsTotal,
             Transactions = businessIncomeTransactions.Select(t => new ScheduleCTransactionDetail
             {
@@ -502,28 +491,28 @@ public partial class ScheduleCReportViewModel : ReportViewModelBase
         // Line 2: Returns and allowances (not tracked separately, set to 0)
         lines.Add(new ScheduleCLineItem
         {
-            Line = ScheduleCLine.ReturnsAndAllowances,
+            Line = ScheduleCLine.Line2_ReturnsAndAllowances,
             Amount = 0
         });
 
         // Line 3: Subtract line 2 from line 1 (same as line 1 when no returns)
         lines.Add(new ScheduleCLineItem
         {
-            Line = ScheduleCLine.SubtractReturns,
+            Line = ScheduleCLine.Line3_SubtractLine2FromLine1,
             Amount = grossReceiptsTotal
         });
 
         // Line 4: Cost of goods sold (not tracked, set to 0)
         lines.Add(new ScheduleCLineItem
         {
-            Line = ScheduleCLine.CostOfGoodsSold,
+            Line = ScheduleCLine.Line4_CostOfGoodsSold,
             Amount = 0
         });
 
         // Line 5: Add income transactions not used in computing COGS
         lines.Add(new ScheduleCLineItem
         {
-            Line = ScheduleCLine.AddOtherIncomeNotUsedInCogs,
+            Line = ScheduleCLine.Line5_GrossProfit,
             Amount = grossReceiptsTotal
         });
 
@@ -532,7 +521,7 @@ public partial class ScheduleCReportViewModel : ReportViewModelBase
 
         lines.Add(new ScheduleCLineItem
         {
-            Line = ScheduleCLine.OtherIncome,
+            Line = ScheduleCLine.Line6_OtherIncome,
             Amount = otherIncomeTotal,
             Transactions = otherIncomeTransactionsForLine6.Select(t => new ScheduleCTransactionDetail
             {
@@ -548,7 +537,7 @@ public partial class ScheduleCReportViewModel : ReportViewModelBase
         // Line 7: Gross income
         lines.Add(new ScheduleCLineItem
         {
-            Line = ScheduleCLine.GrossIncome,
+            Line = ScheduleCLine.Line7_GrossIncome,
             Amount = grossReceiptsTotal + otherIncomeTotal
         });
 
@@ -581,7 +570,7 @@ public partial class ScheduleCReportViewModel : ReportViewModelBase
             // A category with neither a saved mapping nor a suggestion lands on Line 27a.
             // BuildOtherExpenses applies the same mapped, then suggested, then 27a order, so the
             // 27a detail sums to the 27a line; the two must change together.
-            var scheduleCLine = mappedLine ?? suggestedLine ?? ScheduleCLine.OtherExpensesDetailed;
+            var scheduleCLine = mappedLine ?? suggestedLine ?? ScheduleCLine.Line30_OtherExpenses;
 
             // Log the mapping for each transaction
             GetLogger()?.LogInformation("[ScheduleC] Mapping: Category='{Category}' => GetMapping={GetMapping}, SuggestMapping={Suggest}, FinalLine={Line} | Payee={Payee}, Amount={Amount:F2}",
@@ -649,12 +638,12 @@ public partial class ScheduleCReportViewModel : ReportViewModelBase
         // Line 28: Total expenses
         lines.Add(new ScheduleCLineItem
         {
-            Line = ScheduleCLine.TotalExpenses,
+            Line = ScheduleCLine.Line31_TotalExpenses,
             Amount = totalExpenses
         });
 
         GetLogger()?.LogInformation("[ScheduleC] BuildExpenseLines complete: TotalExpenses={Total:F2}, lines with amounts: {NonZero}",
-            totalExpenses, string.Join(", ", lines.Where(l => l.Amount > 0 && l.Line != Domain.Tax.ScheduleCLine.TotalExpenses).Select(l => $"L{l.Line.GetLineNumber()}=${l.Amount:F2}")));
+            totalExpenses, string.Join(", ", lines.Where(l => l.Amount > 0 && l.Line != Domain.Tax.ScheduleCLine.Line31_TotalExpenses).Select(l => $"L{l.Line.GetLineNumber()}=${l.Amount:F2}")));
 
         return lines;
     }
@@ -673,8 +662,8 @@ public partial class ScheduleCReportViewModel : ReportViewModelBase
                 var suggestedLine = _mappingService?.SuggestMapping(category);
                 // Must resolve to the same line as BuildExpenseLines does, or the detail list and
                 // the Line 27a amount will disagree.
-                var effectiveLine = mappedLine ?? suggestedLine ?? ScheduleCLine.OtherExpensesDetailed;
-                return effectiveLine == ScheduleCLine.OtherExpensesDetailed;
+                var effectiveLine = mappedLine ?? suggestedLine ?? ScheduleCLine.Line30_OtherExpenses;
+                return effectiveLine == ScheduleCLine.Line30_OtherExpenses;
             })
             .GroupBy(t => t.Category ?? "Uncategorized")
             .Select(g => new OtherExpenseItem
@@ -1022,7 +1011,7 @@ public partial class ScheduleCReportViewModel : ReportViewModelBase
         // a fresh query.
         var year = SelectedTaxYear?.Year ?? DateTime.Today.Year;
 
-        var reportData = new ScheduleCReportData
+        var reportData = new RenlaRa.Desktop.Services.Reporting.ScheduleCReportData
         {
             Title = ReportTitle,
             TaxYear = year,

@@ -1,5 +1,4 @@
 using System;
-using RenlaRa.Features.Transactions;
 
 namespace RenlaRa.Desktop.ViewModels.Reports;
 

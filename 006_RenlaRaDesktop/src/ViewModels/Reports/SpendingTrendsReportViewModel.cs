@@ -11,7 +11,6 @@ using RenlaRa.Application.Transactions.DTOs;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.Services.Reporting;
 using RenlaRa.Desktop.Services.Reporting.Documents;
-using RenlaRa.Domain.Enums;
 using SkiaSharp;
 using System.Text;
 using RenlaRa.Application.Export.Models;

@@ -16,7 +16,6 @@ using RenlaRa.Application.Transactions.Queries.SearchTransactions;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.Services.Reporting;
 using RenlaRa.Desktop.Services.Reporting.Documents;
-using RenlaRa.Desktop.Services.SessionData;
 using RenlaRa.Domain.Accounts;
 using RenlaRa.Domain.Tax;
 using System;
@@ -175,7 +174,7 @@ public partial class TaxSummaryReportViewModel : ReportViewModelBase
         {
             // Account types that fail to parse are treated as ineligible and their transactions
             // are dropped.
-            if (Enum.TryParse<AccountType>(a.AccountType, out var at) && at.IsScheduleCEligible())
+            if (Enum.TryParse<RenlaRa.Domain.Accounts.AccountType>(a.AccountType, out var at) && at.IsScheduleCEligible())
                 eligibleAccountIds.Add(a.Id);
         }
         // Splits are expanded before the account filter, so each split line is checked and

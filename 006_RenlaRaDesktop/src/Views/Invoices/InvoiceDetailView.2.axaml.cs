@@ -47,7 +47,7 @@ public partial class InvoiceDetailView : UserControl
         amount.Bind(TextBlock.TextProperty, new Binding("Amount") { StringFormat = "{0:C}" });
         // The MonospaceFont resource may be defined as a FontFamily or as a plain font name
         // string, so both forms are accepted; any other type leaves the default font in place.
-        if (Application.Current?.TryFindResource("MonospaceFont", out var font) == true)
+        if (Avalonia.Application.Current?.TryFindResource("MonospaceFont", out var font) == true)
         {
             if (font is FontFamily family)
                 amount.FontFamily = family;

@@ -26,7 +26,7 @@ public partial class InvoiceDetailView : UserControl
     {
         // GetTopLevel returns null while the view is not attached to a window, and the picker
         // cannot open without one.
-        TopLevel? topLevel = GetTopLevel(this);
+        TopLevel? topLevel = TopLevel.GetTopLevel(this);
 
         if (topLevel is null)
         {

@@ -89,7 +89,7 @@ namespace RenlaRa.Desktop.Views.Invoices
 
             private static void ApplyMonospaceFont(TextBlock textBlock)
             {
-                if (Application.Current is not { } application
+                if (Avalonia.Application.Current is not { } application
                     || !application.TryFindResource("MonospaceFont", out var value))
                     return;
 

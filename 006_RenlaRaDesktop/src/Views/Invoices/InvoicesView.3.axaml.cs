@@ -13,13 +13,7 @@ namespace RenlaRa.Desktop.Views.Invoices;
 
 public partial class InvoicesView : UserControl
 {
-    public InvoicesView()
-    {
-        InitializeComponent();
-        // Both the service provider and the resolved view model are asserted non-null; if either
-        // is missing, construction fails here.
-        DataContext = App.Services!.GetService(typeof(InvoicesViewModel))!;
-    }
+    // The constructor is the one in InvoicesView.axaml.cs; the shell supplies the DataContext.
 
     /// <summary>
     /// Builders run per cell, so each returns a fresh TextBlock and never shares one between rows.
@@ -102,7 +96,7 @@ public partial class InvoicesView : UserControl
             // Looked up once when the cell is built; if the resource is missing or isn't a
             // FontFamily, the cell keeps the inherited font and no error is raised, so alignment
             // of digits then depends on the theme font.
-            var application = Application.Current;
+            var application = Avalonia.Application.Current;
             if (application != null
                 && application.TryFindResource("MonospaceFont", out var resource)
                 && resource is FontFamily fontFamily)

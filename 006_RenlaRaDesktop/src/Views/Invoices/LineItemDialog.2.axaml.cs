@@ -499,7 +499,7 @@ public partial class LineItemDialog : UserControl
 
         var saveContent = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
 
-        var progress = new FluentAvalonia.UI.Controls.ProgressRing
+        var progress = new FluentAvalonia.UI.Controls.FAProgressRing
         {
             Width = 16,
             Height = 16,
@@ -598,7 +598,7 @@ public partial class LineItemDialog : UserControl
         // Looked up once from the application resources at build time, not through the tree, so a
         // later theme change does not replace it. If the key is missing or is not a FontFamily,
         // the control keeps its inherited font.
-        if (Application.Current?.FindResource("MonospaceFont") is FontFamily fontFamily)
+        if (Avalonia.Application.Current?.FindResource("MonospaceFont") is FontFamily fontFamily)
         {
             textBlock.FontFamily = fontFamily;
         }

@@ -45,7 +45,7 @@ namespace RenlaRa.Desktop.Views.Invoices
             var amount = new TextBlock { FontSize = 12 };
             Grid.SetColumn(amount, 1);
             amount.Bind(TextBlock.TextProperty, new Binding("Amount"));
-            var app = Application.Current;
+            var app = Avalonia.Application.Current;
             // Without an application or a FontFamily resource under that key, the amount keeps the
             // default font rather than failing.
             if (app != null && app.TryFindResource("MonospaceFont", out var font) && font is FontFamily family)

@@ -44,7 +44,7 @@ public partial class LineItemDialog : UserControl
         price.Bind(TextBlock.TextProperty, new Binding("UnitPrice"));
         // The font is read once when the item is built, unlike the brushes, which follow resource
         // changes; without the resource the default font stays.
-        if (Application.Current?.TryFindResource("MonospaceFont", out var font) == true && font is FontFamily family)
+        if (Avalonia.Application.Current?.TryFindResource("MonospaceFont", out var font) == true && font is FontFamily family)
             price.FontFamily = family;
         price.Bind(TextBlock.ForegroundProperty, price.GetResourceObservable("AccentPrimaryBrush"));
         grid.Children.Add(price);

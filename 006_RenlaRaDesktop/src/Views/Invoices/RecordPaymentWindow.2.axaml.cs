@@ -14,7 +14,7 @@ namespace RenlaRa.Desktop.Views.Invoices;
 /// </summary>
 public partial class RecordPaymentWindow : Window
 {
-    public RecordPaymentWindow() => InitializeComponent();
+    // The constructor is the one in RecordPaymentWindow.axaml.cs.
 
     /// <summary>
     /// Row template for a suggested bank transaction; clicking the row hands it to the dialog's pick command.
@@ -83,7 +83,7 @@ public partial class RecordPaymentWindow : Window
         amount.Bind(TextBlock.TextProperty, new Binding("Amount") { StringFormat = "{0:C}" });
         // The font is looked up once, when the row is built, not as a dynamic resource. If the
         // resource is missing or is not a FontFamily, the default font stays.
-        if (Application.Current?.TryFindResource("MonospaceFont", out var font) == true && font is FontFamily family)
+        if (Avalonia.Application.Current?.TryFindResource("MonospaceFont", out var font) == true && font is FontFamily family)
         {
             amount.FontFamily = family;
         }

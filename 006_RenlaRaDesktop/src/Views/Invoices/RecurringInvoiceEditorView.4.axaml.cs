@@ -17,10 +17,7 @@ public partial class RecurringInvoiceEditorView : UserControl
     public static FuncDataTemplate<object> ScheduleRowTemplate { get; } =
         new FuncDataTemplate<object>((_, _) => BuildScheduleRow());
 
-    public RecurringInvoiceEditorView()
-    {
-        InitializeComponent();
-    }
+    // The constructor is the one in RecurringInvoiceEditorView.axaml.cs.
 
     private static Control BuildScheduleRow()
     {
@@ -69,7 +66,7 @@ public partial class RecurringInvoiceEditorView : UserControl
         // Looked up once when the row is built, not as a dynamic resource, so a theme switch
         // leaves existing rows' font unchanged. If the key is missing or isn't a FontFamily, the
         // inherited font stays.
-        if (Application.Current?.TryFindResource("MonospaceFont", out var font) == true && font is FontFamily family)
+        if (Avalonia.Application.Current?.TryFindResource("MonospaceFont", out var font) == true && font is FontFamily family)
         {
             amountText.FontFamily = family;
         }

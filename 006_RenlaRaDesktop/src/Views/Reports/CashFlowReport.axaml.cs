@@ -7,7 +7,7 @@ using RenlaRa.Desktop.Views.Reports.Components;
 
 namespace RenlaRa.Desktop.Views.Reports;
 
-public class CashFlowReport : UserControl
+public partial class CashFlowReport : UserControl
 {
     public CashFlowReport()
     {
@@ -62,12 +62,5 @@ public class CashFlowReport : UserControl
         e.Handled = true;
     }
 
-    [ExcludeFromCodeCoverage]
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-        }
-    }
+    // InitializeComponent(bool loadXaml = true) is generated from CashFlowReport.axaml.
 }

@@ -1,5 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Input;
+using Avalonia.Input.Platform;
 using Avalonia.Platform.Storage;
 using RenlaRa.Desktop.ViewModels.Reports;
 using System.Text;
@@ -25,7 +26,7 @@ public partial class IncomeVsExpenseReportView : UserControl
                 var pdfDropdown = this.FindControl<ComboBox>("PdfScopeDropdown");
                 if (pdfDropdown is not null)
                 {
-                    pdfDropdown.ItemsSource = vm.PdfScopeOptions;
+                    pdfDropdown.ItemsSource = vm.PdfTransactionScopeOptions;
                     // Set after ItemsSource so the selected option is one of the items just
                     // assigned.
                     pdfDropdown.SelectedItem = vm.SelectedPdfScopeOption;

@@ -127,7 +127,7 @@ namespace RenlaRa.Desktop.Views.Reports {
 				if (root != null && root.TryFindResource(key, out value)) {
 					return value;
 				}
-				if (Application.Current != null && Application.Current.TryFindResource(key, out value)) {
+				if (Avalonia.Application.Current != null && Avalonia.Application.Current.TryFindResource(key, out value)) {
 					return value;
 				}
 				return null;

@@ -341,11 +341,11 @@ namespace RenlaRa.Desktop.Views.Reports
             netProfitAmount.Bind(TextBlock.TextProperty, new Binding("NetProfit") { StringFormat = "C" });
             netProfitAmount.Classes.Add("report-amount");
             // The brush converter is looked up once at build time from application resources. If
-            // Application.Current is null or the key is absent, the cast yields null and the value
+            // Avalonia.Application.Current is null or the key is absent, the cast yields null and the value
             // is bound without conversion.
             netProfitAmount.Bind(TextBlock.ForegroundProperty, new Binding("NetProfit")
             {
-                Converter = Application.Current?.FindResource("AmountToBrushConverter") as IValueConverter
+                Converter = Avalonia.Application.Current?.FindResource("AmountToBrushConverter") as IValueConverter
             });
             grandTotalGrid.Children.Add(netProfitAmount);
 
