@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Threading;
+using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.Logging;
 using RenlaRa.Application.Banking.DTOs;
 using RenlaRa.Application.Categories.DTOs;
@@ -48,6 +49,7 @@ public record ActivityLogEntry(string Icon, string Payee, string Category, strin
 
 public partial class CategorizationAssistantViewModel : ViewModelBase
 {
+     [RelayCommand]
      private async Task MatchTransactionForCategoryAsync(object? parameter)
      {
           // An Amazon match is applied by creating its splits

@@ -20,10 +20,7 @@ public partial class BankSetupWizard : UserControl
     /// </summary>
     private const Symbol ImportedSymbol = (Symbol)81;
 
-    public BankSetupWizard()
-    {
-        InitializeComponent();
-    }
+    // Constructor: the constructor built is the one in BankSetupWizard.axaml.cs
 
     /// <summary>
     /// Each template builds a fresh control tree per item, and its bindings resolve against that

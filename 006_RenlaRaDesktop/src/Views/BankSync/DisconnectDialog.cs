@@ -13,7 +13,7 @@ namespace RenlaRa.Desktop.Views.BankSync;
 /// Code-behind for a panel whose visibility, bank name, commands and busy state all bind to
 /// BankSyncViewModel; it holds no state of its own.
 /// </summary>
-public class DisconnectDialog : UserControl
+public partial class DisconnectDialog : UserControl
 {
     public DisconnectDialog()
     {
@@ -21,13 +21,5 @@ public class DisconnectDialog : UserControl
         InitializeComponent();
     }
 
-    [global::System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.14.0")]
-    [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-        }
-    }
+    // InitializeComponent: made by the Avalonia name generator from DisconnectDialog.axaml
 }

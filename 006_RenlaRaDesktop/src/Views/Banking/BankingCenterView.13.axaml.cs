@@ -8,7 +8,6 @@ using Avalonia.Platform;                    // AssetLoader
 using Avalonia.Styling;                     // FontSizeProperty, ForegroundProperty, FontWeightProperty, FontStyleProperty, IStyle
 using Avalonia.Themes.Fluent;               // FluentTheme
 using Microsoft.Extensions.DependencyInjection;  // GetService
-using RenlaRa.Application.Models.Banking;     // BankAccount, BankTransaction, BankImportRecord
 using RenlaRa.Desktop.Services;          // AppPaths.BuildingsDir
 using System.Text.RegularExpressions;       // Regex for bracket-aware tag splitting
 using RenlaRa.Desktop.ViewModels.Banking; // BankAccountRowViewModel, BankTransactionRowViewModel

@@ -21,10 +21,7 @@ public partial class BankingCenterView : UserControl
     internal static readonly IDataTemplate EditButtonTemplate =
         new FuncDataTemplate<object>((_, _) => BuildEditButton());
 
-    public BankingCenterView()
-    {
-        InitializeComponent();
-    }
+    // Constructor: the constructor built is the one in BankingCenterView.axaml.cs
 
     // An entry shows its label, or a divider line when it is flagged as a separator.
     private static Control BuildSeparatedEntry()

@@ -11,11 +11,7 @@ namespace RenlaRa.Desktop.Views.Banking;
 /// <summary>Avalonia UserControl wrapper for the banking center view.</summary>
 public partial class BankingCenterView : UserControl
 {
-    /// <summary>Constructs the banking center view.</summary>
-    public BankingCenterView()
-    {
-        InitializeComponent();
-    }
+    // Constructor: the constructor built is the one in BankingCenterView.axaml.cs
 
     /// <summary>Builds the overlaid status badges; only the badge for the current state is visible.</summary>
     internal static Control BuildStatusBadges()

@@ -34,7 +34,7 @@ public partial class BankingCenterView : UserControl
             CreateAmountText("Credit", "${0:N2}", "SemanticSuccessBrush",
                 new Binding("Credit") { Converter = ObjectConverters.IsNotNull });
 
-        private static TextBlock CreateAmountText(string path, string format, string brushKey, IBinding visibility)
+        private static TextBlock CreateAmountText(string path, string format, string brushKey, BindingBase visibility)
         {
             // Shared look for every amount cell: right-aligned, with a monospace font so the
             // digits line up in columns.

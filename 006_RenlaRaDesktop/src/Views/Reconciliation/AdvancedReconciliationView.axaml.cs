@@ -1,3 +1,4 @@
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
@@ -8,7 +9,8 @@ namespace RenlaRa.Desktop.Views.Reconciliation;
 
 public partial class AdvancedReconciliationView : UserControl
 {
-    private static readonly string ReconciliationRowFormat = "RenlaRa.ReconciliationRow";
+    private static readonly DataFormat<ReconciliationRowViewModel> ReconciliationRowFormat =
+        DataFormat.CreateInProcessFormat<ReconciliationRowViewModel>("RenlaRa.ReconciliationRow");
     private ReconciliationRowViewModel? _currentDragOverRow;
 
     public AdvancedReconciliationView()
@@ -29,9 +31,9 @@ public partial class AdvancedReconciliationView : UserControl
         if (!row.IsStatementMissing) return;
         if (!e.GetCurrentPoint(control).Properties.IsLeftButtonPressed) return;
 
-        var data = new DataObject();
-        data.Set(ReconciliationRowFormat, row);
-        await DragDrop.DoDragDrop(e, data, DragDropEffects.Link);
+        var data = new DataTransfer();
+        data.Add(DataTransferItem.Create(ReconciliationRowFormat, row));
+        await DragDrop.DoDragDropAsync(e, data, DragDropEffects.Link);
         // Runs once DoDragDrop completes, however the drag ended, so a cancelled or refused drag
         // leaves no row highlighted.
         ClearDragOverState();
@@ -41,7 +43,7 @@ public partial class AdvancedReconciliationView : UserControl
     {
         // Start from None so every early return refuses the drop.
         e.DragEffects = DragDropEffects.None;
-        if (e.Data.Get(ReconciliationRowFormat) is not ReconciliationRowViewModel source) return;
+        if (e.DataTransfer.TryGetValue(ReconciliationRowFormat) is not ReconciliationRowViewModel source) return;
 
         var target = FindRowDataContext(e.Source as Visual);
         // Leaving one row for another must clear the old highlight; otherwise two rows could show
@@ -92,7 +94,7 @@ public partial class AdvancedReconciliationView : UserControl
         // The drop target must be a statement line with no register entry, the same rule
         // OnDragOver highlights by.
         if (target is null || !target.IsRegisterMissing) return;
-        if (e.Data.Get(ReconciliationRowFormat) is not ReconciliationRowViewModel source) return;
+        if (e.DataTransfer.TryGetValue(ReconciliationRowFormat) is not ReconciliationRowViewModel source) return;
 
         (DataContext as AdvancedReconciliationViewModel)?.TryManualMatchByDrop(source, target);
     }

@@ -4,13 +4,14 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using RenlaRa.Desktop.Converters;
 using RenlaRa.Desktop.ViewModels.Reconciliation;
 using RenlaRa.Desktop.Views.Loans;
 using FAIconElement = FluentAvalonia.UI.Controls.FAIconElement;
-using ProgressRing = FluentAvalonia.UI.Controls.ProgressRing;
+using ProgressRing = FluentAvalonia.UI.Controls.FAProgressRing;
 using Symbol = FluentIcons.Common.Symbol;
 using SymbolIcon = FluentIcons.Avalonia.Fluent.SymbolIcon;
 
@@ -48,11 +49,11 @@ public partial class ReconciliationCenterView : UserControl
         rootGrid.Children.Add(mainGrid);
         // The account list is hidden while the start dialog is open, so the dialog overlay sits
         // only over an empty background.
-        mainGrid.Bind(Visual.IsVisibleProperty, new Binding("!IsStartDialogOpen"));
+        mainGrid.Bind(Visual.IsVisibleProperty, new Binding("!IsStartDialogVisible"));
         // The list stays rendered but stops taking input while a reconciliation runs. The
         // workspace added later covers it, and this prevents clicks or keyboard focus from
         // reaching the cards underneath.
-        mainGrid.Bind(InputElement.IsEnabledProperty, new Binding("!IsReconciliationActive"));
+        mainGrid.Bind(InputElement.IsEnabledProperty, new Binding("!IsReconciliationWorkspaceVisible"));
 
         // Header
         var header = new Border
@@ -197,17 +198,17 @@ public partial class ReconciliationCenterView : UserControl
 
         var accountsList = new ItemsControl();
         listPanel.Children.Add(accountsList);
-        accountsList.Bind(ItemsControl.ItemsSourceProperty, new Binding("Accounts"));
+        accountsList.Bind(ItemsControl.ItemsSourceProperty, new Binding("FilteredAccounts"));
         // Exactly one of the flat list and the grouped list is visible at a time, chosen by
-        // IsGrouped. Both stay in the tree, so switching modes does not rebuild either control.
-        accountsList.Bind(Visual.IsVisibleProperty, new Binding("!IsGrouped"));
+        // IsGroupedMode. Both stay in the tree, so switching modes does not rebuild either control.
+        accountsList.Bind(Visual.IsVisibleProperty, new Binding("!IsGroupedMode"));
         accountsList.ItemsPanel = new FuncTemplate<Panel?>(CreateAccountsPanel);
         accountsList.ItemTemplate = accountCardTemplate;
 
         var groupsList = new ItemsControl();
         listPanel.Children.Add(groupsList);
         groupsList.Bind(ItemsControl.ItemsSourceProperty, new Binding("AccountGroups"));
-        groupsList.Bind(Visual.IsVisibleProperty, new Binding("IsGrouped"));
+        groupsList.Bind(Visual.IsVisibleProperty, new Binding("IsGroupedMode"));
         // The item is ignored and each group gets a fresh view. That view picks up the group view
         // model through the inherited DataContext.
         groupsList.ItemTemplate = new FuncDataTemplate<ReconciliationAccountGroupViewModel>((_, _) => CreateAccountGroupView());
@@ -252,9 +253,9 @@ public partial class ReconciliationCenterView : UserControl
         mainGrid.Children.Add(emptyState);
         Grid.SetRow(emptyState, 1);
         // Negating an integer count makes Avalonia convert it to a boolean, so 0 accounts shows
-        // the empty state and any positive count hides it. It reads AllAccounts, not the filtered
-        // Accounts, so an empty "Needs Attention" filter does not show this message.
-        emptyState.Bind(Visual.IsVisibleProperty, new Binding("!AllAccounts.Count"));
+        // the empty state and any positive count hides it. It reads Accounts, not
+        // FilteredAccounts, so an empty "Needs Attention" filter does not show this message.
+        emptyState.Bind(Visual.IsVisibleProperty, new Binding("!Accounts.Count"));
         // Loading and empty state can both be visible while the first load runs. Disabling the
         // empty state during loading stops it from taking input at that time.
         emptyState.Bind(InputElement.IsEnabledProperty, new Binding("!IsLoading"));
@@ -297,7 +298,7 @@ public partial class ReconciliationCenterView : UserControl
         // the workspaces, so an open workspace draws over it.
         rootGrid.Children.Add(busyOverlay);
         BindResource(busyOverlay, Border.BackgroundProperty, "DialogOverlayBrush");
-        busyOverlay.Bind(Visual.IsVisibleProperty, new Binding("IsBusy"));
+        busyOverlay.Bind(Visual.IsVisibleProperty, new Binding("IsPreparingReconciliation"));
 
         var busyPanel = new StackPanel
         {
@@ -320,7 +321,7 @@ public partial class ReconciliationCenterView : UserControl
         busyPanel.Children.Add(busyText);
         // The text comes from BusyMessage, so the same overlay serves any long operation. Centred
         // alignment keeps multi-line messages readable.
-        busyText.Bind(TextBlock.TextProperty, new Binding("BusyMessage"));
+        busyText.Bind(TextBlock.TextProperty, new Binding("PreparingStatusMessage"));
         BindResource(busyText, TextBlock.ForegroundProperty, "TextInverseBrush");
         busyText.FontSize = 14;
         busyText.TextAlignment = TextAlignment.Center;
@@ -329,14 +330,14 @@ public partial class ReconciliationCenterView : UserControl
         var reconciliationHost = new Border();
         rootGrid.Children.Add(reconciliationHost);
         BindResource(reconciliationHost, Border.BackgroundProperty, "BackgroundPrimaryBrush");
-        reconciliationHost.Bind(Visual.IsVisibleProperty, new Binding("IsReconciliationActive"));
+        reconciliationHost.Bind(Visual.IsVisibleProperty, new Binding("IsReconciliationWorkspaceVisible"));
 
         var reconciliationView = new ReconciliationView();
         reconciliationHost.Child = reconciliationView;
         // The view gets ActiveReconciliation as its DataContext. That value may be null while no
         // reconciliation is open, and the host's IsReconciliationActive binding keeps it hidden
         // then.
-        reconciliationView.Bind(StyledElement.DataContextProperty, new Binding("ActiveReconciliation"));
+        reconciliationView.Bind(StyledElement.DataContextProperty, new Binding("ReconciliationViewModel"));
         reconciliationView.HorizontalAlignment = HorizontalAlignment.Stretch;
         reconciliationView.VerticalAlignment = VerticalAlignment.Stretch;
 
@@ -344,13 +345,13 @@ public partial class ReconciliationCenterView : UserControl
         var advancedHost = new Border();
         rootGrid.Children.Add(advancedHost);
         BindResource(advancedHost, Border.BackgroundProperty, "BackgroundPrimaryBrush");
-        advancedHost.Bind(Visual.IsVisibleProperty, new Binding("IsAdvancedReconciliationActive"));
+        advancedHost.Bind(Visual.IsVisibleProperty, new Binding("IsAdvancedViewVisible"));
 
         var advancedView = new AdvancedReconciliationView();
         advancedHost.Child = advancedView;
         // Same pattern as the plain workspace. Visibility follows IsAdvancedReconciliationActive,
         // and the content follows AdvancedReconciliation.
-        advancedView.Bind(StyledElement.DataContextProperty, new Binding("AdvancedReconciliation"));
+        advancedView.Bind(StyledElement.DataContextProperty, new Binding("AdvancedReconciliationViewModel"));
         advancedView.HorizontalAlignment = HorizontalAlignment.Stretch;
         advancedView.VerticalAlignment = VerticalAlignment.Stretch;
         // Unlike the plain workspace, this view is inset by 32 on every side inside its opaque
@@ -361,13 +362,13 @@ public partial class ReconciliationCenterView : UserControl
         var startDialogOverlay = new Border();
         rootGrid.Children.Add(startDialogOverlay);
         BindResource(startDialogOverlay, Border.BackgroundProperty, "DialogOverlayBrush");
-        startDialogOverlay.Bind(Visual.IsVisibleProperty, new Binding("IsStartDialogOpen"));
+        startDialogOverlay.Bind(Visual.IsVisibleProperty, new Binding("IsStartDialogVisible"));
 
         var startDialog = new StartReconciliationDialog();
         startDialogOverlay.Child = startDialog;
         // Each dialog keeps its own view model via DataContext. The overlay flag on this view
         // model, not the dialog itself, controls whether it is shown.
-        startDialog.Bind(StyledElement.DataContextProperty, new Binding("StartDialog"));
+        startDialog.Bind(StyledElement.DataContextProperty, new Binding("StartReconciliationViewModel"));
         startDialog.HorizontalAlignment = HorizontalAlignment.Center;
         startDialog.VerticalAlignment = VerticalAlignment.Center;
 
@@ -375,11 +376,11 @@ public partial class ReconciliationCenterView : UserControl
         var historyOverlay = new Border();
         rootGrid.Children.Add(historyOverlay);
         BindResource(historyOverlay, Border.BackgroundProperty, "DialogOverlayBrush");
-        historyOverlay.Bind(Visual.IsVisibleProperty, new Binding("IsHistoryOpen"));
+        historyOverlay.Bind(Visual.IsVisibleProperty, new Binding("IsHistoryDialogVisible"));
 
         var historyView = new ReconciliationHistoryView();
         historyOverlay.Child = historyView;
-        historyView.Bind(StyledElement.DataContextProperty, new Binding("History"));
+        historyView.Bind(StyledElement.DataContextProperty, new Binding("HistoryViewModel"));
         historyView.HorizontalAlignment = HorizontalAlignment.Center;
         historyView.VerticalAlignment = VerticalAlignment.Center;
 
@@ -393,7 +394,7 @@ public partial class ReconciliationCenterView : UserControl
 
         var mortgageWizard = new MortgageWizardDialog();
         mortgageOverlay.Child = mortgageWizard;
-        mortgageWizard.Bind(StyledElement.DataContextProperty, new Binding("MortgageWizard"));
+        mortgageWizard.Bind(StyledElement.DataContextProperty, new Binding("MortgageWizardViewModel"));
         mortgageWizard.HorizontalAlignment = HorizontalAlignment.Center;
         mortgageWizard.VerticalAlignment = VerticalAlignment.Center;
     }

@@ -4,12 +4,5 @@ namespace RenlaRa.Desktop.Views.Reconciliation;
 
 public partial class ReconciliationCenterView : UserControl
 {
-    /// <summary>
-    /// Avalonia code-behind; must stay partial to pair with the generated XAML part.
-    /// </summary>
-    public ReconciliationCenterView()
-    {
-        // Loads the XAML layout; controls are unusable until this runs.
-        InitializeComponent();
-    }
+    // Constructor: the constructor built is the one in ReconciliationCenterView.axaml.cs
 }

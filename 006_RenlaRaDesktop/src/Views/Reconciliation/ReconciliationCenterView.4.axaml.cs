@@ -78,13 +78,13 @@ public partial class ReconciliationCenterView : UserControl
             titlePanel.Children.Add(accountName);
 
             var accountDescription = CreateText(12, "TextTertiaryBrush");
-            accountDescription.Bind(TextBlock.TextProperty, new Binding("AccountDescription"));
+            accountDescription.Bind(TextBlock.TextProperty, new Binding("InstitutionName"));
             titlePanel.Children.Add(accountDescription);
 
             // Notices
-            layout.Children.Add(CreateNotice("HasPreviousBalance", "SemanticWarningMutedBrush", "SemanticWarningBrush"));
-            // Error-coloured notice, shown only while HasBalanceDrift is true.
-            layout.Children.Add(CreateNotice("HasBalanceDrift", "SemanticErrorMutedBrush", "SemanticErrorBrush"));
+            layout.Children.Add(CreateNotice("IsDueButNotOverdue", "SemanticWarningMutedBrush", "SemanticWarningBrush"));
+            // Error-coloured notice, shown only while IsOverdue is true.
+            layout.Children.Add(CreateNotice("IsOverdue", "SemanticErrorMutedBrush", "SemanticErrorBrush"));
 
             // Reconciled balance
             var balancePanel = new StackPanel
@@ -95,7 +95,7 @@ public partial class ReconciliationCenterView : UserControl
             layout.Children.Add(balancePanel);
 
             var balanceLabel = CreateText(11, "TextSecondaryBrush");
-            balanceLabel.Text = "Reconciled Balance";
+            balanceLabel.Text = "Current Balance";
             balancePanel.Children.Add(balanceLabel);
 
             var balanceValue = new TextBlock
@@ -103,7 +103,7 @@ public partial class ReconciliationCenterView : UserControl
                 FontSize = 20,
                 FontWeight = FontWeight.SemiBold,
             };
-            balanceValue.Bind(TextBlock.TextProperty, new Binding("ReconciledBalance"));
+            balanceValue.Bind(TextBlock.TextProperty, new Binding("CurrentBalanceText"));
             BindResource(balanceValue, TextBlock.FontFamilyProperty, "JetBrainsMonoFont");
             // The text binds to the formatted string, while the colour binds to the numeric
             // amount. This lets BalanceColorConverter choose a brush by sign without parsing
@@ -113,7 +113,7 @@ public partial class ReconciliationCenterView : UserControl
                 Converter = BalanceColorConverter.Instance,
                 Bindings =
                 {
-                    new Binding("ReconciledBalanceAmount"),
+                    new Binding("CurrentBalance"),
                 },
             });
             balancePanel.Children.Add(balanceValue);
@@ -136,17 +136,17 @@ public partial class ReconciliationCenterView : UserControl
             };
             detailsBorder.Child = details;
 
-            var lastReconciled = CreateDetail("Last Reconciled", "LastReconciled", false);
+            var lastReconciled = CreateDetail("Last Reconciled", "LastReconciliationText", false);
             Grid.SetRow(lastReconciled, 0);
             Grid.SetColumn(lastReconciled, 0);
             details.Children.Add(lastReconciled);
 
-            var lastBalance = CreateDetail("Last Balance", "LastBalance", true);
+            var lastBalance = CreateDetail("Last Balance", "LastBalanceText", true);
             Grid.SetRow(lastBalance, 0);
             Grid.SetColumn(lastBalance, 1);
             details.Children.Add(lastBalance);
 
-            var lastTransaction = CreateDetail("Last Reconciled Transaction", "LastReconciledTransaction", false);
+            var lastTransaction = CreateDetail("Last Reconciled Transaction", "LastReconciledTransactionText", false);
             Grid.SetRow(lastTransaction, 1);
             Grid.SetColumn(lastTransaction, 0);
             // Spans both detail columns, since a transaction description is usually wider than
@@ -179,7 +179,7 @@ public partial class ReconciliationCenterView : UserControl
             resumeButton.Content = CreateButtonContent(CreateIcon((Symbol)473, 14, "SemanticWarningBrush"), resumeText);
             actions.Children.Add(resumeButton);
 
-            var reconcileButton = CreateActionButton("ReconcileCommand", new Thickness(12, 10, 12, 10));
+            var reconcileButton = CreateActionButton("StartReconciliationCommand", new Thickness(12, 10, 12, 10));
             BindResource(reconcileButton, Button.BackgroundProperty, "AccentPrimaryBrush");
             BindResource(reconcileButton, Button.ForegroundProperty, "TextInverseBrush");
             BindResource(reconcileButton, Button.CornerRadiusProperty, "RadiusMedium");
@@ -203,7 +203,7 @@ public partial class ReconciliationCenterView : UserControl
             historyButton.BorderThickness = new Thickness(1);
             BindResource(historyButton, Button.CornerRadiusProperty, "RadiusMedium");
             // Negated, so history is offered unless the item reports that it has none.
-            historyButton.Bind(Visual.IsVisibleProperty, new Binding("!HasNoHistory"));
+            historyButton.Bind(Visual.IsVisibleProperty, new Binding("!NeverReconciled"));
             var historyText = CreateText(12, "TextSecondaryBrush");
             historyText.Text = "View History";
             historyButton.Content = CreateButtonContent(CreateIcon((Symbol)156, 14, "TextSecondaryBrush"), historyText);
@@ -236,7 +236,7 @@ public partial class ReconciliationCenterView : UserControl
 
             var message = CreateText(11, foregroundKey);
             message.FontWeight = FontWeight.SemiBold;
-            message.Bind(TextBlock.TextProperty, new Binding("PreviousBalanceMessage"));
+            message.Bind(TextBlock.TextProperty, new Binding("DueStatusText"));
             content.Children.Add(message);
 
             notice.Child = content;

@@ -6,22 +6,13 @@ namespace RenlaRa.Desktop.Views.Reconciliation
     /// <summary>
     /// Code-behind for the reconciliation history dialog; bindings are compiled in the XAML.
     /// </summary>
-    public class ReconciliationHistoryView : UserControl
+    public partial class ReconciliationHistoryView : UserControl
     {
         public ReconciliationHistoryView()
         {
             InitializeComponent(true);
         }
 
-        /// <summary>
-        /// Passing false skips loading the XAML, leaving the control without content.
-        /// </summary>
-        public void InitializeComponent(bool loadXaml = true)
-        {
-            if (loadXaml)
-            {
-                AvaloniaXamlLoader.Load(this);
-            }
-        }
+        // InitializeComponent: made by the Avalonia name generator from ReconciliationHistoryView.axaml
     }
 }

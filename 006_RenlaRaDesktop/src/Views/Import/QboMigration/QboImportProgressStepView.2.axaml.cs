@@ -12,7 +12,7 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using RenlaRa.Desktop.ViewModels.Import.QboMigration;
 using FAIconElement = FluentAvalonia.UI.Controls.FAIconElement;
-using ProgressRing = FluentAvalonia.UI.Controls.ProgressRing;
+using ProgressRing = FluentAvalonia.UI.Controls.FAProgressRing;
 using Symbol = FluentIcons.Common.Symbol;
 using SymbolIcon = FluentIcons.Avalonia.Fluent.SymbolIcon;
 
@@ -27,7 +27,7 @@ public partial class QboImportProgressStepView : UserControl
     private void InitializeComponent()
     {
         var nameScope = new NameScope();
-        var percentageToWidth = Application.Current?.FindResource("PercentageToWidthConverter") as IMultiValueConverter;
+        var percentageToWidth = Avalonia.Application.Current?.FindResource("PercentageToWidthConverter") as IMultiValueConverter;
 
         static void UseResource(AvaloniaObject target, AvaloniaProperty property, string key) =>
             target.Bind(property, new DynamicResourceExtension(key));

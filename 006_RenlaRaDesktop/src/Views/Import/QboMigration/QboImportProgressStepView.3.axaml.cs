@@ -13,10 +13,7 @@ namespace RenlaRa.Desktop.Views.Import.QboMigration
     /// </summary>
     public partial class QboImportProgressStepView : UserControl
     {
-        private void InitializeComponent()
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
+        // InitializeComponent: not built - there is no markup to load; the layout is built in code by InitializeComponent in QboImportProgressStepView.2.axaml.cs
 
         private static FuncDataTemplate<object> CreateStepTemplate()
         {

@@ -23,10 +23,7 @@ public partial class QboImportProgressStepView : UserControl
     /// </summary>
     internal static FuncDataTemplate<object> ProgressRowTemplate { get; } = new((_, _) => BuildProgressRow());
 
-    public QboImportProgressStepView()
-    {
-        InitializeComponent();
-    }
+    // Constructor: the constructor built is the one in QboImportProgressStepView.axaml.cs
 
     private static Control BuildProgressRow()
     {
@@ -54,7 +51,7 @@ public partial class QboImportProgressStepView : UserControl
         doneIcon.Bind(Visual.IsVisibleProperty, new Binding("IsComplete"));
         header.Children.Add(doneIcon);
 
-        var spinner = new ProgressRing
+        var spinner = new FAProgressRing
         {
             IsIndeterminate = true,
             Width = 16,

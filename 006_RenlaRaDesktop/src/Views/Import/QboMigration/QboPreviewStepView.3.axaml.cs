@@ -10,7 +10,6 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using RenlaRa.Infrastructure.Data;
-using RenlaRa.Infrastructure.Data.Migration;
 
 namespace RenlaRa.Desktop.Views.Import.QboMigration;
 

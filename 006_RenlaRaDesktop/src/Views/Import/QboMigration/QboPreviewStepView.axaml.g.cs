@@ -26,7 +26,7 @@ public partial class QboPreviewStepView : UserControl
 
             var icon = new SymbolIcon();
             row.Children.Add(icon);
-            icon.Symbol = Symbol.Error;
+            icon.Symbol = Symbol.ErrorCircle;
             icon.FontSize = 14;
             icon.Bind(FAIconElement.ForegroundProperty, new DynamicResourceExtension("SemanticErrorBrush"));
 

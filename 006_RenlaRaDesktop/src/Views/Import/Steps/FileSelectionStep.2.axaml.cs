@@ -20,10 +20,7 @@ public partial class FileSelectionStep : UserControl
     internal static readonly IDataTemplate FileRowTemplate =
         new FuncDataTemplate<object>((_, _) => BuildFileRow());
 
-    public FileSelectionStep()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
+    // Constructor: the constructor built is the one in FileSelectionStep.axaml.cs
 
     private static Control BuildFileRow()
     {

@@ -95,10 +95,7 @@ public partial class PreviewStep : UserControl
         return text;
     });
 
-    public PreviewStep()
-    {
-        InitializeComponent();
-    }
+    // Constructor: the constructor built is the one in PreviewStep.axaml.cs
 
     private static SymbolIcon CreateSeverityIcon(Symbol symbol, string brushKey, ImportValidationSeverity severity)
     {

@@ -12,7 +12,7 @@ namespace RenlaRa.Desktop.Views.Import.Steps;
 
 public partial class PreviewStep : UserControl
 {
-    public PreviewStep() => AvaloniaXamlLoader.Load(this);
+    // Constructor: the constructor built is the one in PreviewStep.axaml.cs
 
     /// <summary>
     /// Builds the category cell from code; every binding resolves against the row's data context.

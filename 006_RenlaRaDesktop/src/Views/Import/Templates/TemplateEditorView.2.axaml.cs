@@ -21,19 +21,14 @@ namespace RenlaRa.Desktop.Views.Import.Templates;
 
 public partial class TemplateEditorView : Window
 {
-    public TemplateEditorView()
-    {
-        // The whole tree is built in code rather than loaded from markup, so every named element
-        // and binding below is set up here.
-        InitializeComponent();
-    }
+    // Constructor: the constructor built is the one in TemplateEditorView.axaml.cs, which also follows the view model's highlights
 
     /// <summary>
     /// Builds the visual tree by hand. The named elements are registered in a NameScope that is
     /// attached to the window and completed only after all builders have run, so a lookup by name
     /// sees every registered element.
     /// </summary>
-    private void InitializeComponent()
+    private void BuildLayout()
     {
         var nameScope = new NameScope();
 

@@ -32,7 +32,7 @@ namespace RenlaRa.Desktop.Views.Import.Templates
 
         private void InitializeComponent()
         {
-            AvaloniaXamlLoader.Load(this);
+            BuildLayout();
 
             // Récupérer les references aux éléments nommés
             _pdfImage = this.FindControl<Image>("PdfImage");

@@ -27,10 +27,7 @@ public partial class AIAssistantPanel : UserControl
     internal TextBlock LearningFeedbackText = null!;
     internal Button DismissFeedbackButton = null!;
 
-    public AIAssistantPanel()
-    {
-        InitializeComponent();
-    }
+    // Constructor: the constructor built is the one in AIAssistantPanel.axaml.cs
 
     private void InitializeComponent()
     {

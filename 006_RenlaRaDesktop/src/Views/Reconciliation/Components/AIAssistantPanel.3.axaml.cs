@@ -19,18 +19,7 @@ public partial class AIAssistantPanel : UserControl
 {
     private Border? _uploadArea;
 
-    public AIAssistantPanel()
-    {
-        InitializeComponent();
-        // Posting at Loaded priority defers the setup until the loaded XAML has been laid out and
-        // its named parts can be found.
-        Dispatcher.UIThread.Post(SetupFileDrop, DispatcherPriority.Loaded);
-    }
-
-    private void InitializeComponent()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
+    // Constructor and InitializeComponent: not built - they load markup and an upload area that are not in the source; the panel is built by the constructor in AIAssistantPanel.axaml.cs and InitializeComponent in AIAssistantPanel.2.axaml.cs
 
     /// <summary>
     /// The card is built in code rather than XAML. Every value on it comes from bindings against
