@@ -118,16 +118,16 @@ public partial class MarketplaceDashboardView : UserControl
                         Spacing = 2,
                         Children =
                         {
-                            CreateDisplayModeButton(MarketplaceCardDisplayMode.DropdownList, "Dropdown list", Symbol.List, "IsDropdownListMode"),
-                            CreateDisplayModeButton(MarketplaceCardDisplayMode.CompactCards, "Compact cards", Symbol.Apps, "IsCompactCardsMode"),
-                            CreateDisplayModeButton(MarketplaceCardDisplayMode.LargeCards, "Large cards", Symbol.Grid, "IsLargeCardsMode")
+                            CreateDisplayModeButton(MarketplaceCardDisplayMode.DropdownList, "Dropdown list", Symbol.List, "ShowDropdownList"),
+                            CreateDisplayModeButton(MarketplaceCardDisplayMode.CompactCards, "Compact cards", Symbol.Apps, "ShowCompactCards"),
+                            CreateDisplayModeButton(MarketplaceCardDisplayMode.LargeCards, "Large cards", Symbol.Grid, "ShowLargeCards")
                         }
                     }
                 }
             }
         };
 
-        // The three overview layouts all bind to "Summaries" and are stacked in the same panel.
+        // The three overview layouts all bind to "AccountSummaries" and are stacked in the same panel.
         // Only the one whose mode flag is true is visible, so the view model must keep exactly one
         // of the three flags set, or layouts will double up or vanish.
         var dropdownList = new ComboBox
@@ -135,23 +135,23 @@ public partial class MarketplaceDashboardView : UserControl
             MinWidth = 500,
             MaxWidth = 700,
             HorizontalAlignment = HorizontalAlignment.Left,
-            [!Visual.IsVisibleProperty] = new Binding("IsDropdownListMode"),
-            [!ItemsControl.ItemsSourceProperty] = new Binding("Summaries"),
+            [!Visual.IsVisibleProperty] = new Binding("ShowDropdownList"),
+            [!ItemsControl.ItemsSourceProperty] = new Binding("AccountSummaries"),
             ItemTemplate = new FuncDataTemplate<MarketplaceSummaryDto>((_, _) => BuildSummaryListItem())
         };
 
         var compactCards = new ItemsControl
         {
-            [!Visual.IsVisibleProperty] = new Binding("IsCompactCardsMode"),
-            [!ItemsControl.ItemsSourceProperty] = new Binding("Summaries"),
+            [!Visual.IsVisibleProperty] = new Binding("ShowCompactCards"),
+            [!ItemsControl.ItemsSourceProperty] = new Binding("AccountSummaries"),
             ItemsPanel = new FuncTemplate<Panel>(() => BuildCompactCardsPanel()),
             ItemTemplate = new FuncDataTemplate<MarketplaceSummaryDto>((_, _) => BuildCompactCard())
         };
 
         var largeCards = new ItemsControl
         {
-            [!Visual.IsVisibleProperty] = new Binding("IsLargeCardsMode"),
-            [!ItemsControl.ItemsSourceProperty] = new Binding("Summaries"),
+            [!Visual.IsVisibleProperty] = new Binding("ShowLargeCards"),
+            [!ItemsControl.ItemsSourceProperty] = new Binding("AccountSummaries"),
             ItemsPanel = new FuncTemplate<Panel>(() => BuildLargeCardsPanel()),
             ItemTemplate = new FuncDataTemplate<MarketplaceSummaryDto>((_, _) => BuildLargeCard())
         };
@@ -226,7 +226,7 @@ public partial class MarketplaceDashboardView : UserControl
         pendingGrid.Columns.Add(new DataGridTextColumn
         {
             Header = "Settlement",
-            Binding = new Binding("SettlementId"),
+            Binding = new Binding("ExternalSettlementId"),
             Width = new DataGridLength(170)
         });
         pendingGrid.Columns.Add(new DataGridTextColumn
@@ -275,19 +275,19 @@ public partial class MarketplaceDashboardView : UserControl
         recentGrid.Columns.Add(new DataGridTextColumn
         {
             Header = "Date",
-            Binding = new Binding("SettlementDate") { StringFormat = "{0:MMM d}" },
+            Binding = new Binding("PeriodEnd") { StringFormat = "{0:MMM d}" },
             Width = new DataGridLength(80)
         });
         recentGrid.Columns.Add(new DataGridTextColumn
         {
             Header = "Account",
-            Binding = new Binding("AccountName"),
+            Binding = new Binding("MarketplaceAccountName"),
             Width = new DataGridLength(180)
         });
         recentGrid.Columns.Add(new DataGridTextColumn
         {
             Header = "Settlement",
-            Binding = new Binding("SettlementId"),
+            Binding = new Binding("ExternalSettlementId"),
             Width = new DataGridLength(150)
         });
         recentGrid.Columns.Add(new DataGridTemplateColumn
@@ -351,7 +351,7 @@ public partial class MarketplaceDashboardView : UserControl
                         Height = 20,
                         Padding = new Thickness(5, 0, 5, 0),
                         [!Border.BackgroundProperty] = new DynamicResourceExtension("AccentPrimaryBrush"),
-                        [!Visual.IsVisibleProperty] = new Binding("HasPendingSettlements"),
+                        [!Visual.IsVisibleProperty] = new Binding("PendingSettlements.Count"),
                         Child = new TextBlock
                         {
                             FontSize = 10,
@@ -359,7 +359,7 @@ public partial class MarketplaceDashboardView : UserControl
                             Foreground = Brushes.White,
                             HorizontalAlignment = HorizontalAlignment.Center,
                             VerticalAlignment = VerticalAlignment.Center,
-                            [!TextBlock.TextProperty] = new Binding("PendingSettlementCount")
+                            [!TextBlock.TextProperty] = new Binding("PendingSettlements.Count")
                         }
                     }
                 }
@@ -401,7 +401,7 @@ public partial class MarketplaceDashboardView : UserControl
             CommandParameter = mode,
             Padding = new Thickness(6, 4, 6, 4),
             CornerRadius = new CornerRadius(4),
-            [!Button.CommandProperty] = new Binding("SetDisplayModeCommand")
+            [!Button.CommandProperty] = new Binding("SetCardDisplayModeCommand")
         };
         ToolTip.SetTip(button, toolTip);
         button.Classes.Add("display-mode-btn");
@@ -434,7 +434,7 @@ public partial class MarketplaceDashboardView : UserControl
             Content = "Review & Fix",
             Padding = new Thickness(16, 8, 16, 8),
             VerticalAlignment = VerticalAlignment.Center,
-            [!Button.CommandProperty] = new Binding("ReviewUnmappedFeesCommand")
+            [!Button.CommandProperty] = new Binding("OpenReviewQueueCommand")
         };
         button.Classes.Add("accent");
         return button;
@@ -457,7 +457,7 @@ public partial class MarketplaceDashboardView : UserControl
             CornerRadius = new CornerRadius(8),
             Margin = new Thickness(0, 8, 0, 0),
             [!DataGrid.ItemsSourceProperty] = new Binding(itemsSourcePath),
-            [!DataGrid.CanUserSortColumnsProperty] = new Binding("CanSortColumns"),
+            [!DataGrid.CanUserSortColumnsProperty] = new Binding("IsSortEnabled"),
             [!TemplatedControl.BorderBrushProperty] = new DynamicResourceExtension("BorderDefaultBrush")
         };
     }

@@ -45,12 +45,12 @@ namespace RenlaRa.Desktop.Views.Marketplace
             header.Children.Add(titles);
 
             var platformName = new TextBlock { FontWeight = FontWeight.SemiBold, FontSize = 11 };
-            platformName.Bind(TextBlock.TextProperty, new Binding("PlatformName"));
+            platformName.Bind(TextBlock.TextProperty, new Binding("Platform"));
             platformName.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("AccentPrimaryBrush"));
             titles.Children.Add(platformName);
 
             var title = new TextBlock { FontSize = 15, FontWeight = FontWeight.SemiBold };
-            title.Bind(TextBlock.TextProperty, new Binding("Title"));
+            title.Bind(TextBlock.TextProperty, new Binding("AccountName"));
             title.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextPrimaryBrush"));
             titles.Children.Add(title);
 
@@ -63,7 +63,7 @@ namespace RenlaRa.Desktop.Views.Marketplace
                 VerticalAlignment = VerticalAlignment.Top
             };
             Grid.SetColumn(badge, 1);
-            badge.Bind(Visual.IsVisibleProperty, new Binding("ExceptionCount"));
+            badge.Bind(Visual.IsVisibleProperty, new Binding("UnmappedFeeCount"));
             badge.Bind(Border.BackgroundProperty, new DynamicResourceExtension("SemanticWarningBrush"));
             header.Children.Add(badge);
 
@@ -77,7 +77,7 @@ namespace RenlaRa.Desktop.Views.Marketplace
                 HorizontalAlignment = HorizontalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Center
             };
-            badgeText.Bind(TextBlock.TextProperty, new Binding("ExceptionCount"));
+            badgeText.Bind(TextBlock.TextProperty, new Binding("UnmappedFeeCount"));
             badge.Child = badgeText;
 
             // Amounts
@@ -101,7 +101,7 @@ namespace RenlaRa.Desktop.Views.Marketplace
             // "{0:C}" formats with the current culture's currency symbol and decimals. For
             // example, 1234.5 shows as "$1,234.50" under en-US. The same rule applies to fees, net
             // and the clearing amount.
-            grossValue.Bind(TextBlock.TextProperty, new Binding("GrossSales") { StringFormat = "{0:C}" });
+            grossValue.Bind(TextBlock.TextProperty, new Binding("TotalGrossSales") { StringFormat = "{0:C}" });
             grossValue.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("SemanticSuccessBrush"));
             gross.Children.Add(grossValue);
 
@@ -117,7 +117,7 @@ namespace RenlaRa.Desktop.Views.Marketplace
             var feesValue = new TextBlock { FontSize = 13, FontWeight = FontWeight.SemiBold };
             // The "Fees" column shows the Commissions property. It is always drawn in the error
             // brush, whatever the sign of the value.
-            feesValue.Bind(TextBlock.TextProperty, new Binding("Commissions") { StringFormat = "{0:C}" });
+            feesValue.Bind(TextBlock.TextProperty, new Binding("TotalFees") { StringFormat = "{0:C}" });
             feesValue.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("SemanticErrorBrush"));
             fees.Children.Add(feesValue);
 
@@ -131,7 +131,7 @@ namespace RenlaRa.Desktop.Views.Marketplace
             net.Children.Add(netLabel);
 
             var netValue = new TextBlock { FontSize = 13, FontWeight = FontWeight.SemiBold };
-            netValue.Bind(TextBlock.TextProperty, new Binding("NetSales") { StringFormat = "{0:C}" });
+            netValue.Bind(TextBlock.TextProperty, new Binding("TotalNetPayout") { StringFormat = "{0:C}" });
             netValue.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextPrimaryBrush"));
             net.Children.Add(netValue);
 
@@ -156,7 +156,7 @@ namespace RenlaRa.Desktop.Views.Marketplace
             var settled = new TextBlock { FontSize = 11 };
             // The "Clearing: " prefix lives in the format string, so there is no separate label
             // control for it.
-            settled.Bind(TextBlock.TextProperty, new Binding("SettledAmount") { StringFormat = "Clearing: {0:C}" });
+            settled.Bind(TextBlock.TextProperty, new Binding("ClearingBalance") { StringFormat = "Clearing: {0:C}" });
             settled.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextSecondaryBrush"));
             clearing.Children.Add(settled);
 
@@ -164,21 +164,21 @@ namespace RenlaRa.Desktop.Views.Marketplace
             ok.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("SemanticSuccessBrush"));
             // Pairs with the negated binding on the warning mark below. Rename both paths
             // together, or both marks can show or both hide.
-            ok.Bind(Visual.IsVisibleProperty, new Binding("IsReconciled"));
+            ok.Bind(Visual.IsVisibleProperty, new Binding("IsClearingBalanced"));
             clearing.Children.Add(ok);
 
             var warning = new TextBlock { Text = "!", FontSize = 10, FontWeight = FontWeight.Bold };
             warning.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("SemanticWarningBrush"));
             // The leading "!" in an Avalonia binding path negates the value. When IsReconciled is
             // a bool, exactly one of "OK" and "!" is visible at a time.
-            warning.Bind(Visual.IsVisibleProperty, new Binding("!IsReconciled"));
+            warning.Bind(Visual.IsVisibleProperty, new Binding("!IsClearingBalanced"));
             clearing.Children.Add(warning);
 
             var settlements = new TextBlock { FontSize = 11 };
             Grid.SetColumn(settlements, 1);
             // The count is inserted as-is into "{0} settlements". No currency or number formatting
             // is applied.
-            settlements.Bind(TextBlock.TextProperty, new Binding("Totalrecords") { StringFormat = "{0} settlements" });
+            settlements.Bind(TextBlock.TextProperty, new Binding("SettlementCount") { StringFormat = "{0} settlements" });
             settlements.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextSecondaryBrush"));
             footerGrid.Children.Add(settlements);
 

@@ -46,7 +46,7 @@ public partial class MarketplaceDashboardView : UserControl
         };
         // The row's DataContext is the sale item, so the command is taken from the enclosing
         // DataGrid's DataContext; the item itself goes in as the parameter.
-        button.Bind(Button.CommandProperty, new Binding("DataContext.ViewDetailsCommand")
+        button.Bind(Button.CommandProperty, new Binding("DataContext.ViewSettlementCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
             {

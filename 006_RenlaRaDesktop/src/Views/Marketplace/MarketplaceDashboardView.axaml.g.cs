@@ -42,7 +42,7 @@ namespace RenlaRa.Desktop.Views.Marketplace {
                     FontWeight = FontWeight.Bold,
                     Foreground = new ImmutableSolidColorBrush(0xFFFFFFFFU)
                 };
-                badgeText.Bind(TextBlock.TextProperty, new Binding("MarketplaceBadge"));
+                badgeText.Bind(TextBlock.TextProperty, new Binding("Platform"));
                 badge.Child = badgeText;
                 row.Children.Add(badge);
 
@@ -58,7 +58,7 @@ namespace RenlaRa.Desktop.Views.Marketplace {
                 {
                     FontWeight = FontWeight.Medium
                 };
-                nameText.Bind(TextBlock.TextProperty, new Binding("Name"));
+                nameText.Bind(TextBlock.TextProperty, new Binding("AccountName"));
                 nameText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextPrimaryBrush"));
                 details.Children.Add(nameText);
 
@@ -67,7 +67,7 @@ namespace RenlaRa.Desktop.Views.Marketplace {
                     FontSize = 11D,
                     VerticalAlignment = VerticalAlignment.Center
                 };
-                periodText.Bind(TextBlock.TextProperty, new Binding("SettlementPeriodLabel") { StringFormat = "{0} settlements" });
+                periodText.Bind(TextBlock.TextProperty, new Binding("SettlementCount") { StringFormat = "{0} settlements" });
                 periodText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextSecondaryBrush"));
                 details.Children.Add(periodText);
 
@@ -80,7 +80,7 @@ namespace RenlaRa.Desktop.Views.Marketplace {
                     Margin = new Thickness(16D, 0D, 0D, 0D)
                 };
                 Grid.SetColumn(netText, 2);
-                netText.Bind(TextBlock.TextProperty, new Binding("NetAmount") { StringFormat = "Net: {0:C}" });
+                netText.Bind(TextBlock.TextProperty, new Binding("TotalNetPayout") { StringFormat = "Net: {0:C}" });
                 netText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextPrimaryBrush"));
                 row.Children.Add(netText);
 

@@ -49,7 +49,7 @@ public partial class MarketplaceDashboardView : UserControl
             Foreground = Brushes.White
         };
         // These paths bind against the card's DataContext, which this method never sets.
-        badgeText.Bind(TextBlock.TextProperty, new Binding("Badge"));
+        badgeText.Bind(TextBlock.TextProperty, new Binding("Platform"));
         badge.Child = badgeText;
         grid.Children.Add(badge);
 
@@ -65,7 +65,7 @@ public partial class MarketplaceDashboardView : UserControl
             FontWeight = FontWeight.Medium,
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        nameText.Bind(TextBlock.TextProperty, new Binding("Name"));
+        nameText.Bind(TextBlock.TextProperty, new Binding("AccountName"));
         nameText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextPrimaryBrush"));
         details.Children.Add(nameText);
 
@@ -88,7 +88,7 @@ public partial class MarketplaceDashboardView : UserControl
         Grid.SetColumn(amountText, 2);
         // The currency format follows the binding's culture, so under en-US 1234.5 shows as
         // "$1,234.50".
-        amountText.Bind(TextBlock.TextProperty, new Binding("NetAmount") { StringFormat = "{0:C}" });
+        amountText.Bind(TextBlock.TextProperty, new Binding("TotalNetPayout") { StringFormat = "{0:C}" });
         amountText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextPrimaryBrush"));
         grid.Children.Add(amountText);
 

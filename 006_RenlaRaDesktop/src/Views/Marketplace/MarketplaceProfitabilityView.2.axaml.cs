@@ -55,8 +55,8 @@ public partial class MarketplaceProfitabilityView : UserControl
         content.Children.Add(BuildEmptyState());
 
         var channelSection = CreateSection("PER-CHANNEL PROFITABILITY");
-        var channelGrid = CreateReportGrid("ChannelProfitability");
-        channelGrid.Columns.Add(CreateTextColumn("Channel", "Channel", new DataGridLength(1, DataGridLengthUnitType.Star)));
+        var channelGrid = CreateReportGrid("Channels");
+        channelGrid.Columns.Add(CreateTextColumn("Channel", "ChannelName", new DataGridLength(1, DataGridLengthUnitType.Star)));
         // Template columns set SortMemberPath, because a cell template gives the grid nothing to
         // sort by. The path has to name a property of the row item for header clicks to sort that
         // column.
@@ -152,11 +152,11 @@ public partial class MarketplaceProfitabilityView : UserControl
         actions.Children.Add(endDate);
 
         var update = new Button { Content = "Update" };
-        update.Bind(Button.CommandProperty, new Binding("RefreshCommand"));
+        update.Bind(Button.CommandProperty, new Binding("LoadReportCommand"));
         actions.Children.Add(update);
 
-        actions.Children.Add(CreateExportButton("Export CSV", "ExportCsvCommand"));
-        actions.Children.Add(CreateExportButton("PDF", "ExportPdfCommand"));
+        actions.Children.Add(CreateExportButton("Export CSV", "ExportToCsvCommand"));
+        actions.Children.Add(CreateExportButton("PDF", "ExportToPdfCommand"));
         actions.Children.Add(CreateExportButton("Print", "PrintCommand"));
 
         var allowSort = new CheckBox
@@ -164,7 +164,7 @@ public partial class MarketplaceProfitabilityView : UserControl
             VerticalAlignment = VerticalAlignment.Center,
             Margin = new Thickness(8, 0, 0, 0)
         };
-        allowSort.Bind(CheckBox.IsCheckedProperty, new Binding("AllowSort"));
+        allowSort.Bind(CheckBox.IsCheckedProperty, new Binding("IsSortEnabled"));
         var allowSortText = new TextBlock
         {
             Text = "Allow Sort",
@@ -249,7 +249,7 @@ public partial class MarketplaceProfitabilityView : UserControl
         var totals = CreateCard();
         // Rebinding DataContext means the paths inside this card resolve against the totals
         // object. If Report is null, the values stay blank.
-        totals.Bind(StyledElement.DataContextProperty, new Binding("Report.Totals"));
+        totals.Bind(StyledElement.DataContextProperty, new Binding("Report.Total"));
 
         var grid = new Grid
         {
@@ -330,9 +330,9 @@ public partial class MarketplaceProfitabilityView : UserControl
             CornerRadius = new CornerRadius(8)
         };
         grid.Bind(DataGrid.ItemsSourceProperty, new Binding(itemsPath));
-        // Header sorting is tied to the "Allow Sort" checkbox, so it is off unless AllowSort is
+        // Header sorting is tied to the "Allow Sort" checkbox, so it is off unless IsSortEnabled is
         // true.
-        grid.Bind(DataGrid.CanUserSortColumnsProperty, new Binding("AllowSort"));
+        grid.Bind(DataGrid.CanUserSortColumnsProperty, new Binding("IsSortEnabled"));
         grid.Classes.Add("report-datagrid");
         grid.Sorting += OnDataGridSorting;
         SetResource(grid, DataGrid.BorderBrushProperty, "BorderDefaultBrush");

@@ -55,15 +55,15 @@ public partial class MarketplaceTaxCenterView : Avalonia.Controls.UserControl
         toolbar.Children.Add(yearLabel);
 
         var yearPicker = new ComboBox { Width = 100 };
-        yearPicker.Bind(ComboBox.ItemsSourceProperty, new Binding("AvailableYears"));
-        // TwoWay is needed so that picking a year writes back to SelectedYear. The default for
+        yearPicker.Bind(ComboBox.ItemsSourceProperty, new Binding("AvailableTaxYears"));
+        // TwoWay is needed so that picking a year writes back to TaxYear. The default for
         // SelectedItem may not push changes to the view model.
-        yearPicker.Bind(ComboBox.SelectedItemProperty, new Binding("SelectedYear") { Mode = BindingMode.TwoWay });
+        yearPicker.Bind(ComboBox.SelectedItemProperty, new Binding("TaxYear") { Mode = BindingMode.TwoWay });
         toolbar.Children.Add(yearPicker);
 
-        toolbar.Children.Add(CreateButton("Refresh", "RefreshCommand", false));
-        toolbar.Children.Add(CreateButton("Export CSV", "ExportCsvCommand", true));
-        toolbar.Children.Add(CreateButton("PDF", "ExportPdfCommand", true));
+        toolbar.Children.Add(CreateButton("Refresh", "LoadDataCommand", false));
+        toolbar.Children.Add(CreateButton("Export CSV", "ExportToCsvCommand", true));
+        toolbar.Children.Add(CreateButton("PDF", "ExportToPdfCommand", true));
         toolbar.Children.Add(CreateButton("Print", "PrintCommand", true));
 
         // Scrollable body
@@ -147,7 +147,7 @@ public partial class MarketplaceTaxCenterView : Avalonia.Controls.UserControl
         // "-$12.50" in a US culture.
         rows.Children.Add(CreateAmountRow("  Less: Marketplace Fees", "TextSecondaryBrush", "MarketplaceFees", "-{0:C}", "SemanticErrorBrush", 13));
         rows.Children.Add(CreateAmountRow("  Less: Refunds Issued", "TextSecondaryBrush", "RefundsIssued", "-{0:C}", "SemanticErrorBrush", 13));
-        rows.Children.Add(CreateAmountRow("  Less: Sales Tax Collected by Platform", "TextSecondaryBrush", "SalesTaxCollected", "-{0:C}", "SemanticErrorBrush", 13));
+        rows.Children.Add(CreateAmountRow("  Less: Sales Tax Collected by Platform", "TextSecondaryBrush", "SalesTaxCollectedByPlatform", "-{0:C}", "SemanticErrorBrush", 13));
         rows.Children.Add(CreateAmountRow("  Less: Shipping Reimbursements", "TextSecondaryBrush", "ShippingReimbursements", "-{0:C}", "SemanticErrorBrush", 13));
         // The plain "{0:C}" format leaves the sign as stored, because adjustments can go either
         // way.
@@ -165,7 +165,7 @@ public partial class MarketplaceTaxCenterView : Avalonia.Controls.UserControl
     {
         var section = CreateSection("PLATFORM BREAKDOWN");
 
-        var grid = CreateDataGrid("PlatformBreakdown");
+        var grid = CreateDataGrid("PlatformBreakdowns");
         grid.Columns.Add(CreateTextColumn("Platform", "Platform"));
         grid.Columns.Add(CreateTemplateColumn("Gross 1099-K", 120, "Gross1099K", BuildGross1099KCell));
         grid.Columns.Add(CreateTemplateColumn("Fees", 100, "Fees", BuildFeesCell));
@@ -183,7 +183,7 @@ public partial class MarketplaceTaxCenterView : Avalonia.Controls.UserControl
 
         section.Children.Add(CreateNote("These amounts were collected and remitted by the marketplace under marketplace facilitator laws. They are NOT your income and should NOT appear on your Schedule C."));
 
-        var grid = CreateDataGrid("StateTaxBreakdown");
+        var grid = CreateDataGrid("SalesTaxSummary");
         // Caps the state table so that long state lists scroll inside the grid instead of
         // stretching the outer page.
         grid.MaxHeight = 400;
@@ -307,7 +307,7 @@ public partial class MarketplaceTaxCenterView : Avalonia.Controls.UserControl
         grid.Bind(DataGrid.ItemsSourceProperty, new Binding(itemsPath));
         // CanSortColumns is bound per grid, so sorting can be switched on and off from the view
         // model without rebuilding the columns.
-        grid.Bind(DataGrid.CanUserSortColumnsProperty, new Binding("CanSortColumns"));
+        grid.Bind(DataGrid.CanUserSortColumnsProperty, new Binding("IsSortEnabled"));
         BindResource(grid, DataGrid.BorderBrushProperty, "BorderDefaultBrush");
         return grid;
     }

@@ -69,7 +69,7 @@ namespace RenlaRa.Desktop.Views.Marketplace
                 };
                 // The column comes from Grid.SetColumn, not from the order children are added.
                 global::Avalonia.Controls.Grid.SetColumn(__label, 0);
-                __label.Bind(global::Avalonia.Controls.TextBlock.TextProperty, new global::Avalonia.Data.Binding("Name"));
+                __label.Bind(global::Avalonia.Controls.TextBlock.TextProperty, new global::Avalonia.Data.Binding("ScheduleCLine"));
                 // Binding the brush to the resource observable re-colours the text when the
                 // theme's AccentPrimaryBrush changes. A fixed lookup here would not update.
                 __label.Bind(global::Avalonia.Controls.TextBlock.ForegroundProperty, __label.GetResourceObservable("AccentPrimaryBrush"));

@@ -55,7 +55,7 @@ public partial class SettlementDetailView : Avalonia.Controls.UserControl
             Margin = new Thickness(0, 0, 16, 0)
         };
         Grid.SetColumn(back, 0);
-        back.Bind(Button.CommandProperty, new Binding("BackCommand"));
+        back.Bind(Button.CommandProperty, new Binding("BackToDashboardCommand"));
         grid.Children.Add(back);
 
         var titleArea = new StackPanel { Spacing = 4 };
@@ -74,8 +74,8 @@ public partial class SettlementDetailView : Avalonia.Controls.UserControl
         var subtitleBinding = new MultiBinding { StringFormat = "Settlement {0} | {1}" };
         // The empty fallbacks let the subtitle still format when Settlement is null; it then reads
         // "Settlement  | ".
-        subtitleBinding.Bindings.Add(new Binding("Settlement.SettlementId") { FallbackValue = "" });
-        subtitleBinding.Bindings.Add(new Binding("Settlement.Marketplace") { FallbackValue = "" });
+        subtitleBinding.Bindings.Add(new Binding("Settlement.ExternalSettlementId") { FallbackValue = "" });
+        subtitleBinding.Bindings.Add(new Binding("Settlement.MarketplaceAccountName") { FallbackValue = "" });
         subtitle.Bind(TextBlock.TextProperty, subtitleBinding);
         titleArea.Children.Add(subtitle);
         grid.Children.Add(titleArea);
@@ -87,10 +87,10 @@ public partial class SettlementDetailView : Avalonia.Controls.UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         Grid.SetColumn(actions, 2);
-        actions.Children.Add(CreateCommandButton("Export CSV", "ExportCsvCommand"));
-        actions.Children.Add(CreateCommandButton("PDF", "ExportPdfCommand"));
+        actions.Children.Add(CreateCommandButton("Export CSV", "ExportToCsvCommand"));
+        actions.Children.Add(CreateCommandButton("PDF", "ExportToPdfCommand"));
         actions.Children.Add(CreateCommandButton("Print", "PrintCommand"));
-        var match = CreateCommandButton("Match to Deposit", "OpenMatchDialogCommand");
+        var match = CreateCommandButton("Match to Deposit", "ShowMatchingModeCommand");
         // Matching is offered only while the settlement is unreconciled. The "!" negates
         // IsReconciled, so the button disappears once the reconciled badge appears.
         match.Bind(Visual.IsVisibleProperty, new Binding("!IsReconciled"));
@@ -115,9 +115,9 @@ public partial class SettlementDetailView : Avalonia.Controls.UserControl
         // side and the middle ones 3 on each side, so every gap between cards totals 6.
         var cards = new UniformGrid { Columns = 5 };
         cards.Children.Add(CreateSummaryCard("Gross Sales", "Settlement.GrossSales", "SemanticSuccessBrush", new Thickness(0, 0, 6, 0), "BorderDefaultBrush", 1));
-        cards.Children.Add(CreateSummaryCard("Fees", "Settlement.Fees", "SemanticErrorBrush", new Thickness(3, 0), "BorderDefaultBrush", 1));
-        cards.Children.Add(CreateSummaryCard("Refunds", "Settlement.Refunds", "SemanticWarningBrush", new Thickness(3, 0), "BorderDefaultBrush", 1));
-        cards.Children.Add(CreateSummaryCard("Tax", "Settlement.Tax", "TextPrimaryBrush", new Thickness(3, 0), "BorderDefaultBrush", 1));
+        cards.Children.Add(CreateSummaryCard("Fees", "Settlement.TotalFees", "SemanticErrorBrush", new Thickness(3, 0), "BorderDefaultBrush", 1));
+        cards.Children.Add(CreateSummaryCard("Refunds", "Settlement.TotalRefunds", "SemanticWarningBrush", new Thickness(3, 0), "BorderDefaultBrush", 1));
+        cards.Children.Add(CreateSummaryCard("Tax", "Settlement.TotalTax", "TextPrimaryBrush", new Thickness(3, 0), "BorderDefaultBrush", 1));
         // Net Payout alone uses the accent border at thickness 2 to set it apart; the other cards
         // use 1.
         cards.Children.Add(CreateSummaryCard("Net Payout", "Settlement.NetPayout", "AccentPrimaryBrush", new Thickness(6, 0, 0, 0), "AccentPrimaryBrush", 2));
@@ -185,24 +185,24 @@ public partial class SettlementDetailView : Avalonia.Controls.UserControl
         Grid.SetColumn(card, 1);
         // The whole card is hidden when there is no clearing account, so its inner
         // ClearingAccount.* bindings show nothing.
-        card.Bind(Visual.IsVisibleProperty, new Binding("ClearingAccount") { Converter = ObjectConverters.IsNotNull });
+        card.Bind(Visual.IsVisibleProperty, new Binding("ClearingAccountBalance") { Converter = ObjectConverters.IsNotNull });
 
         var panel = new StackPanel { Spacing = 8 };
         card.Child = panel;
         panel.Children.Add(CreateText("CLEARING ACCOUNT", 11, FontWeight.SemiBold, "TextSecondaryBrush"));
 
         var name = CreateText(null, 13, null, "TextPrimaryBrush");
-        name.Bind(TextBlock.TextProperty, new Binding("ClearingAccount.Name"));
+        name.Bind(TextBlock.TextProperty, new Binding("ClearingAccountBalance.AccountName"));
         panel.Children.Add(name);
 
         var balanceRow = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
         balanceRow.Children.Add(CreateText("Balance:", 12, null, "TextSecondaryBrush"));
         var balance = CreateText(null, 14, FontWeight.SemiBold, "TextPrimaryBrush");
         // "C" formats with the current culture's currency symbol and decimals.
-        balance.Bind(TextBlock.TextProperty, new Binding("ClearingAccount.Balance") { StringFormat = "{0:C}" });
+        balance.Bind(TextBlock.TextProperty, new Binding("ClearingAccountBalance.Balance") { StringFormat = "{0:C}" });
         balanceRow.Children.Add(balance);
         // Shown only when the clearing account reports IsBalanced.
-        balanceRow.Children.Add(CreateBadge("Balanced", "SemanticSuccessBrush", new Binding("ClearingAccount.IsBalanced"), new Thickness(6, 2), 10));
+        balanceRow.Children.Add(CreateBadge("Balanced", "SemanticSuccessBrush", new Binding("ClearingAccountBalance.IsBalanced"), new Thickness(6, 2), 10));
         panel.Children.Add(balanceRow);
 
         return card;
@@ -221,14 +221,14 @@ public partial class SettlementDetailView : Avalonia.Controls.UserControl
             CornerRadius = new CornerRadius(8),
             MaxHeight = 400
         };
-        grid.Bind(DataGrid.ItemsSourceProperty, new Binding("LineItems"));
+        grid.Bind(DataGrid.ItemsSourceProperty, new Binding("Lines"));
         // Sorting is switched on and off by the view model rather than fixed here.
-        grid.Bind(DataGrid.CanUserSortColumnsProperty, new Binding("CanSortLineItems"));
+        grid.Bind(DataGrid.CanUserSortColumnsProperty, new Binding("IsSortEnabled"));
         SetResource(grid, TemplatedControl.BorderBrushProperty, "BorderDefaultBrush");
 
-        grid.Columns.Add(new DataGridTextColumn { Header = "Date", Binding = new Binding("Date") { StringFormat = "{0:MMM d}" }, Width = new DataGridLength(80) });
-        grid.Columns.Add(new DataGridTextColumn { Header = "Type", Binding = new Binding("Type"), Width = new DataGridLength(120) });
-        grid.Columns.Add(new DataGridTextColumn { Header = "Description", Binding = new Binding("Description"), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+        grid.Columns.Add(new DataGridTextColumn { Header = "Date", Binding = new Binding("PostingDate") { StringFormat = "{0:MMM d}" }, Width = new DataGridLength(80) });
+        grid.Columns.Add(new DataGridTextColumn { Header = "Type", Binding = new Binding("TransactionType"), Width = new DataGridLength(120) });
+        grid.Columns.Add(new DataGridTextColumn { Header = "Description", Binding = new Binding("AmountDescription"), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
         grid.Columns.Add(new DataGridTextColumn { Header = "Order", Binding = new Binding("OrderId"), Width = new DataGridLength(120) });
         // A template column has no Binding to sort by, so SortMemberPath supplies the property.
         // Without it, clicking this header could not sort by amount.
@@ -239,8 +239,8 @@ public partial class SettlementDetailView : Avalonia.Controls.UserControl
             SortMemberPath = "Amount",
             CellTemplate = new FuncDataTemplate<object>((_, _) => BuildLineAmountCell())
         });
-        grid.Columns.Add(new DataGridTextColumn { Header = "Category", Binding = new Binding("Category"), Width = new DataGridLength(100) });
-        grid.Columns.Add(new DataGridTextColumn { Header = "Confidence", Binding = new Binding("Confidence"), Width = new DataGridLength(90) });
+        grid.Columns.Add(new DataGridTextColumn { Header = "Category", Binding = new Binding("LineCategory"), Width = new DataGridLength(100) });
+        grid.Columns.Add(new DataGridTextColumn { Header = "Confidence", Binding = new Binding("MappingConfidence"), Width = new DataGridLength(90) });
 
         return grid;
     }
@@ -248,7 +248,7 @@ public partial class SettlementDetailView : Avalonia.Controls.UserControl
     private Control BuildMatchDialog()
     {
         var overlay = new Panel();
-        overlay.Bind(Visual.IsVisibleProperty, new Binding("IsMatchDialogOpen"));
+        overlay.Bind(Visual.IsVisibleProperty, new Binding("IsMatchingMode"));
 
         // This backdrop is added first so it sits behind the dialog frame. Because it has a
         // background it is hit-testable, so clicks outside the dialog land on it and never reach
@@ -304,7 +304,7 @@ public partial class SettlementDetailView : Avalonia.Controls.UserControl
         var empty = CreateText("No matching deposits found within tolerance.", 13, null, "TextSecondaryBrush");
         // The "!" negates Count, so zero gives true. The message shows only when there are no
         // candidates; any non-zero count hides it.
-        empty.Bind(Visual.IsVisibleProperty, new Binding("!CandidateDeposits.Count"));
+        empty.Bind(Visual.IsVisibleProperty, new Binding("!MatchSuggestions.Count"));
         empty.HorizontalAlignment = HorizontalAlignment.Center;
         empty.Margin = new Thickness(0, 20);
         list.Children.Add(empty);
@@ -318,16 +318,16 @@ public partial class SettlementDetailView : Avalonia.Controls.UserControl
         var footerGrid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto,Auto") };
         footer.Child = footerGrid;
 
-        var cancel = CreateCommandButton("Cancel", "CancelMatchCommand");
+        var cancel = CreateCommandButton("Cancel", "CancelMatchingCommand");
         Grid.SetColumn(cancel, 1);
         cancel.Margin = new Thickness(0, 0, 8, 0);
         footerGrid.Children.Add(cancel);
 
-        var confirm = CreateCommandButton("Match Selected", "ConfirmMatchCommand");
+        var confirm = CreateCommandButton("Match Selected", "MatchToDepositCommand");
         Grid.SetColumn(confirm, 2);
         // Match Selected stays disabled until a deposit is selected, so ConfirmMatchCommand is
         // never run from this button with a null SelectedDeposit.
-        confirm.Bind(InputElement.IsEnabledProperty, new Binding("SelectedDeposit") { Converter = ObjectConverters.IsNotNull });
+        confirm.Bind(InputElement.IsEnabledProperty, new Binding("SelectedSuggestion") { Converter = ObjectConverters.IsNotNull });
         footerGrid.Children.Add(confirm);
         layout.Children.Add(footer);
 
@@ -345,16 +345,16 @@ public partial class SettlementDetailView : Avalonia.Controls.UserControl
             BorderThickness = new Thickness(1),
             CornerRadius = new CornerRadius(8)
         };
-        grid.Bind(DataGrid.ItemsSourceProperty, new Binding("CandidateDeposits"));
+        grid.Bind(DataGrid.ItemsSourceProperty, new Binding("MatchSuggestions"));
         // TwoWay makes a row picked in the grid flow back into SelectedDeposit. The confirm
         // button's enabled state depends on that property, so a one-way binding would leave the
         // button disabled forever.
-        grid.Bind(DataGrid.SelectedItemProperty, new Binding("SelectedDeposit") { Mode = BindingMode.TwoWay });
+        grid.Bind(DataGrid.SelectedItemProperty, new Binding("SelectedSuggestion") { Mode = BindingMode.TwoWay });
         SetResource(grid, TemplatedControl.BorderBrushProperty, "BorderDefaultBrush");
 
         grid.Columns.Add(new DataGridTextColumn { Header = "Date", Binding = new Binding("Date") { StringFormat = "{0:MMM d yyyy}" }, Width = new DataGridLength(110) });
         grid.Columns.Add(new DataGridTextColumn { Header = "Account", Binding = new Binding("AccountName"), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-        grid.Columns.Add(new DataGridTextColumn { Header = "Payee", Binding = new Binding("Payee"), Width = new DataGridLength(150) });
+        grid.Columns.Add(new DataGridTextColumn { Header = "Payee", Binding = new Binding("PayeeName"), Width = new DataGridLength(150) });
         // Same rule as the line items: each template column names its sort property explicitly.
         grid.Columns.Add(new DataGridTemplateColumn
         {
