@@ -8,7 +8,7 @@ public partial class BrokenLinksWarningDialog : Window
 {
     /// <summary>
     /// Content and bindings come from the XAML; DataContext must be a
-    /// BankAccountSyncManagementViewModel.
+    /// BrokenLinksWarningDialogViewModel.
     /// </summary>
     public BrokenLinksWarningDialog()
     {

@@ -11,7 +11,7 @@ namespace RenlaRa.Desktop.Views.BankSync;
 
 /// <summary>
 /// Code-behind for a panel whose visibility, bank name, commands and busy state all bind to
-/// BankSyncViewModel; it holds no state of its own.
+/// DisconnectDialogViewModel; it holds no state of its own.
 /// </summary>
 public partial class DisconnectDialog : UserControl
 {

@@ -11,15 +11,15 @@ public partial class QboCategoryMappingStepView : UserControl
     }
 
     /// <summary>
-    /// Null until a QboCategoryMappingStepViewModel is the DataContext, so each Checked handler
-    /// checks it; a Checked raised during InitializeComponent, while UseExistingRadio starts
+    /// Null until a QboCategoryMappingStepViewModel is the DataContext, so each IsCheckedChanged
+    /// handler checks it; a change raised during InitializeComponent, while UseExistingRadio starts
     /// checked, changes nothing.
     /// </summary>
     private QboCategoryMappingStepViewModel? ViewModel => DataContext as QboCategoryMappingStepViewModel;
 
     /// <summary>
     /// The whole card takes the click, not just its radio button; checking the radio raises its
-    /// Checked handler, which sets the mode.
+    /// IsCheckedChanged handler, which sets the mode.
     /// </summary>
     private void UseExisting_PointerPressed(object? sender, Avalonia.Input.PointerPressedEventArgs e)
     {
@@ -39,16 +39,16 @@ public partial class QboCategoryMappingStepView : UserControl
     private void UseExisting_Checked(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
     {
         // The mode is pushed to the view model only here, never read back into the radios.
-        if (ViewModel != null) ViewModel.SelectedMode = CategoryImportMode.UseExisting;
+        if (ViewModel != null && UseExistingRadio.IsChecked == true) ViewModel.SelectedMode = CategoryImportMode.UseExisting;
     }
 
     private void UseAI_Checked(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
     {
-        if (ViewModel != null) ViewModel.SelectedMode = CategoryImportMode.UseAI;
+        if (ViewModel != null && UseAIRadio.IsChecked == true) ViewModel.SelectedMode = CategoryImportMode.UseAI;
     }
 
     private void Custom_Checked(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
     {
-        if (ViewModel != null) ViewModel.SelectedMode = CategoryImportMode.Custom;
+        if (ViewModel != null && CustomRadio.IsChecked == true) ViewModel.SelectedMode = CategoryImportMode.Custom;
     }
 }
