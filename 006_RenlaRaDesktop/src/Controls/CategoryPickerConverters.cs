@@ -45,3 +45,18 @@ public class AccountToBrushConverter : IValueConverter
     public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) =>
         throw new NotSupportedException();
 }
+
+/// <summary>
+/// Text colour of the picker button: the placeholder colour while nothing is selected, primary text
+/// once a category is.
+/// </summary>
+public class NullToForegroundConverter : IValueConverter
+{
+    public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture) =>
+        value is null || value is string { Length: 0 }
+            ? ThemeResources.Brush("TextTertiaryBrush", "#6B7280")
+            : ThemeResources.Brush("TextPrimaryBrush", "#111827");
+
+    public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) =>
+        throw new NotSupportedException();
+}

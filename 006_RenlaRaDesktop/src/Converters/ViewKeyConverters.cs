@@ -74,3 +74,30 @@ public class BoolToThicknessConverter : IValueConverter
     public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) =>
         throw new NotSupportedException();
 }
+
+/// <summary>
+/// Loads the image file at the bound path for an Image's Source; null when there is no path or the
+/// file cannot be read as an image.
+/// </summary>
+public class PathToBitmapConverter : IValueConverter
+{
+    public static readonly PathToBitmapConverter Instance = new();
+
+    public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+    {
+        if (value is not string path || !File.Exists(path))
+            return null;
+
+        try
+        {
+            return new Avalonia.Media.Imaging.Bitmap(path);
+        }
+        catch (Exception)
+        {
+            return null;
+        }
+    }
+
+    public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) =>
+        throw new NotSupportedException();
+}

@@ -17,6 +17,7 @@ public class SelectableMatchCandidate
     /// en-US.
     /// </summary>
     public string AmountDisplay => Amount.ToString("C2");
+    public string DateDisplay => Date.ToString("MM/dd");
     /// <summary>
     /// Plain property with no change notification, so UI bound to it won't see changes made in
     /// code.
