@@ -62,6 +62,7 @@ public partial class AIAssistantViewModel : ViewModelBase
     {
         _mediator = mediator;
         _chatAIService = chatAIService;
+        Messages.CollectionChanged += (_, _) => OnPropertyChanged(nameof(HasMessages));
     }
 
     /// <summary>
