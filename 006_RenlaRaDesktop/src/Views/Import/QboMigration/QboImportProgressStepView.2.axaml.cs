@@ -80,7 +80,7 @@ public partial class QboImportProgressStepView : UserControl
         // Progress area
         var progressPanel = new StackPanel { HorizontalAlignment = HorizontalAlignment.Center, Spacing = 16, Width = 700 };
         Grid.SetRow(progressPanel, 0);
-        progressPanel.Bind(IsVisibleProperty, new Binding("!HasError"));
+        progressPanel.Bind(IsVisibleProperty, new Binding("!IsFailed"));
         root.Children.Add(progressPanel);
 
         var header = new StackPanel { HorizontalAlignment = HorizontalAlignment.Center, Spacing = 12 };
@@ -120,7 +120,7 @@ public partial class QboImportProgressStepView : UserControl
             FontWeight = FontWeight.SemiBold,
             HorizontalAlignment = HorizontalAlignment.Center
         };
-        statusTitle.Bind(TextBlock.TextProperty, new Binding("StatusTitle"));
+        statusTitle.Bind(TextBlock.TextProperty, new Binding("PhaseText"));
         UseResource(statusTitle, TextBlock.ForegroundProperty, "TextPrimaryBrush");
         header.Children.Add(statusTitle);
 
@@ -132,7 +132,7 @@ public partial class QboImportProgressStepView : UserControl
             MaxWidth = 600,
             TextAlignment = TextAlignment.Center
         };
-        statusMessage.Bind(TextBlock.TextProperty, new Binding("StatusMessage"));
+        statusMessage.Bind(TextBlock.TextProperty, new Binding("CurrentOperation"));
         UseResource(statusMessage, TextBlock.ForegroundProperty, "TextSecondaryBrush");
         header.Children.Add(statusMessage);
 
@@ -166,7 +166,7 @@ public partial class QboImportProgressStepView : UserControl
         percentPanel.Children.Add(percentValuePanel);
 
         var percentValue = new TextBlock { FontSize = 20, FontWeight = FontWeight.SemiBold };
-        percentValue.Bind(TextBlock.TextProperty, new Binding("ProgressPercentage"));
+        percentValue.Bind(TextBlock.TextProperty, new Binding("OverallProgress"));
         UseResource(percentValue, TextBlock.FontFamilyProperty, "JetBrainsMonoFont");
         UseResource(percentValue, TextBlock.ForegroundProperty, "AccentPrimaryBrush");
         percentValuePanel.Children.Add(percentValue);
@@ -242,7 +242,7 @@ public partial class QboImportProgressStepView : UserControl
             Converter = percentageToWidth,
             Bindings =
             {
-                new Binding("ProgressPercentage"),
+                new Binding("OverallProgress"),
                 new Binding("Bounds.Width") { Source = progressBarContainer }
             }
         });
@@ -251,7 +251,7 @@ public partial class QboImportProgressStepView : UserControl
         // Slow local AI warning
         var slowAiCard = CreateCard(new IBrushKey("SemanticWarningMutedBrush"));
         slowAiCard.Padding = new Thickness(12);
-        slowAiCard.Bind(IsVisibleProperty, new Binding("ShowSlowLocalAiWarning"));
+        slowAiCard.Bind(IsVisibleProperty, new Binding("IsUsingLocalLlm"));
         progressPanel.Children.Add(slowAiCard);
 
         var slowAiPanel = new StackPanel { Spacing = 4 };
@@ -281,7 +281,7 @@ public partial class QboImportProgressStepView : UserControl
         // AI categorization
         var aiCard = CreateCard(new IBrushKey("AccentMutedBrush"));
         aiCard.Padding = new Thickness(16);
-        aiCard.Bind(IsVisibleProperty, new Binding("IsAiCategorizing"));
+        aiCard.Bind(IsVisibleProperty, new Binding("IsAiProcessing"));
         progressPanel.Children.Add(aiCard);
 
         var aiPanel = new StackPanel { Spacing = 12 };
@@ -303,7 +303,7 @@ public partial class QboImportProgressStepView : UserControl
         aiTextPanel.Children.Add(aiTitle);
 
         var aiStatus = new TextBlock { FontSize = 12 };
-        aiStatus.Bind(TextBlock.TextProperty, new Binding("AiStatusText"));
+        aiStatus.Bind(TextBlock.TextProperty, new Binding("AiProgressText"));
         UseResource(aiStatus, TextBlock.ForegroundProperty, "TextSecondaryBrush");
         aiTextPanel.Children.Add(aiStatus);
 
@@ -312,23 +312,23 @@ public partial class QboImportProgressStepView : UserControl
         aiHeader.Children.Add(aiTimePanel);
 
         var aiTimeRemaining = new TextBlock { FontSize = 13, FontWeight = FontWeight.Medium };
-        aiTimeRemaining.Bind(TextBlock.TextProperty, new Binding("AiTimeRemaining"));
+        aiTimeRemaining.Bind(TextBlock.TextProperty, new Binding("AiEstimatedTimeRemaining"));
         UseResource(aiTimeRemaining, TextBlock.FontFamilyProperty, "JetBrainsMonoFont");
         UseResource(aiTimeRemaining, TextBlock.ForegroundProperty, "AccentPrimaryBrush");
-        aiTimeRemaining.Bind(IsVisibleProperty, new Binding("AiTimeRemaining") { Converter = StringConverters.IsNotNullOrEmpty });
+        aiTimeRemaining.Bind(IsVisibleProperty, new Binding("AiEstimatedTimeRemaining") { Converter = StringConverters.IsNotNullOrEmpty });
         aiTimePanel.Children.Add(aiTimeRemaining);
 
         var aiCurrentTransaction = new TextBlock { FontSize = 13 };
-        aiCurrentTransaction.Bind(TextBlock.TextProperty, new Binding("AiCurrentTransaction"));
+        aiCurrentTransaction.Bind(TextBlock.TextProperty, new Binding("AiCurrentItem"));
         UseResource(aiCurrentTransaction, TextBlock.FontFamilyProperty, "JetBrainsMonoFont");
         UseResource(aiCurrentTransaction, TextBlock.ForegroundProperty, "TextPrimaryBrush");
-        aiCurrentTransaction.Bind(IsVisibleProperty, new Binding("AiCurrentTransaction") { Converter = StringConverters.IsNotNullOrEmpty });
+        aiCurrentTransaction.Bind(IsVisibleProperty, new Binding("AiCurrentItem") { Converter = StringConverters.IsNotNullOrEmpty });
         aiPanel.Children.Add(aiCurrentTransaction);
 
         var aiProgressBarContainer = new Border { Name = "AiProgressBarContainer", Height = 8, CornerRadius = new CornerRadius(4) };
         nameScope.Register("AiProgressBarContainer", aiProgressBarContainer);
         UseResource(aiProgressBarContainer, Border.BackgroundProperty, "BackgroundTertiaryBrush");
-        aiProgressBarContainer.Bind(IsVisibleProperty, new Binding("AiTotalTransactions"));
+        aiProgressBarContainer.Bind(IsVisibleProperty, new Binding("AiTotalItems"));
         aiPanel.Children.Add(aiProgressBarContainer);
 
         var aiProgressFill = new Border { Height = 8, CornerRadius = new CornerRadius(4), HorizontalAlignment = HorizontalAlignment.Left };
@@ -338,14 +338,14 @@ public partial class QboImportProgressStepView : UserControl
             Converter = percentageToWidth,
             Bindings =
             {
-                new Binding("AiProgressPercentage"),
+                new Binding("AiProgressPercent"),
                 new Binding("Bounds.Width") { Source = aiProgressBarContainer }
             }
         });
         aiProgressBarContainer.Child = aiProgressFill;
 
         var aiCounts = new Grid { ColumnDefinitions = new ColumnDefinitions("*,*") };
-        aiCounts.Bind(IsVisibleProperty, new Binding("AiTotalTransactions"));
+        aiCounts.Bind(IsVisibleProperty, new Binding("AiTotalItems"));
         aiPanel.Children.Add(aiCounts);
 
         var aiCountText = new TextBlock
@@ -448,7 +448,7 @@ public partial class QboImportProgressStepView : UserControl
             Margin = new Thickness(0, 16, 0, 0)
         };
         Grid.SetRow(detailsGrid, 1);
-        detailsGrid.Bind(IsVisibleProperty, new Binding("!HasError"));
+        detailsGrid.Bind(IsVisibleProperty, new Binding("!IsFailed"));
         root.Children.Add(detailsGrid);
 
         var logCard = CreateCard(new IBrushKey("BackgroundSecondaryBrush"));
@@ -519,7 +519,7 @@ public partial class QboImportProgressStepView : UserControl
         {
             ItemTemplate = new FuncDataTemplate<AccountProgressViewModel>((_, _) => CreateAccountProgressItem())
         };
-        accountItems.Bind(ItemsControl.ItemsSourceProperty, new Binding("AccountProgressItems"));
+        accountItems.Bind(ItemsControl.ItemsSourceProperty, new Binding("AccountProgress"));
         accountScroller.Content = accountItems;
 
         // Failure
@@ -531,7 +531,7 @@ public partial class QboImportProgressStepView : UserControl
             Width = 500
         };
         Grid.SetRowSpan(errorPanel, 2);
-        errorPanel.Bind(IsVisibleProperty, new Binding("HasError"));
+        errorPanel.Bind(IsVisibleProperty, new Binding("IsFailed"));
         root.Children.Add(errorPanel);
 
         var errorBadge = new Border

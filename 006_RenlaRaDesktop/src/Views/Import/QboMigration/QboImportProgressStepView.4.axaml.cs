@@ -65,7 +65,7 @@ public partial class QboImportProgressStepView : UserControl
             FontSize = 13,
             VerticalAlignment = VerticalAlignment.Center
         };
-        name.Bind(TextBlock.TextProperty, new Binding("EntityName"));
+        name.Bind(TextBlock.TextProperty, new Binding("AccountName"));
         name.Bind(TextBlock.ForegroundProperty, name.GetResourceObservable("TextPrimaryBrush"));
         header.Children.Add(name);
 
@@ -86,7 +86,7 @@ public partial class QboImportProgressStepView : UserControl
         var processed = new Run();
         // N0 groups thousands with no decimals in the current culture, so 12345 shows as "12,345"
         // in an English culture.
-        processed.Bind(Run.TextProperty, new Binding("ProcessedCount") { StringFormat = "N0" });
+        processed.Bind(Run.TextProperty, new Binding("TransactionsImported") { StringFormat = "N0" });
         // A TextBlock built in code exposes its Inlines, which the null-forgiving operator
         // asserts.
         counts.Inlines!.Add(processed);
@@ -95,7 +95,7 @@ public partial class QboImportProgressStepView : UserControl
         counts.Inlines.Add(" ");
 
         var total = new Run();
-        total.Bind(Run.TextProperty, new Binding("TotalCount") { StringFormat = "N0" });
+        total.Bind(Run.TextProperty, new Binding("TotalTransactions") { StringFormat = "N0" });
         counts.Inlines.Add(total);
 
         row.Children.Add(counts);
@@ -114,7 +114,7 @@ public partial class QboImportProgressStepView : UserControl
         var percentValue = new Run();
         // Percent is shown as bound with no format, so any rounding has to happen in the bound
         // item.
-        percentValue.Bind(Run.TextProperty, new Binding("Percent"));
+        percentValue.Bind(Run.TextProperty, new Binding("ProgressPercent"));
         percent.Inlines!.Add(percentValue);
         percent.Inlines.Add(" ");
         percent.Inlines.Add(new Run { Text = "%" });

@@ -63,10 +63,10 @@ public partial class QboPreviewStepView : UserControl
             Margin = new Thickness(0, 8, 0, 0),
             ItemTemplate = new FuncDataTemplate<ValidationIssueViewModel>((_, _) => BuildValidationErrorItem())
         };
-        errorList.Bind(ItemsControl.ItemsSourceProperty, new Binding("ValidationErrors"));
+        errorList.Bind(ItemsControl.ItemsSourceProperty, new Binding("ValidationIssues"));
         textPanel.Children.Add(errorList);
 
-        return CreateStatusBox("SemanticErrorMutedBrush", "HasValidationErrors", Symbol.ErrorCircle, "SemanticErrorBrush", textPanel);
+        return CreateStatusBox("SemanticErrorMutedBrush", "HasErrors", Symbol.ErrorCircle, "SemanticErrorBrush", textPanel);
     }
 
     private Border CreateWarningsBox()
@@ -78,7 +78,7 @@ public partial class QboPreviewStepView : UserControl
         {
             ItemTemplate = new FuncDataTemplate<ValidationIssueViewModel>((_, _) => BuildValidationWarningItem())
         };
-        warningList.Bind(ItemsControl.ItemsSourceProperty, new Binding("ValidationErrors"));
+        warningList.Bind(ItemsControl.ItemsSourceProperty, new Binding("ValidationIssues"));
         textPanel.Children.Add(warningList);
 
         return CreateStatusBox("SemanticWarningMutedBrush", "HasWarnings", Symbol.Warning, "SemanticWarningBrush", textPanel);
@@ -90,7 +90,7 @@ public partial class QboPreviewStepView : UserControl
         textPanel.Children.Add(CreateTextBlock("Ready to Import", 15, FontWeight.SemiBold, "SemanticSuccessBrush"));
         textPanel.Children.Add(CreateTextBlock("All validation checks passed. Click 'Import Now' to begin the migration.", 13, null, "TextSecondaryBrush"));
 
-        return CreateStatusBox("SemanticSuccessMutedBrush", "ShowSuccess", Symbol.CheckmarkCircle, "SemanticSuccessBrush", textPanel);
+        return CreateStatusBox("SemanticSuccessMutedBrush", "!HasValidationIssues", Symbol.CheckmarkCircle, "SemanticSuccessBrush", textPanel);
     }
 
     /// <summary>
@@ -129,21 +129,21 @@ public partial class QboPreviewStepView : UserControl
         var transactionCount = CreateValueText();
         // N0 groups thousands and drops decimals using the current culture, for example 12345
         // becomes "12,345".
-        transactionCount.Bind(TextBlock.TextProperty, new Binding("AccountPreview.TotalTransactions") { StringFormat = "{0:N0}" });
+        transactionCount.Bind(TextBlock.TextProperty, new Binding("Preview.TotalTransactions") { StringFormat = "{0:N0}" });
         transactions.Children.Add(transactionCount);
-        transactions.Children.Add(CreateCountNote("AccountPreview.DuplicateTransactions", " duplicates will be skipped"));
+        transactions.Children.Add(CreateCountNote("Preview.DuplicateCount", " duplicates will be skipped"));
 
         var accounts = CreateSummaryCard(grid, 1, new Thickness(4, 0, 4, 0), Symbol.Person, "Accounts");
-        accounts.Children.Add(CreateNewCountText("AccountPreview.NewAccountNamesPreview"));
-        accounts.Children.Add(CreateCountNote("AccountPreview.ExistingAccountCount", " existing will be used"));
+        accounts.Children.Add(CreateNewCountText("Preview.NewAccountCount"));
+        accounts.Children.Add(CreateCountNote("Preview.ExistingAccountCount", " existing will be used"));
 
         var categories = CreateSummaryCard(grid, 2, new Thickness(4, 0, 4, 0), Symbol.Tag, "Categories");
-        categories.Children.Add(CreateNewCountText("AccountPreview.NewCategoryNamesPreview"));
-        categories.Children.Add(CreateCountNote("AccountPreview.ExistingCategoryCount", " existing will be used"));
+        categories.Children.Add(CreateNewCountText("Preview.NewCategoryCount"));
+        categories.Children.Add(CreateCountNote("Preview.ExistingCategoryCount", " existing will be used"));
 
         var payees = CreateSummaryCard(grid, 3, new Thickness(8, 0, 0, 0), Symbol.Building, "Payees");
         var payeeCount = CreateValueText();
-        payeeCount.Bind(TextBlock.TextProperty, new Binding("AccountPreview.TotalPayees") { StringFormat = "{0:N0}" });
+        payeeCount.Bind(TextBlock.TextProperty, new Binding("Preview.NewPayeeCount") { StringFormat = "{0:N0}" });
         payees.Children.Add(payeeCount);
         payees.Children.Add(CreateTextBlock("will be created", 12, null, "TextTertiaryBrush"));
 
@@ -299,7 +299,7 @@ public partial class QboPreviewStepView : UserControl
         text.Inlines.Add(" ");
         var range = new Run { FontWeight = FontWeight.Medium };
         // DateRangeDisplay is shown exactly as the view model formats it.
-        range.Bind(Run.TextProperty, new Binding("DateRangeDisplay"));
+        range.Bind(Run.TextProperty, new Binding("DateRangeText"));
         text.Inlines.Add(range);
         row.Children.Add(text);
 
