@@ -46,3 +46,17 @@ public class PositiveToErrorConverter : IValueConverter
     public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) =>
         throw new NotSupportedException();
 }
+
+/// <summary>
+/// A message in the error colour when the flag is true, the secondary text colour when not.
+/// </summary>
+public class BoolToErrorBrushConverter : IValueConverter
+{
+    public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture) =>
+        value is true
+            ? ThemeResources.Brush("SemanticErrorBrush", "#EF4444")
+            : ThemeResources.Brush("TextSecondaryBrush", "#8B949E");
+
+    public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) =>
+        throw new NotSupportedException();
+}
