@@ -82,15 +82,15 @@ public partial class SetupWizardDialog : UserControl
         Grid.SetColumn(titles, 1);
 
         var title = new TextBlock { FontSize = 20, FontWeight = FontWeight.SemiBold };
-        title.Bind(TextBlock.TextProperty, new Binding("CurrentStepTitle"));
+        title.Bind(TextBlock.TextProperty, new Binding("StepTitle"));
         BindResource(title, TextBlock.ForegroundProperty, "TextPrimaryBrush");
         titles.Children.Add(title);
 
         var subtitle = new TextBlock { FontSize = 12 };
-        subtitle.Bind(TextBlock.TextProperty, new Binding("CurrentStepDescription"));
+        subtitle.Bind(TextBlock.TextProperty, new Binding("ProgressText"));
         BindResource(subtitle, TextBlock.ForegroundProperty, "TextSecondaryBrush");
-        // The subtitle is hidden on the welcome step, so only CurrentStepTitle shows there.
-        subtitle.Bind(Visual.IsVisibleProperty, new Binding("!IsWelcomeStep"));
+        // The subtitle is hidden on the welcome step, so only StepTitle shows there.
+        subtitle.Bind(Visual.IsVisibleProperty, new Binding("!IsOnWelcomeScreen"));
         titles.Children.Add(subtitle);
         grid.Children.Add(titles);
 
@@ -135,14 +135,14 @@ public partial class SetupWizardDialog : UserControl
             HorizontalContentAlignment = HorizontalAlignment.Stretch,
             VerticalContentAlignment = VerticalAlignment.Stretch
         };
-        // The page for each step comes from the view model as CurrentStepContent. Only the welcome
+        // The page for each step comes from the view model as CurrentStepViewModel. Only the welcome
         // and complete pages are built here, so a new step needs no change to this view.
-        stepContent.Bind(ContentControl.ContentProperty, new Binding("CurrentStepContent"));
+        stepContent.Bind(ContentControl.ContentProperty, new Binding("CurrentStepViewModel"));
         // The welcome page, the step content and the complete page share one Panel and are stacked
         // in the same cell. Their IsVisible bindings must keep at most one of them showing. The
-        // step content is hidden only by IsWelcomeStep, so on the complete step it stays visible
-        // unless CurrentStepContent is null there.
-        stepContent.Bind(Visual.IsVisibleProperty, new Binding("!IsWelcomeStep"));
+        // step content is hidden only by IsOnWelcomeScreen, so on the complete step it stays visible
+        // unless CurrentStepViewModel is null there.
+        stepContent.Bind(Visual.IsVisibleProperty, new Binding("!IsOnWelcomeScreen"));
         panel.Children.Add(stepContent);
 
         panel.Children.Add(BuildCompletePage());
@@ -160,7 +160,7 @@ public partial class SetupWizardDialog : UserControl
             VerticalAlignment = VerticalAlignment.Center,
             MaxWidth = 600
         };
-        page.Bind(Visual.IsVisibleProperty, new Binding("IsWelcomeStep"));
+        page.Bind(Visual.IsVisibleProperty, new Binding("IsOnWelcomeScreen"));
 
         var intro = new StackPanel { Spacing = 16, HorizontalAlignment = HorizontalAlignment.Center };
         var introIcon = CreateIcon((Symbol)1682, 64, "AccentPrimaryBrush");
@@ -271,7 +271,7 @@ public partial class SetupWizardDialog : UserControl
             VerticalAlignment = VerticalAlignment.Center,
             MaxWidth = 600
         };
-        page.Bind(Visual.IsVisibleProperty, new Binding("IsCompleteStep"));
+        page.Bind(Visual.IsVisibleProperty, new Binding("IsOnCompletionScreen"));
 
         var intro = new StackPanel { Spacing = 16, HorizontalAlignment = HorizontalAlignment.Center };
         var successIcon = CreateIcon((Symbol)82, 64, "SemanticSuccessBrush");
@@ -309,7 +309,7 @@ public partial class SetupWizardDialog : UserControl
         syncButton.Content = CreateOptionContent(CreateIcon((Symbol)447, 20, null), "Sync Bank Transactions", syncSubtitle);
         options.Children.Add(syncButton);
 
-        var tourButton = CreateOptionButton("StartTourCommand");
+        var tourButton = CreateOptionButton("TakeQuickTourCommand");
         BindResource(tourButton, Button.BackgroundProperty, "BackgroundSecondaryBrush");
         BindResource(tourButton, Button.BorderBrushProperty, "BorderDefaultBrush");
         tourButton.BorderThickness = new Thickness(1);
@@ -343,7 +343,7 @@ public partial class SetupWizardDialog : UserControl
         BindResource(footer, Border.BackgroundProperty, "BackgroundSecondaryBrush");
         // The whole footer, with its checkbox, dots and navigation buttons, is hidden on the
         // welcome page because that page has its own Get Started and Skip Setup buttons.
-        footer.Bind(Visual.IsVisibleProperty, new Binding("!IsWelcomeStep"));
+        footer.Bind(Visual.IsVisibleProperty, new Binding("!IsOnWelcomeScreen"));
 
         var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto,Auto,Auto") };
 
@@ -354,9 +354,9 @@ public partial class SetupWizardDialog : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         Grid.SetColumn(dontShowCheckBox, 0);
-        // Binds to DontShowOnNewDatabase with the default binding mode, which for
+        // Binds to DontShowAgain with the default binding mode, which for
         // CheckBox.IsChecked writes the user's choice back to the view model.
-        dontShowCheckBox.Bind(CheckBox.IsCheckedProperty, new Binding("DontShowOnNewDatabase"));
+        dontShowCheckBox.Bind(CheckBox.IsCheckedProperty, new Binding("DontShowAgain"));
         BindResource(dontShowCheckBox, CheckBox.ForegroundProperty, "TextSecondaryBrush");
         grid.Children.Add(dontShowCheckBox);
 
@@ -369,9 +369,9 @@ public partial class SetupWizardDialog : UserControl
         };
         Grid.SetColumn(progress, 1);
         // The dots and the Skip/Continue pair hide on the complete step, where the option buttons
-        // replace them. The Back button is not tied to IsCompleteStep and relies on CanGoBack
+        // replace them. The Back button is not tied to IsOnCompletionScreen and relies on CanGoBack
         // alone.
-        progress.Bind(Visual.IsVisibleProperty, new Binding("!IsCompleteStep"));
+        progress.Bind(Visual.IsVisibleProperty, new Binding("!IsOnCompletionScreen"));
         // The dot count is fixed at ten, one per step number from 1 to 10, and is not read from
         // the view model. A wizard with more step numbers gets no dot for the later ones, and one
         // with fewer leaves dots that never match.
@@ -402,7 +402,7 @@ public partial class SetupWizardDialog : UserControl
             Margin = new Thickness(0, 0, 12, 0)
         };
         Grid.SetColumn(backButton, 2);
-        backButton.Bind(Button.CommandProperty, new Binding("BackCommand"));
+        backButton.Bind(Button.CommandProperty, new Binding("GoBackCommand"));
         BindResource(backButton, Button.BackgroundProperty, "BackgroundPrimaryBrush");
         BindResource(backButton, Button.BorderBrushProperty, "BorderDefaultBrush");
         // Back is hidden rather than disabled when CanGoBack is false, so its grid column
@@ -412,7 +412,7 @@ public partial class SetupWizardDialog : UserControl
 
         var navigation = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 12 };
         Grid.SetColumn(navigation, 3);
-        navigation.Bind(Visual.IsVisibleProperty, new Binding("!IsCompleteStep"));
+        navigation.Bind(Visual.IsVisibleProperty, new Binding("!IsOnCompletionScreen"));
 
         var skipButton = new Button
         {
@@ -433,7 +433,7 @@ public partial class SetupWizardDialog : UserControl
             MinWidth = 120,
             CornerRadius = new CornerRadius(6)
         };
-        continueButton.Bind(Button.CommandProperty, new Binding("NextCommand"));
+        continueButton.Bind(Button.CommandProperty, new Binding("GoNextCommand"));
         BindResource(continueButton, Button.BackgroundProperty, "AccentPrimaryBrush");
         BindResource(continueButton, Button.ForegroundProperty, "TextOnAccentBrush");
         // Continue is disabled rather than hidden when CanContinue is false, so the footer layout
