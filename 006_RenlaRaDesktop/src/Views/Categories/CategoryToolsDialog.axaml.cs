@@ -72,10 +72,10 @@ public partial class CategoryToolsDialog : UserControl
         Grid.SetColumn(titlePanel, 0);
 
         var showCombo = new ComboBox { MinWidth = 110, FontSize = 12 };
-        showCombo.Bind(ItemsControl.ItemsSourceProperty, new Binding("ShowOptions"));
-        // Selection is by index, so the order of ShowOptions must match how SelectedShowIndex is
-        // interpreted.
-        showCombo.Bind(SelectingItemsControl.SelectedIndexProperty, new Binding("SelectedShowIndex"));
+        showCombo.Bind(ItemsControl.ItemsSourceProperty, new Binding("UsageFilterOptions"));
+        // Selection is by index, so the order of UsageFilterOptions must match how SelectedUsageFilter
+        // is interpreted.
+        showCombo.Bind(SelectingItemsControl.SelectedIndexProperty, new Binding("SelectedUsageFilter"));
 
         var showPanel = new StackPanel
         {
@@ -125,15 +125,15 @@ public partial class CategoryToolsDialog : UserControl
     private Control CreateConsistencyTab()
     {
         var status = new TextBlock { FontSize = 13 };
-        status.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+        status.Bind(TextBlock.TextProperty, new Binding("ReportSummary"));
         BindResource(status, TextBlock.ForegroundProperty, "TextSecondaryBrush");
 
         var payeeFilter = new TextBox { Watermark = "Search payee...", FontSize = 12 };
-        payeeFilter.Bind(TextBox.TextProperty, new Binding("PayeeFilter") { Mode = BindingMode.TwoWay });
+        payeeFilter.Bind(TextBox.TextProperty, new Binding("PayeeSearchText") { Mode = BindingMode.TwoWay });
         Grid.SetColumn(payeeFilter, 0);
 
         var categoryFilter = new TextBox { Watermark = "Search category...", FontSize = 12 };
-        categoryFilter.Bind(TextBox.TextProperty, new Binding("CategoryFilter") { Mode = BindingMode.TwoWay });
+        categoryFilter.Bind(TextBox.TextProperty, new Binding("CategorySearchText") { Mode = BindingMode.TwoWay });
         Grid.SetColumn(categoryFilter, 2);
 
         // The threshold is clamped to 2–20 whole steps. A payee needs at least two transactions
@@ -147,7 +147,7 @@ public partial class CategoryToolsDialog : UserControl
             Width = 80,
             FontSize = 12
         };
-        minimum.Bind(NumericUpDown.ValueProperty, new Binding("MinimumTransactions"));
+        minimum.Bind(NumericUpDown.ValueProperty, new Binding("MinCategoryCount"));
 
         var minimumPanel = new StackPanel
         {
@@ -204,7 +204,7 @@ public partial class CategoryToolsDialog : UserControl
         {
             ItemTemplate = new FuncDataTemplate<PayeeConsistencyRowViewModel>((row, _) => BuildPayeeConsistencyRow(row))
         };
-        rows.Bind(ItemsControl.ItemsSourceProperty, new Binding("PayeeRows"));
+        rows.Bind(ItemsControl.ItemsSourceProperty, new Binding("Rows"));
 
         var scroller = new ScrollViewer
         {
@@ -225,11 +225,11 @@ public partial class CategoryToolsDialog : UserControl
             Margin = new Thickness(0, 12, 0, 0),
             Children = { top, progress, scroller, selectionBar }
         };
-        // Every binding inside this tab resolves against the Consistency object instead of the
-        // dialog's own data context. Paths such as "StatusText", "PayeeRows" and "IsLoading"
-        // therefore refer to members of Consistency. The footer does not inherit this, so it uses
-        // dotted paths like "Consistency.UndoLastCommand".
-        tab.Bind(StyledElement.DataContextProperty, new Binding("Consistency"));
+        // Every binding inside this tab resolves against the PayeeConsistencyTab object instead of the
+        // dialog's own data context. Paths such as "ReportSummary", "Rows" and "IsLoading"
+        // therefore refer to members of PayeeConsistencyTab. The footer does not inherit this, so it
+        // uses dotted paths like "PayeeConsistencyTab.UndoLastCommand".
+        tab.Bind(StyledElement.DataContextProperty, new Binding("PayeeConsistencyTab"));
         return tab;
     }
 
@@ -242,7 +242,7 @@ public partial class CategoryToolsDialog : UserControl
         };
         // The source picker lists only categories in use and offers a no-category choice. That
         // lets the search target uncategorised transactions.
-        fromCategory.Bind(CategoryAutoComplete.CategoriesProperty, new Binding("UsedCategories"));
+        fromCategory.Bind(CategoryAutoComplete.CategoriesProperty, new Binding("FromCategoryLookupItems"));
         fromCategory.Bind(CategoryAutoComplete.SelectedCategoryIdProperty, new Binding("FromCategoryId"));
         var fromPanel = CreateFieldPanel("From Category (in use)", fromCategory);
         Grid.SetColumn(fromPanel, 0);
@@ -287,7 +287,7 @@ public partial class CategoryToolsDialog : UserControl
         Grid.SetRow(filters, 0);
 
         var status = new TextBlock { FontSize = 13, Margin = new Thickness(0, 0, 0, 8) };
-        status.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+        status.Bind(TextBlock.TextProperty, new Binding("SearchSummary"));
         BindResource(status, TextBlock.ForegroundProperty, "TextSecondaryBrush");
         Grid.SetRow(status, 1);
 
@@ -371,8 +371,8 @@ public partial class CategoryToolsDialog : UserControl
         };
         // The target draws on every category and omits the no-category choice, so a move always
         // lands in a real category.
-        targetCategory.Bind(CategoryAutoComplete.CategoriesProperty, new Binding("AllCategories"));
-        targetCategory.Bind(CategoryAutoComplete.SelectedCategoryIdProperty, new Binding("TargetCategoryId"));
+        targetCategory.Bind(CategoryAutoComplete.CategoriesProperty, new Binding("ToCategoryLookupItems"));
+        targetCategory.Bind(CategoryAutoComplete.SelectedCategoryIdProperty, new Binding("ToCategoryId"));
         Grid.SetColumn(targetCategory, 2);
 
         var targetRow = new Grid
@@ -389,10 +389,10 @@ public partial class CategoryToolsDialog : UserControl
             Margin = new Thickness(0, 12, 0, 0),
             Children = { filters, status, progress, transactions, selectionBar, targetRow }
         };
-        // Rebinding the data context here points every path in this tab at BatchReassign. This
+        // Rebinding the data context here points every path in this tab at BatchReassignTab. This
         // includes the shared selection bar and loading bar. The footer stays on the root context
-        // and reaches this object through "BatchReassign." paths.
-        tab.Bind(StyledElement.DataContextProperty, new Binding("BatchReassign"));
+        // and reaches this object through "BatchReassignTab." paths.
+        tab.Bind(StyledElement.DataContextProperty, new Binding("BatchReassignTab"));
         return tab;
     }
 
@@ -403,10 +403,10 @@ public partial class CategoryToolsDialog : UserControl
             Padding = new Thickness(12, 8),
             Content = CreateIconTextContent(Symbol.ArrowUndo, "Undo Last")
         };
-        consistencyUndo.Bind(Button.CommandProperty, new Binding("Consistency.UndoLastCommand"));
-        // Undo for fixes is shown whenever Consistency.CanUndo is true, regardless of the selected
+        consistencyUndo.Bind(Button.CommandProperty, new Binding("PayeeConsistencyTab.UndoLastCommand"));
+        // Undo for fixes is shown whenever PayeeConsistencyTab.CanUndo is true, regardless of the selected
         // tab.
-        consistencyUndo.Bind(Visual.IsVisibleProperty, new Binding("Consistency.CanUndo"));
+        consistencyUndo.Bind(Visual.IsVisibleProperty, new Binding("PayeeConsistencyTab.CanUndo"));
         Grid.SetColumn(consistencyUndo, 0);
 
         var batchUndo = new Button
@@ -414,9 +414,9 @@ public partial class CategoryToolsDialog : UserControl
             Padding = new Thickness(12, 8),
             Content = CreateIconTextContent(Symbol.ArrowUndo, "Undo Last")
         };
-        batchUndo.Bind(Button.CommandProperty, new Binding("BatchReassign.UndoLastCommand"));
-        batchUndo.Bind(Visual.IsVisibleProperty, new Binding("BatchReassign.CanUndo"));
-        // This also sits in column 0. Its visibility depends only on BatchReassign.CanUndo, not on
+        batchUndo.Bind(Button.CommandProperty, new Binding("BatchReassignTab.UndoLastCommand"));
+        batchUndo.Bind(Visual.IsVisibleProperty, new Binding("BatchReassignTab.CanUndo"));
+        // This also sits in column 0. Its visibility depends only on BatchReassignTab.CanUndo, not on
         // which tab is selected.
         Grid.SetColumn(batchUndo, 0);
 
@@ -425,10 +425,10 @@ public partial class CategoryToolsDialog : UserControl
             Padding = new Thickness(16, 8),
             Content = CreateIconTextContent(Symbol.Checkmark, "Apply Fixes")
         };
-        applyFixes.Bind(Button.CommandProperty, new Binding("Consistency.ApplyFixesCommand"));
+        applyFixes.Bind(Button.CommandProperty, new Binding("PayeeConsistencyTab.ApplyFixesCommand"));
         // Apply Fixes is shown only while the consistency tab is selected. It sits in the same
         // column as the batch Apply button.
-        applyFixes.Bind(Visual.IsVisibleProperty, new Binding("IsConsistencyTabSelected"));
+        applyFixes.Bind(Visual.IsVisibleProperty, new Binding("IsPayeeConsistencyTabActive"));
         applyFixes.Classes.Add("accent");
         Grid.SetColumn(applyFixes, 2);
 
@@ -437,8 +437,8 @@ public partial class CategoryToolsDialog : UserControl
             Padding = new Thickness(16, 8),
             Content = CreateIconTextContent(Symbol.Checkmark, "Apply")
         };
-        applyReassign.Bind(Button.CommandProperty, new Binding("BatchReassign.ApplyCommand"));
-        applyReassign.Bind(Visual.IsVisibleProperty, new Binding("IsBatchReassignTabSelected"));
+        applyReassign.Bind(Button.CommandProperty, new Binding("BatchReassignTab.ApplyCommand"));
+        applyReassign.Bind(Visual.IsVisibleProperty, new Binding("IsBatchReassignTabActive"));
         applyReassign.Classes.Add("accent");
         // This shares column 2 with the Apply Fixes button. Visibility follows the tab flags on
         // the root context, so the pair swaps with the selected tab.

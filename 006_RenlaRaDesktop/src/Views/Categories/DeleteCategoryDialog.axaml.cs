@@ -8,7 +8,7 @@ namespace RenlaRa.Desktop.Views.Categories;
 
 /// <summary>
 /// Code-behind for the delete-category dialog; all behaviour comes from bindings to
-/// DeleteCategoryDialogViewModel in the XAML.
+/// DeleteCategoryViewModel in the XAML.
 /// </summary>
 public partial class DeleteCategoryDialog : UserControl
 {

@@ -5,7 +5,7 @@ namespace RenlaRa.Desktop.Views.Transactions.Components;
 public partial class BatchEditDialog : UserControl
 {
     /// <summary>
-    /// Behaviour is bound via x:DataType BatchEditViewModel; compiled bindings.
+    /// Behaviour is bound via x:DataType BatchEditDialogViewModel; compiled bindings.
     /// </summary>
     public BatchEditDialog()
     {
