@@ -75,7 +75,7 @@ public partial class InvoiceEditorView : UserControl
             // The subtotal is centred while VAT and grand total are right-aligned; changing
             // alignment here shifts it against the other totals.
             Grid.SetColumn(subtotalText, 1);
-            subtotalText.Bind(TextBlock.TextProperty, new Binding("SubtotalDisplay"));
+            subtotalText.Bind(TextBlock.TextProperty, new Binding("FormattedSubtotal"));
             subtotalText.Bind(TextBlock.ForegroundProperty, subtotalText.GetResourceObservable("TextPrimaryBrush"));
             grid.Children.Add(subtotalText);
 
@@ -87,7 +87,7 @@ public partial class InvoiceEditorView : UserControl
                 VerticalAlignment = VerticalAlignment.Center
             };
             Grid.SetColumn(vatText, 2);
-            vatText.Bind(TextBlock.TextProperty, new Binding("VatDisplay"));
+            vatText.Bind(TextBlock.TextProperty, new Binding("FormattedTaxAmount"));
             vatText.Bind(TextBlock.ForegroundProperty, vatText.GetResourceObservable("TextPrimaryBrush"));
             grid.Children.Add(vatText);
 
@@ -100,7 +100,7 @@ public partial class InvoiceEditorView : UserControl
                 VerticalAlignment = VerticalAlignment.Center
             };
             Grid.SetColumn(grandTotalText, 3);
-            grandTotalText.Bind(TextBlock.TextProperty, new Binding("GrandTotalDisplay"));
+            grandTotalText.Bind(TextBlock.TextProperty, new Binding("FormattedTotal"));
             grandTotalText.Bind(TextBlock.ForegroundProperty, grandTotalText.GetResourceObservable("TextPrimaryBrush"));
             grid.Children.Add(grandTotalText);
 

@@ -7,7 +7,7 @@ public partial class RecordPaymentDialog : UserControl
 {
     public RecordPaymentDialog()
     {
-        // Bindings expect a RecordPaymentViewModel DataContext, which this view never sets itself.
+        // Bindings expect a RecordPaymentDialogViewModel DataContext, which this view never sets itself.
         InitializeComponent();
     }
 }

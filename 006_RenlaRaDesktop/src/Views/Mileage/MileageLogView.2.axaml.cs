@@ -96,7 +96,7 @@ public partial class MileageLogView : UserControl
         // The rate is a separate Run so only the number is bound and weighted; with {0:C2}, a rate
         // of 0.7 shows as two-decimal currency in the current culture, such as $0.70.
         var rate = new Run { FontWeight = FontWeight.Medium };
-        rate.Bind(Run.TextProperty, new Binding("MileageRate") { StringFormat = "{0:C2}" });
+        rate.Bind(Run.TextProperty, new Binding("CurrentRate") { StringFormat = "{0:C2}" });
 
         var subtitle = new TextBlock
         {
@@ -158,7 +158,7 @@ public partial class MileageLogView : UserControl
         cards.Children.Add(CreateSummaryCard(2, new Thickness(8, 0, 8, 0), "BackgroundSecondaryBrush", "TextSecondaryBrush", "TextPrimaryBrush",
             "Trips", new Binding("TripCount"), "logged trips", valueFont));
         cards.Children.Add(CreateSummaryCard(3, new Thickness(8, 0, 0, 0), "BackgroundSecondaryBrush", "TextSecondaryBrush", "TextPrimaryBrush",
-            "IRS Rate", new Binding("MileageRate") { StringFormat = "{0:C2}" }, "per mile", valueFont));
+            "IRS Rate", new Binding("CurrentRate") { StringFormat = "{0:C2}" }, "per mile", valueFont));
 
         return cards;
     }
@@ -269,12 +269,12 @@ public partial class MileageLogView : UserControl
 
         var vehicleFilter = new ComboBox { MinWidth = 180, Margin = new Thickness(0, 0, 8, 0) };
         Grid.SetColumn(vehicleFilter, 3);
-        vehicleFilter.Bind(ItemsControl.ItemsSourceProperty, new Binding("VehicleFilterOptions"));
+        vehicleFilter.Bind(ItemsControl.ItemsSourceProperty, new Binding("Vehicles"));
         vehicleFilter.Bind(SelectingItemsControl.SelectedValueProperty, new Binding("SelectedVehicleId"));
         // SelectedValue is matched through each option's Id, so SelectedVehicleId must hold an Id
-        // value, not an option object. Each option must expose Id and Name properties.
+        // value, not an option object. Each option must expose Id and DisplayName properties.
         vehicleFilter.SelectedValueBinding = new Binding("Id");
-        vehicleFilter.DisplayMemberBinding = new Binding("Name");
+        vehicleFilter.DisplayMemberBinding = new Binding("DisplayName");
         filterBar.Children.Add(vehicleFilter);
 
         var purposeFilter = new ComboBox { MinWidth = 120 };
@@ -548,9 +548,9 @@ public partial class MileageLogView : UserControl
         });
 
         var destination = new Run { FontWeight = FontWeight.SemiBold };
-        // FallbackValue keeps the Run empty while EntryToDelete is null, so the message reads
+        // FallbackValue keeps the Run empty while EntryBeingModified is null, so the message reads
         // "this trip to ?" instead of showing a binding error.
-        destination.Bind(Run.TextProperty, new Binding("EntryToDelete.Destination") { FallbackValue = "" });
+        destination.Bind(Run.TextProperty, new Binding("EntryBeingModified.Description") { FallbackValue = "" });
 
         var message = new TextBlock
         {

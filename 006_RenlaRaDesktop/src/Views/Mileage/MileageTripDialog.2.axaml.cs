@@ -120,7 +120,7 @@ public partial class MileageTripDialog : UserControl
             HorizontalAlignment = HorizontalAlignment.Stretch,
             FontSize = 14
         };
-        datePicker.Bind(CalendarDatePicker.SelectedDateProperty, new Binding("TripDate"));
+        datePicker.Bind(CalendarDatePicker.SelectedDateProperty, new Binding("Date") { Converter = RenlaRa.Desktop.Converters.DateOnlyToDateTimeConverter.Instance, Mode = BindingMode.TwoWay });
         AutomationProperties.SetAutomationId(datePicker, "MileageTripDatePicker");
 
         var vehicleCombo = new ComboBox
@@ -158,8 +158,8 @@ public partial class MileageTripDialog : UserControl
 
     private static Control CreateEntryModeSelector()
     {
-        var manualButton = CreateModeButton("Manual Entry", "SelectManualEntryCommand", "IsManualEntry", 0);
-        var odometerButton = CreateModeButton("Odometer Reading", "SelectOdometerEntryCommand", "IsOdometerEntry", 1);
+        var manualButton = CreateModeButton("Manual Entry", "SetManualModeCommand", "IsManualMode", 0);
+        var odometerButton = CreateModeButton("Odometer Reading", "SetOdometerModeCommand", "IsOdometerMode", 1);
 
         var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,*") };
         grid.Children.Add(manualButton);
@@ -225,9 +225,9 @@ public partial class MileageTripDialog : UserControl
         grid.Children.Add(roundTripPanel);
 
         var panel = new StackPanel { Spacing = 16 };
-        // Only one of the manual and odometer panels shows at a time, driven by IsManualEntry and
-        // IsOdometerEntry; both panels stay in the tree and keep their bindings while hidden.
-        panel.Bind(Visual.IsVisibleProperty, new Binding("IsManualEntry"));
+        // Only one of the manual and odometer panels shows at a time, driven by IsManualMode and
+        // IsOdometerMode; both panels stay in the tree and keep their bindings while hidden.
+        panel.Bind(Visual.IsVisibleProperty, new Binding("IsManualMode"));
         panel.Children.Add(grid);
         return panel;
     }
@@ -235,7 +235,7 @@ public partial class MileageTripDialog : UserControl
     private static Control CreateOdometerEntryPanel()
     {
         var panel = new StackPanel { Spacing = 16 };
-        panel.Bind(Visual.IsVisibleProperty, new Binding("IsOdometerEntry"));
+        panel.Bind(Visual.IsVisibleProperty, new Binding("IsOdometerMode"));
 
         panel.Children.Add(CreatePairGrid(
             CreateField(CreateFieldLabel("Starting Odometer", false), CreateOdometerInput("StartOdometer"), 0),
@@ -245,7 +245,7 @@ public partial class MileageTripDialog : UserControl
         SetResource(caption, TextBlock.ForegroundProperty, "TextSecondaryBrush");
 
         var value = new TextBlock { FontSize = 14, FontWeight = FontWeight.SemiBold };
-        value.Bind(TextBlock.TextProperty, new Binding("CalculatedMilesDisplay"));
+        value.Bind(TextBlock.TextProperty, new Binding("CalculatedMilesString"));
         SetResource(value, TextBlock.ForegroundProperty, "TextPrimaryBrush");
 
         var row = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
@@ -357,10 +357,10 @@ public partial class MileageTripDialog : UserControl
             FontSize = 12,
             Margin = new Thickness(0, 2, 0, 0)
         };
-        status.Bind(TextBlock.TextProperty, new Binding("RouteStatusMessage"));
+        status.Bind(TextBlock.TextProperty, new Binding("EstimatedDrivingTime"));
         // The status line collapses when the message is null or empty, so no blank row takes space
         // under the buttons.
-        status.Bind(Visual.IsVisibleProperty, new Binding("RouteStatusMessage") { Converter = StringConverters.IsNotNullOrEmpty });
+        status.Bind(Visual.IsVisibleProperty, new Binding("EstimatedDrivingTime") { Converter = StringConverters.IsNotNullOrEmpty });
         SetResource(status, TextBlock.ForegroundProperty, "TextSecondaryBrush");
 
         var panel = new StackPanel { Spacing = 4 };
@@ -414,7 +414,7 @@ public partial class MileageTripDialog : UserControl
         SetResource(caption, TextBlock.ForegroundProperty, "AccentPrimaryBrush");
 
         var amount = new TextBlock { FontSize = 28, FontWeight = FontWeight.Bold };
-        amount.Bind(TextBlock.TextProperty, new Binding("EstimatedDeductionDisplay"));
+        amount.Bind(TextBlock.TextProperty, new Binding("DeductionPreviewString"));
         // Unlike the brushes, the monospace font is looked up once at build time; if the resource
         // is missing or not a FontFamily the amount keeps the default font, and a later theme
         // change does not update it.
@@ -433,7 +433,7 @@ public partial class MileageTripDialog : UserControl
             FontSize = 13,
             HorizontalAlignment = HorizontalAlignment.Right
         };
-        rate.Bind(TextBlock.TextProperty, new Binding("MileageRateDisplay"));
+        rate.Bind(TextBlock.TextProperty, new Binding("RateString"));
         SetResource(rate, TextBlock.ForegroundProperty, "TextSecondaryBrush");
 
         var rateCaption = new TextBlock

@@ -14,9 +14,9 @@ public partial class VehicleManagementView : UserControl
 {
     /// <summary>
     /// Builds one vehicle card with no data context of its own; every Binding here resolves against
-    /// whatever item the card is templated for, so that item must expose Nickname, IsDefault,
-    /// IsActive, DisplayRegistrationNumber, DisplayMakeModel, ToggleActiveTooltip,
-    /// ToggleActiveSymbol and the four commands. A missing member fails the binding silently rather
+    /// whatever item the card is templated for, so that item must expose Name, IsDefault,
+    /// IsActive, DisplayRegistrationNumber, ShortDescription, ToggleActiveTooltip,
+    /// ToggleActiveIcon and the four commands. A missing member fails the binding silently rather
     /// than throwing.
     /// </summary>
     private static Control BuildVehicleCard()
@@ -79,7 +79,7 @@ public partial class VehicleManagementView : UserControl
                                         // The registration line is hidden when the value is null
                                         // or empty, leaving no blank row; the make/model line has
                                         // no such converter and keeps its space even when empty.
-                                        [!TextBlock.TextProperty] = new Binding("Nickname"),
+                                        [!TextBlock.TextProperty] = new Binding("Name"),
                                         FontWeight = Avalonia.Media.FontWeight.SemiBold,
                                         [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("TextPrimaryBrush")
                                     },
@@ -112,7 +112,7 @@ public partial class VehicleManagementView : UserControl
 
                             new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding("DisplayMakeModel"),
+                                [!TextBlock.TextProperty] = new Binding("ShortDescription"),
                                 FontSize = 12,
                                 [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("TextTertiaryBrush")
                             }
@@ -133,7 +133,7 @@ public partial class VehicleManagementView : UserControl
                                 // opposite senses, so a card shows exactly one of them: the badge
                                 // on the default vehicle, the button on every other one.
                                 [ToolTip.TipProperty] = "Set as Default",
-                                [!Button.CommandProperty] = new Binding("SetDefaultCommand"),
+                                [!Button.CommandProperty] = new Binding("SetAsDefaultCommand"),
                                 [!Visual.IsVisibleProperty] = new Binding("!IsDefault"),
                                 Background = Brushes.Transparent,
                                 Padding = new Thickness(8),
@@ -155,7 +155,7 @@ public partial class VehicleManagementView : UserControl
                                 [!Button.CommandProperty] = new Binding("ToggleActiveCommand"),
                                 Background = Brushes.Transparent,
                                 Padding = new Thickness(8),
-                                Content = new SymbolIcon { [!SymbolIcon.SymbolProperty] = new Binding("ToggleActiveSymbol"), FontSize = 16 }
+                                Content = new SymbolIcon { [!SymbolIcon.SymbolProperty] = new Binding("ToggleActiveIcon"), FontSize = 16 }
                             },
 
                             new Button

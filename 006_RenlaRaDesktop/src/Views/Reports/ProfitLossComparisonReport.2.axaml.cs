@@ -97,7 +97,7 @@ public partial class ProfitLossComparisonReport : UserControl
             ItemTemplate = new FuncDataTemplate<ComparisonOption>((_, _) => BuildComparisonOptionTemplate())
         };
         compareCombo[!ItemsControl.ItemsSourceProperty] = new Binding("ComparisonOptions");
-        compareCombo[!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedComparison");
+        compareCombo[!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedComparisonOption");
         toolbarPanel.Children.Add(compareCombo);
 
         var dollarChangeCheck = new CheckBox
@@ -124,7 +124,7 @@ public partial class ProfitLossComparisonReport : UserControl
             VerticalAlignment = VerticalAlignment.Center,
             FontSize = 12
         };
-        percentOfRevenueCheck[!ToggleButton.IsCheckedProperty] = new Binding("ShowPercentOfRevenue");
+        percentOfRevenueCheck[!ToggleButton.IsCheckedProperty] = new Binding("ShowPercentOfIncome");
         toolbarPanel.Children.Add(percentOfRevenueCheck);
 
         var exportButton = new Button
@@ -132,8 +132,8 @@ public partial class ProfitLossComparisonReport : UserControl
             Padding = new Thickness(10, 6),
             VerticalAlignment = VerticalAlignment.Center
         };
-        exportButton[!Button.CommandProperty] = new Binding("ExportCsvCommand");
-        exportButton[!Button.CommandParameterProperty] = new Binding("ExportOptions.Csv");
+        exportButton[!Button.CommandProperty] = new Binding("ExportCommand");
+        exportButton[!Button.CommandParameterProperty] = new Binding("ExportFormats[0]");
         var exportContent = new StackPanel
         {
             Orientation = Orientation.Horizontal,

@@ -6,8 +6,8 @@ namespace RenlaRa.Desktop.Views.Reports.Components;
 public partial class LineDetailPanel : UserControl
 {
     /// <summary>
-    /// Layout and bindings come from LineDetailPanel.axaml; DataContext must be
-    /// ScheduleCLineDetailViewModel.
+    /// Layout and bindings come from LineDetailPanel.axaml; DataContext must be a
+    /// ScheduleCLineItemViewModel (the report's selected line).
     /// </summary>
     public LineDetailPanel()
     {
