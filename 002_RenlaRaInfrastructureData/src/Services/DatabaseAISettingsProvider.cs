@@ -45,8 +45,18 @@ public class DatabaseAISettingsProvider : IChatAISettingsProvider
             {
                 if (_cached is null)
                 {
-                    _cached = _repository.GetAsync().GetAwaiter().GetResult();
-                    _logger.LogDebug("AI settings loaded from the company file");
+                    try
+                    {
+                        _cached = _repository.GetAsync().GetAwaiter().GetResult();
+                        _logger.LogDebug("AI settings loaded from the company file");
+                    }
+                    catch (Exception ex)
+                    {
+                        // A repository whose context was built before any file was open has no
+                        // tables: the defaults apply, and the next read tries again.
+                        _logger.LogWarning(ex, "AI settings could not be read; using defaults");
+                        return AISettings.CreateDefault();
+                    }
                 }
                 return _cached;
             }
