@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
 using RenlaRa.Desktop;
 using RenlaRa.Desktop.ViewModels;
 using RenlaRa.Desktop.ViewModels.Shell;
@@ -50,7 +51,7 @@ public class StartupTests
         ui.Start();
         Assert.True(ui.Join(TimeSpan.FromMinutes(4)), "the program did not finish");
         Assert.Null(failure);
-        Assert.NotEmpty(opened);
+        Assert.True(opened.Count > 10, string.Join(", ", opened));
     }
 
     private static async Task DriveAsync(string profile, List<string> opened)
@@ -85,6 +86,9 @@ public class StartupTests
             entry.SelectCommand.Execute(null);
             var screen = await WaitFor(() => shell.CurrentContent?.GetType() == entry.TargetViewModelType ? shell.CurrentContent : null);
             Dispatcher.UIThread.RunJobs();
+            window.UpdateLayout();
+            // The screen's view is in the window, built from its view model.
+            Assert.Contains(window.GetVisualDescendants(), v => v is UserControl { DataContext: var dc } && dc == screen);
             opened.Add(screen.GetType().Name);
         }
     }
