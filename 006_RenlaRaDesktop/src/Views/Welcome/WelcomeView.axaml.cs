@@ -753,6 +753,34 @@ namespace RenlaRa.Desktop.Views.Welcome
             BindResource(errorText, TextBlock.ForegroundProperty, "ErrorBrush");
             grid.Children.Add(errorText);
 
+            // The panel sits at the foot of the scrolling column, below the recent files and the
+            // theme picker, so a message shown after a click near the top (for example a missing
+            // sample file) would be out of sight. Scroll it into view once it has been laid out.
+            void ShowMessage()
+            {
+                if (errorBorder.IsVisible)
+                {
+                    Avalonia.Threading.Dispatcher.UIThread.Post(
+                        () => errorBorder.BringIntoView(),
+                        Avalonia.Threading.DispatcherPriority.Background);
+                }
+            }
+
+            errorBorder.PropertyChanged += (_, e) =>
+            {
+                if (e.Property == Visual.IsVisibleProperty)
+                {
+                    ShowMessage();
+                }
+            };
+            errorText.PropertyChanged += (_, e) =>
+            {
+                if (e.Property == TextBlock.TextProperty)
+                {
+                    ShowMessage();
+                }
+            };
+
             return errorBorder;
         }
 
