@@ -746,6 +746,12 @@ public partial class RootViewModel : ViewModelBase
 
         await OnDatabaseOpenedAsync();
 
+        // The same open also raised FileOpened, and OnFileOpened shows the shell when it finds the
+        // welcome screen current. Whichever of the two finishes its awaits first shows the shell;
+        // the other must not build a second shell (and a second setup wizard).
+        if (CurrentContent is AppShellViewModel)
+            return;
+
         // The setup wizard starts only for a file created just now, and only when the user setting
         // allows it.
         var triggerWizard = _fileManagementService.IsNewlyCreated && _desktopSettingsService.ShowSetupWizardOnFileCreation;

@@ -74,7 +74,15 @@ public partial class BackupSetupStepViewModel : ViewModelBase, IWizardStep
     
     private static string GetDefaultBackupPath()
     {
-        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "RenlaRa", "Backups");
+        // .NET reports the Documents folder as "" where there is none (a Linux home without
+        // ~/Documents); the home folder stands in then, so the path is never relative.
+        var documents = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+        if (string.IsNullOrEmpty(documents))
+        {
+            documents = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+        }
+
+        return Path.Combine(documents, "RenlaRa", "Backups");
     }
     
     partial void OnBackupPathChanged(string value)

@@ -1201,6 +1201,13 @@ public partial class RecategorizationToolViewModel : ViewModelBase, INavigationA
         try
         {
             var documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+            if (string.IsNullOrEmpty(documentsPath))
+            {
+                // No Documents folder (a Linux home without ~/Documents): the home folder stands
+                // in, so the report is not written relative to the working directory.
+                documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            }
+
             var reportsDir = Path.Combine(documentsPath, "RenlaRa", "Reports");
             Directory.CreateDirectory(reportsDir);
 

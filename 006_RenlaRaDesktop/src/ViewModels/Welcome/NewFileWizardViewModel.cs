@@ -337,8 +337,18 @@ public partial class NewFileWizardViewModel : ViewModelBase
         // Show provider step only when multi-provider feature is enabled
         _showProviderStep = desktopSettingsService?.FeatureMultiProviderEnabled == true;
 
-        // Initialize folder path from settings
-        _folderPath = appSettingsService.DefaultFilePath;
+        // Initialize folder path from settings. The default is built from the Documents folder,
+        // which .NET reports as "" on a system that has none (a Linux home without ~/Documents),
+        // leaving just "RenlaRa" - a path relative to wherever the program was started. Such a
+        // path is anchored in the user's home folder instead.
+        var defaultFolder = appSettingsService.DefaultFilePath;
+        if (!string.IsNullOrWhiteSpace(defaultFolder) && !Path.IsPathRooted(defaultFolder))
+        {
+            defaultFolder = Path.Combine(
+                Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), defaultFolder);
+        }
+
+        _folderPath = defaultFolder ?? string.Empty;
 
         // Populate currencies
         InitializeCurrencies();
