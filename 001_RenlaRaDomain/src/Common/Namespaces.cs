@@ -2,4 +2,3 @@
 // Declaring them lets those directives resolve inside this assembly.
 namespace RenlaRa.Domain.Common.Events { }
 namespace RenlaRa.Domain.Shared.Exceptions { }
-namespace RenlaRa.Domain.Enums { }

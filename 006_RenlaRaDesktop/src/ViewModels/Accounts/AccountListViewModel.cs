@@ -181,7 +181,7 @@ public partial class AccountListViewModel : ViewModelBase, INavigationAware, ICa
     /// Whether the selected account is a loan (can show amortization)
     /// </summary>
     public bool IsSelectedAccountLoan =>
-        SelectedAccount?.AccountType is AppServices.AccountType.Mortgage or AppServices.AccountType.AutoLoan or AppServices.AccountType.StudentLoan or AppServices.AccountType.PersonalLoan or AppServices.AccountType.HELOC;
+        SelectedAccount?.Type is AppServices.AccountType.Mortgage or AppServices.AccountType.AutoLoan or AppServices.AccountType.StudentLoan or AppServices.AccountType.PersonalLoan or AppServices.AccountType.HELOC;
 
     /// <summary>
     /// Whether there are any accounts to display
@@ -1081,7 +1081,7 @@ public partial class AccountListViewModel : ViewModelBase, INavigationAware, ICa
 
             // This switch must stay in step with the page keys in ViewGroupReport. A group named
             // here without a key there would show a report button that does nothing.
-            var group = SelectedAccount.AccountType.GetGroupType();
+            var group = SelectedAccount.Type.GetGroupType();
             return group switch
             {
                 AppServices.AccountGroupType.Loans => "Loan Summary",
@@ -1106,7 +1106,7 @@ public partial class AccountListViewModel : ViewModelBase, INavigationAware, ICa
         if (SelectedAccount is null)
             return;
 
-        var group = SelectedAccount.AccountType.GetGroupType();
+        var group = SelectedAccount.Type.GetGroupType();
         // CashAndBanking and Investments have no summary page, so for them nothing navigates.
         string? pageKey = group switch
         {

@@ -3,12 +3,15 @@ using CommunityToolkit.Mvvm.Input;
 using FluentIcons.Common;
 using RenlaRa.Application.Accounts.DTOs;
 using RenlaRa.Desktop.Services;
+using AppServices = RenlaRa.Desktop.Services;
 
 namespace RenlaRa.Desktop.ViewModels.Accounts;
 
 public partial class AccountRowViewModel : ViewModelBase
 {
-    public Guid Id { get; }
+    public Guid Id { get; init; }
+
+    public Guid AccountId { get => Id; init => Id = value; }
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(HasBankLink))]
@@ -22,7 +25,7 @@ public partial class AccountRowViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(HasDifference))]
     private decimal? _difference;
 
-    public bool HasBankLink => BankBalance.HasValue;
+    public bool HasBankLink => BankBalance.HasValue || HasBankConnection;
 
     /// <summary>
     /// A zero difference counts as reconciled, so only a nonzero value flags a mismatch.
@@ -53,7 +56,38 @@ public partial class AccountRowViewModel : ViewModelBase
     public bool FullDetailsLoaded { get; private set; }
 
     [ObservableProperty]
-    private AccountType _accountType;
+    private AppServices.AccountType _type;
+
+    /// <summary>
+    /// Ledger type and category of the row, with the chip colour of its category.
+    /// </summary>
+    public RenlaRa.Domain.Enums.AccountType? AccountType { get; init; }
+
+    public string? Category { get; init; }
+
+    public string? CategoryColor { get; init; }
+
+    /// <summary>
+    /// Canonical category the row groups under. A bank link turns Banking (or no category on an
+    /// asset) into Checking and Saving into Savings; an EconomicOutlay type wins over its category;
+    /// any other category stands as it is, and without one the ledger type decides.
+    /// </summary>
+    public string ComputedCategory => (HasBankLink, Category, AccountType) switch
+    {
+        (_, _, RenlaRa.Domain.Enums.AccountType.EconomicOutlay) => "EconomicOutlay",
+        (true, "Banking", _) or (true, null, RenlaRa.Domain.Enums.AccountType.Asset) => "Checking",
+        (true, "Saving", _) => "Savings",
+        (_, { } category, _) => category,
+        (_, null, RenlaRa.Domain.Enums.AccountType.Liability) => "Vendor",
+        (_, null, RenlaRa.Domain.Enums.AccountType.Payroll) => "Payroll",
+        (_, null, RenlaRa.Domain.Enums.AccountType.RetainedEarnings
+            or RenlaRa.Domain.Enums.AccountType.Owners_Equity
+            or RenlaRa.Domain.Enums.AccountType.OpeningBalances) => "Equity",
+        (_, null, RenlaRa.Domain.Enums.AccountType.Asset) => "Asset",
+        _ => "Uncategorized"
+    };
+
+    public string GroupKey => ComputedCategory;
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(HasLoanDetails))]
@@ -89,19 +123,19 @@ public partial class AccountRowViewModel : ViewModelBase
     /// <summary>
     /// Only these five types can show loan details; LineOfCredit and CreditCard are excluded.
     /// </summary>
-    public bool IsLoanAccount => AccountType is AccountType.Mortgage
-        or AccountType.AutoLoan
-        or AccountType.StudentLoan
-        or AccountType.PersonalLoan
-        or AccountType.HELOC;
+    public bool IsLoanAccount => Type is AppServices.AccountType.Mortgage
+        or AppServices.AccountType.AutoLoan
+        or AppServices.AccountType.StudentLoan
+        or AppServices.AccountType.PersonalLoan
+        or AppServices.AccountType.HELOC;
 
     public bool HasLoanDetails => IsLoanAccount && LoanDetailsLoaded;
 
     /// <summary>
-    /// Get-only, so the icon is fixed from the type string at construction and does not follow
-    /// later AccountType changes.
+    /// Set once, so the icon is fixed from the type string at construction and does not follow
+    /// later Type changes.
     /// </summary>
-    public Symbol Icon { get; }
+    public Symbol Icon { get; init; }
 
     [ObservableProperty]
     private decimal _balance;
@@ -135,12 +169,14 @@ public partial class AccountRowViewModel : ViewModelBase
     private bool _hasCredentials;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasBankLink))]
     private bool _hasBankConnection;
 
     [ObservableProperty]
     private int _transactionCount;
 
-    public string AccountTypeDisplay => AccountType.GetDisplayName();
+    public string AccountTypeDisplay { get => _accountTypeDisplay ?? Type.GetDisplayName(); init => _accountTypeDisplay = value; }
+    private readonly string? _accountTypeDisplay;
 
     /// <summary>
     /// Display text for last activity date.
@@ -149,8 +185,10 @@ public partial class AccountRowViewModel : ViewModelBase
     /// </summary>
     public string LastSyncedDisplay
     {
+        init => _lastSyncedDisplay = value;
         get
         {
+            if (_lastSyncedDisplay != null) return _lastSyncedDisplay;
             // Connected accounts show sync age; all others show the last transaction date as an
             // as-of date.
             if (HasBankConnection)
@@ -166,6 +204,8 @@ public partial class AccountRowViewModel : ViewModelBase
             }
         }
     }
+
+    private readonly string? _lastSyncedDisplay;
 
     /// <summary>
     /// Compares against local DateTime.Now with no kind conversion. Counts are truncated, e.g. 90
@@ -209,11 +249,13 @@ public partial class AccountRowViewModel : ViewModelBase
     public Action<AccountRowViewModel>? OnDeleteRequested { get; set; }
     public Action<AccountRowViewModel>? OnHideToggleRequested { get; set; }
 
+    public AccountRowViewModel() { }
+
     public AccountRowViewModel(AccountSummaryDto dto)
     {
         Id = dto.Id;
         Name = dto.Name;
-        AccountType = ParseAccountType(dto.AccountType);
+        Type = ParseAccountType(dto.AccountType);
         Balance = dto.CurrentBalance;
         BankBalance = dto.BankBalance;
         ReconciledBalance = dto.ReconciledBalance;
@@ -238,7 +280,7 @@ public partial class AccountRowViewModel : ViewModelBase
     {
         Id = dto.Id;
         Name = dto.Name;
-        AccountType = ParseAccountType(dto.AccountType);
+        Type = ParseAccountType(dto.AccountType);
         Balance = dto.CurrentBalance;
         Institution = dto.InstitutionName;
         AccountNumber = dto.AccountNumberMasked;
@@ -254,35 +296,35 @@ public partial class AccountRowViewModel : ViewModelBase
     /// Any unrecognized or renamed type string maps to OtherAsset, so IsLoanAccount is false for
     /// it.
     /// </summary>
-    private static AccountType ParseAccountType(string accountType) => accountType switch
+    private static AppServices.AccountType ParseAccountType(string accountType) => accountType switch
     {
-        "Checking" => AccountType.Checking,
-        "Savings" => AccountType.Savings,
-        "MoneyMarket" => AccountType.MoneyMarket,
-        "Cash" => AccountType.Cash,
-        "CreditCard" => AccountType.CreditCard,
-        "LineOfCredit" => AccountType.LineOfCredit,
-        "Brokerage" => AccountType.Brokerage,
-        "TraditionalIRA" => AccountType.TraditionalIRA,
-        "RothIRA" => AccountType.RothIRA,
-        "Account401k" => AccountType.Account401k,
-        "Account403b" => AccountType.Account403b,
-        "Plan529" => AccountType.Plan529,
-        "HSA" => AccountType.HSA,
-        "CryptoWallet" => AccountType.CryptoWallet,
-        "RSU" => AccountType.RSU,
-        "Mortgage" => AccountType.Mortgage,
-        "AutoLoan" => AccountType.AutoLoan,
-        "StudentLoan" => AccountType.StudentLoan,
-        "PersonalLoan" => AccountType.PersonalLoan,
-        "HELOC" => AccountType.HELOC,
-        "RealEstate" => AccountType.RealEstate,
-        "Vehicle" => AccountType.Vehicle,
-        "OtherAsset" => AccountType.OtherAsset,
-        "AccountsReceivable" => AccountType.AccountsReceivable,
-        "AccountsPayable" => AccountType.AccountsPayable,
-        "OtherLiability" => AccountType.OtherLiability,
-        _ => AccountType.OtherAsset
+        "Checking" => AppServices.AccountType.Checking,
+        "Savings" => AppServices.AccountType.Savings,
+        "MoneyMarket" => AppServices.AccountType.MoneyMarket,
+        "Cash" => AppServices.AccountType.Cash,
+        "CreditCard" => AppServices.AccountType.CreditCard,
+        "LineOfCredit" => AppServices.AccountType.LineOfCredit,
+        "Brokerage" => AppServices.AccountType.Brokerage,
+        "TraditionalIRA" => AppServices.AccountType.TraditionalIRA,
+        "RothIRA" => AppServices.AccountType.RothIRA,
+        "Account401k" => AppServices.AccountType.Account401k,
+        "Account403b" => AppServices.AccountType.Account403b,
+        "Plan529" => AppServices.AccountType.Plan529,
+        "HSA" => AppServices.AccountType.HSA,
+        "CryptoWallet" => AppServices.AccountType.CryptoWallet,
+        "RSU" => AppServices.AccountType.RSU,
+        "Mortgage" => AppServices.AccountType.Mortgage,
+        "AutoLoan" => AppServices.AccountType.AutoLoan,
+        "StudentLoan" => AppServices.AccountType.StudentLoan,
+        "PersonalLoan" => AppServices.AccountType.PersonalLoan,
+        "HELOC" => AppServices.AccountType.HELOC,
+        "RealEstate" => AppServices.AccountType.RealEstate,
+        "Vehicle" => AppServices.AccountType.Vehicle,
+        "OtherAsset" => AppServices.AccountType.OtherAsset,
+        "AccountsReceivable" => AppServices.AccountType.AccountsReceivable,
+        "AccountsPayable" => AppServices.AccountType.AccountsPayable,
+        "OtherLiability" => AppServices.AccountType.OtherLiability,
+        _ => AppServices.AccountType.OtherAsset
     };
 
     /// <summary>
@@ -394,7 +436,9 @@ public partial class AccountRowViewModel : ViewModelBase
     [RelayCommand]
     private void Edit() => OnEditRequested?.Invoke(this);
 
-    [RelayCommand]
+    public IRelayCommand DeleteCommand { get => _deleteCommand ??= new RelayCommand(Delete); init => _deleteCommand = value; }
+    private IRelayCommand? _deleteCommand;
+
     private void Delete() => OnDeleteRequested?.Invoke(this);
 
     [RelayCommand]

@@ -38,7 +38,8 @@ public partial class LoanRatePeriodRowViewModel : ObservableObject
 public partial class AccountGroupViewModel : ViewModelBase
 {
     public AccountGroupType GroupType { get; }
-    public string DisplayName => GroupType.GetGroupDisplayName();
+    public string DisplayName { get => _displayName ?? GroupType.GetGroupDisplayName(); init => _displayName = value; }
+    private readonly string? _displayName;
     public ObservableCollection<AccountRowViewModel> Accounts { get; } = new();
 
     [ObservableProperty] private bool _isExpanded = true;
@@ -50,6 +51,8 @@ public partial class AccountGroupViewModel : ViewModelBase
     /// </summary>
     public bool HasAccounts => Accounts.Count > 0;
     public int AccountCount => Accounts.Count;
+
+    public AccountGroupViewModel() { }
 
     public AccountGroupViewModel(AccountGroupType groupType)
     {
