@@ -138,7 +138,7 @@ public partial class CategoryTreeView : UserControl
             Content = CreateIcon(Symbol.GroupList, 14)
         };
         Grid.SetColumn(groupByTypeToggle, 3);
-        groupByTypeToggle.Bind(ToggleButton.IsCheckedProperty, new Binding("GroupByType") { Mode = BindingMode.TwoWay });
+        groupByTypeToggle.Bind(ToggleButton.IsCheckedProperty, new Binding("IsGroupedByType") { Mode = BindingMode.TwoWay });
         ToolTip.SetTip(groupByTypeToggle, "Group by category type");
 
         var searchBar = new Border
@@ -191,9 +191,9 @@ public partial class CategoryTreeView : UserControl
                         ColumnDefinitions = new ColumnDefinitions("*,Auto"),
                         Children = { filtersTitle, clearFiltersButton }
                     },
-                    CreateFilterRow("Usage", CategoryManagerViewModel.UsageTypeFilterOptions, "UsageTypeFilter"),
-                    CreateFilterRow("Sched C", CategoryManagerViewModel.YesNoFilterOptions, "ScheduleCFilter"),
-                    CreateFilterRow("Hidden", CategoryManagerViewModel.YesNoFilterOptions, "HiddenFilter")
+                    CreateFilterRow("Usage", CategoryManagerViewModel.UsageTypeFilterOptions, "FilterUsageType"),
+                    CreateFilterRow("Sched C", CategoryManagerViewModel.YesNoFilterOptions, "FilterScheduleC"),
+                    CreateFilterRow("Hidden", CategoryManagerViewModel.YesNoFilterOptions, "FilterHidden")
                 }
             }
         };

@@ -62,7 +62,7 @@ public partial class CategoryTreeView : UserControl
         // not a row has children.
         grid.Children.Add(expandButton);
         Grid.SetColumn(expandButton, 0);
-        expandButton.Bind(Button.CommandProperty, new Binding("ToggleCommand"));
+        expandButton.Bind(Button.CommandProperty, new Binding("ToggleExpandedCommand"));
         expandButton.Bind(Visual.IsVisibleProperty, new Binding("HasChildren"));
         expandButton.Width = 24;
         expandButton.Height = 24;
@@ -120,7 +120,7 @@ public partial class CategoryTreeView : UserControl
         };
         usageWarning.Bind(TextBlock.ForegroundProperty, usageWarning.GetResourceObservable("SemanticWarningBrush"));
         ToolTip.SetTip(usageWarning, "Usage type not set");
-        usageWarning.Bind(Visual.IsVisibleProperty, new Binding("HasNoUsageType"));
+        usageWarning.Bind(Visual.IsVisibleProperty, new Binding("IsNotSet"));
         markerPanel.Children.Add(usageWarning);
 
         var namePanel = new StackPanel
@@ -149,7 +149,7 @@ public partial class CategoryTreeView : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         ToolTip.SetTip(deductibleMarker, "Schedule C Deductible");
-        deductibleMarker.Bind(Visual.IsVisibleProperty, new Binding("IsScheduleCDeductible"));
+        deductibleMarker.Bind(Visual.IsVisibleProperty, new Binding("IsTaxDeductible"));
         namePanel.Children.Add(deductibleMarker);
 
         var countText = new TextBlock

@@ -69,9 +69,9 @@ public partial class MileageLogView : UserControl
         contentGrid.Children.Add(CreateEmptyState());
         contentGrid.Children.Add(CreateEntriesList());
 
-        root.Children.Add(CreateOverlay("IsTripDialogOpen", CreateDialogHost("TripDialog", 1000)));
-        root.Children.Add(CreateOverlay("IsVehicleManagementOpen", CreateDialogHost("VehicleManagement", 950)));
-        root.Children.Add(CreateOverlay("IsDeleteConfirmationOpen", CreateDeleteConfirmation()));
+        root.Children.Add(CreateOverlay("IsTripDialogOpen", CreateDialogHost("TripDialogViewModel", 1000)));
+        root.Children.Add(CreateOverlay("IsVehicleManagementOpen", CreateDialogHost("VehicleManagementViewModel", 950)));
+        root.Children.Add(CreateOverlay("IsDeleteDialogOpen", CreateDeleteConfirmation()));
     }
 
     /// <summary>
@@ -224,9 +224,9 @@ public partial class MileageLogView : UserControl
         Grid.SetRow(filterBar, 2);
 
         var quickFilters = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
-        quickFilters.Children.Add(CreateQuickFilterButton("This Year", "FilterThisYearCommand"));
-        quickFilters.Children.Add(CreateQuickFilterButton("Last Year", "FilterLastYearCommand"));
-        quickFilters.Children.Add(CreateQuickFilterButton("This Month", "FilterThisMonthCommand"));
+        quickFilters.Children.Add(CreateQuickFilterButton("This Year", "SetThisYearCommand"));
+        quickFilters.Children.Add(CreateQuickFilterButton("Last Year", "SetLastYearCommand"));
+        quickFilters.Children.Add(CreateQuickFilterButton("This Month", "SetThisMonthCommand"));
         filterBar.Children.Add(quickFilters);
 
         var dateRange = new StackPanel
@@ -238,7 +238,7 @@ public partial class MileageLogView : UserControl
         Grid.SetColumn(dateRange, 1);
 
         var startDate = new CalendarDatePicker { Watermark = "Start Date", MinWidth = 130 };
-        startDate.Bind(CalendarDatePicker.SelectedDateProperty, new Binding("StartDate"));
+        startDate.Bind(CalendarDatePicker.SelectedDateProperty, new Binding("StartDateAsDateTime"));
         dateRange.Children.Add(startDate);
 
         var separator = new TextBlock { Text = "to", VerticalAlignment = VerticalAlignment.Center };
@@ -246,7 +246,7 @@ public partial class MileageLogView : UserControl
         dateRange.Children.Add(separator);
 
         var endDate = new CalendarDatePicker { Watermark = "End Date", MinWidth = 130 };
-        endDate.Bind(CalendarDatePicker.SelectedDateProperty, new Binding("EndDate"));
+        endDate.Bind(CalendarDatePicker.SelectedDateProperty, new Binding("EndDateAsDateTime"));
         dateRange.Children.Add(endDate);
         filterBar.Children.Add(dateRange);
 
@@ -361,7 +361,7 @@ public partial class MileageLogView : UserControl
         panel.Children.Add(message);
 
         var retryButton = new Button { Content = "Retry", HorizontalAlignment = HorizontalAlignment.Center };
-        retryButton.Bind(Button.CommandProperty, new Binding("RefreshCommand"));
+        retryButton.Bind(Button.CommandProperty, new Binding("LoadDataCommand"));
         panel.Children.Add(retryButton);
 
         card.Child = panel;

@@ -170,9 +170,9 @@ namespace RenlaRa.Desktop.Views.Payees
                 Margin = new Thickness(0, 0, 0, 24),
                 Children =
                 {
-                    BuildStatCard(0, "Active Payees", "ActivePayeeCount",
+                    BuildStatCard(0, "Active Payees", "ActivePayees",
                         "SemanticSuccessMutedBrush", "SemanticSuccessBrush", new Thickness(0, 0, 8, 0)),
-                    BuildStatCard(1, "With Default Category", "PayeesWithDefaultCategoryCount",
+                    BuildStatCard(1, "With Default Category", "CategorizedPayees",
                         "AccentPrimaryMutedBrush", "AccentPrimaryBrush", new Thickness(8, 0, 0, 0))
                 }
             };
