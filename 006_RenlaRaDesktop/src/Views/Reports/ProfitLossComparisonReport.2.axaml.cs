@@ -212,7 +212,7 @@ public partial class ProfitLossComparisonReport : UserControl
         headerPanel.Children.Add(titleText);
 
         var businessText = new TextBlock();
-        businessText[!TextBlock.TextProperty] = new Binding("BusinessName");
+        businessText[!TextBlock.TextProperty] = new Binding("DisplayCompanyName");
         businessText.Classes.Add("report-paper-business");
         headerPanel.Children.Add(businessText);
 
@@ -262,7 +262,7 @@ public partial class ProfitLossComparisonReport : UserControl
         {
             ItemTemplate = new FuncDataTemplate<ComparisonLineItem>((_, _) => BuildCategoryRowTemplate())
         };
-        categoryItems[!ItemsControl.ItemsSourceProperty] = new Binding("LineItems");
+        categoryItems[!ItemsControl.ItemsSourceProperty] = new Binding("ReportLines");
         categoryPanel.Children.Add(categoryItems);
 
         // Scrollable period data
@@ -300,7 +300,7 @@ public partial class ProfitLossComparisonReport : UserControl
         {
             ItemTemplate = new FuncDataTemplate<ComparisonLineItem>((_, _) => BuildDataRowTemplate())
         };
-        dataRows[!ItemsControl.ItemsSourceProperty] = new Binding("LineItems");
+        dataRows[!ItemsControl.ItemsSourceProperty] = new Binding("ReportLines");
         dataPanel.Children.Add(dataRows);
 
         NameScope.SetNameScope(this, nameScope);
