@@ -125,7 +125,7 @@ public partial class LineItemDialog : UserControl
             Content = "From Service",
             Padding = new Thickness(16, 10)
         };
-        SetBinding(fromService, ToggleButton.IsCheckedProperty, "IsFromService");
+        SetBinding(fromService, ToggleButton.IsCheckedProperty, "UseService");
         options.Children.Add(fromService);
 
         var customEntry = new RadioButton
@@ -135,9 +135,9 @@ public partial class LineItemDialog : UserControl
             Padding = new Thickness(16, 10)
         };
         // Both radio buttons share the group "Source", so checking Custom Entry unchecks From
-        // Service, and the IsFromService binding on that button then carries the change to the
+        // Service, and the UseService binding on that button then carries the change to the
         // view model. This button only mirrors the negated value.
-        SetBinding(customEntry, ToggleButton.IsCheckedProperty, "!IsFromService");
+        SetBinding(customEntry, ToggleButton.IsCheckedProperty, "!UseService");
         options.Children.Add(customEntry);
 
         toggle.Child = options;
@@ -152,7 +152,7 @@ public partial class LineItemDialog : UserControl
     {
         var picker = new StackPanel { Spacing = 12 };
         // The whole picker is hidden for custom entries, but its bindings stay live.
-        SetBinding(picker, Visual.IsVisibleProperty, "IsFromService");
+        SetBinding(picker, Visual.IsVisibleProperty, "UseService");
 
         picker.Children.Add(CreateFieldLabel("Select Service"));
         picker.Children.Add(CreateSelectedServiceCard());
@@ -177,7 +177,7 @@ public partial class LineItemDialog : UserControl
         details.Children.Add(name);
 
         var rate = new TextBlock { FontSize = 13 };
-        SetBinding(rate, TextBlock.TextProperty, "SelectedServiceRateDisplay");
+        SetBinding(rate, TextBlock.TextProperty, "FormattedRate");
         SetMonospaceFont(rate);
         SetResource(rate, TextBlock.ForegroundProperty, "AccentPrimaryBrush");
         details.Children.Add(rate);
@@ -194,7 +194,7 @@ public partial class LineItemDialog : UserControl
         Grid.SetColumn(clearButton, 1);
         // Clearing the selection hides this card and brings back the search through
         // HasSelectedService.
-        SetBinding(clearButton, Button.CommandProperty, "ClearSelectedServiceCommand");
+        SetBinding(clearButton, Button.CommandProperty, "ClearServiceCommand");
         grid.Children.Add(clearButton);
 
         card.Child = grid;
@@ -231,10 +231,10 @@ public partial class LineItemDialog : UserControl
         };
         SetResource(results, Border.BackgroundProperty, "BackgroundPrimaryBrush");
         SetResource(results, Border.BorderBrushProperty, "BorderDefaultBrush");
-        // Search results and the full list bind to opposite values of IsSearchingServices, so they
+        // Search results and the full list bind to opposite values of ShowSearchResults, so they
         // swap and never show together. The recent list follows its own flag and can show
         // alongside either.
-        SetBinding(results, Visual.IsVisibleProperty, "IsSearchingServices");
+        SetBinding(results, Visual.IsVisibleProperty, "ShowSearchResults");
 
         var resultList = new ItemsControl
         {
@@ -260,7 +260,7 @@ public partial class LineItemDialog : UserControl
         search.Children.Add(recent);
 
         var allServices = new StackPanel { Spacing = 6 };
-        SetBinding(allServices, Visual.IsVisibleProperty, "!IsSearchingServices");
+        SetBinding(allServices, Visual.IsVisibleProperty, "!ShowSearchResults");
         allServices.Children.Add(CreateListCaption("All Services"));
 
         var allServicesBorder = new Border { CornerRadius = new CornerRadius(8), MaxHeight = 150 };
@@ -387,7 +387,7 @@ public partial class LineItemDialog : UserControl
         totalPanel.Children.Add(totalLabel);
 
         var totalValue = new TextBlock { FontSize = 24, FontWeight = FontWeight.SemiBold };
-        SetBinding(totalValue, TextBlock.TextProperty, "LineTotalDisplay");
+        SetBinding(totalValue, TextBlock.TextProperty, "FormattedAmount");
         SetMonospaceFont(totalValue);
         SetResource(totalValue, TextBlock.ForegroundProperty, "AccentPrimaryBrush");
         totalPanel.Children.Add(totalValue);
@@ -415,7 +415,7 @@ public partial class LineItemDialog : UserControl
             IncludeNoCategoryOption = true,
             HorizontalAlignment = HorizontalAlignment.Stretch
         };
-        SetBinding(categoryInput, CategoryAutoComplete.CategoriesProperty, "Categories");
+        SetBinding(categoryInput, CategoryAutoComplete.CategoriesProperty, "CategoryItems");
         // The default mode is used here, so whether a picked category reaches CategoryId depends
         // on how the control registers this property.
         SetBinding(categoryInput, CategoryAutoComplete.SelectedCategoryIdProperty, "CategoryId");
@@ -490,9 +490,9 @@ public partial class LineItemDialog : UserControl
         };
         Grid.SetColumn(saveButton, 2);
         SetBinding(saveButton, Button.CommandProperty, "SaveCommand");
-        // The button is enabled only when CanSave is true and SaveCommand can also execute, so
+        // The button is enabled only when IsValid is true and SaveCommand can also execute, so
         // either one can disable it.
-        SetBinding(saveButton, InputElement.IsEnabledProperty, "CanSave");
+        SetBinding(saveButton, InputElement.IsEnabledProperty, "IsValid");
         SetResource(saveButton, TemplatedControl.BackgroundProperty, "AccentPrimaryBrush");
         SetResource(saveButton, TemplatedControl.ForegroundProperty, "TextInverseBrush");
         AutomationProperties.SetAutomationId(saveButton, "LineItemSaveButton");
@@ -505,9 +505,9 @@ public partial class LineItemDialog : UserControl
             Height = 16,
             IsIndeterminate = true
         };
-        // The ring shows only while IsSaving is true; the label stays, so the button width barely
-        // changes during a save.
-        SetBinding(progress, Visual.IsVisibleProperty, "IsSaving");
+        // The ring shows only while IsLoading is true; the label stays, so the button width barely
+        // changes while the dialog loads.
+        SetBinding(progress, Visual.IsVisibleProperty, "IsLoading");
         saveContent.Children.Add(progress);
 
         saveContent.Children.Add(new TextBlock { Text = "Save Line Item" });

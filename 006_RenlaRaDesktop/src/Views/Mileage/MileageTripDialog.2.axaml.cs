@@ -56,7 +56,7 @@ public partial class MileageTripDialog : UserControl
     private static Control CreateHeader()
     {
         var title = new TextBlock { FontSize = 20, FontWeight = FontWeight.SemiBold };
-        title.Bind(TextBlock.TextProperty, new Binding("DialogTitle"));
+        title.Bind(TextBlock.TextProperty, new Binding("Title"));
         SetResource(title, TextBlock.ForegroundProperty, "TextPrimaryBrush");
 
         var closeButton = new Button
@@ -238,8 +238,8 @@ public partial class MileageTripDialog : UserControl
         panel.Bind(Visual.IsVisibleProperty, new Binding("IsOdometerMode"));
 
         panel.Children.Add(CreatePairGrid(
-            CreateField(CreateFieldLabel("Starting Odometer", false), CreateOdometerInput("StartOdometer"), 0),
-            CreateField(CreateFieldLabel("Ending Odometer", false), CreateOdometerInput("EndOdometer"), 2)));
+            CreateField(CreateFieldLabel("Starting Odometer", false), CreateOdometerInput("OdometerStart"), 0),
+            CreateField(CreateFieldLabel("Ending Odometer", false), CreateOdometerInput("OdometerEnd"), 2)));
 
         var caption = new TextBlock { Text = "Calculated Miles:", FontSize = 14 };
         SetResource(caption, TextBlock.ForegroundProperty, "TextSecondaryBrush");

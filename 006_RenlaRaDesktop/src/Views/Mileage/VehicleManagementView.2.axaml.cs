@@ -123,7 +123,7 @@ public partial class VehicleManagementView : UserControl
 
     /// <summary>
     /// Four states share one Panel cell and overlap. Only the view model's IsLoading, HasError,
-    /// IsEmpty and HasVehicles flags decide which one shows. If more than one is true at once, they
+    /// ShowEmptyState and HasVehicles flags decide which one shows. If more than one is true at once, they
     /// draw stacked over each other.
     /// </summary>
     private Control BuildContentArea()
@@ -187,7 +187,7 @@ public partial class VehicleManagementView : UserControl
             Content = "Retry",
             HorizontalAlignment = HorizontalAlignment.Center
         };
-        BindPath(retryButton, Button.CommandProperty, "RetryCommand");
+        BindPath(retryButton, Button.CommandProperty, "LoadVehiclesCommand");
         errorContent.Children.Add(retryButton);
 
         error.Child = errorContent;
@@ -200,7 +200,7 @@ public partial class VehicleManagementView : UserControl
             VerticalAlignment = VerticalAlignment.Center,
             Spacing = 16
         };
-        BindPath(empty, Visual.IsVisibleProperty, "IsEmpty");
+        BindPath(empty, Visual.IsVisibleProperty, "ShowEmptyState");
 
         var emptyIcon = new SymbolIcon
         {
@@ -306,7 +306,7 @@ public partial class VehicleManagementView : UserControl
 
     /// <summary>
     /// The TextBox.Text binding uses the property's default mode, which is two-way for
-    /// TextBox.Text, so typed text flows back into the Editor view model.
+    /// TextBox.Text, so typed text flows back into the VehicleDialogViewModel.
     /// </summary>
     private static TextBox CreateTextField(string path, string watermark)
     {
@@ -345,13 +345,13 @@ public partial class VehicleManagementView : UserControl
 
     /// <summary>
     /// Spans all three root rows so it covers the whole view, and it is shown only while
-    /// IsEditorOpen is true.
+    /// IsVehicleDialogOpen is true.
     /// </summary>
     private Control BuildEditorOverlay()
     {
         var overlay = new Panel();
         Grid.SetRowSpan(overlay, 3);
-        BindPath(overlay, Visual.IsVisibleProperty, "IsEditorOpen");
+        BindPath(overlay, Visual.IsVisibleProperty, "IsVehicleDialogOpen");
 
         // A Border with a background takes part in hit testing. This full-size layer therefore
         // catches pointer input and keeps clicks from reaching the list underneath.
@@ -410,7 +410,7 @@ public partial class VehicleManagementView : UserControl
             FontSize = 20,
             FontWeight = FontWeight.SemiBold
         };
-        BindPath(title, TextBlock.TextProperty, "Editor.Title");
+        BindPath(title, TextBlock.TextProperty, "VehicleDialogViewModel.Title");
         BindResource(title, TextBlock.ForegroundProperty, "TextPrimaryBrush");
         headerGrid.Children.Add(title);
 
@@ -428,7 +428,7 @@ public partial class VehicleManagementView : UserControl
             }
         };
         Grid.SetColumn(dismissButton, 1);
-        BindPath(dismissButton, Button.CommandProperty, "Editor.CancelCommand");
+        BindPath(dismissButton, Button.CommandProperty, "VehicleDialogViewModel.CancelCommand");
         headerGrid.Children.Add(dismissButton);
 
         header.Child = headerGrid;
@@ -476,7 +476,7 @@ public partial class VehicleManagementView : UserControl
         BindResource(requiredMark, TextBlock.ForegroundProperty, "SemanticErrorBrush");
         nameLabel.Children.Add(requiredMark);
         nameField.Children.Add(nameLabel);
-        nameField.Children.Add(CreateTextField("Editor.Name", "e.g., My Car, Work Truck"));
+        nameField.Children.Add(CreateTextField("VehicleDialogViewModel.Name", "e.g., My Car, Work Truck"));
         details.Children.Add(nameField);
 
         var makeModel = new Grid
@@ -486,19 +486,19 @@ public partial class VehicleManagementView : UserControl
         var makeField = new StackPanel { Spacing = 6 };
         Grid.SetColumn(makeField, 0);
         makeField.Children.Add(CreateFieldLabel("Make"));
-        makeField.Children.Add(CreateTextField("Editor.Make", "e.g., Toyota"));
+        makeField.Children.Add(CreateTextField("VehicleDialogViewModel.Make", "e.g., Toyota"));
         makeModel.Children.Add(makeField);
 
         var modelField = new StackPanel { Spacing = 6 };
         Grid.SetColumn(modelField, 2);
         modelField.Children.Add(CreateFieldLabel("Model"));
-        modelField.Children.Add(CreateTextField("Editor.Model", "e.g., Camry"));
+        modelField.Children.Add(CreateTextField("VehicleDialogViewModel.Model", "e.g., Camry"));
         makeModel.Children.Add(modelField);
         details.Children.Add(makeModel);
 
         var yearField = new StackPanel { Spacing = 6 };
         yearField.Children.Add(CreateFieldLabel("Year"));
-        // DecimalPlaces 0 limits the year to whole numbers. The value binds to Editor.Year, so the
+        // DecimalPlaces 0 limits the year to whole numbers. The value binds to VehicleDialogViewModel.Year, so the
         // type of that property must be one NumericTextBox.Value can convert to.
         var yearBox = new NumericTextBox
         {
@@ -506,7 +506,7 @@ public partial class VehicleManagementView : UserControl
             MaxWidth = 150,
             HorizontalAlignment = HorizontalAlignment.Left
         };
-        BindPath(yearBox, NumericTextBox.ValueProperty, "Editor.Year");
+        BindPath(yearBox, NumericTextBox.ValueProperty, "VehicleDialogViewModel.Year");
         yearField.Children.Add(yearBox);
         details.Children.Add(yearField);
 
@@ -530,19 +530,19 @@ public partial class VehicleManagementView : UserControl
         {
             Content = CreateOptionContent("Set as default vehicle", "This vehicle will be pre-selected for new trips")
         };
-        BindPath(defaultCheck, ToggleButton.IsCheckedProperty, "Editor.IsDefault");
+        BindPath(defaultCheck, ToggleButton.IsCheckedProperty, "VehicleDialogViewModel.SetAsDefault");
         // The leading "!" negates the bound value. The default checkbox is shown only when not in
         // edit mode, and the active checkbox only when in edit mode, so exactly one of them is
         // ever visible.
-        BindPath(defaultCheck, Visual.IsVisibleProperty, "!Editor.IsEditMode");
+        BindPath(defaultCheck, Visual.IsVisibleProperty, "!VehicleDialogViewModel.IsEditing");
         optionsList.Children.Add(defaultCheck);
 
         var activeCheck = new CheckBox
         {
             Content = CreateOptionContent("Vehicle is active", "Inactive vehicles won't appear in dropdowns")
         };
-        BindPath(activeCheck, ToggleButton.IsCheckedProperty, "Editor.IsActive");
-        BindPath(activeCheck, Visual.IsVisibleProperty, "Editor.IsEditMode");
+        BindPath(activeCheck, ToggleButton.IsCheckedProperty, "VehicleDialogViewModel.IsActive");
+        BindPath(activeCheck, Visual.IsVisibleProperty, "VehicleDialogViewModel.IsEditing");
         optionsList.Children.Add(activeCheck);
 
         optionsCard.Child = optionsList;
@@ -550,7 +550,7 @@ public partial class VehicleManagementView : UserControl
 
         var notesField = new StackPanel { Spacing = 6 };
         notesField.Children.Add(CreateFieldLabel("Notes"));
-        var notesBox = CreateTextField("Editor.Notes", "Optional notes about this vehicle...");
+        var notesBox = CreateTextField("VehicleDialogViewModel.Notes", "Optional notes about this vehicle...");
         // Multi-line notes: Return inserts a newline instead of triggering a default button.
         // MinHeight keeps room for several lines even when the field is empty.
         notesBox.AcceptsReturn = true;
@@ -569,14 +569,14 @@ public partial class VehicleManagementView : UserControl
         };
         BindResource(editorError, Border.BackgroundProperty, "SemanticErrorMutedBrush");
         BindResource(editorError, Border.BorderBrushProperty, "SemanticErrorBrush");
-        BindPath(editorError, Visual.IsVisibleProperty, "Editor.HasError");
+        BindPath(editorError, Visual.IsVisibleProperty, "VehicleDialogViewModel.HasError");
 
         var editorErrorText = new TextBlock
         {
             TextWrapping = TextWrapping.Wrap,
             FontSize = 13
         };
-        BindPath(editorErrorText, TextBlock.TextProperty, "Editor.ErrorMessage");
+        BindPath(editorErrorText, TextBlock.TextProperty, "VehicleDialogViewModel.ErrorMessage");
         BindResource(editorErrorText, TextBlock.ForegroundProperty, "SemanticErrorBrush");
         editorError.Child = editorErrorText;
         options.Children.Add(editorError);
@@ -612,7 +612,7 @@ public partial class VehicleManagementView : UserControl
             Margin = new Thickness(0, 0, 12, 0)
         };
         Grid.SetColumn(cancelButton, 1);
-        BindPath(cancelButton, Button.CommandProperty, "Editor.CancelCommand");
+        BindPath(cancelButton, Button.CommandProperty, "VehicleDialogViewModel.CancelCommand");
         footerGrid.Children.Add(cancelButton);
 
         // The button is bound to both SaveCommand and IsEnabled from CanSave. It is clickable only
@@ -624,8 +624,8 @@ public partial class VehicleManagementView : UserControl
             CornerRadius = new CornerRadius(6)
         };
         Grid.SetColumn(saveButton, 2);
-        BindPath(saveButton, Button.CommandProperty, "Editor.SaveCommand");
-        BindPath(saveButton, InputElement.IsEnabledProperty, "Editor.CanSave");
+        BindPath(saveButton, Button.CommandProperty, "VehicleDialogViewModel.SaveCommand");
+        BindPath(saveButton, InputElement.IsEnabledProperty, "VehicleDialogViewModel.CanSave");
         BindResource(saveButton, TemplatedControl.BackgroundProperty, "AccentPrimaryBrush");
         BindResource(saveButton, TemplatedControl.ForegroundProperty, "TextInverseBrush");
 
@@ -644,15 +644,15 @@ public partial class VehicleManagementView : UserControl
             Height = 16,
             IsIndeterminate = true
         };
-        BindPath(savingRing, Visual.IsVisibleProperty, "Editor.IsSaving");
+        BindPath(savingRing, Visual.IsVisibleProperty, "VehicleDialogViewModel.IsSaving");
         saveContent.Children.Add(savingRing);
 
         var saveText = new TextBlock { Text = "Save" };
-        BindPath(saveText, Visual.IsVisibleProperty, "!Editor.IsSaving");
+        BindPath(saveText, Visual.IsVisibleProperty, "!VehicleDialogViewModel.IsSaving");
         saveContent.Children.Add(saveText);
 
         var savingText = new TextBlock { Text = "Saving..." };
-        BindPath(savingText, Visual.IsVisibleProperty, "Editor.IsSaving");
+        BindPath(savingText, Visual.IsVisibleProperty, "VehicleDialogViewModel.IsSaving");
         saveContent.Children.Add(savingText);
 
         saveButton.Content = saveContent;
@@ -663,14 +663,14 @@ public partial class VehicleManagementView : UserControl
     }
 
     /// <summary>
-    /// Shown only while ShowDeleteConfirmation is true. It is added after the editor overlay so it
+    /// Shown only while IsDeleteDialogOpen is true. It is added after the editor overlay so it
     /// draws above it.
     /// </summary>
     private Control BuildDeleteConfirmationOverlay()
     {
         var overlay = new Panel();
         Grid.SetRowSpan(overlay, 3);
-        BindPath(overlay, Visual.IsVisibleProperty, "ShowDeleteConfirmation");
+        BindPath(overlay, Visual.IsVisibleProperty, "IsDeleteDialogOpen");
 
         overlay.Children.Add(new Border
         {
@@ -718,9 +718,9 @@ public partial class VehicleManagementView : UserControl
         question.Inlines!.Add(new Run { Text = "Are you sure you want to delete" });
         question.Inlines.Add(" ");
         var vehicleName = new Run { FontWeight = FontWeight.SemiBold };
-        // The name comes from VehicleToDelete. If that is null, the binding yields no text and the
+        // The name comes from VehicleBeingModified. If that is null, the binding yields no text and the
         // sentence reads with the name left out.
-        BindPath(vehicleName, Run.TextProperty, "VehicleToDelete.Name");
+        BindPath(vehicleName, Run.TextProperty, "VehicleBeingModified.Name");
         question.Inlines.Add(vehicleName);
         question.Inlines.Add(new Run { Text = "? This action cannot be undone." });
         content.Children.Add(question);
