@@ -265,8 +265,8 @@ public partial class AccountRowViewModel : ViewModelBase
         LastSynced = dto.LastSyncDate;
         // "Both" counts as business, so mixed-use accounts are grouped with business ones.
         IsBusiness = dto.UsageType is "Business" or "Both";
-        // Only the "Archived" status hides a row; every other status shows it.
-        IsHidden = dto.Status == "Archived";
+        // A "Closed" account is a hidden one (Hide / Show closes and reopens it).
+        IsHidden = dto.Status == "Closed";
         HasCredentials = dto.HasCredentials;
         HasBankConnection = dto.HasBankConnection;
         Icon = GetIconForAccountType(dto.AccountType);
@@ -286,7 +286,7 @@ public partial class AccountRowViewModel : ViewModelBase
         AccountNumber = dto.AccountNumberMasked;
         LastSynced = dto.LastSyncDate;
         IsBusiness = dto.UsageType is "Business" or "Both";
-        IsHidden = dto.Status == "Archived";
+        IsHidden = dto.Status == "Closed";
         // Credentials count as present when either encrypted part is non-empty.
         HasCredentials = !string.IsNullOrEmpty(dto.UserNameEncrypted) || !string.IsNullOrEmpty(dto.PasswordEncrypted);
         Icon = GetIconForAccountType(dto.AccountType);

@@ -297,9 +297,7 @@ namespace RenlaRa.Desktop.ViewModels.Transactions
                 if (!editor.IsEditing && savedAccountId is not null
                     && _filterAccountId != savedAccountId)
                 {
-                    _filterAccountId = savedAccountId;
-                    FilterViewModel.SelectedAccount =
-                        FilterViewModel.Accounts.FirstOrDefault(a => a.Id == savedAccountId);
+                    await FilterByAccountAsync(AccountFilters.FirstOrDefault(a => a.Id == savedAccountId));
                 }
 
                 // The data cache is cleared so the reload fetches fresh rows and does not reuse

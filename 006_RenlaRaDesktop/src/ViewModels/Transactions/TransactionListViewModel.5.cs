@@ -502,6 +502,13 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
             _accountNameLookup[account.Id] = account.Name;
         }
 
+        // The filter panel's account list is refilled too, keeping the account filtered on selected.
+        await Dispatcher.UIThread.InvokeAsync(() =>
+        {
+            FilterViewModel.UpdateAccounts(AccountFilters);
+            FilterViewModel.SelectedAccount = FilterViewModel.Accounts.FirstOrDefault(a => a.Id == _filterAccountId);
+        });
+
         // Clear cache since account lookup changed
         _cachedCategories.Clear();
     }
