@@ -128,6 +128,7 @@ public partial class QuickAddViewModel : ViewModelBase
     {
         var item = new CategoryItem
         {
+            Id = dto.Id,
             Name = dto.Name,
             FullPath = dto.FullPath,
             IsExpanded = dto.Children.Count > 0,
@@ -142,6 +143,11 @@ public partial class QuickAddViewModel : ViewModelBase
 
         return item;
     }
+
+    // The picker hands back the chosen category's path; the transaction is saved with its id.
+    private static Guid? FindCategoryId(IEnumerable<CategoryItem> items, string? fullPath) =>
+        items.Select(i => i.FullPath == fullPath ? i.Id : FindCategoryId(i.Children, fullPath))
+            .FirstOrDefault(id => id.HasValue);
 
     // Load payee suggestions
     private async Task LoadPayeeSuggestionsAsync()
@@ -286,6 +292,7 @@ public partial class QuickAddViewModel : ViewModelBase
                 Date = Date.HasValue ? DateOnly.FromDateTime(Date.Value) : DateOnly.FromDateTime(DateTime.Today),
                 Amount = IsExpense ? -Amount : Amount,
                 Payee = Payee ?? string.Empty,
+                CategoryId = FindCategoryId(Categories, Category),
                 BusinessType = BusinessType.Personal
             };
 
