@@ -121,16 +121,18 @@ public class CategoryRepository : ICategoryRepository
             query = query.Where(c => !c.IsHidden);
         var all = await query.ToListAsync(ct);
 
+        // Parents come before their children, so each child's full path is built from its parent's.
         var result = new List<Category>();
-        void AddWithChildren(CategoryId? parentId)
+        void AddWithChildren(CategoryId? parentId, string parentPath)
         {
             foreach (var c in all.Where(c => c.ParentId == parentId).OrderBy(c => c.DisplayOrder).ThenBy(c => c.Name))
             {
+                c.ComputeFullPath(parentPath);
                 result.Add(c);
-                AddWithChildren(c.Id);
+                AddWithChildren(c.Id, c.GetFullPath());
             }
         }
-        AddWithChildren(null);
+        AddWithChildren(null, string.Empty);
         return result;
     }
 

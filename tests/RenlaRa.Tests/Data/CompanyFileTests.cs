@@ -3,6 +3,7 @@ using Microsoft.Extensions.DependencyInjection;
 using RenlaRa.Application.Common.Interfaces;
 using RenlaRa.Application.Common.Models;
 using RenlaRa.Domain.Accounts;
+using RenlaRa.Domain.Categorization;
 using RenlaRa.Domain.Common;
 using RenlaRa.Domain.Transactions;
 using RenlaRa.Infrastructure.Data;
@@ -38,6 +39,7 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
 
             await AssertWholeSchemaAsync(provider);
             await AssertTransactionRoundTripAsync(provider);
+            await AssertCategoryPathsAsync(provider);
             await provider.GetRequiredService<IDatabaseConnectionService>().DisconnectAsync();
         }
         finally
@@ -126,6 +128,26 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
             }
         }
         Assert.Empty(missing);
+    }
+
+    /// <summary>The category hierarchy gives each subcategory its parent's path before its name.</summary>
+    private static async Task AssertCategoryPathsAsync(IServiceProvider provider)
+    {
+        var home = Category.CreateRoot("Home", CategoryType.Expense);
+        var utilities = Category.CreateChild("Utilities", home.Id, CategoryType.Expense);
+        var water = Category.CreateChild("Water", utilities.Id, CategoryType.Expense);
+        using (var scope = provider.CreateScope())
+        {
+            var categories = scope.ServiceProvider.GetRequiredService<ICategoryRepository>();
+            foreach (var category in new[] { home, utilities, water })
+                await categories.AddAsync(category);
+            await scope.ServiceProvider.GetRequiredService<IUnitOfWork>().SaveChangesAsync();
+        }
+        using (var scope = provider.CreateScope())
+        {
+            var hierarchy = await scope.ServiceProvider.GetRequiredService<ICategoryRepository>().GetHierarchyAsync();
+            Assert.Equal("Home:Utilities:Water", hierarchy.Single(c => c.Id == water.Id).GetFullPath());
+        }
     }
 
     private static async Task AssertTransactionRoundTripAsync(IServiceProvider provider)

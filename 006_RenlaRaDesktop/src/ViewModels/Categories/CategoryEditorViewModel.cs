@@ -157,10 +157,9 @@ public partial class CategoryEditorViewModel : ViewModelBase
             {
                 if (category.Id == excludeId.Value)
                     continue;
-                // Skips any category that has the edited one among its descendants, which by name
-                // means the edited one's ancestors; choosing among them as parent would still form
-                // no loop, so check this rule before relying on it.
-                if (category.GetAllDescendants().Any(d => d.Id == excludeId.Value))
+                // Skips the edited one's descendants, since choosing one of them as parent would
+                // form a loop; its ancestors stay selectable.
+                if (new CategoryTreeItemViewModel(excludeId.Value).IsAncestorOf(category))
                     continue;
             }
 

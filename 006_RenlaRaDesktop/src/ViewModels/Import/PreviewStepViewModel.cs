@@ -434,6 +434,12 @@ public partial class PreviewStepViewModel : ViewModelBase
     /// </summary>
     public ObservableCollection<string> AvailableCategories { get; } = new();
 
+    /// <summary>
+    /// Ids of the loaded categories by the name AvailableCategories lists, so a row given one of
+    /// those names also carries its CategoryId.
+    /// </summary>
+    private readonly Dictionary<string, Guid> _categoryIdsByName = new();
+
     // Total properties
     [ObservableProperty]
     private int _totalCount;
@@ -550,6 +556,7 @@ public partial class PreviewStepViewModel : ViewModelBase
 
         // Clearing first prevents duplicate entries when a second file is previewed.
         AvailableCategories.Clear();
+        _categoryIdsByName.Clear();
 
         // Any failure of the query falls back to the fixed list below, so the dropdown is never
         // left empty after a load.
@@ -560,7 +567,10 @@ public partial class PreviewStepViewModel : ViewModelBase
             var categories = await _mediator.Send(new GetCategoryLookupQuery(false, false));
             // Ordering is by the default string comparison of the names.
             foreach (var c in categories.OrderBy(c => c.Name))
+            {
                 AvailableCategories.Add(c.Name);
+                _categoryIdsByName[c.Name] = c.Id;
+            }
         }
         catch
         {
@@ -869,6 +879,9 @@ public partial class PreviewStepViewModel : ViewModelBase
     /// </summary>
     private void OnRowCategoryChanged(ImportPreviewRowViewModel row)
     {
+        // The import keeps only categories given by id, so a listed name takes its category's id.
+        if (row.Category != null && _categoryIdsByName.TryGetValue(row.Category, out var categoryId))
+            row.CategoryId = categoryId;
         UpdateSummary();
     }
 
