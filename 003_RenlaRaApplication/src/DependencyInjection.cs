@@ -92,6 +92,7 @@ public static class DependencyInjection
         services.AddScoped<IImportService, ImportService>();
         services.AddScoped<IFileParser, OfxParser>();
         services.AddScoped<IFileParser, QifParser>();
+        services.AddScoped<IFileParser, CsvParser>();
         services.AddScoped<IFileParser, PdfStatementParser>();
         services.AddScoped<IFileParser, QboTransactionDetailParser>();
         services.AddScoped<IQboAccountCreationStage, QboAccountCreationStage>();

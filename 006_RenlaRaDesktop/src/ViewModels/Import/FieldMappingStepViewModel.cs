@@ -1,7 +1,9 @@
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using RenlaRa.Application.Import.DTOs;
 using RenlaRa.Desktop.Services;
 
 namespace RenlaRa.Desktop.ViewModels.Import;
@@ -116,37 +118,25 @@ public partial class FieldMappingStepViewModel : ViewModelBase
         AvailableColumns.Clear();
         PreviewRows.Clear();
 
-        // Sample columns based on typical bank CSV
-        var sampleColumns = new[]
+        // The file's first row names the columns and the next three rows are shown as a preview.
+        var rows = new List<string[]>();
+        using (var parser = new CsvHelper.CsvParser(new StreamReader(FileInfo!.FilePath), CultureInfo.InvariantCulture))
         {
-            new CsvColumnInfo { Index = 0, Name = "Date", SampleValue = "01/05/26" },
-            new CsvColumnInfo { Index = 1, Name = "Description", SampleValue = "AMAZON.COM" },
-            new CsvColumnInfo { Index = 2, Name = "Amount", SampleValue = "-45.99" },
-            new CsvColumnInfo { Index = 3, Name = "Category", SampleValue = "Shopping" },
-            new CsvColumnInfo { Index = 4, Name = "Memo", SampleValue = "" },
-            new CsvColumnInfo { Index = 5, Name = "Type", SampleValue = "Purchase" },
-            new CsvColumnInfo { Index = 6, Name = "Reference", SampleValue = "REF123456" },
-            new CsvColumnInfo { Index = 7, Name = "Balance", SampleValue = "1234.56" },
-        };
-
-        foreach (var col in sampleColumns)
-        {
-            AvailableColumns.Add(col);
+            while (rows.Count < 4 && parser.Read())
+            {
+                rows.Add(parser.Record!);
+            }
         }
 
-        // Sample preview rows
-        PreviewRows.Add(new CsvPreviewRow
+        for (int i = 0; i < (rows.FirstOrDefault()?.Length ?? 0); i++)
         {
-            Values = ["01/05/26", "AMAZON.COM", "-45.99", "Shopping", "", "Purchase", "REF123456", "1234.56"]
-        });
-        PreviewRows.Add(new CsvPreviewRow
+            AvailableColumns.Add(new CsvColumnInfo { Index = i, Name = rows[0][i].Trim(), SampleValue = rows.ElementAtOrDefault(1)?.ElementAtOrDefault(i) ?? "" });
+        }
+
+        foreach (var row in rows.Skip(1))
         {
-            Values = ["01/04/26", "SHELL OIL", "-52.00", "", "Gas", "Purchase", "REF123457", "1286.55"]
-        });
-        PreviewRows.Add(new CsvPreviewRow
-        {
-            Values = ["01/03/26", "EMPLOYER INC", "3500.00", "Income", "Pay", "Deposit", "REF123458", "1338.55"]
-        });
+            PreviewRows.Add(new CsvPreviewRow { Values = row });
+        }
 
         AutoDetectMappings();
     }
@@ -367,4 +357,26 @@ public class FieldMappingResult
     public bool UseSeparateDebitCredit { get; set; }
     public bool FirstRowIsHeader { get; set; } = true;
     public string? SaveMappingName { get; set; }
+
+    /// <summary>
+    /// Hands this mapping to the CSV parser. In split mode the credit column goes in as the amount
+    /// column; unmapped (-1) columns are skipped by the parser, and "auto" leaves the date format
+    /// unset so dates are parsed freely.
+    /// </summary>
+    public ImportOptionsDto ApplyTo(ImportOptionsDto options) => options with
+    {
+        DateFormat = DateFormat == "auto" ? null : DateFormat,
+        CsvMapping = new CsvColumnMappingDto
+        {
+            DateColumn = DateColumnIndex,
+            AmountColumn = UseSeparateDebitCredit ? CreditColumnIndex : AmountColumnIndex,
+            PayeeColumn = PayeeColumnIndex,
+            MemoColumn = MemoColumnIndex,
+            CheckNumberColumn = CheckNumberColumnIndex,
+            CategoryColumn = CategoryColumnIndex,
+            HasHeaderRow = FirstRowIsHeader,
+            SeparateDebitCredit = UseSeparateDebitCredit,
+            DebitColumn = DebitColumnIndex
+        }
+    };
 }

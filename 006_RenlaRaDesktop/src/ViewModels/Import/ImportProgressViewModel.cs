@@ -73,6 +73,7 @@ public partial class ImportProgressViewModel : ViewModelBase
 
     public ImportAccountOption? TargetAccount { get; private set; }
     public ImportFileInfo? FileInfo { get; private set; }
+    public FieldMappingResult? MappingResult { get; set; }
 
     // === Events ===
 
@@ -231,6 +232,8 @@ public partial class ImportProgressViewModel : ViewModelBase
                 DuplicateHandling = DuplicateHandling.Skip,
                 FlipSigns = _flipSigns
             };
+            // A CSV file is read with the same columns the preview used.
+            if (MappingResult != null) options = MappingResult.ApplyTo(options);
 
             var command = new ExecuteImportCommand(
                 FileStream: stream,

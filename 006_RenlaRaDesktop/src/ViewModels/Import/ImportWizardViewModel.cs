@@ -709,6 +709,7 @@ namespace RenlaRa.Desktop.ViewModels.Import
 
                 try
                 {
+                    ProgressStep.MappingResult = PreviewStep.MappingResult;
                     await ProgressStep.StartImportAsync(transactions, SelectedAccount, SelectedFile, PreviewStep.FlipSigns);
                 }
                 finally

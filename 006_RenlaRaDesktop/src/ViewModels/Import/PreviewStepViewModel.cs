@@ -661,6 +661,8 @@ public partial class PreviewStepViewModel : ViewModelBase
                 DuplicateHandling = RenlaRa.Application.Import.DTOs.DuplicateHandling.Skip, // Default behavior
                 FlipSigns = FlipSigns
             };
+            // A CSV file is read with the columns chosen in the Map fields step.
+            if (MappingResult != null) options = MappingResult.ApplyTo(options);
             
             // This covers the whole command call, which parses and also detects duplicates.
             LoadingStatus = "Analyzing transactions...";
