@@ -40,8 +40,8 @@ public class GetPendingTransactionCountsQueryHandler : IRequestHandler<GetPendin
         var downloadedTxns = await _transactionRepository.GetDownloadedForAccountAsync(accountId, cancellationToken);
         // Transfers are dropped here only from ledger transactions; the pending-repository count
         // is taken as returned.
-        var txnForReview = pendingTxns.Count(t => !t.IsTransfer) 
-                         + downloadedTxns.Count(t => !t.IsTransfer);
+        // Downloaded transactions are Pending ones too, so each transaction is counted once.
+        var txnForReview = pendingTxns.UnionBy(downloadedTxns, t => t.Id).Count(t => !t.IsTransfer);
 
         // The review total sums two sources, repository-counted pending bank items and
         // non-transfer ledger transactions, so the same import would count twice if it existed in

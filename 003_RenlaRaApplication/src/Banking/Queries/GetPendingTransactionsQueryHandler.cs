@@ -93,7 +93,7 @@ public class GetPendingTransactionsQueryHandler : IRequestHandler<GetPendingTran
                 var accountId = new AccountId(request.AccountId.Value);
                 var accountTransactions = await _transactionRepository.GetByAccountAsync(accountId, false, cancellationToken);
                 userTransactions = accountTransactions
-                    .Where(t => t.Status is TransactionStatus.Unreviewed or TransactionStatus.Excluded)
+                    .Where(t => t.Status is TransactionStatus.Pending or TransactionStatus.Excluded)
                     .ToList();
             }
             else
@@ -101,7 +101,7 @@ public class GetPendingTransactionsQueryHandler : IRequestHandler<GetPendingTran
                 // Global review queue - get all uncategorized/categorizing transactions with a large take
                 var allTransactions = await _transactionRepository.GetAllAsync(10000, false, cancellationToken);
                 userTransactions = allTransactions
-                    .Where(t => t.Status is TransactionStatus.Unreviewed or TransactionStatus.Excluded)
+                    .Where(t => t.Status is TransactionStatus.Pending or TransactionStatus.Excluded)
                     .ToList();
             }
         }

@@ -135,14 +135,12 @@ public class BankAccountSummaryService : IBankAccountSummaryService
         var downloadedTxns = await _transactionRepository.GetDownloadedForAccountAsync(accountId, cancellationToken);
 
         // Sum ONLY non-transfer amounts - transfers are internal account movements
-        // and should not be counted in the banking summary
-        var pendingAmount = pendingTxns.Where(t => !t.IsTransfer).Sum(t => t.Amount.Amount);
-        var downloadedAmount = downloadedTxns.Where(t => !t.IsTransfer).Sum(t => t.Amount.Amount);
-        var txnAmount = pendingAmount + downloadedAmount;
+        // and should not be counted in the banking summary. Downloaded transactions are Pending
+        // ones too, so each transaction is counted once.
+        var txnAmount = pendingTxns.UnionBy(downloadedTxns, t => t.Id).Where(t => !t.IsTransfer).Sum(t => t.Amount.Amount);
 
-        // The pending figure adds the review amount to the pending and downloaded transaction
-        // sums, so with a review amount of 25 and transaction sums of -40 and -60 the total is
-        // -75.
+        // The pending figure adds the review amount to the transaction sum, so with a review
+        // amount of 25 and a transaction sum of -100 the total is -75.
         var totalAmount = pbtAmount + txnAmount;
 
         _logger.LogDebug(
