@@ -48,7 +48,7 @@ public class Holding : AggregateRoot<HoldingId>
     /// Total value as reported by institution.
     /// Null for manual holdings.
     /// </summary>
-    public Money InstitutionValue { get; private set; }
+    public Money? InstitutionValue { get; private set; }
 
     /// <summary>
     /// Date when institution reported these holdings.
@@ -64,7 +64,7 @@ public class Holding : AggregateRoot<HoldingId>
     /// <summary>
     /// Value of vested shares. Null if not applicable.
     /// </summary>
-    public Money VestedValue { get; private set; }
+    public Money? VestedValue { get; private set; }
 
     /// <summary>
     /// Institution's external account identifier for sync.

@@ -5482,16 +5482,14 @@ namespace RenlaRa.Infrastructure.Data.Sqlite.Migrations
                     b.Navigation("CostBasis")
                         .IsRequired();
 
-                    b.Navigation("InstitutionValue")
-                        .IsRequired();
+                    b.Navigation("InstitutionValue");
 
                     b.Navigation("Security");
 
                     b.Navigation("TotalRealizedGainLoss")
                         .IsRequired();
 
-                    b.Navigation("VestedValue")
-                        .IsRequired();
+                    b.Navigation("VestedValue");
                 });
 
             modelBuilder.Entity("RenlaRa.Domain.Investments.InvestmentTransaction", b =>

@@ -106,13 +106,15 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
     }
 
     /// <summary>
-    /// Every migration is applied and every column the model maps exists in the file.
+    /// Every migration is applied, the migrations match the model, and every column the model maps
+    /// exists in the file.
     /// </summary>
     private static async Task AssertWholeSchemaAsync(IServiceProvider provider)
     {
         using var scope = provider.CreateScope();
         var context = scope.ServiceProvider.GetRequiredService<RenlaRaDbContext>();
         Assert.Empty(await context.Database.GetPendingMigrationsAsync());
+        Assert.False(context.Database.HasPendingModelChanges());
 
         var missing = new List<string>();
         foreach (var table in context.Model.GetRelationalModel().Tables)
