@@ -1,5 +1,6 @@
 using RenlaRa.Domain.AI;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace RenlaRa.Infrastructure.Data.Repositories;
 
@@ -9,10 +10,12 @@ namespace RenlaRa.Infrastructure.Data.Repositories;
 public class AISettingsRepository : IAISettingsRepository
 {
     private readonly RenlaRaDbContext _context;
+    private readonly IServiceScopeFactory _scopeFactory;
 
-    public AISettingsRepository(RenlaRaDbContext context)
+    public AISettingsRepository(RenlaRaDbContext context, IServiceScopeFactory scopeFactory)
     {
         _context = context ?? throw new ArgumentNullException(nameof(context));
+        _scopeFactory = scopeFactory;
     }
 
     /// <summary>
@@ -20,9 +23,14 @@ public class AISettingsRepository : IAISettingsRepository
     /// </summary>
     public async Task<AISettings> GetAsync(CancellationToken cancellationToken = default)
     {
+        // Read through a context of its own, made for the company file open now: the shell's AI
+        // settings provider is a singleton whose repository was made before any file was open.
+        using var scope = _scopeFactory.CreateScope();
+        var context = scope.ServiceProvider.GetRequiredService<RenlaRaDbContext>();
+
         // AsNoTracking returns a detached entity, so Update below takes the Find-and-copy path
         // rather than marking it Modified.
-        var settings = await _context.AISettings
+        var settings = await context.AISettings
             .AsNoTracking()
             .FirstOrDefaultAsync(s => s.Id == AISettingsId.Default, cancellationToken);
 
@@ -32,8 +40,8 @@ public class AISettingsRepository : IAISettingsRepository
             settings = AISettings.CreateDefault();
             // The default is added and saved on first read, so GetAsync writes to the database
             // when the row is missing.
-            await _context.AISettings.AddAsync(settings, cancellationToken);
-            await _context.SaveChangesAsync(cancellationToken);
+            await context.AISettings.AddAsync(settings, cancellationToken);
+            await context.SaveChangesAsync(cancellationToken);
         }
 
         return settings;
