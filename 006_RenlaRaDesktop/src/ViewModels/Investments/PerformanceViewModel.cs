@@ -173,7 +173,7 @@ public partial class PerformanceViewModel : ViewModelBase, INavigationAware
             GetHoldingsPnlHistoryQuery query = new()
             {
                 FromDate = fromDate,
-                ToDate = DateTime.Today
+                ToDate = DateTime.UtcNow
             };
 
             HoldingPnlHistoryResult result = await _mediator.Send(query);
