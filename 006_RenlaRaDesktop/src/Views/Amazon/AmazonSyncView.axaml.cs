@@ -32,6 +32,10 @@ public partial class AmazonSyncView : UserControl
         base.OnAttachedToVisualTree(e);
 
         var topLevel = TopLevel.GetTopLevel(this);
+        // DataContext may be set before the view is attached, when GetTopLevel returns null, so
+        // the view model is handed its window here too.
+        if (DataContext is AmazonSyncViewModel vm)
+            vm.TopLevel = topLevel;
 
         // Listening on the hosting window catches Escape wherever focus sits, not only inside this
         // view.

@@ -20,11 +20,15 @@ public partial class SettlementImportDialog : Window
         var dialog = new SettlementImportDialog { DataContext = vm };
 
         // Each view-model outcome closes this dialog, so completion, cancel, review-queue and
-        // ledger actions all end the modal.
-        vm.OnComplete = () => dialog.Close();
-        vm.OnCancel = () => dialog.Close();
-        vm.OnOpenReviewQueue = () => dialog.Close();
-        vm.OnViewInLedger = () => dialog.Close();
+        // ledger actions all end the modal. Handlers the caller set first still run before it.
+        var onComplete = vm.OnComplete;
+        var onCancel = vm.OnCancel;
+        var onOpenReviewQueue = vm.OnOpenReviewQueue;
+        var onViewInLedger = vm.OnViewInLedger;
+        vm.OnComplete = () => { onComplete?.Invoke(); dialog.Close(); };
+        vm.OnCancel = () => { onCancel?.Invoke(); dialog.Close(); };
+        vm.OnOpenReviewQueue = () => { onOpenReviewQueue?.Invoke(); dialog.Close(); };
+        vm.OnViewInLedger = () => { onViewInLedger?.Invoke(); dialog.Close(); };
 
         await vm.LoadAccountsAsync();
         await dialog.ShowDialog(owner);

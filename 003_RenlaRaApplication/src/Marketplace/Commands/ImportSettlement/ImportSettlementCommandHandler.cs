@@ -118,10 +118,6 @@ public class ImportSettlementCommandHandler : IRequestHandler<ImportSettlementCo
                 sku: line.Sku,
                 marketplace: line.Marketplace);
         }
-        
-        // Totals are computed after all lines are added and before mapping, so they don't depend
-        // on mapping results.
-        settlement.CalculateSummary();
 
         // 5. Apply Mappings
         var mappings = await _feeMappingRepository.GetOrderedByPriorityAsync(marketplaceAccount.Platform, cancellationToken);
@@ -157,6 +153,10 @@ public class ImportSettlementCommandHandler : IRequestHandler<ImportSettlementCo
             }
         }
         
+        // Totals are computed after mapping and the facilitator tax marks, since a line only
+        // counts towards them once its category is set.
+        settlement.CalculateSummary();
+
         // 5.6 Execute Accrual Splitting
         _accrualSplitter.ApplyAccrualDates(settlement, marketplaceAccount.EnableAccrualSplitting);
 
