@@ -53,6 +53,8 @@ public class SettlementImportTests
         Assert.Equal(SettlementLineCategory.Fee, commission.LineCategory);
         Assert.Equal(MappingConfidence.Auto, commission.MappingConfidence);
         Assert.Equal(feeAccountId, commission.MappedAccountId);
+        // Totals count the lines the mapping categorised.
+        Assert.Equal(15.00m, settlement.TotalFees.Amount);
         Assert.Equal(MappingConfidence.Unmapped, settlement.Lines.Single(l => l.AmountDescription == "Principal").MappingConfidence);
         Assert.Equal(1, commissionRule.TimesApplied);
     }
