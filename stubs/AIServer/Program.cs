@@ -4,7 +4,8 @@
 // (RenlaRa.Application.AI.Prompting.PromptFactory) it picks, from the categories the prompt
 // offers, the one sharing the most words with each transaction's text and answers in the JSON
 // the prompt asks for; for a statement parsing prompt it reads the dated rows and the balances
-// out of the statement text; any other prompt gets a plain text reply derived from the request.
+// out of the statement text; data questions are answered in DataQuestions.cs; any other prompt
+// gets a plain text reply derived from the request.
 // Loopback addresses only.
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -166,6 +167,9 @@ static string Answer(string system, IReadOnlyList<string> userTexts, int attachm
     system = system.Replace("\r\n", "\n");
     var user = string.Join("\n", userTexts).Replace("\r\n", "\n");
     var prompt = system + "\n" + user;
+    // Data questions: the SQL prompt and the follow-up with the result rows (DataQuestions.cs).
+    if (AnswerDataQuestion(prompt) is { } dataAnswer)
+        return dataAnswer;
     var categories = OfferedCategories(prompt);
     if (categories.Count > 0)
     {

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Input.Platform;
+using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MediatR;
@@ -12,6 +13,7 @@ using RenlaRa.Application.Chat.Commands.UpdateChatSessionMode;
 using RenlaRa.Application.Chat.DTOs;
 using RenlaRa.Application.Chat.Queries.GetChatSessionById;
 using RenlaRa.Application.Chat.Queries.GetChatSessions;
+using RenlaRa.Desktop.Services;
 using RenlaRa.Domain.Chat;
 
 namespace RenlaRa.Desktop.ViewModels.Chat;
@@ -58,11 +60,14 @@ public partial class AIAssistantViewModel : ViewModelBase
 
     public IReadOnlyList<ChatMode> AvailableModes { get; } = [ChatMode.General, ChatMode.RenlaRa];
 
-    public AIAssistantViewModel(IMediator mediator, IChatAIService chatAIService)
+    public AIAssistantViewModel(IMediator mediator, IChatAIService chatAIService, IAIStatusManager aiStatusManager)
     {
         _mediator = mediator;
         _chatAIService = chatAIService;
         Messages.CollectionChanged += (_, _) => OnPropertyChanged(nameof(HasMessages));
+        // The navigation service keeps this view model, so a provider turned on or off in
+        // Settings reaches the screen only through this refresh.
+        aiStatusManager.AIAvailabilityChanged += (_, _) => Dispatcher.UIThread.Post(LoadProviders);
     }
 
     /// <summary>
@@ -90,15 +95,18 @@ public partial class AIAssistantViewModel : ViewModelBase
 
     private void LoadProviders()
     {
+        var previous = SelectedProvider?.Provider;
         Providers.Clear();
         var statuses = _chatAIService.GetProviderStatuses();
         foreach (var status in statuses)
         {
             Providers.Add(status);
         }
-        // Prefer the first available provider, fall back to the first listed one, and leave this
-        // null when there are no providers.
-        SelectedProvider = Providers.FirstOrDefault(p => p.IsAvailable) ?? Providers.FirstOrDefault();
+        // Keep the provider picked before a refresh while it is available, else prefer the first
+        // available provider, fall back to the first listed one, and leave this null when there
+        // are no providers.
+        SelectedProvider = Providers.FirstOrDefault(p => p.Provider == previous && p.IsAvailable)
+            ?? Providers.FirstOrDefault(p => p.IsAvailable) ?? Providers.FirstOrDefault();
     }
 
     private async Task LoadSessionsAsync()

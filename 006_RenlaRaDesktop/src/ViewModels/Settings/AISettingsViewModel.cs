@@ -10,6 +10,8 @@ namespace RenlaRa.Desktop.ViewModels.Settings;
 /// The AI Models page: which local model server to use (Ollama, or LM Studio's OpenAI-style
 /// endpoint) and which of its models the app asks. The server address and the model are the
 /// OllamaUrl and OllamaModel settings; the model list is read from the server at that address.
+/// Below it, a switch and a key for each cloud provider (Claude, Gemini, OpenAI); the keys are
+/// stored encrypted.
 /// </summary>
 public partial class AISettingsViewModel : ViewModelBase
 {
@@ -17,6 +19,7 @@ public partial class AISettingsViewModel : ViewModelBase
     private const string LmStudioDefaultUrl = "http://localhost:1234/v1";
 
     private readonly IDesktopSettingsService _settingsService;
+    private readonly IApiKeyEncryptionService _encryptionService;
     private bool _loadingSelection;
 
     public string Subtitle => $"Local model server at {OllamaHostUrl}";
@@ -40,9 +43,35 @@ public partial class AISettingsViewModel : ViewModelBase
     [ObservableProperty]
     private ModelOption? _selectedReportingModel;
 
-    public AISettingsViewModel(IDesktopSettingsService settingsService)
+    [ObservableProperty]
+    private bool _claudeEnabled;
+
+    [ObservableProperty]
+    private string _claudeApiKey;
+
+    [ObservableProperty]
+    private bool _geminiEnabled;
+
+    [ObservableProperty]
+    private string _geminiApiKey;
+
+    [ObservableProperty]
+    private bool _openAIEnabled;
+
+    [ObservableProperty]
+    private string _openAIApiKey;
+
+    public AISettingsViewModel(IDesktopSettingsService settingsService, IApiKeyEncryptionService encryptionService)
     {
         _settingsService = settingsService;
+        _encryptionService = encryptionService;
+        // Assigned to the fields, so loading writes nothing back.
+        _claudeEnabled = settingsService.ClaudeEnabled;
+        _claudeApiKey = encryptionService.Decrypt(settingsService.ClaudeApiKey ?? string.Empty);
+        _geminiEnabled = settingsService.GeminiEnabled;
+        _geminiApiKey = encryptionService.Decrypt(settingsService.GeminiApiKey ?? string.Empty);
+        _openAIEnabled = settingsService.OpenAIEnabled;
+        _openAIApiKey = encryptionService.Decrypt(settingsService.OpenAIApiKey ?? string.Empty);
         _ollamaHostUrl = string.IsNullOrWhiteSpace(settingsService.OllamaUrl) ? OllamaDefaultUrl : settingsService.OllamaUrl;
         if (!HostUrls.Contains(_ollamaHostUrl))
             HostUrls.Add(_ollamaHostUrl);
@@ -66,6 +95,18 @@ public partial class AISettingsViewModel : ViewModelBase
         if (value != null && !_loadingSelection)
             _settingsService.OllamaModel = value.ModelName;
     }
+
+    partial void OnClaudeEnabledChanged(bool value) => _settingsService.ClaudeEnabled = value;
+
+    partial void OnClaudeApiKeyChanged(string value) => _settingsService.ClaudeApiKey = _encryptionService.Encrypt(value);
+
+    partial void OnGeminiEnabledChanged(bool value) => _settingsService.GeminiEnabled = value;
+
+    partial void OnGeminiApiKeyChanged(string value) => _settingsService.GeminiApiKey = _encryptionService.Encrypt(value);
+
+    partial void OnOpenAIEnabledChanged(bool value) => _settingsService.OpenAIEnabled = value;
+
+    partial void OnOpenAIApiKeyChanged(string value) => _settingsService.OpenAIApiKey = _encryptionService.Encrypt(value);
 
     /// <summary>
     /// Asks the server for its models: Ollama lists them at /api/tags, an OpenAI-style server

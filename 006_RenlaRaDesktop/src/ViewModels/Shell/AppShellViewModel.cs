@@ -2481,7 +2481,7 @@ public partial class AppShellViewModel : ViewModelBase, IRecipient<Marketplace.M
             // Rebuild navigation items when any feature toggle changes
             RefreshNavigationItems();
         }
-        else if (e.SettingName == "AIStatus" || e.SettingName.Contains("Enabled") &&
+        else if (e.SettingName == "AIStatus" || (e.SettingName.Contains("Enabled") || e.SettingName.EndsWith("ApiKey")) &&
                 (e.SettingName.Contains("Llama") || e.SettingName.Contains("Claude") ||
                  e.SettingName.Contains("Gemini") || e.SettingName.Contains("OpenAI")))
         {
