@@ -173,10 +173,10 @@ public class SettlementRepository : ISettlementRepository
     public async Task<IEnumerable<Settlement>> GetWithUnmappedLinesAsync(CancellationToken ct = default)
     {
         // Include loads every line of each matching settlement, including lines whose
-        // MappingConfidence is not Manual, so callers must filter the lines again themselves.
+        // MappingConfidence is not Unmapped, so callers must filter the lines again themselves.
         return await _context.Settlements
             .Include(s => s.Lines)
-            .Where(s => s.Lines.Any(l => l.MappingConfidence == MappingConfidence.Manual))
+            .Where(s => s.Lines.Any(l => l.MappingConfidence == MappingConfidence.Unmapped))
             .OrderByDescending(s => s.PeriodStart)
             .ToListAsync(ct);
     }
@@ -185,6 +185,6 @@ public class SettlementRepository : ISettlementRepository
     {
         // Counts matching lines across all settlements, whichever settlement owns them.
         return await _context.SettlementLines
-            .CountAsync(l => l.MappingConfidence == MappingConfidence.Manual, ct);
+            .CountAsync(l => l.MappingConfidence == MappingConfidence.Unmapped, ct);
     }
 }

@@ -109,10 +109,14 @@ public partial class ReviewQueueViewModel : ViewModelBase
                 .Select(l => l.SettlementLineId)
                 .ToList();
 
+            // A line mapped to an income category counts as a sale, any other as a fee.
+            var lineCategory = CategoryLookupItems.FirstOrDefault(c => c.Id == categoryId)?.TypeLabel == "Income"
+                ? SettlementLineCategory.Sales
+                : SettlementLineCategory.Fee;
             await _mediator.Send(new BulkApplyFeeMappingCommand(
                 lineIds,
                 categoryId,
-                SettlementLineCategory.Fee,
+                lineCategory,
                 group.RememberRule,
                 group.NormalizedDescription));
 

@@ -4,7 +4,10 @@ using RenlaRa.Application;
 using RenlaRa.Application.Common.Interfaces;
 using RenlaRa.Application.Customers.Commands.CreateCustomer;
 using RenlaRa.Application.Customers.DTOs;
+using RenlaRa.Application.Customers.Queries.GetCustomers;
+using RenlaRa.Application.Customers.Queries.GetCustomerSummary;
 using RenlaRa.Application.Invoices.Commands.CreateInvoice;
+using RenlaRa.Application.Invoices.Commands.MarkSent;
 using RenlaRa.Application.Invoices.DTOs;
 using RenlaRa.Application.Invoices.Queries.GetInvoiceById;
 using RenlaRa.Domain.Customers;
@@ -49,5 +52,34 @@ public class InvoiceTotalTests
         Assert.Equal(16.50m, invoice.TaxAmount);
         Assert.Equal(266.48m, invoice.Total);
         Assert.Equal("Acme Co", invoice.CustomerName);
+    }
+
+    [Fact]
+    public async Task Customer_balance_and_outstanding_receivables_come_from_the_sent_invoices()
+    {
+        await using var file = await SqliteCompanyFile.CreateAsync();
+        var mediator = file.Mediator;
+        var customerId = await mediator.Send(new CreateCustomerCommand(new CreateCustomerRequest { Name = "Acme Co" }));
+        var sent = await mediator.Send(new CreateInvoiceCommand(new CreateInvoiceRequest
+        {
+            CustomerId = customerId,
+            IssueDate = new DateTime(2026, 3, 2),
+            LineItems = [new CreateInvoiceLineItemRequest { Description = "Consulting", Quantity = 2, Rate = 150m }]
+        }));
+        await mediator.Send(new MarkInvoiceSentCommand(sent));
+        await mediator.Send(new CreateInvoiceCommand(new CreateInvoiceRequest
+        {
+            CustomerId = customerId,
+            IssueDate = new DateTime(2026, 3, 9),
+            LineItems = [new CreateInvoiceLineItemRequest { Description = "Design", Rate = 80m }]
+        }));
+
+        var summary = await mediator.Send(new GetCustomerSummaryQuery());
+        var customer = Assert.Single(await mediator.Send(new GetCustomersQuery()));
+
+        // The draft is not owed yet, but it is the newest invoice.
+        Assert.Equal(300m, summary.TotalOutstandingAR);
+        Assert.Equal(300m, customer.OutstandingBalance);
+        Assert.Equal(new DateOnly(2026, 3, 9), customer.LastInvoiceDate);
     }
 }

@@ -2,6 +2,7 @@ using MediatR;
 
 using RenlaRa.Application.Customers.DTOs;
 using RenlaRa.Domain.Customers;
+using RenlaRa.Domain.Invoicing;
 
 namespace RenlaRa.Application.Customers.Queries.GetCustomerSummary;
 
@@ -11,14 +12,17 @@ namespace RenlaRa.Application.Customers.Queries.GetCustomerSummary;
 public class GetCustomerSummaryQueryHandler : IRequestHandler<GetCustomerSummaryQuery, CustomerSummaryDto>
 {
     private readonly ICustomerRepository _repository;
+    private readonly IInvoiceRepository _invoiceRepository;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="GetCustomerSummaryQueryHandler"/> class.
     /// </summary>
     /// <param name="repository">The customer repository.</param>
-    public GetCustomerSummaryQueryHandler(ICustomerRepository repository)
+    /// <param name="invoiceRepository">The invoice repository.</param>
+    public GetCustomerSummaryQueryHandler(ICustomerRepository repository, IInvoiceRepository invoiceRepository)
     {
         _repository = repository;
+        _invoiceRepository = invoiceRepository;
     }
 
     /// <summary>
@@ -37,13 +41,14 @@ public class GetCustomerSummaryQueryHandler : IRequestHandler<GetCustomerSummary
         var activeCount = await _repository.GetActiveCountAsync(cancellationToken);
 
         // Inactive is derived rather than counted, e.g. 40 total and 31 active gives 9 inactive.
-        // Outstanding receivables and top customers are always zero and empty here.
+        // Outstanding receivables are the balances due of the sent, partly paid and overdue
+        // invoices; top customers are left empty.
         return new CustomerSummaryDto
         {
             TotalCustomers = totalCount,
             ActiveCustomers = activeCount,
             InactiveCustomers = totalCount - activeCount,
-            TotalOutstandingAR = 0,
+            TotalOutstandingAR = await _invoiceRepository.GetTotalUnpaidAmountAsync(cancellationToken),
             TopCustomers = Array.Empty<TopCustomerDto>()
         };
     }

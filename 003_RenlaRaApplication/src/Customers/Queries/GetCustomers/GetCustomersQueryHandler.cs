@@ -3,6 +3,7 @@ using MediatR;
 using RenlaRa.Application.Customers.DTOs;
 using RenlaRa.Application.Customers.Mappings;
 using RenlaRa.Domain.Customers;
+using RenlaRa.Domain.Invoicing;
 
 namespace RenlaRa.Application.Customers.Queries.GetCustomers;
 
@@ -19,14 +20,17 @@ namespace RenlaRa.Application.Customers.Queries.GetCustomers;
 public class GetCustomersQueryHandler : IRequestHandler<GetCustomersQuery, IReadOnlyList<CustomerListItemDto>>
 {
     private readonly ICustomerRepository _repository;
+    private readonly IInvoiceRepository _invoiceRepository;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="GetCustomersQueryHandler"/> class.
     /// </summary>
     /// <param name="repository">The customer repository.</param>
-    public GetCustomersQueryHandler(ICustomerRepository repository)
+    /// <param name="invoiceRepository">The invoice repository.</param>
+    public GetCustomersQueryHandler(ICustomerRepository repository, IInvoiceRepository invoiceRepository)
     {
         _repository = repository;
+        _invoiceRepository = invoiceRepository;
     }
 
     /// <summary>
@@ -61,10 +65,14 @@ public class GetCustomersQueryHandler : IRequestHandler<GetCustomersQuery, IRead
             customers = await _repository.GetActiveAsync(cancellationToken);
         }
 
-        // Sort by name and map to DTO
+        // Sort by name and map to DTO, with each customer's balance due on its sent, partly paid
+        // and overdue invoices and the date of its newest invoice
+        var invoices = await _invoiceRepository.GetAllAsync(cancellationToken);
         return customers
             .OrderBy(c => c.Name)
-            .Select(c => c.ToListItemDto())
+            .Select(c => c.ToListItemDto(
+                invoices.Where(i => i.CustomerId == c.Id && i.Status.IsFinalized() && i.Status.IsOpen()).Sum(i => i.AmountDue.Amount),
+                invoices.Where(i => i.CustomerId == c.Id).Select(i => (DateOnly?)DateOnly.FromDateTime(i.IssueDate)).Max()))
             .ToList();
     }
 }

@@ -3,13 +3,14 @@ using RenlaRa.Application.Common;
 using RenlaRa.Application.Customers.DTOs;
 using RenlaRa.Application.Customers.Mappings;
 using RenlaRa.Domain.Customers;
+using RenlaRa.Domain.Invoicing;
 
 namespace RenlaRa.Application.Customers.Queries.SearchCustomers;
 
 public record SearchCustomersQuery(string SearchTerm, bool ActiveOnly = true)
     : IQuery<IReadOnlyList<CustomerListItemDto>>;
 
-public class SearchCustomersQueryHandler(ICustomerRepository repository)
+public class SearchCustomersQueryHandler(ICustomerRepository repository, IInvoiceRepository invoiceRepository)
     : IRequestHandler<SearchCustomersQuery, IReadOnlyList<CustomerListItemDto>>
 {
     public async Task<IReadOnlyList<CustomerListItemDto>> Handle(SearchCustomersQuery query, CancellationToken cancellationToken)
@@ -19,11 +20,14 @@ public class SearchCustomersQueryHandler(ICustomerRepository repository)
             return Array.Empty<CustomerListItemDto>();
 
         var customers = await repository.SearchAsync(query.SearchTerm, query.ActiveOnly, cancellationToken);
-        // Results are ordered by name, and each list item is mapped with a zero balance and null
-        // as the third argument.
+        // Results are ordered by name, each with its balance due on sent, partly paid and overdue
+        // invoices and the date of its newest invoice.
+        var invoices = await invoiceRepository.GetAllAsync(cancellationToken);
         return customers
             .OrderBy(c => c.Name)
-            .Select(c => CustomerMappings.ToListItemDto(c, 0m, null))
+            .Select(c => CustomerMappings.ToListItemDto(c,
+                invoices.Where(i => i.CustomerId == c.Id && i.Status.IsFinalized() && i.Status.IsOpen()).Sum(i => i.AmountDue.Amount),
+                invoices.Where(i => i.CustomerId == c.Id).Select(i => (DateOnly?)DateOnly.FromDateTime(i.IssueDate)).Max()))
             .ToList();
     }
 }

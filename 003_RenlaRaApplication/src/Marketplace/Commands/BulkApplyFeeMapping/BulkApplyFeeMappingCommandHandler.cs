@@ -82,12 +82,11 @@ public class BulkApplyFeeMappingCommandHandler : IRequestHandler<BulkApplyFeeMap
                 clearingAccountCache[settlement.MarketplaceAccountId] = clearingAccountId;
             }
 
-            // The line's existing category is passed back unchanged; only category, account and
-            // confidence are set here.
+            // The line takes the requested line category with its category, account and confidence.
             line.ApplyMapping(
                 categoryId: categoryId,
                 accountId: clearingAccountId,
-                lineCategory: line.LineCategory,
+                lineCategory: request.LineCategory,
                 confidence: MappingConfidence.Manual,
                 ruleId: null
             );
@@ -99,6 +98,7 @@ public class BulkApplyFeeMappingCommandHandler : IRequestHandler<BulkApplyFeeMap
         // Persist affected settlements
         foreach (var settlement in settlementsCache.Values)
         {
+            settlement.CalculateSummary();
             await _settlementRepo.UpdateAsync(settlement, cancellationToken);
         }
 
