@@ -774,6 +774,7 @@ public partial class App : Avalonia.Application
         // Recurring Invoices
         services.AddTransient<RecurringInvoicesViewModel>();
         services.AddTransient<RecurringInvoiceEditorViewModel>();
+        services.AddTransient<RecurringInvoiceInstallmentActions>();
         services.AddTransient<GeneratedInvoicesViewModel>();
         services.AddTransient<RecurringInvoiceItemViewModel>();
         services.AddTransient<RecurringLineItemDialogViewModel>();

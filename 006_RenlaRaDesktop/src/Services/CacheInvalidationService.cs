@@ -45,7 +45,8 @@ public class CacheInvalidationService : ICacheInvalidationService
             MarkDirty(e.CacheType);
         }
 
-        RaiseEvent(e.CacheType, $"remote:{e.Source}");
+        // The other copy's signal arrives on the pipe's background thread; listeners update the UI.
+        Avalonia.Threading.Dispatcher.UIThread.Post(() => RaiseEvent(e.CacheType, $"remote:{e.Source}"));
     }
 
     public void InvalidateAll(string? source = null)

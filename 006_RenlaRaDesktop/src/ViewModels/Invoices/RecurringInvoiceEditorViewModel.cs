@@ -25,6 +25,16 @@ public partial class RecurringInvoiceEditorViewModel : ViewModelBase, INavigatio
     private readonly INavigationService _navigationService;
     private readonly RecurringInvoiceInstallmentActions _installmentActions;
 
+    public RecurringInvoiceEditorViewModel(
+        IMediator mediator,
+        INavigationService navigationService,
+        RecurringInvoiceInstallmentActions installmentActions)
+    {
+        _mediator = mediator;
+        _navigationService = navigationService;
+        _installmentActions = installmentActions;
+    }
+
     [ObservableProperty]
     private Guid? _recurringInvoiceId;
 

@@ -121,6 +121,12 @@ public partial class MileageLogViewModel : ViewModelBase, RenlaRa.Desktop.Servic
     [ObservableProperty]
     public partial MileageSort Sort { get; set; } = MileageSort.Date;
 
+    // Trip purpose is free text, so the purpose filter offers "All" and each purpose the loaded trips use.
+    public ObservableCollection<string> PurposeFilterOptions { get; } = new() { "All" };
+
+    [ObservableProperty]
+    public partial string? SelectedPurposeFilter { get; set; } = "All";
+
     // Entry detail state
     [ObservableProperty]
     public partial MileageEntryItemViewModel? SelectedEntry { get; set; }
@@ -215,11 +221,17 @@ public partial class MileageLogViewModel : ViewModelBase, RenlaRa.Desktop.Servic
 
         // Apply client-side sort as a layer on top of server (sorting is done
         // here so it's instant and doesn't require different query variants)
+        foreach (var purpose in result.Entries.Select(e => e.Purpose).Distinct().Where(p => !PurposeFilterOptions.Contains(p)))
+            PurposeFilterOptions.Add(purpose);
+        var entries = SelectedPurposeFilter is null or "All"
+            ? result.Entries
+            : result.Entries.Where(e => e.Purpose == SelectedPurposeFilter).ToList();
+
         IOrderedEnumerable<MileageEntryListItemDto> sorted = Sort switch
         {
-            MileageSort.Miles      => result.Entries.OrderByDescending(e => e.EffectiveMiles),
-            MileageSort.Deduction  => result.Entries.OrderByDescending(e => e.DeductionAmount),
-            _                      => result.Entries.OrderByDescending(e => e.Date),
+            MileageSort.Miles      => entries.OrderByDescending(e => e.EffectiveMiles),
+            MileageSort.Deduction  => entries.OrderByDescending(e => e.DeductionAmount),
+            _                      => entries.OrderByDescending(e => e.Date),
         };
 
         Entries.Clear();
@@ -442,6 +454,11 @@ public partial class MileageLogViewModel : ViewModelBase, RenlaRa.Desktop.Servic
     }
 
     partial void OnSearchTextChanged(string value)
+    {
+        _ = LoadEntriesAsync();
+    }
+
+    partial void OnSelectedPurposeFilterChanged(string? value)
     {
         _ = LoadEntriesAsync();
     }

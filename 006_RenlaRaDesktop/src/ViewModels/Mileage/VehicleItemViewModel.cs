@@ -37,6 +37,10 @@ public partial class VehicleItemViewModel : ViewModelBase
     public string TotalMilesString => $"{TotalMiles:N0} miles";
     public string Description => ShortDescription;
     /// <summary>
+    /// Mileage vehicles keep no registration number, so the card's registration line stays hidden.
+    /// </summary>
+    public string? DisplayRegistrationNumber => null;
+    /// <summary>
     /// A count of one gets the singular form; zero reads "0 trips this year".
     /// </summary>
     public string TripCountString => YtdTripCount == 1 ? "1 trip this year" : $"{YtdTripCount} trips this year";

@@ -381,6 +381,7 @@ public partial class CashFlowReportViewModel : ReportViewModelBase
             csv.AppendLine();
             csv.AppendLine($"Net Cash Flow,{NetCashFlow:F2}");
             csv.AppendLine($"Ending Balance,{EndingBalance:F2}");
+            await SaveCsvAsync(csv.ToString());
             return;
         }
 

@@ -362,6 +362,7 @@ public partial class IncomeVsExpenseReportViewModel : ReportViewModelBase
                 sb.AppendLine($"\"{row.MonthLabel}\",{row.Income:F2},{row.Expenses:F2},{row.Net:F2},{row.SavingsRate:F1}%");
             }
 
+            await SaveCsvAsync(sb.ToString());
             return;
         }
 

@@ -328,6 +328,7 @@ public partial class NetWorthReportViewModel : ReportViewModelBase
                 sb.AppendLine($"\"{item.Name}\",{item.Amount:F2}");
             }
             sb.AppendLine($"Total Liabilities,{TotalLiabilities:F2}");
+            await SaveCsvAsync(sb.ToString());
             return;
         }
 

@@ -490,8 +490,7 @@ public partial class ProfitLossReportViewModel : ReportViewModelBase
     }
 
     /// <summary>
-    /// The CSV text is built here but not written or returned by this method; other formats go to
-    /// the base export.
+    /// The CSV text is built and saved here; other formats go to the base export.
     /// </summary>
     protected override async Task PerformExportAsync(ExportFormat format)
     {
@@ -556,6 +555,7 @@ public partial class ProfitLossReportViewModel : ReportViewModelBase
             sb.AppendLine($"NET INCOME,{NetIncome:F2},{ComparisonNetIncome:F2},{NetIncomeChangePercent:F1}%");
             sb.AppendLine($"Net Margin,{NetMarginPercent:F1}%,{ComparisonNetMarginPercent:F1}%,");
 
+            await SaveCsvAsync(sb.ToString());
             return;
         }
 

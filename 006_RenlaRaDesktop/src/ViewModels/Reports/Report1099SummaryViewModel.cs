@@ -254,12 +254,11 @@ namespace RenlaRa.Desktop.ViewModels.Reports
         }
 
         /// <summary>
-        /// Only Excel is handled here, and it writes a CSV file, not a workbook; every other
-        /// format, or a null Report, goes to the base export.
+        /// Only CSV is handled here; every other format, or a null Report, goes to the base export.
         /// </summary>
         protected override async Task PerformExportAsync(ExportFormat format)
         {
-            if (format == ExportFormat.Excel && Report != null)
+            if (format == ExportFormat.Csv && Report != null)
             {
                 var sb = new StringBuilder();
                 sb.AppendLine($"1099 Vendor Summary - Tax Year {TaxYear}");

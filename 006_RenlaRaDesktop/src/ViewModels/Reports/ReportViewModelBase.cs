@@ -549,8 +549,8 @@ public abstract partial class ReportViewModelBase : ViewModelBase
     [RelayCommand]
     protected async Task ExportAsync(ExportFormatItem? format)
     {
-        // Disabled formats such as Excel are ignored silently. CSV has no handler in the default
-        // export path.
+        // Disabled formats such as Excel are ignored silently. Each report writes its own CSV text
+        // through SaveCsvAsync.
         if (format == null || !format.IsEnabled)
             return;
 
@@ -618,6 +618,18 @@ public abstract partial class ReportViewModelBase : ViewModelBase
         {
             SetError($"Failed to export PDF: {ex.Message}");
         }
+    }
+
+    /// <summary>
+    /// Saves a report's CSV text to the reports folder, as the PDF export saves its file, and opens it.
+    /// </summary>
+    protected async Task SaveCsvAsync(string csv)
+    {
+        var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "RenlaRa", "Reports");
+        Directory.CreateDirectory(folder);
+        var filePath = Path.Combine(folder, $"{ReportTitle.Replace(" ", "_")}_{DateTime.Now:yyyyMMdd_HHmmss}.csv");
+        await File.WriteAllTextAsync(filePath, csv);
+        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo { FileName = filePath, UseShellExecute = true });
     }
 
     /// <summary>

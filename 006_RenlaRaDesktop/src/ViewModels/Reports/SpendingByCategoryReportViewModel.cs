@@ -664,6 +664,7 @@ public partial class SpendingByCategoryReportViewModel : ReportViewModelBase
                 csv.AppendLine($"\"{item.CategoryName}\",{item.Amount:F2},{item.Percentage:F1}%,{item.TransactionCount}");
             }
 
+            await SaveCsvAsync(csv.ToString());
             return;
         }
 

@@ -382,6 +382,7 @@ public partial class SpendingTrendsReportViewModel : ReportViewModelBase
                 }
                 sb.AppendLine(string.Join(",", line));
             }
+            await SaveCsvAsync(sb.ToString());
             return;
         }
 

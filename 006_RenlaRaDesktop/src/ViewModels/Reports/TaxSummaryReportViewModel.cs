@@ -385,6 +385,7 @@ public partial class TaxSummaryReportViewModel : ReportViewModelBase
                     csv.AppendLine($"\"{row.CategoryName}\",{row.DeductiblePercent:F0}%,{row.Amount:F2},{row.Percentage:F1}%,{row.TransactionCount}");
             }
 
+            await SaveCsvAsync(csv.ToString());
             return;
         }
 

@@ -280,11 +280,8 @@ public partial class MileageLogView : UserControl
         var purposeFilter = new ComboBox { MinWidth = 120 };
         Grid.SetColumn(purposeFilter, 4);
         purposeFilter.Bind(ItemsControl.ItemsSourceProperty, new Binding("PurposeFilterOptions"));
-        // Purpose is bound by index, not by item. EnumIndexConverter maps the enum value to a
-        // position, so PurposeFilterOptions must list the options in the same order as the enum's
-        // values.
-        purposeFilter.Bind(SelectingItemsControl.SelectedIndexProperty,
-            new Binding("SelectedPurposeFilter") { Converter = EnumIndexConverter.Instance });
+        // Purpose is free text, so the option itself is the selected value.
+        purposeFilter.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedPurposeFilter"));
         filterBar.Children.Add(purposeFilter);
 
         return filterBar;
