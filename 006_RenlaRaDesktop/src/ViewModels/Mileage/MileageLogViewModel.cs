@@ -219,14 +219,14 @@ public partial class MileageLogViewModel : ViewModelBase, RenlaRa.Desktop.Servic
         OnPropertyChanged(nameof(TripCount));
         OnPropertyChanged(nameof(CurrentRate));
 
-        // Apply client-side sort as a layer on top of server (sorting is done
-        // here so it's instant and doesn't require different query variants)
         foreach (var purpose in result.Entries.Select(e => e.Purpose).Distinct().Where(p => !PurposeFilterOptions.Contains(p)))
             PurposeFilterOptions.Add(purpose);
         var entries = SelectedPurposeFilter is null or "All"
             ? result.Entries
             : result.Entries.Where(e => e.Purpose == SelectedPurposeFilter).ToList();
 
+        // Apply client-side sort as a layer on top of server (sorting is done
+        // here so it's instant and doesn't require different query variants)
         IOrderedEnumerable<MileageEntryListItemDto> sorted = Sort switch
         {
             MileageSort.Miles      => entries.OrderByDescending(e => e.EffectiveMiles),
