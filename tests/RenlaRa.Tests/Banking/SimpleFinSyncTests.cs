@@ -81,6 +81,47 @@ public sealed class SimpleFinSyncTests
     }
 
     [Fact]
+    public async Task SyncCommand_StagesARowWithNoPayee_AsUnknown()
+    {
+        // A connection as the bank setup wizard saves it: the access URL and the linked checking
+        // account. The stand-in's "CHECK 1042" row (txn-1007) carries no payee.
+        var accessUrl = await AccessUrlAsync("demo-pass-1");
+        var checking = Account.CreateChecking("Everyday Checking", Money.USD(0), new DateOnly(2025, 1, 1));
+        var connection = BankConnection.CreateSimpleFinConnection("Loopback Community Bank", "ins_loopback_1", accessUrl);
+        var linked = LinkedBankAccount.CreateFromSimpleFin(connection.Id, "acc-chk-00011234", "Everyday Checking", "Checking");
+        linked.LinkToAccount(checking.Id);
+        connection.AddLinkedAccount(linked);
+
+        var (accounts, _) = InMemoryStore.Create<IAccountRepository>();
+        await accounts.AddAsync(checking);
+        var (transactions, transactionStore) = InMemoryStore.Create<ITransactionRepository>();
+        var staged = new List<Transaction>();
+        transactionStore.Answers["ExistsWithExternalIdByAccountAsync"] = _ => false;
+        transactionStore.Answers["GetByAccountAsync"] = _ => staged.ToList();
+        transactionStore.Answers["AddAsync"] = args => { staged.Add((Transaction)args[0]!); return null; };
+        var (connections, connectionStore) = InMemoryStore.Create<IBankConnectionRepository>();
+        connectionStore.Answers["GetWithLinkedAccountsAsync"] = _ => connection;
+        var (tokens, tokenStore) = InMemoryStore.Create<ITokenEncryptionService>();
+        tokenStore.Answers["Decrypt"] = args => args[0];
+        var services = new ServiceCollection().AddLogging().AddApplication()
+            .AddBankingInfrastructure(new ConfigurationBuilder().Build());
+        services.AddSingleton(accounts);
+        services.AddSingleton(transactions);
+        services.AddSingleton(connections);
+        services.AddSingleton(tokens);
+        services.AddSingleton(InMemoryStore.Create<ILinkedBankAccountRepository>().Repository);
+        services.AddSingleton(InMemoryStore.Create<IInvoicePaymentRepository>().Repository);
+        services.AddSingleton<IUnitOfWork, CountingUnitOfWork>();
+        var mediator = services.BuildServiceProvider().GetRequiredService<IMediator>();
+
+        var result = await mediator.Send(new SyncBankTransactionsCommand(connection.Id.Value));
+
+        Assert.True(result.Success, result.ErrorMessage);
+        Assert.Equal(8, staged.Count);
+        Assert.Equal("Unknown", staged.Single(t => t.ExternalTransactionId == "txn-1007").PayeeOriginalName);
+    }
+
+    [Fact]
     public async Task RevokedAccessUrl_AccountsAskForReconnect_TransactionsComeBackEmpty()
     {
         var accessUrl = await AccessUrlAsync("wrong-password");

@@ -74,7 +74,7 @@ public class SyncBankTransactionsCommandHandler : IRequestHandler<SyncBankTransa
                         t.ExternalId,
                         t.Date,
                         t.Amount,
-                        t.PayeeName,
+                        string.IsNullOrWhiteSpace(t.PayeeName) ? "Unknown" : t.PayeeName,
                         t.MerchantName,
                         t.Category,
                         t.IsPending,

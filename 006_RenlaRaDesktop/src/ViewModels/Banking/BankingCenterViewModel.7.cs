@@ -341,8 +341,10 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
         // does nothing and shows no message.
         if (_bankSyncService != null && _bankConnectionFactory != null && _scopedMediator != null)
         {
+            // The settings and encryption services let the wizard keep the SimpleFIN access URL
+            // for later updates.
             BankSetupWizard = new RenlaRa.Desktop.ViewModels.BankSync.BankSetupWizardViewModel(
-                _bankSyncService, _bankConnectionFactory, _scopedMediator);
+                _bankSyncService, _bankConnectionFactory, _scopedMediator, _settingsService, _encryptionService);
             BankSetupWizard.WizardCompleted += OnBankSetupCompleted;
             BankSetupWizard.WizardCancelled += OnBankSetupCancelled;
             IsBankSetupOpen = true;
