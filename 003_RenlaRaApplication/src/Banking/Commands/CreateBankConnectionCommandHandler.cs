@@ -336,6 +336,15 @@ public class CreateBankConnectionCommandHandler : IRequestHandler<CreateBankConn
                 _ => AccountType.PersonalLoan
             },
 
+            // Display labels the bank setup wizard sends (the adapters' account type labels)
+            "money market" => AccountType.MoneyMarket,
+            "cd" => AccountType.Savings,
+            "credit card" => AccountType.CreditCard,
+            "auto loan" => AccountType.AutoLoan,
+            "student loan" => AccountType.StudentLoan,
+            "401(k)" => AccountType.Account401k,
+            "ira" => AccountType.TraditionalIRA,
+
             _ => AccountType.OtherAsset
         };
     }
