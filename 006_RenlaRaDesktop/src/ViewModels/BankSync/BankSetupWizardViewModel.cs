@@ -747,6 +747,7 @@ public partial class BankSetupWizardViewModel : ViewModelBase
                     },
                     Mask: a.MaskedNumber,
                     CurrencyCode: a.Currency,
+                    Balance: a.Balance,
                     InternalAccountId: a.LinkOption == AccountLinkOption.LinkToExisting
                         ? a.SelectedExistingAccount?.Id
                         : null,
