@@ -127,7 +127,8 @@ public static class DependencyInjection
         {
             var clientFactory = sp.GetRequiredService<IHttpClientFactory>();
             var logger = sp.GetRequiredService<Microsoft.Extensions.Logging.ILogger<BitcoinWalletProvider>>();
-            return new BitcoinWalletProvider(clientFactory.CreateClient(nameof(BitcoinWalletProvider)), logger);
+            return new BitcoinWalletProvider(clientFactory.CreateClient(nameof(BitcoinWalletProvider)), logger,
+                sp.GetRequiredService<IOptions<MarketDataOptions>>());
         });
 
         // XRP ledger (Ripple)

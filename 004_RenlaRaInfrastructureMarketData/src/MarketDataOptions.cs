@@ -19,4 +19,7 @@ public class MarketDataOptions
 
     /// <summary>Keep the trailing slash, so relative request paths are appended.</summary>
     public string CryptoCompareBaseUrl { get; set; } = "https://min-api.cryptocompare.com/";
+
+    /// <summary>Bitcoin address balances (BitcoinWalletProvider); no trailing slash.</summary>
+    public string BlockstreamBaseUrl { get; set; } = "https://blockstream.info/api";
 }

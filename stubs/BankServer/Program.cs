@@ -1,9 +1,12 @@
-// Local stand-in server for the bank aggregators RenlaRa reaches (SimpleFIN Bridge and Plaid),
-// written from the requests 010_RenlaRaInfrastructureBanking/src/SimpleFin/SimpleFinAdapter.cs
-// and stubs/Going.Plaid send. It is no aggregator: it answers from the institutions, accounts
-// and transactions in bank-data.json, filtered by each request. Loopback addresses only.
+// Local stand-in server for the bank aggregators RenlaRa reaches (SimpleFIN Bridge, Plaid and the
+// SnapTrade broker API), written from the requests 010_RenlaRaInfrastructureBanking/src/SimpleFin/
+// SimpleFinAdapter.cs, src/SnapTrade/SnapTradeAdapter.cs and stubs/Going.Plaid send and the models
+// they read. It is no aggregator: it answers from the institutions, accounts, transactions and
+// holdings in bank-data.json, filtered by each request. Loopback addresses only.
 using System.Globalization;
+using System.Security.Cryptography;
 using System.Text;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -277,6 +280,104 @@ app.MapPost("/institutions/get_by_id", (HttpRequest request) => Plaid(request, b
     });
 }));
 
+// ---------------- SnapTrade: signed requests under /api/v1 (Banking:SnapTrade:BaseUrl) ----------------
+
+// Registered users (id -> secret and the brokerages linked through the connection portal) and
+// open portal sessions (session -> user); both live only as long as the server runs.
+var snapUsers = new Dictionary<string, SnapUser>();
+var portalSessions = new Dictionary<string, string>();
+var brokerages = data.Institutions.Where(b => b.Accounts.Any(a => a.Type == "investment")).ToList();
+
+app.MapPost("/api/v1/snapTrade/registerUser", (HttpRequest request) => SnapTrade(request, false, (body, _) =>
+{
+    var userId = (string?)body?["userId"];
+    if (string.IsNullOrWhiteSpace(userId)) return SnapError(400, "userId is required");
+    lock (snapUsers)
+    {
+        if (snapUsers.ContainsKey(userId)) return SnapError(400, "User already exist");
+        snapUsers[userId] = new SnapUser(Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant(), []);
+        return Json(new JsonObject { ["userId"] = userId, ["userSecret"] = snapUsers[userId].Secret });
+    }
+}));
+
+app.MapPost("/api/v1/snapTrade/login", (HttpRequest request) => SnapTrade(request, true, (_, user) =>
+{
+    var session = Guid.NewGuid().ToString("N");
+    lock (portalSessions) portalSessions[session] = request.Query["userId"].ToString();
+    return Json(new JsonObject
+    {
+        ["redirectURI"] = $"{request.Scheme}://{request.Host}/snaptrade/portal/{session}",
+        ["sessionId"] = session
+    });
+}));
+
+// The connection portal the login link opens in the browser: visiting it links the user's
+// brokerages (the institutions with investment accounts). Each link answers once.
+app.MapGet("/snaptrade/portal/{session}", (string session) =>
+{
+    string? userId;
+    lock (portalSessions)
+    {
+        if (!portalSessions.Remove(session, out userId)) return Results.NotFound();
+    }
+    lock (snapUsers)
+    {
+        if (!snapUsers.TryGetValue(userId, out var user)) return Results.NotFound();
+        foreach (var bank in brokerages) user.Brokerages.Add(bank.InstitutionId);
+    }
+    var names = string.Join(", ", brokerages.Select(b => b.Name));
+    return Results.Content($"<html><body><p>Connected: {names}.</p><p>You can close this window and return to RenlaRa.</p></body></html>", "text/html");
+});
+
+app.MapGet("/api/v1/accounts", (HttpRequest request) => SnapTrade(request, true, (_, user) =>
+    Json(new JsonArray(SnapAccounts(user!).Select(x => (JsonNode?)new JsonObject
+    {
+        ["id"] = x.Account.Id,
+        ["name"] = x.Account.Name,
+        ["number"] = x.Account.Mask,
+        ["institution_name"] = x.Bank.Name,
+        ["balance"] = SnapBalance(x.Bank, x.Account),
+        ["meta"] = new JsonObject { ["type"] = x.Account.Subtype }
+    }).ToArray()))));
+
+app.MapGet("/api/v1/accounts/{accountId}/positions", (string accountId, HttpRequest request) => SnapTrade(request, true, (_, user) =>
+{
+    var (bank, account) = SnapAccounts(user!).FirstOrDefault(x => x.Account.Id == accountId);
+    if (bank is null) return SnapError(404, "Account not found");
+    // Cash is the account's cash balance, not a position.
+    var positions = (bank.Holdings ?? []).Where(h => h.AccountId == account.Id)
+        .Select(h => (Holding: h, Security: bank.Securities!.First(s => s.SecurityId == h.SecurityId)))
+        .Where(x => !x.Security.IsCashEquivalent)
+        .Select(x => (JsonNode?)new JsonObject
+        {
+            ["symbol"] = new JsonObject
+            {
+                ["symbol"] = new JsonObject
+                {
+                    ["symbol"] = x.Security.Ticker,
+                    ["description"] = x.Security.Name,
+                    ["type"] = new JsonObject { ["code"] = SecurityTypeCode(x.Security.Type) }
+                }
+            },
+            ["units"] = x.Holding.Quantity,
+            ["price"] = x.Holding.InstitutionPrice,
+            ["average_purchase_price"] = x.Holding.Quantity == 0 ? null : Math.Round(x.Holding.CostBasis / x.Holding.Quantity, 4)
+        });
+    return Json(new JsonArray(positions.ToArray()));
+}));
+
+app.MapGet("/api/v1/accounts/{accountId}/balances", (string accountId, HttpRequest request) => SnapTrade(request, true, (_, user) =>
+    SnapAccounts(user!).FirstOrDefault(x => x.Account.Id == accountId) is var (bank, account) && bank is not null
+        ? Json(SnapBalance(bank, account))
+        : SnapError(404, "Account not found")));
+
+app.MapPost("/api/v1/snapTrade/deleteUser", (HttpRequest request) => SnapTrade(request, true, (_, _) =>
+{
+    var userId = request.Query["userId"].ToString();
+    lock (snapUsers) snapUsers.Remove(userId);
+    return Json(new JsonObject { ["status"] = "deleted", ["detail"] = $"User {userId} deleted", ["userId"] = userId });
+}));
+
 foreach (var bank in data.Institutions)
 {
     Console.WriteLine($"{bank.Name} ({bank.InstitutionId})");
@@ -289,6 +390,9 @@ foreach (var bank in data.Institutions)
     if (bank.Plaid is { } item)
         Console.WriteLine($"  Plaid public token: {item.PublicToken}  access token: {item.AccessToken}");
 }
+
+if (data.Snaptrade is { } snapKeys)
+    Console.WriteLine($"SnapTrade: BaseUrl {url.TrimEnd('/')}/api/v1  client id {snapKeys.ClientId}  consumer key {snapKeys.ConsumerKey}");
 
 app.Run();
 return 0;
@@ -410,10 +514,92 @@ JsonArray Securities(Institution bank, IEnumerable<string> ids)
     }).ToArray());
 }
 
+IResult SnapError(int status, string detail) =>
+    Results.Content(new JsonObject { ["detail"] = detail, ["status_code"] = status }.ToJsonString(), "application/json", statusCode: status);
+
+// Every SnapTrade call carries clientId and timestamp in the query and a Signature header: the
+// Base64 HMAC-SHA256, keyed with the consumer key, of {"content":body,"path":path,"query":query}
+// (keys sorted, body keys sorted, compact). Per-user calls also carry userId and userSecret.
+async Task<IResult> SnapTrade(HttpRequest request, bool perUser, Func<JsonNode?, SnapUser?, IResult> handle)
+{
+    if (data.Snaptrade is not { } keys || request.Query["clientId"] != keys.ClientId)
+        return SnapError(401, "Invalid clientId");
+    JsonNode? body = null;
+    if (request.ContentLength > 0 || request.ContentType is not null)
+    {
+        try { body = await JsonNode.ParseAsync(request.Body); }
+        catch (JsonException) { return SnapError(400, "Body is not JSON"); }
+    }
+    var signed = new JsonObject
+    {
+        ["content"] = Sorted(body),
+        ["path"] = request.Path.Value,
+        ["query"] = request.QueryString.Value?.TrimStart('?') ?? ""
+    }.ToJsonString(new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
+    using var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(keys.ConsumerKey));
+    var expected = Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(signed)));
+    if (request.Headers["Signature"] != expected) return SnapError(401, "Unable to verify signature sent");
+
+    SnapUser? user = null;
+    if (perUser)
+    {
+        lock (snapUsers)
+        {
+            if (!snapUsers.TryGetValue(request.Query["userId"].ToString(), out user) || user.Secret != request.Query["userSecret"])
+                return SnapError(401, "Invalid userId or userSecret");
+        }
+    }
+    return handle(body, user);
+}
+
+JsonNode? Sorted(JsonNode? node) => node switch
+{
+    JsonObject o => new JsonObject(o.OrderBy(p => p.Key, StringComparer.Ordinal)
+        .Select(p => KeyValuePair.Create(p.Key, Sorted(p.Value)))),
+    _ => node?.DeepClone()
+};
+
+// The investment accounts of the brokerages the user linked in the portal.
+List<(Institution Bank, Account Account)> SnapAccounts(SnapUser user)
+{
+    lock (snapUsers)
+    {
+        return brokerages.Where(b => user.Brokerages.Contains(b.InstitutionId))
+            .SelectMany(b => b.Accounts.Where(a => a.Type == "investment").Select(a => (b, a))).ToList();
+    }
+}
+
+// Total is the account's balance; cash is the value of its cash-equivalent holdings.
+JsonObject SnapBalance(Institution bank, Account account)
+{
+    var cash = (bank.Holdings ?? []).Where(h => h.AccountId == account.Id &&
+            (bank.Securities ?? []).Any(s => s.SecurityId == h.SecurityId && s.IsCashEquivalent))
+        .Sum(h => h.Quantity * h.InstitutionPrice);
+    return new JsonObject
+    {
+        ["total"] = new JsonObject { ["amount"] = account.Balance, ["currency"] = account.Currency },
+        ["cash"] = new JsonObject { ["amount"] = Math.Round(cash, 2), ["currency"] = account.Currency }
+    };
+}
+
+// Security type codes as the broker API names them.
+string SecurityTypeCode(string type) => type switch
+{
+    "equity" => "EQUITY",
+    "etf" => "ETF",
+    "mutual fund" => "MF",
+    "fixed income" => "BOND",
+    "cryptocurrency" => "CRYPTO",
+    "cash" => "CASH",
+    _ => type.ToUpperInvariant()
+};
+
 // ---------------- bank-data.json ----------------
 
-record BankData(PlaidKeys Plaid, List<Institution> Institutions);
+record BankData(PlaidKeys Plaid, SnapTradeKeys? Snaptrade, List<Institution> Institutions);
 record PlaidKeys(string ClientId, string Secret);
+record SnapTradeKeys(string ClientId, string ConsumerKey);
+record SnapUser(string Secret, HashSet<string> Brokerages);
 record SimpleFinKeys(string Username, string Password, string ClaimToken);
 record PlaidKeysForItem(string PublicToken, string AccessToken, string ItemId);
 record Institution(string InstitutionId, string Name, string Domain, SimpleFinKeys? Simplefin, PlaidKeysForItem? Plaid,

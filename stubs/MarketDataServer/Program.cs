@@ -1,8 +1,9 @@
 // Local stand-in server for the market data services RenlaRa reaches, written from the requests
-// 004_RenlaRaInfrastructureMarketData (AlphaVantageProvider, BinanceProvider,
-// CryptoCompareProvider) and stubs/CoinGecko.Net send. It is no market: every answer is computed
-// from the daily closes in prices.json, for the symbol, dates and currency asked. The last close
-// of a series is today's (UTC); stock closes fall on weekdays only. Loopback addresses only.
+// 004_RenlaRaInfrastructureMarketData (AlphaVantageProvider, BinanceProvider, CryptoCompareProvider,
+// BitcoinWalletProvider) and stubs/CoinGecko.Net send. It is no market: every answer is computed
+// from the daily closes in prices.json, for the symbol, dates and currency asked, and a bitcoin
+// address balance from the amounts listed for it there. The last close of a series is today's
+// (UTC); stock closes fall on weekdays only. Loopback addresses only.
 using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -233,8 +234,37 @@ app.MapGet("/data/v2/histoday", (HttpRequest request) =>
     });
 });
 
+// ---------------- Blockstream: GET /api/address/{address} (Bitcoin address balance) ----------------
+
+app.MapGet("/api/address/{address}", (string address) =>
+{
+    // Only the addresses listed in the data file are known; any other gets HTTP 404.
+    var wallet = data.BitcoinAddresses.FirstOrDefault(w => w.Address == address);
+    if (wallet is null) return Results.Text("Address not found", "text/plain", statusCode: StatusCodes.Status404NotFound);
+
+    // Each received or sent amount (BTC) is one transaction output, summed in satoshis.
+    long Sats(decimal[] amounts) => amounts.Sum(a => (long)Math.Round(a * 100_000_000m));
+    return Results.Json(new JsonObject
+    {
+        ["address"] = wallet.Address,
+        ["chain_stats"] = new JsonObject
+        {
+            ["funded_txo_count"] = wallet.Received.Length,
+            ["funded_txo_sum"] = Sats(wallet.Received),
+            ["spent_txo_count"] = wallet.Sent.Length,
+            ["spent_txo_sum"] = Sats(wallet.Sent),
+            ["tx_count"] = wallet.Received.Length + wallet.Sent.Length
+        },
+        ["mempool_stats"] = new JsonObject
+        {
+            ["funded_txo_count"] = 0, ["funded_txo_sum"] = 0, ["spent_txo_count"] = 0, ["spent_txo_sum"] = 0, ["tx_count"] = 0
+        }
+    });
+});
+
 Console.WriteLine($"Market data stand-in on {url}: {string.Join(", ", data.Stocks.Select(s => s.Symbol))} (Alpha Vantage), " +
-                  $"{string.Join(", ", data.Crypto.Select(c => $"{c.Symbol}/{c.CoingeckoId}"))} (Binance, CoinGecko, CryptoCompare)");
+                  $"{string.Join(", ", data.Crypto.Select(c => $"{c.Symbol}/{c.CoingeckoId}"))} (Binance, CoinGecko, CryptoCompare), " +
+                  $"{data.BitcoinAddresses.Count} bitcoin address(es) (Blockstream)");
 app.Run();
 return 0;
 
@@ -292,4 +322,12 @@ class PriceData
     public Dictionary<string, decimal> Currencies { get; set; } = new();
     public List<Series> Stocks { get; set; } = [];
     public List<Coin> Crypto { get; set; } = [];
+    public List<BitcoinAddress> BitcoinAddresses { get; set; } = [];
+}
+
+class BitcoinAddress
+{
+    public string Address { get; set; } = "";
+    public decimal[] Received { get; set; } = [];
+    public decimal[] Sent { get; set; } = [];
 }

@@ -2,6 +2,7 @@ using System.Net.Http;
 using System.Net;
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
 using RenlaRa.Application.Investments.Interfaces;
 using RenlaRa.Application.Investments.Records;
 using RenlaRa.Domain.Investments;
@@ -10,11 +11,11 @@ namespace RenlaRa.Infrastructure.MarketData.Wallet;
 
 /// <summary>
 /// Bitcoin balance provider; one GET per call with no caching or fallback, so every call reaches
-/// Blockstream directly.
+/// Blockstream (at MarketData:BlockstreamBaseUrl) directly.
 /// </summary>
-internal sealed class BitcoinWalletProvider(HttpClient httpClient, ILogger<BitcoinWalletProvider> logger) : IWalletBalanceProvider
+internal sealed class BitcoinWalletProvider(HttpClient httpClient, ILogger<BitcoinWalletProvider> logger, IOptions<MarketDataOptions> options) : IWalletBalanceProvider
 {
-    private const string BaseUrl = "https://blockstream.info/api";
+    private readonly string BaseUrl = options.Value.BlockstreamBaseUrl;
 
     private readonly HttpClient _httpClient = httpClient;
     private readonly ILogger<BitcoinWalletProvider> _logger = logger;
