@@ -24,6 +24,7 @@ public class SimpleFinSyncService : ISimpleFinSyncService
     private readonly IBankConnectionFactory _bankConnectionFactory;
     private readonly IDesktopSettingsService _settingsService;
     private readonly IApiKeyEncryptionService _encryptionService;
+    private readonly ITokenEncryptionService _tokenEncryption;
     private readonly IScopedMediator _mediator;
     private readonly ICacheInvalidationService? _cacheInvalidationService;
     private readonly ILogger<SimpleFinSyncService> _logger;
@@ -51,8 +52,10 @@ public class SimpleFinSyncService : ISimpleFinSyncService
         IApiKeyEncryptionService encryptionService,
         IScopedMediator mediator,
         ILogger<SimpleFinSyncService> logger,
+        ITokenEncryptionService tokenEncryption,
         ICacheInvalidationService? cacheInvalidationService = null)
     {
+        _tokenEncryption = tokenEncryption;
         _bankConnectionFactory = bankConnectionFactory;
         _settingsService = settingsService;
         _encryptionService = encryptionService;
@@ -793,8 +796,9 @@ public class SimpleFinSyncService : ISimpleFinSyncService
         {
             _logger.LogInformation("[SimpleFinSync] Found access URL in BankConnection, restoring to global settings");
 
-            // Decrypt and restore to global settings
-            var decryptedUrl = _encryptionService.Decrypt(existingConnection.AccessTokenEncrypted);
+            // Decrypt (the connection's token is kept by the token encryption service) and restore
+            // to global settings
+            var decryptedUrl = _tokenEncryption.Decrypt(existingConnection.AccessTokenEncrypted);
             if (!string.IsNullOrEmpty(decryptedUrl))
             {
                 // Re-encrypting the recovered URL into settings means later calls, such as
