@@ -1,5 +1,8 @@
+using System;
 using Avalonia.Controls;
 using RenlaRa.Desktop.ViewModels.Transactions;
+using RenlaRa.Desktop.Services.Export;
+using RenlaRa.Desktop.Views.Export;
 
 namespace RenlaRa.Desktop.Views.Transactions;
 
@@ -11,6 +14,25 @@ public partial class TransactionListView : UserControl
     public TransactionListView()
     {
         InitializeComponent();
+        DataContextChanged += OnDataContextChanged;
+    }
+
+    /// <summary>
+    /// Hands the view model the save-path and custom-export dialogs its export commands ask for,
+    /// as the banking centre's view does.
+    /// </summary>
+    private void OnDataContextChanged(object? sender, EventArgs e)
+    {
+        if (DataContext is not TransactionListViewModel vm)
+            return;
+
+        vm.RequestExportFilePath = (name, format) =>
+            ExportFileDialog.RequestSavePathAsync(TopLevel.GetTopLevel(this), name, format);
+        vm.RequestCustomExport = async (dataSource, count) =>
+        {
+            if (TopLevel.GetTopLevel(this) is not Window window) return null;
+            return await CustomExportDialog.ShowAsync(window, dataSource, count);
+        };
     }
 
     /// <summary>
