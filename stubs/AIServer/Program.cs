@@ -166,6 +166,7 @@ static string Answer(string system, IReadOnlyList<string> userTexts, int attachm
     system = system.Replace("\r\n", "\n");
     var user = string.Join("\n", userTexts).Replace("\r\n", "\n");
     var prompt = system + "\n" + user;
+    if (AnswerStatementExtractor(system, user) is { } extractorReply) return extractorReply;
     var categories = OfferedCategories(prompt);
     if (categories.Count > 0)
     {
