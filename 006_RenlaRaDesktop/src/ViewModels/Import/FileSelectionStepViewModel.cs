@@ -460,6 +460,10 @@ public partial class FileSelectionStepViewModel : ViewModelBase
             importFile.DetectedAccountType = metadata.AccountType;
 
             importFile.TransactionCount = transactions.Count;
+            // A parser that read no rows reports why in an invalid entry (a PDF whose reading
+            // failed); that reason is shown rather than a bare count of 0.
+            if (transactions.Count == 0 && parseResult.FirstOrDefault(t => !t.IsValid)?.ErrorMessage is { Length: > 0 } reason)
+                SetError(reason);
 
             if (transactions.Count > 0)
             {
