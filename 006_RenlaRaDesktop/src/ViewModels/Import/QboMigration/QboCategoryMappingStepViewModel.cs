@@ -82,6 +82,14 @@ public partial class QboCategoryMappingStepViewModel : ViewModelBase
     /// </summary>
     public ObservableCollection<CategoryMappingItemViewModel> FilteredIncomeCategories { get; }
 
+    public QboCategoryMappingStepViewModel()
+    {
+        ExpenseCategories = [];
+        IncomeCategories = [];
+        FilteredExpenseCategories = [];
+        FilteredIncomeCategories = [];
+    }
+
     #endregion
 
     #region Validation
