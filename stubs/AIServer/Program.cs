@@ -170,6 +170,7 @@ static string Answer(string system, IReadOnlyList<string> userTexts, int attachm
     // Data questions: the SQL prompt and the follow-up with the result rows (DataQuestions.cs).
     if (AnswerDataQuestion(prompt) is { } dataAnswer)
         return dataAnswer;
+    if (AnswerStatementExtractor(system, user) is { } extractorReply) return extractorReply;
     var categories = OfferedCategories(prompt);
     if (categories.Count > 0)
     {
