@@ -7,7 +7,7 @@ namespace RenlaRa.Application.Transactions.DTOs;
 /// </summary>
 public record CreateSplitRequest
 {
-    /// <summary>The amount for this split allocation.</summary>
+    /// <summary>The amount for this split allocation, as a positive part of the transaction's amount.</summary>
     public decimal Amount { get; init; }
 
     /// <summary>The category identifier for this split.</summary>

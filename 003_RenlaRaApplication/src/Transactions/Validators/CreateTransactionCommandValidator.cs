@@ -136,9 +136,10 @@ public class CreateTransactionCommandValidator
         }
 
         var splitSum = request.Splits.Sum(s => s.Amount);
+        // Splits are parts of the amount's size, so they are compared with its absolute value.
         // Tolerance is below one cent, not exact equality: splits 33.33 + 33.33 + 33.34 against
         // 100.00 pass, while a total off by 0.01 fails.
-        return Math.Abs(splitSum - request.Amount) < 0.01m;
+        return Math.Abs(splitSum - Math.Abs(request.Amount)) < 0.01m;
     }
 
     private async Task<bool> CategoryMustExist(Guid? categoryId, CancellationToken cancellationToken)

@@ -310,7 +310,7 @@ public partial class TransactionEditorViewModel : ViewModelBase
             // Split lines carry the parent's sign, as the split editor expects them.
             var sign = row.Amount < 0 ? -1 : 1;
             SplitEditor.InitializeSplits(Amount, row.SplitDtos!.Select(s => (
-                (string?)s.CategoryFullPath,
+                (string?)(s.CategoryFullPath ?? s.CategoryName),
                 s.Amount * sign,
                 (string?)s.Memo,
                 s.BusinessType == "Business")));
@@ -408,6 +408,18 @@ public partial class TransactionEditorViewModel : ViewModelBase
             SelectedCategoryId = item.CategoryId;
         }
     }
+
+    /// <summary>
+    /// Ticking Split starts the split lines from the amount; a loaded split replaces them with its
+    /// own lines right after.
+    /// </summary>
+    partial void OnIsSplitChanged(bool value)
+    {
+        if (value)
+            SplitEditor.InitializeSplits(Amount);
+    }
+
+    partial void OnAmountChanged(decimal value) => SplitEditor.TotalAmount = value;
 
     private bool CanSave() => !_isSaving;
 

@@ -286,6 +286,10 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
             }
         }
 
+        // The register's category filter offers the same categories, written as the rows show them.
+        var filterCategories = _cachedCategories.Select(c => FormatCategoryPath(c.FullPath) ?? c.Name).ToList();
+        await Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() => FilterViewModel.UpdateCategories(filterCategories));
+
         // Accounts are appended after the categories as bracketed transfer targets, for example
         // "[Savings]".
         foreach (var account in _accountNameLookup)

@@ -8,6 +8,11 @@ using RenlaRa.Application.Common.Interfaces;
 using RenlaRa.Application.Import.Commands.ExecuteImport;
 using RenlaRa.Application.Import.DTOs;
 using RenlaRa.Application.Import.Parsers;
+using RenlaRa.Application.Payees.Commands.CreatePayeeMaster;
+using RenlaRa.Application.Payees.Commands.IncrementPayeeUsage;
+using RenlaRa.Application.Payees.Commands.LearnPayeeFromTransaction;
+using RenlaRa.Application.Transactions.Commands.CreateTransaction;
+using RenlaRa.Application.Transactions.DTOs;
 using RenlaRa.Domain.Accounts;
 using RenlaRa.Domain.Categorization;
 using RenlaRa.Domain.Common;
@@ -49,9 +54,11 @@ public sealed class QifImportTests : IAsyncLifetime
         services.AddScoped<IPayeeMasterRepository, PayeeMasterRepository>();
         services.AddScoped<IDuplicateResolutionRepository, DuplicateResolutionRepository>();
         services.AddScoped<IUnitOfWork, ContextUnitOfWork>();
-        var (accounts, _) = InMemoryStore.Create<IAccountRepository>();
+        var (accounts, accountStore) = InMemoryStore.Create<IAccountRepository>();
+        accountStore.Answers["ExistsAsync"] = _ => true;
         services.AddSingleton(accounts);
         services.AddSingleton(InMemoryStore.Create<ICategoryRepository>().Repository);
+        services.AddSingleton(InMemoryStore.Create<ITagRepository>().Repository);
         _provider = services.BuildServiceProvider();
 
         var context = _provider.GetRequiredService<RenlaRaDbContext>();
@@ -98,6 +105,40 @@ public sealed class QifImportTests : IAsyncLifetime
         Assert.Equal(0, again.ImportedCount);
         Assert.Equal(2, again.SkippedCount);
         Assert.Equal(2, (await _provider.GetRequiredService<ITransactionRepository>().GetByAccountAsync(_checking.Id)).Count);
+    }
+
+    [Fact]
+    public async Task A_split_withdrawal_entered_as_parts_of_its_size_stores_each_line_with_its_sign()
+    {
+        var groceries = CategoryId.New();
+        var household = CategoryId.New();
+
+        var id = await _provider.GetRequiredService<IMediator>().Send(new CreateTransactionCommand(new CreateTransactionRequest
+        {
+            AccountId = _checking.Id.Value,
+            Date = new DateOnly(2025, 3, 5),
+            Amount = -120m,
+            Payee = "Costco",
+            Splits = [new CreateSplitRequest { Amount = 70m, CategoryId = groceries.Value }, new CreateSplitRequest { Amount = 50m, CategoryId = household.Value }]
+        }));
+
+        var saved = await _provider.GetRequiredService<ITransactionRepository>().GetByIdWithSplitsAsync(TransactionId.From(id));
+        Assert.Equal([(-70m, groceries), (-50m, household)], saved!.Splits.Select(s => (s.Amount.Amount, s.CategoryId!)));
+    }
+
+    [Fact]
+    public async Task Learning_a_renamed_payee_reuses_the_payee_that_already_has_the_new_name()
+    {
+        var mediator = _provider.GetRequiredService<IMediator>();
+        var shell = await mediator.Send(new CreatePayeeMasterCommand("Shell"));
+        await mediator.Send(new IncrementPayeeUsageCommand(shell));
+        var shellGas = await mediator.Send(new CreatePayeeMasterCommand("Shell Gas"));
+
+        var learned = await mediator.Send(new LearnPayeeFromTransactionCommand("Shell Gas", "Shell"));
+
+        Assert.Equal(shellGas, learned.PayeeMasterId);
+        var payees = await _provider.GetRequiredService<IPayeeMasterRepository>().GetAllAsync();
+        Assert.Equal(["Shell", "Shell Gas"], payees.Select(p => p.Name));
     }
 
     /// <summary>Saves through the test's context (the first commit has no IUnitOfWork implementation).</summary>

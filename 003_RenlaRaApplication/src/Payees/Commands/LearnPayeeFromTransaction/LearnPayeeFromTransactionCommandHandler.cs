@@ -47,13 +47,14 @@ public class LearnPayeeFromTransactionCommandHandler
         // Check for existing PayeeMaster by pattern or normalized display name
         var existingByPattern = await _payeeMasterRepository.FindByPatternAsync(command.OriginalPattern, cancellationToken);
         // Both lookups always run, but the pattern match wins: a name match is used only when no
-        // payee already owns this pattern.
+        // payee already owns this pattern, or when another payee already carries the display name,
+        // which renaming the pattern's payee would repeat.
         var existingByName = await _payeeMasterRepository.GetByNormalizedNameAsync(normalizedDisplayName, cancellationToken);
 
         PayeeMaster payeeMaster;
         bool wasCreated;
 
-        if (existingByPattern is not null)
+        if (existingByPattern is not null && (existingByName is null || existingByName.Id == existingByPattern.Id))
         {
             // Update existing PayeeMaster
             payeeMaster = existingByPattern;

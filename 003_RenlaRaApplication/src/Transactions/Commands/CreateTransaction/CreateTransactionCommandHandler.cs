@@ -104,8 +104,10 @@ public class CreateTransactionCommandHandler : IRequestHandler<CreateTransaction
 
         if (isSplit)
         {
+            // Split amounts come as parts of the amount's size and take its sign, e.g. splits 70
+            // and 50 on a -120 withdrawal become -70 and -50.
             transaction.ConvertToSplit(request.Splits!.Select(s => (
-                new Money(s.Amount, account.Currency),
+                new Money(request.Amount < 0 ? -s.Amount : s.Amount, account.Currency),
                 s.CategoryId.HasValue && s.CategoryId.Value != Guid.Empty ? CategoryId.From(s.CategoryId.Value) : null,
                 s.Memo)));
 
