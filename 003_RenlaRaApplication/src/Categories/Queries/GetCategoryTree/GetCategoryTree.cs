@@ -60,6 +60,8 @@ public class GetCategoryTreeQueryHandler
         // data gives different totals on different days.
         var aggregates = await _transactionRepository
             .GetCategoryAmountAggregatesAsync(today, cancellationToken);
+        // The count is every transaction filed under the category, the ones a merge moves.
+        var counts = await _transactionRepository.GetTransactionCountsByCategoryAsync(cancellationToken);
 
         // Roots and every sibling level use the same order: DisplayOrder, then Name as a
         // tie-breaker.
@@ -67,7 +69,7 @@ public class GetCategoryTreeQueryHandler
             .Where(c => c.ParentId is null)
             .OrderBy(c => c.DisplayOrder)
             .ThenBy(c => c.Name)
-            .Select(c => BuildTreeItem(c, childrenByParent, aggregates, 0))
+            .Select(c => BuildTreeItem(c, childrenByParent, aggregates, counts, 0))
             .ToList();
     }
 
@@ -75,6 +77,7 @@ public class GetCategoryTreeQueryHandler
         Category category,
         Dictionary<CategoryId, List<Category>> childrenByParent,
         IReadOnlyDictionary<CategoryId, CategoryAmountAggregate> aggregates,
+        IReadOnlyDictionary<CategoryId, int> counts,
         int depth)
     {
         // Children are built before the parent so their totals are already rolled up when this
@@ -82,7 +85,7 @@ public class GetCategoryTreeQueryHandler
         // end.
         var children = childrenByParent.TryGetValue(category.Id, out var childList)
             ? childList.OrderBy(c => c.DisplayOrder).ThenBy(c => c.Name)
-                .Select(c => BuildTreeItem(c, childrenByParent, aggregates, depth + 1))
+                .Select(c => BuildTreeItem(c, childrenByParent, aggregates, counts, depth + 1))
                 .ToList()
             : new List<CategoryTreeItemDto>();
 
@@ -109,7 +112,7 @@ public class GetCategoryTreeQueryHandler
             DeductiblePercent = category.DeductiblePercent,
             Depth = depth,
             HasChildren = children.Count > 0,
-            TransactionCount = ownAggregate.TransactionCount,
+            TransactionCount = counts.GetValueOrDefault(category.Id),
             AllTime = ownAggregate.AllTime + children.Sum(c => c.AllTime),
             YearToDate = ownAggregate.YearToDate + children.Sum(c => c.YearToDate),
             ThisMonth = ownAggregate.ThisMonth + children.Sum(c => c.ThisMonth),
