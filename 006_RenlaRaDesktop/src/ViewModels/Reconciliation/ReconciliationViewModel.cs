@@ -1389,6 +1389,8 @@ public partial class ReconciliationViewModel : ViewModelBase, ICacheableViewMode
 
     partial void OnSessionChanged(ReconciliationSessionData? value)
     {
+        OnPropertyChanged(nameof(AccountName));
+        OnPropertyChanged(nameof(StatementPeriod));
         OnPropertyChanged(nameof(HasStatement));
         OnPropertyChanged(nameof(StatementFileName));
     }

@@ -675,8 +675,9 @@ public partial class StartReconciliationViewModel : ViewModelBase
                 }
             }
 
-            // Prepare session data for the wizard
-            var periodStart = _extractedPeriodStart ?? LastReconciliation?.Date?.ToDateTime(TimeOnly.MinValue) ?? new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+            // Prepare session data for the wizard; with nothing else to go by, the period starts on
+            // the first of the statement's month.
+            var periodStart = _extractedPeriodStart ?? LastReconciliation?.Date?.ToDateTime(TimeOnly.MinValue) ?? new DateTime(StatementDate.Value.Year, StatementDate.Value.Month, 1);
             var sessionData = new ReconciliationSessionData
             {
                 AccountId = AccountId,
