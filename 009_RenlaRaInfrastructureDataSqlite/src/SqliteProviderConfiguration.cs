@@ -76,7 +76,9 @@ public class SqliteProviderConfiguration : IDatabaseProviderConfiguration {
     var builder = new SqliteConnectionStringBuilder {
       DataSource = connectionIdentifier,
       Mode = SqliteOpenMode.ReadWriteCreate,
-      Cache = SqliteCacheMode.Shared,
+      // Private: on a shared cache each connection's cipher key (PRAGMA key) resets the pages the
+      // migration's other connections share, and an encrypted file reads as a malformed schema.
+      Cache = SqliteCacheMode.Private,
     };
 
     // Without a password the connection string carries no key, so the file opens unencrypted.

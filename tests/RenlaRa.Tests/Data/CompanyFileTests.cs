@@ -50,6 +50,43 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
     }
 
     [Fact]
+    public async Task Sqlite_password_protected_company_file_reopens_with_its_password_only()
+    {
+        var dir = Directory.CreateTempSubdirectory("renlara-data-");
+        try
+        {
+            var services = new ServiceCollection()
+                .AddLogging()
+                .AddSingleton<IDatabasePasswordProvider, PasswordHolder>()
+                .AddSqliteProvider();
+            services.AddInfrastructureDataWithDynamicPath();
+            await using var provider = services.BuildServiceProvider();
+            var password = provider.GetRequiredService<IDatabasePasswordProvider>();
+            var connection = provider.GetRequiredService<IDatabaseConnectionService>();
+            var file = Path.Combine(dir.FullName, "Locked.renlara");
+
+            password.SetPassword("correct horse");
+            await CreateCompanyFileAsync(provider, file);
+            await AssertTransactionRoundTripAsync(provider);
+            await connection.DisconnectAsync();
+
+            password.SetPassword("wrong guess");
+            Assert.False((await connection.ConnectAsync(file)).Success);
+
+            password.SetPassword("correct horse");
+            Assert.True((await connection.ConnectAsync(file)).Success);
+            using (var scope = provider.CreateScope())
+                Assert.Single(await scope.ServiceProvider.GetRequiredService<ITransactionRepository>().GetAllAsync());
+            await connection.DisconnectAsync();
+        }
+        finally
+        {
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            dir.Delete(recursive: true);
+        }
+    }
+
+    [Fact]
     public async Task PostgreSql_new_company_database_has_the_whole_schema_and_keeps_a_transaction()
     {
         var server = Environment.GetEnvironmentVariable("RENLARA_TEST_PG");
