@@ -23,18 +23,21 @@ public partial class ConfirmationDialog : Window
     public ConfirmationDialog()
     {
         InitializeComponent();
-        // Bindings resolve against the window itself; DialogTitle, DialogMessage and ConfirmText
-        // are set before showing, so no change notification is needed.
+        // Bindings resolve against the window itself and read DialogTitle, DialogMessage and
+        // ConfirmText once, when the data context is set; they raise no change notification.
         DataContext = this;
     }
 
-    public ConfirmationDialog(string title, string message, string confirmText = "OK") : this()
+    public ConfirmationDialog(string title, string message, string confirmText = "OK")
     {
         DialogTitle = title;
         // The window title gets the same text shown in the content heading.
         Title = title;
         DialogMessage = message;
         ConfirmText = confirmText;
+        // The texts are assigned before the data context, so the bindings read the caller's.
+        InitializeComponent();
+        DataContext = this;
     }
 
     private void OnConfirmClick(object? sender, RoutedEventArgs e)

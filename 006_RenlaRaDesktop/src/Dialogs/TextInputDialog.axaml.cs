@@ -24,13 +24,16 @@ public partial class TextInputDialog : Window
         DataContext = this;
     }
 
-    public TextInputDialog(string title, string message, string placeholder = "", string confirmText = "OK") : this()
+    public TextInputDialog(string title, string message, string placeholder = "", string confirmText = "OK")
     {
         DialogTitle = title;
         Title = title;
         DialogMessage = message;
         Placeholder = placeholder;
         ConfirmText = confirmText;
+        // The properties raise no change notification, so they are assigned before the data context.
+        InitializeComponent();
+        DataContext = this;
     }
 
     protected override void OnOpened(EventArgs e)
