@@ -636,7 +636,8 @@ public partial class WelcomeViewModel : ViewModelBase
                 SuggestedStartLocation = suggestedBackupLocation,
                 FileTypeFilter =
                 [
-                    new FilePickerFileType("OtterLedger Backups") { Patterns = ["renlara_*.zip"] },
+                    // BackupService names its backups <file>_<yyyy-MM-dd_HHmmss>.zip.
+                    new FilePickerFileType("OtterLedger Backups") { Patterns = ["*_????-??-??_??????.zip"] },
                     new FilePickerFileType("All ZIP Files") { Patterns = ["*.zip"] }
                 ]
             });
