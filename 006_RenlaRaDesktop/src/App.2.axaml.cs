@@ -438,6 +438,9 @@ public partial class App : Avalonia.Application
                     }
                 });
 
+                // First run: the licence step (activation or the free tier) comes before the AI setup
+                await CheckLicenseOnFirstRunAsync(desktop.MainWindow);
+
                 // Check if AI setup is needed on first run
                 await CheckAISetupOnFirstRunAsync(desktop.MainWindow);
 

@@ -6,6 +6,7 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using RenlaRa.Desktop;
 using RenlaRa.Desktop.ViewModels;
+using RenlaRa.Desktop.ViewModels.License;
 using RenlaRa.Desktop.ViewModels.Shell;
 using RenlaRa.Desktop.ViewModels.Welcome;
 using Xunit;
@@ -14,8 +15,9 @@ namespace RenlaRa.Tests.Desktop;
 
 /// <summary>
 /// Starts the program as Program.Main does (its AppBuilder, the classic desktop lifetime), on the
-/// headless platform, with a profile of its own: the welcome screen creates a new SQLite company
-/// file, the shell opens, and each sidebar entry opens its screen.
+/// headless platform, with a profile of its own: after the agreement and the licence step, the
+/// welcome screen creates a new SQLite company file, the shell opens, and each sidebar entry opens
+/// its screen.
 /// </summary>
 public class StartupTests
 {
@@ -63,6 +65,10 @@ public class StartupTests
         // First run: the licence agreement is shown over the main window and accepted.
         var eula = await WaitFor(() => desktop.Windows.FirstOrDefault(w => w.DataContext is EulaDialogViewModel));
         await ((EulaDialogViewModel)eula.DataContext!).AcceptCommand.ExecuteAsync(null);
+
+        // Then the licence step, once: the program goes on with the free tier.
+        var licence = await WaitFor(() => desktop.Windows.FirstOrDefault(w => w.DataContext is LicenseActivationViewModel));
+        ((LicenseActivationViewModel)licence.DataContext!).ContinueFreeCommand.Execute(null);
 
         var welcome = await WaitFor(() => root.CurrentContent as WelcomeViewModel);
         welcome.CreateNewFileCommand.Execute(null);
