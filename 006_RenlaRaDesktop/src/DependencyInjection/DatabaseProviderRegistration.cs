@@ -86,9 +86,9 @@ public static class DatabaseProviderRegistration
         {
             var dbPathProvider = sp.GetRequiredService<IDatabasePathProvider>();
 
-            // Database logging needs an open database (a non-empty open path); otherwise logging
-            // falls back to files, so logging still works before a database is opened.
-            return !string.IsNullOrEmpty(dbPathProvider.CurrentPath)
+            // The reader follows the writer: the database log sink writes only while a server
+            // database is open, so a SQLite file (or no file) reads the log files.
+            return !string.IsNullOrEmpty(dbPathProvider.CurrentPath) && sp.GetService<DatabaseLogSink>()?.IsActive == true
                 ? sp.GetRequiredService<DatabaseLogProvider>()
                 : sp.GetRequiredService<FileLogProvider>();
         });

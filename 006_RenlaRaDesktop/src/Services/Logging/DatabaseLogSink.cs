@@ -55,6 +55,8 @@ public sealed class DatabaseLogSink : ILogEventSink, IDisposable
 
     // Volatile fields are only written at startup/shutdown (Activate/Deactivate/Dispose) while the background writer reads them.
     private volatile bool _isActive;
+    /// <summary>True while a server database is open and the sink writes to it.</summary>
+    public bool IsActive => _isActive;
     /// <summary>
     /// Set only while a batch is inside WriteBatchAsync; FlushAsync needs it because events already
     /// taken from the channel no longer appear in Reader.Count.
