@@ -123,6 +123,13 @@ public class DatabaseMigrationService : IDatabaseMigrationService
             else
                 await targetContext.Database.EnsureCreatedAsync(ct);
 
+            // The settings row (name, base currency) is not part of the EF model; the target's
+            // provider writes it as it does for a new file, so the target opens as a company file.
+            var settings = await sourceContext.Database
+                .SqlQueryRaw<DatabaseSettings>("SELECT * FROM DatabaseSettings").FirstAsync(ct);
+            await _providerFactory.GetInitializationService(target.Provider)
+                .CreateDatabaseSettingsAsync(target.BuildConnectionIdentifier(), settings, ct);
+
             var totalRows = 0;
             foreach (var entityType in OrderByDependencies(targetContext.Model))
             {
@@ -242,6 +249,27 @@ public class DatabaseMigrationService : IDatabaseMigrationService
                     targetContext.Set<Dictionary<string, object>>(entityType.Name).Add((Dictionary<string, object>)row);
                 else
                     targetContext.Add(row);
+            }
+
+            if (targetProvider == DatabaseProvider.PostgreSql)
+            {
+                // SQLite reads its DateTime values back with Kind=Unspecified; they were written in
+                // UTC, and PostgreSQL's timestamp with time zone takes only UTC values.
+                // EF compares DateTime values without their Kind and would keep the old value, so
+                // the entity's own field (or property) is written.
+                foreach (var entry in targetContext.ChangeTracker.Entries())
+                {
+                    foreach (var property in entry.Properties)
+                    {
+                        if (property.CurrentValue is not DateTime { Kind: DateTimeKind.Unspecified } value)
+                            continue;
+                        var utc = DateTime.SpecifyKind(value, DateTimeKind.Utc);
+                        if (property.Metadata.FieldInfo is { } field)
+                            field.SetValue(entry.Entity, utc);
+                        else
+                            property.Metadata.PropertyInfo?.SetValue(entry.Entity, utc);
+                    }
+                }
             }
 
             if (identityInsert)

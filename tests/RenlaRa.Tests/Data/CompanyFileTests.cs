@@ -87,6 +87,32 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
     }
 
     [Fact]
+    public async Task Sqlite_company_file_log_viewer_reads_the_log_the_program_writes()
+    {
+        var dir = Directory.CreateTempSubdirectory("renlara-data-");
+        try
+        {
+            // The Desktop's registrations: the database log sink writes only to server databases.
+            var services = new ServiceCollection()
+                .AddLogging()
+                .AddSingleton(new RenlaRa.Desktop.Services.Logging.DatabaseLogSink());
+            RenlaRa.Desktop.DependencyInjection.DatabaseProviderRegistration.AddAllDatabaseProviders(services);
+            services.AddInfrastructureDataWithDynamicPath();
+            await using var provider = services.BuildServiceProvider();
+            await CreateCompanyFileAsync(provider, Path.Combine(dir.FullName, "Books.renlara"));
+
+            var logs = provider.GetRequiredService<RenlaRa.Desktop.Services.Logging.ILogProvider>();
+            await logs.GetLogsAsync(new RenlaRa.Desktop.Services.Logging.LogQuery(MaxRows: 100));
+            await provider.GetRequiredService<IDatabaseConnectionService>().DisconnectAsync();
+        }
+        finally
+        {
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            dir.Delete(recursive: true);
+        }
+    }
+
+    [Fact]
     public async Task PostgreSql_new_company_database_has_the_whole_schema_and_keeps_a_transaction()
     {
         var server = Environment.GetEnvironmentVariable("RENLARA_TEST_PG");
@@ -99,17 +125,7 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
         // Each run makes its own database on the server and drops it afterwards.
         var database = "renlara_" + Guid.NewGuid().ToString("N");
         var connection = new Npgsql.NpgsqlConnectionStringBuilder(server) { Database = database }.ConnectionString;
-        var config = new PostgreSqlProviderConfiguration();
-
-        var services = new ServiceCollection()
-            .AddLogging()
-            .AddSingleton<IDatabaseProviderConfiguration>(config);
-        services.AddInfrastructureDataWithDynamicPath();
-        services.AddSingleton<IDatabaseInitializationService>(sp => new PostgreSqlDatabaseInitializationService(
-            sp.GetRequiredService<IDatabasePathProvider>(), sp.GetRequiredService<IServiceScopeFactory>(), config));
-        services.AddSingleton<IDatabaseConnectionService>(sp =>
-            new PostgreSqlDatabaseConnectionService(sp.GetRequiredService<IDatabasePathProvider>()));
-        await using var provider = services.BuildServiceProvider();
+        await using var provider = PostgreSqlServices();
         try
         {
             await CreateCompanyFileAsync(provider, connection);
@@ -127,6 +143,84 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
             drop.CommandText = $"DROP DATABASE IF EXISTS \"{database}\" WITH (FORCE)";
             await drop.ExecuteNonQueryAsync();
         }
+    }
+
+    [Fact]
+    public async Task Sqlite_company_file_migrates_to_PostgreSql_with_its_accounts_and_transactions()
+    {
+        var server = Environment.GetEnvironmentVariable("RENLARA_TEST_PG");
+        if (string.IsNullOrWhiteSpace(server))
+        {
+            output.WriteLine("RENLARA_TEST_PG is not set; the migration to PostgreSQL test is skipped.");
+            return;
+        }
+
+        // The new database is named after the server connection's database, with a suffix of its own.
+        var admin = new Npgsql.NpgsqlConnectionStringBuilder(server);
+        var database = $"{admin.Database ?? "renlara"}_{Guid.NewGuid():N}";
+        var dir = Directory.CreateTempSubdirectory("renlara-data-");
+        try
+        {
+            // The Desktop's registrations, which its Migrate Database dialog uses.
+            var services = new ServiceCollection()
+                .AddLogging()
+                .AddSingleton(new RenlaRa.Desktop.Services.Logging.DatabaseLogSink());
+            RenlaRa.Desktop.DependencyInjection.DatabaseProviderRegistration.AddAllDatabaseProviders(services);
+            services.AddInfrastructureDataWithDynamicPath();
+            await using var desktop = services.BuildServiceProvider();
+            var file = Path.Combine(dir.FullName, "Books.renlara");
+            await CreateCompanyFileAsync(desktop, file);
+            await AssertTransactionRoundTripAsync(desktop);
+            await desktop.GetRequiredService<IDatabaseConnectionService>().DisconnectAsync();
+
+            var migration = ActivatorUtilities.CreateInstance<RenlaRa.Desktop.Services.DatabaseMigrationService>(desktop);
+            var result = await migration.MigrateAsync(
+                new DatabaseConnectionInfo { Provider = DatabaseProvider.Sqlite, FilePath = file },
+                new DatabaseConnectionInfo
+                {
+                    Provider = DatabaseProvider.PostgreSql, Host = admin.Host, Port = admin.Port, DatabaseName = database,
+                    Username = admin.Username, Password = admin.Password
+                },
+                new Progress<RenlaRa.Application.Migration.MigrationProgress>(), CancellationToken.None);
+            Assert.True(result.Success, result.ErrorMessage);
+
+            await using var postgres = PostgreSqlServices();
+            var connected = await postgres.GetRequiredService<IDatabaseConnectionService>()
+                .ConnectAsync(new Npgsql.NpgsqlConnectionStringBuilder(server) { Database = database }.ConnectionString);
+            Assert.True(connected.Success, connected.ErrorMessage);
+            using var scope = postgres.CreateScope();
+            var account = Assert.Single(await scope.ServiceProvider.GetRequiredService<IAccountRepository>().GetAllAsync());
+            var transaction = Assert.Single(await scope.ServiceProvider.GetRequiredService<ITransactionRepository>().GetAllAsync());
+            Assert.Equal(("Checking", Money.USD(1000m), Money.USD(-42.17m), "Corner Grocery"),
+                (account.Name, account.CurrentBalance, transaction.Amount, transaction.PayeeOriginalName));
+            await postgres.GetRequiredService<IDatabaseConnectionService>().DisconnectAsync();
+        }
+        finally
+        {
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            dir.Delete(recursive: true);
+            Npgsql.NpgsqlConnection.ClearAllPools();
+            await using var connection = new Npgsql.NpgsqlConnection(server);
+            await connection.OpenAsync();
+            await using var drop = connection.CreateCommand();
+            drop.CommandText = $"DROP DATABASE IF EXISTS \"{database}\" WITH (FORCE)";
+            await drop.ExecuteNonQueryAsync();
+        }
+    }
+
+    private static ServiceProvider PostgreSqlServices()
+    {
+        var config = new PostgreSqlProviderConfiguration();
+
+        var services = new ServiceCollection()
+            .AddLogging()
+            .AddSingleton<IDatabaseProviderConfiguration>(config);
+        services.AddInfrastructureDataWithDynamicPath();
+        services.AddSingleton<IDatabaseInitializationService>(sp => new PostgreSqlDatabaseInitializationService(
+            sp.GetRequiredService<IDatabasePathProvider>(), sp.GetRequiredService<IServiceScopeFactory>(), config));
+        services.AddSingleton<IDatabaseConnectionService>(sp =>
+            new PostgreSqlDatabaseConnectionService(sp.GetRequiredService<IDatabasePathProvider>()));
+        return services.BuildServiceProvider();
     }
 
     /// <summary>The order of the Desktop's FileManagementService: settings, path, schema, connection.</summary>
