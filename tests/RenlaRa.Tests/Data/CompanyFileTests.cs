@@ -27,12 +27,7 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
         var dir = Directory.CreateTempSubdirectory("renlara-data-");
         try
         {
-            var services = new ServiceCollection()
-                .AddLogging()
-                .AddSingleton<IDatabasePasswordProvider, PasswordHolder>()
-                .AddSqliteProvider();
-            services.AddInfrastructureDataWithDynamicPath();
-            await using var provider = services.BuildServiceProvider();
+            await using var provider = SqliteServices();
 
             var file = Path.Combine(dir.FullName, "Books.renlara");
             await CreateCompanyFileAsync(provider, file);
@@ -55,12 +50,7 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
         var dir = Directory.CreateTempSubdirectory("renlara-data-");
         try
         {
-            var services = new ServiceCollection()
-                .AddLogging()
-                .AddSingleton<IDatabasePasswordProvider, PasswordHolder>()
-                .AddSqliteProvider();
-            services.AddInfrastructureDataWithDynamicPath();
-            await using var provider = services.BuildServiceProvider();
+            await using var provider = SqliteServices();
             var password = provider.GetRequiredService<IDatabasePasswordProvider>();
             var connection = provider.GetRequiredService<IDatabaseConnectionService>();
             var file = Path.Combine(dir.FullName, "Locked.renlara");
@@ -206,6 +196,16 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
             drop.CommandText = $"DROP DATABASE IF EXISTS \"{database}\" WITH (FORCE)";
             await drop.ExecuteNonQueryAsync();
         }
+    }
+
+    private static ServiceProvider SqliteServices()
+    {
+        var services = new ServiceCollection()
+            .AddLogging()
+            .AddSingleton<IDatabasePasswordProvider, PasswordHolder>()
+            .AddSqliteProvider();
+        services.AddInfrastructureDataWithDynamicPath();
+        return services.BuildServiceProvider();
     }
 
     private static ServiceProvider PostgreSqlServices()
