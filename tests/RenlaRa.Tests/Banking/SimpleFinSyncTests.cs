@@ -26,6 +26,17 @@ public sealed class SimpleFinSyncTests
     private static async Task<string> AccessUrlAsync(string password) =>
         (await Server.Value).Replace("://", $"://demo:{password}@") + "/simplefin";
 
+    /// <summary>An in-memory transaction repository that keeps what is staged (nothing exists yet).</summary>
+    private static (ITransactionRepository Repository, List<Transaction> Staged) StagingTransactions()
+    {
+        var (transactions, store) = InMemoryStore.Create<ITransactionRepository>();
+        var staged = new List<Transaction>();
+        store.Answers["ExistsWithExternalIdByAccountAsync"] = _ => false;
+        store.Answers["GetByAccountAsync"] = _ => staged.ToList();
+        store.Answers["AddAsync"] = args => { staged.Add((Transaction)args[0]!); return null; };
+        return (transactions, staged);
+    }
+
     private static ISetupTokenAdapter SimpleFin() =>
         new ServiceCollection()
             .AddLogging()
@@ -53,11 +64,7 @@ public sealed class SimpleFinSyncTests
         var checking = Account.CreateChecking("Everyday Checking", Money.USD(0), new DateOnly(2025, 1, 1));
         var (accounts, _) = InMemoryStore.Create<IAccountRepository>();
         await accounts.AddAsync(checking);
-        var (transactions, transactionStore) = InMemoryStore.Create<ITransactionRepository>();
-        var staged = new List<Transaction>();
-        transactionStore.Answers["ExistsWithExternalIdByAccountAsync"] = _ => false;
-        transactionStore.Answers["GetByAccountAsync"] = _ => staged.ToList();
-        transactionStore.Answers["AddAsync"] = args => { staged.Add((Transaction)args[0]!); return null; };
+        var (transactions, staged) = StagingTransactions();
         var services = new ServiceCollection().AddLogging().AddApplication();
         services.AddSingleton(accounts);
         services.AddSingleton(transactions);
@@ -94,11 +101,7 @@ public sealed class SimpleFinSyncTests
 
         var (accounts, _) = InMemoryStore.Create<IAccountRepository>();
         await accounts.AddAsync(checking);
-        var (transactions, transactionStore) = InMemoryStore.Create<ITransactionRepository>();
-        var staged = new List<Transaction>();
-        transactionStore.Answers["ExistsWithExternalIdByAccountAsync"] = _ => false;
-        transactionStore.Answers["GetByAccountAsync"] = _ => staged.ToList();
-        transactionStore.Answers["AddAsync"] = args => { staged.Add((Transaction)args[0]!); return null; };
+        var (transactions, staged) = StagingTransactions();
         var (connections, connectionStore) = InMemoryStore.Create<IBankConnectionRepository>();
         connectionStore.Answers["GetWithLinkedAccountsAsync"] = _ => connection;
         var (tokens, tokenStore) = InMemoryStore.Create<ITokenEncryptionService>();

@@ -24,8 +24,7 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
     [Fact]
     public async Task Sqlite_new_company_file_has_the_whole_schema_and_keeps_a_transaction()
     {
-        var dir = Directory.CreateTempSubdirectory("renlara-data-");
-        try
+        await InTempFolderAsync(async dir =>
         {
             await using var provider = SqliteServices();
 
@@ -36,19 +35,13 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
             await AssertTransactionRoundTripAsync(provider);
             await AssertCategoryPathsAsync(provider);
             await provider.GetRequiredService<IDatabaseConnectionService>().DisconnectAsync();
-        }
-        finally
-        {
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            dir.Delete(recursive: true);
-        }
+        });
     }
 
     [Fact]
     public async Task Sqlite_password_protected_company_file_reopens_with_its_password_only()
     {
-        var dir = Directory.CreateTempSubdirectory("renlara-data-");
-        try
+        await InTempFolderAsync(async dir =>
         {
             await using var provider = SqliteServices();
             var password = provider.GetRequiredService<IDatabasePasswordProvider>();
@@ -68,19 +61,13 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
             using (var scope = provider.CreateScope())
                 Assert.Single(await scope.ServiceProvider.GetRequiredService<ITransactionRepository>().GetAllAsync());
             await connection.DisconnectAsync();
-        }
-        finally
-        {
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            dir.Delete(recursive: true);
-        }
+        });
     }
 
     [Fact]
     public async Task Sqlite_company_file_log_viewer_reads_the_log_the_program_writes()
     {
-        var dir = Directory.CreateTempSubdirectory("renlara-data-");
-        try
+        await InTempFolderAsync(async dir =>
         {
             // The Desktop's registrations: the database log sink writes only to server databases.
             var services = new ServiceCollection()
@@ -94,12 +81,7 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
             var logs = provider.GetRequiredService<RenlaRa.Desktop.Services.Logging.ILogProvider>();
             await logs.GetLogsAsync(new RenlaRa.Desktop.Services.Logging.LogQuery(MaxRows: 100));
             await provider.GetRequiredService<IDatabaseConnectionService>().DisconnectAsync();
-        }
-        finally
-        {
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            dir.Delete(recursive: true);
-        }
+        });
     }
 
     [Fact]
@@ -195,6 +177,21 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
             await using var drop = connection.CreateCommand();
             drop.CommandText = $"DROP DATABASE IF EXISTS \"{database}\" WITH (FORCE)";
             await drop.ExecuteNonQueryAsync();
+        }
+    }
+
+    /// <summary>Runs a SQLite test in a temporary folder, removed afterwards with the pooled connections.</summary>
+    private static async Task InTempFolderAsync(Func<DirectoryInfo, Task> test)
+    {
+        var dir = Directory.CreateTempSubdirectory("renlara-data-");
+        try
+        {
+            await test(dir);
+        }
+        finally
+        {
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            dir.Delete(recursive: true);
         }
     }
 
