@@ -22,8 +22,9 @@ public partial class AccountEditorView : UserControl
 {
     /// <summary>
     /// Hosts the single-account editor; its bindings are compiled against AccountEditorViewModel,
-    /// so the DataContext must be that type, and the Type, Banking, Credit Card, Loan and Mortgage
-    /// sections show or hide from that view model's flags.
+    /// so the DataContext must be that type, and the Type, Banking, Credit Card, Loan, Mortgage,
+    /// HELOC, Investment, Real Estate, Property Value and Vehicle sections show or hide from that
+    /// view model's flags.
     /// </summary>
     public AccountEditorView()
     {
