@@ -215,7 +215,7 @@ public partial class QboImportProgressStepView : UserControl
             FontSize = 13,
             Inlines = new InlineCollection
             {
-                BoundRun("ProcessedItems", "N0"),
+                BoundRun("ItemsProcessed", "N0"),
                 " ",
                 new Run(" / "),
                 " ",
@@ -353,11 +353,11 @@ public partial class QboImportProgressStepView : UserControl
             FontSize = 11,
             Inlines = new InlineCollection
             {
-                BoundRun("AiProcessedTransactions", "N0"),
+                BoundRun("AiCurrentItem", "N0"),
                 " ",
                 new Run(" of "),
                 " ",
-                BoundRun("AiTotalTransactions", "N0"),
+                BoundRun("AiTotalItems", "N0"),
                 " ",
                 new Run(" transactions")
             }
@@ -372,7 +372,7 @@ public partial class QboImportProgressStepView : UserControl
             HorizontalAlignment = HorizontalAlignment.Right,
             Inlines = new InlineCollection
             {
-                BoundRun("AiProgressPercentage", "F1"),
+                BoundRun("AiProgressPercent", "F1"),
                 " ",
                 new Run("% complete")
             }

@@ -40,7 +40,7 @@ public partial class QboPreviewStepView : UserControl
         };
         border.Child = grid;
 
-        var sourceName = CreateBoundText("Name", null, "TextPrimaryBrush", false);
+        var sourceName = CreateBoundText("QboAccountName", null, "TextPrimaryBrush", false);
         sourceName.VerticalAlignment = VerticalAlignment.Center;
         Grid.SetColumn(sourceName, 0);
         grid.Children.Add(sourceName);
@@ -54,7 +54,7 @@ public partial class QboPreviewStepView : UserControl
         Grid.SetColumn(targetPanel, 1);
         grid.Children.Add(targetPanel);
 
-        var targetName = CreateBoundText("MappedName", null, "TextPrimaryBrush", false);
+        var targetName = CreateBoundText("RenlaRaAccountName", null, "TextPrimaryBrush", false);
         targetPanel.Children.Add(targetName);
 
         var newBadge = new Border
@@ -63,9 +63,9 @@ public partial class QboPreviewStepView : UserControl
             Padding = new Thickness(6, 2, 6, 2)
         };
         newBadge.Bind(Border.BackgroundProperty, new DynamicResourceExtension("SemanticSuccessMutedBrush"));
-        // The badge shows only while the bound item's IsNew is true; the target name stays visible
+        // The badge shows only while the bound item's IsNewAccount is true; the target name stays visible
         // either way.
-        newBadge.Bind(Visual.IsVisibleProperty, new Binding("IsNew"));
+        newBadge.Bind(Visual.IsVisibleProperty, new Binding("IsNewAccount"));
         targetPanel.Children.Add(newBadge);
 
         var newText = new TextBlock
@@ -77,8 +77,8 @@ public partial class QboPreviewStepView : UserControl
         newText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("SemanticSuccessBrush"));
         newBadge.Child = newText;
 
-        // Right-aligned and monospaced so codes of different lengths line up at their last digit.
-        var code = CreateBoundText("AccountNumber", null, "TextSecondaryBrush", true);
+        // Right-aligned and monospaced so counts of different lengths line up at their last digit.
+        var code = CreateBoundText("TransactionCount", null, "TextSecondaryBrush", true);
         code.HorizontalAlignment = HorizontalAlignment.Right;
         code.VerticalAlignment = VerticalAlignment.Center;
         Grid.SetColumn(code, 2);
@@ -86,13 +86,13 @@ public partial class QboPreviewStepView : UserControl
 
         // C2 formats with the current culture's currency symbol and two decimals, so 1234.5 shows
         // as $1,234.50 under en-US.
-        var debits = CreateBoundText("Debits", "{0:C2}", "SemanticSuccessBrush", true);
+        var debits = CreateBoundText("TotalDeposits", "{0:C2}", "SemanticSuccessBrush", true);
         debits.HorizontalAlignment = HorizontalAlignment.Right;
         debits.VerticalAlignment = VerticalAlignment.Center;
         Grid.SetColumn(debits, 3);
         grid.Children.Add(debits);
 
-        var credits = CreateBoundText("Credits", "{0:C2}", "SemanticErrorBrush", true);
+        var credits = CreateBoundText("TotalWithdrawals", "{0:C2}", "SemanticErrorBrush", true);
         credits.HorizontalAlignment = HorizontalAlignment.Right;
         credits.VerticalAlignment = VerticalAlignment.Center;
         Grid.SetColumn(credits, 4);
