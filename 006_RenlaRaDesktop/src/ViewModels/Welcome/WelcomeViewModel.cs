@@ -637,7 +637,7 @@ public partial class WelcomeViewModel : ViewModelBase
                 FileTypeFilter =
                 [
                     // BackupService names its backups <file>_<yyyy-MM-dd_HHmmss>.zip.
-                    new FilePickerFileType("OtterLedger Backups") { Patterns = ["*_????-??-??_??????.zip"] },
+                    new FilePickerFileType("OtterLedger Backups") { Patterns = ["*_*-*-*_*.zip"] },
                     new FilePickerFileType("All ZIP Files") { Patterns = ["*.zip"] }
                 ]
             });
