@@ -16,7 +16,7 @@ public partial class TransferPattern
 
     public string OutgoingPayeePattern => NormalizedPayeePattern;
 
-    public int ConfirmationCount => Count;
+    public int ConfirmationCount { get => Count; private set => Count = value; }
 
     /// <summary>One point per confirmation after the first, at most 5.</summary>
     public int ConfidenceBonus => Math.Clamp(Count - 1, 0, 5);

@@ -18,6 +18,10 @@ public class TransferPatternConfiguration : IEntityTypeConfiguration<TransferPat
 
         builder.Property(p => p.NormalizedPayeePattern).IsRequired().HasMaxLength(500);
 
+        // The queries order by ConfirmationCount, so it is the mapped property on the Count column.
+        builder.Ignore(p => p.Count);
+        builder.Property(p => p.ConfirmationCount).HasColumnName("Count");
+
         builder.HasIndex(p => new { p.OutgoingAccountId, p.IncomingAccountId, p.NormalizedPayeePattern });
     }
 }

@@ -82,7 +82,7 @@ public class TransferPatternRepository : ITransferPatternRepository
             .FirstOrDefaultAsync(p =>
                 p.OutgoingAccountId == outgoingAccountId &&
                 p.IncomingAccountId == incomingAccountId &&
-                p.OutgoingPayeePattern == normalizedLower,
+                p.NormalizedPayeePattern == normalizedLower,
                 ct);
     }
 

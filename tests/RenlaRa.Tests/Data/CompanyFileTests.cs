@@ -3,6 +3,7 @@ using Microsoft.Extensions.DependencyInjection;
 using RenlaRa.Application.Common.Interfaces;
 using RenlaRa.Application.Common.Models;
 using RenlaRa.Domain.Accounts;
+using RenlaRa.Domain.Banking;
 using RenlaRa.Domain.Categorization;
 using RenlaRa.Domain.Common;
 using RenlaRa.Domain.Transactions;
@@ -80,6 +81,35 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
 
             var logs = provider.GetRequiredService<RenlaRa.Desktop.Services.Logging.ILogProvider>();
             await logs.GetLogsAsync(new RenlaRa.Desktop.Services.Logging.LogQuery(MaxRows: 100));
+            await provider.GetRequiredService<IDatabaseConnectionService>().DisconnectAsync();
+        });
+    }
+
+    [Fact]
+    public async Task Sqlite_company_file_keeps_a_transfer_pattern_confirmed_twice()
+    {
+        await InTempFolderAsync(async dir =>
+        {
+            await using var provider = SqliteServices();
+            await CreateCompanyFileAsync(provider, Path.Combine(dir.FullName, "Books.renlara"));
+            var (checking, savings) = (AccountId.New(), AccountId.New());
+            foreach (var confirmation in new[] { 1, 2 })
+            {
+                using var scope = provider.CreateScope();
+                var patterns = scope.ServiceProvider.GetRequiredService<ITransferPatternRepository>();
+                if (await patterns.FindPatternAsync(checking, savings, "to savings") is { } pattern)
+                    pattern.RecordConfirmation(confirmation);
+                else
+                    await patterns.AddAsync(TransferPattern.Create(checking, savings, "to savings", "from checking", 1));
+                await scope.ServiceProvider.GetRequiredService<IUnitOfWork>().SaveChangesAsync();
+            }
+
+            using (var scope = provider.CreateScope())
+            {
+                var patterns = scope.ServiceProvider.GetRequiredService<ITransferPatternRepository>();
+                Assert.Equal(2, Assert.Single(await patterns.GetActiveAsync()).ConfirmationCount);
+                Assert.Single(await patterns.FindMatchingPatternsAsync(checking, "to savings"));
+            }
             await provider.GetRequiredService<IDatabaseConnectionService>().DisconnectAsync();
         });
     }
