@@ -546,9 +546,9 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
                 s.Amount * signMultiplier,
                 s.Memo,
                 false));
+            TransactionEditorViewModel.IsSplit = true;
             // Splits are initialised against the absolute editor Amount with their signed values.
             TransactionEditorViewModel.SplitEditor.InitializeSplits(TransactionEditorViewModel.Amount, splitData);
-            TransactionEditorViewModel.IsSplit = true;
         }
 
         // Set up callbacks
