@@ -321,8 +321,14 @@ public partial class App : Avalonia.Application
                         if (_serviceProvider != null)
                         {
                             var pdfServiceManager = _serviceProvider.GetService<IPdfServiceManager>();
-                            if (pdfServiceManager != null)
+                            var connectionService = _serviceProvider.GetService<IDatabaseConnectionService>();
+                            if (pdfServiceManager != null && connectionService != null)
                             {
+                                // The service's switch is in the company file's AI settings, so
+                                // wait for a file to be open before reading it.
+                                for (int attempt = 0; attempt < 60 && !connectionService.IsConnected; attempt++)
+                                    await Task.Delay(TimeSpan.FromSeconds(1));
+                                if (!connectionService.IsConnected) return;
                                 await pdfServiceManager.EnsureRunningAsync();
                             }
                         }
@@ -1018,6 +1024,9 @@ public partial class App : Avalonia.Application
             var globalKeyProvider = sp.GetRequiredService<IGlobalAIKeyProvider>();
             var localLlamaService = sp.GetService<ILocalLlamaService>();
             var logger = sp.GetRequiredService<Microsoft.Extensions.Logging.ILogger<Infrastructure.Data.Services.DatabaseAISettingsProvider>>();
+            // The settings are kept from the first read; closing the file drops them, so the next
+            // read takes those of the file open then.
+            sp.GetRequiredService<IDatabaseConnectionService>().Disconnected += (_, _) => sp.GetRequiredService<IChatAISettingsProvider>().InvalidateCache();
 
             // The container decides which provider is built. When ILocalLlamaService is
             // registered, the lambda reads ModelExists on every call, so a model downloaded later

@@ -52,8 +52,8 @@ public class DatabaseAISettingsProvider : IChatAISettingsProvider
                     }
                     catch (Exception ex)
                     {
-                        // A repository whose context was built before any file was open has no
-                        // tables: the defaults apply, and the next read tries again.
+                        // A read that fails (no company file open) leaves the defaults to apply,
+                        // and the next read tries again.
                         _logger.LogWarning(ex, "AI settings could not be read; using defaults");
                         return AISettings.CreateDefault();
                     }

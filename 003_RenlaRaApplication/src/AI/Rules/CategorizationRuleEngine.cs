@@ -1,3 +1,4 @@
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using RenlaRa.Application.AI.DTOs;
 using RenlaRa.Application.Common.Interfaces;
@@ -12,18 +13,18 @@ namespace RenlaRa.Application.AI.Rules;
 public class CategorizationRuleEngine : ICategorizationRuleEngine
 {
 	private readonly ILogger<CategorizationRuleEngine> _logger;
-	private readonly IDatabaseRuleProvider? _databaseRuleProvider;
+	private readonly IServiceScopeFactory? _scopeFactory;
 	private readonly List<ICategorizationRule> _rules = [];
 	private bool _databaseRulesLoaded;
 
 	public CategorizationRuleEngine(
 		IEnumerable<ICategorizationRule> rules,
 		ILogger<CategorizationRuleEngine> logger,
-		IDatabaseRuleProvider? databaseRuleProvider = null,
+		IServiceScopeFactory? scopeFactory = null,
 		IDatabaseConnectionService? connectionService = null)
 	{
 		_logger = logger;
-		_databaseRuleProvider = databaseRuleProvider;
+		_scopeFactory = scopeFactory;
 
 		// Load hardcoded rules first (they can be overridden by DB rules)
 		foreach (var rule in rules.OrderByDescending(r => r.Priority))
@@ -58,12 +59,15 @@ public class CategorizationRuleEngine : ICategorizationRuleEngine
 	{
 		// A failed load leaves the flag false, so every later evaluation retries the load rather
 		// than caching the failure.
-		if (_databaseRulesLoaded || _databaseRuleProvider == null)
+		if (_databaseRulesLoaded || _scopeFactory == null)
 			return;
 
 		try
 		{
-			var dbRules = await _databaseRuleProvider.LoadRulesAsync(ct);
+			// Each load uses its own scope, so this long-lived engine reads the company file open
+			// now and never keeps scoped repositories made before a file was open.
+			using var scope = _scopeFactory.CreateScope();
+			var dbRules = await scope.ServiceProvider.GetRequiredService<IDatabaseRuleProvider>().LoadRulesAsync(ct);
 
 			foreach (var rule in dbRules)
 			{
@@ -87,8 +91,8 @@ public class CategorizationRuleEngine : ICategorizationRuleEngine
 	/// </summary>
 	public async Task ReloadDatabaseRulesAsync(CancellationToken ct = default)
 	{
-		// Without a provider there is nothing to reload, and the existing list is left untouched.
-		if (_databaseRuleProvider == null)
+		// Without a scope factory there is nothing to reload, and the existing list is left untouched.
+		if (_scopeFactory == null)
 			return;
 
 		// Remove all database-sourced rules
