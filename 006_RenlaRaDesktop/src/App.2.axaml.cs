@@ -166,6 +166,15 @@ public partial class App : Avalonia.Application
         // Pre-instantiate screenshot service for DI verification
         _ = _serviceProvider.GetService<IScreenshotService>();
 
+        // A rule saved or deleted in the Rules Manager invalidates the categories; the rule engine
+        // then reloads its database rules, so the next categorization uses them.
+        _serviceProvider.GetRequiredService<ICacheInvalidationService>().CacheInvalidated += (_, e) =>
+        {
+            if (e.CacheType == CacheType.Categories &&
+                _serviceProvider.GetService<RenlaRa.Application.AI.Rules.ICategorizationRuleEngine>() is RenlaRa.Application.AI.Rules.CategorizationRuleEngine ruleEngine)
+                _ = ruleEngine.ReloadDatabaseRulesAsync();
+        };
+
         // Pre-load settings SYNCHRONOUSLY before any UI is created
         // This ensures all consumers (AI settings, category cache settings, theme, etc.)
         // see the correct persisted values from the very first access — no timing races.
