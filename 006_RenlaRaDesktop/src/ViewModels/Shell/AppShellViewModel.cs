@@ -506,8 +506,9 @@ public partial class AppShellViewModel : ViewModelBase, IRecipient<Marketplace.M
         // Check XGBoost service status (async, don't await in constructor)
         _ = UpdateXGBoostStatusAsync();
 
-        // Start background service-status poller (runs until app exits)
+        // Start background service-status poller (runs until the file is closed and this shell is left)
         _serviceStatusCts = new CancellationTokenSource();
+        _fileManagementService.FileClosed += (_, _) => _serviceStatusCts.Cancel();
         // The token source is kept in a field. The task result is discarded, so a failure outside
         // the loop's catch blocks goes unobserved.
         _ = PollServiceStatusAsync(_serviceStatusCts.Token);
@@ -1984,8 +1985,8 @@ public partial class AppShellViewModel : ViewModelBase, IRecipient<Marketplace.M
                     PythonServiceTooltip = "PDF Service: Restarting automatically...";
                     try
                     {
-                        // This passes the poller's token so a restart in flight stops when the app
-                        // shuts down. The resulting OperationCanceledException is caught just
+                        // This passes the poller's token so a restart in flight stops when the file
+                        // is closed. The resulting OperationCanceledException is caught just
                         // below as a restart failure, and the next Task.Delay then ends the loop.
                         await _pdfServiceManager.EnsureRunningAsync(ct);
                         await UpdatePythonServiceStatusAsync();
