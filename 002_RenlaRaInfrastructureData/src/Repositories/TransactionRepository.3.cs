@@ -477,15 +477,14 @@ public partial class TransactionRepository : ITransactionRepository
         // it covers the 7th to the 13th, which is 7 days.
         var maxDate = date.AddDays(dateToleranceDays);
 
-        // A zero amount never matches. The absolute amounts would have to be equal, so both would
-        // be zero, and then their signs are equal. The first hit is returned in no set order.
+        // A zero amount never matches, since a zero has no opposite direction. The first hit is
+        // returned in no set order.
         return await _context.Transactions
             .Where(t =>
                 t.AccountId != accountId &&  // Different account
                 t.Status != TransactionStatus.Excluded &&  // Active transaction
                 t.TransferPairId == null &&  // Not already linked
-                Math.Sign(t.Amount.Amount) != Math.Sign(amount) &&  // Opposite direction
-                Math.Abs(t.Amount.Amount) == Math.Abs(amount) &&  // Same amount
+                amount != 0 && t.Amount.Amount == -amount &&  // Opposite direction, same amount
                 t.Date >= minDate &&
                 t.Date <= maxDate)
             .FirstOrDefaultAsync(cancellationToken);
@@ -516,7 +515,7 @@ public partial class TransactionRepository : ITransactionRepository
                 t.Status != TransactionStatus.Excluded &&
                 t.TransferPairId == null &&
                 (excludeTransactionId == null || t.Id != excludeTransactionId) &&
-                Math.Abs(t.Amount.Amount) == absoluteAmount &&
+                (t.Amount.Amount == absoluteAmount || t.Amount.Amount == -absoluteAmount) &&
                 t.Date >= minDate &&
                 t.Date <= maxDate)
             .OrderBy(t => t.Date)

@@ -210,6 +210,37 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
         }
     }
 
+    [Fact]
+    public async Task Sqlite_company_file_finds_the_other_side_of_a_transfer()
+    {
+        await InTempFolderAsync(async dir =>
+        {
+            await using var provider = SqliteServices();
+            await CreateCompanyFileAsync(provider, Path.Combine(dir.FullName, "Books.renlara"));
+            var date = new DateOnly(2025, 3, 14);
+            var checking = Account.CreateChecking("Checking", Money.USD(1000m), date.AddDays(-10));
+            var savings = Account.CreateSavings("Savings", Money.USD(1000m), date.AddDays(-10));
+            var deposit = Transaction.Create(savings.Id, date, Money.USD(250m), "Transfer from checking");
+            using (var scope = provider.CreateScope())
+            {
+                var accounts = scope.ServiceProvider.GetRequiredService<IAccountRepository>();
+                await accounts.AddAsync(checking);
+                await accounts.AddAsync(savings);
+                await scope.ServiceProvider.GetRequiredService<ITransactionRepository>().AddAsync(deposit);
+                await scope.ServiceProvider.GetRequiredService<IUnitOfWork>().SaveChangesAsync();
+            }
+
+            using (var scope = provider.CreateScope())
+            {
+                // The checking row of -250 looks for its counterpart by absolute amount and by opposite sign.
+                var transactions = scope.ServiceProvider.GetRequiredService<ITransactionRepository>();
+                Assert.Equal(deposit.Id, Assert.Single(await transactions.FindTransferMatchCandidatesAsync(savings.Id, 250m, date)).Id);
+                Assert.Equal(deposit.Id, (await transactions.FindMatchingTransferAsync(checking.Id, -250m, date))?.Id);
+            }
+            await provider.GetRequiredService<IDatabaseConnectionService>().DisconnectAsync();
+        });
+    }
+
     /// <summary>Runs a SQLite test in a temporary folder, removed afterwards with the pooled connections.</summary>
     private static async Task InTempFolderAsync(Func<DirectoryInfo, Task> test)
     {
