@@ -210,6 +210,58 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
         }
     }
 
+    [Fact]
+    public async Task Sqlite_company_file_rules_categorize_every_row_of_a_batch()
+    {
+        await InTempFolderAsync(async dir =>
+        {
+            // The Data part's registrations with the Application's AI categorization, as the program registers them.
+            var services = new ServiceCollection()
+                .AddLogging()
+                .AddSingleton<IDatabasePasswordProvider, PasswordHolder>()
+                .AddSqliteProvider();
+            services.AddInfrastructureDataWithDynamicPath();
+            RenlaRa.Application.DependencyInjection.AddApplication(services);
+            RenlaRa.Application.AI.DependencyInjection.AddAICategorizationServices(services);
+            await using var provider = services.BuildServiceProvider();
+            await CreateCompanyFileAsync(provider, Path.Combine(dir.FullName, "Books.renlara"));
+
+            var groceries = Category.CreateRoot("Groceries", CategoryType.Expense);
+            var gas = Category.CreateRoot("Gas & Fuel", CategoryType.Expense);
+            using (var scope = provider.CreateScope())
+            {
+                var categories = scope.ServiceProvider.GetRequiredService<ICategoryRepository>();
+                var rules = scope.ServiceProvider.GetRequiredService<ICategoryRuleRepository>();
+                await categories.AddAsync(groceries);
+                await categories.AddAsync(gas);
+                await rules.AddAsync(CategoryRule.CreatePayeePatternRule("Kroger", "Kroger", PatternMatchType.Contains, groceries.Id));
+                await rules.AddAsync(CategoryRule.CreatePayeePatternRule("Shell", "Shell", PatternMatchType.Contains, gas.Id));
+                await scope.ServiceProvider.GetRequiredService<IUnitOfWork>().SaveChangesAsync();
+            }
+
+            using (var scope = provider.CreateScope())
+            {
+                var account = Guid.NewGuid();
+                var rows = new[] { ("Kroger Marketplace", -54.20m), ("Shell Station 88", -38.75m), ("Corner Kiosk", -6.50m) }
+                    .Select(r => new RenlaRa.Application.AI.DTOs.CategorizationContextDto
+                    {
+                        PayeeName = r.Item1, OriginalPayeeName = r.Item1, Amount = r.Item2,
+                        Date = new DateOnly(2025, 3, 14), AccountType = "Checking", AccountId = account
+                    })
+                    .ToList();
+                var suggestions = await scope.ServiceProvider
+                    .GetRequiredService<RenlaRa.Application.AI.Interfaces.IAICategorizationService>()
+                    .GetBatchSuggestionsAsync(rows);
+
+                Assert.Equal(
+                    new (Guid?, string)[] { (groceries.Id.Value, "Rules Engine"), (gas.Id.Value, "Rules Engine") },
+                    suggestions.Take(2).Select(s => (s.SuggestedCategoryId, s.ProviderName)));
+                Assert.NotEqual("Rules Engine", suggestions[2].ProviderName);
+            }
+            await provider.GetRequiredService<IDatabaseConnectionService>().DisconnectAsync();
+        });
+    }
+
     /// <summary>Runs a SQLite test in a temporary folder, removed afterwards with the pooled connections.</summary>
     private static async Task InTempFolderAsync(Func<DirectoryInfo, Task> test)
     {

@@ -85,31 +85,18 @@ public class RulesEngineProvider : IAICategorizationProvider
         if (contexts.Count == 0)
             return [];
 
-        // Results are written by index, so output order matches input order even though items
-        // finish out of order; each slot is written by one task only.
+        // Results are written by index, so output order matches input order.
         var results = new CategorizationSuggestionDto[contexts.Count];
-        int processedCount = 0;
 
-        // Use parallel processing for better performance
-        var options = new ParallelOptions
+        // One row at a time: every row queries through the same scoped DbContext, which allows
+        // only one operation at once.
+        for (var index = 0; index < contexts.Count; index++)
         {
-            MaxDegreeOfParallelism = Math.Min(8, Environment.ProcessorCount),
-            CancellationToken = ct
-        };
-
-        await Parallel.ForEachAsync(
-            Enumerable.Range(0, contexts.Count),
-            options,
-            async (index, token) =>
-            {
-                results[index] = await CategorizeAsync(contexts[index], token);
-                // Interlocked keeps the count exact across parallel workers; reports can still
-                // arrive out of order, e.g. 3 before 2.
-                var processed = Interlocked.Increment(ref processedCount);
-                // The third value repeats the processed count, so every processed item is reported
-                // as new.
-                progress?.Report((processed, contexts.Count, processed));
-            });
+            results[index] = await CategorizeAsync(contexts[index], ct);
+            // The third value repeats the processed count, so every processed item is reported
+            // as new.
+            progress?.Report((index + 1, contexts.Count, index + 1));
+        }
 
         return results;
     }
