@@ -464,9 +464,11 @@ public partial class PreviewStepViewModel : ViewModelBase
 
     /// <summary>
     /// The research commands' CanExecute depends on this count, so a change must re-query both
-    /// commands.
+    /// commands and raise the buttons' CanResearchPayees and CanUseCloudAI.
     /// </summary>
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(CanResearchPayees))]
+    [NotifyPropertyChangedFor(nameof(CanUseCloudAI))]
     [NotifyCanExecuteChangedFor(nameof(ResearchPayeesCommand))]
     [NotifyCanExecuteChangedFor(nameof(UseCloudAICommand))]
     private int _uncategorizedCount;
@@ -523,14 +525,17 @@ public partial class PreviewStepViewModel : ViewModelBase
         // Update AI button states when loading state changes
         PropertyChanged += (_, e) =>
         {
-            // IsLoading is declared outside this class. The commands' CanExecute reads it, so they
-            // are re-queried by hand whenever it changes.
+            // IsLoading is declared outside this class. The commands' CanExecute and the buttons'
+            // CanResearchPayees and CanUseCloudAI read it, so they are re-raised by hand whenever
+            // it changes.
             if (e.PropertyName == nameof(IsLoading))
             {
                 // The generated commands only re-evaluate when notified, so a load finishing would
                 // otherwise leave the buttons disabled.
                 ResearchPayeesCommand.NotifyCanExecuteChanged();
                 UseCloudAICommand.NotifyCanExecuteChanged();
+                OnPropertyChanged(nameof(CanResearchPayees));
+                OnPropertyChanged(nameof(CanUseCloudAI));
             }
         };
     }
