@@ -5,7 +5,8 @@
 // offers, the one sharing the most words with each transaction's text and answers in the JSON
 // the prompt asks for; for a statement parsing prompt it reads the dated rows and the balances
 // out of the statement text; data questions are answered in DataQuestions.cs; any other prompt
-// gets a plain text reply derived from the request.
+// gets a plain text reply derived from the request. The payee research's web search call is
+// answered from businesses.json (WebSearch.cs).
 // Loopback addresses only.
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -154,6 +155,10 @@ app.MapGet("/{version}/models/{model}", (string model, HttpRequest request) =>
     !KeyOk(GeminiKey(request))
         ? GeminiError(403, "PERMISSION_DENIED", "API key not valid. Please pass a valid API key.")
         : Json(GeminiModel(model)));
+
+// ---------------- Web search: GET /?q=...&format=json (WebSearch.cs) ----------------
+
+app.MapGet("/", (string? q) => Json(InstantAnswer(q ?? "")));
 
 app.Run();
 return 0;
