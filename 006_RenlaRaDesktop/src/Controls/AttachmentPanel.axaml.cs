@@ -112,7 +112,7 @@ public partial class AttachmentPanel : UserControl
         if (sender is not Button button) return;
         // A new menu is built on every click, so the item handlers never pile up on a reused
         // instance.
-        var menu = new ContextMenu();
+        var menu = new MenuFlyout();
 
         var browseItem = new MenuItem { Header = "Embed File..." };
         // Embed goes through BrowseCommand, so replacing that property also changes what this menu
@@ -143,7 +143,7 @@ public partial class AttachmentPanel : UserControl
         menu.Items.Add(urlItem);
         menu.Items.Add(new Avalonia.Controls.Separator());
         menu.Items.Add(captureItem);
-        menu.Open(button);
+        menu.ShowAt(button);
     }
 
     /// <summary>
