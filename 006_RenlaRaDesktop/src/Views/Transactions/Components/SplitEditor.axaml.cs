@@ -1,5 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
+using Avalonia.Threading;
 using RenlaRa.Application.Categories.DTOs;
 using RenlaRa.Desktop.ViewModels.Transactions;
 
@@ -16,23 +17,27 @@ public partial class SplitEditor : UserControl
     }
 
     /// <summary>
-    /// Handles selection from autocomplete to show the full path in the text box.
+    /// Handles the autocomplete list closing on a pick to show the full path in the text box.
     /// </summary>
-    private void CategoryAutoComplete_SelectionChanged(object? sender, SelectionChangedEventArgs e)
+    private void CategoryAutoComplete_DropDownClosed(object? sender, EventArgs e)
     {
-        // A cleared selection arrives with no AddedItems and leaves the text unchanged.
-        if (sender is AutoCompleteBox autoCompleteBox && e.AddedItems.Count > 0)
+        // Read once the box has settled: the arrow keys move the selection while the list is open,
+        // and a list closed by typing leaves no selection, so the text stays unchanged.
+        if (sender is AutoCompleteBox autoCompleteBox)
         {
-            if (e.AddedItems[0] is CategorySummaryDto category)
+            Dispatcher.UIThread.Post(() =>
             {
-                // An empty FullPath keeps the Name text.
-                if (!string.IsNullOrEmpty(category.FullPath))
+                if (autoCompleteBox.SelectedItem is CategorySummaryDto category)
                 {
-                    // ValueMemberBinding matches on Name, so the box would otherwise show only the
-                    // leaf name; the full path replaces it after selection.
-                    autoCompleteBox.Text = category.FullPath;
+                    // An empty FullPath keeps the Name text.
+                    if (!string.IsNullOrEmpty(category.FullPath))
+                    {
+                        // ValueMemberBinding matches on Name, so the box would otherwise show only the
+                        // leaf name; the full path replaces it after selection.
+                        autoCompleteBox.Text = category.FullPath;
+                    }
                 }
-            }
+            });
         }
     }
 }
