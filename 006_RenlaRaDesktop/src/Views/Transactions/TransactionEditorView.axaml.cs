@@ -11,4 +11,11 @@ public partial class TransactionEditorView : UserControl
     {
         InitializeComponent();
     }
+
+    // The view is reused for each transaction opened, so each one starts at the top.
+    protected override void OnDataContextChanged(EventArgs e)
+    {
+        base.OnDataContextChanged(e);
+        EditorScrollViewer.ScrollToHome();
+    }
 }
