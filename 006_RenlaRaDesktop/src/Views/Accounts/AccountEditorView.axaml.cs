@@ -31,4 +31,11 @@ public partial class AccountEditorView : UserControl
         // Loads the markup; named controls and compiled bindings only exist after this call.
         InitializeComponent();
     }
+
+    // The view is reused for each account opened, so each one starts at the top.
+    protected override void OnDataContextChanged(EventArgs e)
+    {
+        base.OnDataContextChanged(e);
+        EditorScrollViewer.ScrollToHome();
+    }
 }
