@@ -213,7 +213,7 @@ public partial class CategoryTreeView : UserControl
                 {
                     CreateMenuItem("Expand All", "ExpandAllCommand", Symbol.ArrowExpand),
                     CreateMenuItem("Collapse All", "CollapseAllCommand", Symbol.ArrowCollapseAll),
-                    CreateMenuItem("Invert", "InvertExpansionCommand", Symbol.ArrowSwap)
+                    CreateMenuItem("Invert", "InvertExpandedCommand", Symbol.ArrowSwap)
                 }
             },
             ItemTemplate = new FuncDataTemplate<CategoryTreeItemViewModel>((item, scope) => BuildCategoryItem(item, scope), true)
