@@ -43,6 +43,9 @@ psql_admin -c "DO \$\$ BEGIN
     ALTER ROLE renlara LOGIN CREATEDB PASSWORD 'renlara';
   END IF;
 END \$\$;"
+# DROP DATABASE ... WITH (FORCE) in the test's cleanup also ends an autovacuum worker busy in the
+# new database, which takes pg_signal_backend.
+psql_admin -c "GRANT pg_signal_backend TO renlara"
 
 if [ "$(psql_admin -c "SELECT 1 FROM pg_database WHERE datname = 'renlara_test'")" != "1" ]; then
   psql_admin -c "CREATE DATABASE renlara_test OWNER renlara"
