@@ -326,14 +326,6 @@ public partial class InlineCategorySelector : UserControl
         {
             BuildFlatCategories();
         }
-
-        // Open dropdown when typing if there are results
-        if (_flatCategories.Count > 0 && !autoComplete.IsDropDownOpen)
-        {
-            // The drop-down opens on any text change while items exist. Empty filter results
-            // simply show an empty list.
-            autoComplete.IsDropDownOpen = true;
-        }
     }
 
     private void CommitSelection(CategoryItem category)
