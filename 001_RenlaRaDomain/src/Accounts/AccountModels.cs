@@ -91,7 +91,7 @@ public static class AccountTypeExtensions
     /// </summary>
     public static bool IsInvestmentAccount(this AccountType type) => type is >= AccountType.Brokerage and <= AccountType.RSU;
 
-    public static bool IsLoanAccount(this AccountType type) => type is >= AccountType.Mortgage and <= AccountType.PersonalLoan;
+    public static bool IsLoanAccount(this AccountType type) => type is (>= AccountType.Mortgage and <= AccountType.PersonalLoan) or AccountType.HELOC;
 
     public static bool IsCreditAccount(this AccountType type) => type is AccountType.CreditCard or AccountType.LineOfCredit;
 
