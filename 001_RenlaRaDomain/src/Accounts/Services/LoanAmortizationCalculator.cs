@@ -133,8 +133,14 @@ public static class LoanAmortizationCalculator
                     // Counts the current period too, so the new payment amortizes what is left
                     // over the remaining schedule.
                     var remainingPeriods = periodsCount - i + 1;
-                    if (fixedPayment is null && remainingPeriods > 0)
-                        activePayment = CalculateMonthlyPayment(balance, activeRate, remainingPeriods);
+                    var remainingMonths = frequency switch
+                    {
+                        "BiWeekly" => (int)Math.Round(remainingPeriods * 12m / 26),
+                        "Weekly" => (int)Math.Round(remainingPeriods * 12m / 52),
+                        _ => remainingPeriods
+                    };
+                    if (fixedPayment is null && remainingMonths > 0)
+                        activePayment = CalculateMonthlyPayment(balance, activeRate, remainingMonths);
                 }
 
                 activeEscrow = escrow;
