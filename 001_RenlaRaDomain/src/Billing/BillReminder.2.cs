@@ -114,9 +114,10 @@ public class BillReminder : AggregateRoot<BillReminderId>
                 // constructor throw.
                 var dueDay = Math.Min(FixedDueDay.Value, DateTime.DaysInMonth(year, month));
 
-                // The due date is always in the reference date's month, so a day already passed in
-                // this month stays overdue rather than rolling forward.
-                return new DateOnly(year, month, dueDay);
+                // The due date is in the reference date's month unless a recorded payment has moved
+                // it later, so a day already passed in this month stays overdue until paid.
+                var monthlyDueDate = new DateOnly(year, month, dueDay);
+                return SpecificDueDate is { } paidUntil && paidUntil > monthlyDueDate ? paidUntil : monthlyDueDate;
 
             case DueDateType.SpecificDate:
                 if (SpecificDueDate == null)
@@ -236,8 +237,8 @@ public class BillReminder : AggregateRoot<BillReminderId>
 
         // Store the next due date so the bill reminder now points to next month/year
         SpecificDueDate = nextDueDate;
-        // For every type the next date is written into SpecificDueDate, even for MonthlyFixed
-        // bills, which do not read that field when they compute a date.
+        // For every type the next date is written into SpecificDueDate; MonthlyFixed bills read
+        // it as the date a recorded payment has moved them to.
         UpdatedAt = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
         // For SpecificDate the year is added to the stored date, not to referenceDate, so two
