@@ -79,9 +79,9 @@ public class InvestmentTransaction : AggregateRoot<InvestmentTransactionId>
     public decimal TotalValue => Math.Abs(Quantity * Price);
 
     /// <summary>
-    /// Net amount after fees.
+    /// Net amount after fees (the stored amount already reflects any fees).
     /// </summary>
-    public Money NetAmount => Fees != null ? Amount - Fees : Amount;
+    public Money NetAmount => Amount;
 
     /// <summary>
     /// Whether this transaction has a security (buy/sell) or is cash-based.
