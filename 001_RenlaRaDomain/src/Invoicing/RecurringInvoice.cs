@@ -738,6 +738,8 @@ public class RecurringInvoice : AggregateRoot<RecurringInvoiceId>
         if (NextGenerationDate < today)
         {
             RecalculateNextGenerationDateFrom(today);
+            if (EndDate.HasValue && NextGenerationDate > EndDate.Value)
+                Complete();
         }
 
         IncrementVersion();
@@ -998,9 +1000,9 @@ public class RecurringInvoice : AggregateRoot<RecurringInvoiceId>
 
     private DateOnly CalculateNextBiWeekly(DateOnly afterDate)
     {
-        // Adds a week before the weekly step, so the gap is 7 + Interval * 7 days. Create sets
-        // Interval to 2 for BiWeekly, which makes the default gap 21 days, not 14.
-        return CalculateNextWeekly(afterDate.AddDays(7));
+        // Uses the weekly step, so the gap is Interval * 7 days. Create sets
+        // Interval to 2 for BiWeekly, which makes the default gap 14 days.
+        return CalculateNextWeekly(afterDate);
     }
 
     private DateOnly CalculateNextMonthly(DateOnly afterDate)
