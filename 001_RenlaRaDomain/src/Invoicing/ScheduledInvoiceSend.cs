@@ -116,10 +116,10 @@ public class ScheduledInvoiceSend : AggregateRoot<ScheduledInvoiceSendId>
     /// </summary>
     public void RecordFailure(string error, DateTime attemptedAt)
     {
-        // A Cancelled send can still record a failure, which moves it back to Failed.
+        // A Cancelled send can still record a failure, but it stays Cancelled.
         Guard.Require(Status != ScheduledInvoiceSendStatus.Sent, "Delivery has already been sent.");
 
-        Status = ScheduledInvoiceSendStatus.Failed;
+        if (Status != ScheduledInvoiceSendStatus.Cancelled) Status = ScheduledInvoiceSendStatus.Failed;
         AttemptCount++;
         LastAttemptAt = attemptedAt;
         // A blank error is stored as "Unknown error"; longer messages are cut to 1000 characters.
