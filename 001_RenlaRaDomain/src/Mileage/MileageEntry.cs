@@ -90,9 +90,8 @@ public class MileageEntry : AggregateRoot<MileageEntryId>
         // not change existing deductions.
         RatePerMile = MileageRates.GetRate(date);
 
-        // Raised after all fields are set so the event carries the final effective miles and
-        // deduction; round-trip is applied later by Create, so this event sees one-way miles.
-        AddDomainEvent(new MileageEntryCreatedEvent(Id, VehicleId, Date, EffectiveMiles, DeductionAmount));
+        // The created event is raised by the factory methods once all fields, including
+        // round-trip, are set, so it carries the final effective miles and deduction.
     }
 
     /// <summary>
@@ -107,14 +106,16 @@ public class MileageEntry : AggregateRoot<MileageEntryId>
         string? startLocation = null,
         string? endLocation = null)
     {
-        // Object initializer runs after the constructor, so IsRoundTrip and locations are set
-        // after the created event was recorded.
-        return new MileageEntry(MileageEntryId.New(), vehicleId, date, purpose, miles)
+        // Object initializer runs after the constructor, so the created event is recorded
+        // after IsRoundTrip and locations are set.
+        var entry = new MileageEntry(MileageEntryId.New(), vehicleId, date, purpose, miles)
         {
             IsRoundTrip = isRoundTrip,
             StartLocation = startLocation,
             EndLocation = endLocation
         };
+        entry.AddDomainEvent(new MileageEntryCreatedEvent(entry.Id, entry.VehicleId, entry.Date, entry.EffectiveMiles, entry.DeductionAmount));
+        return entry;
     }
 
     /// <summary>
@@ -136,7 +137,7 @@ public class MileageEntry : AggregateRoot<MileageEntryId>
         // Example: 12,345.6 to 12,376.8 gives 31.2 miles.
         var miles = odometerEnd - odometerStart;
         
-        return new MileageEntry(MileageEntryId.New(), vehicleId, date, purpose, miles)
+        var entry = new MileageEntry(MileageEntryId.New(), vehicleId, date, purpose, miles)
         {
             IsRoundTrip = false, // Already calculated from odometer
             StartLocation = startLocation,
@@ -144,6 +145,8 @@ public class MileageEntry : AggregateRoot<MileageEntryId>
             OdometerStart = odometerStart,
             OdometerEnd = odometerEnd
         };
+        entry.AddDomainEvent(new MileageEntryCreatedEvent(entry.Id, entry.VehicleId, entry.Date, entry.EffectiveMiles, entry.DeductionAmount));
+        return entry;
     }
 
     /// <summary>
