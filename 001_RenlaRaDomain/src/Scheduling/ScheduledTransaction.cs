@@ -456,7 +456,7 @@ public class ScheduledTransaction : AggregateRoot<ScheduledTransactionId>
     private void RecalculateNextDueDate()
     {
         var today = DateOnly.FromDateTime(DateTime.Today);
-        var fromDate = LastGeneratedDate ?? StartDate;
+        var fromDate = LastGeneratedDate?.AddDays(1) ?? StartDate;
 
         // A past anchor is replayed from StartDate up to today, which keeps the schedule on its
         // original rhythm instead of restarting it from today.
@@ -464,10 +464,23 @@ public class ScheduledTransaction : AggregateRoot<ScheduledTransactionId>
         {
             RecalculateNextDueDateFrom(today);
         }
+        else if (LastGeneratedDate.HasValue)
+        {
+            // Find the first occurrence after the last generated date
+            RecalculateNextDueDateFrom(fromDate);
+        }
         else
         {
-            // Use the day before the last generated/start date as a base to find the next occurrence from that date
-            NextDueDate = CalculateNextDueDate(fromDate.AddDays(-1));
+            // The first occurrence on or after the start date: the day rule's date in the start
+            // date's period, or the next one when that date falls before the start date.
+            var first = Frequency switch
+            {
+                ScheduleFrequency.Weekly or ScheduleFrequency.BiWeekly => CalculateNextDueDate(StartDate.AddDays(-7 * Interval)),
+                ScheduleFrequency.Monthly => CalculateNextDueDate(StartDate.AddMonths(-Interval)),
+                ScheduleFrequency.Quarterly => CalculateNextDueDate(StartDate.AddMonths(-3 * Interval)),
+                _ => StartDate
+            };
+            NextDueDate = first >= StartDate ? first : CalculateNextDueDate(first);
         }
     }
 
