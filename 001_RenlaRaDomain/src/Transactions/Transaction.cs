@@ -626,6 +626,12 @@ public class Transaction : AggregateRoot<TransactionId>
         if (Amount == amount)
             return;
         
+        if (IsSplit)
+        {
+            var newSplitSum = _splits.Aggregate(Money.Zero(Amount.Currency), (sum, split) => sum + split.Amount);
+            Guard.Require(newSplitSum == amount, $"Splits sum ({newSplitSum}) must equal transaction amount ({amount}).");
+        }
+        
         var oldAmount = Amount;
         // OriginalAmount records only the first value before any edit; later edits do not
         // overwrite it.
@@ -638,8 +644,8 @@ public class Transaction : AggregateRoot<TransactionId>
         // Validate splits still sum correctly
         if (IsSplit)
         {
-            // Amount is already assigned and the version incremented when this check runs, so a
-            // failing check leaves the new amount in the object.
+            // Amount is already assigned and the version incremented when this check runs; the
+            // split sum was checked against the new amount before any change.
             ValidateSplitsSum();
         }
         
