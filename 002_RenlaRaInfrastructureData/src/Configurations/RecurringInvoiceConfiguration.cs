@@ -55,7 +55,8 @@ public class RecurringInvoiceConfiguration : IEntityTypeConfiguration<RecurringI
 
         builder.Property(ri => ri.PaymentTermsDays)
             .IsRequired()
-            .HasDefaultValue(30);
+            .HasDefaultValue(30)
+            .ValueGeneratedNever();
 
         // ========================================
         // Schedule Configuration
