@@ -330,19 +330,21 @@ public class AILearningRepository : IAILearningRepository, IDisposable
             if (!_isDirty) // Double-check after acquiring the lock
                 return;
 
+            // The flag is cleared before the snapshot, so a write arriving during the save sets it
+            // again. A failed write restores it, so the next save or Dispose retries.
+            _isDirty = false;
+
             // ToList snapshots the values before serialising, so concurrent inserts cannot change
             // the collection during enumeration.
             var entries = _cache.Values.ToList();
             var json = JsonSerializer.Serialize(entries, JsonOptions);
             await File.WriteAllTextAsync(_dataFilePath, json);
 
-            // The flag is cleared only after a successful write. A failed write keeps it set, so
-            // the next save or Dispose retries.
-            _isDirty = false;
             _logger.LogDebug("Saved {Count} learned categorizations to file", entries.Count);
         }
         catch (Exception ex)
         {
+            _isDirty = true;
             _logger.LogError(ex, "Failed to save AI learning file");
         }
         finally
@@ -362,15 +364,17 @@ public class AILearningRepository : IAILearningRepository, IDisposable
             if (!_descriptionsAreDirty) // Double-check after acquiring the lock
                 return;
 
+            _descriptionsAreDirty = false;
+
             var entries = _descriptionCache.Values.ToList();
             var json = JsonSerializer.Serialize(entries, JsonOptions);
             await File.WriteAllTextAsync(_descriptionsFilePath, json);
 
-            _descriptionsAreDirty = false;
             _logger.LogDebug("Saved {Count} payee descriptions to file", entries.Count);
         }
         catch (Exception ex)
         {
+            _descriptionsAreDirty = true;
             _logger.LogError(ex, "Failed to save payee descriptions file");
         }
         finally
