@@ -169,7 +169,9 @@ public class InvoiceRepository : IInvoiceRepository
         IReadOnlyCollection<Guid> runIds, CancellationToken cancellationToken = default)
     {
         var idList = runIds.Distinct().ToList();
-        var rows = await _context.InvoiceLineItems
+        var rows = await _context.Invoices
+            .Where(i => i.Status != InvoiceStatus.Cancelled)
+            .SelectMany(i => i.LineItems)
             .Where(l => l.InstallmentRunId != null && idList.Contains(l.InstallmentRunId.Value) && l.InstallmentNumber != null)
             .Select(l => new { RunId = l.InstallmentRunId!.Value, Number = l.InstallmentNumber!.Value })
             .ToListAsync(cancellationToken);
