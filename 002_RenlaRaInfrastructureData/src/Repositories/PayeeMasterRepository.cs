@@ -62,6 +62,11 @@ public class PayeeMasterRepository(RenlaRaDbContext context) : IPayeeMasterRepos
     {
         var normalizedName = PayeeMaster.NormalizeName(rawPayeeName);
 
+        if (string.IsNullOrWhiteSpace(normalizedName))
+        {
+            return null;
+        }
+
         // Try exact match on normalized name
         var exactMatch = await context.PayeeMasters
             .Where(p => !p.IsHidden)
