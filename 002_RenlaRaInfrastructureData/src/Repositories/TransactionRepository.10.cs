@@ -69,9 +69,11 @@ public partial class TransactionRepository : ITransactionRepository
             })
             .ToListAsync(cancellationToken);
 
-        return grouped.ToDictionary(
-            x => x.CategoryId,
-            x => new CategoryAmountAggregate(x.Amount, x.Count));
+        return grouped
+            .GroupBy(x => x.CategoryId)
+            .ToDictionary(
+                g => g.Key,
+                g => new CategoryAmountAggregate(g.Sum(x => x.Amount), g.Sum(x => x.Count)));
     }
 
     public async Task<IReadOnlyList<Transaction>> GetByAccountAsync(
