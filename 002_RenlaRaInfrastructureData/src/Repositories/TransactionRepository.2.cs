@@ -164,7 +164,7 @@ public partial class TransactionRepository : ITransactionRepository
         var results = await _context.Transactions
             .Where(t => t.AccountId == accountId &&
                        t.TransferPairId == null &&
-                       (t.Splits.Any(s => s.CategoryId == null) || t.CategoryId == null))
+                       ((!t.Splits.Any() && t.CategoryId == null) || t.Splits.Any(s => s.CategoryId == null)))
             .OrderByDescending(t => t.Date)
             .Take(limit)
             .ToListAsync(cancellationToken);
