@@ -108,17 +108,11 @@ public partial class TransactionRepository : ITransactionRepository
             t.PayeeOriginalName.Contains(searchTerm) ||
             (t.PayeeDisplayName != null && t.PayeeDisplayName.Contains(searchTerm)));
 
-        // Filter by account if specified — intentionally WIDER than account-scoped learning.
-        // Keeps transfer transactions from being invisible to categorization: outgoing
-        // transfers are logged as the source account's payee while incoming ones land
-        // under the counterparty's account, so a single-account filter would orphan half
-        // of the transfer flows and the suggestion engine would then learn to drift toward
-        // a different counterparty account on each recurring transfer.
+        // Filter by account if specified.
         if (accountId != null)
         {
-            // With an account given, this keeps every transfer in any account, plus all rows of
-            // the given account.
-            query = query.Where(t => t.AccountId == accountId || t.TransferPairId != null);
+            // With an account given, only rows of the given account are kept, transfers included.
+            query = query.Where(t => t.AccountId == accountId);
         }
 
         // There is no OrderBy, so which rows fall inside the limit is not defined when more than
