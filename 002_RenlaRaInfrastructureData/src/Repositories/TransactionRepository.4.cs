@@ -10,11 +10,12 @@ public partial class TransactionRepository : ITransactionRepository
     public async Task<int> GetPayeeCountAsync(
         PayeeId payeeId, string? payeeDisplayName, CancellationToken cancellationToken)
     {
-        // Counts rows matching either the payee id or the display name, compared upper-cased on
+        // Counts rows matching either the payee id or the display name when one is given, compared upper-cased on
         // both sides so case is ignored. The OR means a row matching both is counted once.
+        var upperDisplayName = payeeDisplayName?.ToUpper();
         return await _context.Transactions
             .CountAsync(t => t.PayeeId == payeeId
-                || t.PayeeDisplayName!.ToUpper() == payeeDisplayName!.ToUpper(),
+                || (upperDisplayName != null && t.PayeeDisplayName!.ToUpper() == upperDisplayName),
                 cancellationToken);
     }
 
