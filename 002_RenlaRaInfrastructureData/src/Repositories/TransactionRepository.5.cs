@@ -62,8 +62,8 @@ public partial class TransactionRepository : ITransactionRepository
 		// happens in memory, so every candidate row is loaded before Take applies.
 		var candidates = await _context.Transactions
 			.Where(t => t.CategoryId != null
-				&& t.Status != TransactionStatus.Voided
-				&& t.Status != TransactionStatus.Deleted
+				&& t.Status != TransactionStatus.Void
+				&& t.Status != TransactionStatus.Failed
 				&& (t.PayeeOriginalName != null || t.PayeeDisplayName != null))
 			.OrderByDescending(t => t.Date)
 			.ToListAsync(cancellationToken);
