@@ -252,8 +252,9 @@ public class AttachmentMigrationService : IAttachmentMigrationService
                     // the row is touched.
                     if (oldPath != newPath)
                     {
-                        // If destination exists (duplicate), delete old. If not, rename.
-                        if (!File.Exists(newPath))
+                        // If destination exists (duplicate), delete old. If not, or if it differs only
+                        // in case and may be the same file, rename.
+                        if (!File.Exists(newPath) || string.Equals(oldPath, newPath, StringComparison.OrdinalIgnoreCase))
                         {
                             File.Move(oldPath, newPath);
                         }
