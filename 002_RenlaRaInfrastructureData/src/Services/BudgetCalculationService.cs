@@ -260,7 +260,7 @@ public class BudgetCalculationService : IBudgetCalculationService
         if (isFutureMonth)
         {
             // Any future month uses the same figure: total spending in the three months before the
-            // target year began, divided by three.
+            // target year began, or before the current month if that is earlier, divided by three.
             var averageSpending = await GetAverageMonthlySpendingAsync(categoryId, year, cancellationToken);
             return averageSpending;
         }
@@ -291,16 +291,21 @@ public class BudgetCalculationService : IBudgetCalculationService
     
     /// <summary>
     /// For a target year Y, the window runs from the previous October 1 through December 31 of Y-1,
-    /// inclusive. That spending is divided by 3 to give a monthly figure.
+    /// inclusive, or covers the three whole months before the current month when that ends earlier.
+    /// That spending is divided by 3 to give a monthly figure.
     /// </summary>
     private async Task<decimal> GetAverageMonthlySpendingAsync(Guid categoryId, int year, CancellationToken cancellationToken)
     {
-        // Get spending for the 3 months before the start of the given year
+        // Get spending for the 3 months before the start of the given year, or before the current
+        // month if that comes first
         var averageMonths = 3;
-        var endDate = new DateOnly(year, 1, 1);
+        var yearStart = new DateOnly(year, 1, 1);
+        var today = DateTime.Today;
+        var currentMonthStart = new DateOnly(today.Year, today.Month, 1);
+        var endDate = yearStart < currentMonthStart ? yearStart : currentMonthStart;
         var startDate = endDate.AddMonths(-averageMonths);
         
-        // The end bound steps back one day so that January 1 of Y is not included.
+        // The end bound steps back one day so that the end date itself is not included.
         var totalSpending = await GetSpentAmountAsync(categoryId, startDate, endDate.AddDays(-1), null, cancellationToken);
         
         // The divisor is always three, even if the category had no spending in some of those
