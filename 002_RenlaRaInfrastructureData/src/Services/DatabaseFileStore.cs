@@ -57,7 +57,17 @@ public sealed class DatabaseFileStore : IFileBlobStore
             ?? throw new FileNotFoundException($"No stored file has the hash {sha256}.");
 
         Directory.CreateDirectory(_cacheRoot);
-        await File.WriteAllBytesAsync(cached, content, ct);
+        var temp = cached + "." + Guid.NewGuid().ToString("N") + ".tmp";
+        try
+        {
+            await File.WriteAllBytesAsync(temp, content, ct);
+            File.Move(temp, cached, overwrite: true);
+        }
+        finally
+        {
+            if (File.Exists(temp))
+                File.Delete(temp);
+        }
         return content;
     }
 
