@@ -104,9 +104,16 @@ public class CategoryDiscoveryAgent : ICategoryDiscoveryAgent
                 _logger.LogWarning(
                     "LLM proposed {Count} categories, trimming to {Max}",
                     proposedCategories.Count, MaxCategories);
-                // Take keeps the first fifteen, and EnsureDefaults appended the required
-                // categories at the end, so they can be dropped when the model returns many names.
-                proposedCategories = proposedCategories.Take(MaxCategories).ToList();
+                // The required categories are always kept; the remaining slots take the first of
+                // the other names.
+                var required = proposedCategories
+                    .Where(c => RequiredCategories.Contains(c, StringComparer.OrdinalIgnoreCase))
+                    .ToList();
+                proposedCategories = proposedCategories
+                    .Where(c => !RequiredCategories.Contains(c, StringComparer.OrdinalIgnoreCase))
+                    .Take(MaxCategories - required.Count)
+                    .Concat(required)
+                    .ToList();
             }
 
             var coverage = await ValidateCoverageAsync(proposedCategories, uniqueTransactions, ct);
