@@ -172,7 +172,7 @@ public class PromptFactory : IPromptBuilder
         return new BatchCategorizationPrompt(
             SystemMessage: systemMessage,
             UserMessage: userMessage,
-            MaxTokens: Local3BMaxTokens * Math.Min(contexts.Count, 5), // Scale by batch size up to 5
+            MaxTokens: Local3BMaxTokens * Math.Max(contexts.Count, 1), // Scale by batch size
             Temperature: Local3BTemperature,
             StopSequences: new[] { "]" },
             TransactionCount: contexts.Count
@@ -432,7 +432,7 @@ public class PromptFactory : IPromptBuilder
         return new BatchCategorizationPrompt(
             SystemMessage: systemMessage,
             UserMessage: userMessage,
-            MaxTokens: CloudMaxTokens * Math.Min(contexts.Count, 5),
+            MaxTokens: CloudMaxTokens * Math.Max(contexts.Count, 1),
             Temperature: CloudTemperature,
             StopSequences: CloudStopSequences,
             TransactionCount: contexts.Count
