@@ -296,7 +296,8 @@ public class HistoricalCategorizationProvider : IAICategorizationProvider
             {
                 // Check if payee name matches an account name
                 if (payeeLower.Contains(accountNameNormalized) ||
-                    accountNameNormalized.Contains(payeeLower.Replace(" ", "")))
+                    (payeeLower.Replace(" ", "").Length > 0 &&
+                     accountNameNormalized.Contains(payeeLower.Replace(" ", ""))))
                 {
                     return CreateTransferSuggestion(
                         accountName: accountEntry.Name,
@@ -815,14 +816,15 @@ public class HistoricalCategorizationProvider : IAICategorizationProvider
             {
                 var accounts = await _accountRepository.GetAllAsync(ct);
                 // Account keys are lower-cased with spaces stripped, matching the comparisons in
-                // DetectTransfer. Two active accounts whose names normalize to the same key make
-                // this constructor throw.
+                // DetectTransfer. When two active accounts normalize to the same key, the first
+                // one is kept.
                 _accountLookup = new ConcurrentDictionary<string, AccountCacheEntry>(
                     accounts
                         .Where(a => a.IsActive)
                         .Select(a => new KeyValuePair<string, AccountCacheEntry>(
                             a.Name.ToLowerInvariant().Replace(" ", ""),
-                            new AccountCacheEntry(a.Id.Value, a.Name, a.AccountType))),
+                            new AccountCacheEntry(a.Id.Value, a.Name, a.AccountType)))
+                        .DistinctBy(kvp => kvp.Key, StringComparer.OrdinalIgnoreCase),
                     StringComparer.OrdinalIgnoreCase);
             }
             else
