@@ -454,10 +454,10 @@ public class CategorizationEvaluator : ICategorizationEvaluator
 
         // Check for "income", "salary", "wages", "revenue", "earnings" keywords in category path
         var lowerCatName = categoryName.ToLowerInvariant();
-        // These are substring matches anywhere in the path. "Expenses:Income Tax" counts as income
-        // and would block negative amounts.
+        // These are substring matches anywhere in the path. "income tax" is not taken as an income
+        // signal, so "Expenses:Income Tax" does not block negative amounts.
         var isLikelyIncome =
-            lowerCatName.Contains("income") ||
+            (lowerCatName.Contains("income") && !lowerCatName.Contains("income tax")) ||
             lowerCatName.Contains("salary") ||
             lowerCatName.Contains("paycheck") ||
             lowerCatName.Contains("wages") ||
@@ -478,6 +478,9 @@ public class CategorizationEvaluator : ICategorizationEvaluator
     private static bool IsExpenseOnlyCategory(string categoryName)
     {
         if (string.IsNullOrEmpty(categoryName))
+            return false;
+
+        if (IsIncomeCategory(categoryName))
             return false;
 
         var lowerCatName = categoryName.ToLowerInvariant();
