@@ -20,7 +20,11 @@ public class SqlQueryValidator : ISqlQueryValidator
     ];
 
     private static readonly Regex TableInSchema = new(@"CREATE\s+TABLE\s+(\w+)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-    private static readonly Regex TableReference = new(@"\b(?:FROM|JOIN)\s+(?!\()([A-Za-z_][\w.]*)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    private const string TableNamePattern = @"(""[^""]*""|\[[^\]]*\]|`[^`]*`|'[^']*'|[A-Za-z_][\w.]*)";
+    private static readonly Regex TableReference = new(@"\b(?:FROM|JOIN)\s+(?!\()" + TableNamePattern, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    private static readonly Regex ListedTable = new(@"\G\s*" + TableNamePattern, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    private static readonly Regex FromKeyword = new(@"\bFROM\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    private static readonly Regex FromClauseEnd = new(@"\G\b(?:WHERE|GROUP|HAVING|ORDER|LIMIT|WINDOW|UNION|INTERSECT|EXCEPT)\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
     private static readonly Regex CteName = new(@"(?:\bWITH(?:\s+RECURSIVE)?|,)\s*([A-Za-z_]\w*)\s*(?:\([^)]*\))?\s+AS\s*\(", RegexOptions.IgnoreCase | RegexOptions.Compiled);
     private static readonly Regex TopLevelLimit = new(@"\bLIMIT\s+\d+(\s*(,|OFFSET)\s*\d+)?\s*$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
@@ -67,9 +71,11 @@ public class SqlQueryValidator : ISqlQueryValidator
             return Invalid("System tables cannot be queried.");
 
         var cteNames = CteName.Matches(code).Select(m => m.Groups[1].Value).ToHashSet(StringComparer.OrdinalIgnoreCase);
-        foreach (Match reference in TableReference.Matches(code))
+        var references = TableReference.Matches(code).Select(m => m.Groups[1])
+            .Concat(FromKeyword.Matches(code).SelectMany(m => CommaListedTables(code, m.Index + m.Length)));
+        foreach (var reference in references)
         {
-            var table = reference.Groups[1].Value;
+            var table = TableNameAt(cleaned, reference);
             if (!_allowedTables.Contains(table) && !cteNames.Contains(table))
                 return Invalid($"The table '{table}' is not available to queries.");
         }
@@ -79,6 +85,24 @@ public class SqlQueryValidator : ISqlQueryValidator
     }
 
     private static SqlValidationResult Invalid(string error) => new(false, error, null);
+
+    private static string TableNameAt(string cleaned, Group name) =>
+        cleaned.Substring(name.Index, name.Length).Trim('"', '[', ']', '`', '\'');
+
+    /// <summary>
+    /// The table names that follow top-level commas of the FROM clause starting at <paramref name="start"/>.
+    /// </summary>
+    private static IEnumerable<Group> CommaListedTables(string code, int start)
+    {
+        var depth = 0;
+        for (var i = start; i < code.Length; i++)
+        {
+            if (code[i] == '(') depth++;
+            else if (code[i] == ')') { if (--depth < 0) yield break; }
+            else if (depth == 0 && code[i] == ',') { var listed = ListedTable.Match(code, i + 1); if (listed.Success) yield return listed.Groups[1]; }
+            else if (depth == 0 && FromClauseEnd.IsMatch(code, i)) yield break;
+        }
+    }
 
     private static string StripComments(string sql)
     {
