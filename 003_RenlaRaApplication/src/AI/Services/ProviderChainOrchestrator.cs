@@ -307,7 +307,7 @@ public class ProviderChainOrchestrator : IProviderChainOrchestrator
             // Evaluate results and filter out the passing ones
             var stillUncategorized = new List<int>();
             // If a provider returns fewer results than inputs, the unmatched transactions are
-            // dropped from stillUncategorized and end with no result.
+            // kept in stillUncategorized for the next provider.
             for (var i = 0; i < batchResults.Count && i < uncategorizedIndices.Count; i++)
             {
                 var originalIndex = uncategorizedIndices[i];
@@ -339,20 +339,21 @@ public class ProviderChainOrchestrator : IProviderChainOrchestrator
                 }
             }
 
+            stillUncategorized.AddRange(uncategorizedIndices.Skip(batchResults.Count));
+
             // The next provider sees only what this one failed on, so every passing transaction is
             // sent to one provider at most.
             uncategorizedIndices = stillUncategorized;
 
             _logger.LogInformation(
                 "[Chain] BATCH: {Provider} categorized {Categorized}, {Remaining} still uncategorized",
-                provider.Name, batchResults.Count - stillUncategorized.Count, stillUncategorized.Count);
+                provider.Name, uncategorizedContexts.Count - stillUncategorized.Count, stillUncategorized.Count);
         }
 
         // Fill remaining unprocessed transactions with empty result
         foreach (var index in uncategorizedIndices)
         {
-            // Leftover transactions get Empty, but ones dropped by a short batch result stay null
-            // in the array.
+            // Leftover transactions get Empty.
             results[index] = CategorizationSuggestionDto.Empty;
         }
 
