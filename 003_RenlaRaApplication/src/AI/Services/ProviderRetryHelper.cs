@@ -89,10 +89,10 @@ public static class ProviderRetryHelper
         IOException => true,
 
         // HttpClient.Timeout fires a TaskCanceledException that is NOT tied to the caller's
-        // CancellationToken. Distinguish by inspecting whether the caller actually cancelled;
-        // if they did, the OperationCanceledException handler above fires first (caller token
-        // is passed to this helper as `ct` and propagated to the action delegate).
-        TaskCanceledException tce when !tce.CancellationToken.IsCancellationRequested => true,
+        // CancellationToken. If the caller actually cancelled, the OperationCanceledException
+        // handler above fires first (caller token is passed to this helper as `ct` and
+        // propagated to the action delegate), so any TaskCanceledException reaching here is a timeout.
+        TaskCanceledException => true,
 
         _ => false,
     };
