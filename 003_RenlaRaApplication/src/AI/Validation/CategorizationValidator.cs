@@ -599,19 +599,22 @@ public class CategorizationValidator : ICategorizationValidator
 
         // If any token from one set exactly matches any token from the other,
         // that's a very strong signal (e.g. "Gas" appears in both "Gas" and
-        // "Gas & Fuel" — likely the same category). Force a high score floor.
+        // "Gas & Fuel" — likely the same category). Force a high score floor
+        // when every token of one side is matched.
         bool anyExactTokenMatch = tokensA.Any(ta =>
             tokensB.Any(tb => ta.Equals(tb, StringComparison.OrdinalIgnoreCase)));
 
         if (anyExactTokenMatch)
         {
-            // At least one token match guarantees a floor score of 0.82
+            // When all tokens of one side match, guarantee a floor score of 0.82
             // (just above FuzzyMatchThreshold of 0.8), then factor in the
             // ratio of shared tokens to total to differentiate degree of match.
             var exactTokenMatches = tokensA.Count(ta =>
                 tokensB.Any(tb => ta.Equals(tb, StringComparison.OrdinalIgnoreCase)));
             var tokenOverlapRatio = (double)exactTokenMatches / Math.Max(tokensA.Count, tokensB.Count);
-            return Math.Max(0.82, tokenOverlapRatio);
+            bool oneSideFullyMatched = exactTokenMatches == tokensA.Count ||
+                tokensB.All(tb => tokensA.Any(ta => ta.Equals(tb, StringComparison.OrdinalIgnoreCase)));
+            return oneSideFullyMatched ? Math.Max(0.82, tokenOverlapRatio) : tokenOverlapRatio;
         }
 
         // Check containment later — exact token matches take priority
