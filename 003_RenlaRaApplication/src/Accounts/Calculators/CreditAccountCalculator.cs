@@ -108,7 +108,7 @@ public class CreditAccountCalculator : IAccountBalanceCalculator
         var creditLimit = account.GetTypeSpecificData<CreditAccountData>()?.CreditLimit ?? 0m;
 
         // For credit accounts, negative balance means amount owed
-        var amountOwed = Math.Abs(balance);
+        var amountOwed = balance < 0 ? Math.Abs(balance) : 0m;
         // With no limit, or a limit of zero, both available credit and utilization are 0.
         // Available credit goes negative when the amount owed exceeds the limit, for example -200
         // on a 1000 limit with 1200 owed.
