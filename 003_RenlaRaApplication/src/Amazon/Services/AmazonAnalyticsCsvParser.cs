@@ -438,7 +438,7 @@ public class SafeDecimalConverter : DecimalConverter
         text = text.Trim().Trim('"').Trim('$').Replace(",", "").Trim();
 
         // Try to parse
-        if (decimal.TryParse(text, out var result))
+        if (decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out var result))
         {
             return result;
         }
