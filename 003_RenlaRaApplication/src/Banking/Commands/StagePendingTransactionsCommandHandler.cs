@@ -89,6 +89,7 @@ public class StagePendingTransactionsCommandHandler : IRequestHandler<StagePendi
             }
 
             var externalIds = request.Transactions.Select(t => t.ExternalTransactionId).ToList();
+            var batchExternalIds = externalIds.ToHashSet();
 
             // Dedup check scoped to internalAccountId only.
             // The ExternalTransactionId is unique per account, not globally.
@@ -315,8 +316,10 @@ public class StagePendingTransactionsCommandHandler : IRequestHandler<StagePendi
                                 // A difference of at most one day counts as the same transaction
                                 // under a new external ID. For example, the 3rd against the 4th
                                 // gives a dateDiff of 1 and is relinked. The 3rd against the 10th
-                                // gives 7 and falls through to create a new Downloaded row.
-                                if (dateDiff <= 1)
+                                // gives 7 and falls through to create a new Downloaded row. When the
+                                // entry's current external ID is also in this batch, both are real
+                                // transactions and a new Downloaded row is created as well.
+                                if (dateDiff <= 1 && !batchExternalIds.Contains(matchedEntity.ExternalTransactionId))
                                 {
                                     // A non-finalized entry takes the new external ID in place of
                                     // its old one. The old ID appears in the log only because the
@@ -343,7 +346,7 @@ public class StagePendingTransactionsCommandHandler : IRequestHandler<StagePendi
                                     continue;
                                 }
 
-                                // Different date: definitely a recurring charge — create as Downloaded
+                                // Different date, or the linked ID is still in this batch: a separate charge — create as Downloaded
                                 _logger?.LogInformation(
                                     "[StagePending] RECURRING-CHARGE: incoming {ExtId} ({Date}) matched already-linked {MatchId} ({ExistingDate}), dateDiff={DateDiff} days — creating Downloaded",
                                     stagedTxn.ExternalTransactionId, incomingDateOnly,
