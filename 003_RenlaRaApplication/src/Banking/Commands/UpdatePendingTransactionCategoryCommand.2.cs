@@ -78,9 +78,16 @@ public class UpdatePendingTransactionCategoryCommandHandler : IRequestHandler<Up
             return false;
         }
 
+        Guid? currentTransferAccountId = null;
+        if (transaction.IsTransfer && transaction.TransferPairId is not null)
+        {
+            var currentPair = await _transactionRepository.GetByIdAsync(transaction.TransferPairId, cancellationToken);
+            currentTransferAccountId = currentPair?.AccountId.Value;
+        }
+
         // If changing transfer status: unlink old pair first
         if (transaction.IsTransfer && 
-            (!request.IsTransfer || request.TransferAccountId != transaction.TransferPairId?.Value))
+            (!request.IsTransfer || request.TransferAccountId != currentTransferAccountId))
         {
             // Block unlink/recategorize for confirmed transfers.
             // Clients must use the explicit unlink action.
