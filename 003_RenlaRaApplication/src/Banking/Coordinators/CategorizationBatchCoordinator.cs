@@ -153,7 +153,7 @@ public class CategorizationBatchCoordinator : ICategorizationBatchCoordinator
         var name = categoryName.ToLowerInvariant();
         // Only "interest" uses StartsWith, so "Interest Earned" matches but "Mortgage Interest"
         // does not and stays usable on expenses.
-        return name.Contains("income") || name.Contains("salary")
+        return (name.Contains("income") && !name.Contains("income tax")) || name.Contains("salary")
             || name.Contains("paycheck") || name.Contains("wages")
             || name.Contains("dividend") || name.StartsWith("interest");
     }
@@ -163,7 +163,7 @@ public class CategorizationBatchCoordinator : ICategorizationBatchCoordinator
     /// </summary>
     private static bool IsExpenseOnlyCategory(string? categoryName)
     {
-        if (string.IsNullOrEmpty(categoryName))
+        if (string.IsNullOrEmpty(categoryName) || IsIncomeCategory(categoryName))
             return false;
 
         var name = categoryName.ToLowerInvariant();
@@ -327,12 +327,19 @@ public class CategorizationBatchCoordinator : ICategorizationBatchCoordinator
                 var suggestion = await _processorService.GetSuggestionAsync(transaction, ct);
 
                 // A category ID alone is enough even with an empty path. The cutoff is inclusive:
-                // 0.5 applies, 0.49 is left uncategorized. ValidateAndMapCategory is not called
-                // here, so no guardrail or name mapping runs on this path.
+                // 0.5 applies, 0.49 is left uncategorized. ValidateAndMapCategory runs on the
+                // suggested name before applying, so guardrails and name mapping apply here too.
                 if ((suggestion.SuggestedCategoryId != null || !string.IsNullOrEmpty(suggestion.SuggestedCategoryPath)) && suggestion.Confidence >= MinAIConfidence)
                 {
                     // Apply the suggested category
                     var suggestedCategory = suggestion.SuggestedCategoryPath ?? suggestion.SuggestedCategoryName;
+                    var (mappedCategory, wasBlocked, blockReason) = ValidateAndMapCategory(transaction, suggestedCategory, suggestion.Confidence);
+                    if (wasBlocked)
+                    {
+                        _logger.LogDebug("Suggestion for '{Payee}' not applied: {Reason}", transactionName, blockReason);
+                        continue;
+                    }
+                    suggestedCategory = mappedCategory ?? suggestedCategory;
 
                     var applyResult = await _mediator.Send(new ApplyAssistantDecisionsCommand
                     {
