@@ -161,6 +161,7 @@ public class GetPendingTransactionsQueryHandler : IRequestHandler<GetPendingTran
 
         // 3b. Build reverse lookup for transfer transactions: pair account name + external ID
         var transferAccountNames = new Dictionary<Guid, string>(); // transaction ID -> other account name
+        var transferAccountIds = new Dictionary<Guid, Guid>(); // transaction ID -> other account ID
         // Each transfer needs two sequential lookups, one for the pair transaction and one for its
         // account. If the pair or the account is missing, no name is recorded.
         foreach (var t in userTransactions.Where(t => t.IsTransfer && t.TransferPairId is not null))
@@ -168,6 +169,7 @@ public class GetPendingTransactionsQueryHandler : IRequestHandler<GetPendingTran
             var pair = await _transactionRepository.GetByIdAsync(t.TransferPairId!, cancellationToken);
             if (pair is not null)
             {
+                transferAccountIds[t.Id.Value] = pair.AccountId.Value;
                 var account = await _accountRepository.GetByIdAsync(pair.AccountId, cancellationToken);
                 if (account is not null)
                     transferAccountNames[t.Id.Value] = account.Name;
@@ -432,7 +434,7 @@ public class GetPendingTransactionsQueryHandler : IRequestHandler<GetPendingTran
                     ? tagIds.Where(id => tagNameLookup.ContainsKey(id)).Select(id => tagNameLookup[id]).ToList()
                     : new List<string>(),
                 IsTransfer = t.IsTransfer,
-                TransferAccountId = t.TransferPairId?.Value,
+                TransferAccountId = transferAccountIds.TryGetValue(t.Id.Value, out var transferAcctId) ? transferAcctId : null,
                 TransferAccountName = transferAccountNames.TryGetValue(t.Id.Value, out var transferAcct) ? transferAcct : null,
                 AiSuggestedCategoryName = t.AiSuggestedCategoryName,
                 CategorySource = MapCategorySourceToString(t.CategorySource),
