@@ -200,10 +200,10 @@ public class CategorizationCache : ICategorizationCache
             0.95m,
             1);
 
-        // A new name starts with a usage count of 1. An existing name only has its count raised
-        // and keeps its old category, so the new category is not applied.
+        // A new name starts with a usage count of 1. An existing name takes the new category
+        // and has its count raised.
         _cache.AddOrUpdate(normalizedName, entry, (_, existing) =>
-            existing with { UsageCount = existing.UsageCount + 1 });
+            entry with { UsageCount = existing.UsageCount + 1 });
 
         _logger.LogDebug("[Cache] Added/updated mapping: '{Payee}' -> {Category}", payeeName, categoryName);
     }
