@@ -145,9 +145,9 @@ public class SimilarPayeeMatcher : ISimilarPayeeMatcher
             var shorter = n1.Length < n2.Length ? n1 : n2;
             var longer = n1.Length < n2.Length ? n2 : n1;
             // Scales by the length ratio and caps at 0.9, so containment never ties an exact
-            // match. For "amazon" in "amazon prime" the score is 6/12 * 0.9 = 0.45, which falls
-            // below the 0.5 threshold.
-            return (decimal)shorter.Length / longer.Length * 0.9m;
+            // match. The score is raised to at least the similarity threshold, so "amazon" in
+            // "amazon prime" is still reported as similar.
+            return Math.Max(MinSimilarityThreshold, (decimal)shorter.Length / longer.Length * 0.9m);
         }
 
         // Word-based comparison - check if they have significant words in common
