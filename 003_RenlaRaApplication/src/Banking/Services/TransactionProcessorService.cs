@@ -308,7 +308,7 @@ public class TransactionProcessorService : ITransactionProcessorService
                 PayeeName = transaction.PayeeName,
                 Amount = transaction.Amount,
                 Date = transaction.Date,
-                Memo = transaction.MerchantName
+                Memo = transaction.Memo
             };
 
             var result = await _ruleEngine.EvaluateAsync(context, ct);
