@@ -27,8 +27,8 @@ public class CreateBudgetCommandHandler : IRequestHandler<CreateBudgetCommand, G
     {
         var request = command.Request;
 
-        // The duplicate check uses the requested name even when copying, so a copy cannot reuse
-        // the source's name for the same year.
+        // The duplicate check uses the requested name even when copying; a blank name on the copy
+        // path is checked again below against the name the copy produces.
         if (await _repository.ExistsByNameAndYearAsync(
             request.Name, request.Year, cancellationToken))
             throw new InvalidOperationException(
@@ -48,6 +48,10 @@ public class CreateBudgetCommandHandler : IRequestHandler<CreateBudgetCommand, G
             // A blank name keeps whatever name CopyToYear produced.
             if (!string.IsNullOrWhiteSpace(request.Name))
                 budget.Rename(request.Name);
+            else if (await _repository.ExistsByNameAndYearAsync(
+                budget.Name, request.Year, cancellationToken))
+                throw new InvalidOperationException(
+                    $"A budget named '{budget.Name}' already exists for year {request.Year}.");
         }
         else
         {
