@@ -90,7 +90,7 @@ public class GetAnnualBudgetViewQueryHandler : IRequestHandler<GetAnnualBudgetVi
                 var effectiveBudget = category.GetEffectiveBudget(month); // Includes rollover
 
                 // Determine if this is a past month or current month
-                var isPastMonth = month < currentMonth || year < today.Year;
+                var isPastMonth = year < today.Year || (year == today.Year && month < currentMonth);
                 var isCurrentMonth = month == currentMonth && year == today.Year;
 
                 // Get actual spending for this category/month (only for past/current months)
