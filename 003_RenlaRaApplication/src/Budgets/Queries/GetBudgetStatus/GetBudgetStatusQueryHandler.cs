@@ -109,7 +109,7 @@ public class GetBudgetStatusQueryHandler : IRequestHandler<GetBudgetStatusQuery,
             {
                 approaching.Add(status);
             }
-            else if (status.PercentageSpent >= 80) // Default 80% threshold
+            else if (!category.AlertThreshold.HasValue && status.PercentageSpent >= 80) // Default 80% threshold
             {
                 approaching.Add(status);
             }
