@@ -215,6 +215,7 @@ public class GetIncomeAnalysisQueryHandler : IRequestHandler<GetIncomeAnalysisQu
         
         // Common variations to normalize
         normalized = normalized
+            .Replace("direct deposit", "direct dep")
             .Replace("direct dep", "direct deposit")
             .Replace("dir dep", "direct deposit")
             .Replace("ach ", "")
