@@ -124,7 +124,7 @@ public class BudgetTemplateService : IBudgetTemplateService
             // Contains match
             var contains = categories.FirstOrDefault(c =>
                 c.Name.Contains(pattern, StringComparison.OrdinalIgnoreCase) ||
-                pattern.Contains(c.Name, StringComparison.OrdinalIgnoreCase));
+                ContainsWholeWords(pattern, c.Name));
             if (contains != null) return contains;
 
             // Word match
@@ -146,6 +146,20 @@ public class BudgetTemplateService : IBudgetTemplateService
         // false matches.
         return text.Split(' ', '-', ':', '_')
             .Any(w => w.Equals(word, StringComparison.OrdinalIgnoreCase));
+    }
+
+    private static bool ContainsWholeWords(string text, string phrase)
+    {
+        var index = text.IndexOf(phrase, StringComparison.OrdinalIgnoreCase);
+        while (index >= 0)
+        {
+            var end = index + phrase.Length;
+            if ((index == 0 || !char.IsLetterOrDigit(text[index - 1])) &&
+                (end == text.Length || !char.IsLetterOrDigit(text[end])))
+                return true;
+            index = text.IndexOf(phrase, index + 1, StringComparison.OrdinalIgnoreCase);
+        }
+        return false;
     }
 
     /// <summary>
