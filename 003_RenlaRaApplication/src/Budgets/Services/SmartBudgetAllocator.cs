@@ -321,6 +321,12 @@ public class SmartBudgetAllocator : ISmartBudgetAllocator
         // Determine health score
         var healthScore = CalculateHealthScore(totalEssentials, totalSavings, monthlyIncome, totalAllocated, budgetableIncome, options);
 
+        // Funded essentials are capped, so compare historical essential spending directly
+        if (essentialCategories.Sum(c => c.Category.MonthlyAverage) > budgetableIncome)
+        {
+            healthScore = BudgetHealthScore.Insufficient;
+        }
+
         if (healthScore == BudgetHealthScore.Insufficient)
         {
             // Inserted at the front so the most serious warning is listed first, ahead of the
