@@ -72,6 +72,13 @@ public class DeleteCategoryCommandHandler : IRequestHandler<DeleteCategoryComman
                 throw new NotFoundException("Category", command.ReplacementCategoryId.Value);
             }
 
+            // The replacement can be neither the deleted category nor one of its descendants.
+            if (command.ReplacementCategoryId.Value == command.Id
+                || await IsDescendantAsync(categoryId, replacementId, cancellationToken))
+            {
+                throw new ConflictException("Replacement category cannot be the deleted category or one of its descendants.");
+            }
+
             // The replacement must share the deleted category's type, so moved transactions and
             // children keep the same type.
             if (replacementCategory.Type != category.Type)
@@ -112,6 +119,23 @@ public class DeleteCategoryCommandHandler : IRequestHandler<DeleteCategoryComman
         await _unitOfWork.SaveChangesAsync(cancellationToken);
 
         return Unit.Value;
+    }
+
+    /// <summary>
+    /// Returns true when the target category lies anywhere below the ancestor.
+    /// </summary>
+    private async Task<bool> IsDescendantAsync(CategoryId ancestorId, CategoryId targetId, CancellationToken cancellationToken)
+    {
+        var children = await _categoryRepository.GetChildrenAsync(ancestorId, cancellationToken);
+        foreach (var child in children)
+        {
+            if (child.Id.Equals(targetId) || await IsDescendantAsync(child.Id, targetId, cancellationToken))
+            {
+                return true;
+            }
+        }
+
+        return false;
     }
 
     /// <summary>
