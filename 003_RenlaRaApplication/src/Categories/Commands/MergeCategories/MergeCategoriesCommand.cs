@@ -66,6 +66,12 @@ public class MergeCategoriesCommandHandler : IRequestHandler<MergeCategoriesComm
             throw new ConflictException("Cannot merge a system category.");
         }
 
+        var sourceDescendants = await _categoryRepository.GetDescendantsAsync(sourceId, cancellationToken);
+        if (sourceDescendants.Any(d => d.Id == targetId))
+        {
+            throw new ConflictException("Cannot merge a category into one of its descendants.");
+        }
+
         // Reassign all transactions from source to target
         // Get the active transactions with the source category; its children move below
         var sourceTransactions = await _transactionRepository.GetByCategoryAsync(
