@@ -41,6 +41,7 @@ public class GetAllCategoriesQueryHandler
                 Name = c.Name,
                 FullPath = c.GetFullPath(),
                 Type = c.Type.ToString(),
+                UsageType = c.UsageType.ToString(),
                 Icon = c.Icon,
                 Color = c.Color
             })
