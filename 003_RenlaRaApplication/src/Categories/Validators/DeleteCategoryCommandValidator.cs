@@ -43,6 +43,11 @@ public class DeleteCategoryCommandValidator : AbstractValidator<DeleteCategoryCo
             .WithErrorCode("OL-CAT-043")
             .When(x => x.ReplacementCategoryId.HasValue);
 
+        RuleFor(x => x.ReplacementCategoryId)
+            .Must((command, replacementId) => replacementId != command.Id)
+            .WithMessage("Replacement category must differ from the category being deleted.")
+            .When(x => x.ReplacementCategoryId.HasValue);
+
         RuleFor(x => x)
             .MustAsync(ReplacementMustBeSameType)
             .WithMessage("Replacement category must be the same type.")
