@@ -217,6 +217,12 @@ public class CategoryCleanupService : ICategoryCleanupService
                     // A match on the mapped parent is checked before the system flag, so it takes
                     // precedence over a system category. When the mapping matches more than one
                     // duplicate, the last match is kept as canonical.
+                    if (canonical is not null)
+                    {
+                        var previous = canonical;
+                        toRemap.Add(previous);
+                        details.Add($"  Duplicate: {dupes.First(d => d.CategoryId == previous.Id).FullPath} -> will be remapped");
+                    }
                     canonical = category;
                     details.Add($"  Canonical: {dupe.FullPath}");
                 }
