@@ -252,10 +252,11 @@ public class CategoryHierarchyService : ICategoryHierarchyService
 
         // Check for orphan categories with same name that should be moved under this parent
         var allCategories = await _categoryRepository.GetAllAsync(ct);
-        // Any root with the child's name is moved under the requested parent, which can detach it
+        // Any other root with the child's name is moved under the requested parent, which can detach it
         // from its current place as a top-level category.
         var orphanMatch = allCategories.FirstOrDefault(c =>
             c.ParentId == null &&
+            c.Id != parentId &&
             c.Name.Equals(childName, StringComparison.OrdinalIgnoreCase));
 
         if (orphanMatch is not null)
