@@ -66,7 +66,7 @@ public class DatabaseConnectionInfo
         }
 
         var sb = new System.Text.StringBuilder();
-        sb.Append($"Server={Server};Database={DatabaseName};");
+        sb.Append(Pair("Server", Server) + Pair("Database", DatabaseName));
 
         if (UseWindowsAuth)
         {
@@ -79,10 +79,10 @@ public class DatabaseConnectionInfo
                 throw new InvalidOperationException("Username is required for SQL Server Authentication.");
             }
 
-            sb.Append($"User Id={Username};");
+            sb.Append(Pair("User Id", Username));
             if (includeSecrets)
             {
-                sb.Append($"Password={Password ?? string.Empty};");
+                sb.Append(Pair("Password", Password));
             }
         }
 
@@ -107,8 +107,15 @@ public class DatabaseConnectionInfo
             throw new InvalidOperationException("Username is required for PostgreSQL.");
         }
 
-        var passwordPart = includeSecrets ? $"Password={Password ?? string.Empty};" : string.Empty;
-        return $"Host={Host};Port={Port};Database={DatabaseName};Username={Username};{passwordPart}Timeout=30";
+        var passwordPart = includeSecrets ? Pair("Password", Password) : string.Empty;
+        return $"{Pair("Host", Host)}Port={Port};{Pair("Database", DatabaseName)}{Pair("Username", Username)}{passwordPart}Timeout=30";
+    }
+
+    private static string Pair(string keyword, string? value)
+    {
+        var pair = new System.Text.StringBuilder();
+        System.Data.Common.DbConnectionStringBuilder.AppendKeyValuePair(pair, keyword, value ?? string.Empty);
+        return pair.Append(';').ToString();
     }
 
     /// <summary>
