@@ -34,8 +34,10 @@ public class GetCustomerLookupQueryHandler : IRequestHandler<GetCustomerLookupQu
         // ActiveOnly is passed straight to the repository, which does the filtering; with false
         // the list may hold inactive customers.
         var customers = await _repository.GetLookupAsync(query.ActiveOnly, cancellationToken);
+        var activeIds = query.ActiveOnly ? null
+            : (await _repository.GetLookupAsync(true, cancellationToken)).Select(x => x.Id).ToHashSet();
 
-        // IsActive is set to true for every item whatever the customer's real status, and the Name
+        // IsActive carries each customer's real status, and the Name
         // ordering is applied here rather than relied on from the repository.
         return customers
             .OrderBy(x => x.Name)
@@ -43,7 +45,7 @@ public class GetCustomerLookupQueryHandler : IRequestHandler<GetCustomerLookupQu
             {
                 Id = x.Id.Value,
                 Name = x.Name,
-                IsActive = true
+                IsActive = activeIds?.Contains(x.Id) ?? true
             })
             .ToList();
     }
