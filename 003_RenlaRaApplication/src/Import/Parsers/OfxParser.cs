@@ -244,6 +244,10 @@ public class OfxParser : IFileParser
         if (startIndex > 0)
             sgml = sgml[startIndex..];
 
+        // Drop closing tags that directly follow a value, then put every tag on its own line
+        sgml = Regex.Replace(sgml, @"(<([A-Z0-9_.]+)>[ \t]*[^<\s][^<\r\n]*)</\2>", "$1", RegexOptions.IgnoreCase);
+        sgml = Regex.Replace(sgml, @"\s*<(?=/?[A-Z0-9_.]+>)", "\n<", RegexOptions.IgnoreCase);
+
         // Process line by line
         var lines = sgml.Split(['\r', '\n'], StringSplitOptions.RemoveEmptyEntries);
         var sb = new StringBuilder();
@@ -308,8 +312,7 @@ public class OfxParser : IFileParser
     {
         // "&" must be replaced first, or the ampersands added by the later replacements would be
         // escaped a second time.
-        return value
-            .Replace("&", "&amp;")
+        return Regex.Replace(value, @"&(?!(?:amp|lt|gt|quot|apos|#[0-9]+|#x[0-9A-Fa-f]+);)", "&amp;")
             .Replace("<", "&lt;")
             .Replace(">", "&gt;")
             .Replace("\"", "&quot;")
