@@ -551,7 +551,7 @@ public class QboTransactionDetailReader
         if (value == null || value == DBNull.Value)
             return null;
 
-        var stringValue = value.ToString()?.Trim();
+        var stringValue = Convert.ToString(value, CultureInfo.InvariantCulture)?.Trim();
         // Whitespace-only cells become null, so callers only need a null check.
         return string.IsNullOrEmpty(stringValue) ? null : stringValue;
     }
