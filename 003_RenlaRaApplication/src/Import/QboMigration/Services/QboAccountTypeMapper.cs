@@ -67,7 +67,7 @@ public static class QboAccountTypeMapper
                 type == AccountType.CreditCard,
 
             QboAccountCategory.Loan =>
-                type is AccountType.OtherLiability or AccountType.Mortgage,
+                type is AccountType.OtherLiability or AccountType.Mortgage or AccountType.LineOfCredit,
 
             QboAccountCategory.AccountsReceivable =>
                 type == AccountType.AccountsReceivable,
