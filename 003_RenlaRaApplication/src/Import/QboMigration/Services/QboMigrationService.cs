@@ -195,12 +195,12 @@ public class QboMigrationService
 
             // Debits are income flows for cash accounts (deposits), don't mark them as primary
             // Primary accounts should be ones with significant withdrawals (payments, purchases, etc.)
-            bool isPrimary = category is QboAccountCategory.ExpenseOrIncome or
+            bool isPrimary = !(category is QboAccountCategory.ExpenseOrIncome or
                             QboAccountCategory.Equity or
                             QboAccountCategory.None or
                             QboAccountCategory.NonPosting or
                             QboAccountCategory.Debit or  // Debits are income flows, not primary accounts
-                            QboAccountCategory.Loan;
+                            QboAccountCategory.Loan);
 
             // Determine account type using enhanced logic that considers account name
             var accountType = QboAccountTypeMapper.DetermineAccountType(category, accountInfo.QboAccountName, exportedAccount);
