@@ -50,9 +50,11 @@ public class QboAccountCreationStage : IQboAccountCreationStage
 
         // Get existing accounts for duplicate detection
         var existingAccounts = await GetExistingAccountsAsync(ct);
-        // ToDictionary throws ArgumentException if two existing accounts have names that differ
-        // only by case, because the comparer treats them as the same key.
-        var existingByName = existingAccounts.ToDictionary(a => a.Name, a => a, StringComparer.OrdinalIgnoreCase);
+        // Existing accounts whose names differ only by case share one key; the first such account
+        // is kept.
+        var existingByName = existingAccounts
+            .GroupBy(a => a.Name, StringComparer.OrdinalIgnoreCase)
+            .ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
 
         var createdInBatch = new Dictionary<string, Guid>(StringComparer.OrdinalIgnoreCase);
         var processed = 0;
