@@ -118,14 +118,14 @@ public class QboCategoryCreationStage : IQboCategoryCreationStage
         _logger.LogInformation("[CATEGORY STAGE] Pre-populating from existing categories for {Count} paths", pathsToCreate.Count);
 
         // Pre-populate createdByPath with existing categories that match any path we need
-        // FIRST try full path match, THEN fall back to leaf-name match.
+        // FIRST try full path match, THEN fall back to leaf-name match for root paths only.
         // Leaf-name-only matching is dangerous because categories like "Loans:Roof Line" would match
         // an existing top-level "Roof Line" category, losing hierarchy.
         foreach (string path in pathsToCreate)
         {
-            // A full-path match wins over a leaf-name match. "Loans:Roof Line" binds to an
-            // existing "Loans:Roof Line" when there is one, and falls back to any category named
-            // "Roof Line" only when there is not.
+            // A full-path match wins over a leaf-name match. "Loans:Roof Line" binds only to an
+            // existing "Loans:Roof Line". A root path such as "Roof Line" falls back to any
+            // category named "Roof Line" when there is no full-path match.
             if (existingByFullPath.TryGetValue(path, out ExistingCategoryDto? existingByFull))
             {
                 createdByPath[path] = (existingByFull.Id, existingByFull.Type);
@@ -133,7 +133,7 @@ public class QboCategoryCreationStage : IQboCategoryCreationStage
                     "[CATEGORY STAGE] Pre-mapped by FULL PATH: '{Path}' -> existing '{Name}' (Id={Id})",
                     path, existingByFull.Name, existingByFull.Id);
             }
-            else if (existingByName.TryGetValue(path.Split(':').Last(), out ExistingCategoryDto? existingByLeaf))
+            else if (!path.Contains(':') && existingByName.TryGetValue(path.Split(':').Last(), out ExistingCategoryDto? existingByLeaf))
             {
                 // Only use leaf-name match if no full-path match exists
                 // Log a warning since this may cause hierarchy issues
@@ -183,9 +183,9 @@ public class QboCategoryCreationStage : IQboCategoryCreationStage
             }
 
             // Check if a category with this name already exists
-            // NOTE: This is a leaf-name match which could match the WRONG category
-            // (e.g., matching top-level "Roof Line" when we want "Loans:Roof Line")
-            if (existingByName.TryGetValue(leafName, out ExistingCategoryDto? byLeafName))
+            // NOTE: This leaf-name match applies only to root paths, so a nested path
+            // (e.g., "Loans:Roof Line") never binds to a category under another parent
+            if (parentPath is null && existingByName.TryGetValue(leafName, out ExistingCategoryDto? byLeafName))
             {
                 _logger.LogInformation(
                     "[CATEGORY STAGE]   SKIP: Leaf name '{LeafName}' already exists as '{ExistingName}' (Id={Id}). Mapping path '{FullPath}' to existing. [WARNING: may lose parent-child link]",
