@@ -3,6 +3,7 @@ using Microsoft.Extensions.Logging;
 using RenlaRa.Application.Categories.Commands.CreateCategory;
 using RenlaRa.Application.Categories.DTOs;
 using RenlaRa.Application.Categories.Queries.GetAllCategories;
+using RenlaRa.Application.Categories.Queries.GetChildCategories;
 using RenlaRa.Application.Common.Interfaces;
 using RenlaRa.Application.Import.QboMigration.DTOs;
 using RenlaRa.Application.Import.QboMigration.Services;
@@ -110,8 +111,13 @@ public class QboTransactionImportStage : IQboTransactionImportStage
                     continue;
                 }
 
-                // 2. Check DB by name (leaf segment only)
-                if (existingByName.TryGetValue(segment, out var existingCategory))
+                // 2. Check DB by name (a deeper segment only among the parent's children; the same
+                // name may belong to another parent)
+                var existingCategory = i == 0
+                    ? existingByName.GetValueOrDefault(segment)
+                    : (await _mediator.Send(new GetChildCategoriesQuery(parentId!.Value), ct))
+                        .FirstOrDefault(c => c.Name.Equals(segment, StringComparison.OrdinalIgnoreCase));
+                if (existingCategory is not null)
                 {
                     _logger.LogInformation(
                         "[CATEGORY ON-THE-FLY] Segment '{Segment}' (path '{CurrentPath}') found in DB by name -> Id={Id} [WARNING: leaf-name match]",
