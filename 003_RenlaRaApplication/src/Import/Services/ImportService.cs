@@ -979,7 +979,7 @@ public class ImportService : IImportService
             else
             {
                 // PRIORITY 2: Use amount sign (file is source of truth)
-                isExpense = parsed.Amount < 0;
+                isExpense = ApplySignFlip(parsed.Amount ?? 0m, options.FlipSigns) < 0;
 
                 _logger.LogDebug(
                     "  → TRANSACTION TYPE: {Type} (from amount sign: {Amount})",
