@@ -220,12 +220,12 @@ public class UpdateInvestmentTransactionCommandHandler : IRequestHandler<UpdateI
                 // that security, is silently skipped, and the transaction still saves.
                 if (newHolding != null && newHolding.Shares >= newQuantity)
                 {
-                    var sellProceeds = newAmount;
+                    var sellProceeds = Money.USD(newQuantity * pricePerShare);
                     if (fees != null)
                     {
-                        // Fees were already added to newAmount above, so subtracting them here
-                        // gives back quantity × price. Example: 10 at 5 with a fee of 1 gives 51 −
-                        // 1 = 50.
+                        // Proceeds start from quantity × price, so subtracting fees here gives
+                        // the net amount. Example: 10 at 5 with a fee of 1 gives 50 −
+                        // 1 = 49.
                         sellProceeds = sellProceeds - fees;
                     }
                     newHolding.Sell(newQuantity, sellProceeds, DateTime.UtcNow);
