@@ -81,8 +81,8 @@ public class CreateInvoiceCommandHandler : IRequestHandler<CreateInvoiceCommand,
 
         foreach (var lineItemRequest in request.LineItems)
         {
-            // A service id that matches no stored service drops that line silently rather than
-            // failing the request.
+            // A service id that matches no stored service fails the request rather than dropping
+            // that line.
             if (lineItemRequest.ServiceId.HasValue)
             {
                 var service = await _serviceRepository.GetByIdAsync(new ServiceId(lineItemRequest.ServiceId.Value), cancellationToken);
@@ -97,6 +97,10 @@ public class CreateInvoiceCommandHandler : IRequestHandler<CreateInvoiceCommand,
                     );
                     // Usage is recorded only for services that actually produced a line.
                     service.RecordUsage();
+                }
+                else
+                {
+                    throw new NotFoundException("Service", lineItemRequest.ServiceId.Value);
                 }
             }
             else
