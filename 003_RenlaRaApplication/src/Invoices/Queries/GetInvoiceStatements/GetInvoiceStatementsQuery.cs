@@ -53,11 +53,13 @@ public class GetInvoiceStatementsQueryHandler : IRequestHandler<GetInvoiceStatem
             filtered = filtered.Where(i => i.Status == request.Status.Value);
         if (request.CustomerId.HasValue)
             filtered = filtered.Where(i => i.CustomerId.Value == request.CustomerId.Value);
-        // The repository call above honours the date range only when neither overdue-only nor a
-        // search term is set, so in those two cases the range is applied here in memory instead.
-        if (request.StartDate.HasValue && (request.IncludeOverdueOnly || !string.IsNullOrWhiteSpace(request.SearchTerm)))
+        // The repository call above honours the date range only when both dates are given and
+        // neither overdue-only nor a search term is set; otherwise the range is applied here in memory instead.
+        var dateRangeQueried = !request.IncludeOverdueOnly && string.IsNullOrWhiteSpace(request.SearchTerm)
+            && request.StartDate.HasValue && request.EndDate.HasValue;
+        if (request.StartDate.HasValue && !dateRangeQueried)
             filtered = filtered.Where(i => i.IssueDate >= request.StartDate.Value);
-        if (request.EndDate.HasValue && (request.IncludeOverdueOnly || !string.IsNullOrWhiteSpace(request.SearchTerm)))
+        if (request.EndDate.HasValue && !dateRangeQueried)
             filtered = filtered.Where(i => i.IssueDate <= request.EndDate.Value);
 
         var filteredInvoices = filtered.OrderByDescending(i => i.IssueDate).ToList();
