@@ -33,12 +33,18 @@ public class GetInvoicesQueryHandler : IRequestHandler<GetInvoicesQuery, IReadOn
         IReadOnlyList<Domain.Invoicing.Invoice> invoices;
         var fetchedByDateRange = false;
 
-        // Only one repository fetch runs, chosen in priority order: overdue, then search text,
-        // then a complete date range, then all invoices. The remaining filters are applied in
-        // memory afterwards.
+        // The main repository fetch is chosen in priority order: overdue, then search text,
+        // then a complete date range, then all invoices. Overdue results are narrowed by the search
+        // text when one is given. The remaining filters are applied in memory afterwards.
         if (request.IncludeOverdueOnly)
         {
             invoices = await _invoiceRepository.GetOverdueAsync(cancellationToken);
+            if (!string.IsNullOrWhiteSpace(request.SearchTerm))
+            {
+                var matchingIds = (await _invoiceRepository.SearchAsync(request.SearchTerm, cancellationToken))
+                    .Select(i => i.Id).ToHashSet();
+                invoices = invoices.Where(i => matchingIds.Contains(i.Id)).ToList();
+            }
         }
         else if (!string.IsNullOrWhiteSpace(request.SearchTerm))
         {
