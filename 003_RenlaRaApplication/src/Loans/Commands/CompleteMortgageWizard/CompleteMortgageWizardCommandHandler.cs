@@ -330,8 +330,8 @@ public class CompleteMortgageWizardCommandHandler : IRequestHandler<CompleteMort
 
         // Worked example: closing costs of 3000 and 2000 give closingCostSum = -5000. A prior
         // payment of 2500 with 1800 interest and 400 escrow gives an impact of 2500 - 1800 - 400 =
-        // 300. Both are added to the repository sum.
-        var totalBalanceImpact = allTxnSum + closingCostSum + priorServicerBalanceImpact;
+        // 300. Both are added to the repository sum, along with the +5000 offset from step 3.
+        var totalBalanceImpact = allTxnSum + closingCostSum + closingCostTotal + priorServicerBalanceImpact;
         // This uses the opening balance set in step 2, so it equals openingBalance here, in the
         // account's own currency.
         var newBalance = new Money(account.OpeningBalance.Amount + totalBalanceImpact, account.Currency);
