@@ -55,9 +55,11 @@ public class ApplyFeeMappingCommandHandler : IRequestHandler<ApplyFeeMappingComm
         else
         {
             var marketplaceAccount = await _marketplaceAccountRepository.GetByIdAsync(targetSettlement.MarketplaceAccountId, cancellationToken);
-            // When no marketplace account is found, a newly generated account id is used rather
-            // than failing.
-            accountId = marketplaceAccount?.ClearingAccountId ?? AccountId.New();
+            // When no marketplace account is found, the mapping fails.
+            if (marketplaceAccount == null)
+                throw new InvalidOperationException("Marketplace account not found.");
+
+            accountId = marketplaceAccount.ClearingAccountId;
         }
 
         // Manually applied mappings are user-defined and have no associated generic rule
