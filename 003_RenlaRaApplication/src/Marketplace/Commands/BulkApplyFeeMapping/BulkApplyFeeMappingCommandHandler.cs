@@ -59,9 +59,13 @@ public class BulkApplyFeeMappingCommandHandler : IRequestHandler<BulkApplyFeeMap
                 continue;
             }
 
-            // A later duplicate load is not stored here, so mapping applied to its line may not be
-            // in the instance that gets updated.
-            if (!settlementsCache.ContainsKey(settlement.Id))
+            // A later duplicate load is swapped for the cached instance, so mapping applied to its
+            // line lands in the instance that gets updated.
+            if (settlementsCache.TryGetValue(settlement.Id, out var cachedSettlement))
+            {
+                settlement = cachedSettlement;
+            }
+            else
             {
                 settlementsCache[settlement.Id] = settlement;
             }
