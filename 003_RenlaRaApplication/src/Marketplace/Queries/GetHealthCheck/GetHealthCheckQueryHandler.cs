@@ -142,7 +142,7 @@ public class GetHealthCheckQueryHandler : IRequestHandler<GetHealthCheckQuery, G
             // confidence, and "reimbursement" in either description, compared case-insensitively.
             foreach (var line in settlement.Lines.Where(l =>
                 l.LineCategory == SettlementLineCategory.Adjustment &&
-                l.MappingConfidence == MappingConfidence.Suggested &&
+                l.MappingConfidence == MappingConfidence.Unmapped &&
                 (l.NormalizedDescription.Contains("reimbursement", StringComparison.OrdinalIgnoreCase) ||
                  l.AmountDescription.Contains("reimbursement", StringComparison.OrdinalIgnoreCase))))
             {
