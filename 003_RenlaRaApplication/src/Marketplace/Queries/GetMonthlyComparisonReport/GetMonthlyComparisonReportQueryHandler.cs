@@ -23,7 +23,7 @@ public class GetMonthlyComparisonReportQueryHandler : IRequestHandler<GetMonthly
     {
         // Default window is the current month plus the eleven before it, so twelve months ending
         // today.
-        var startDate = request.StartDate ?? DateOnly.FromDateTime(DateTime.Today).AddMonths(-11);
+        var startDate = request.StartDate ?? new DateOnly(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-11);
         var endDate = request.EndDate ?? DateOnly.FromDateTime(DateTime.Today);
 
         // Load settlements for the period with lines included
