@@ -68,9 +68,9 @@ public class GetSkuProfitabilityQueryHandler : IRequestHandler<GetSkuProfitabili
                 resolvedPlatform = matchedAccount.Platform;
 
             var revenue = skuLines.Where(l => l.LineCategory == SettlementLineCategory.Sales).Sum(l => l.Amount.Amount);
-            // Fees are summed as absolute values, so a fee line posted as -3 and a refund of +3
-            // both add 3.
-            var fees = skuLines.Where(l => l.LineCategory == SettlementLineCategory.Fee || l.LineCategory == SettlementLineCategory.Advertising).Sum(l => Math.Abs(l.Amount.Amount));
+            // Fees are posted as negative amounts and summed with the sign reversed, so a fee line
+            // posted as -3 and a refund of +3 net to 0.
+            var fees = -skuLines.Where(l => l.LineCategory == SettlementLineCategory.Fee || l.LineCategory == SettlementLineCategory.Advertising).Sum(l => l.Amount.Amount);
             // Units are counted as distinct order ids among Sales lines, ignoring case, so an
             // order holding two of the same SKU counts once; Sales lines without an order id add
             // revenue but no units.
