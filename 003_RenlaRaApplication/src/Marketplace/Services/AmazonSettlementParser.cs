@@ -141,7 +141,7 @@ public class AmazonSettlementParser : IMarketplaceSettlementParser
         // Unparseable or blank dates yield DateOnly.MinValue instead of failing the import.
         if (string.IsNullOrWhiteSpace(value)) return DateOnly.MinValue;
         if (DateTimeOffset.TryParse(value, System.Globalization.CultureInfo.InvariantCulture,
-            System.Globalization.DateTimeStyles.None, out var dto))
+            System.Globalization.DateTimeStyles.AssumeUniversal, out var dto))
             return DateOnly.FromDateTime(dto.UtcDateTime);
         if (DateOnly.TryParse(value, System.Globalization.CultureInfo.InvariantCulture,
             System.Globalization.DateTimeStyles.None, out var d))
