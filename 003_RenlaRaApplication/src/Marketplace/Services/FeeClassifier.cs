@@ -3,8 +3,8 @@ using RenlaRa.Domain.Marketplace;
 namespace RenlaRa.Application.Marketplace.Services;
 
 /// <summary>
-/// Sorts fee lines into buckets by keyword match on their description; all amounts are added as
-/// absolute values, so refunds of fees raise a bucket instead of lowering it.
+/// Sorts fee lines into buckets by keyword match on their description; fee amounts are taken in the
+/// prevailing sign of their settlement's fee lines, so refunds of fees lower a bucket.
 /// </summary>
 public static class FeeClassifier
 {
@@ -28,13 +28,17 @@ public static class FeeClassifier
 
         // Build the advertising total from dedicated ad lines first
         var adLineSum = advertisingLines.Sum(l => Math.Abs(l.Amount.Amount));
+        // Fees follow the prevailing sign of each settlement's fee lines; lines of the opposite
+        // sign lower a bucket.
+        var feeSigns = feeLines.GroupBy(l => l.SettlementId)
+            .ToDictionary(g => g.Key, g => g.Sum(l => l.Amount.Amount) < 0m ? -1m : 1m);
 
         foreach (var line in feeLines)
         {
             // The normalized description wins when present; the raw one is used otherwise, and a
             // null from both would throw in the matchers.
             var desc = line.NormalizedDescription ?? line.AmountDescription;
-            var absAmount = Math.Abs(line.Amount.Amount);
+            var absAmount = line.Amount.Amount * feeSigns[line.SettlementId];
 
             // Order decides ties: advertising is tested first, so "affiliate commission" counts as
             // advertising, not as a referral despite containing "commission".
