@@ -55,15 +55,18 @@ public class AddManualValuationCommandHandler : IRequestHandler<AddManualValuati
 
         // Update RealEstateData on the account
         var realEstateData = account.GetTypeSpecificData<RealEstateData>();
-        // The account estimate is overwritten even when ValuationDate is older than an existing
-        // valuation, so it may not match the latest one.
+        // The account estimate is overwritten only when ValuationDate is not older than the
+        // account's last appraisal date.
         if (realEstateData is not null)
         {
-            account.SetTypeSpecificData(realEstateData with
+            if (!(request.ValuationDate < realEstateData.LastAppraisalDate))
             {
-                EstimatedValue = request.Value,
-                LastAppraisalDate = request.ValuationDate,
-            });
+                account.SetTypeSpecificData(realEstateData with
+                {
+                    EstimatedValue = request.Value,
+                    LastAppraisalDate = request.ValuationDate,
+                });
+            }
         }
         else
         {
