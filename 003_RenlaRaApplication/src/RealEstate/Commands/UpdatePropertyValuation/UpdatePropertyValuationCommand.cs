@@ -47,6 +47,10 @@ public class UpdatePropertyValuationCommandHandler : IRequestHandler<UpdatePrope
         var valuation = await _repository.GetByIdAsync(PropertyValuationId.From(request.ValuationId), ct)
             ?? throw new NotFoundException(nameof(PropertyValuation), request.ValuationId);
 
+        // A valuation that belongs to another account is treated as missing.
+        if (valuation.AccountId.Value != request.AccountId)
+            throw new NotFoundException(nameof(PropertyValuation), request.ValuationId);
+
         // The source name is the method's name, so a manual edit records, for example, the method
         // itself as its only source.
         var source = new ValuationSource
