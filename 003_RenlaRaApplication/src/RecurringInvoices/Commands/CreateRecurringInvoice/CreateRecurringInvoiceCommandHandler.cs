@@ -134,9 +134,12 @@ public class CreateRecurringInvoiceCommandHandler
 
                     // Only services actually found are added to the lookup passed to the mapper,
                     // keyed by id so a service used on several lines appears once. A service id
-                    // that resolves to nothing is skipped without error, so that line is silently
-                    // dropped.
+                    // that resolves to nothing fails the request below, before anything is saved.
                     services[service.Id.Value] = service;
+                }
+                else
+                {
+                    throw new NotFoundException(nameof(Domain.Services.Service), lineItemRequest.ServiceId.Value);
                 }
             }
             else
