@@ -119,8 +119,7 @@ public class GenerateRecurringInvoicesCommandHandler
                         continue;
                     }
 
-                    await _invoiceRepository.AddAsync(invoice, cancellationToken);
-
+                    ScheduledInvoiceSend? scheduledSend = null;
                     if (recurringInvoice.SendMode != InvoiceSendMode.Manual)
                     {
                         if (string.IsNullOrWhiteSpace(customer.Email))
@@ -135,21 +134,25 @@ public class GenerateRecurringInvoicesCommandHandler
                             // invoices may already be due to send.
                             var sendDate = recurringInvoice.CalculateSendDate(scheduledDate);
 
-                            var scheduledSend = ScheduledInvoiceSend.Create(
+                            scheduledSend = ScheduledInvoiceSend.Create(
                                 invoice.Id,
                                 recurringInvoice.Id,
                                 customer.Email,
                                 sendDate,
                                 recurringInvoice.CcEmail,
                                 recurringInvoice.BccEmail);
-
-                            await _scheduledSendRepository.AddAsync(scheduledSend, cancellationToken);
                         }
                     }
 
-                    // This is recorded after the invoice and its send are queued. It advances the
+                    // This is recorded before the invoice and its send are queued. It advances the
                     // schedule so the loop condition is re-evaluated for the next period.
                     recurringInvoice.RecordGeneration(invoice.Id, invoiceNumber, today);
+
+                    await _invoiceRepository.AddAsync(invoice, cancellationToken);
+                    if (scheduledSend is not null)
+                    {
+                        await _scheduledSendRepository.AddAsync(scheduledSend, cancellationToken);
+                    }
 
                     generatedInvoiceIds.Add(invoice.Id.Value);
                     if (!recurringInvoiceIds.Contains(recurringInvoice.Id.Value))
