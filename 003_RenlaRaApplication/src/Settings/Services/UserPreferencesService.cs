@@ -389,9 +389,12 @@ public class UserPreferencesService : IUserPreferencesService
         if (typeName == "null" || value == "null")
             return null;
 
-        // Type.GetType resolves only names it can find from the type name alone; otherwise it
-        // returns null and the value loads as null.
-        var type = Type.GetType(typeName);
+        // Type.GetType resolves only names it can find from the type name alone; otherwise the
+        // loaded assemblies are searched, and if none has the type the value loads as null.
+        var type = Type.GetType(typeName)
+            ?? AppDomain.CurrentDomain.GetAssemblies()
+                .Select(a => a.GetType(typeName))
+                .FirstOrDefault(t => t != null);
         if (type == null)
             return null;
 
