@@ -539,9 +539,10 @@ public class ScheduleCMappingService : IScheduleCMappingService
     public async Task LoadMappingsAsync(CancellationToken ct = default)
     {
         _categoryMappings.Clear();
-        // Name mappings live only in memory, so each load drops every custom name mapping set
-        // through SetMapping.
-        _nameMappings.Clear();
+        // Name mappings live only in memory, so a reload after the first load drops every custom
+        // name mapping set through SetMapping. The first load keeps those set before it.
+        if (_isLoaded)
+            _nameMappings.Clear();
 
         var mappings = await _repository.GetAllAsync(ct);
         foreach (var mapping in mappings)
