@@ -278,7 +278,33 @@ public class AutoCategorizeTransactionsCommandHandler
         // Normal category suggestions
         if (suggestion.IsNewCategorySuggestion && !string.IsNullOrWhiteSpace(suggestion.SuggestedCategoryName) && suggestion.SuggestedCategoryId == null)
         {
-            return await ProcessNewCategorySuggestionAsync(transaction, suggestion, cancellationToken);
+            if (applyHighConfidence && suggestion.Confidence >= threshold)
+            {
+                return await ProcessNewCategorySuggestionAsync(transaction, suggestion, cancellationToken);
+            }
+
+            // Below the auto-apply threshold or with auto-apply off: store by name for user review
+            if (suggestion.Confidence >= _aiSettings.MinConfidenceThreshold)
+            {
+                transaction.SetAiSuggestionByName(
+                    suggestion.SuggestedCategoryName!,
+                    suggestion.SuggestedParentCategoryName,
+                    suggestion.Confidence,
+                    suggestion.ProviderName);
+
+                await _transactionRepository.UpdateAsync(transaction, cancellationToken);
+            }
+
+            return new TransactionCategorizationResultDto
+            {
+                TransactionId = transaction.Id.Value,
+                HasSuggestion = true,
+                WasApplied = false,
+                SuggestedCategoryName = suggestion.SuggestedCategoryFullPath,
+                Confidence = suggestion.Confidence,
+                ProviderName = suggestion.ProviderName,
+                IsNewCategorySuggestion = true
+            };
         }
 
         if (!suggestion.SuggestedCategoryId.HasValue)
