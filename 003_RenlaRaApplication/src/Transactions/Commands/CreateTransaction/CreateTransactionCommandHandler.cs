@@ -135,12 +135,12 @@ public class CreateTransactionCommandHandler : IRequestHandler<CreateTransaction
             transferAccount = await _accountRepository.GetByIdAsync(transferAccountId, cancellationToken)
                 ?? throw new NotFoundException(nameof(Account), request.TransferAccountId.Value);
 
-            // The opposite leg carries the negated amount in the target account, e.g. -250.00
-            // leaving checking arrives as +250.00 in savings.
+            // The opposite leg carries the negated amount in the target account's currency, e.g.
+            // -250.00 leaving checking arrives as +250.00 in savings.
             var pair = Transaction.Create(
                 transferAccountId,
                 request.Date,
-                new Money(-request.Amount, account.Currency),
+                new Money(-request.Amount, transferAccount.Currency),
                 "Transfer from " + account.Name,
                 null,
                 request.Memo);
