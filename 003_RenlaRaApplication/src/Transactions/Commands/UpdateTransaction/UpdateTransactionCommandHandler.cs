@@ -128,6 +128,7 @@ public class UpdateTransactionCommandHandler : IRequestHandler<UpdateTransaction
 
         // Store old account ID for balance recalculation if account changes
         AccountId? oldAccountId = null;
+        var pairAccountIdsToRecalculate = new List<AccountId>();
 
         // Update account if provided (move transaction to a different account)
         if (request.AccountId.HasValue && request.AccountId.Value != Guid.Empty)
@@ -215,6 +216,7 @@ public class UpdateTransactionCommandHandler : IRequestHandler<UpdateTransaction
                         // Delete manual pair (not imported)
                         if (!pairTransaction.IsImported)
                         {
+                            pairAccountIdsToRecalculate.Add(pairTransaction.AccountId);
                             await _transactionRepository.DeleteAsync(pairTransaction, cancellationToken);
                         }
                     }
@@ -369,7 +371,7 @@ public class UpdateTransactionCommandHandler : IRequestHandler<UpdateTransaction
             {
                 var existingPair = await _transactionRepository.GetByIdAsync(transaction.TransferPairId, cancellationToken);
                 // An existing unreconciled leg is moved rather than deleted and recreated. Its id
-                // and link stay the same, and the account it left is recalculated right away.
+                // and link stay the same, and the account it left is recalculated after the save.
                 if (existingPair != null && !existingPair.IsReconciled)
                 {
                     // Move the existing unreconciled leg to the new target account
@@ -386,11 +388,7 @@ public class UpdateTransactionCommandHandler : IRequestHandler<UpdateTransaction
 
                     if (oldPairAccountId != transferAccountId)
                     {
-                        var oldPairAccount = await _accountRepository.GetByIdAsync(oldPairAccountId, cancellationToken);
-                        if (oldPairAccount != null)
-                        {
-                            await RecalculateAccountBalanceAsync(oldPairAccount, cancellationToken);
-                        }
+                        pairAccountIdsToRecalculate.Add(oldPairAccountId);
                     }
                     legMoved = true;
                 }
@@ -570,6 +568,14 @@ public class UpdateTransactionCommandHandler : IRequestHandler<UpdateTransaction
             if (linkedTargetAccount != null)
             {
                 await RecalculateAccountBalanceAsync(linkedTargetAccount, cancellationToken);
+            }
+        }
+        foreach (var pairAccountId in pairAccountIdsToRecalculate)
+        {
+            var pairAccount = await _accountRepository.GetByIdAsync(pairAccountId, cancellationToken);
+            if (pairAccount != null)
+            {
+                await RecalculateAccountBalanceAsync(pairAccount, cancellationToken);
             }
         }
         // The second save persists the balances set by RecalculateAccountBalanceAsync.
