@@ -105,7 +105,8 @@ public class SearchTransactionsQueryHandler : IRequestHandler<SearchTransactions
                 || query.IsIncomeOnly
                 || query.IsExpenseOnly
                 || query.Status.HasValue
-                || !string.IsNullOrWhiteSpace(query.CategoryMethod);
+                || !string.IsNullOrWhiteSpace(query.CategoryMethod)
+                || query.TagIds is { Count: > 0 };
             // Without in-memory filters, only the rows up to the end of the requested page are
             // fetched. For example, Page 3 with PageSize 50 fetches 150 rows, and paging later
             // skips 100 and takes 50.
@@ -152,7 +153,9 @@ public class SearchTransactionsQueryHandler : IRequestHandler<SearchTransactions
                 && !query.HasAISuggestionOnly
                 && !query.IsIncomeOnly
                 && !query.IsExpenseOnly
-                && string.IsNullOrWhiteSpace(query.CategoryMethod))
+                && string.IsNullOrWhiteSpace(query.CategoryMethod)
+                && !query.HasAttachmentsOnly
+                && query.TagIds is not { Count: > 0 })
             {
                 trueTotalCount = await _transactionRepository.GetTotalCountAsync(activeOnly, cancellationToken);
             }
@@ -169,7 +172,9 @@ public class SearchTransactionsQueryHandler : IRequestHandler<SearchTransactions
                 && !query.HasAISuggestionOnly
                 && !query.IsIncomeOnly
                 && !query.IsExpenseOnly
-                && string.IsNullOrWhiteSpace(query.CategoryMethod))
+                && string.IsNullOrWhiteSpace(query.CategoryMethod)
+                && !query.HasAttachmentsOnly
+                && query.TagIds is not { Count: > 0 })
             {
                 // This is the per-account variant of the count above, used when the account id is
                 // the only filter.
