@@ -120,7 +120,7 @@ internal class BinanceProvider
 
                 break;
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
             {
                 _logger.LogDebug("Binance historical fetch was cancelled");
                 // On cancellation the candles gathered so far from this endpoint are returned.
