@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 
 namespace RenlaRa.Desktop.Controls;
 
@@ -53,6 +54,7 @@ public partial class CategoryAutoComplete : UserControl
     public CategoryAutoComplete()
     {
         InitializeComponent();
+        _categories.CollectionChanged += Categories_CollectionChanged;
     }
 
     protected override void OnLoaded(RoutedEventArgs e)
@@ -70,6 +72,19 @@ public partial class CategoryAutoComplete : UserControl
         {
             SyncSelectionToControl();
         }
+        else if (change.Property == CategoriesProperty)
+        {
+            if (change.OldValue is ObservableCollection<CategoryLookupItemWrapper> oldItems)
+                oldItems.CollectionChanged -= Categories_CollectionChanged;
+            if (change.NewValue is ObservableCollection<CategoryLookupItemWrapper> newItems)
+                newItems.CollectionChanged += Categories_CollectionChanged;
+            if (SelectedCategoryId != null) SyncSelectionToControl();
+        }
+    }
+
+    private void Categories_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
+    {
+        if (SelectedCategoryId != null) SyncSelectionToControl();
     }
 
     private bool _isSyncing;
