@@ -86,7 +86,8 @@ public partial class InlineDateEditor : UserControl
     {
         // Unparseable text leaves SelectedDate unchanged; the following UpdateDisplayText then
         // restores the last good value.
-        if (DateTime.TryParse(DisplayText, CultureInfo.CurrentCulture, DateTimeStyles.None, out var parsedDate))
+        if (DateTime.TryParseExact(DisplayText, DateFormat, CultureInfo.CurrentCulture, DateTimeStyles.None, out var parsedDate) ||
+            DateTime.TryParse(DisplayText, CultureInfo.CurrentCulture, DateTimeStyles.None, out parsedDate))
         {
             SelectedDate = parsedDate;
         }
