@@ -91,7 +91,7 @@ public partial class InlineMoneyEditor : UserControl
     {
         // Thousands separators and "$" are stripped before parsing, so "1,234.50" parses as
         // 1234.50. Null display text counts as "0".
-        var textboxText = DisplayText?.Replace(",", "").Replace("$", "").Trim() ?? "0";
+        var textboxText = DisplayText?.Replace(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator, "").Replace("$", "").Trim() ?? "0";
 
         // A leading "-" or an accounting-style "(" marks the text as negative. For example,
         // "(12.00)" becomes -12.00.
