@@ -132,7 +132,7 @@ public partial class MoneyInput : UserControl
         // Thousands separators and the currency sign are stripped before parsing, so "1,234.50"
         // becomes 1234.50. Text that still fails to parse leaves Amount unchanged rather than
         // zeroing it.
-        if (decimal.TryParse(DisplayText?.Replace(",", "").Replace("$", "").Trim() ?? "0", System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out var parsed))
+        if (decimal.TryParse(DisplayText?.Replace(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator, "").Replace("$", "").Trim() ?? "0", System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out var parsed))
         {
             // Amount is always stored unsigned; the sign lives only in IsExpense.
             Amount = Math.Abs(parsed);
