@@ -151,10 +151,10 @@ public partial class MoneyTextBox : UserControl
 
         // Remove common currency symbols and formatting
         string currencySymbol = FormatProvider.CurrencySymbol;
-        // Group separators are stripped as commas and the rest is parsed with the invariant
-        // culture, so "1,234.50" gives 1234.50; in a culture whose decimal mark is a comma,
-        // "12,50" becomes "1250".
-        text = text.Replace(currencySymbol, "").Replace("$", "").Replace("€", "").Replace("£", "").Replace("¥", "").Replace(",", "").Replace(" ", "").Trim();
+        // Group separators of the current culture are stripped and the rest is parsed with the
+        // current culture, matching the format used for display.
+        string groupSeparator = CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator;
+        text = text.Replace(currencySymbol, "").Replace("$", "").Replace("€", "").Replace("£", "").Replace("¥", "").Replace(groupSeparator, "").Replace(" ", "").Trim();
 
         if (string.IsNullOrEmpty(text))
         {
@@ -162,7 +162,7 @@ public partial class MoneyTextBox : UserControl
             return true;
         }
 
-        if (decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out result))
+        if (decimal.TryParse(text, NumberStyles.Number, CultureInfo.CurrentCulture, out result))
         {
             if (!AllowNegative) result = Math.Abs(result);
             return true;
