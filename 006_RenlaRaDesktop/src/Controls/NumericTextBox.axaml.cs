@@ -148,8 +148,10 @@ public partial class NumericTextBox : UserControl
         var text = GetCurrentText();
 
         // Strip all formatting characters: thousand separators, spaces, and percent signs
-        text = text.Replace(",", "")
-                    .Replace(" ", "")
+        var groupSeparator = CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator;
+        if (groupSeparator.Length > 0)
+            text = text.Replace(groupSeparator, "");
+        text = text.Replace(" ", "")
                     .Replace("%", "")
                     .Trim();
 
@@ -159,9 +161,10 @@ public partial class NumericTextBox : UserControl
             return true;
         }
 
-        // Parsing always uses the invariant culture, so "." is the only decimal point read back.
-        // The commas are stripped before this point, so "1,234.50" parses as 1234.50.
-        if (decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out result))
+        // Parsing uses the current culture, matching the display, so its decimal point is read back.
+        // Group separators are stripped before this point, so "1,234.50" parses as 1234.50 under a
+        // culture whose group separator is a comma.
+        if (decimal.TryParse(text, NumberStyles.Number, CultureInfo.CurrentCulture, out result))
         {
             // The sign is removed before rounding, so "-3.456" with 2 places commits 3.46.
             if (!AllowNegative)
