@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
@@ -156,8 +157,9 @@ namespace RenlaRa.Desktop.Controls
         /// </summary>
         public bool ShowFilteredSection => !string.IsNullOrWhiteSpace(SearchText) && !IsLoading;
         /// <summary>
-        /// HasFilteredResults is never raised in UpdateSectionVisibility. Its "No services found"
-        /// binding reads it only when the binding is first evaluated.
+        /// HasFilteredResults is raised in UpdateSectionVisibility with the section flags and
+        /// whenever FilteredServices changes, so its "No services found" binding follows results
+        /// that arrive after the search text changed.
         /// </summary>
         public bool HasFilteredResults => FilteredServices.Count > 0;
         /// <summary>
@@ -170,6 +172,23 @@ namespace RenlaRa.Desktop.Controls
         public ServicePicker()
         {
             InitializeComponent();
+        }
+
+        protected override void OnPropertyChanged(AvaloniaPropertyChangedEventArgs change)
+        {
+            base.OnPropertyChanged(change);
+            if (change.Property == FilteredServicesProperty)
+            {
+                if (change.OldValue is ObservableCollection<ServicePickerItemViewModel> oldItems)
+                    oldItems.CollectionChanged -= FilteredServices_CollectionChanged;
+                if (change.NewValue is ObservableCollection<ServicePickerItemViewModel> newItems)
+                    newItems.CollectionChanged += FilteredServices_CollectionChanged;
+            }
+        }
+
+        private void FilteredServices_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
+        {
+            RaisePropertyChanged(HasFilteredResultsProperty, false, HasFilteredResults);
         }
 
         /// <summary>
@@ -256,6 +275,7 @@ namespace RenlaRa.Desktop.Controls
             RaisePropertyChanged(ShowAllSectionProperty, false, ShowAllSection);
             RaisePropertyChanged(ShowFilteredSectionProperty, false, ShowFilteredSection);
             RaisePropertyChanged(ShowEmptyStateProperty, false, ShowEmptyState);
+            RaisePropertyChanged(HasFilteredResultsProperty, false, HasFilteredResults);
         }
 
         /// <summary>
