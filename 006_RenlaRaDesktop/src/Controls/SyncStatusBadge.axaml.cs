@@ -24,7 +24,7 @@ public partial class SyncStatusBadge : UserControl
         AvaloniaProperty.Register<SyncStatusBadge, GlobalSyncState>(nameof(State));
 
     public static readonly StyledProperty<string> StatusTextProperty =
-        AvaloniaProperty.Register<SyncStatusBadge, string>(nameof(StatusText), "Synced");
+        AvaloniaProperty.Register<SyncStatusBadge, string>(nameof(StatusText), "Not synced");
 
     public static readonly StyledProperty<string> TooltipTextProperty =
         AvaloniaProperty.Register<SyncStatusBadge, string>(nameof(TooltipText), "Bank sync status");
