@@ -29,6 +29,18 @@ public partial class TrendIndicator : UserControl
     public static readonly StyledProperty<string> CurrencySymbolProperty =
         AvaloniaProperty.Register<TrendIndicator, string>(nameof(CurrencySymbol), "$");
 
+    public static readonly DirectProperty<TrendIndicator, Symbol> TrendIconProperty =
+        AvaloniaProperty.RegisterDirect<TrendIndicator, Symbol>(nameof(TrendIcon), o => o.TrendIcon);
+
+    public static readonly DirectProperty<TrendIndicator, string> FormattedAmountProperty =
+        AvaloniaProperty.RegisterDirect<TrendIndicator, string>(nameof(FormattedAmount), o => o.FormattedAmount);
+
+    public static readonly DirectProperty<TrendIndicator, string> FormattedPercentageProperty =
+        AvaloniaProperty.RegisterDirect<TrendIndicator, string>(nameof(FormattedPercentage), o => o.FormattedPercentage);
+
+    public static readonly DirectProperty<TrendIndicator, IBrush?> TrendBrushProperty =
+        AvaloniaProperty.RegisterDirect<TrendIndicator, IBrush?>(nameof(TrendBrush), o => o.TrendBrush);
+
     public decimal Value
     {
         get => GetValue(ValueProperty);
@@ -133,6 +145,17 @@ public partial class TrendIndicator : UserControl
         // Only Value and Percentage changes trigger a redraw here.
         if (change.Property == ValueProperty || change.Property == PercentageProperty)
         {
+            if (change.Property == ValueProperty)
+            {
+                RaisePropertyChanged(TrendIconProperty, TrendIcon, TrendIcon);
+                RaisePropertyChanged(FormattedAmountProperty, FormattedAmount, FormattedAmount);
+                RaisePropertyChanged(TrendBrushProperty, TrendBrush, TrendBrush);
+            }
+            else
+            {
+                RaisePropertyChanged(FormattedPercentageProperty, FormattedPercentage, FormattedPercentage);
+            }
+
             InvalidateVisual();
         }
     }
