@@ -26,11 +26,11 @@ public class EnumToBoolConverter : IValueConverter
     public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
     {
         // An unchecked button returns DoNothing, so only the button being checked writes to the
-        // source. Enum.Parse here is case-sensitive and throws on a name that is not in
-        // targetType.
+        // source. Enum.Parse here ignores case, matching Convert, and throws on a name that is
+        // not in targetType.
         if (value is bool isChecked && isChecked && parameter != null)
         {
-            return Enum.Parse(targetType, parameter.ToString()!);
+            return Enum.Parse(targetType, parameter.ToString()!, true);
         }
 
         return Avalonia.Data.BindingOperations.DoNothing;
