@@ -39,8 +39,8 @@ public class NullableDecimalConverter : IValueConverter
 
         if (value is string stringValue)
         {
-            // Remove dollar signs and commas for parsing
-            var cleaned = stringValue.Replace(",", "").Replace("$", "").Trim();
+            // Remove dollar signs and culture group separators for parsing
+            var cleaned = stringValue.Replace(culture.NumberFormat.NumberGroupSeparator, "").Replace("$", "").Trim();
 
             if (string.IsNullOrEmpty(cleaned))
             {
