@@ -74,6 +74,8 @@ public class SettingsDatabaseService : IDisposable
 
             var mappings = GetSettingsMappings();
 
+            await using var transaction = await _context!.Database.BeginTransactionAsync(ct);
+
             foreach (var prop in root.EnumerateObject())
             {
                 var propName = prop.Name;
@@ -94,9 +96,11 @@ public class SettingsDatabaseService : IDisposable
                 }
             }
 
+            await transaction.CommitAsync(ct);
+
             // Renaming happens only after every mapped value was written, so a failure partway
-            // leaves the JSON in place. Because some rows may already exist by then, the next
-            // start sees a non-empty table and skips migration.
+            // leaves the JSON in place. The writes share one transaction, so a failure rolls them
+            // back and the next start retries migration.
             var backupPath = _oldJsonPath + ".migrated";
             // File.Move without overwrite throws if the target exists, so an earlier backup is
             // deleted first.
@@ -108,6 +112,7 @@ public class SettingsDatabaseService : IDisposable
         }
         catch (Exception)
         {
+            _context?.ChangeTracker.Clear();
         }
     }
 
