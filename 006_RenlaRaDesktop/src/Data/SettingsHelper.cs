@@ -61,7 +61,7 @@ public static class SettingsHelper
             "DayOfWeek" => (((int)(object)value).ToString(), "dayofweek"),
 
             // Default fallback - string
-            _ => (value.ToString()!, "string")
+            _ => (Convert.ToString(value, CultureInfo.InvariantCulture)!, "string")
         };
     }
 
