@@ -24,7 +24,7 @@ public partial class BatchTransferReviewDialog : Window
     /// <summary>
     /// The result selected by the user
     /// </summary>
-    public BatchTransferReviewResult Result { get; private set; }
+    public BatchTransferReviewResult Result { get; private set; } = BatchTransferReviewResult.Cancel;
 
     /// <summary>
     /// The list of ambiguous transfers with their candidates
@@ -95,7 +95,7 @@ public partial class BatchTransferReviewDialog : Window
         dialog.DataContext = dialog;
 
         // Selections is filled only by Confirm and stays empty after Skip or Cancel. Result keeps
-        // its default, Confirm, unless a button sets it before close.
+        // its default, Cancel, unless a button sets it before close.
         await dialog.ShowDialog(owner);
 
         return (dialog.Result, dialog.Selections);
