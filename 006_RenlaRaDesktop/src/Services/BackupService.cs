@@ -751,20 +751,30 @@ public class BackupService : IBackupService
 
                     // The WAL and SHM files are moved aside together with the database. A WAL left
                     // next to the restored file would be applied to it when it is next opened.
-                    var walPath = connectionId + "-wal";
-                    if (File.Exists(walPath))
+                    try
                     {
-                        var tempWalPath = walPath + ".tmp";
-                        if (File.Exists(tempWalPath)) File.Delete(tempWalPath);
-                        File.Move(walPath, tempWalPath);
-                    }
+                        var walPath = connectionId + "-wal";
+                        if (File.Exists(walPath))
+                        {
+                            var tempWalPath = walPath + ".tmp";
+                            if (File.Exists(tempWalPath)) File.Delete(tempWalPath);
+                            File.Move(walPath, tempWalPath);
+                        }
 
-                    var shmPath = connectionId + "-shm";
-                    if (File.Exists(shmPath))
+                        var shmPath = connectionId + "-shm";
+                        if (File.Exists(shmPath))
+                        {
+                            var tempShmPath = shmPath + ".tmp";
+                            if (File.Exists(tempShmPath)) File.Delete(tempShmPath);
+                            File.Move(shmPath, tempShmPath);
+                        }
+                    }
+                    catch
                     {
-                        var tempShmPath = shmPath + ".tmp";
-                        if (File.Exists(tempShmPath)) File.Delete(tempShmPath);
-                        File.Move(shmPath, tempShmPath);
+                        TryMoveFile(connectionId + "-wal.tmp", connectionId + "-wal");
+                        TryMoveFile(tempBackupPath, dbPath);
+                        await _fileManagementService.OpenFileAsync(connectionId);
+                        throw;
                     }
                 }
 
@@ -938,12 +948,21 @@ public class BackupService : IBackupService
                     }
 
                     // No earlier .wal.tmp or .shm.tmp is removed here, so a leftover one makes
-                    // File.Move throw. The outer handler reports that as a failure after the
-                    // database has already been moved aside.
-                    if (File.Exists(destWalPath))
-                        File.Move(destWalPath, destWalPath + ".tmp");
-                    if (File.Exists(destShmPath))
-                        File.Move(destShmPath, destShmPath + ".tmp");
+                    // File.Move throw. The moved files are put back before the outer handler
+                    // reports that as a failure.
+                    try
+                    {
+                        if (File.Exists(destWalPath))
+                            File.Move(destWalPath, destWalPath + ".tmp");
+                        if (File.Exists(destShmPath))
+                            File.Move(destShmPath, destShmPath + ".tmp");
+                    }
+                    catch
+                    {
+                        TryMoveFile(destWalPath + ".tmp", destWalPath);
+                        TryMoveFile(tempBackupPath, destinationPath);
+                        throw;
+                    }
                 }
 
                 try
