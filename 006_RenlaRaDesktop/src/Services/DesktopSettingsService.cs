@@ -1328,18 +1328,18 @@ public class DesktopSettingsService : IDesktopSettingsService, IAppearanceSettin
             MinimumVoteConfidenceThreshold = MinimumVoteConfidenceThreshold,
             OllamaUrl = OllamaUrl,
             OllamaModel = OllamaModel,
-            ClaudeApiKey = ClaudeApiKey,
+            ClaudeApiKey = ProtectForFile(ClaudeApiKey),
             ClaudeEnabled = ClaudeEnabled,
-            GeminiApiKey = GeminiApiKey,
+            GeminiApiKey = ProtectForFile(GeminiApiKey),
             GeminiEnabled = GeminiEnabled,
-            OpenAIApiKey = OpenAIApiKey,
+            OpenAIApiKey = ProtectForFile(OpenAIApiKey),
             OpenAIEnabled = OpenAIEnabled,
-            GoogleMapsApiKey = GoogleMapsApiKey,
-            AlphaVantageApiKey = AlphaVantageApiKey,
-            CryptoCompareApiKey = CryptoCompareApiKey,
-            MoralisApiKey = MoralisApiKey,
-            BlockchairApiKey = BlockchairApiKey,
-            SmtpPassword = SmtpPassword,
+            GoogleMapsApiKey = ProtectForFile(GoogleMapsApiKey),
+            AlphaVantageApiKey = ProtectForFile(AlphaVantageApiKey),
+            CryptoCompareApiKey = ProtectForFile(CryptoCompareApiKey),
+            MoralisApiKey = ProtectForFile(MoralisApiKey),
+            BlockchairApiKey = ProtectForFile(BlockchairApiKey),
+            SmtpPassword = ProtectForFile(SmtpPassword),
             InvoiceFromEmail = InvoiceFromEmail,
             InvoiceDefaultCc = InvoiceDefaultCc,
             InvoiceDefaultBcc = InvoiceDefaultBcc,
@@ -1374,17 +1374,17 @@ public class DesktopSettingsService : IDesktopSettingsService, IAppearanceSettin
             BackupFrequency = BackupFrequency,
             BackupRetentionCount = BackupRetentionCount,
             BackupFolder = BackupFolder,
-            SimpleFinAccessUrl = SimpleFinAccessUrl,
+            SimpleFinAccessUrl = ProtectForFile(SimpleFinAccessUrl),
             SimpleFinEnabled = SimpleFinEnabled,
             SimpleFinLastSync = SimpleFinLastSync,
             SnapTradeClientId = SnapTradeClientId,
-            SnapTradeConsumerKey = SnapTradeConsumerKey,
+            SnapTradeConsumerKey = ProtectForFile(SnapTradeConsumerKey),
             SnapTradeUserId = SnapTradeUserId,
-            SnapTradeUserSecret = SnapTradeUserSecret,
+            SnapTradeUserSecret = ProtectForFile(SnapTradeUserSecret),
             SnapTradeEnabled = SnapTradeEnabled,
             SnapTradeLastSync = SnapTradeLastSync,
             PlaidClientId = PlaidClientId,
-            PlaidSecret = PlaidSecret,
+            PlaidSecret = ProtectForFile(PlaidSecret),
             PlaidEnvironment = PlaidEnvironment,
             PlaidEnabled = PlaidEnabled,
             AmazonAutoMatchThreshold = AmazonAutoMatchThreshold,
@@ -1846,6 +1846,14 @@ public class DesktopSettingsService : IDesktopSettingsService, IAppearanceSettin
         }
     }
 
+    /// <summary>
+    /// Encrypts a sensitive value for the JSON file; empty values stay empty.
+    /// </summary>
+    private string ProtectForFile(string value)
+    {
+        return string.IsNullOrEmpty(value) ? value : _encryptionService.Encrypt(value);
+    }
+
     private static string GetSettingsFilePath()
     {
         // Platform-agnostic path for various operating systems
@@ -2075,8 +2083,9 @@ public class DesktopSettingsService : IDesktopSettingsService, IAppearanceSettin
                 
                 // Event already fired immediately in SetProperty
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Error(ex, "[Settings] Failed to persist setting {PropertyName}; the change is held in memory only", propertyName);
             }
         }
     }
