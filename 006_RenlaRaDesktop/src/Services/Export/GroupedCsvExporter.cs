@@ -87,12 +87,12 @@ public static class GroupedCsvExporter
                 {
                     totalCells.Add(
                         visibleFields[i].Key is "Amount" or "Credit"
-                            ? rootNode.Subtotal.ToString("N2")
+                            ? EscapeCsv(rootNode.Subtotal.ToString("N2"))
                             : "");
                 }
 
-                // Cells are joined unescaped; the "N2" number may contain the culture's group
-                // separator.
+                // Each cell is escaped before the join; the "N2" number may contain the culture's
+                // group separator.
                 sb.AppendLine(string.Join(",", totalCells));
             }
 
@@ -165,7 +165,7 @@ public static class GroupedCsvExporter
             {
                 subtotalCells.Add(
                     visibleFields[i].Key is "Amount" or "Credit"
-                        ? node.Subtotal.ToString("N2")
+                        ? EscapeCsv(node.Subtotal.ToString("N2"))
                         : "");
             }
 
@@ -202,14 +202,14 @@ public static class GroupedCsvExporter
                 var amtValue = row.Values.GetValueOrDefault( "Amount");
                 // Negative amounts show as a positive charge, e.g. -12.50 gives "12.50" here and
                 // blank under Credit.
-                cells.Add(amtValue is decimal d && d < 0 ? Math.Abs(d).ToString("N2") : "");
+                cells.Add(amtValue is decimal d && d < 0 ? EscapeCsv(Math.Abs(d).ToString("N2")) : "");
             }
             else if (col.Key == "Credit")
             {
                 // Display the positive credit amount
                 var amtValue = row.Values.GetValueOrDefault( "Amount");
                 // Zero counts as a credit: 0 gives "0.00" here and blank under Charge.
-                cells.Add(amtValue is decimal d && d >= 0 ? d.ToString("N2") : "");
+                cells.Add(amtValue is decimal d && d >= 0 ? EscapeCsv(d.ToString("N2")) : "");
             }
             else
             {
