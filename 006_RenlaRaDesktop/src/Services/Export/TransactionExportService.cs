@@ -193,7 +193,7 @@ public class TransactionExportService : ITransactionExportService
     {
         var values = new List<string>
         {
-            row.Date.ToString("MM/dd/yyyy"),
+            row.Date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture),
             row.CheckNumber ?? ""
         };
 
