@@ -588,6 +588,11 @@ public class FileManagementService : IFileManagementService
             return FileOperationResult.Failed("No file is currently open");
         }
 
+        if (IsServerDatabaseOpen)
+        {
+            return FileOperationResult.Failed("Save As is only available for database files");
+        }
+
         try
         {
             // Ensure file has correct extension
@@ -1024,7 +1029,7 @@ public class FileManagementService : IFileManagementService
     /// </summary>
     public async Task<FileOperationResult> SeedInitialCategoriesAsync(IEnumerable<CategorySeedInfo>? categories)
     {
-        // Seeding always uses the SQLite initialization service, whichever provider is active.
+        // Seeding uses the initialization service of the active provider.
         if (!IsFileOpen)
         {
             return FileOperationResult.Failed("No file is currently open");
@@ -1032,7 +1037,10 @@ public class FileManagementService : IFileManagementService
 
         try
         {
-            await _initializationService.SeedDefaultCategoriesAsync(categories);
+            var initService = _providerFactory.ActiveProvider != DatabaseProvider.Sqlite
+                ? _providerFactory.GetInitializationService(_providerFactory.ActiveProvider)
+                : _initializationService;
+            await initService.SeedDefaultCategoriesAsync(categories);
             return FileOperationResult.Succeeded();
         }
         catch (Exception ex)
