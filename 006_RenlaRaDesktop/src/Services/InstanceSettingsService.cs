@@ -257,8 +257,9 @@ public sealed class InstanceSettingsService : IInstanceSettingsService
 
         await _mediator.Send(new ChangeInstancePassphraseCommand(reEncrypted, newSalt, newParameters.MemoryKb, newParameters.Iterations, newParameters.Parallelism, newVerifier), ct);
         _key = newKey;
-        // The new key is always cached here, whatever remember choice was given at unlock.
-        _cache.StoreKey(InstanceId(), newKey);
+        // The new key is cached only when a key was already remembered for this path.
+        if (_cache.GetKey(InstanceId()) is not null)
+            _cache.StoreKey(InstanceId(), newKey);
         return ChangePassphraseResult.Success;
     }
 
