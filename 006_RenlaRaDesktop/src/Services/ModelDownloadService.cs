@@ -19,6 +19,7 @@ public class ModelDownloadService : IModelDownloadService
     private readonly ILogger<ModelDownloadService> _logger;
     private readonly HttpClient _httpClient;
     private CancellationTokenSource? _downloadCts;
+    private volatile bool _deletePartialOnCancel;
 
     private const string ModelsDirectory = "Assets/Models";
 
@@ -125,6 +126,7 @@ public class ModelDownloadService : IModelDownloadService
         DownloadProgress = 0;
         // The linked source lets either the caller's token or CancelDownload stop the transfer.
         _downloadCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+        _deletePartialOnCancel = false;
 
         // These suffixes must match the ones DeleteAllPartialDownloads builds, or partial files
         // would not be found for removal.
@@ -238,7 +240,12 @@ public class ModelDownloadService : IModelDownloadService
         catch (OperationCanceledException)
         {
             _logger.LogInformation("Download cancelled — partial file kept for resume ({TempPath})", tempPath);
-            // Keep chunked state and temp file for resume on next attempt — do NOT delete
+            // Keep chunked state and temp file for resume on next attempt, unless removal of partial downloads was requested
+            if (_deletePartialOnCancel)
+            {
+                try { if (File.Exists(tempPath)) File.Delete(tempPath); } catch { }
+                try { if (File.Exists(statePath)) File.Delete(statePath); } catch { }
+            }
             StatusMessage = "Download cancelled";
             DownloadCompleted?.Invoke(this, new ModelDownloadCompletedEventArgs
             {
@@ -443,6 +450,7 @@ public class ModelDownloadService : IModelDownloadService
         while ((bytesRead = await contentStream.ReadAsync(buffer, ct)) > 0)
         {
             await fileStream.WriteAsync(buffer.AsMemory(0, bytesRead), ct);
+            await fileStream.FlushAsync(ct);
             totalWritten += bytesRead;
             Interlocked.Exchange(ref chunkProgress[chunkIndex], totalWritten);
         }
@@ -632,8 +640,9 @@ public class ModelDownloadService : IModelDownloadService
 
     public void DeleteAllPartialDownloads()
     {
-        // The running transfer is cancelled first. Its cancel handler then leaves the files in
-        // place, and this loop deletes them.
+        // The running transfer is cancelled first. Its cancel handler then deletes its own files
+        // once they are closed, and this loop deletes the rest.
+        _deletePartialOnCancel = true;
         _downloadCts?.Cancel();
 
         var dir = GetModelsDirectory();
