@@ -657,6 +657,25 @@ public class NavigationService : INavigationService
                 disposable.Dispose();
             }
             _viewModelCache.Remove(viewModelType);
+
+            // A disposed ViewModel must not be restored by back/forward or kept as current.
+            RemoveFromStack(_navigationStack, viewModel);
+            RemoveFromStack(_forwardStack, viewModel);
+            if (ReferenceEquals(CurrentViewModel, viewModel))
+            {
+                CurrentViewModel = null;
+            }
+        }
+    }
+
+    private static void RemoveFromStack(Stack<ViewModelBase> stack, ViewModelBase viewModel)
+    {
+        // Enumeration yields the top first, so the kept items are pushed back in reverse order.
+        var kept = stack.Where(vm => !ReferenceEquals(vm, viewModel)).ToArray();
+        stack.Clear();
+        for (int i = kept.Length - 1; i >= 0; i--)
+        {
+            stack.Push(kept[i]);
         }
     }
 }
