@@ -261,6 +261,7 @@ public sealed class PlaywrightDriverService : IPlaywrightDriverService
         if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
             return RuntimeInformation.OSArchitecture == System.Runtime.InteropServices.Architecture.Arm64
                 ? "osx-arm64" : "osx-x64";
-        return "linux-x64";
+        return RuntimeInformation.OSArchitecture == System.Runtime.InteropServices.Architecture.Arm64
+            ? "linux-arm64" : "linux-x64";
     }
 }
