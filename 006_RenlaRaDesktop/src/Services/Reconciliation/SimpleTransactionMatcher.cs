@@ -86,9 +86,9 @@ public static class SimpleTransactionMatcher
 
             var amountScore = CalculateAmountScore(stmtTx.Amount, regTx.Amount);
             var descriptionScore = CalculateDescriptionScore(stmtTx.Description, regTx).Score;
-            // Candidates are ranked by amount plus description score, not by the full confidence.
-            // The variable bestDescriptionScore holds this combined value.
-            var oldScore = amountScore + descriptionScore;
+            // Candidates are ranked by the full confidence, which includes the date score.
+            // The variable bestDescriptionScore holds this value.
+            var oldScore = confidence;
 
             var isBetter = false;
             if (bestMatch == null)
@@ -103,8 +103,9 @@ public static class SimpleTransactionMatcher
                 }
                 else if (oldScore == bestDescriptionScore && oldScore > 0)
                 {
-                    // When the ranking scores tie, the earlier register date wins.
-                    isBetter = regTx.Date < bestMatch.Date;
+                    // When the ranking scores tie, the register date closest to the statement date wins.
+                    isBetter = Math.Abs(regTx.Date.DayNumber - stmtTx.Date.DayNumber)
+                        < Math.Abs(bestMatch.Date.DayNumber - stmtTx.Date.DayNumber);
                 }
                 else if (oldScore < bestDescriptionScore)
                 {
@@ -112,8 +113,8 @@ public static class SimpleTransactionMatcher
                 }
                 else 
                 {
-                    // This branch is reached only when both ranking scores are zero. The amount
-                    // score is never zero here, so in practice this branch does not run.
+                    // This branch is reached only when both ranking scores are zero. The confidence
+                    // is never zero here, so in practice this branch does not run.
                     isBetter = confidence > bestConfidence;
                 }
             }
