@@ -222,9 +222,9 @@ public class SpendingByCategoryReportDocument : BaseReportDocument
                 // rows are unshaded.
                 var bgColor = isAlternate ? Color.FromHex(ReportStyles.AlternateRowBg) : Colors.Transparent;
 
-                // Percentage is on a 0–100 scale, so 100% draws a 150pt bar and 40% draws 60pt.
+                // Percentage is on a 0–100 scale, so 100% takes 150 of 150 shares of the bar column and 40% takes 60.
                 // The cast truncates, so 0.5% becomes 0.
-                var barWidth = (int)((double)cat.Percentage * 1.5); // Scale to max ~150pt
+                var barWidth = (int)((double)cat.Percentage * 1.5); // Scale to max ~150 shares
 
                 // Category name
                 table.Cell().Background(bgColor).Padding(6).Text(cat.Category).FontSize(10);
@@ -233,9 +233,9 @@ public class SpendingByCategoryReportDocument : BaseReportDocument
                 table.Cell().Background(bgColor).Padding(6).PaddingVertical(10).Row(row =>
                 {
                     // Bar
-                    row.ConstantItem(Math.Max(2, barWidth)).Height(8).Background(ReportStyles.PrimaryColor);
+                    row.RelativeItem(Math.Max(2, barWidth)).Height(8).Background(ReportStyles.PrimaryColor);
                     // Spacer
-                    row.RelativeItem();
+                    row.RelativeItem(Math.Max(1, 150 - barWidth));
                 });
 
                 // Amount
