@@ -245,9 +245,9 @@ public class SpendingByPayeeReportDocument : BaseReportDocument
                 // Shading starts false, so the first and largest payee row is unshaded and the
                 // rows after it alternate.
                 var bgColor = alternate ? QuestPDF.Infrastructure.Color.FromHex(ReportStyles.AlternateRowBg) : Colors.Transparent;
-                // The bar is 1.5 points per percentage point, so 40% draws a 60-point bar and 100%
-                // draws 150. The cast truncates, so 0.5% gives 0.
-                var barWidth = (int)((double)payee.Percentage * 1.5);
+                // The bar is drawn in proportion to the percentage within the bar column, so 100%
+                // fills the column and 40% fills 40% of it.
+                var barShare = Math.Clamp((float)payee.Percentage, 0f, 100f);
 
                 table.Cell().Background(bgColor).Padding(6).Text(payee.Payee)
                     .FontSize(10);
@@ -257,8 +257,11 @@ public class SpendingByPayeeReportDocument : BaseReportDocument
                 {
                     // The bar is never narrower than 2 points, so a payee with a tiny or zero
                     // share still shows a visible mark.
-                    row.ConstantItem(Math.Max(2, barWidth)).Height(8).Background(ReportStyles.PrimaryColor);
-                    row.RelativeItem();
+                    row.ConstantItem(2).Height(8).Background(ReportStyles.PrimaryColor);
+                    if (barShare > 0f)
+                        row.RelativeItem(barShare).Height(8).Background(ReportStyles.PrimaryColor);
+                    if (barShare < 100f)
+                        row.RelativeItem(100f - barShare);
                 });
                 table.Cell().Background(bgColor).Padding(6).AlignRight().Text(ReportStyles.FormatCurrency(payee.Amount, true))
                     .FontSize(10);
