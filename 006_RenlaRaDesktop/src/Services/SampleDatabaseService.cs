@@ -21,6 +21,9 @@ public class SampleDatabaseService : ISampleDatabaseService
                 "Sample database 'SampleData.oledger' not found in application directory. Expected at: " + sampleDbPath);
         }
 
-        return System.Threading.Tasks.Task.FromResult(sampleDbPath);
+        var deployedPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), SampleFileName);
+        System.IO.File.Copy(sampleDbPath, deployedPath, true);
+
+        return System.Threading.Tasks.Task.FromResult(deployedPath);
     }
 }
