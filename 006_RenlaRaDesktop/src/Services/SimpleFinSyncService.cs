@@ -224,9 +224,15 @@ public class SimpleFinSyncService : ISimpleFinSyncService
             callbacks.ShowProgressDialog?.Invoke(progressDialog);
 
             // Sync each account
-            var (newTxns, skippedTxns, autoLinkedTxns) = await SyncAccountsAsync(accountsToSync, progressDialog, cancellationToken, callbacks);
-
-            progressDialog.Complete();
+            int newTxns, skippedTxns, autoLinkedTxns;
+            try
+            {
+                (newTxns, skippedTxns, autoLinkedTxns) = await SyncAccountsAsync(accountsToSync, progressDialog, cancellationToken, callbacks);
+            }
+            finally
+            {
+                progressDialog.Complete();
+            }
 
             // Update settings
             _settingsService.SimpleFinLastSync = DateTime.UtcNow;
