@@ -218,10 +218,11 @@ public class SnapTradeSyncService : ISnapTradeSyncService
 
                     _logger.LogInformation("[SnapTradeSync] Saved {Count} linked account mappings", savedCount);
 
-                    // After mapping, this replaces the previously linked accounts instead of being
-                    // added to them. As a result, only the newly mapped accounts are synced in
-                    // this run.
-                    accountsToSync = mappedAccounts;
+                    // After mapping, the newly mapped accounts are added to the previously linked
+                    // accounts, so both are synced in this run.
+                    accountsToSync = (accountsToSync ?? new List<BrokerSyncAccountInfo>())
+                        .Concat(mappedAccounts)
+                        .ToList();
                 }
             }
 
