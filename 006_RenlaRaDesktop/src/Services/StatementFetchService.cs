@@ -469,14 +469,17 @@ public sealed class StatementFetchService : IStatementFetchService
 
         // Step 1: Launch browser with persistent profile
         var playwright = await Playwright.CreateAsync();
+        IBrowserContext? context = null;
 
+        try
+        {
         // The persistent profile keeps cookies between runs, which is what lets the "already
         // logged in" check succeed on later fetches.
         Directory.CreateDirectory(ProfileDir);
 
         // The browser is launched visible and slowed down so the user can see each step and take
         // over for login or 2FA. The launch timeout is 10 minutes.
-        var context = await playwright.Chromium.LaunchPersistentContextAsync(
+        context = await playwright.Chromium.LaunchPersistentContextAsync(
             ProfileDir,
             new BrowserTypeLaunchPersistentContextOptions
             {
@@ -553,6 +556,13 @@ public sealed class StatementFetchService : IStatementFetchService
         }
 
         return new LaunchLoginResult(playwright, context, page, loggedIn);
+        }
+        catch
+        {
+            await SafeCloseContextAsync(context);
+            playwright.Dispose();
+            throw;
+        }
     }
 
     /// <summary>
