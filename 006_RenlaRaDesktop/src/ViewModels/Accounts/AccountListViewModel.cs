@@ -610,7 +610,16 @@ public partial class AccountListViewModel : ViewModelBase, INavigationAware, ICa
     {
         // The full account is fetched before anything opens. If it is not found, no dialog appears
         // and AccountBeingModified is left unchanged.
-        var accountDto = await _mediator.Send(new GetAccountByIdQuery(account.Id));
+        AccountDto? accountDto;
+        try
+        {
+            accountDto = await _mediator.Send(new GetAccountByIdQuery(account.Id));
+        }
+        catch (Exception ex)
+        {
+            HandleOperationError(ex, "load account");
+            return;
+        }
         if (accountDto == null)
         {
             return;
