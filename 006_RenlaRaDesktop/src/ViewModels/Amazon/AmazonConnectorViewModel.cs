@@ -779,6 +779,13 @@ public partial class AmazonConnectorViewModel : ViewModelBase
             // watcher events.
             await Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(async () =>
             {
+                if ((fileType == AmazonCsvFileType.Orders && HasOrdersFile) ||
+                    (fileType == AmazonCsvFileType.Reconciliation && HasReconciliationFile))
+                {
+                    _logger?.LogInformation("Ignoring duplicate {FileType} CSV: {FileName}", fileType, fileName);
+                    return;
+                }
+
                 StoreFile(fileType, content, fileName);
 
                 IsWaitingForDownload = false;
