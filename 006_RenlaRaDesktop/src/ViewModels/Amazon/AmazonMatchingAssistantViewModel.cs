@@ -235,15 +235,19 @@ public partial class AmazonMatchingAssistantViewModel : ViewModelBase
 
                 MatchCandidates = new ObservableCollection<AmazonOrderMatchCandidateDto>(filteredCandidates);
 
-                // BestMatch is preselected even when it was not among the filtered candidates. In
-                // that case Accept can submit a transaction that is not in the visible list.
+                // BestMatch is preselected only when it is among the filtered candidates, so Accept
+                // always submits a transaction from the visible list.
                 if (result.BestMatch is not null)
-                    SelectedCandidate = result.BestMatch;
+                    SelectedCandidate = filteredCandidates.FirstOrDefault(c => c.TransactionId == result.BestMatch.TransactionId);
 
                 // The item list is only cleared here and is never refilled, so it stays empty.
                 CurrentOrderItems.Clear();
                 OnPropertyChanged(nameof(HasCandidates));
                 OnPropertyChanged(nameof(CanAcceptMatch));
+                return;
+            }
+            catch (OperationCanceledException) when (ct.IsCancellationRequested)
+            {
                 return;
             }
             catch (Exception ex)
