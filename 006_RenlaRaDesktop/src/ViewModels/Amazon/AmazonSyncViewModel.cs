@@ -962,7 +962,7 @@ public partial class AmazonSyncViewModel : ViewModelBase
                 var category = EscapeCsvField(order.CategoryPath ?? "");
                 // Only the item summary and category are escaped. A missing MatchConfidence is
                 // written as 0.
-                sb.AppendLine($"{order.OrderId},{order.ShipDate:yyyy-MM-dd},{items},{order.ItemCount},{order.GrandTotal:F2},{order.MatchStatus},{order.OrderStatus},{order.MatchConfidence ?? 0},{category}");
+                sb.AppendLine(FormattableString.Invariant($"{order.OrderId},{order.ShipDate:yyyy-MM-dd},{items},{order.ItemCount},{order.GrandTotal:F2},{order.MatchStatus},{order.OrderStatus},{order.MatchConfidence ?? 0},{category}"));
             }
 
             await File.WriteAllTextAsync(file.Path.LocalPath, sb.ToString(), ct);
