@@ -440,6 +440,7 @@ public partial class AttachmentPanelViewModel : ViewModelBase
             // The local list changes only after the command succeeds. A failure leaves the item in
             // place with an error.
             Attachments.Remove(attachment);
+            PendingAttachmentIds.Remove(attachment.Id);
             OnPropertyChanged(nameof(AttachmentCount));
             OnPropertyChanged(nameof(HasAttachments));
             OnAttachmentRemoved?.Invoke(attachment.Id);
@@ -466,6 +467,7 @@ public partial class AttachmentPanelViewModel : ViewModelBase
             await _mediator.Send(command);
 
             Attachments.Remove(attachment);
+            PendingAttachmentIds.Remove(attachment.Id);
             OnPropertyChanged(nameof(AttachmentCount));
             OnPropertyChanged(nameof(HasAttachments));
             OnAttachmentRemoved?.Invoke(attachment.Id);
@@ -572,8 +574,32 @@ public partial class AttachmentPanelViewModel : ViewModelBase
             };
 
             var command = new UploadAttachmentCommand(request);
-            await _mediator.Send(command);
-            await LoadAttachmentsAsync();
+            var attachmentId = await _mediator.Send(command);
+            if (EntityId != Guid.Empty)
+            {
+                await LoadAttachmentsAsync();
+            }
+            else
+            {
+                // Entity not saved yet - add as pending attachment
+                PendingAttachmentIds.Add(attachmentId);
+                var ext = Path.GetExtension(fileName).ToLowerInvariant();
+                var item = new AttachmentItemViewModel
+                {
+                    Id = attachmentId,
+                    FileName = fileName,
+                    FileExtension = ext,
+                    FormattedFileSize = Attachment.FormatFileSize(fi.Length),
+                    IsImage = Attachment.ImageExtensions.Contains(ext),
+                    IsPdf = ext.Equals(".pdf", StringComparison.OrdinalIgnoreCase),
+                    UploadedAt = DateTime.UtcNow,
+                    LinkType = DefaultLinkType
+                };
+                Attachments.Add(item);
+                OnPropertyChanged(nameof(AttachmentCount));
+                OnPropertyChanged(nameof(HasAttachments));
+                OnAttachmentAdded?.Invoke(item);
+            }
         }
         catch (Exception ex)
         {
