@@ -39,16 +39,21 @@ public partial class AttachmentViewerViewModel : ViewModelBase
 
     /// <summary>
     /// CurrentPosition and both navigation flags are derived from CurrentIndex, so they must be
-    /// re-raised whenever it changes. AllAttachments doesn't re-raise them, so the list should be
-    /// set before the index, as SetAttachmentList does.
+    /// re-raised whenever it changes. AllAttachments also re-raises the ones that depend on the
+    /// list count.
     /// </summary>
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(CurrentPosition))]
     [NotifyPropertyChangedFor(nameof(CanNavigatePrevious))]
     [NotifyPropertyChangedFor(nameof(CanNavigateNext))]
+    [NotifyCanExecuteChangedFor(nameof(NavigatePreviousCommand))]
+    [NotifyCanExecuteChangedFor(nameof(NavigateNextCommand))]
     private int _currentIndex;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(CurrentPosition))]
+    [NotifyPropertyChangedFor(nameof(CanNavigateNext))]
+    [NotifyCanExecuteChangedFor(nameof(NavigateNextCommand))]
     private IReadOnlyList<AttachmentItemViewModel> _allAttachments = Array.Empty<AttachmentItemViewModel>();
 
     /// <summary>
