@@ -150,7 +150,15 @@ public partial class PhoneCaptureDialogViewModel : ViewModelBase
                         while (!_listenerCts.Token.IsCancellationRequested)
                         {
                             var context = await _listener.GetContextAsync();
-                            await HandleRequestAsync(context);
+                            try
+                            {
+                                await HandleRequestAsync(context);
+                            }
+                            catch (Exception ex)
+                            {
+                                // A single failed request must not stop the listener
+                                _logger.LogWarning(ex, "Error completing capture request");
+                            }
                         }
                     }
                     catch (HttpListenerException)
