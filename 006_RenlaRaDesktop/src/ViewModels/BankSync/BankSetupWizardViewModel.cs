@@ -576,9 +576,10 @@ public partial class BankSetupWizardViewModel : ViewModelBase
             };
 
             // The dialog can be closed by the link view model's Closed event. Using TrySetResult
-            // keeps a second signal harmless. If the window is closed some other way, the await
-            // below never completes.
+            // keeps a second signal harmless. If the window is closed some other way, it counts
+            // as a cancellation.
             var tcs = new TaskCompletionSource<bool>();
+            window.Closed += (_, _) => tcs.TrySetResult(false);
             plaidVm.Closed += (_, success) =>
             {
                 tcs.TrySetResult(success);
@@ -871,7 +872,7 @@ public partial class BankSetupWizardViewModel : ViewModelBase
                 {
                     AccountName = status.AccountName,
                     TransactionCount = status.TransactionCount,
-                    Success = true
+                    Success = syncResult.Success
                 });
             }
 
