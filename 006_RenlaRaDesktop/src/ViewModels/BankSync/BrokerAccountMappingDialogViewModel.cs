@@ -17,6 +17,7 @@ public partial class BrokerAccountMappingDialogViewModel : ViewModelBase
     private readonly IScopedMediator _mediator;
     private readonly IReadOnlyList<ExternalBrokerAccount> _discoveredAccounts;
     private readonly ILogger? _logger;
+    private readonly Dictionary<BrokerAccountMappingItem, Guid> _createdAccountIds = [];
 
     public Action<List<BrokerSyncAccountInfo>>? OnCompleted { get; set; }
     public Action? OnCancelled { get; set; }
@@ -122,10 +123,13 @@ public partial class BrokerAccountMappingDialogViewModel : ViewModelBase
             {
                 Guid internalId;
 
-                // Any create-new rows that came before a failing create have already been written
-                // by the time the exception reaches the catch. OnCompleted is then never called,
-                // and saving again creates those accounts a second time.
-                if (mapping.SelectedAccount?.IsCreateNew == true)
+                // Accounts created by an earlier attempt are remembered per row, so saving again
+                // after a failure reuses them instead of creating them a second time.
+                if (mapping.SelectedAccount?.IsCreateNew == true && _createdAccountIds.TryGetValue(mapping, out var createdId))
+                {
+                    internalId = createdId;
+                }
+                else if (mapping.SelectedAccount?.IsCreateNew == true)
                 {
                     var accountType = ParseAccountType(mapping.AccountType);
                     var request = new CreateAccountRequest
@@ -139,6 +143,7 @@ public partial class BrokerAccountMappingDialogViewModel : ViewModelBase
                     };
 
                     internalId = await _mediator.Send(new CreateAccountCommand(request));
+                    _createdAccountIds[mapping] = internalId;
                     _logger?.LogDebug("[BrokerAccountMappingDialog] Created account: {Name} (ID: {Id})",
                         mapping.NewAccountName, internalId);
                 }
