@@ -287,10 +287,13 @@ public partial class SyncProgressDialogViewModel : ViewModelBase
     {
         Dispatcher.UIThread.Post(() =>
         {
-            // IsComplete is derived from IsSyncing and must be raised by hand; the spinner flags
-            // are not re-raised here.
+            // IsComplete and the spinner flags are derived from IsSyncing and must be raised by
+            // hand.
             IsSyncing = false;
             OnPropertyChanged(nameof(IsComplete));
+            OnPropertyChanged(nameof(ShowConnectingSpinner));
+            OnPropertyChanged(nameof(ShowFetchingSpinner));
+            OnPropertyChanged(nameof(IsProgressIndeterminate));
             // WasCancelled is set by Cancel before it calls Complete, so the cancelled texts win
             // even if a later posted Complete arrives.
             if (WasCancelled)
