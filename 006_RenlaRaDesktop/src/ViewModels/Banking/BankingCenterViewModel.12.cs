@@ -38,7 +38,7 @@ public partial class BankingCenterViewModel : ViewModelBase, RenlaRa.Desktop.Ser
                 ClearedBalance = account.ClearedBalance,
                 PendingBalance = account.PendingTransactionBalance,
                 PendingCount = account.PendingCount,
-                LastSyncDate = account.LastSyncedAt ?? DateTime.Now.AddHours(-2),
+                LastSyncDate = account.LastSyncedAt,
                 InstitutionName = account.InstitutionName,
                 Notes = account.Notes,
                 UsageType = account.UsageType,
