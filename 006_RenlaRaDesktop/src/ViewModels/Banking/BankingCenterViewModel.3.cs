@@ -318,7 +318,7 @@ namespace RenlaRa.Desktop.ViewModels.Banking
                 // and the rows showing category text are rebuilt. Both calls are fire-and-forget,
                 // so exceptions from them are not surfaced through ErrorMessage.
                 _ = LoadCategoriesAsync();
-                _ = LoadTransactionsForAccountAsync(SelectedAccount?.AccountId);
+                _ = LoadTransactionsForAccountAsync(SelectedAccount == null || SelectedAccount.AccountId == Guid.Empty ? null : SelectedAccount.AccountId);
             }
             
             if (e.SettingName == nameof(IDesktopSettingsService.ShowQboMigrationOption))
