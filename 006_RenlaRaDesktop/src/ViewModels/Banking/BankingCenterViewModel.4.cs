@@ -274,7 +274,10 @@ public partial class BankingCenterViewModel
     private void ResolveCategoryFromPath(PendingTransactionRowViewModel transaction)
     {
         if (string.IsNullOrWhiteSpace(transaction.SelectedCategoryPath))
+        {
+            transaction.SelectedCategoryId = null;
             return;
+        }
 
         var path = transaction.SelectedCategoryPath;
 
