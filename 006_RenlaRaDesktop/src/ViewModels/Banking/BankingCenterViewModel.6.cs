@@ -416,7 +416,8 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
     {
         // A null confidence never counts as a match; 80 itself qualifies.
         var highConfidenceMatches = _allTransactions
-            .Where(t => t.MatchConfidencePercent != null && t.MatchConfidencePercent >= 80)
+            .Where(t => t.MatchConfidencePercent != null && t.MatchConfidencePercent >= 80 &&
+                        t.Status != PendingTransactionStatus.Excluded)
             .ToList();
 
         if (highConfidenceMatches.Count == 0)
