@@ -44,6 +44,24 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
             "[BankingEditorSave] TransactionId={TransactionId}, Payee={Payee}, WasReconciledAtOpen={WasReconciledAtOpen}, EditorStatus={EditorStatus}",
             _transactionForEdit.Id, _transactionForEdit.Description, editor.WasReconciledAtOpen, editor.Status);
 
+        var row = _transactionForEdit;
+        var original = (row.IsTransfer, row.EditableDescription, row.PayeeName, row.Memo, row.TransactionType,
+            row.TransferAccountName, row.TransferAccountId, row.SelectedCategoryPath, row.SelectedCategoryId);
+        bool persisted = false;
+
+        void RestoreRow()
+        {
+            row.IsTransfer = original.IsTransfer;
+            row.EditableDescription = original.EditableDescription;
+            row.PayeeName = original.PayeeName;
+            row.Memo = original.Memo;
+            row.TransactionType = original.TransactionType;
+            row.TransferAccountName = original.TransferAccountName;
+            row.TransferAccountId = original.TransferAccountId;
+            row.SelectedCategoryPath = original.SelectedCategoryPath;
+            row.SelectedCategoryId = original.SelectedCategoryId;
+        }
+
         try
         {
             // Captured before the editor values are mapped, because the mapping below can clear
@@ -85,8 +103,8 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
             {
                 // Confirmation is only asked when the row came in as a transfer (imported or
                 // detected), and declining closes the dialog without sending anything to the
-                // database. The row's fields, however, were already overwritten above, so the
-                // in-memory row keeps the edits until the next reload.
+                // database. The row's fields were already overwritten above, so they are restored
+                // to the values captured when the save started.
                 bool wasImportedTransfer = _transactionForEdit.WasImportedAsTransfer ||
                                             _transactionForEdit.IsDetectedTransfer;
                 if (wasImportedTransfer)
@@ -97,6 +115,7 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
                         "Continue");
                     if (!confirmed)
                     {
+                        RestoreRow();
                         CloseTransactionEditorDialog();
                         return;
                     }
@@ -111,6 +130,7 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
                 _transactionForEdit.IsTransfer ? null : _transactionForEdit.SelectedCategoryId,
                 IsTransfer: _transactionForEdit.IsTransfer,
                 TransferAccountId: _transactionForEdit.TransferAccountId));
+            persisted = true;
 
             // Invalidate caches so other modules see the change
             _cacheInvalidationService?.InvalidateAll("BankingEditorSave");
@@ -127,14 +147,17 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
         catch (RenlaRa.Application.Common.Exceptions.ConflictException ex)
         {
             // A ConflictException is shown to the user under a reconciled-transaction title. Any
-            // other failure is only logged, with no message shown, and the dialog still closes in
-            // the finally block.
+            // other failure is logged and shown, the row is restored if nothing was saved, and the
+            // dialog still closes in the finally block.
             ShowWarning(ex.Message, "Cannot Modify Reconciled Transaction");
             _logger?.LogWarning(ex, "Conflict saving transaction: {Message}", ex.Message);
         }
         catch (Exception ex)
         {
             _logger?.LogError(ex, "Failed to save transaction changes");
+            if (!persisted)
+                RestoreRow();
+            ShowWarning($"Could not save transaction changes: {ex.Message}", "Save Failed");
         }
         finally
         {
