@@ -148,9 +148,9 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
         foreach (var t in Transactions.Where(t => t.IsSelected))
             ResolveCategoryFromPath(t);
 
-        // Only rows with a category or a split are taken. Selected transfer rows without a
-        // category are left out of the batch entirely, unlike the single accept.
-        var selected = Transactions.Where(t => t.IsSelected && (t.SelectedCategoryId != null || t.IsSplit)).ToList();
+        // Only rows with a category, a split or a transfer are taken. Selected transfer rows
+        // without a category are included, as in the single accept.
+        var selected = Transactions.Where(t => t.IsSelected && (t.SelectedCategoryId != null || t.IsSplit || t.IsTransfer)).ToList();
         if (selected.Count == 0)
         {
             InfoMessage = "Please select transactions with categories assigned.";
