@@ -453,6 +453,7 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error applying user decisions");
+            HasApplyErrors = true;
         }
     }
 
@@ -463,9 +464,17 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
     {
         if (_aiRequests.Count == 0)
         {
-            // With no AI requests the assistant finishes here without moving on to any remaining
-            // accounts in the queue.
-            CurrentPhase = AssistantPhase.Summary;
+            // With no AI requests the assistant moves on to the next queued account, or finishes
+            // when none remain.
+            if (_accountQueue.Count > 0)
+            {
+                await LoadNextAccountAsync();
+                await ProcessCurrentAccountAsync();
+            }
+            else
+            {
+                CurrentPhase = AssistantPhase.Summary;
+            }
             return;
         }
 
