@@ -129,11 +129,13 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
                 _logger.LogInformation("Include all accounts: found {Count} accounts with uncategorized transactions", TotalAccountsToProcess);
 
                 // This return skips ProcessCurrentAccountAsync, so its finally never runs, and
-                // IsProcessing and CanStop stay true here and in the catch below.
+                // IsProcessing and CanStop are reset here and in the catch below.
                 if (_accountQueue.Count == 0)
                 {
                     _logger.LogWarning("No accounts with uncategorized transactions");
                     CurrentPhase = AssistantPhase.Summary;
+                    IsProcessing = false;
+                    CanStop = false;
                     return;
                 }
 
@@ -143,6 +145,8 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
             {
                 _logger.LogError(ex, "Failed to load all accounts");
                 CurrentPhase = AssistantPhase.Summary;
+                IsProcessing = false;
+                CanStop = false;
                 return;
             }
         }
@@ -193,6 +197,8 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
 
             _logger.LogWarning("No pending transactions to process");
             CurrentPhase = AssistantPhase.Summary;
+            IsProcessing = false;
+            CanStop = false;
             return;
         }
 
@@ -455,6 +461,7 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
             _lastConfirmedTransfer = transfer;
             _lastRejectedTransfer = null;
             OnPropertyChanged(nameof(CanUndoLastTransfer));
+            UndoLastTransferActionCommand.NotifyCanExecuteChanged();
 
             _cacheInvalidationService?.InvalidateTransactions("TransferMatchConfirmed");
             _logger.LogInformation("Transfer confirmed successfully. {Count} pending remain.", PendingTransfers.Count);
@@ -494,6 +501,7 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
             _lastRejectedTransfer = transfer;
             _lastConfirmedTransfer = null;
             OnPropertyChanged(nameof(CanUndoLastTransfer));
+            UndoLastTransferActionCommand.NotifyCanExecuteChanged();
 
             _logger.LogInformation("Transfer rejected. {Count} pending remain.", PendingTransfers.Count);
         }
@@ -505,6 +513,7 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
             _lastRejectedTransfer = transfer;
             _lastConfirmedTransfer = null;
             OnPropertyChanged(nameof(CanUndoLastTransfer));
+            UndoLastTransferActionCommand.NotifyCanExecuteChanged();
         }
 
         // Rejecting the last pending transfer moves the wizard forward on its own, just as
@@ -550,6 +559,7 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
         }
 
         OnPropertyChanged(nameof(CanUndoLastTransfer));
+        UndoLastTransferActionCommand.NotifyCanExecuteChanged();
     }
 
     [RelayCommand]
