@@ -526,11 +526,12 @@ public partial class CategorizationAssistantViewModel
 		if (CurrentSplitItem == null)
 			return;
 
+		var splitItem = CurrentSplitItem;
 		try
 		{
-			CurrentSplitItem.IsCategorizingAI = true;
+			splitItem.IsCategorizingAI = true;
 			var suggestion = await _splitCoordinator.CategorizeSplitItemAsync(
-				CurrentSplitItem.Description,
+				splitItem.Description,
 				CurrentTransaction?.AccountId ?? Guid.Empty,
 				CurrentTransaction?.Date ?? DateOnly.FromDateTime(DateTime.Today),
 				_cts?.Token ?? default);
@@ -540,14 +541,15 @@ public partial class CategorizationAssistantViewModel
 			// threshold.
 			if (suggestion.SuggestedCategoryId.HasValue && suggestion.Confidence >= 0.3m)
 			{
-				CurrentSplitItem.CategoryId = suggestion.SuggestedCategoryId;
-				CurrentSplitItem.CategoryName = suggestion.SuggestedCategoryPath ??
+				splitItem.CategoryId = suggestion.SuggestedCategoryId;
+				splitItem.CategoryName = suggestion.SuggestedCategoryPath ??
 					suggestion.SuggestedCategoryName ??
 					_allCategories.FirstOrDefault(c => c.Id == suggestion.SuggestedCategoryId)?.FullPath;
-				SelectedSplitCategoryId = suggestion.SuggestedCategoryId;
+				if (ReferenceEquals(CurrentSplitItem, splitItem))
+					SelectedSplitCategoryId = suggestion.SuggestedCategoryId;
 
 				_logger.LogDebug("Auto-categorized split '{Item}' as '{Category}' ({Confidence}%, {Source})",
-					CurrentSplitItem.Description, CurrentSplitItem.CategoryName,
+					splitItem.Description, splitItem.CategoryName,
 					(int)(suggestion.Confidence * 100), suggestion.Source);
 			}
 			else
@@ -562,9 +564,8 @@ public partial class CategorizationAssistantViewModel
 		finally
 		{
 			// `CurrentSplitItem` may point to a different item after the await, so the flag is
-			// cleared on whatever item is current now.
-			if (CurrentSplitItem != null)
-				CurrentSplitItem.IsCategorizingAI = false;
+			// cleared on the item that was categorized.
+			splitItem.IsCategorizingAI = false;
 		}
 	}
 
