@@ -38,6 +38,9 @@ public partial class CategoryResolveDialogViewModel : ObservableObject
     [ObservableProperty]
     private string _newCategoryName = string.Empty;
 
+    [ObservableProperty]
+    private string? _errorMessage;
+
     public ObservableCollection<CategoryLookupDto> ParentCategories { get; } = new();
 
     [ObservableProperty]
@@ -236,10 +239,10 @@ public partial class CategoryResolveDialogViewModel : ObservableObject
             IsAccepted = true;
             CloseRequested?.Invoke(this, EventArgs.Empty);
         }
-        catch
+        catch (Exception ex)
         {
-            // Swallow unexpected exceptions to keep dialog resilient
-            CloseRequested?.Invoke(this, EventArgs.Empty);
+            // Keep the dialog open with the entry intact and expose the error for display
+            ErrorMessage = ex.Message;
         }
     }
 
