@@ -66,8 +66,7 @@ public partial class CategoryRuleViewModel : ObservableObject
         get
         {
             // Amount rules parse MatchValue as a decimal and format it with the current culture's
-            // currency format; a value that is not a number makes decimal.Parse throw when the
-            // condition is displayed.
+            // currency format; a value that is not a number is shown as entered.
             return MatchType switch
             {
                 RuleMatchType.DescriptionContains => $"Description contains \"{MatchValue}\"",
@@ -75,8 +74,8 @@ public partial class CategoryRuleViewModel : ObservableObject
                 RuleMatchType.DescriptionEquals => $"Description equals \"{MatchValue}\"",
                 RuleMatchType.DescriptionEndsWith => $"Description ends with \"{MatchValue}\"",
                 RuleMatchType.PayeeEquals => $"Payee = \"{MatchValue}\"",
-                RuleMatchType.AmountGreaterThan => $"Amount > {decimal.Parse(MatchValue):C}",
-                RuleMatchType.AmountLessThan => $"Amount < {decimal.Parse(MatchValue):C}",
+                RuleMatchType.AmountGreaterThan => decimal.TryParse(MatchValue, out var greaterAmount) ? $"Amount > {greaterAmount:C}" : $"Amount > {MatchValue}",
+                RuleMatchType.AmountLessThan => decimal.TryParse(MatchValue, out var lessAmount) ? $"Amount < {lessAmount:C}" : $"Amount < {MatchValue}",
                 _ => MatchValue
             };
         }
