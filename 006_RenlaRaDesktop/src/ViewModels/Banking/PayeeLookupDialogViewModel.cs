@@ -374,7 +374,10 @@ public partial class PayeeLookupDialogViewModel : ObservableObject
         }
         else
         {
+            var closed = new TaskCompletionSource();
+            dialog.Closed += (_, _) => closed.TrySetResult();
             dialog.Show();
+            await closed.Task;
         }
 
         if (vm.IsAccepted && vm.ResultCategoryId.HasValue && vm.ResultCategoryPath != null)
