@@ -23,6 +23,7 @@ public partial class PendingTransactionRowViewModel : ObservableObject
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(IsUncategorized))]
+    [NotifyPropertyChangedFor(nameof(CategoryDisplay))]
     private string? _selectedCategoryPath;
 
     [ObservableProperty]
@@ -60,6 +61,7 @@ public partial class PendingTransactionRowViewModel : ObservableObject
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(CategoryDisplay))]
     [NotifyPropertyChangedFor(nameof(ShowTransferInCategory))]
+    [NotifyPropertyChangedFor(nameof(ShowTransferBadge))]
     private bool _isTransfer;
 
     [ObservableProperty]
