@@ -54,13 +54,15 @@ public partial class RuleEditorViewModel : ViewModelBase
     private readonly IMediator _mediator;
     private readonly ICacheInvalidationService? _cacheInvalidationService;
     private Guid? _editingRuleId;
+    private HashSet<Guid>? _editingAccountIds;
+    private bool _editingWasActive;
 
     public RuleEditorViewModel(IMediator mediator, ICacheInvalidationService? cacheInvalidationService = null)
     {
         _mediator = mediator;
         _cacheInvalidationService = cacheInvalidationService;
-        // Fire-and-forget: a failure in loading is not observed here, and LoadForEdit may run
-        // before the account list is filled, in which case no account selections are restored.
+        // Fire-and-forget: a failure in loading is not observed here. LoadForEdit may run
+        // before the account list is filled; its account selections are applied as accounts load.
         _ = LoadDataAsync();
     }
 
@@ -117,6 +119,7 @@ public partial class RuleEditorViewModel : ViewModelBase
     partial void OnMatchTypeChanged(RuleMatchType value)
     {
         OnPropertyChanged(nameof(MatchValuePlaceholder));
+        OnPropertyChanged(nameof(IsValid));
     }
 
     #region Category
@@ -211,7 +214,8 @@ public partial class RuleEditorViewModel : ViewModelBase
             AvailableAccounts.Add(new AccountSelectionItem
             {
                 AccountId = acc.Id,
-                AccountName = acc.Name
+                AccountName = acc.Name,
+                IsSelected = _editingAccountIds?.Contains(acc.Id) == true
             });
         }
     }
@@ -245,11 +249,13 @@ public partial class RuleEditorViewModel : ViewModelBase
         RequiresManualReview = rule.RequiresManualReview;
         Priority = rule.Priority;
         IsActive = rule.IsActive;
+        _editingWasActive = rule.IsActive;
 
         // Load selected accounts
         if (rule.AccountIds is { Count: > 0 })
         {
             var selectedAccounts = new HashSet<Guid>(rule.AccountIds);
+            _editingAccountIds = selectedAccounts;
             foreach (var account in AvailableAccounts)
             {
                 account.IsSelected = selectedAccounts.Contains(account.AccountId);
@@ -265,7 +271,9 @@ public partial class RuleEditorViewModel : ViewModelBase
     // ── State ────────────────────────────────────────────────────────────────
 
     public bool IsValid => !string.IsNullOrWhiteSpace(MatchValue) &&
-                          (RequiresManualReview || SelectedCategoryId != null);
+                          (RequiresManualReview || SelectedCategoryId != null) &&
+                          (MatchType is not (RuleMatchType.AmountGreaterThan or RuleMatchType.AmountLessThan) ||
+                           decimal.TryParse(MatchValue, out _));
 
     partial void OnMatchValueChanged(string value) => OnPropertyChanged(nameof(IsValid));
     partial void OnSelectedCategoryIdChanged(Guid? value) => OnPropertyChanged(nameof(IsValid));
@@ -308,8 +316,8 @@ public partial class RuleEditorViewModel : ViewModelBase
             // Get selected account IDs
             var accountIds = GetSelectedAccountIds();
 
-            // The rule is saved first and then deactivated in a second call, so a failure between
-            // the two leaves it saved but still active.
+            // The rule is saved first and its active state is set in a second call, so a failure
+            // between the two leaves it saved with its previous active state.
             if (IsEditing && _editingRuleId.HasValue)
             {
                 await _mediator.Send(new UpdateCategoryRuleCommand(
@@ -330,9 +338,9 @@ public partial class RuleEditorViewModel : ViewModelBase
                 _cacheInvalidationService?.InvalidateCategories("RuleChanged");
 
                 // Toggle active status if needed
-                if (!IsActive)
+                if (IsActive != _editingWasActive)
                 {
-                    await _mediator.Send(new ToggleCategoryRuleCommand(_editingRuleId.Value, false));
+                    await _mediator.Send(new ToggleCategoryRuleCommand(_editingRuleId.Value, IsActive));
                     _cacheInvalidationService?.InvalidateCategories("RuleChanged");
                 }
             }
