@@ -50,6 +50,39 @@ public class SuggestionThresholdTests
         Assert.Null(unsure.SuggestedCategoryId);
     }
 
+    [Fact]
+    public async Task A_rent_deposit_takes_Rental_Income_and_a_tax_payment_takes_Income_Tax()
+    {
+        var services = new ServiceCollection().AddLogging().AddApplication();
+        var (categories, _) = InMemoryStore.Create<ICategoryRepository>();
+        services.AddSingleton(categories);
+        var options = new DbContextOptionsBuilder<RenlaRaDbContext>().UseSqlite("DataSource=:memory:").Options;
+        services.AddScoped(_ => new RenlaRaDbContext(options));
+        services.AddScoped<ITransactionRepository, TransactionRepository>();
+        services.AddTransient<IAICategorizationService, AICategorizationService>();
+        services.AddTransient<IProviderChainOrchestrator, ProviderChainOrchestrator>();
+        services.AddTransient<ICategorizationEvaluator, CategorizationEvaluator>();
+        services.AddTransient<IAICategorizationProvider>(_ => new CloudModelAnswers(new()
+        {
+            ["TENANT 4B RENT"] = ("Rental Income", 0.95m),
+            ["IRS USATAXPYMT"] = ("Income Tax", 0.95m)
+        }));
+        await using var provider = services.BuildServiceProvider();
+        var mediator = provider.GetRequiredService<IMediator>();
+
+        var rentalIncome = Category.CreateRoot("Rental Income", CategoryType.Income);
+        var incomeTax = Category.CreateRoot("Income Tax", CategoryType.Expense);
+        await categories.AddAsync(rentalIncome);
+        await categories.AddAsync(incomeTax);
+
+        // "rent" in "Rental Income" is not an expense, and "income" in "Income Tax" is not income.
+        var deposit = await mediator.Send(new GetAISuggestionQuery("TENANT 4B RENT", 1500m, new DateOnly(2025, 3, 1)));
+        var payment = await mediator.Send(new GetAISuggestionQuery("IRS USATAXPYMT", -800m, new DateOnly(2025, 4, 15)));
+
+        Assert.Equal(rentalIncome.Id.Value, deposit.SuggestedCategoryId);
+        Assert.Equal(incomeTax.Id.Value, payment.SuggestedCategoryId);
+    }
+
     /// <summary>
     /// A cloud-tier provider whose model answers with a category name (no id) and a confidence.
     /// </summary>
