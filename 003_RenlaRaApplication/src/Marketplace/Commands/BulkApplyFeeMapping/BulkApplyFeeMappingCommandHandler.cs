@@ -80,9 +80,14 @@ public class BulkApplyFeeMappingCommandHandler : IRequestHandler<BulkApplyFeeMap
             if (!clearingAccountCache.TryGetValue(settlement.MarketplaceAccountId, out var clearingAccountId))
             {
                 var account = await _marketplaceAccountRepo.GetByIdAsync(settlement.MarketplaceAccountId, cancellationToken);
-                // With no marketplace account found, a fresh account id is generated and then
-                // cached, so all lines of that account share it.
-                clearingAccountId = account?.ClearingAccountId ?? AccountId.New();
+                // With no marketplace account found, the line is skipped rather than mapped.
+                if (account == null)
+                {
+                    skippedCount++;
+                    continue;
+                }
+
+                clearingAccountId = account.ClearingAccountId;
                 clearingAccountCache[settlement.MarketplaceAccountId] = clearingAccountId;
             }
 
