@@ -157,7 +157,7 @@ public class AmazonSettlementParser : IMarketplaceSettlementParser
             // parses explicitly.
             if (DateTimeOffset.TryParse(postedDateTime.Replace(" UTC", "+00:00").Replace(" ", "T"),
                 System.Globalization.CultureInfo.InvariantCulture,
-                System.Globalization.DateTimeStyles.None, out var dto))
+                System.Globalization.DateTimeStyles.AssumeUniversal, out var dto))
                 return DateOnly.FromDateTime(dto.UtcDateTime);
 
             // Fallback takes the date as written, without UTC conversion.
