@@ -488,7 +488,7 @@ public class UpdateTransactionCommandHandler : IRequestHandler<UpdateTransaction
                     else
                     {
                         // No usable match - create the opposite leg in the target account
-                        var pairAmount = new Money(-transaction.Amount.Amount, transaction.Amount.Currency);
+                        var pairAmount = new Money(-transaction.Amount.Amount, transferAccount.Currency);
                         var newPair = Transaction.Create(
                             transferAccountId,
                             transaction.Date,
