@@ -79,4 +79,24 @@ public class ExportAndMatchingTests
         Assert.Contains(lines, cells => cells[0] == "Salary" && cells[1].StartsWith("Subtotal") && cells[4] == "3,400.00");
         Assert.Contains(lines, cells => cells[1].StartsWith("Grand Total") && cells[4] == "2,150.00");
     }
+
+    [Fact]
+    public async Task Transaction_csv_writes_dates_with_slashes_whatever_the_culture()
+    {
+        var data = new TransactionExportData
+        {
+            Title = "Transactions",
+            Subtitle = "",
+            Rows = [new TransactionExportRow { Date = new DateTime(2026, 3, 1), Payee = "Landlord", Category = "Rent", Amount = -1250.00m }],
+        };
+        var path = Path.Combine(Directory.CreateTempSubdirectory("renlara-export-").FullName, "transactions.csv");
+
+        var lines = await InCultureAsync("de-DE", async () =>
+        {
+            await TransactionExportWriter.WriteStandardAsync(new TransactionExportService(), data, "csv", path);
+            return await File.ReadAllLinesAsync(path);
+        });
+
+        Assert.StartsWith("03/01/2026,", lines[1]);
+    }
 }
