@@ -99,4 +99,27 @@ public class ExportAndMatchingTests
 
         Assert.StartsWith("03/01/2026,", lines[1]);
     }
+
+    [Fact]
+    public void Statement_line_pairs_with_the_register_entry_of_its_own_date_not_last_months()
+    {
+        // Rent of the same amount to the same payee every month; last month's entry is still in
+        // the register, and the statement shows this month's payment.
+        TransactionDto Rent(DateOnly date) => new()
+        {
+            Id = Guid.NewGuid(), Date = date, Amount = -1250.00m, PayeeDisplayName = "Oak Street Properties",
+            AccountName = "Checking", CurrencyCode = "USD", Status = "Uncleared", Splits = [],
+        };
+        var february = Rent(new DateOnly(2026, 2, 1));
+        var march = Rent(new DateOnly(2026, 3, 1));
+        var statement = new List<ParsedStatementTransaction>
+        {
+            new() { Index = 0, Date = new DateOnly(2026, 3, 1), Description = "OAK STREET PROPERTIES", Amount = -1250.00m, Type = "debit" },
+        };
+
+        var matches = SimpleTransactionMatcher.Match(statement, [february, march]);
+
+        var match = Assert.Single(matches);
+        Assert.Equal(march.Id, match.RegisterTransactionId);
+    }
 }
