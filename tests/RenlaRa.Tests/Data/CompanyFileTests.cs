@@ -293,6 +293,49 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
         });
     }
 
+    [Fact]
+    public async Task Sqlite_company_file_lists_a_split_with_every_part_categorized_as_categorized()
+    {
+        await InTempFolderAsync(async dir =>
+        {
+            var services = new ServiceCollection()
+                .AddLogging()
+                .AddSingleton<IDatabasePasswordProvider, PasswordHolder>()
+                .AddSqliteProvider();
+            services.AddInfrastructureDataWithDynamicPath();
+            RenlaRa.Application.DependencyInjection.AddApplication(services);
+            await using var provider = services.BuildServiceProvider();
+            await CreateCompanyFileAsync(provider, Path.Combine(dir.FullName, "Books.renlara"));
+
+            var date = new DateOnly(2025, 3, 14);
+            var account = Account.CreateChecking("Checking", Money.USD(1000m), date.AddDays(-10));
+            var groceries = Category.CreateRoot("Groceries", CategoryType.Expense);
+            var household = Category.CreateRoot("Household", CategoryType.Expense);
+            var split = Transaction.Create(account.Id, date, Money.USD(-80m), "Superstore");
+            split.ConvertToSplit([(Money.USD(-50m), groceries.Id, null), (Money.USD(-30m), household.Id, null)]);
+            var open = Transaction.Create(account.Id, date, Money.USD(-12m), "Corner Kiosk");
+            using (var scope = provider.CreateScope())
+            {
+                var categories = scope.ServiceProvider.GetRequiredService<ICategoryRepository>();
+                await categories.AddAsync(groceries);
+                await categories.AddAsync(household);
+                await scope.ServiceProvider.GetRequiredService<IAccountRepository>().AddAsync(account);
+                var transactions = scope.ServiceProvider.GetRequiredService<ITransactionRepository>();
+                await transactions.AddAsync(split);
+                await transactions.AddAsync(open);
+                await scope.ServiceProvider.GetRequiredService<IUnitOfWork>().SaveChangesAsync();
+            }
+
+            using (var scope = provider.CreateScope())
+            {
+                var uncategorized = await scope.ServiceProvider.GetRequiredService<MediatR.IMediator>().Send(
+                    new RenlaRa.Application.Transactions.Queries.GetUncategorizedTransactions.GetUncategorizedTransactionsQuery(account.Id.Value));
+                Assert.Equal(open.Id.Value, Assert.Single(uncategorized.Items).Id);
+            }
+            await provider.GetRequiredService<IDatabaseConnectionService>().DisconnectAsync();
+        });
+    }
+
     /// <summary>Runs a SQLite test in a temporary folder, removed afterwards with the pooled connections.</summary>
     private static async Task InTempFolderAsync(Func<DirectoryInfo, Task> test)
     {
