@@ -336,6 +336,40 @@ public sealed class CompanyFileTests(ITestOutputHelper output)
         });
     }
 
+    [Fact]
+    public async Task Sqlite_company_file_counts_an_installment_billed_on_a_draft_but_not_on_a_cancelled_invoice()
+    {
+        await InTempFolderAsync(async dir =>
+        {
+            await using var provider = SqliteServices();
+            await CreateCompanyFileAsync(provider, Path.Combine(dir.FullName, "Books.renlara"));
+            var customer = RenlaRa.Domain.Customers.Customer.Create("Acme Ltd");
+            var run = Guid.NewGuid();
+            var issued = new DateTime(2025, 3, 1);
+            var draft = RenlaRa.Domain.Invoicing.Invoice.Create(customer.Id, "INV-0001", issued, issued.AddDays(30));
+            draft.AddInstallmentLineItem("Laptop 1 of 3", Money.USD(400m), null, null, true, run, 1);
+            var cancelled = RenlaRa.Domain.Invoicing.Invoice.Create(customer.Id, "INV-0002", issued, issued.AddDays(30));
+            cancelled.AddInstallmentLineItem("Laptop 2 of 3", Money.USD(400m), null, null, true, run, 2);
+            cancelled.Cancel("Sent to the wrong contact");
+            using (var scope = provider.CreateScope())
+            {
+                await scope.ServiceProvider.GetRequiredService<RenlaRa.Domain.Customers.ICustomerRepository>().AddAsync(customer);
+                var invoices = scope.ServiceProvider.GetRequiredService<RenlaRa.Domain.Invoicing.IInvoiceRepository>();
+                await invoices.AddAsync(draft);
+                await invoices.AddAsync(cancelled);
+                await scope.ServiceProvider.GetRequiredService<IUnitOfWork>().SaveChangesAsync();
+            }
+
+            using (var scope = provider.CreateScope())
+            {
+                var billed = await scope.ServiceProvider.GetRequiredService<RenlaRa.Domain.Invoicing.IInvoiceRepository>()
+                    .GetBilledInstallmentNumbersAsync([run]);
+                Assert.Equal(new[] { 1 }, billed[run]);
+            }
+            await provider.GetRequiredService<IDatabaseConnectionService>().DisconnectAsync();
+        });
+    }
+
     /// <summary>Runs a SQLite test in a temporary folder, removed afterwards with the pooled connections.</summary>
     private static async Task InTempFolderAsync(Func<DirectoryInfo, Task> test)
     {
