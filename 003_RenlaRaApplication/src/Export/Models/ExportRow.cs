@@ -22,7 +22,7 @@ public class ExportRow
 
         return val switch
         {
-            DateTime dt => dt.ToString("MM/dd/yyyy"),
+            DateTime dt => dt.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture),
             decimal d => d.ToString("N2"),
             _ => val.ToString() ?? string.Empty
         };
