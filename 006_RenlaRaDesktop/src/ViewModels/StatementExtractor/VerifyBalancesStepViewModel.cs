@@ -583,7 +583,7 @@ public partial class VerifyBalancesStepViewModel : ViewModelBase
 		if (q.Confirmed) return originalValue;
 
 		// Try to parse the user's corrected value
-		if (decimal.TryParse(q.UserCorrectedValue?.Replace("$", "").Replace(",", ""), out var corrected))
+		if (decimal.TryParse(q.UserCorrectedValue?.Replace("$", "").Replace(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator, ""), out var corrected))
 		{
 			return corrected;
 		}
