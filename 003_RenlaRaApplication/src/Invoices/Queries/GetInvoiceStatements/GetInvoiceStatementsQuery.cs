@@ -35,11 +35,19 @@ public class GetInvoiceStatementsQueryHandler : IRequestHandler<GetInvoiceStatem
     public async Task<InvoiceStatementReportDto> Handle(GetInvoiceStatementsQuery request, CancellationToken cancellationToken)
     {
         IReadOnlyList<Invoice> invoices;
-        // Only one repository query runs, chosen in this priority: overdue-only, then search text,
-        // then a full date range, then everything. Status and customer are always filtered
-        // afterwards in memory.
+        // The main repository query is chosen in this priority: overdue-only, then search text,
+        // then a full date range, then everything. Overdue results are narrowed by the search text
+        // when one is given. Status and customer are always filtered afterwards in memory.
         if (request.IncludeOverdueOnly)
+        {
             invoices = await _invoiceRepository.GetOverdueAsync(cancellationToken);
+            if (!string.IsNullOrWhiteSpace(request.SearchTerm))
+            {
+                var matchingIds = (await _invoiceRepository.SearchAsync(request.SearchTerm, cancellationToken))
+                    .Select(i => i.Id).ToHashSet();
+                invoices = invoices.Where(i => matchingIds.Contains(i.Id)).ToList();
+            }
+        }
         else if (!string.IsNullOrWhiteSpace(request.SearchTerm))
             invoices = await _invoiceRepository.SearchAsync(request.SearchTerm, cancellationToken);
         else if (request.StartDate.HasValue && request.EndDate.HasValue)
