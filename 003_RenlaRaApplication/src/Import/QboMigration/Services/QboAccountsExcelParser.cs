@@ -1,4 +1,5 @@
 using System.Data;
+using System.Globalization;
 using ExcelDataReader;
 using Microsoft.Extensions.Logging;
 using RenlaRa.Application.Import.QboMigration.DTOs;
@@ -319,7 +320,7 @@ public class QboAccountsExcelParser
             return null;
         }
 
-        var stringValue = value.ToString()?.Trim();
+        var stringValue = Convert.ToString(value, CultureInfo.InvariantCulture)?.Trim();
         return string.IsNullOrEmpty(stringValue) ? null : stringValue;
     }
 
@@ -338,7 +339,8 @@ public class QboAccountsExcelParser
             .Replace(")", "")
             .Trim();
 
-        // Parsing uses the current culture, so decimal separators depend on the machine locale.
-        return decimal.TryParse(cleanValue, out var result) ? result : null;
+        // Parsing uses the invariant culture, matching the invariant cell text and the stripped
+        // thousands commas.
+        return decimal.TryParse(cleanValue, NumberStyles.Any, CultureInfo.InvariantCulture, out var result) ? result : null;
     }
 }
