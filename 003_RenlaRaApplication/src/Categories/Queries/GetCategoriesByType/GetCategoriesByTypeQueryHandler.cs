@@ -32,6 +32,7 @@ public class GetCategoriesByTypeQueryHandler
                 Name = c.Name,
                 FullPath = c.GetFullPath(),
                 Type = c.Type.ToString(),
+                UsageType = c.UsageType.ToString(),
                 Icon = c.Icon,
                 Color = c.Color
             })
