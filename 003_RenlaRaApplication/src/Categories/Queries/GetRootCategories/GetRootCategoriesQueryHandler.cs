@@ -33,6 +33,7 @@ public class GetRootCategoriesQueryHandler
                 Name = c.Name,
                 FullPath = c.GetFullPath(),
                 Type = c.Type.ToString(),
+                UsageType = c.UsageType.ToString(),
                 Icon = c.Icon,
                 Color = c.Color
             })
