@@ -34,6 +34,7 @@ public class GetChildCategoriesQueryHandler : IRequestHandler<GetChildCategories
                 Name = c.Name,
                 FullPath = c.GetFullPath(),
                 Type = c.Type.ToString(),
+                UsageType = c.UsageType.ToString(),
                 Icon = c.Icon,
                 Color = c.Color
             })
