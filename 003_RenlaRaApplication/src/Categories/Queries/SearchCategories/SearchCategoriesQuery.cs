@@ -54,6 +54,7 @@ public class SearchCategoriesQueryHandler : IRequestHandler<SearchCategoriesQuer
                 Name = x.Category.Name,
                 FullPath = x.FullPath,
                 Type = x.Category.Type.ToString(),
+                UsageType = x.Category.UsageType.ToString(),
                 Icon = x.Category.Icon,
                 Color = x.Category.Color
             })
