@@ -141,6 +141,60 @@ public sealed class QifImportTests : IAsyncLifetime
         Assert.Equal(["Shell", "Shell Gas"], payees.Select(p => p.Name));
     }
 
+    [Fact]
+    public async Task Flipped_signs_store_a_card_statements_charges_as_payments()
+    {
+        var result = await ImportAsync(Qif, "card.qif", new ImportOptionsDto { AutoCategorize = false, FlipSigns = true });
+
+        Assert.Equal(2, result.ImportedCount);
+        var saved = await _provider.GetRequiredService<ITransactionRepository>().GetByAccountAsync(_checking.Id);
+        Assert.Equal([42.50m, -1250.00m], saved.OrderBy(t => t.Date).Select(t => t.Amount.Amount));
+    }
+
+    [Fact]
+    public async Task An_ofx_file_with_closed_value_tags_imports_its_amounts_and_payees()
+    {
+        const string ofx = """
+            OFXHEADER:100
+            DATA:OFXSGML
+            VERSION:102
+
+            <OFX>
+            <BANKMSGSRSV1><STMTTRNRS><STMTRS>
+            <CURDEF>USD</CURDEF>
+            <BANKTRANLIST>
+            <STMTTRN>
+            <TRNTYPE>DEBIT</TRNTYPE>
+            <DTPOSTED>20250304120000</DTPOSTED>
+            <TRNAMT>-81.17</TRNAMT>
+            <FITID>2025030401</FITID>
+            <NAME>AT&amp;T WIRELESS</NAME>
+            </STMTTRN>
+            <STMTTRN>
+            <TRNTYPE>CREDIT</TRNTYPE>
+            <DTPOSTED>20250306</DTPOSTED>
+            <TRNAMT>1250.00</TRNAMT>
+            <FITID>2025030601</FITID>
+            <NAME>ACME PAYROLL</NAME>
+            </STMTTRN>
+            </BANKTRANLIST>
+            </STMTRS></STMTTRNRS></BANKMSGSRSV1>
+            </OFX>
+            """;
+
+        var result = await ImportAsync(ofx, "march.ofx", new ImportOptionsDto { AutoCategorize = false });
+
+        Assert.Equal(2, result.ImportedCount);
+        var saved = await _provider.GetRequiredService<ITransactionRepository>().GetByAccountAsync(_checking.Id);
+        Assert.Equal(
+            [(new DateOnly(2025, 3, 4), -81.17m, "AT&T WIRELESS"), (new DateOnly(2025, 3, 6), 1250.00m, "ACME PAYROLL")],
+            saved.OrderBy(t => t.Date).Select(t => (t.Date, t.Amount.Amount, t.PayeeOriginalName)));
+    }
+
+    private Task<ImportResultDto> ImportAsync(string content, string fileName, ImportOptionsDto options) =>
+        _provider.GetRequiredService<IMediator>().Send(new ExecuteImportCommand(
+            new MemoryStream(Encoding.UTF8.GetBytes(content)), fileName, _checking.Id.Value, options));
+
     /// <summary>Saves through the test's context (the first commit has no IUnitOfWork implementation).</summary>
     private sealed class ContextUnitOfWork(RenlaRaDbContext context) : IUnitOfWork
     {
