@@ -10,6 +10,7 @@ using RenlaRa.Application.Invoices.Commands.CreateInvoice;
 using RenlaRa.Application.Invoices.Commands.MarkSent;
 using RenlaRa.Application.Invoices.DTOs;
 using RenlaRa.Application.Invoices.Queries.GetInvoiceById;
+using RenlaRa.Application.Invoices.Queries.GetInvoiceStatements;
 using RenlaRa.Domain.Customers;
 using RenlaRa.Domain.Invoicing;
 using RenlaRa.Domain.Services;
@@ -81,5 +82,30 @@ public class InvoiceTotalTests
         Assert.Equal(300m, summary.TotalOutstandingAR);
         Assert.Equal(300m, customer.OutstandingBalance);
         Assert.Equal(new DateOnly(2026, 3, 9), customer.LastInvoiceDate);
+    }
+
+    [Fact]
+    public async Task A_statement_from_a_start_date_leaves_out_earlier_invoices()
+    {
+        await using var file = await SqliteCompanyFile.CreateAsync();
+        var mediator = file.Mediator;
+        var customerId = await mediator.Send(new CreateCustomerCommand(new CreateCustomerRequest { Name = "Acme Co" }));
+        await mediator.Send(new CreateInvoiceCommand(new CreateInvoiceRequest
+        {
+            CustomerId = customerId,
+            IssueDate = new DateTime(2026, 3, 2),
+            LineItems = [new CreateInvoiceLineItemRequest { Description = "Consulting", Quantity = 2, Rate = 150m }]
+        }));
+        await mediator.Send(new CreateInvoiceCommand(new CreateInvoiceRequest
+        {
+            CustomerId = customerId,
+            IssueDate = new DateTime(2026, 3, 9),
+            LineItems = [new CreateInvoiceLineItemRequest { Description = "Design", Rate = 80m }]
+        }));
+
+        var statement = await mediator.Send(new GetInvoiceStatementsQuery(StartDate: new DateTime(2026, 3, 5)));
+
+        Assert.Equal(80m, statement.TotalInvoiced);
+        Assert.Single(statement.Rows);
     }
 }
