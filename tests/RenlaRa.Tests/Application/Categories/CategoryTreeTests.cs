@@ -1,0 +1,55 @@
+using MediatR;
+using RenlaRa.Application.Categories.Commands.CreateCategory;
+using RenlaRa.Application.Categories.Commands.DeleteCategory;
+using RenlaRa.Application.Categories.Commands.MergeCategories;
+using RenlaRa.Application.Categories.DTOs;
+using RenlaRa.Application.Categories.Queries.GetAllCategories;
+using RenlaRa.Application.Common.Exceptions;
+using RenlaRa.Domain.Categorization;
+using RenlaRa.Tests.Application.Business;
+using Xunit;
+
+namespace RenlaRa.Tests.Application.Categories;
+
+public class CategoryTreeTests
+{
+    private static async Task<(Guid Home, Guid Roof)> CreateHomeRepairsRoofAsync(IMediator mediator)
+    {
+        var home = await mediator.Send(new CreateCategoryCommand(new CreateCategoryRequest { Name = "Home", Type = CategoryType.Expense }));
+        var repairs = await mediator.Send(new CreateCategoryCommand(new CreateCategoryRequest { Name = "Repairs", Type = CategoryType.Expense, ParentId = home }));
+        var roof = await mediator.Send(new CreateCategoryCommand(new CreateCategoryRequest { Name = "Roof", Type = CategoryType.Expense, ParentId = repairs }));
+        return (home, roof);
+    }
+
+    private static async Task<IEnumerable<string>> PathsAsync(IMediator mediator) =>
+        (await mediator.Send(new GetAllCategoriesQuery())).Select(c => c.FullPath);
+
+    [Fact]
+    public async Task Deleting_a_category_with_its_grandchild_as_replacement_is_refused_and_keeps_the_tree()
+    {
+        await using var file = await SqliteCompanyFile.CreateAsync();
+        var mediator = file.Mediator;
+        var (home, roof) = await CreateHomeRepairsRoofAsync(mediator);
+        var before = (await PathsAsync(mediator)).ToList();
+
+        await Assert.ThrowsAsync<ConflictException>(() => mediator.Send(new DeleteCategoryCommand(home, roof)));
+
+        Assert.Equal(before, await PathsAsync(mediator));
+        Assert.Contains("Home:Repairs:Roof", before);
+    }
+
+    // Without the check the merge walks the cycle it makes and never returns.
+    [Fact(Timeout = 60000)]
+    public async Task Merging_a_category_into_its_grandchild_is_refused_and_keeps_the_tree()
+    {
+        await using var file = await SqliteCompanyFile.CreateAsync();
+        var mediator = file.Mediator;
+        var (home, roof) = await CreateHomeRepairsRoofAsync(mediator);
+        var before = (await PathsAsync(mediator)).ToList();
+
+        await Assert.ThrowsAsync<ConflictException>(() => mediator.Send(new MergeCategoriesCommand(home, roof)));
+
+        Assert.Equal(before, await PathsAsync(mediator));
+        Assert.Contains("Home:Repairs:Roof", before);
+    }
+}
