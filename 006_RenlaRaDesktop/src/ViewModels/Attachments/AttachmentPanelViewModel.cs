@@ -386,24 +386,7 @@ public partial class AttachmentPanelViewModel : ViewModelBase
             }
             else
             {
-                // Entity not saved yet - add as pending attachment
-                PendingAttachmentIds.Add(attachmentId);
-                var ext = Path.GetExtension(fileName).ToLowerInvariant();
-                var item = new AttachmentItemViewModel
-                {
-                    Id = attachmentId,
-                    FileName = fileName,
-                    FileExtension = ext,
-                    FormattedFileSize = Attachment.FormatFileSize(content.Length),
-                    IsImage = Attachment.ImageExtensions.Contains(ext),
-                    IsPdf = ext.Equals(".pdf", StringComparison.OrdinalIgnoreCase),
-                    UploadedAt = DateTime.UtcNow,
-                    LinkType = DefaultLinkType
-                };
-                Attachments.Add(item);
-                OnPropertyChanged(nameof(AttachmentCount));
-                OnPropertyChanged(nameof(HasAttachments));
-                OnAttachmentAdded?.Invoke(item);
+                StagePendingAttachment(attachmentId, fileName, content.Length);
             }
 
             // A null return means no upload happened, through a missing mediator, an oversize file
@@ -419,6 +402,31 @@ public partial class AttachmentPanelViewModel : ViewModelBase
         {
             IsUploading = false;
         }
+    }
+
+    /// <summary>
+    /// Lists an attachment uploaded before its entity is saved, to be linked on save.
+    /// </summary>
+    private void StagePendingAttachment(Guid attachmentId, string fileName, long size)
+    {
+        // Entity not saved yet - add as pending attachment
+        PendingAttachmentIds.Add(attachmentId);
+        var ext = Path.GetExtension(fileName).ToLowerInvariant();
+        var item = new AttachmentItemViewModel
+        {
+            Id = attachmentId,
+            FileName = fileName,
+            FileExtension = ext,
+            FormattedFileSize = Attachment.FormatFileSize(size),
+            IsImage = Attachment.ImageExtensions.Contains(ext),
+            IsPdf = ext.Equals(".pdf", StringComparison.OrdinalIgnoreCase),
+            UploadedAt = DateTime.UtcNow,
+            LinkType = DefaultLinkType
+        };
+        Attachments.Add(item);
+        OnPropertyChanged(nameof(AttachmentCount));
+        OnPropertyChanged(nameof(HasAttachments));
+        OnAttachmentAdded?.Invoke(item);
     }
 
     /// <summary>
@@ -581,24 +589,7 @@ public partial class AttachmentPanelViewModel : ViewModelBase
             }
             else
             {
-                // Entity not saved yet - add as pending attachment
-                PendingAttachmentIds.Add(attachmentId);
-                var ext = Path.GetExtension(fileName).ToLowerInvariant();
-                var item = new AttachmentItemViewModel
-                {
-                    Id = attachmentId,
-                    FileName = fileName,
-                    FileExtension = ext,
-                    FormattedFileSize = Attachment.FormatFileSize(fi.Length),
-                    IsImage = Attachment.ImageExtensions.Contains(ext),
-                    IsPdf = ext.Equals(".pdf", StringComparison.OrdinalIgnoreCase),
-                    UploadedAt = DateTime.UtcNow,
-                    LinkType = DefaultLinkType
-                };
-                Attachments.Add(item);
-                OnPropertyChanged(nameof(AttachmentCount));
-                OnPropertyChanged(nameof(HasAttachments));
-                OnAttachmentAdded?.Invoke(item);
+                StagePendingAttachment(attachmentId, fileName, fi.Length);
             }
         }
         catch (Exception ex)
