@@ -278,33 +278,10 @@ public class AutoCategorizeTransactionsCommandHandler
         // Normal category suggestions
         if (suggestion.IsNewCategorySuggestion && !string.IsNullOrWhiteSpace(suggestion.SuggestedCategoryName) && suggestion.SuggestedCategoryId == null)
         {
-            if (applyHighConfidence && suggestion.Confidence >= threshold)
-            {
-                return await ProcessNewCategorySuggestionAsync(transaction, suggestion, cancellationToken);
-            }
-
-            // Below the auto-apply threshold or with auto-apply off: store by name for user review
-            if (suggestion.Confidence >= _aiSettings.MinConfidenceThreshold)
-            {
-                transaction.SetAiSuggestionByName(
-                    suggestion.SuggestedCategoryName!,
-                    suggestion.SuggestedParentCategoryName,
-                    suggestion.Confidence,
-                    suggestion.ProviderName);
-
-                await _transactionRepository.UpdateAsync(transaction, cancellationToken);
-            }
-
-            return new TransactionCategorizationResultDto
-            {
-                TransactionId = transaction.Id.Value,
-                HasSuggestion = true,
-                WasApplied = false,
-                SuggestedCategoryName = suggestion.SuggestedCategoryFullPath,
-                Confidence = suggestion.Confidence,
-                ProviderName = suggestion.ProviderName,
-                IsNewCategorySuggestion = true
-            };
+            // Below the auto-apply threshold or with auto-apply off, no category is created and the
+            // name is stored for user review
+            return await ProcessNewCategorySuggestionAsync(
+                transaction, suggestion, applyHighConfidence && suggestion.Confidence >= threshold, cancellationToken);
         }
 
         if (!suggestion.SuggestedCategoryId.HasValue)
@@ -490,10 +467,11 @@ public class AutoCategorizeTransactionsCommandHandler
     private async Task<TransactionCategorizationResultDto> ProcessNewCategorySuggestionAsync(
         Transaction transaction,
         CategorizationSuggestionDto suggestion,
+        bool autoApply,
         CancellationToken cancellationToken)
     {
         // Check if we should auto-create categories
-        var shouldAutoCreate = _dbSettingsProvider.AllowAIToCreateCategories
+        var shouldAutoCreate = autoApply && _dbSettingsProvider.AllowAIToCreateCategories
             && suggestion.Confidence >= _aiSettings.MinConfidenceThreshold;
 
         if (shouldAutoCreate)
