@@ -168,6 +168,7 @@ public partial class BillRemindersViewModel : ViewModelBase, INavigationAware, I
         finally
         {
             IsLoading = false;
+            OnPropertyChanged(nameof(ShowEmptyState));
         }
     }
 
@@ -240,11 +241,23 @@ public partial class BillRemindersViewModel : ViewModelBase, INavigationAware, I
         };
 
         // Update collection
+        var selectedId = SelectedBill?.Id;
         Bills.Clear();
         foreach (var dto in filtered)
         {
             var vm = CreateItemViewModel(dto);
             Bills.Add(vm);
+        }
+
+        // Only a bill shown in the detail panel is carried over; a row merely selected in the grid
+        // does not open the panel.
+        if (selectedId != null && IsDetailPanelVisible)
+        {
+            var selectedDto = _allBills.FirstOrDefault(b => b.Id == selectedId);
+            if (selectedDto == null)
+                CloseDetailPanel();
+            else
+                SelectBill(Bills.FirstOrDefault(b => b.Id == selectedId) ?? CreateItemViewModel(selectedDto));
         }
 
         // HasBills and ShowEmptyState are computed properties and do not notify on their own, so
