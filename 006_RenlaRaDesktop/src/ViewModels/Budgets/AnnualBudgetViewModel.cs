@@ -267,6 +267,7 @@ public partial class AnnualBudgetViewModel : ViewModelBase, INavigationAware, IC
             // anything; the annual view is loaded here instead.
             if (SelectedBudget != null)
             {
+                SelectedYear = SelectedBudget.Year;
                 await LoadAnnualViewAsync();
             }
             else
@@ -304,13 +305,13 @@ public partial class AnnualBudgetViewModel : ViewModelBase, INavigationAware, IC
     }
 
     /// <summary>
-    /// This runs when SelectedBudget's handler writes SelectedYear, too. Re-selecting a plan that
-    /// is already selected raises no change, so the loop stops after one round.
+    /// This runs when SelectedBudget's handler writes SelectedYear, too. A year that already
+    /// matches the selected plan keeps that plan, so the loop stops after one round.
     /// </summary>
     partial void OnSelectedYearChanged(int value)
     {
         // When year changes manually, try to find a budget for that year
-        if (!IsLoading)
+        if (!IsLoading && SelectedBudget?.Year != value)
         {
             // Same order of preference as LoadAsync, minus its last fallback: an active plan for
             // the year first, then any plan for that year. A year with no plan clears the view
