@@ -22,9 +22,13 @@ public partial class BudgetWizardViewModel : ViewModelBase
     private const string DefaultMonthlyBudgetName = "Monthly Budget";
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(CanGoNext))]
+    [NotifyCanExecuteChangedFor(nameof(GoNextCommand))]
     private int _currentStep = 1;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(CanGoNext))]
+    [NotifyCanExecuteChangedFor(nameof(GoNextCommand))]
     private string _name = DefaultMonthlyBudgetName;
 
     [ObservableProperty]
@@ -65,6 +69,7 @@ public partial class BudgetWizardViewModel : ViewModelBase
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(CanGoNext))]
+    [NotifyCanExecuteChangedFor(nameof(GoNextCommand))]
     private bool _isProcessing;
 
     public int Count => 4;
@@ -75,7 +80,7 @@ public partial class BudgetWizardViewModel : ViewModelBase
     {
         _mediator = mediator;
         StartDate = DateOnly.FromDateTime(DateTime.Now);
-        GoNextCommand = new AsyncRelayCommand(GoNextAsync);
+        GoNextCommand = new AsyncRelayCommand(GoNextAsync, () => CanGoNext);
     }
 
     /// <summary>
@@ -102,7 +107,7 @@ public partial class BudgetWizardViewModel : ViewModelBase
             return;
         }
 
-        if (CurrentStep != 2)
+        if (CurrentStep != 2 || !CanGoNext)
         {
             return;
         }
