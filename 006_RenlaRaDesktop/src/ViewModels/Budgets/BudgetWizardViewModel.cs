@@ -474,6 +474,10 @@ public partial class BudgetWizardViewModel : ViewModelBase
                     SmartAllocation = null;
                 }
             }
+            else
+            {
+                SmartAllocation = null;
+            }
 
             // Get AI suggestions and insights
             if (UseAIEnhancement && IsAIAvailable && SpendingAnalysis.Categories.Count > 0)
@@ -498,6 +502,11 @@ public partial class BudgetWizardViewModel : ViewModelBase
                 {
                     IsAIProcessing = false;
                 }
+            }
+            else
+            {
+                AiSuggestions = null;
+                SpendingInsights = null;
             }
 
             // Notify UI that CanGoNext changed
