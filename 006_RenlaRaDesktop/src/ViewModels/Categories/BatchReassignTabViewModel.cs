@@ -222,6 +222,7 @@ public partial class BatchReassignTabViewModel : ViewModelBase
                     TransactionCount = result.SuccessCount,
                     Snapshot = new Dictionary<Guid, Guid>(result.UndoSnapshot)
                 });
+                RefreshUndoState();
             }
 
             ShowSuccess(
