@@ -26,7 +26,7 @@ public partial class CustomersViewModel : ViewModelBase, INavigationAware, ICach
 
     public bool HasCustomers => Customers.Count > 0;
     /// <summary>
-    /// This also depends on IsLoading, but it is only re-announced from ApplyFilterAndSort.
+    /// This also depends on IsLoading, so it is re-announced again when a load or search ends.
     /// </summary>
     public bool ShowEmptyState => !HasCustomers && !IsLoading;
 
@@ -197,6 +197,7 @@ public partial class CustomersViewModel : ViewModelBase, INavigationAware, ICach
         finally
         {
             IsLoading = false;
+            OnPropertyChanged(nameof(ShowEmptyState));
         }
     }
 
@@ -231,6 +232,7 @@ public partial class CustomersViewModel : ViewModelBase, INavigationAware, ICach
         finally
         {
             IsLoading = false;
+            OnPropertyChanged(nameof(ShowEmptyState));
         }
     }
 
@@ -257,13 +259,28 @@ public partial class CustomersViewModel : ViewModelBase, INavigationAware, ICach
             _ => filtered.OrderBy(c => c.Name)
         };
 
-        // The item view models are rebuilt from scratch. After this, a previous SelectedCustomer
-        // instance is no longer part of Customers.
+        // The item view models are rebuilt from scratch, so SelectedCustomer is moved below to the
+        // new instance with the same Id, or the detail panel closes when that customer is gone.
+        var selectedId = SelectedCustomer?.Id;
         Customers.Clear();
         foreach (var dto in filtered)
         {
             var itemVm = CreateItemViewModel(dto);
             Customers.Add(itemVm);
+        }
+
+        if (selectedId != null)
+        {
+            var match = Customers.FirstOrDefault(c => c.Id == selectedId);
+            if (match != null)
+            {
+                match.IsSelected = true;
+                SelectedCustomer = match;
+            }
+            else
+            {
+                CloseDetailPanel();
+            }
         }
 
         // HasCustomers and ShowEmptyState are computed properties, so change notification has to
@@ -409,9 +426,14 @@ public partial class CustomersViewModel : ViewModelBase, INavigationAware, ICach
 
     /// <summary>
     /// This is async void because it is assigned as an item callback. Every exception is caught
-    /// here, so none escapes to the caller.
+    /// in ReactivateCustomerAsync, so none escapes to the caller.
     /// </summary>
     private async void ReactivateCustomer(CustomerItemViewModel customer)
+    {
+        await ReactivateCustomerAsync(customer);
+    }
+
+    private async Task ReactivateCustomerAsync(CustomerItemViewModel customer)
     {
         try
         {
@@ -431,7 +453,7 @@ public partial class CustomersViewModel : ViewModelBase, INavigationAware, ICach
     {
         if (SelectedCustomer != null)
         {
-            await Task.Run(() => ReactivateCustomer(SelectedCustomer));
+            await ReactivateCustomerAsync(SelectedCustomer);
         }
     }
 
