@@ -118,8 +118,7 @@ public partial class UpcomingScheduledWidgetViewModel : ViewModelBase
             OnPropertyChanged(nameof(HasUpcoming));
             OnPropertyChanged(nameof(HasOverdue));
             // ShowEmptyState also reads IsLoading, which is still true at this point; the finally
-            // block sets IsLoading to false without re-raising this, so the empty state relies on
-            // a separate notification for IsLoading.
+            // block re-raises it after IsLoading is set to false.
             OnPropertyChanged(nameof(ShowEmptyState));
         }
         catch (Exception ex)
@@ -130,6 +129,7 @@ public partial class UpcomingScheduledWidgetViewModel : ViewModelBase
         finally
         {
             IsLoading = false;
+            OnPropertyChanged(nameof(ShowEmptyState));
         }
     }
 
