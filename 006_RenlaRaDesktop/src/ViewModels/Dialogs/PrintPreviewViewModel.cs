@@ -231,23 +231,44 @@ public partial class PrintPreviewViewModel : ViewModelBase
     {
         IsLoading = true;
         StatusMessage = "Generating preview...";
+        var superseded = false;
 
         try
         {
+            byte[]? pdfBytes = null;
+            List<SKBitmap>? pageImages = null;
             await Task.Run(() =>
             {
                 // This runs on a worker thread, so the document's PDF generation never blocks the
                 // UI.
-                _pdfBytes = _document.GetPdfBytes();
+                pdfBytes = _document.GetPdfBytes();
 
                 // The OS checks match the SupportedOSPlatform attributes on RenderPdfPages. On
                 // other platforms _pageImages stays null and no image is shown.
-                if (_pdfBytes is { Length: > 0 } &&
+                if (pdfBytes is { Length: > 0 } &&
                     (OperatingSystem.IsWindows() || OperatingSystem.IsLinux() || OperatingSystem.IsMacOS()))
                 {
-                    _pageImages = RenderPdfPages(_pdfBytes);
+                    pageImages = RenderPdfPages(pdfBytes);
                 }
             });
+
+            // A regeneration that has already produced its output owns the page state and the
+            // loading flag, so this run's output is discarded.
+            if (_pdfBytes != null)
+            {
+                superseded = true;
+                if (pageImages != null)
+                {
+                    foreach (var bmp in pageImages)
+                    {
+                        bmp.Dispose();
+                    }
+                }
+                return;
+            }
+
+            _pdfBytes = pdfBytes;
+            _pageImages = pageImages;
 
             // With no PDF bytes, TotalPages and CurrentPage keep their initial value of 1.
             if (_pdfBytes == null || _pdfBytes.Length == 0)
@@ -269,7 +290,10 @@ public partial class PrintPreviewViewModel : ViewModelBase
         }
         finally
         {
-            IsLoading = false;
+            if (!superseded)
+            {
+                IsLoading = false;
+            }
         }
     }
 
