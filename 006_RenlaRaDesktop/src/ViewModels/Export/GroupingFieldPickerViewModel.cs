@@ -287,9 +287,13 @@ public partial class GroupingFieldPickerViewModel : ObservableObject
         _suppressCascadeNotification = true;
         try
         {
-            if (value is null)
+            if (value is null || string.Equals(GroupLevel2Field?.Key, value.Key, StringComparison.OrdinalIgnoreCase))
             {
                 GroupLevel2Field = null;
+                GroupLevel3Field = null;
+            }
+            else if (string.Equals(GroupLevel3Field?.Key, value.Key, StringComparison.OrdinalIgnoreCase))
+            {
                 GroupLevel3Field = null;
             }
             // Rebuild even when value is non-null, because the key excluded from levels 2 and 3
@@ -318,7 +322,7 @@ public partial class GroupingFieldPickerViewModel : ObservableObject
         _suppressCascadeNotification = true;
         try
         {
-            if (value is null)
+            if (value is null || string.Equals(GroupLevel3Field?.Key, value.Key, StringComparison.OrdinalIgnoreCase))
             {
                 // This assignment re-enters OnGroupLevel3FieldChanged. The flag is already true,
                 // so that handler's event is held back.
