@@ -34,6 +34,7 @@ public partial class AccountSelectionStepViewModel : ViewModelBase
     private bool _createNewAccount;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(ShowTip))]
     private string? _tipMessage;
 
     /// <summary>
@@ -85,9 +86,12 @@ public partial class AccountSelectionStepViewModel : ViewModelBase
         // Clear manual selection to allow auto-selection by balance match
         SelectedAccount = null;
 
+        // A new non-null file already starts the load through OnImportFileChanged
+        var hookLoads = importFile != null && !EqualityComparer<ImportFileInfo?>.Default.Equals(ImportFile, importFile);
         ImportFile = importFile;
         // Load accounts asynchronously, then auto-select
-        _ = LoadAndAutoSelectAsync();
+        if (!hookLoads)
+            _ = LoadAndAutoSelectAsync();
     }
 
     /// <summary>
@@ -108,7 +112,7 @@ public partial class AccountSelectionStepViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// When this runs for a new file, the load starts before the caller's own explicit load.
+    /// For a new file this starts the load, and Initialize then skips its own load.
     /// </summary>
     partial void OnImportFileChanged(ImportFileInfo? value)
     {
