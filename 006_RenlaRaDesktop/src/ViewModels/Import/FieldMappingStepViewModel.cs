@@ -117,6 +117,9 @@ public partial class FieldMappingStepViewModel : ViewModelBase
     {
         AvailableColumns.Clear();
         PreviewRows.Clear();
+        DateColumn = PayeeColumn = AmountColumn = DebitColumn = CreditColumn = null;
+        CategoryColumn = MemoColumn = CheckNumberColumn = ReferenceIdColumn = null;
+        UseSeparateDebitCredit = false;
 
         // The file's first row names the columns and the next three rows are shown as a preview.
         var rows = new List<string[]>();
