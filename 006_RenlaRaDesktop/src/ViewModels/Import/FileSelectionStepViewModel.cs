@@ -26,6 +26,7 @@ public partial class FileSelectionStepViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(CanProceed))]
     [NotifyPropertyChangedFor(nameof(ShowHelpParseButton))]
     [NotifyPropertyChangedFor(nameof(IsPdfWithNoTransactions))]
+    [NotifyCanExecuteChangedFor(nameof(OpenTemplateEditorCommand))]
     private ImportFileInfo? _selectedFile;
 
     [ObservableProperty]
