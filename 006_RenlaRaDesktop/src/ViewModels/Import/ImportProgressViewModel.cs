@@ -46,6 +46,7 @@ public partial class ImportProgressViewModel : ViewModelBase
     private decimal _finalBalance;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(PhaseText))]
     private string _statusMessage = string.Empty;
 
     // === Computed Properties ===
@@ -56,8 +57,8 @@ public partial class ImportProgressViewModel : ViewModelBase
     public bool HasError => Phase == ImportPhase.Error;
 
     /// <summary>
-    /// While importing, the live StatusMessage is shown, but changing StatusMessage alone does not
-    /// raise a PhaseText change; only a Phase change does.
+    /// While importing, the live StatusMessage is shown; a change to either Phase or StatusMessage
+    /// raises a PhaseText change.
     /// </summary>
     public string PhaseText => Phase switch
     {
