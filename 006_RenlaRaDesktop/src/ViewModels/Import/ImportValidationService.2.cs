@@ -411,10 +411,10 @@ public static class ImportValidationService
         var debits = transactions.Where(t => t.Amount < 0).Sum(t => t.Amount);
 
         // Apply flip signs to debits if needed
-        var actualChange = credits - debits;
+        var actualChange = credits + debits;
         if (flipSigns)
         {
-            actualChange = credits + debits; // Flip debits sign
+            actualChange = credits - debits; // Flip debits sign
         }
 
         // Calculate difference
@@ -531,7 +531,7 @@ public static class ImportValidationService
 
         return (
             isInverted,
-            transactions.Count(t => t.Amount < 0 && t.Amount > 0), // Same-sign count as proxy
+            count(t => t.Amount > 0), // Same-sign count as proxy
             isInverted 
                 ? $"Net is positive ({net:C}) - consider negating all transactions"
                 : $"Net is negative ({net:C}) - healthy for typical spending",
