@@ -1166,12 +1166,12 @@ public partial class PreviewStepViewModel : ViewModelBase
                                 AvailableCategories.FirstOrDefault(c =>
                                     suggestedName.Contains(c, StringComparison.OrdinalIgnoreCase));
 
-                            // The matched category's id is taken from the suggestion, not looked
-                            // up from the name.
+                            // The matched category's id is looked up from its name, falling back
+                            // to the suggestion's id when the name has no known id.
                             if (matchedCategory != null)
                             {
                                 row.Category = matchedCategory;
-                                row.CategoryId = suggestion.SuggestedCategoryId;
+                                row.CategoryId = _categoryIdsByName.TryGetValue(matchedCategory, out var matchedId) ? matchedId : suggestion.SuggestedCategoryId;
                                 row.HasAISuggestion = true;
                                 // The provider label records that web research contributed to the
                                 // suggestion.
@@ -1347,7 +1347,7 @@ public partial class PreviewStepViewModel : ViewModelBase
                     if (matchedCategory != null)
                     {
                         row.Category = matchedCategory;
-                        row.CategoryId = suggestion.SuggestedCategoryId;
+                        row.CategoryId = _categoryIdsByName.TryGetValue(matchedCategory, out var matchedId) ? matchedId : suggestion.SuggestedCategoryId;
                         row.HasAISuggestion = true;
                         row.CategorizationProvider = suggestion.ProviderName;
                         row.CategorizationTier = suggestion.ProviderTier;
