@@ -119,10 +119,10 @@ public partial class QboAccountMappingStepViewModel : ViewModelBase
     private void UpdateCounts()
     {
         var allMappings = BankAccounts.Concat(CreditCards).Concat(OtherAccounts);
-        SelectedAccountCount = allMappings.Count(m => m.IsSelected);
+        SelectedAccountCount = allMappings.Count(m => m.IsSelected && m.Action != AccountMappingAction.Skip);
         // Enumerable.Sum over int is checked, so a combined transaction count above int.MaxValue
         // throws OverflowException instead of wrapping.
-        SelectedTransactionCount = allMappings.Where(m => m.IsSelected).Sum(m => m.TransactionCount);
+        SelectedTransactionCount = allMappings.Where(m => m.IsSelected && m.Action != AccountMappingAction.Skip).Sum(m => m.TransactionCount);
     }
 
     [RelayCommand]
