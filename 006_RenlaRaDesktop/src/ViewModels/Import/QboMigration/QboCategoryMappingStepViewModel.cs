@@ -88,6 +88,8 @@ public partial class QboCategoryMappingStepViewModel : ViewModelBase
         IncomeCategories = [];
         FilteredExpenseCategories = [];
         FilteredIncomeCategories = [];
+        MappingActions = new ObservableCollection<CategoryMappingAction>(Enum.GetValues<CategoryMappingAction>());
+        AvailableCategoryTypes = Enum.GetValues<CategoryType>();
     }
 
     #endregion
