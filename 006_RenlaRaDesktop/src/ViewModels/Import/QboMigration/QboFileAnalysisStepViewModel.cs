@@ -24,6 +24,7 @@ public partial class QboFileAnalysisStepViewModel : ViewModelBase
     /// The accounts parser is created here with a null argument rather than injected.
     /// </summary>
     private readonly QboAccountsExcelParser _accountsParser = new(null);
+    private int _analysisVersion;
 
     public IReadOnlyList<QboExportedAccountInfo> ParsedAccounts { get; private set; } =
         Array.Empty<QboExportedAccountInfo>();
@@ -37,6 +38,7 @@ public partial class QboFileAnalysisStepViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(HasValidTransactionFile))]
     [NotifyPropertyChangedFor(nameof(HasInvalidTransactionFile))]
     [NotifyPropertyChangedFor(nameof(CanAnalyze))]
+    [NotifyCanExecuteChangedFor(nameof(AnalyzeFileCommand))]
     private string? _filePath;
 
     [ObservableProperty]
@@ -54,6 +56,7 @@ public partial class QboFileAnalysisStepViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(HasInvalidAccountsFile))]
     [NotifyPropertyChangedFor(nameof(CanProceed))]
     [NotifyPropertyChangedFor(nameof(CanAnalyze))]
+    [NotifyCanExecuteChangedFor(nameof(AnalyzeFileCommand))]
     private string? _accountsFilePath;
 
     [ObservableProperty]
@@ -67,6 +70,7 @@ public partial class QboFileAnalysisStepViewModel : ViewModelBase
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(CanProceed))]
+    [NotifyCanExecuteChangedFor(nameof(AnalyzeFileCommand))]
     private bool _isAnalyzing;
 
     [ObservableProperty]
@@ -84,6 +88,7 @@ public partial class QboFileAnalysisStepViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(CanAnalyze))]
     [NotifyPropertyChangedFor(nameof(HasValidTransactionFile))]
     [NotifyPropertyChangedFor(nameof(HasInvalidTransactionFile))]
+    [NotifyCanExecuteChangedFor(nameof(AnalyzeFileCommand))]
     private bool _transactionFileIsValid;
 
     [ObservableProperty]
@@ -97,6 +102,7 @@ public partial class QboFileAnalysisStepViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(CanAnalyze))]
     [NotifyPropertyChangedFor(nameof(HasValidAccountsFile))]
     [NotifyPropertyChangedFor(nameof(HasInvalidAccountsFile))]
+    [NotifyCanExecuteChangedFor(nameof(AnalyzeFileCommand))]
     private bool _accountsFileIsValid;
 
     [ObservableProperty]
@@ -207,14 +213,15 @@ public partial class QboFileAnalysisStepViewModel : ViewModelBase
         TransactionFileWarnings = [];
         ErrorMessage = null;
         Analysis = null;
-
-        // Get file size
-        var fileInfo = new FileInfo(path);
-        FileSize = FormatFileSize(fileInfo.Length);
+        _analysisVersion++;
 
         IsValidatingTransactionFile = true;
         try
         {
+            // Get file size
+            var fileInfo = new FileInfo(path);
+            FileSize = FormatFileSize(fileInfo.Length);
+
             var schema = QboTransactionDetailSchema.Default;
             // Format validation runs on a worker thread so the UI stays responsive while the
             // spreadsheet is read.
@@ -238,6 +245,10 @@ public partial class QboFileAnalysisStepViewModel : ViewModelBase
             if (CanAnalyze)
                 await AnalyzeFileAsync();
         }
+        catch (Exception ex)
+        {
+            TransactionFileValidationMessage = $"Error reading file: {ex.Message}";
+        }
         finally
         {
             IsValidatingTransactionFile = false;
@@ -253,12 +264,17 @@ public partial class QboFileAnalysisStepViewModel : ViewModelBase
 
         IsAnalyzing = true;
         ErrorMessage = null;
+        var version = _analysisVersion;
 
         try
         {
             // Analysis is stored even when it is not valid. HasAnalysis still stays false because
             // it requires IsValid.
-            Analysis = await _migrationService.AnalyzeTransactionDetailFileAsync(FilePath, AccountsFilePath);
+            var analysis = await _migrationService.AnalyzeTransactionDetailFileAsync(FilePath, AccountsFilePath);
+            // A run whose files were replaced or cleared meanwhile is discarded.
+            if (version != _analysisVersion)
+                return;
+            Analysis = analysis;
 
             // The next step is notified only for a valid result. Invalid results stay on this step
             // with an error message.
@@ -274,6 +290,8 @@ public partial class QboFileAnalysisStepViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
+            if (version != _analysisVersion)
+                return;
             ErrorMessage = $"Error analyzing file: {ex.Message}";
             // Clearing Analysis on an exception keeps HasAnalysis and CanProceed false.
             Analysis = null;
@@ -283,6 +301,8 @@ public partial class QboFileAnalysisStepViewModel : ViewModelBase
             // The flag is cleared in finally so a failed run does not leave the step stuck in the
             // analysing state.
             IsAnalyzing = false;
+            if (version != _analysisVersion && CanAnalyze)
+                await AnalyzeFileAsync();
         }
     }
 
@@ -298,6 +318,7 @@ public partial class QboFileAnalysisStepViewModel : ViewModelBase
         TransactionFileValidationMessage = null;
         TransactionFileWarnings = [];
         Analysis = null;
+        _analysisVersion++;
         ErrorMessage = null;
     }
 
@@ -341,6 +362,7 @@ public partial class QboFileAnalysisStepViewModel : ViewModelBase
         AccountsFileValidationMessage = null;
         ErrorMessage = null;
         Analysis = null;
+        _analysisVersion++;
 
         // Get file size
         var fileInfo = new FileInfo(path);
@@ -395,6 +417,8 @@ public partial class QboFileAnalysisStepViewModel : ViewModelBase
         AccountsFileIsValid = false;
         AccountsFileValidationMessage = null;
         ParsedAccounts = Array.Empty<QboExportedAccountInfo>();
+        Analysis = null;
+        _analysisVersion++;
     }
 
     private static string FormatFileSize(long bytes)
