@@ -176,10 +176,16 @@ public partial class QboImportProgressStepViewModel : ViewModelBase
         _stopwatch.Restart();
         StartElapsedTimer();
 
+        var runCts = _cancellationTokenSource;
         var progress = new Progress<MigrationProgressDto>(p =>
         {
-            // Dispatch to the UI thread before touching bound properties
-            Dispatcher.UIThread.Post(() => UpdateProgress(p));
+            // Dispatch to the UI thread before touching bound properties; reports that arrive
+            // after this run has finished are dropped
+            Dispatcher.UIThread.Post(() =>
+            {
+                if (ReferenceEquals(_cancellationTokenSource, runCts))
+                    UpdateProgress(p);
+            });
         });
 
         try
