@@ -242,6 +242,8 @@ public partial class TemplateEditorViewModel : ViewModelBase
     private double _currentImageHeight;
     private double _currentImageOffsetX;
     private double _currentImageOffsetY;
+    private double _selectionAnchorX;
+    private double _selectionAnchorY;
 
     /// <summary>
     /// Message shown in the capture toast.
@@ -974,8 +976,10 @@ public partial class TemplateEditorViewModel : ViewModelBase
         _currentImageOffsetX = offsetX;
         _currentImageOffsetY = offsetY;
 
-        // The starting point is held in SelectionLeft/Top, and UpdateSelection treats those as the
-        // anchor of the drag.
+        // The starting point is kept as the fixed anchor of the drag, which UpdateSelection reads
+        // on every move.
+        _selectionAnchorX = x;
+        _selectionAnchorY = y;
         SelectionLeft = x;
         SelectionTop = y;
         SelectionWidth = 0;
@@ -999,11 +1003,10 @@ public partial class TemplateEditorViewModel : ViewModelBase
             return;
         }
 
-        // The anchor is read again on every move, but SelectionLeft/Top change once the drag
-        // crosses left of or above the start point, so the anchor moves along with them after
-        // that.
-        var startX = SelectionLeft;
-        var startY = SelectionTop;
+        // The anchor is the fixed start point of the drag, so it stays put while SelectionLeft/Top
+        // follow the pointer past it.
+        var startX = _selectionAnchorX;
+        var startY = _selectionAnchorY;
 
         // Calculate width/height (can be negative if dragging up/left)
         if (x < startX)
@@ -1013,6 +1016,7 @@ public partial class TemplateEditorViewModel : ViewModelBase
         }
         else
         {
+            SelectionLeft = startX;
             SelectionWidth = x - startX;
         }
 
@@ -1023,6 +1027,7 @@ public partial class TemplateEditorViewModel : ViewModelBase
         }
         else
         {
+            SelectionTop = startY;
             SelectionHeight = y - startY;
         }
     }
