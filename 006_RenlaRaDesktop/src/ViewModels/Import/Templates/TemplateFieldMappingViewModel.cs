@@ -141,12 +141,11 @@ public partial class TemplateFieldMappingViewModel : ViewModelBase
     /// </summary>
     public FieldMapping ToFieldMapping()
     {
-        // Stays null unless the method is Coordinate and the region is off the origin; a region at
-        // X = 0, Y = 0 is dropped even when it has a size.
+        // Stays null unless the method is Coordinate and the region has a position or a size.
         CoordinateRegion coordinates = null;
         if (Method == ExtractionMethod.Coordinate)
         {
-            if (X > 0 || Y > 0)
+            if (X > 0 || Y > 0 || Width > 0 || Height > 0)
             {
                 coordinates = new CoordinateRegion
                 {
