@@ -46,13 +46,19 @@ public partial class HoldingDialogViewModel : ViewModelBase {
     [ObservableProperty]
     private bool _isManualHolding = true;
     private bool _dataLoaded;
+    private string? _sharesText;
+    private string? _pricePerShareText;
     /// <summary>
     /// Shares as text for TextBox binding (avoids NumericUpDown value culture issues).
     /// </summary>
     public string SharesText {
         get {
-            // Zero shows as an empty box rather than "0". On read-back, empty text maps to 0
-            // again, so the two directions agree.
+            // Zero shows as an empty box rather than "0", unless the user typed it. On read-back,
+            // empty text maps to 0 again, so the two directions agree.
+            if (_sharesText is not null && decimal.TryParse(_sharesText, out var typed) && typed == Shares) {
+                return _sharesText;
+            }
+
             if (Shares == 0) {
                 return string.Empty;
             }
@@ -64,9 +70,11 @@ public partial class HoldingDialogViewModel : ViewModelBase {
         // input. The parse uses the current culture.
         set {
             if (string.IsNullOrWhiteSpace(value)) {
+                _sharesText = null;
                 Shares = 0;
             }
             else if (decimal.TryParse(value, out var result) && result >= 0) {
+                _sharesText = value;
                 Shares = result;
             }
 
@@ -79,6 +87,10 @@ public partial class HoldingDialogViewModel : ViewModelBase {
     /// </summary>
     public string PricePerShareText {
         get {
+            if (_pricePerShareText is not null && decimal.TryParse(_pricePerShareText, out var typed) && typed == PricePerShare) {
+                return _pricePerShareText;
+            }
+
             if (PricePerShare == 0) {
                 return string.Empty;
             }
@@ -89,9 +101,11 @@ public partial class HoldingDialogViewModel : ViewModelBase {
         // box reverts.
         set {
             if (string.IsNullOrWhiteSpace(value)) {
+                _pricePerShareText = null;
                 PricePerShare = 0;
             }
             else if (decimal.TryParse(value, out var result) && result >= 0) {
+                _pricePerShareText = value;
                 PricePerShare = result;
             }
 
@@ -184,8 +198,8 @@ public partial class HoldingDialogViewModel : ViewModelBase {
                 Accounts.Add(fallbackAccount);
                 SelectedAccount = fallbackAccount;
             }
-            // Stays null when the security is not in the active list, which keeps Save disabled
-            // until the user picks one.
+            // Stays null when the security is not in the active list. Where the security can be
+            // changed, that keeps Save disabled until the user picks one.
             SelectedSecurity = Securities.FirstOrDefault(s => s.Id == holding.SecurityId);
             OnPropertyChanged(nameof(SharesText));
             OnPropertyChanged(nameof(PricePerShareText));
@@ -244,7 +258,7 @@ public partial class HoldingDialogViewModel : ViewModelBase {
             return false;
         }
 
-        if (SelectedSecurity == null) {
+        if (SelectedSecurity == null && CanChangeAccountSecurity) {
             return false;
         }
 
@@ -272,7 +286,7 @@ public partial class HoldingDialogViewModel : ViewModelBase {
             return false;
         }
 
-        if (SelectedSecurity == null) {
+        if (SelectedSecurity == null && CanChangeAccountSecurity) {
             ValidationError = "Please select a security.";
             return false;
         }
