@@ -24,6 +24,7 @@ public partial class InvestmentTransactionsViewModel : ViewModelBase, INavigatio
     /// re-filter this list without a reload.
     /// </summary>
     private List<InvestmentTransactionDto> _allTransactions = [];
+    private int _loadVersion;
 
     public ObservableCollection<InvestmentTransactionItemViewModel> Transactions { get; } = [];
     public ObservableCollection<AccountFilterItem> AccountFilters { get; } = [];
@@ -87,8 +88,7 @@ public partial class InvestmentTransactionsViewModel : ViewModelBase, INavigatio
 
     public bool HasTransactions => Transactions.Count > 0;
     /// <summary>
-    /// Depends on IsLoading, but is only re-raised from ApplyFilterAndSort. It can stay stale while
-    /// IsLoading changes on its own.
+    /// Depends on IsLoading, and is re-raised from ApplyFilterAndSort and when a load ends.
     /// </summary>
     public bool ShowEmptyState => !HasTransactions && !IsLoading;
 
@@ -115,6 +115,7 @@ public partial class InvestmentTransactionsViewModel : ViewModelBase, INavigatio
     [RelayCommand]
     private async Task LoadTransactionsAsync()
     {
+        var version = ++_loadVersion;
         IsLoading = true;
         ClearError();
 
@@ -133,6 +134,7 @@ public partial class InvestmentTransactionsViewModel : ViewModelBase, INavigatio
             };
 
             var transactions = await _mediator.Send(query);
+            if (version != _loadVersion) return;
             // Materialized so repeated filtering does not re-enumerate the query result.
             _allTransactions = transactions.ToList();
 
@@ -141,11 +143,15 @@ public partial class InvestmentTransactionsViewModel : ViewModelBase, INavigatio
         }
         catch (Exception ex)
         {
-            SetError($"Failed to load transactions: {ex.Message}");
+            if (version == _loadVersion) SetError($"Failed to load transactions: {ex.Message}");
         }
         finally
         {
-            IsLoading = false;
+            if (version == _loadVersion)
+            {
+                IsLoading = false;
+                OnPropertyChanged(nameof(ShowEmptyState));
+            }
         }
     }
 
@@ -380,7 +386,7 @@ public partial class InvestmentTransactionsViewModel : ViewModelBase, INavigatio
     /// <summary>
     /// Account, security and date filters are applied by the query, so changing them reloads from
     /// the mediator. Type, search and sort only re-filter the cached list. ClearFilters can trigger
-    /// up to four overlapping reloads, one per server-side property it changes.
+    /// up to four reloads, one per server-side property it changes; only the latest is applied.
     /// </summary>
     partial void OnSelectedAccountChanged(AccountFilterItem? value) => _ = LoadTransactionsAsync();
     partial void OnSelectedSecurityChanged(SecurityFilterItem? value) => _ = LoadTransactionsAsync();
