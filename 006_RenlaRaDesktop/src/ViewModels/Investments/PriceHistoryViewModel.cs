@@ -206,6 +206,12 @@ public partial class PriceHistoryViewModel : ViewModelBase, INavigationAware
     /// </summary>
     private async Task LoadPriceHistoryForNewSecurityAsync()
     {
+        // Drop the previous security's data so it is never shown as this one's
+        this.Records.Clear();
+        this.ChartSeries.Clear();
+        this.XAxes[0] = new Axis();
+        this.UpdateStats();
+
         // Always reset both dates so the query is truly unbounded
         this.FilterFromDate = null;
         this.FilterToDate = null;
@@ -405,18 +411,17 @@ public partial class PriceHistoryViewModel : ViewModelBase, INavigationAware
 
     private void BuildCandlestickChart(List<PriceHistoryDto> sortedRecords)
     {
-        // FinancialPoint takes high, open, close, low in that order, which differs from the usual
+        // FinancialPointI takes high, open, close, low in that order, which differs from the usual
         // OHLC order. Missing high or low values fall back to the close so each candle can still
         // be built.
-        var values = sortedRecords.Select(r => new FinancialPoint(
-            r.PriceDate,
+        var values = sortedRecords.Select(r => new FinancialPointI(
             (double)(r.HighPrice ?? r.ClosePrice),    // High
             (double)(r.OpenPrice ?? r.ClosePrice),     // Open
             (double)(r.ClosePrice),                     // Close
             (double)(r.LowPrice ?? r.ClosePrice))       // Low
         ).ToArray();
 
-        this.ChartSeries.Add(new CandlesticksSeries<FinancialPoint>
+        this.ChartSeries.Add(new CandlesticksSeries<FinancialPointI>
         {
             Name = "OHLC",
             Values = values,
