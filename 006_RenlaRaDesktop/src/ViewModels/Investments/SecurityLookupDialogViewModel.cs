@@ -183,6 +183,7 @@ public partial class SecurityLookupDialogViewModel : ViewModelBase
         finally
         {
             IsLoading = false;
+            OnPropertyChanged(nameof(ShowNoResults));
         }
     }
 
