@@ -205,6 +205,7 @@ public partial class GeneratedInvoicesViewModel : ViewModelBase, INavigationAwar
             // Runs on every exit path, including the not-found return, so the loading state always
             // clears.
             IsLoading = false;
+            OnPropertyChanged(nameof(ShowEmptyState));
         }
     }
 
