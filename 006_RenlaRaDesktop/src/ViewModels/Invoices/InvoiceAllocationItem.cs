@@ -5,7 +5,9 @@ namespace RenlaRa.Desktop.ViewModels.Invoices;
 public partial class InvoiceAllocationItem : ObservableObject
 {
     [ObservableProperty] public partial bool IsSelected { get; set; }
-    [ObservableProperty] public partial decimal ApplyAmount { get; set; }
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(FormattedApply))]
+    public partial decimal ApplyAmount { get; set; }
 
     public Guid    InvoiceId     { get; init; }
     public string  InvoiceNumber { get; init; } = string.Empty;
