@@ -30,6 +30,7 @@ public partial class InvoiceEditorViewModel : ViewModelBase, INavigationAware, I
     private readonly IInvoicePdfService _pdfService;
     private readonly ICacheInvalidationService? _cacheInvalidationService;
     private bool _needsReload;
+    private InvoiceLineItemViewModel? _editingLineItem;
 
     #region Observable Properties
 
@@ -371,6 +372,9 @@ public partial class InvoiceEditorViewModel : ViewModelBase, INavigationAware, I
     [RelayCommand]
     private async Task InitializeNewInvoiceAsync()
     {
+        // An invoice opened earlier is cleared, so saving creates a new one; a new invoice in
+        // progress keeps its customer and lines.
+        if (InvoiceId != null) ResetEditor();
         IsLoading = true;
         ClearError();
 
@@ -603,6 +607,7 @@ public partial class InvoiceEditorViewModel : ViewModelBase, INavigationAware, I
     [RelayCommand]
     private void AddLineItem()
     {
+        _editingLineItem = null;
         LineItemDialogViewModel = new LineItemDialogViewModel(_mediator)
         {
             OnSaved = OnLineItemSaved,
@@ -621,9 +626,9 @@ public partial class InvoiceEditorViewModel : ViewModelBase, INavigationAware, I
     {
         CloseLineItemDialog();
 
-        // Items not yet saved carry Guid.Empty and never match, so each one saved from the dialog
-        // is appended as new.
-        var existing = LineItems.FirstOrDefault(li => li.Id == lineItem.Id && lineItem.Id != Guid.Empty);
+        // Items not yet saved carry Guid.Empty and match only the item opened for editing;
+        // otherwise each one saved from the dialog is appended as new.
+        var existing = LineItems.FirstOrDefault(li => li.Id == lineItem.Id && (lineItem.Id != Guid.Empty || li == _editingLineItem));
 
         if (existing != null)
         {
@@ -906,6 +911,7 @@ public partial class InvoiceEditorViewModel : ViewModelBase, INavigationAware, I
     {
         if (lineItem == null) return;
 
+        _editingLineItem = lineItem;
         LineItemDialogViewModel = new LineItemDialogViewModel(_mediator)
         {
             OnSaved = OnLineItemSaved,
