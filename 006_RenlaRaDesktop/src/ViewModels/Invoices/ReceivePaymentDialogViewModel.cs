@@ -29,6 +29,7 @@ public partial class ReceivePaymentDialogViewModel : ViewModelBase
 {
     private readonly IMediator _mediator;
     private bool _isUpdatingTotal;
+    private int _invoiceLoadVersion;
 
     public ReceivePaymentDialogViewModel(IMediator mediator, IAttachmentStorageService? storageService = null)
     {
@@ -242,6 +243,7 @@ public partial class ReceivePaymentDialogViewModel : ViewModelBase
 
     private async Task LoadOutstandingInvoicesAsync(CustomerLookupDto? customer)
     {
+        var version = ++_invoiceLoadVersion;
         foreach (var item in InvoiceAllocations)
             item.PropertyChanged -= OnAllocationChanged;
         InvoiceAllocations.Clear();
@@ -251,6 +253,8 @@ public partial class ReceivePaymentDialogViewModel : ViewModelBase
         try
         {
             var invoices = await _mediator.Send(new GetOutstandingInvoicesByCustomerQuery(customer.Id));
+            if (version != _invoiceLoadVersion)
+                return;
             foreach (var invoice in invoices.OrderBy(i => i.DueDate))
             {
                 var item = new InvoiceAllocationItem
