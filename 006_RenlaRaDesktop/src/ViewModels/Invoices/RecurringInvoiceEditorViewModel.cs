@@ -1027,6 +1027,7 @@ public partial class RecurringInvoiceEditorViewModel : ViewModelBase, INavigatio
     [RelayCommand]
     private void AddLineItem()
     {
+        _editingLineItem = null;
         LineItemDialogViewModel = new RecurringLineItemDialogViewModel(_mediator)
         {
             OnSaved = OnLineItemSaved,
@@ -1035,6 +1036,8 @@ public partial class RecurringInvoiceEditorViewModel : ViewModelBase, INavigatio
         LineItemDialogViewModel.InitializeCommand.ExecuteAsync(null);
         IsLineItemDialogOpen = true;
     }
+
+    private RecurringInvoiceLineItemViewModel? _editingLineItem;
 
     private async void OnLineItemSaved(RecurringInvoiceLineItemViewModel lineItem)
     {
@@ -1081,7 +1084,9 @@ public partial class RecurringInvoiceEditorViewModel : ViewModelBase, INavigatio
         // The Guid.Empty check stops an unsaved new line from matching another unsaved line, which
         // would also have an empty Id. Without it, the new line would replace that row instead of
         // being added.
-        var existingItem = LineItems.FirstOrDefault(li => li.Id == lineItem.Id && lineItem.Id != Guid.Empty);
+        var existingItem = LineItems.FirstOrDefault(li => li.Id == lineItem.Id && lineItem.Id != Guid.Empty)
+            ?? (_editingLineItem != null && LineItems.Contains(_editingLineItem) ? _editingLineItem : null);
+        _editingLineItem = null;
         if (existingItem != null)
         {
             var index = LineItems.IndexOf(existingItem);
@@ -1166,6 +1171,7 @@ public partial class RecurringInvoiceEditorViewModel : ViewModelBase, INavigatio
     private void EditLineItem(RecurringInvoiceLineItemViewModel lineItem)
     {
         if (lineItem == null) return;
+        _editingLineItem = lineItem;
 
         LineItemDialogViewModel = new RecurringLineItemDialogViewModel(_mediator)
         {
