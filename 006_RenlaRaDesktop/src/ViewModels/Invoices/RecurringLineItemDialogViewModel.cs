@@ -22,6 +22,7 @@ public partial class RecurringLineItemDialogViewModel : ViewModelBase
     private string _serviceSearchText = string.Empty;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasSelectedService))]
     private Guid? _selectedServiceId;
 
     [ObservableProperty]
