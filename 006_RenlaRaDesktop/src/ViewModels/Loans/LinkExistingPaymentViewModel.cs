@@ -6,6 +6,7 @@ using Microsoft.Extensions.Logging;
 using RenlaRa.Application.Accounts.Queries.GetAllAccounts;
 using RenlaRa.Application.Banking.Commands;
 using RenlaRa.Application.Transactions.Commands.CreateTransaction;
+using RenlaRa.Application.Transactions.Commands.DeleteTransaction;
 using RenlaRa.Application.Transactions.Queries.SearchTransactions;
 using RenlaRa.Desktop.Services;
 using RenlaRa.Desktop.ViewModels.Transactions;
@@ -196,6 +197,7 @@ public partial class LinkExistingPaymentViewModel : ViewModelBase
         {
             var linked = 0;
             var total = selected.Count;
+            var failed = 0;
 
             foreach (var item in selected)
             {
@@ -214,7 +216,7 @@ public partial class LinkExistingPaymentViewModel : ViewModelBase
                     AutoCategorize = false
                 });
                 // The loan transaction is created before the match is confirmed. If the confirm
-                // call fails, it stays in place unlinked, and the loop keeps going.
+                // call fails, it is deleted again, and the loop keeps going.
                 var loanTxnId = await _mediator.Send(createCmd);
 
                 // Step 2: Confirm the transfer match (marks both as linked, no new transfer transaction)
@@ -223,11 +225,13 @@ public partial class LinkExistingPaymentViewModel : ViewModelBase
                     OutgoingTransactionId: item.Id,
                     IncomingTransactionId: loanTxnId));
 
-                // A failed match is only logged. It still counts toward the total reported as
-                // linked below.
+                // A failed match is logged, its loan transaction removed, counted as failed and left selected.
                 if (!confirmResult.Success)
                 {
                     _logger?.LogWarning("[LinkPayment] Transfer link failed for {Id}: {Error}", item.Id, confirmResult.ErrorMessage);
+                    await _mediator.Send(new DeleteTransactionCommand(loanTxnId));
+                    failed++;
+                    continue;
                 }
 
                 // Update the search result to reflect the link
@@ -237,11 +241,14 @@ public partial class LinkExistingPaymentViewModel : ViewModelBase
                     item.Id, _loanAccountId, loanTxnId);
             }
 
-            StatusMessage = $"Linked {total} payment{(total == 1 ? "" : "s")} successfully.";
+            StatusMessage = failed == 0
+                ? $"Linked {total} payment{(total == 1 ? "" : "s")} successfully."
+                : $"Linked {total - failed} of {total} payments; {failed} failed to link.";
             // Caches are invalidated only when the whole loop finishes. If an exception stops it
             // partway, transactions already created stay in place and this step is skipped.
             _cacheInvalidationService?.InvalidateTransactions("LoanPaymentLinked");
-            OnLinked?.Invoke();
+            if (failed == 0)
+                OnLinked?.Invoke();
         }
         catch (Exception ex)
         {
