@@ -150,7 +150,9 @@ public partial class MarketplaceDashboardViewModel : ViewModelBase, INavigationA
 
             AccountSummaries.Clear();
             // With no accounts the summaries are only cleared, and PendingReconciliationCount
-            // keeps whatever value it had from an earlier load.
+            // is reset to zero.
+            if (!HasAccounts)
+                PendingReconciliationCount = 0;
             if (HasAccounts)
             {
                 var summaries = await _mediator.Send(new GetMarketplaceSummaryQuery());
