@@ -7,6 +7,7 @@ using RenlaRa.Application.Marketplace.Queries.GetMarketplaceInsights;
 using RenlaRa.Domain.Marketplace;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -342,11 +343,11 @@ public partial class MarketplaceFeeTrendsViewModel : ViewModelBase
         sb.AppendLine($"Marketplace Fee Trends Report: {periodStart:yyyy-MM-dd} to {periodEnd:yyyy-MM-dd}");
         sb.AppendLine();
 
-        // Numbers use the current culture; under a culture with comma decimals, such as 12,50, the
-        // value splits into an extra CSV column.
-        sb.AppendLine($"Total Fees,{Summary!.TotalFees:F2}");
-        sb.AppendLine($"Total Gross,{Summary.TotalGross:F2}");
-        sb.AppendLine($"Fees as % of Gross,{Summary.FeesAsPercentOfGross:F1}%");
+        // Numbers use the invariant culture, so decimals are written with a point and each value
+        // stays in one CSV column.
+        sb.AppendLine(CultureInfo.InvariantCulture, $"Total Fees,{Summary!.TotalFees:F2}");
+        sb.AppendLine(CultureInfo.InvariantCulture, $"Total Gross,{Summary.TotalGross:F2}");
+        sb.AppendLine(CultureInfo.InvariantCulture, $"Fees as % of Gross,{Summary.FeesAsPercentOfGross:F1}%");
         sb.AppendLine();
 
         sb.AppendLine("Fee Category,Current Period,% of Gross,Prior Period,Change %,Trend");
@@ -354,14 +355,14 @@ public partial class MarketplaceFeeTrendsViewModel : ViewModelBase
         {
             // Missing prior totals and changes are written as empty cells rather than zero, so "no
             // prior data" stays distinct from "no change".
-            sb.AppendLine($"{EscapeCsv(card.FeeCategory)},{card.CurrentPeriodTotal:F2},{card.PercentOfGross:F1}%,{card.PriorPeriodTotal?.ToString("F2") ?? ""},{(card.ChangePercent.HasValue ? card.ChangePercent.Value.ToString("F1") + "%" : "")},{card.TrendDirection}");
+            sb.AppendLine(CultureInfo.InvariantCulture, $"{EscapeCsv(card.FeeCategory)},{card.CurrentPeriodTotal:F2},{card.PercentOfGross:F1}%,{card.PriorPeriodTotal?.ToString("F2", CultureInfo.InvariantCulture) ?? ""},{(card.ChangePercent.HasValue ? card.ChangePercent.Value.ToString("F1", CultureInfo.InvariantCulture) + "%" : "")},{card.TrendDirection}");
         }
         sb.AppendLine();
 
         sb.AppendLine("Platform,Gross Sales,Total Fees,Effective Rate,Prior Rate,Rate Change");
         foreach (var platform in PlatformComparison)
         {
-            sb.AppendLine($"{EscapeCsv(platform.PlatformName)},{platform.GrossSales:F2},{platform.TotalFees:F2},{platform.EffectiveFeeRate:F2}%,{(platform.PriorEffectiveFeeRate.HasValue ? platform.PriorEffectiveFeeRate.Value.ToString("F2") + "%" : "")},{(platform.RateChangePercent.HasValue ? platform.RateChangePercent.Value.ToString("F1") + "%" : "")}");
+            sb.AppendLine(CultureInfo.InvariantCulture, $"{EscapeCsv(platform.PlatformName)},{platform.GrossSales:F2},{platform.TotalFees:F2},{platform.EffectiveFeeRate:F2}%,{(platform.PriorEffectiveFeeRate.HasValue ? platform.PriorEffectiveFeeRate.Value.ToString("F2", CultureInfo.InvariantCulture) + "%" : "")},{(platform.RateChangePercent.HasValue ? platform.RateChangePercent.Value.ToString("F1", CultureInfo.InvariantCulture) + "%" : "")}");
         }
 
         return sb.ToString();
