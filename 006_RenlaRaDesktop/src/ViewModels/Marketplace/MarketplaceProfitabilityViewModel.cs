@@ -12,6 +12,7 @@ using RenlaRa.Desktop.Services.Reporting.Documents;
 using RenlaRa.Domain.Marketplace;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -150,6 +151,13 @@ public partial class MarketplaceProfitabilityViewModel : ViewModelBase
                 _defaultReturnOrder = null;
                 foreach (var ret in returnResult.Platforms)
                     ReturnImpact.Add(ret);
+            }
+            else
+            {
+                SkuProfitability.Clear();
+                _defaultSkuOrder = null;
+                ReturnImpact.Clear();
+                _defaultReturnOrder = null;
             }
 
             // Load insights
@@ -379,14 +387,14 @@ public partial class MarketplaceProfitabilityViewModel : ViewModelBase
 
     /// <summary>
     /// Writes one row: the per-channel values, then the value from Report.Total. F2 uses the
-    /// current culture, so a culture with comma decimals would add extra CSV columns.
+    /// invariant culture, so decimals always use a period and never add extra CSV columns.
     /// </summary>
     private void AppendRow(StringBuilder sb, string label, Func<ChannelProfitabilityDto, decimal> selector)
     {
         sb.Append(label);
         foreach (var ch in Report.Channels)
-            sb.Append($",{selector(ch):F2}");
-        sb.AppendLine($",{selector(Report.Total):F2}");
+            sb.Append($",{selector(ch).ToString("F2", CultureInfo.InvariantCulture)}");
+        sb.AppendLine($",{selector(Report.Total).ToString("F2", CultureInfo.InvariantCulture)}");
     }
 
     /// <summary>
