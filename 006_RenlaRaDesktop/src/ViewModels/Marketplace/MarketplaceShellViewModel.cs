@@ -52,10 +52,25 @@ public partial class MarketplaceShellViewModel : ViewModelBase, INavigationAware
 
     public void OnNavigatedFrom() { }
 
+    /// <summary>Loaded tabs that have not yet been refreshed for the current date mode.</summary>
+    private readonly HashSet<int> _staleTabs = new();
+
     partial void OnSelectedTabIndexChanged(int value)
     {
+        var wasStale = _staleTabs.Remove(value) && IsTabLoaded(value);
         EnsureTabLoaded(value);
+        if (wasStale)
+            RefreshActiveTab();
     }
+
+    private bool IsTabLoaded(int tabIndex) => tabIndex switch
+    {
+        0 => DashboardViewModel != null,
+        1 => FeeTrendsViewModel != null,
+        2 => ProfitabilityViewModel != null,
+        3 => TaxCenterViewModel != null,
+        _ => false
+    };
 
     /// <summary>
     /// Builds a tab's view model the first time its index is selected and never rebuilds it. Index
@@ -118,12 +133,14 @@ public partial class MarketplaceShellViewModel : ViewModelBase, INavigationAware
     {
         OnPropertyChanged(nameof(IsSettlementDateMode));
         OnPropertyChanged(nameof(IsSaleDateMode));
+        _staleTabs.UnionWith([1, 2, 3]);
+        _staleTabs.Remove(SelectedTabIndex);
         RefreshActiveTab();
     }
 
     /// <summary>
     /// Only the visible tab is told about a new date mode. Tabs that are loaded but not selected
-    /// get it on the next RefreshAllTabsAsync call. The health check takes no date mode and is
+    /// get it when next selected or on the next RefreshAllTabsAsync call. The health check takes no date mode and is
     /// never refreshed here.
     /// </summary>
     private void RefreshActiveTab()
@@ -243,6 +260,7 @@ public partial class MarketplaceShellViewModel : ViewModelBase, INavigationAware
     /// </summary>
     private Task RefreshAllTabsAsync()
     {
+        _staleTabs.Clear();
         DashboardViewModel?.OnNavigatedTo(null);
         FeeTrendsViewModel?.UpdateDateMode(DateMode);
         ProfitabilityViewModel?.UpdateDateMode(DateMode);
