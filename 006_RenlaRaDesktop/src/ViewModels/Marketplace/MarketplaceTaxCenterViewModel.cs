@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MediatR;
@@ -158,8 +159,8 @@ public partial class MarketplaceTaxCenterViewModel : ViewModelBase
 
             var csv = BuildCsvContent();
             await using var stream = await file.OpenWriteAsync();
-            // Amounts are written with F2 under the current culture, so in a culture that uses a
-            // comma decimal separator the numbers would split across CSV columns.
+            // Amounts are written with F2 under the invariant culture, so the decimal separator is
+            // always a period and the numbers stay in their own CSV columns.
             await using var writer = new System.IO.StreamWriter(stream, System.Text.Encoding.UTF8);
             await writer.WriteAsync(csv);
 
@@ -311,15 +312,15 @@ public partial class MarketplaceTaxCenterViewModel : ViewModelBase
         {
             csv.AppendLine("1099-K RECONCILIATION");
             csv.AppendLine("Item,Amount");
-            csv.AppendLine($"Gross Sales,{Reconciliation.GrossSales:F2}");
-            csv.AppendLine($"Less: Marketplace Fees,{Reconciliation.MarketplaceFees:F2}");
-            csv.AppendLine($"Less: Refunds Issued,{Reconciliation.RefundsIssued:F2}");
-            csv.AppendLine($"Less: Sales Tax Collected by Platform,{Reconciliation.SalesTaxCollectedByPlatform:F2}");
-            csv.AppendLine($"Less: Shipping Reimbursements,{Reconciliation.ShippingReimbursements:F2}");
-            csv.AppendLine($"Other Adjustments,{Reconciliation.OtherAdjustments:F2}");
-            csv.AppendLine($"Net Revenue,{Reconciliation.NetRevenue:F2}");
-            csv.AppendLine($"Difference Explained,{Reconciliation.DifferenceExplained:F2}");
-            csv.AppendLine($"Unreconciled Amount,{Reconciliation.UnreconciledAmount:F2}");
+            csv.AppendLine(CultureInfo.InvariantCulture, $"Gross Sales,{Reconciliation.GrossSales:F2}");
+            csv.AppendLine(CultureInfo.InvariantCulture, $"Less: Marketplace Fees,{Reconciliation.MarketplaceFees:F2}");
+            csv.AppendLine(CultureInfo.InvariantCulture, $"Less: Refunds Issued,{Reconciliation.RefundsIssued:F2}");
+            csv.AppendLine(CultureInfo.InvariantCulture, $"Less: Sales Tax Collected by Platform,{Reconciliation.SalesTaxCollectedByPlatform:F2}");
+            csv.AppendLine(CultureInfo.InvariantCulture, $"Less: Shipping Reimbursements,{Reconciliation.ShippingReimbursements:F2}");
+            csv.AppendLine(CultureInfo.InvariantCulture, $"Other Adjustments,{Reconciliation.OtherAdjustments:F2}");
+            csv.AppendLine(CultureInfo.InvariantCulture, $"Net Revenue,{Reconciliation.NetRevenue:F2}");
+            csv.AppendLine(CultureInfo.InvariantCulture, $"Difference Explained,{Reconciliation.DifferenceExplained:F2}");
+            csv.AppendLine(CultureInfo.InvariantCulture, $"Unreconciled Amount,{Reconciliation.UnreconciledAmount:F2}");
             csv.AppendLine();
         }
 
@@ -329,7 +330,7 @@ public partial class MarketplaceTaxCenterViewModel : ViewModelBase
             csv.AppendLine("Platform,Gross 1099-K,Fees,Refunds,Tax Collected,Net Revenue");
             foreach (var breakdown in PlatformBreakdowns)
             {
-                csv.AppendLine($"{EscapeCsv(breakdown.PlatformName)},{breakdown.Gross1099K:F2},{breakdown.Fees:F2},{breakdown.Refunds:F2},{breakdown.TaxCollected:F2},{breakdown.NetRevenue:F2}");
+                csv.AppendLine(CultureInfo.InvariantCulture, $"{EscapeCsv(breakdown.PlatformName)},{breakdown.Gross1099K:F2},{breakdown.Fees:F2},{breakdown.Refunds:F2},{breakdown.TaxCollected:F2},{breakdown.NetRevenue:F2}");
             }
             csv.AppendLine();
         }
@@ -341,7 +342,7 @@ public partial class MarketplaceTaxCenterViewModel : ViewModelBase
             foreach (var state in SalesTaxSummary)
             {
                 // A null state name is written as "Unknown" so the row still gets a first column.
-                csv.AppendLine($"{EscapeCsv(state.State ?? "Unknown")},{state.AmazonTax:F2},{state.ShopifyTax:F2},{state.EtsyTax:F2},{state.EBayTax:F2},{state.TotalTax:F2}");
+                csv.AppendLine(CultureInfo.InvariantCulture, $"{EscapeCsv(state.State ?? "Unknown")},{state.AmazonTax:F2},{state.ShopifyTax:F2},{state.EtsyTax:F2},{state.EBayTax:F2},{state.TotalTax:F2}");
             }
             csv.AppendLine();
         }
@@ -352,7 +353,7 @@ public partial class MarketplaceTaxCenterViewModel : ViewModelBase
             csv.AppendLine("Line,Description,Amount");
             foreach (var line in ScheduleCLines)
             {
-                csv.AppendLine($"{EscapeCsv(line.ScheduleCLine)},{EscapeCsv(line.Description)},{line.Amount:F2}");
+                csv.AppendLine(CultureInfo.InvariantCulture, $"{EscapeCsv(line.ScheduleCLine)},{EscapeCsv(line.Description)},{line.Amount:F2}");
             }
         }
 
