@@ -371,12 +371,12 @@ public partial class SettlementDetailViewModel : ViewModelBase, INavigationAware
         sb.AppendLine($"Period: {Settlement.PeriodStart:yyyy-MM-dd} to {Settlement.PeriodEnd:yyyy-MM-dd}");
         sb.AppendLine($"Status: {Settlement.Status}");
         sb.AppendLine();
-        // F2 follows the current culture, so in cultures whose decimal separator is a comma the
-        // amount itself contains a comma and splits into two fields.
-        sb.AppendLine($"Gross Sales,{Settlement.GrossSales:F2}");
-        sb.AppendLine($"Total Fees,{Settlement.TotalFees:F2}");
-        sb.AppendLine($"Total Refunds,{Settlement.TotalRefunds:F2}");
-        sb.AppendLine($"Net Payout,{Settlement.NetPayout:F2}");
+        // Amounts are formatted with the invariant culture, so the decimal separator is always a
+        // period and never splits a field.
+        sb.AppendLine(FormattableString.Invariant($"Gross Sales,{Settlement.GrossSales:F2}"));
+        sb.AppendLine(FormattableString.Invariant($"Total Fees,{Settlement.TotalFees:F2}"));
+        sb.AppendLine(FormattableString.Invariant($"Total Refunds,{Settlement.TotalRefunds:F2}"));
+        sb.AppendLine(FormattableString.Invariant($"Net Payout,{Settlement.NetPayout:F2}"));
         sb.AppendLine();
         sb.AppendLine("Date,Type,Description,Order,SKU,Category,Amount");
 
@@ -391,7 +391,7 @@ public partial class SettlementDetailViewModel : ViewModelBase, INavigationAware
             sb.Append($"{EscapeCsv(line.OrderId ?? "")},");
             sb.Append($"{EscapeCsv(line.Sku ?? "")},");
             sb.Append($"{EscapeCsv(line.LineCategory.ToString())},");
-            sb.AppendLine($"{line.Amount:F2}");
+            sb.AppendLine(FormattableString.Invariant($"{line.Amount:F2}"));
         }
 
         return sb.ToString();
