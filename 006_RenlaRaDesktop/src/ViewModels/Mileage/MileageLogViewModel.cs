@@ -16,6 +16,7 @@ public partial class MileageLogViewModel : ViewModelBase, RenlaRa.Desktop.Servic
     private readonly RenlaRa.Application.AI.Interfaces.IChatAIService? _chatAIService;
     private readonly RenlaRa.Desktop.Services.ICacheInvalidationService? _cacheInvalidationService;
     private bool _needsReload;
+    private int _entriesLoadVersion;
 
     public MileageLogViewModel(IMediator mediator, RenlaRa.Desktop.Services.IDesktopSettingsService? settingsService = null, RenlaRa.Application.AI.Interfaces.IChatAIService? chatAIService = null, RenlaRa.Desktop.Services.ICacheInvalidationService? cacheInvalidationService = null)
     {
@@ -196,10 +197,11 @@ public partial class MileageLogViewModel : ViewModelBase, RenlaRa.Desktop.Servic
 
     /// <summary>
     /// Fires on every filter, date or sort change without awaiting, so several loads can overlap;
-    /// each one clears and refills Entries from its own result.
+    /// only the most recently started one clears and refills Entries from its result.
     /// </summary>
     private async Task LoadEntriesAsync()
     {
+        var version = ++_entriesLoadVersion;
         var query = new GetMileageEntriesQuery
         {
             StartDate = StartDate,
@@ -209,6 +211,8 @@ public partial class MileageLogViewModel : ViewModelBase, RenlaRa.Desktop.Servic
         };
 
         var result = await _mediator.Send(query);
+        if (version != _entriesLoadVersion)
+            return;
 
         // Summary
         Summary = result.Summary;
