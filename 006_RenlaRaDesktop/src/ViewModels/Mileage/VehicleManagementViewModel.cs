@@ -73,6 +73,7 @@ public partial class VehicleManagementViewModel : ViewModelBase
         finally
         {
             IsLoading = false;
+            OnPropertyChanged(nameof(ShowEmptyState));
         }
     }
 
