@@ -94,8 +94,8 @@ public partial class PropertyValueSectionViewModel : ViewModelBase
                 Confidence = latest.Confidence;
                 HasValuation = true;
 
-                // Sources is replaced only when a latest valuation exists; with none, the previous
-                // sources and figures stay while HasValuation turns false.
+                // Sources is replaced here when a latest valuation exists; with none, the
+                // sources and figures are reset in the else branch below.
                 Sources.Clear();
                 foreach (var s in latest.Sources)
                     Sources.Add(s);
@@ -105,6 +105,13 @@ public partial class PropertyValueSectionViewModel : ViewModelBase
             else
             {
                 HasValuation = false;
+                ConsensusValue = 0;
+                LastUpdated = "Never";
+                Confidence = string.Empty;
+                Sources.Clear();
+                Appreciation = 0;
+                AppreciationPercent = 0;
+                IsAppreciationPositive = false;
             }
 
             // History is loaded even when there is no latest valuation.
@@ -359,8 +366,8 @@ public partial class PropertyValueSectionViewModel : ViewModelBase
     private void UpdateAppreciation()
     {
         // Runs only with a positive purchase price and a positive consensus value; otherwise the
-        // earlier Appreciation, AppreciationPercent and IsAppreciationPositive stay as they were,
-        // so a deleted last valuation leaves the old gain on screen.
+        // earlier Appreciation, AppreciationPercent and IsAppreciationPositive stay as they were;
+        // LoadAsync resets them when no valuation exists.
         if (_purchasePrice.HasValue && _purchasePrice.Value > 0 && ConsensusValue > 0)
         {
             Appreciation = ConsensusValue - _purchasePrice.Value;
