@@ -671,14 +671,14 @@ public partial class AdvancedReconciliationViewModel : ViewModelBase
                 c.DisplayName.Contains("Service Charge", StringComparison.OrdinalIgnoreCase) ||
                 c.DisplayName.Contains("Finance Charge", StringComparison.OrdinalIgnoreCase) ||
                 c.DisplayName.Contains("Banking:Fee", StringComparison.OrdinalIgnoreCase));
-            if (feeCategory is not null) ServiceChargeCategoryId = feeCategory.Id;
+            if (feeCategory is not null && ServiceChargeCategoryId is null) ServiceChargeCategoryId = feeCategory.Id;
 
             // Default interest earned category: Interest Income
             var interestCategory = ChargesCategoryItems.FirstOrDefault(c =>
                 c.DisplayName.Contains("Interest Income", StringComparison.OrdinalIgnoreCase) ||
                 c.DisplayName.Contains("Interest Earned", StringComparison.OrdinalIgnoreCase) ||
                 c.DisplayName.Contains("Income:Interest", StringComparison.OrdinalIgnoreCase));
-            if (interestCategory is not null) InterestEarnedCategoryId = interestCategory.Id;
+            if (interestCategory is not null && InterestEarnedCategoryId is null) InterestEarnedCategoryId = interestCategory.Id;
         }
         catch (Exception ex)
         {
@@ -966,6 +966,7 @@ public partial class AdvancedReconciliationViewModel : ViewModelBase
         CreateMatch(SelectedStatementTransaction, SelectedRegisterTransaction, 100,
             ["Manual match"], isManual: true);
 
+        BuildUnifiedRows();
         UpdateBalances();
         UpdateMatchCounts();
         ApplyStatementFilter();
@@ -1014,9 +1015,9 @@ public partial class AdvancedReconciliationViewModel : ViewModelBase
         CreateMatch(stmtVmTx, regVmTx, 100,
             ["Manual match (drag-and-drop)"], isManual: true);
 
+        BuildUnifiedRows();
         UpdateBalances();
         UpdateMatchCounts();
-        BuildUnifiedRows();
         ApplyStatementFilter();
         ApplyRegisterFilter();
 
@@ -1060,6 +1061,7 @@ public partial class AdvancedReconciliationViewModel : ViewModelBase
         if (match is not null)
         {
             RemoveMatch(match);
+            BuildUnifiedRows();
             UpdateBalances();
             UpdateMatchCounts();
             ApplyStatementFilter();
@@ -1211,9 +1213,9 @@ public partial class AdvancedReconciliationViewModel : ViewModelBase
             {
                 existingPending.Status = "Cleared";
                 CreateMatch(stmtTx, existingPending, 100, ["Matched to existing pending transaction"], isManual: true);
+                BuildUnifiedRows();
                 UpdateBalances();
                 UpdateMatchCounts();
-                BuildUnifiedRows();
                 ApplyStatementFilter();
                 ApplyRegisterFilter();
                 _logger?.LogInformation("Promoted pending transaction {Id} instead of creating duplicate", existingPending.Id);
