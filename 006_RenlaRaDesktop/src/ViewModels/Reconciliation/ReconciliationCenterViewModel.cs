@@ -759,7 +759,7 @@ public partial class ReconciliationCenterViewModel : ViewModelBase, INavigationA
             var negateAmounts = accountDto?.NegateStatementAmounts ?? false;
             var isLiability = accountDto?.FinancialClass == "Liability";
 
-            var existingSession = _currentSession;
+            var existingSession = _currentReconciliationId == reconciliationId ? _currentSession : null;
 
             var session = new ReconciliationSessionData
             {
@@ -1069,75 +1069,82 @@ public partial class ReconciliationCenterViewModel : ViewModelBase, INavigationA
         ReconciliationSessionData session,
         Guid reconciliationId)
     {
-        if (ReconciliationViewModel == null)
-            return;
-
-        // Wait for parsing to complete if not already done (ensures ParsedStatementTransactions is set)
-        if (ReconciliationViewModel.HasStatement && !ReconciliationViewModel.IsStatementParsed)
+        try
         {
-            _logger?.LogInformation("Waiting for statement parsing to complete before showing Advanced View");
-            await ReconciliationViewModel.EnsureStatementParsedAsync();
-        }
+            if (ReconciliationViewModel == null)
+                return;
 
-        // Create the advanced view model
-        AdvancedReconciliationViewModel = new AdvancedReconciliationViewModel(
-            _mediator as IMediator ?? throw new InvalidOperationException("Mediator must be ISender"),
-            _matchingEngine,
-            _logger as Microsoft.Extensions.Logging.ILogger<AdvancedReconciliationViewModel>,
-            cacheInvalidationService: _cacheInvalidationService,
-            loanReconciliationService: _loanReconciliationService);
+            // Wait for parsing to complete if not already done (ensures ParsedStatementTransactions is set)
+            if (ReconciliationViewModel.HasStatement && !ReconciliationViewModel.IsStatementParsed)
+            {
+                _logger?.LogInformation("Waiting for statement parsing to complete before showing Advanced View");
+                await ReconciliationViewModel.EnsureStatementParsedAsync();
+            }
 
-        AdvancedReconciliationViewModel.OnComplete = (completedSession) =>
-        {
-            IsAdvancedViewVisible = false;
+            // Create the advanced view model
+            AdvancedReconciliationViewModel = new AdvancedReconciliationViewModel(
+                _mediator as IMediator ?? throw new InvalidOperationException("Mediator must be ISender"),
+                _matchingEngine,
+                _logger as Microsoft.Extensions.Logging.ILogger<AdvancedReconciliationViewModel>,
+                cacheInvalidationService: _cacheInvalidationService,
+                loanReconciliationService: _loanReconciliationService);
+
+            AdvancedReconciliationViewModel.OnComplete = (completedSession) =>
+            {
+                IsAdvancedViewVisible = false;
+                IsReconciliationWorkspaceVisible = false;
+                AdvancedReconciliationViewModel = null;
+                ReconciliationViewModel = null;
+                _ = LoadAccountsAsync();
+            };
+
+            // Cancel returns to the manual workspace and reloads its transactions. Compare the direct
+            // flow, where cancel goes back to the account list.
+            AdvancedReconciliationViewModel.OnCancel = () =>
+            {
+                IsAdvancedViewVisible = false;
+                IsReconciliationWorkspaceVisible = true;
+                AdvancedReconciliationViewModel = null;
+                // Reload manual ledger so it restores its pre-advanced state
+                _ = ReconciliationViewModel?.LoadTransactionsAsync();
+            };
+
+            WireAdvancedViewCallbacks(AdvancedReconciliationViewModel, session, reconciliationId);
+
+            _currentSession = session;
+            _currentReconciliationId = reconciliationId;
+
+            // Initialize with data from the manual view
+            var parsedTransactions = ReconciliationViewModel.ParsedStatementTransactions;
+            // The register comes from the manual workspace's in-memory list, not a fresh database
+            // query, so unsaved workspace state carries over.
+            var registerTransactions = ReconciliationViewModel.Transactions.ToList();
+
+            // Exclude auto-matched transaction IDs so the set only contains
+            // truly user-selected (newly added) items.
+            var autoMatchedIds = ReconciliationViewModel.StatementMatches
+                .Select(m => m.RegisterTransactionId)
+                .ToHashSet();
+
+            var userSelectedIds = session.ClearedTransactionIds
+                .Where(id => !autoMatchedIds.Contains(id))
+                .ToHashSet();
+
+            _logger?.LogInformation(
+                "Initializing Advanced View with {StatementCount} statement transactions, {RegisterCount} register transactions, {UserSelectedCount} user-selected",
+                parsedTransactions.Count,
+                registerTransactions.Count,
+                userSelectedIds.Count);
+            await AdvancedReconciliationViewModel.InitializeAsync(
+                session, reconciliationId, parsedTransactions, registerTransactions, userSelectedIds);
+
             IsReconciliationWorkspaceVisible = false;
-            AdvancedReconciliationViewModel = null;
-            ReconciliationViewModel = null;
-            _ = LoadAccountsAsync();
-        };
-
-        // Cancel returns to the manual workspace and reloads its transactions. Compare the direct
-        // flow, where cancel goes back to the account list.
-        AdvancedReconciliationViewModel.OnCancel = () =>
+            IsAdvancedViewVisible = true;
+        }
+        catch (Exception ex)
         {
-            IsAdvancedViewVisible = false;
-            IsReconciliationWorkspaceVisible = true;
-            AdvancedReconciliationViewModel = null;
-            // Reload manual ledger so it restores its pre-advanced state
-            _ = ReconciliationViewModel?.LoadTransactionsAsync();
-        };
-
-        WireAdvancedViewCallbacks(AdvancedReconciliationViewModel, session, reconciliationId);
-
-        _currentSession = session;
-        _currentReconciliationId = reconciliationId;
-
-        // Initialize with data from the manual view
-        var parsedTransactions = ReconciliationViewModel.ParsedStatementTransactions;
-        // The register comes from the manual workspace's in-memory list, not a fresh database
-        // query, so unsaved workspace state carries over.
-        var registerTransactions = ReconciliationViewModel.Transactions.ToList();
-
-        // Exclude auto-matched transaction IDs so the set only contains
-        // truly user-selected (newly added) items.
-        var autoMatchedIds = ReconciliationViewModel.StatementMatches
-            .Select(m => m.RegisterTransactionId)
-            .ToHashSet();
-
-        var userSelectedIds = session.ClearedTransactionIds
-            .Where(id => !autoMatchedIds.Contains(id))
-            .ToHashSet();
-
-        _logger?.LogInformation(
-            "Initializing Advanced View with {StatementCount} statement transactions, {RegisterCount} register transactions, {UserSelectedCount} user-selected",
-            parsedTransactions.Count,
-            registerTransactions.Count,
-            userSelectedIds.Count);
-        await AdvancedReconciliationViewModel.InitializeAsync(
-            session, reconciliationId, parsedTransactions, registerTransactions, userSelectedIds);
-
-        IsReconciliationWorkspaceVisible = false;
-        IsAdvancedViewVisible = true;
+            _logger?.LogError(ex, "Failed to show Advanced View from manual workspace");
+        }
     }
 
     /// <summary>
