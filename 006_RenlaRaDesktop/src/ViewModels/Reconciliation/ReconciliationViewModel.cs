@@ -340,6 +340,7 @@ public partial class ReconciliationViewModel : ViewModelBase, ICacheableViewMode
         private set => SetProperty(ref _loanAdjustmentSummary, value);
     }
     private int _lastClickedIndex = -1;
+    private List<Guid>? _createdChargeIds;
 
     public ReconciliationViewModel(
         ISender sender,
@@ -1585,7 +1586,7 @@ public partial class ReconciliationViewModel : ViewModelBase, ICacheableViewMode
         // Charges are created before the cleared set is gathered, so they are marked cleared by id
         // directly. This happens even when ReconciliationId is empty, and on a failed completion
         // they stay in the register.
-        var pendingChargeIds = await CreatePendingChargeTransactionsAsync();
+        var pendingChargeIds = _createdChargeIds ??= await CreatePendingChargeTransactionsAsync();
         foreach (var chargeId in pendingChargeIds)
         {
             await _sessionCoordinator.MarkTransactionClearedAsync(chargeId, ReconciliationId);
