@@ -393,6 +393,8 @@ public partial class ReconciliationTransactionViewModel : ViewModelBase
     private bool _isCleared;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(StatusText))]
+    [NotifyPropertyChangedFor(nameof(StatusIcon))]
     private ReconciliationStatus _status;
 
     [ObservableProperty]
