@@ -54,6 +54,7 @@ public partial class RegisterTransactionViewModel : ObservableObject
     /// <summary>True when the user checked this book-only item as outstanding.</summary>
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(StatusText))]
+    [NotifyPropertyChangedFor(nameof(IsUnmatched))]
     private bool _isOutstanding;
 
     /// <summary>
