@@ -995,6 +995,7 @@ public partial class StartReconciliationViewModel : ViewModelBase
 
         try
         {
+            HookWatcher(false);
             HookWatcher(true);
             // The current UTC time is passed as the start point given to the watcher for this
             // session.
@@ -1130,7 +1131,7 @@ public partial class StartReconciliationViewModel : ViewModelBase
                     // Only apply to the dialog's BeginningBalance if this is the first reconciliation.
                     // If we already have previous reconciliations, keep the last completed balance as BeginningBalance
                     // since those transactions have already been reconciled.
-                    if (LastReconciliation == null && (!_accountOpeningBalance.HasValue || _accountOpeningBalance == 0))
+                    if (!(LastReconciliation?.HasPreviousReconciliation ?? false) && (!_accountOpeningBalance.HasValue || _accountOpeningBalance == 0))
                     {
                         BeginningBalance = _extractedBeginningBalance.Value;
                         LogInfo("[StatementImport] Using PDF beginning balance {0:F2} for first reconciliation (no prior recon, opening balance={1})",
@@ -1405,12 +1406,19 @@ public partial class StartReconciliationViewModel : ViewModelBase
 
         // Save to temp file and open with default app
         var tempPath = Path.Combine(Path.GetTempPath(), "RenlaRa_" + StatementFileName);
-        await File.WriteAllBytesAsync(tempPath, StatementFileContent);
-        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
+        try
         {
-            FileName = tempPath,
-            UseShellExecute = true
-        });
+            await File.WriteAllBytesAsync(tempPath, StatementFileContent);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
+            {
+                FileName = tempPath,
+                UseShellExecute = true
+            });
+        }
+        catch (Exception ex)
+        {
+            LogWarning("Failed to open statement file: {0}", ex.Message);
+        }
     }
 
     [RelayCommand]
