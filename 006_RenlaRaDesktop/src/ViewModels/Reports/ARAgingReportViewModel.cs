@@ -249,12 +249,12 @@ public partial class ARAgingReportViewModel : ReportViewModelBase, INavigationAw
             csv.AppendLine($"Accounts Receivable Aging Report - As of {AsOfDate ?? DateTime.Today:MMMM d, yyyy}");
             csv.AppendLine();
             csv.AppendLine("Summary");
-            csv.AppendLine($"Total Outstanding,{Report.TotalOutstanding:F2}");
-            csv.AppendLine($"Current,{Report.TotalCurrent:F2}");
-            csv.AppendLine($"1-30 Days,{Report.Total1To30Days:F2}");
-            csv.AppendLine($"31-60 Days,{Report.Total31To60Days:F2}");
-            csv.AppendLine($"61-90 Days,{Report.Total61To90Days:F2}");
-            csv.AppendLine($"Over 90 Days,{Report.TotalOver90Days:F2}");
+            csv.AppendLine(FormattableString.Invariant($"Total Outstanding,{Report.TotalOutstanding:F2}"));
+            csv.AppendLine(FormattableString.Invariant($"Current,{Report.TotalCurrent:F2}"));
+            csv.AppendLine(FormattableString.Invariant($"1-30 Days,{Report.Total1To30Days:F2}"));
+            csv.AppendLine(FormattableString.Invariant($"31-60 Days,{Report.Total31To60Days:F2}"));
+            csv.AppendLine(FormattableString.Invariant($"61-90 Days,{Report.Total61To90Days:F2}"));
+            csv.AppendLine(FormattableString.Invariant($"Over 90 Days,{Report.TotalOver90Days:F2}"));
             csv.AppendLine();
             csv.AppendLine("Customer,Total Outstanding,Current,1-30 Days,31-60 Days,61-90 Days,Over 90 Days");
 
@@ -262,7 +262,8 @@ public partial class ARAgingReportViewModel : ReportViewModelBase, INavigationAw
             // Names are wrapped in quotes so that commas in a name stay in one field.
             foreach (var customer in Customers)
             {
-                csv.AppendLine($"\"{customer.CustomerName}\",{customer.Total:F2},{customer.Current:F2},{customer.Days1To30:F2},{customer.Days31To60:F2},{customer.Days61To90:F2},{customer.Over90Days:F2}");
+                var name = customer.CustomerName?.Replace("\"", "\"\"");
+                csv.AppendLine(FormattableString.Invariant($"\"{name}\",{customer.Total:F2},{customer.Current:F2},{customer.Days1To30:F2},{customer.Days31To60:F2},{customer.Days61To90:F2},{customer.Over90Days:F2}"));
             }
 
             var reportsFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "RenlaRa", "Reports");
