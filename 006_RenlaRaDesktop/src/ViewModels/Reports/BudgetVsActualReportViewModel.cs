@@ -95,9 +95,17 @@ public partial class BudgetVsActualReportViewModel : ReportViewModelBase, INavig
 
     partial void OnSelectedBudgetChanged(BudgetDto? value)
     {
-        // A null budget leaves the current rows untouched rather than clearing them.
+        // A null budget clears the current rows and totals.
         if (value != null)
             RefreshDataAsync();
+        else
+        {
+            ReportData = null;
+            Categories.Clear();
+            MonthlyTotals.Clear();
+            TotalBudget = TotalActual = TotalVariance = PercentageUsed = 0;
+            CategoriesOverBudget = CategoriesUnderBudget = 0;
+        }
     }
 
     private async Task LoadBudgetsAsync()
@@ -115,7 +123,7 @@ public partial class BudgetVsActualReportViewModel : ReportViewModelBase, INavig
                 AvailableBudgets.Add(budget);
 
             // Prefers an active budget, falls back to the first one, and becomes null when the
-            // year has no budgets, which leaves the previous report data on screen.
+            // year has no budgets, which clears the previous report data.
             SelectedBudget = budgets.FirstOrDefault(b => b.IsActive) ?? budgets.FirstOrDefault();
         }
         catch (Exception ex)
@@ -233,10 +241,10 @@ public partial class BudgetVsActualReportViewModel : ReportViewModelBase, INavig
             
             // Summary
             csv.AppendLine("Summary");
-            csv.AppendLine($"Total Budget,{TotalBudget:F2}");
-            csv.AppendLine($"Total Actual,{TotalActual:F2}");
-            csv.AppendLine($"Total Variance,{TotalVariance:F2}");
-            csv.AppendLine($"Percentage Used,{PercentageUsed:F1}%");
+            csv.AppendLine(FormattableString.Invariant($"Total Budget,{TotalBudget:F2}"));
+            csv.AppendLine(FormattableString.Invariant($"Total Actual,{TotalActual:F2}"));
+            csv.AppendLine(FormattableString.Invariant($"Total Variance,{TotalVariance:F2}"));
+            csv.AppendLine(FormattableString.Invariant($"Percentage Used,{PercentageUsed:F1}%"));
             csv.AppendLine();
 
             // Header row with months
@@ -254,15 +262,15 @@ public partial class BudgetVsActualReportViewModel : ReportViewModelBase, INavig
                 // name is not escaped.
                 csv.Append($"\"{cat.CategoryName}\"");
                 foreach (var month in cat.Months)
-                    csv.Append($",{month.Budget:F2},{month.Actual:F2},{month.Variance:F2}");
-                csv.AppendLine($",{cat.TotalBudget:F2},{cat.TotalActual:F2},{cat.TotalVariance:F2}");
+                    csv.Append(FormattableString.Invariant($",{month.Budget:F2},{month.Actual:F2},{month.Variance:F2}"));
+                csv.AppendLine(FormattableString.Invariant($",{cat.TotalBudget:F2},{cat.TotalActual:F2},{cat.TotalVariance:F2}"));
             }
 
             // Totals row
             csv.Append("TOTAL");
             foreach (var month in ReportData.MonthlyTotals)
-                csv.Append($",{month.TotalBudget:F2},{month.TotalActual:F2},{month.TotalVariance:F2}");
-            csv.AppendLine($",{TotalBudget:F2},{TotalActual:F2},{TotalVariance:F2}");
+                csv.Append(FormattableString.Invariant($",{month.TotalBudget:F2},{month.TotalActual:F2},{month.TotalVariance:F2}"));
+            csv.AppendLine(FormattableString.Invariant($",{TotalBudget:F2},{TotalActual:F2},{TotalVariance:F2}"));
 
             var defaultDir = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
             var fileName = $"BudgetVsActual-{SelectedYear}.csv";
