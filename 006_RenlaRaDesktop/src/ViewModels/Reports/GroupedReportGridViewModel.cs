@@ -641,8 +641,19 @@ public partial class GroupedReportGridViewModel : ObservableObject
 
     partial void OnAvailableGroupingFieldsChanged(IReadOnlyList<ExportFieldDefinition>? value)
     {
-        // A null value is replaced with an empty list, so the picker is never given null.
-        GroupingPicker.AvailableGroupingFields = value ?? Array.Empty<ExportFieldDefinition>();
+        // A null value is replaced with an empty list, so the picker is never given null. The
+        // picker's own change event is not sent back as a configuration: the levels are resolved
+        // again from Configuration against the new pool instead.
+        _suppressGroupingNotification = true;
+        try
+        {
+            GroupingPicker.AvailableGroupingFields = value ?? Array.Empty<ExportFieldDefinition>();
+        }
+        finally
+        {
+            _suppressGroupingNotification = false;
+        }
+        RebindGroupingPickerForConfiguration();
     }
 
     partial void OnViewModeChanged(GroupedReportViewMode value)
