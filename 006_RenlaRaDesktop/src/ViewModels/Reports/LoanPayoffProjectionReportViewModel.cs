@@ -190,13 +190,15 @@ public partial class LoanPayoffProjectionReportViewModel : ReportViewModelBase, 
             CurrentBalance = result.CurrentBalance;
             InterestRate = result.InterestRate;
             ActualExtraPayment = result.StoredExtraPayment;
-            // When the stored-extra mode is on, the query runs with whatever ExtraPayment held,
-            // and then ExtraPayment is overwritten with the stored amount. The change handler does
-            // not reload in this mode, so the figures shown come from the amount that was sent,
-            // not the stored one.
-            if (UseActualExtraPayment)
+            // When the stored-extra mode is on and the amount sent differs from the stored one,
+            // ExtraPayment is overwritten with the stored amount and the projection is loaded
+            // again with it. The change handler does not reload in this mode, so the reload is
+            // done here.
+            if (UseActualExtraPayment && ExtraPayment != result.StoredExtraPayment)
             {
                 ExtraPayment = result.StoredExtraPayment;
+                await LoadProjectionAsync();
+                return;
             }
 
             CurrentPayoffInterest = result.CurrentTotalInterest;
