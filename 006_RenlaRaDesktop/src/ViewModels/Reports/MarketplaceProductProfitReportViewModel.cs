@@ -69,6 +69,7 @@ public partial class MarketplaceProductProfitReportViewModel : MarketplaceReport
 
         // Products is a get-only bound collection, so it is refilled in place rather than
         // replaced.
+        _defaultOrder = null;
         Products.Clear();
         foreach (var product in report.Products)
         {
