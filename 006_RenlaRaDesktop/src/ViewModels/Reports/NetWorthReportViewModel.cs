@@ -66,12 +66,12 @@ public partial class NetWorthReportViewModel : ReportViewModelBase
 
     private void InitializeAxes()
     {
-        // A MinLimit of 0 keeps the axis floor at zero, so a negative net worth falls below the
-        // visible range.
+        // MinLimit is left unset so the axis range follows the data, including a negative net
+        // worth.
         YAxes[0] = new Axis
         {
             Labeler = value => value.ToString("C0"),
-            MinLimit = 0
+            MinLimit = null
         };
     }
 
@@ -107,7 +107,7 @@ public partial class NetWorthReportViewModel : ReportViewModelBase
             // A zero baseline would divide by zero, so the percentage is reported as 0 in that
             // case.
             ChangePercent = firstPoint.NetWorth != 0
-                ? Math.Round(ChangeAmount / firstPoint.NetWorth * 100, 1)
+                ? Math.Round(ChangeAmount / Math.Abs(firstPoint.NetWorth) * 100, 1)
                 : 0;
             IsChangePositive = ChangeAmount >= 0;
 
@@ -302,15 +302,15 @@ public partial class NetWorthReportViewModel : ReportViewModelBase
         {
             var sb = new System.Text.StringBuilder();
             sb.AppendLine("Net Worth Report");
-            sb.AppendLine($"Current Net Worth,{CurrentNetWorth:F2}");
-            sb.AppendLine($"Change,{ChangeAmount:F2}");
-            sb.AppendLine($"Change %,{ChangePercent:F1}%");
+            sb.AppendLine(FormattableString.Invariant($"Current Net Worth,{CurrentNetWorth:F2}"));
+            sb.AppendLine(FormattableString.Invariant($"Change,{ChangeAmount:F2}"));
+            sb.AppendLine(FormattableString.Invariant($"Change %,{ChangePercent:F1}%"));
             sb.AppendLine();
             sb.AppendLine("History");
             sb.AppendLine("Date,Net Worth");
             foreach (var point in HistoryData)
             {
-                sb.AppendLine($"{point.Date:yyyy-MM-dd},{point.NetWorth:F2}");
+                sb.AppendLine(FormattableString.Invariant($"{point.Date:yyyy-MM-dd},{point.NetWorth:F2}"));
             }
             sb.AppendLine();
             sb.AppendLine("Assets");
@@ -318,16 +318,16 @@ public partial class NetWorthReportViewModel : ReportViewModelBase
             {
                 // Names are wrapped in quotes so that an ampersand or comma in a group name stays
                 // inside one CSV field.
-                sb.AppendLine($"\"{item.Name}\",{item.Amount:F2}");
+                sb.AppendLine(FormattableString.Invariant($"\"{item.Name}\",{item.Amount:F2}"));
             }
-            sb.AppendLine($"Total Assets,{TotalAssets:F2}");
+            sb.AppendLine(FormattableString.Invariant($"Total Assets,{TotalAssets:F2}"));
             sb.AppendLine();
             sb.AppendLine("Liabilities");
             foreach (var item in LiabilityBreakdown)
             {
-                sb.AppendLine($"\"{item.Name}\",{item.Amount:F2}");
+                sb.AppendLine(FormattableString.Invariant($"\"{item.Name}\",{item.Amount:F2}"));
             }
-            sb.AppendLine($"Total Liabilities,{TotalLiabilities:F2}");
+            sb.AppendLine(FormattableString.Invariant($"Total Liabilities,{TotalLiabilities:F2}"));
             await SaveCsvAsync(sb.ToString());
             return;
         }
