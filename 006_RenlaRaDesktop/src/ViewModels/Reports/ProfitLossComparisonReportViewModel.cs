@@ -119,8 +119,9 @@ public sealed partial class ProfitLossComparisonReportViewModel : ReportViewMode
             // fresh row set and collapses it to roots.
             if (EqualsShape(target, lines))
             {
-                // Refresh starts at the first root and walks the line list in pre-order.
-                Refresh(target, lines, 0);
+                // Refresh each root in turn against its line at the same position.
+                for (int i = 0; i < target.Count; i++)
+                    Refresh(target, lines, i);
             }
             else
             {
