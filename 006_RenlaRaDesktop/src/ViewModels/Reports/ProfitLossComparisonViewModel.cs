@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MediatR;
@@ -460,7 +461,8 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
         bool hasOpexContent = false;
 
         // The header is added when any operating expense exists, even if no group rows end up
-        // under it. Total Operating Expenses is added only when at least one group was emitted.
+        // under it. Total Operating Expenses is added only when at least one group or ungrouped
+        // category was emitted.
         if (allClassifications.Where(c => c.C.Section == ServicePLSectionType.OperatingExpense).ToList().Count > 0)
         {
             var opexHeader = MakeSectionHeader("OPERATING EXPENSES", colCount, hasPY);
@@ -509,6 +511,20 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
                 // The OPEX grand figures are summed from the group totals, not from visible rows,
                 // so zero rows and collapse state cannot change them.
                 for (int i = 0; i < colCount; i++) { totalOpexPeriodAmounts[i] += groupTotals[i]; if (hasPY) totalOpexCompAmounts[i] += groupCompTotals[i]; }
+            }
+
+            var ungroupedCats = allClassifications
+                .Where(c => c.C.Section == ServicePLSectionType.OperatingExpense && c.C.GroupName == null)
+                .Select(c => c.C.DisplayName).Distinct()
+                .OrderBy(n => n, StringComparer.OrdinalIgnoreCase).ToList();
+            foreach (var cat in ungroupedCats)
+            {
+                hasOpexContent = true;
+                var line = MakeLineItem(cat, ServicePLSectionType.OperatingExpense, null, cat, columns, periodData, comparisonData, hasPY, 1, false);
+                for (int i = 0; i < colCount; i++) { totalOpexPeriodAmounts[i] += line.PeriodAmounts[i]; if (hasPY) totalOpexCompAmounts[i] += line.ComparisonAmounts[i]; }
+                if (!HasNonZeroAmounts(line, totalColIndex)) continue;
+                line.SectionKey = "OPEX";
+                items.Add(line);
             }
 
             if (hasOpexContent)
@@ -1116,11 +1132,11 @@ public partial class ProfitLossComparisonViewModel : ReportViewModelBase
                 var group = line.PeriodCellGroups[i];
                 // Amounts are written without thousands separators or currency symbols, so each
                 // one stays a single CSV field. A null percentage becomes an empty cell.
-                cells.Add(group.CurrentAmount.ToString("F2"));
-                if (ShowPriorYear) cells.Add(group.PriorYearAmount.ToString("F2"));
-                if (ShowDollarChange) cells.Add(group.DollarChange.ToString("F2"));
-                if (ShowPercentChange) cells.Add(group.PercentChange?.ToString("F1") ?? "");
-                if (ShowPercentOfIncome) cells.Add(group.PercentOfIncome?.ToString("F1") ?? "");
+                cells.Add(group.CurrentAmount.ToString("F2", CultureInfo.InvariantCulture));
+                if (ShowPriorYear) cells.Add(group.PriorYearAmount.ToString("F2", CultureInfo.InvariantCulture));
+                if (ShowDollarChange) cells.Add(group.DollarChange.ToString("F2", CultureInfo.InvariantCulture));
+                if (ShowPercentChange) cells.Add(group.PercentChange?.ToString("F1", CultureInfo.InvariantCulture) ?? "");
+                if (ShowPercentOfIncome) cells.Add(group.PercentOfIncome?.ToString("F1", CultureInfo.InvariantCulture) ?? "");
             }
 
             sb.AppendLine(string.Join(",", cells));
