@@ -345,6 +345,8 @@ public partial class ProfitLossReportViewModel : ReportViewModelBase
         return lines;
     }
 
+    private const string UngroupedExpenseGroupName = "General";
+
     private List<PLExpenseGroup> BuildOperatingExpenseGroups(
         List<ClassifiedTransaction> current,
         List<ClassifiedTransaction> comparison)
@@ -352,19 +354,19 @@ public partial class ProfitLossReportViewModel : ReportViewModelBase
         var groups = new List<PLExpenseGroup>();
         var hasComparison = comparison.Count > 0;
 
-        // Operating expenses without a GroupName are never placed in any group, so they are left
-        // out of totalOpEx and operating income.
-        var allGroupNames = current.Where(ct => ct.Classification.Section == ServicePLSectionType.OperatingExpense && ct.Classification.GroupName is not null)
-            .Select(ct => ct.Classification.GroupName!)
-            .Concat(comparison.Where(ct => ct.Classification.Section == ServicePLSectionType.OperatingExpense && ct.Classification.GroupName is not null).Select(ct => ct.Classification.GroupName!))
+        // Operating expenses without a GroupName are placed in a shared fallback group, so they
+        // still count toward totalOpEx and operating income.
+        var allGroupNames = current.Where(ct => ct.Classification.Section == ServicePLSectionType.OperatingExpense)
+            .Select(ct => ct.Classification.GroupName ?? UngroupedExpenseGroupName)
+            .Concat(comparison.Where(ct => ct.Classification.Section == ServicePLSectionType.OperatingExpense).Select(ct => ct.Classification.GroupName ?? UngroupedExpenseGroupName))
             .Distinct()
             .OrderBy(g => g)
             .ToList();
 
         foreach (var groupName in allGroupNames)
         {
-            var currentInGroup = current.Where(ct => ct.Classification.Section == ServicePLSectionType.OperatingExpense && ct.Classification.GroupName == groupName).ToList();
-            var compInGroup = comparison.Where(ct => ct.Classification.Section == ServicePLSectionType.OperatingExpense && ct.Classification.GroupName == groupName).ToList();
+            var currentInGroup = current.Where(ct => ct.Classification.Section == ServicePLSectionType.OperatingExpense && (ct.Classification.GroupName ?? UngroupedExpenseGroupName) == groupName).ToList();
+            var compInGroup = comparison.Where(ct => ct.Classification.Section == ServicePLSectionType.OperatingExpense && (ct.Classification.GroupName ?? UngroupedExpenseGroupName) == groupName).ToList();
 
             var subCategoryNames = currentInGroup.Select(ct => ct.Classification.DisplayName)
                 .Union(compInGroup.Select(ct => ct.Classification.DisplayName))
@@ -533,9 +535,11 @@ public partial class ProfitLossReportViewModel : ReportViewModelBase
             {
                 // Group header rows carry no amounts, and item rows are indented with spaces
                 // inside the first field.
-                sb.AppendLine($"  {group.GroupName}");
+                sb.AppendLine($"\"  {group.GroupName}\"");
                 foreach (var item in group.Items)
-                    sb.AppendLine($"    {item.Name},{item.CurrentAmount:F2},{item.ComparisonAmount:F2},{item.ChangePercent:F1}%");
+                    sb.AppendLine(ShowComparisonColumn
+                        ? $"\"    {item.Name}\",{item.CurrentAmount:F2},{item.ComparisonAmount:F2},{item.ChangePercent:F1}%"
+                        : $"\"    {item.Name}\",{item.CurrentAmount:F2}");
             }
             sb.AppendLine($"TOTAL OPERATING EXPENSES,{TotalOperatingExpenses:F2},{ComparisonTotalOperatingExpenses:F2},");
             sb.AppendLine();
