@@ -26,8 +26,8 @@ namespace RenlaRa.Desktop.ViewModels.Reports
         private int _taxYear = DateTime.Now.Year;
 
         /// <summary>
-        /// Changing this reloads the report, but the query only takes TaxYear, so the server-side
-        /// split into requiring and under-threshold vendors does not follow it.
+        /// Changing this reloads the report; the query only takes TaxYear, so the split into
+        /// requiring and under-threshold vendors is redone here against this value.
         /// </summary>
         [ObservableProperty]
         private decimal _threshold = 600.00m;
@@ -50,11 +50,11 @@ namespace RenlaRa.Desktop.ViewModels.Reports
         public bool HasVendorsRequiring1099 => VendorsRequiring1099.Count > 0;
         public bool HasVendorsBelowThreshold => VendorsBelowThreshold.Count > 0;
         public bool HasVendorsMissingTaxId => VendorsMissingTaxId.Count > 0;
-        public string FormattedTotalPayments => FormatProvider.FormatCurrency(Report?.TotalRequiringAmount ?? 0);
+        public string FormattedTotalPayments => FormatProvider.FormatCurrency(VendorsRequiring1099.Sum(v => v.TotalPayments));
         public string FormattedThreshold => Threshold.ToString("C");
-        public int TotalVendors1099Eligible => Report?.RequiringVendors.Count ?? 0;
-        public int TotalVendorsRequiring1099 => Report?.TotalRequiring ?? 0;
-        public int TotalVendorsMissingTaxId => Report?.MissingTaxIdCount ?? 0;
+        public int TotalVendors1099Eligible => VendorsRequiring1099.Count;
+        public int TotalVendorsRequiring1099 => VendorsRequiring1099.Count;
+        public int TotalVendorsMissingTaxId => VendorsMissingTaxId.Count;
 
         /// <summary>
         /// Needs both no missing tax IDs and at least one requiring vendor; an empty year is never
@@ -149,18 +149,20 @@ namespace RenlaRa.Desktop.ViewModels.Reports
             VendorsBelowThreshold.Clear();
             VendorsMissingTaxId.Clear();
 
-            foreach (var vendor in Report.RequiringVendors)
+            foreach (var vendor in Report.RequiringVendors.Concat(Report.UnderThresholdVendors))
             {
-                VendorsRequiring1099.Add(vendor);
-                if (!vendor.HasTaxId)
+                if (vendor.TotalPayments >= Threshold)
                 {
-                    VendorsMissingTaxId.Add(vendor);
+                    VendorsRequiring1099.Add(vendor);
+                    if (!vendor.HasTaxId)
+                    {
+                        VendorsMissingTaxId.Add(vendor);
+                    }
                 }
-            }
-
-            foreach (var vendor in Report.UnderThresholdVendors)
-            {
-                VendorsBelowThreshold.Add(vendor);
+                else
+                {
+                    VendorsBelowThreshold.Add(vendor);
+                }
             }
 
             // The computed properties have no backing fields, so bindings only update when they
@@ -348,7 +350,7 @@ namespace RenlaRa.Desktop.ViewModels.Reports
                     TotalPayments = v.TotalPayments,
                     Requires1099 = v.TotalPayments >= Threshold
                 }).ToList(),
-                TotalPayments = Report.TotalRequiringAmount + belowThresholdTotal
+                TotalPayments = VendorsRequiring1099.Sum(v => v.TotalPayments) + belowThresholdTotal
             };
 
             var document = new Vendor1099ReportDocument(documentData, ReportCompanyName);
