@@ -129,6 +129,7 @@ public partial class ScheduleCReportViewModel : ReportViewModelBase
     /// Count of unmapped transactions.
     /// </summary>
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(ShowUnmappedWarning))]
     private int _unmappedTransactionCount;
 
     /// <summary>
