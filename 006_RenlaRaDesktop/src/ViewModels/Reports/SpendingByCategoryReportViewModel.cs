@@ -617,7 +617,7 @@ public partial class SpendingByCategoryReportViewModel : ReportViewModelBase
             var topLevelName = category.CategoryName;
             // The query stays deferred and is enumerated by ShowTransactionDrilldown.
             var transactions = _cachedTransactions
-                .Where(t => IsExpenseTransaction(t) && GetTopLevelCategory(t.CategoryName) == topLevelName)
+                .Where(t => IsExpenseTransaction(t) && (GetTopLevelCategory(t.CategoryName) ?? "Uncategorized") == topLevelName)
                 .OrderBy(t => t.Date)
                 .Select(t => new TransactionDrilldownItem
                 {
