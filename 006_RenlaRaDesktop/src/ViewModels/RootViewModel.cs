@@ -1188,9 +1188,10 @@ public partial class RootViewModel : ViewModelBase
     private async Task CloseFileAsync()
     {
         var result = await _fileManagementService.CloseFileAsync(confirmUnsavedChanges: true);
-        // When the first close only asks for confirmation, the second call closes without
-        // prompting, so this command always closes the file.
-        if (result.ConfirmRequired)
+        // When the first close only asks for confirmation, the user is prompted, and the second
+        // call closes without prompting only if the user agrees to discard the changes.
+        if (result.ConfirmRequired && await ShowConfirmationAsync(
+            "Unsaved Changes", "The open file has unsaved changes. Close it anyway?", "Close Without Saving"))
         {
             // Force close after prompt is shown
             await _fileManagementService.CloseFileAsync(confirmUnsavedChanges: false);
