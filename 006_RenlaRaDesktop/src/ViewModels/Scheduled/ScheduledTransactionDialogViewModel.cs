@@ -171,8 +171,8 @@ public partial class ScheduledTransactionDialogViewModel : ViewModelBase
                 Categories.Add(new CategoryOption(c.Id, c.FullPath ?? c.Name));
                 CategoryItems.Add(new CategoryLookupItemWrapper(c.Id, c.FullPath ?? c.Name, c.Type ?? ""));
             }
-            SelectedCategory = Categories[0];
-            SelectedCategoryId = null;
+            SelectedCategory = Categories.FirstOrDefault(c => c.Id == SelectedCategoryId) ?? Categories[0];
+            if (!IsEditing) SelectedCategoryId = null;
         }
         catch (Exception ex)
         {
