@@ -239,13 +239,26 @@ public partial class ScheduledTransactionsViewModel : ViewModelBase, INavigation
         };
 
         // Convert to ViewModels
+        var selectedId = SelectedSchedule?.Id;
         Schedules.Clear();
-        // Every reload creates new item view models. A SelectedSchedule held from before still
-        // points to an old instance that is no longer in Schedules.
+        // Every reload creates new item view models. A SelectedSchedule held from before is moved
+        // to the new instance with the same Id when that schedule is still shown.
         foreach (var schedule in filtered)
         {
             var viewModel = CreateItemViewModel(schedule);
+            if (selectedId != null && viewModel.Id == selectedId)
+            {
+                viewModel.IsSelected = true;
+                SelectedSchedule = viewModel;
+            }
             Schedules.Add(viewModel);
+        }
+        // A selected schedule the filter now hides (for example one just paused under the Active
+        // filter) is refreshed too, so the detail panel acts on its current state.
+        if (SelectedSchedule != null && !Schedules.Contains(SelectedSchedule)
+            && _allSchedules.FirstOrDefault(s => s.Id == selectedId) is { } hidden)
+        {
+            SelectedSchedule = CreateItemViewModel(hidden);
         }
 
         // HasSchedules and ShowEmptyState are computed properties with no backing field, so they
