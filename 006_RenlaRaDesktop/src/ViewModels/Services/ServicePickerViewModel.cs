@@ -75,17 +75,23 @@ public partial class ServicePickerViewModel : ViewModelBase
 
     /// <summary>
     /// Started without being awaited from the search text handler, so overlapping searches can
-    /// finish in any order and the last to complete fills FilteredServices.
+    /// finish in any order; only a search whose text is still current fills FilteredServices.
     /// </summary>
     private async Task SearchAsync()
     {
         try
         {
+            var searchTerm = SearchText;
             var query = new SearchServicesQuery(
-                SearchTerm: SearchText,
+                SearchTerm: searchTerm,
                 ActiveOnly: true
             );
             var results = await _mediator.Send(query);
+
+            if (searchTerm != SearchText)
+            {
+                return;
+            }
 
             FilteredServices.Clear();
             foreach (var service in results)
