@@ -21,6 +21,7 @@ public partial class AISettingsViewModel : ViewModelBase
     private readonly IDesktopSettingsService _settingsService;
     private readonly IApiKeyEncryptionService _encryptionService;
     private bool _loadingSelection;
+    private int _loadVersion;
 
     public string Subtitle => $"Local model server at {OllamaHostUrl}";
 
@@ -115,6 +116,7 @@ public partial class AISettingsViewModel : ViewModelBase
     private async Task LoadModelsAsync()
     {
         var host = OllamaHostUrl.TrimEnd('/');
+        var version = ++_loadVersion;
         IsLoading = true;
         StatusMessage = $"Contacting {host}...";
 
@@ -123,6 +125,8 @@ public partial class AISettingsViewModel : ViewModelBase
             using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
             var isOpenAiStyle = host.EndsWith("/v1", StringComparison.OrdinalIgnoreCase);
             var json = await http.GetStringAsync(isOpenAiStyle ? $"{host}/models" : $"{host}/api/tags");
+            if (version != _loadVersion)
+                return;
 
             var models = new List<ModelOption>();
             using (var document = JsonDocument.Parse(json))
@@ -161,6 +165,8 @@ public partial class AISettingsViewModel : ViewModelBase
         }
         catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException or JsonException or InvalidOperationException or KeyNotFoundException)
         {
+            if (version != _loadVersion)
+                return;
             _loadingSelection = false;
             AvailableModels.Clear();
             OllamaAvailable = false;
@@ -168,7 +174,8 @@ public partial class AISettingsViewModel : ViewModelBase
         }
         finally
         {
-            IsLoading = false;
+            if (version == _loadVersion)
+                IsLoading = false;
         }
     }
 }
