@@ -18,6 +18,7 @@ public partial class BackupSettingsViewModel : ViewModelBase
     private readonly IBackupService _backupService;
     private readonly IInstanceSettingsService? _instanceSettings;
     private readonly IDatabaseProviderFactory? _providerFactory;
+    private int _loadGeneration;
 
     // Auto-Backup Settings
     [ObservablePropertyAttribute]
@@ -169,13 +170,18 @@ public partial class BackupSettingsViewModel : ViewModelBase
 
     private async Task LoadRecentBackupsAsync()
     {
-        // The list is cleared before the await, so it stays empty until the service returns. A
-        // reload that overlaps another can append a second set of rows.
+        // The list is cleared before the await, so it stays empty until the service returns. When
+        // reloads overlap, only the newest one appends its rows.
+        var generation = ++_loadGeneration;
         RecentBackups.Clear();
 
         // Only the five newest backups are listed. The latest-backup summary is fetched separately
         // and does not depend on this list.
         var backups = await _backupService.GetBackupsAsync(BackupFolder, 5);
+        if (generation != _loadGeneration)
+        {
+            return;
+        }
         foreach (var backup in backups)
         {
             RecentBackups.Add(new BackupFileViewModel
@@ -529,8 +535,12 @@ public partial class BackupSettingsViewModel : ViewModelBase
                         return;
                     }
 
-                    // This path does not check IsRestoring first, so it can start while a restore
-                    // from the list is still running.
+                    // A restore from the list may still be running, in which case none is started here.
+                    if (IsRestoring)
+                    {
+                        return;
+                    }
+
                     IsRestoring = true;
                     RestoreMessage = $"Restoring from {fileName}...";
                     ClearError();
