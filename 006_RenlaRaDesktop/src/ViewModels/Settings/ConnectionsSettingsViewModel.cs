@@ -355,11 +355,19 @@ public partial class ConnectionsSettingsViewModel : ViewModelBase
 
     private void LoadAmazonSettings()
     {
-        AmazonAutoMatchThreshold = _settingsService.AmazonAutoMatchThreshold;
-        AmazonDateToleranceDays = _settingsService.AmazonDateToleranceDays;
-        AmazonExcludeAWS = _settingsService.AmazonExcludeAWS;
-        AmazonExcludePrime = _settingsService.AmazonExcludePrime;
-        AmazonAutoCreateSplits = _settingsService.AmazonAutoCreateSplits;
+        _isLoading = true;
+        try
+        {
+            AmazonAutoMatchThreshold = _settingsService.AmazonAutoMatchThreshold;
+            AmazonDateToleranceDays = _settingsService.AmazonDateToleranceDays;
+            AmazonExcludeAWS = _settingsService.AmazonExcludeAWS;
+            AmazonExcludePrime = _settingsService.AmazonExcludePrime;
+            AmazonAutoCreateSplits = _settingsService.AmazonAutoCreateSplits;
+        }
+        finally
+        {
+            _isLoading = false;
+        }
     }
 
     private void SaveAmazonSettingsToPreferences()
