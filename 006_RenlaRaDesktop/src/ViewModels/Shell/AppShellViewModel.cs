@@ -1929,7 +1929,7 @@ public partial class AppShellViewModel : ViewModelBase, IRecipient<Marketplace.M
     private async Task PollServiceStatusAsync(CancellationToken ct)
     {
         // Initial delay — give services a beat to start before hammering them
-        await Task.Delay(TimeSpan.FromSeconds(10), ct).ConfigureAwait(false);
+        await Task.Delay(TimeSpan.FromSeconds(10), ct);
 
         // Both counters live only for this loop. consecutiveStable drives the backoff, and
         // autoRestartAttempts caps the automatic PDF restarts so a service that crashes every time
@@ -2013,7 +2013,7 @@ public partial class AppShellViewModel : ViewModelBase, IRecipient<Marketplace.M
                 if (isPdfUnavailable)
                 {
                     // Permanent failure — no point polling, wait 5 min and check again
-                    await Task.Delay(TimeSpan.FromMinutes(5), ct).ConfigureAwait(false);
+                    await Task.Delay(TimeSpan.FromMinutes(5), ct);
                     continue;
                 }
 
@@ -2028,7 +2028,7 @@ public partial class AppShellViewModel : ViewModelBase, IRecipient<Marketplace.M
                     ? TimeSpan.FromSeconds(60)
                     : TimeSpan.FromSeconds(10);
 
-                await Task.Delay(delay, ct).ConfigureAwait(false);
+                await Task.Delay(delay, ct);
             }
             catch (OperationCanceledException)
             {
@@ -2040,7 +2040,7 @@ public partial class AppShellViewModel : ViewModelBase, IRecipient<Marketplace.M
             catch (Exception)
             {
                 // Transient error — retry after a conservative wait
-                await Task.Delay(TimeSpan.FromSeconds(30), ct).ConfigureAwait(false);
+                await Task.Delay(TimeSpan.FromSeconds(30), ct);
             }
         }
     }
