@@ -33,6 +33,7 @@ public partial class AnalyzeResultStepViewModel : ViewModelBase
     private string _existingParserInfo = string.Empty;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(CanProceed))]
     private bool _analysisComplete;
 
     /// <summary>
