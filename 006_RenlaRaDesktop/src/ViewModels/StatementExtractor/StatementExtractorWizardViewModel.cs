@@ -132,9 +132,8 @@ public partial class StatementExtractorWizardViewModel : ViewModelBase
         // Forward validation changes to wizard's own CanGoNext/Next properties
         SelectPdfStep.PropertyChanged += (_, e) =>
         {
-            // Only steps 0 and 1 forward CanProceed here. FeedbackStep.CanProceed is also used by
-            // ValidateCurrentStep but is not forwarded, so CanGoNext on step 4 updates only when
-            // the index or IsWorking changes.
+            // Steps 0, 1 and 4 forward CanProceed here, so CanGoNext follows each step's
+            // validation as well as index and IsWorking changes.
             if (e.PropertyName == nameof(SelectPdfStep.CanProceed))
             {
                 OnPropertyChanged(nameof(CanGoNext));
@@ -144,6 +143,14 @@ public partial class StatementExtractorWizardViewModel : ViewModelBase
         VerifyBalancesStep.PropertyChanged += (_, e) =>
         {
             if (e.PropertyName == nameof(VerifyBalancesStep.CanProceed))
+            {
+                OnPropertyChanged(nameof(CanGoNext));
+            }
+        };
+
+        FeedbackStep.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(FeedbackStep.CanProceed))
             {
                 OnPropertyChanged(nameof(CanGoNext));
             }
