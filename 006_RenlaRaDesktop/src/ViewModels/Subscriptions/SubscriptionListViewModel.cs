@@ -502,13 +502,17 @@ public partial class SubscriptionListViewModel : ViewModelBase, INavigationAware
 
     private void RemoveFromListAndRefresh(Guid id)
     {
-        // Only the flat Subscriptions list and _allSubscriptions are updated here; Groups keeps
-        // the dismissed row until the next UpdateSubscriptionList.
+        // The flat Subscriptions list and _allSubscriptions are updated in place; Groups is
+        // rebuilt when a grouping is selected.
         var existing = Subscriptions.FirstOrDefault(s => s.Id == id);
         if (existing != null)
         {
             Subscriptions.Remove(existing);
             _allSubscriptions.RemoveAll(s => s.Id == id);
+            if (SelectedGroupBy != "None")
+            {
+                UpdateSubscriptionList();
+            }
             OnPropertyChanged(nameof(HasSubscriptions));
             OnPropertyChanged(nameof(ShowEmptyState));
         }
