@@ -608,20 +608,26 @@ public partial class RecategorizationToolViewModel : ViewModelBase, INavigationA
         }
         catch (OperationCanceledException)
         {
-            // A cancellation that the user did not trigger is swallowed without any message and
-            // leaves the phase at Processing.
+            // A cancellation that the user did not trigger (a timeout, for example) also returns
+            // the view to Setup, since Cancel can no longer reach a finished run.
             if (_userCancelled)
             {
                 StatusMessage = "Processing cancelled.";
                 ResetToSetup();
             }
+            else
+            {
+                StatusMessage = "Processing was interrupted.";
+                CurrentPhase = RecatPhase.Setup;
+            }
         }
         catch (Exception ex)
         {
             Logger?.LogError(ex, "Error during processing phase");
-            // A general failure also leaves the phase at Processing; only StartAnalysisAsync's own
-            // catch returns to Setup, and it never sees errors caught here.
+            // A general failure returns the view to Setup here, because StartAnalysisAsync's own
+            // catch never sees errors caught here.
             StatusMessage = $"Error: {ex.Message}";
+            CurrentPhase = RecatPhase.Setup;
         }
         finally
         {
