@@ -139,7 +139,7 @@ public partial class SplitEditorViewModel : ViewModelBase
         {
             OnRemoveRequested = RemoveSplit,
             AmountChangedCallback = RecalculateBalance,
-            ValidationChangedCallback = () => ValidationChangedCallback?.Invoke()
+            ValidationChangedCallback = () => { OnPropertyChanged(nameof(AllSplitsValid)); ValidationChangedCallback?.Invoke(); }
         };
         Splits.Add(item);
         UpdateSplitState();
