@@ -532,6 +532,10 @@ public partial class TransactionEditorViewModel : ViewModelBase
         if (string.IsNullOrWhiteSpace(path))
             return null;
 
+        var exact = FindByFullPath(items, path);
+        if (exact != null)
+            return exact;
+
         foreach (var item in items)
         {
             if (string.Equals(item.FullPath, path, StringComparison.OrdinalIgnoreCase)
@@ -539,6 +543,20 @@ public partial class TransactionEditorViewModel : ViewModelBase
                 return item;
 
             var child = FindByPath(item.Children, path);
+            if (child != null)
+                return child;
+        }
+        return null;
+    }
+
+    private static CategoryItem? FindByFullPath(IEnumerable<CategoryItem> items, string path)
+    {
+        foreach (var item in items)
+        {
+            if (string.Equals(item.FullPath, path, StringComparison.OrdinalIgnoreCase))
+                return item;
+
+            var child = FindByFullPath(item.Children, path);
             if (child != null)
                 return child;
         }
