@@ -233,8 +233,16 @@ namespace RenlaRa.Desktop.ViewModels.Transactions
                 // increment usage. Both commands are sent on create and on edit alike.
                 if (!string.IsNullOrWhiteSpace(editor.Payee))
                 {
-                    var _payeeCreateResult = await _mediator.Send(new CreatePayeeMasterCommand(editor.Payee, null, BusinessType.Personal));
-                    await _mediator.Send(new IncrementPayeeUsageCommand(_payeeCreateResult));
+                    try
+                    {
+                        var _payeeCreateResult = await _mediator.Send(new CreatePayeeMasterCommand(editor.Payee, null, BusinessType.Personal));
+                        await _mediator.Send(new IncrementPayeeUsageCommand(_payeeCreateResult));
+                    }
+                    catch (Exception payeeEx)
+                    {
+                        // The transaction is already saved, so a payee failure is only logged.
+                        LogWarning("[EditorSave] Payee bookkeeping failed: {Type}: {Message}", payeeEx.GetType().Name, payeeEx.Message);
+                    }
                 }
 
                 IsEditorOpen = false;
