@@ -127,6 +127,7 @@ public partial class TransactionListViewModel
             // transfer forces a full reload because the paired row may be unlinked or deleted.
             var wasTransfer = row.OriginalIsTransfer && !row.IsTransfer;
             var amountChanged = row.Amount != row.OriginalAmount;
+            var originalAmount = row.OriginalAmount;
 
             if (row.IsNewRow)
             {
@@ -361,10 +362,10 @@ public partial class TransactionListViewModel
                 if (amountChanged)
                 {
                     // Apply only the delta to the cached total so no query is needed. Example: an
-                    // amount edited from -40.00 to -55.00 adds -15.00 to the total. This must run
-                    // after MarkAsSaved, and it relies on OriginalAmount still holding the
-                    // pre-edit value at this point.
-                    _dataCache.ServerTotalAmount += row.Amount - row.OriginalAmount;
+                    // amount edited from -40.00 to -55.00 adds -15.00 to the total. This uses the
+                    // pre-edit amount captured before saving, because MarkAsSaved resets
+                    // OriginalAmount.
+                    _dataCache.ServerTotalAmount += row.Amount - originalAmount;
                     _serverTotalAmount = _dataCache.ServerTotalAmount;
                 }
                 RecalculateRunningBalances();
