@@ -58,7 +58,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
         {
             if (_userPreferencesService != null)
             {
-                await _userPreferencesService.ReloadAsync().ConfigureAwait(false);
+                await _userPreferencesService.ReloadAsync();
 
                 ShowQuickAdd = _userPreferencesService.GetPreference<bool>("TransactionView.ShowQuickAdd", false);
                 FilterViewModel.IsExpanded = _userPreferencesService.GetPreference<bool>("TransactionView.FilterExpanded", true);
@@ -91,7 +91,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
             // back to "All Accounts" with a zero opening balance.
             _filterAccountId = accountId;
             _cachedCategories.Clear();
-            var account = await _mediator.Send(new GetAccountByIdQuery(accountId)).ConfigureAwait(false);
+            var account = await _mediator.Send(new GetAccountByIdQuery(accountId));
             CurrentAccountFilter = account?.Name ?? "All Accounts";
             _filterAccountOpeningBalance = account?.OpeningBalance ?? 0m;
             _filterAccountType = account?.AccountType;
