@@ -58,6 +58,8 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
         var serverTotalAmount = _serverTotalAmount;
         var pageSize = FilterViewModel.SelectedPageSize?.Size;
         var currentPage = CurrentPage;
+        var sortColumn = SortColumn;
+        var sortAscending = SortAscending;
         // No server-side filters applied — always use client-side filtering for dropdown criteria
         var serverFiltersApplied = false;
 
@@ -116,6 +118,12 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
             // everything.
             var startIndex = Math.Min((pageNum - 1) * pageSizeValue, sorted.Count);
             var pageItems = sorted.Skip(startIndex).Take(pageSizeValue).ToList();
+            // Rows that fall before this page in date order still count toward its running balances.
+            var pageRows = new HashSet<TransactionRowViewModel>(pageItems);
+            var firstPageDate = pageItems.Count > 0 ? pageItems.Min(p => p.Date) : default;
+            var balanceBeforePage = sortColumn == "Date"
+                ? (sortAscending ? sorted.Take(startIndex) : sorted.Skip(startIndex + pageItems.Count)).Sum(t => t.Amount)
+                : sorted.Where(t => !pageRows.Contains(t) && t.Date < firstPageDate).Sum(t => t.Amount);
 
             // Check cancellation before final conversion
             if (token.IsCancellationRequested)
@@ -207,6 +215,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
                 HasActiveClientFilter = (totalFilteredCount != allTransactions.Count);
 
                 // Recalculate running balances based on new sort order
+                _balanceBeforePage = balanceBeforePage;
                 RecalculateRunningBalances();
                 OnPropertyChanged(nameof(SummaryText));
                 OnPropertyChanged(nameof(HasTransactions));
@@ -537,6 +546,8 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
 
     public bool IsReconciledEditingUnlocked => _userPreferencesService?.UnlockReconciledTransactions ?? false;
 
+    private decimal _balanceBeforePage;
+
     /// <summary>
     /// Recalculates running balances for all transactions in the current sort order.
     /// When filtering by account, starts from the account's opening balance.
@@ -556,7 +567,8 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
         // When the display is filtered by a pre-date, _balanceBeforeFilterStart holds the sum of
         // all transactions between opening date and the filter start date. This ensures the
         // first filtered transaction's running balance reflects ALL prior activity.
-        var initialBalance = _filterAccountOpeningBalance + _balanceBeforeFilterStart;
+        // _balanceBeforePage adds the filtered rows that fall before the current page.
+        var initialBalance = _filterAccountOpeningBalance + _balanceBeforeFilterStart + _balanceBeforePage;
         LogInfo("[RunningBalance] Starting from opening balance: {OpeningBalance} (account={AccountOpening}, preFilter={PreFilter})",
             initialBalance, _filterAccountOpeningBalance, _balanceBeforeFilterStart);
 
