@@ -144,10 +144,9 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
         OnPropertyChanged(nameof(ShowAmountColumn));
         OnPropertyChanged(nameof(ShowDebitCreditColumns));
 
-        // Only non-default modes are persisted, and never while initializing, so loading a saved
-        // preference does not write it straight back. Switching back to Amount is not saved by
-        // this handler.
-        if (!_isInitializing && value != AmountDisplayMode.Amount)
+        // The mode is never persisted while initializing, so loading a saved
+        // preference does not write it straight back.
+        if (!_isInitializing)
         {
             // Fire-and-forget: a failed save is not observed here.
             _ = _mediator.Send(new SaveAmountDisplayModeCommand(value));
