@@ -687,9 +687,10 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
 
             if (AppSettings.IsConnectedToMaster)
             {
-                // Server mode always starts at a page size of 50. A larger size set by the
-                // pending-size block below survives only until the next LoadTransactions call.
-                _dataStore.PageSize = 50;
+                // Server mode starts at a page size of 50 unless a larger size was set by the
+                // pending-size block below.
+                if (_dataStore.PageSize < 50 || _dataStore.PageSize == int.MaxValue)
+                    _dataStore.PageSize = 50;
                 await _dataStore.PopulateAsync();
             }
             else
@@ -781,10 +782,11 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
             // ToList takes a snapshot so Allocations can be removed from inside the loop.
             foreach (var allocation in CurrentAccount.Allocations.ToList())
             {
-                // Allocations are matched by description, case-insensitive in the current culture,
-                // because the unsaved row has no usable Id. Every allocation with that description
-                // is removed and its amount is taken off the account balance, not just one.
-                if (allocation.Transaction.Description?.Equals(rowName, StringComparison.CurrentCultureIgnoreCase) == true)
+                // Allocations are matched among unsaved transactions by description,
+                // case-insensitive in the current culture, because the unsaved row has no usable
+                // Id. Each matching allocation is removed and its amount is taken off the account balance.
+                if (allocation.Transaction.Id == row.Id
+                    && allocation.Transaction.Description?.Equals(rowName, StringComparison.CurrentCultureIgnoreCase) == true)
                 {
                     CurrentAccount.Allocations.Remove(allocation);
                     SelectedAccount.Balance -= allocation.Amount;
