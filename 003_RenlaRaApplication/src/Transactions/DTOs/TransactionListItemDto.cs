@@ -37,6 +37,7 @@ public record TransactionListItemDto
     public string Reference { get; init; } = null!;
     public bool IsTransfer { get; init; }
     public Guid? TransferPairId { get; init; }
+    public Guid? TransferAccountId { get; init; }
     public string TransferAccountName { get; init; } = null!;
     public bool HasBrokenTransferLink { get; init; }
     public bool IsImported { get; init; }

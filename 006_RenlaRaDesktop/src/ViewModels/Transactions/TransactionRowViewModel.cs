@@ -764,6 +764,7 @@ public partial class TransactionRowViewModel : ViewModelBase
         SplitDtos = dto.Splits;
         IsTransfer = dto.IsTransfer;
         TransferPairId = dto.TransferPairId;
+        TransferAccountId = dto.TransferAccountId;
         TransferAccountName = dto.TransferAccountName;
 
         HasBrokenTransferLink = dto.HasBrokenTransferLink;
@@ -876,6 +877,18 @@ public partial class TransactionRowViewModel : ViewModelBase
     }
 
     partial void OnCategoryIdChanged(Guid? value)
+    {
+        if (IsEditing)
+            UpdateDirtyState();
+    }
+
+    partial void OnIsTransferChanged(bool value)
+    {
+        if (IsEditing)
+            UpdateDirtyState();
+    }
+
+    partial void OnIsBusinessChanged(bool value)
     {
         if (IsEditing)
             UpdateDirtyState();

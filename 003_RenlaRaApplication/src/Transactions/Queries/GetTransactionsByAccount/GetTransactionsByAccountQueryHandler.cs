@@ -149,6 +149,7 @@ public class GetTransactionsByAccountQueryHandler : IRequestHandler<GetTransacti
 
         // Build transfer account name dictionary for transfer transactions on the current page
         var transferAccountNames = new Dictionary<Guid, string>();
+        var transferAccountIds = new Dictionary<Guid, Guid>();
         var brokenTransferPairIds = new HashSet<Guid>();
         var transferPairIds = pagedTransactions
             .Where(t => t.IsTransfer && t.TransferPairId != null)
@@ -174,7 +175,10 @@ public class GetTransactionsByAccountQueryHandler : IRequestHandler<GetTransacti
                     // If the counterpart exists but its account is gone, the link is not flagged
                     // broken; only the account name is left null.
                     if (pairAccount is not null)
+                    {
                         transferAccountNames[transferPairId.Value] = pairAccount.Name;
+                        transferAccountIds[transferPairId.Value] = pairAccount.Id.Value;
+                    }
                 }
             }
             else
@@ -245,6 +249,7 @@ public class GetTransactionsByAccountQueryHandler : IRequestHandler<GetTransacti
             RunningBalance = runningBalances.GetValueOrDefault(t.Id.Value),
             IsTransfer = t.IsTransfer,
             TransferPairId = t.TransferPairId?.Value,
+            TransferAccountId = t.IsTransfer && t.TransferPairId != null && transferAccountIds.TryGetValue(t.TransferPairId.Value, out var taid) ? taid : null,
             TransferAccountName = t.IsTransfer && t.TransferPairId != null && transferAccountNames.TryGetValue(t.TransferPairId.Value, out var transferAccName) ? transferAccName : null,
             HasBrokenTransferLink = t.IsTransfer && t.TransferPairId != null && brokenTransferPairIds.Contains(t.TransferPairId.Value),
             IsImported = t.IsImported,

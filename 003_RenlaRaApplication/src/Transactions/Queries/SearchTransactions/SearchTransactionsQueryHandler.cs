@@ -456,6 +456,7 @@ public class SearchTransactionsQueryHandler : IRequestHandler<SearchTransactions
 
         // Fetch transfer account names and check if linked transaction is broken (excluded/rejected)
         var transferAccountNames = new Dictionary<Guid, string>();
+        var transferAccountIds = new Dictionary<Guid, Guid>();
         var brokenTransferPairIds = new HashSet<Guid>();
         var transferPairIds = pagedTransactions
             .Where(t => t.IsTransfer && t.TransferPairId is not null)
@@ -480,7 +481,10 @@ public class SearchTransactionsQueryHandler : IRequestHandler<SearchTransactions
                     // transfer account name.
                     var pairAccount = await _accountRepository.GetByIdAsync(pairTx.AccountId, cancellationToken);
                     if (pairAccount is not null)
+                    {
                         transferAccountNames[transferPairId.Value] = pairAccount.Name;
+                        transferAccountIds[transferPairId.Value] = pairAccount.Id.Value;
+                    }
                 }
             }
             else
@@ -549,6 +553,7 @@ public class SearchTransactionsQueryHandler : IRequestHandler<SearchTransactions
                 RunningBalance = null, // Will be set by paging handler if needed
                 IsTransfer = t.IsTransfer,
                 TransferPairId = t.TransferPairId?.Value,
+                TransferAccountId = t.IsTransfer && t.TransferPairId is not null && transferAccountIds.TryGetValue(t.TransferPairId.Value, out var taid) ? taid : null,
                 TransferAccountName = t.IsTransfer && t.TransferPairId is not null && transferAccountNames.TryGetValue(t.TransferPairId.Value, out var tan) ? tan : null,
                 HasBrokenTransferLink = t.IsTransfer && t.TransferPairId is not null && brokenTransferPairIds.Contains(t.TransferPairId.Value),
                 IsImported = t.IsImported,
