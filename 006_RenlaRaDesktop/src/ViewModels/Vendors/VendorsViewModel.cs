@@ -288,11 +288,22 @@ public partial class VendorsViewModel : ViewModelBase, INavigationAware, ICachea
         };
 
         // Create view model items
+        var selectedId = SelectedVendor?.Id;
         Vendors.Clear();
         foreach (var vendor in filtered)
         {
             var vm = CreateItemViewModel(vendor);
             Vendors.Add(vm);
+            if (selectedId != null && vm.Id == selectedId)
+            {
+                SelectVendor(vm);
+            }
+        }
+        // A selected vendor the filter now hides (for example one just deactivated under the
+        // Active filter) closes the detail panel instead of leaving its old state there.
+        if (SelectedVendor != null && !Vendors.Contains(SelectedVendor))
+        {
+            CloseDetailPanel();
         }
 
         // HasVendors and ShowEmptyState are computed from Vendors, so bindings only see a new
@@ -484,7 +495,16 @@ public partial class VendorsViewModel : ViewModelBase, INavigationAware, ICachea
     {
         if (SelectedVendor != null)
         {
-            await Task.Run(() => ReactivateVendor(SelectedVendor));
+            try
+            {
+                await _mediator.Send(new ReactivateVendorCommand(SelectedVendor.Id));
+                _cacheInvalidationService?.InvalidateAll("VendorSaved");
+                await LoadVendorsAsync();
+            }
+            catch (Exception ex)
+            {
+                SetError($"Failed to reactivate vendor: {ex.Message}");
+            }
         }
     }
 
