@@ -422,6 +422,7 @@ public partial class NewFileWizardViewModel : ViewModelBase
                         _ = (await _fileManagementService.SeedInitialCategoriesAsync(selectedCategories)).Success; // Non-critical
 
                     _fileCreated = true;
+                    _createdSignature = BuildCreationSignature();
                 }
                 catch (Exception ex)
                 {
@@ -488,7 +489,7 @@ public partial class NewFileWizardViewModel : ViewModelBase
         BankSetupWizard = null;
         IsBankSetupActive = false;
         // Cancelling bank setup leaves any created file in place; _fileCreated stays true, so
-        // Create File later just completes.
+        // Create File later just completes unless the file settings have changed since.
         SkipBankSync = true;
         SetupBankConnection = false;
     }
@@ -507,6 +508,15 @@ public partial class NewFileWizardViewModel : ViewModelBase
     private int _connectedAccountCount;
 
     private bool _fileCreated;
+
+    private string? _createdSignature;
+
+    // Categories are left out: they sit beside the bank setup button and can be added later, and a
+    // change there must not make Create File try to make the same file again.
+    private string BuildCreationSignature() => string.Join("|",
+        SelectedProviderIndex, FullFilePath, SqlServerName, SqlDatabaseName, PgHost, PgPort, PgDatabaseName,
+        ShowCustomCurrency ? CustomCurrencyCode.ToUpperInvariant() : SelectedCurrency?.Code ?? "USD",
+        EnablePasswordProtection);
 
     private void InitializeCurrencies()
     {
@@ -691,8 +701,8 @@ public partial class NewFileWizardViewModel : ViewModelBase
 
     private async Task CreateFileAsync()
     {
-        // If file was already created during bank setup, just complete the wizard
-        if (_fileCreated)
+        // If file was already created during bank setup with the same settings, just complete the wizard
+        if (_fileCreated && _createdSignature == BuildCreationSignature())
         {
             WasSuccessful = true;
             OnComplete?.Invoke(this);
