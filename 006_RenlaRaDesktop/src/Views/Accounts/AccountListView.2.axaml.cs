@@ -107,9 +107,9 @@ namespace RenlaRa.Desktop.Views.Accounts
                 var transactions = new ItemsControl();
                 details.Child = transactions;
                 transactions.Bind(ItemsControl.ItemsSourceProperty, new Binding(nameof(AccountRowViewModel.Transactions)));
-                // The template's declared type is AccountRowViewModel even though it renders
-                // transaction items; both lambda arguments are ignored.
-                transactions.ItemTemplate = new FuncDataTemplate<AccountRowViewModel>((_, _) => BuildTransactionRow());
+                // The template's declared type is object so it matches the transaction items it
+                // renders; both lambda arguments are ignored.
+                transactions.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildTransactionRow());
 
                 return row;
             }
