@@ -463,7 +463,7 @@ public partial class AttachmentManagerView : UserControl
         // content.
         Grid.SetRowSpan(overlay, 3);
         overlay.Bind(IsVisibleProperty, new Binding("IsViewerOpen"));
-        // Any press that reaches the overlay closes the viewer and hides the scan dialog.
+        // A press on the overlay itself, outside the viewer, closes the viewer and hides the scan dialog.
         overlay.PointerPressed += OnOverlayPressed;
 
         var viewer = new AttachmentViewerDialog
@@ -525,6 +525,11 @@ public partial class AttachmentManagerView : UserControl
 
     private void OnOverlayPressed(object? sender, PointerPressedEventArgs e)
     {
+        if (!ReferenceEquals(e.Source, sender))
+        {
+            return;
+        }
+
         // Closes the attachment viewer first, then hides the scan dialog, so both overlays are
         // dismissed by a single press.
         ClearAttachmentViewer();
