@@ -60,9 +60,17 @@ public partial class BankingCenterView : UserControl
                 Orientation = Orientation.Horizontal,
                 Spacing = 4
             };
-            // This panel uses the plain SelectedMatchGroupSummary value, so both panels are hidden
-            // when that value is falsy and IsIgnoredTab is true.
-            excludedActions.Bind(Visual.IsVisibleProperty, new Binding("SelectedMatchGroupSummary"));
+            // Excluded actions show only when SelectedMatchGroupSummary is falsy and IsIgnoredTab is
+            // true, so exactly one panel is visible for rows without a match group summary.
+            excludedActions.Bind(Visual.IsVisibleProperty, new MultiBinding
+            {
+                Converter = BoolConverters.And,
+                Bindings =
+                {
+                    new Binding("!SelectedMatchGroupSummary"),
+                    new Binding("IsIgnoredTab")
+                }
+            });
             root.Children.Add(excludedActions);
 
             var restoreButton = CreateActionButton("Restore", "RestoreSelectedCommand", "AccentPrimaryBrush");
