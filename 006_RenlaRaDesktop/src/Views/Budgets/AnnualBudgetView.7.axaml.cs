@@ -122,6 +122,8 @@ public partial class AnnualBudgetView : UserControl
     {
         base.OnDataContextChanged(e);
 
+        SelectCheckBoxInlineColumn.Header = BuildHeaderCheckBox();
+
         if (DataContext is AnnualBudgetViewModel viewModel)
         {
             // Removing the handler before adding it keeps this path from attaching it twice when
