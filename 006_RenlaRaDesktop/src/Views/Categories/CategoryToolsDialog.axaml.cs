@@ -4,6 +4,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
@@ -404,9 +405,13 @@ public partial class CategoryToolsDialog : UserControl
             Content = CreateIconTextContent(Symbol.ArrowUndo, "Undo Last")
         };
         consistencyUndo.Bind(Button.CommandProperty, new Binding("PayeeConsistencyTab.UndoLastCommand"));
-        // Undo for fixes is shown whenever PayeeConsistencyTab.CanUndo is true, regardless of the selected
-        // tab.
-        consistencyUndo.Bind(Visual.IsVisibleProperty, new Binding("PayeeConsistencyTab.CanUndo"));
+        // Undo for fixes is shown when PayeeConsistencyTab.CanUndo is true and the consistency tab
+        // is selected.
+        consistencyUndo.Bind(Visual.IsVisibleProperty, new MultiBinding
+        {
+            Converter = BoolConverters.And,
+            Bindings = { new Binding("IsPayeeConsistencyTabActive"), new Binding("PayeeConsistencyTab.CanUndo") }
+        });
         Grid.SetColumn(consistencyUndo, 0);
 
         var batchUndo = new Button
@@ -415,8 +420,12 @@ public partial class CategoryToolsDialog : UserControl
             Content = CreateIconTextContent(Symbol.ArrowUndo, "Undo Last")
         };
         batchUndo.Bind(Button.CommandProperty, new Binding("BatchReassignTab.UndoLastCommand"));
-        batchUndo.Bind(Visual.IsVisibleProperty, new Binding("BatchReassignTab.CanUndo"));
-        // This also sits in column 0. Its visibility depends only on BatchReassignTab.CanUndo, not on
+        batchUndo.Bind(Visual.IsVisibleProperty, new MultiBinding
+        {
+            Converter = BoolConverters.And,
+            Bindings = { new Binding("IsBatchReassignTabActive"), new Binding("BatchReassignTab.CanUndo") }
+        });
+        // This also sits in column 0. Its visibility depends on BatchReassignTab.CanUndo and on
         // which tab is selected.
         Grid.SetColumn(batchUndo, 0);
 
