@@ -33,7 +33,13 @@ public partial class CustomersView : UserControl
             };
             // These brushes are set as dynamic resources so cards restyle when the theme's
             // resources change at runtime.
-            card[!Border.BackgroundProperty] = new DynamicResourceExtension("BackgroundElevatedBrush");
+            card.Styles.Add(new Style(x => x.OfType<Border>())
+            {
+                Setters =
+                {
+                    new Setter(Border.BackgroundProperty, new DynamicResourceExtension("BackgroundElevatedBrush"))
+                }
+            });
             card[!Border.BorderBrushProperty] = new DynamicResourceExtension("BorderMutedBrush");
             card[!Border.CornerRadiusProperty] = new DynamicResourceExtension("RadiusMedium");
             // The handler sits on the whole card, so pressing the avatar, name or balance also
