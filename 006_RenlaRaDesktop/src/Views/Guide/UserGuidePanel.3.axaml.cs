@@ -10,6 +10,8 @@ using FluentAvalonia.UI.Controls;
 using RenlaRa.Desktop.ViewModels.Guide;
 using FluentIcons.Avalonia.Fluent;
 using FluentIcons.Common;
+using SymbolIcon = FluentIcons.Avalonia.Fluent.SymbolIcon;
+using Symbol = FluentIcons.Common.Symbol;
 
 namespace RenlaRa.Desktop.Views.Guide;
 
