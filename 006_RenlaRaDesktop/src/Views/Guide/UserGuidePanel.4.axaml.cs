@@ -3,6 +3,7 @@ using Avalonia.Data;
 using Avalonia.Layout;
 using FluentAvalonia.UI.Controls;
 using FluentIcons.Avalonia.Fluent;
+using SymbolIcon = FluentIcons.Avalonia.Fluent.SymbolIcon;
 
 namespace RenlaRa.Desktop.Views.Guide
 {
