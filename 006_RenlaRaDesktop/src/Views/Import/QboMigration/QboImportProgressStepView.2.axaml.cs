@@ -448,7 +448,6 @@ public partial class QboImportProgressStepView : UserControl
             Margin = new Thickness(0, 16, 0, 0)
         };
         Grid.SetRow(detailsGrid, 1);
-        detailsGrid.Bind(IsVisibleProperty, new Binding("!IsFailed"));
         root.Children.Add(detailsGrid);
 
         var logCard = CreateCard(new IBrushKey("BackgroundSecondaryBrush"));
@@ -530,7 +529,7 @@ public partial class QboImportProgressStepView : UserControl
             Spacing = 24,
             Width = 500
         };
-        Grid.SetRowSpan(errorPanel, 2);
+        Grid.SetRowSpan(errorPanel, 1);
         errorPanel.Bind(IsVisibleProperty, new Binding("IsFailed"));
         root.Children.Add(errorPanel);
 
