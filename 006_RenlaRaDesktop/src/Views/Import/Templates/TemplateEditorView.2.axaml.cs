@@ -6,6 +6,7 @@ using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Input;
+using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
@@ -251,7 +252,7 @@ public partial class TemplateEditorView : Window
         SetResource(pdfScrollViewer, TemplatedControl.BackgroundProperty, "BackgroundTertiaryBrush");
         // The wheel handler is attached to the scroll viewer so Ctrl+wheel can drive zoom, as the
         // zoom button tooltips say.
-        pdfScrollViewer.PointerWheelChanged += OnPdfPointerWheelChanged;
+        pdfScrollViewer.AddHandler(InputElement.PointerWheelChangedEvent, OnPdfPointerWheelChanged, RoutingStrategies.Tunnel);
 
         var pdfBorder = new Border
         {
