@@ -35,10 +35,17 @@ public partial class LoanCenterView : UserControl
         // Without a service provider the list stays empty and no query is sent.
         if (services == null) return;
 
-        _mediator = services.GetRequiredService<IMediator>();
+        try
+        {
+            _mediator = services.GetRequiredService<IMediator>();
 
-        if (_mediator != null)
-            await LoadLoansAsync();
+            if (_mediator != null)
+                await LoadLoansAsync();
+        }
+        catch (Exception ex)
+        {
+            System.Diagnostics.Debug.WriteLine(ex);
+        }
     }
 
     // ── Data ─────────────────────────────────────────────────────────────────
