@@ -173,11 +173,10 @@ public partial class MainWindow : Window
         Width = Math.Max(desiredWidth, minWidth);
         Height = Math.Max(desiredHeight, minHeight);
 
-        // Working area is in pixels and is divided by scaling before subtracting the window width.
-        // A 2560x1440 area at scaling 2 gives 1280x720, and a 1024 wide window gets x = (1280 -
-        // 1024) / 2 = 128.
-        var x = (int)((workingArea.Width / scaling - Width) / 2 + (workingArea.X / scaling));
-        var y = (int)((workingArea.Height / scaling - Height) / 2 + (workingArea.Y / scaling));
+        // Working area is in pixels, so the window size is multiplied by scaling before subtracting.
+        // A 2560x1440 area at scaling 2 with a 1024 wide window gets x = (2560 - 2048) / 2 = 256.
+        var x = (int)(workingArea.X + (workingArea.Width - Width * scaling) / 2);
+        var y = (int)(workingArea.Y + (workingArea.Height - Height * scaling) / 2);
         // Negative results are clamped to 0.
         Position = new PixelPoint(Math.Max(0, x), Math.Max(0, y));
     }
@@ -206,18 +205,18 @@ public partial class MainWindow : Window
         var workingArea = screen.WorkingArea;
         var scaling = screen.Scaling;
 
-        var screenX = workingArea.X / scaling;
-        var screenY = workingArea.Y / scaling;
-        var screenRight = (workingArea.X + workingArea.Width) / scaling;
-        var screenBottom = (workingArea.Y + workingArea.Height) / scaling;
+        var screenX = workingArea.X;
+        var screenY = workingArea.Y;
+        var screenRight = workingArea.X + workingArea.Width;
+        var screenBottom = workingArea.Y + workingArea.Height;
 
         // At least 50 pixels of the window must remain on the screen on each side
-        if (x < screenX - width + 50)
+        if (x < screenX - width * scaling + 50)
         {
             return false;
         }
 
-        if (y < screenY - height + 50)
+        if (y < screenY - height * scaling + 50)
         {
             return false;
         }
