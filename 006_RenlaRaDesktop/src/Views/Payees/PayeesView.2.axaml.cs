@@ -559,7 +559,6 @@ namespace RenlaRa.Desktop.Views.Payees
                         [!TemplatedControl.ForegroundProperty] = Resource("TextInverseBrush"),
                         Padding = new Thickness(24, 10, 24, 10),
                         MinWidth = 100,
-                        [!InputElement.IsEnabledProperty] = new Binding("!PayeeHasUsage"),
                         Content = new TextBlock { Text = "Delete" }
                     }
                 }
