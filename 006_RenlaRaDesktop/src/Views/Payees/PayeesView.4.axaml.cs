@@ -10,6 +10,8 @@ using Avalonia.Styling;
 using FluentAvalonia.UI.Controls;
 using FluentIcons.Avalonia.Fluent;
 using FluentIcons.Common;
+using Symbol = FluentIcons.Common.Symbol;
+using SymbolIcon = FluentIcons.Avalonia.Fluent.SymbolIcon;
 using RenlaRa.Desktop.ViewModels.Payees;
 
 namespace RenlaRa.Desktop.Views.Payees;
