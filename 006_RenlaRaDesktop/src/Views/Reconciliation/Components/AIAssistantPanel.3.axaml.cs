@@ -43,7 +43,7 @@ public partial class AIAssistantPanel : UserControl
             BindResource(card, Border.BorderBrushProperty, "BorderDefaultBrush");
             BindResource(card, Border.CornerRadiusProperty, "RadiusMedium");
 
-            var layout = new Grid { RowDefinitions = new RowDefinitions("Auto,Auto,Auto,Auto") };
+            var layout = new Grid { RowDefinitions = new RowDefinitions("Auto,Auto,Auto,Auto,Auto") };
             card.Child = layout;
 
             layout.Children.Add(BuildHeader(resources));
@@ -172,7 +172,7 @@ public partial class AIAssistantPanel : UserControl
                 Padding = new Thickness(12),
                 Margin = new Thickness(24, 8, 0, 0)
             };
-            Grid.SetRow(details, 2);
+            Grid.SetRow(details, 3);
             // The ledger-versus-statement block exists only for suggestions that carry a match. A
             // null SuggestedMatch hides it, and its nested "SuggestedMatch." paths then resolve to
             // nothing.
@@ -270,7 +270,7 @@ public partial class AIAssistantPanel : UserControl
                 Spacing = 8,
                 Margin = new Thickness(24, 12, 0, 0)
             };
-            Grid.SetRow(actions, 3);
+            Grid.SetRow(actions, 4);
             // The whole action row hides when there is no primary text. The outlined buttons are
             // then hidden with it, whatever their own text.
             actions.Bind(Visual.IsVisibleProperty, new Binding("PrimaryActionText")
