@@ -43,7 +43,16 @@ public partial class StartReconciliationDialog
             ".jpg" or ".jpeg" => "image/jpeg",
             _ => "application/octet-stream"
         };
-        var content = await File.ReadAllBytesAsync(path);
+        byte[] content;
+        try
+        {
+            content = await File.ReadAllBytesAsync(path);
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            vm.FetchStatusMessage = $"Could not read file: {ex.Message}";
+            return;
+        }
         vm.SetStatementFile(Path.GetFileName(path), content, contentType, path);
     }
 }
