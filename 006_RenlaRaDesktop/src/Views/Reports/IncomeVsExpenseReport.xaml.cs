@@ -1,3 +1,4 @@
+using System.Globalization;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
@@ -128,7 +129,11 @@ public partial class IncomeVsExpenseReport : UserControl
             new Binding("TotalExpenses") { StringFormat = "C" },
             new DynamicResourceExtension("SemanticNegativeBrush")));
         headerGrid.Children.Add(AmountCell(4,
-            new Binding("NetSavings") { StringFormat = "{0:+$#,##0.00;-$#,##0.00}" },
+            new Binding("NetSavings")
+            {
+                StringFormat = "{0:+'" + CultureInfo.CurrentCulture.NumberFormat.CurrencySymbol + "'#,##0.00;-'"
+                    + CultureInfo.CurrentCulture.NumberFormat.CurrencySymbol + "'#,##0.00}"
+            },
             new Binding("IsNetPositive") { Converter = BoolToColorConverter.PositiveNegative }));
 
         var sideText = new TextBlock
