@@ -60,9 +60,9 @@ public partial class IncomeVsExpenseReportView : UserControl
                             {
                                 foreach (var tx in cat.Transactions)
                                 {
-                                    // The memo column, with its leading tab, is left out when the
-                                    // memo is blank, so rows without a memo have one fewer field.
-                                    string? memoPart = string.IsNullOrWhiteSpace(tx.Memo) ? string.Empty : $"\t{tx.Memo}";
+                                    // The memo column, with its leading tab, is kept empty when the
+                                    // memo is blank, so every row has the same number of fields.
+                                    string? memoPart = string.IsNullOrWhiteSpace(tx.Memo) ? "\t" : $"\t{tx.Memo}";
                                     string? acct4 = string.IsNullOrWhiteSpace(tx.AccountLast4) ? "**** **** **** N/A" : $"**** **** **** {tx.AccountLast4}";
                                     sb.AppendLine($"{tx.Date}\t{tx.Payee}\t{acct4}{memoPart}\t{tx.Amount}");
                                 }
