@@ -63,13 +63,14 @@ public partial class ProfitLossReport : UserControl
     {
         // The handler is attached to each group's line grid. Events from any other sender are
         // ignored.
-        if (sender is not Avalonia.Controls.DataGrid) return;
+        if (sender is not Avalonia.Controls.DataGrid grid) return;
         if (DataContext is ProfitLossReportViewModel vm)
         {
             // Only Account lines open the drill-down overlay. Other line types can be selected
             // without any effect.
-            if (vm.SelectedRow is { Type: RenlaRa.Desktop.ViewModels.Reports.PLLineItemType.Account })
+            if (grid.SelectedItem is PLLineItemViewModel { Type: RenlaRa.Desktop.ViewModels.Reports.PLLineItemType.Account } row)
             {
+                vm.SelectedRow = row;
                 MainWindowView.ShowDrillDownOverlay(vm);
             }
         }
@@ -107,14 +108,14 @@ public partial class ProfitLossReport : UserControl
         };
         headerGrid.Children.Add(chevrons);
 
-        var expandedIcon = new SymbolIcon { Symbol = Symbol.ChevronDown, FontSize = 10 };
+        var expandedIcon = new FluentIcons.Avalonia.Fluent.SymbolIcon { Symbol = FluentIcons.Common.Symbol.ChevronDown, FontSize = 10 };
         expandedIcon.Bind(FAIconElement.ForegroundProperty, new DynamicResourceExtension("TextSecondaryBrush"));
         // This icon and the next one bind to IsExpanded and its negation, so exactly one chevron
         // shows. The Panel stacks them in the same spot.
         expandedIcon.Bind(IsVisibleProperty, new Binding("IsExpanded"));
         chevrons.Children.Add(expandedIcon);
 
-        var collapsedIcon = new SymbolIcon { Symbol = Symbol.ChevronRight, FontSize = 10 };
+        var collapsedIcon = new FluentIcons.Avalonia.Fluent.SymbolIcon { Symbol = FluentIcons.Common.Symbol.ChevronRight, FontSize = 10 };
         collapsedIcon.Bind(FAIconElement.ForegroundProperty, new DynamicResourceExtension("TextSecondaryBrush"));
         collapsedIcon.Bind(IsVisibleProperty, new Binding("!IsExpanded"));
         chevrons.Children.Add(collapsedIcon);
