@@ -113,6 +113,7 @@ public partial class ProfitLossReportViewModel : ObservableObject
     private readonly ILongRunningTask? _longRunningTask;
     private readonly IExportService _exportService;
     private CancellationTokenSource? _cts;
+    private int _loadVersion;
 
     public ProfitLossReportViewModel()
     {
@@ -158,20 +159,25 @@ public partial class ProfitLossReportViewModel : ObservableObject
         // If either date is missing, nothing changes: IsLoading stays false and the previous rows
         // and totals stay shown.
         if (FromDate is not { } from || ToDate is not { } to) return;
+        var version = ++_loadVersion;
+        _cts?.Cancel();
         IsLoading = true;
 
+        CancellationTokenSource cts;
         if (_longRunningTask != null)
-            _cts = await _longRunningTask.RunAsync(Strings.Report_ProfitLossTitle, "Loading...", onCancel: () => _cts?.Cancel());
+            cts = await _longRunningTask.RunAsync(Strings.Report_ProfitLossTitle, "Loading...", onCancel: () => _cts?.Cancel());
         else
-            _cts = new CancellationTokenSource();
+            cts = new CancellationTokenSource();
+        if (version != _loadVersion) cts.Cancel(); else _cts = cts;
 
         // The token is captured now, so a later load replacing _cts does not change which token
         // this request observes.
-        var tok = _cts.Token;
+        var tok = cts.Token;
         try
         {
             _longRunningTask?.ReportProgress(0.1, "Loading P&L...");
             var result = await _mediator.Send(new GetProfitAndLossQuery(from, to), tok);
+            tok.ThrowIfCancellationRequested();
             _longRunningTask?.ReportProgress(0.8, "Rendering...");
 
             var income = new List<ReportRow>();
@@ -205,8 +211,8 @@ public partial class ProfitLossReportViewModel : ObservableObject
         }
         finally
         {
-            // Cleared on every exit path, including cancellation and errors.
-            IsLoading = false;
+            // Cleared on every exit path of the latest load, including cancellation and errors.
+            if (version == _loadVersion) IsLoading = false;
         }
     }
 
