@@ -16,7 +16,7 @@ namespace RenlaRa.Desktop.Views.Reports
 {
     public partial class ReportGalleryView : UserControl
     {
-        private static Control BuildReportGroup()
+        private Control BuildReportGroup()
         {
             var group = new StackPanel
             {
