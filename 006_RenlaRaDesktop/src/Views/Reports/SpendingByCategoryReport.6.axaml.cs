@@ -45,9 +45,9 @@ public partial class SpendingByCategoryReport : UserControl
             Cursor = new Cursor(StandardCursorType.Hand),
             Background = new ImmutableSolidColorBrush(0x00FFFFFFu),
         };
-        // An empty Binding makes the header's Tag the row's DataContext itself, not a string; the
-        // pressed handler matches only a string Tag.
-        header[!Control.TagProperty] = new Binding();
+        // The header's Tag is bound to the row's CategoryName, the string the pressed handler
+        // matches on.
+        header[!Control.TagProperty] = new Binding("CategoryName");
         header.PointerPressed += OnCategoryGroupHeaderPressed;
 
         // Columns are chevron, 8px gap, colour bar, name filling the rest, then fixed 120/80/80
