@@ -170,6 +170,20 @@ public partial class SpendingByCategoryReport : UserControl
     /// Kept in step with the breadcrumb strip's scroll position through ScrollChanged.
     /// </summary>
     private double _hScrollOffset;
+    private SpendingByCategoryViewModel? _subscribedVm;
+
+    private void OnViewModelPropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs args)
+    {
+        // Posting at Loaded priority lets the grid take the new report rows first, so
+        // ResolveLabel sees current rows.
+        if (args.PropertyName == nameof(SpendingByCategoryViewModel.Report))
+            Dispatcher.UIThread.Post(RebuildBreadcrumbs,
+                                     DispatcherPriority.Loaded);
+
+        if (args.PropertyName == nameof(SpendingByCategoryViewModel.AutoDrillEnabled))
+            Dispatcher.UIThread.Post(SyncAutoDrillToggle,
+                                     DispatcherPriority.Loaded);
+    }
 
     public SpendingByCategoryReport()
     {
@@ -183,22 +197,16 @@ public partial class SpendingByCategoryReport : UserControl
         BreadcrumbScroll.ScrollChanged += (_, _) =>
             _hScrollOffset = BreadcrumbScroll.Offset.X;
 
-        // Runs on every DataContext change and adds a new PropertyChanged handler each time.
+        // Runs on every DataContext change, moving the single PropertyChanged handler to the new
+        // view model.
         DataContextChanged += (_, _) =>
         {
+            if (_subscribedVm is not null)
+                _subscribedVm.PropertyChanged -= OnViewModelPropertyChanged;
+            _subscribedVm = null;
             if (DataContext is not SpendingByCategoryViewModel vm) return;
-            vm.PropertyChanged += (_, args) =>
-            {
-                // Posting at Loaded priority lets the grid take the new report rows first, so
-                // ResolveLabel sees current rows.
-                if (args.PropertyName == nameof(SpendingByCategoryViewModel.Report))
-                    Dispatcher.UIThread.Post(RebuildBreadcrumbs,
-                                             DispatcherPriority.Loaded);
-
-                if (args.PropertyName == nameof(SpendingByCategoryViewModel.AutoDrillEnabled))
-                    Dispatcher.UIThread.Post(SyncAutoDrillToggle,
-                                             DispatcherPriority.Loaded);
-            };
+            _subscribedVm = vm;
+            vm.PropertyChanged += OnViewModelPropertyChanged;
             // The first rebuild and toggle sync happen right away for a newly assigned view model
             // instead of waiting for a property change.
             Dispatcher.UIThread.Post(RebuildBreadcrumbs, DispatcherPriority.Loaded);
