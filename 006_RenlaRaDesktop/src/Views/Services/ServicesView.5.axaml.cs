@@ -36,12 +36,12 @@ public partial class ServicesView : UserControl
     {
         var card = new Border
         {
-            BorderThickness = new Thickness(1),
             Padding = new Thickness(16),
             Cursor = new Cursor(StandardCursorType.Hand)
         };
-        BindResource(card, Border.BackgroundProperty, "BackgroundElevatedBrush");
-        BindResource(card, Border.BorderBrushProperty, "BorderMutedBrush");
+        card.SetValue(Border.BorderThicknessProperty, new Thickness(1), BindingPriority.Style);
+        card.Bind(Border.BackgroundProperty, card.GetResourceObservable("BackgroundElevatedBrush"), BindingPriority.Style);
+        card.Bind(Border.BorderBrushProperty, card.GetResourceObservable("BorderMutedBrush"), BindingPriority.Style);
         BindResource(card, Border.CornerRadiusProperty, "RadiusMedium");
         // Bubble lets presses on the icon, text or chips inside the card reach this handler.
         // Direct covers presses on the card's own padding.
