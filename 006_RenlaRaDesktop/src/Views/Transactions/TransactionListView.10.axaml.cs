@@ -34,9 +34,15 @@ public partial class TransactionListView : UserControl
                 {
                     // The column Tag, not the header, is the sort key, e.g. the
                     // "TransactionNumber" column sorts by "Number".
+                    // A column with no sort direction yet toggles from the last sort on the same key.
+                    var level = e.Column!.SortDirection is { } dir
+                        ? (int)dir
+                        : (cmd.AccessKey == tag && cmd.AccessLevel == (int)System.ComponentModel.ListSortDirection.Ascending
+                            ? (int)System.ComponentModel.ListSortDirection.Descending
+                            : (int)System.ComponentModel.ListSortDirection.Ascending);
                     cmd.AccessKey = tag;
                     // The sort direction enum is passed on as its integer value.
-                    cmd.AccessLevel = (int)e.Column!.SortDirection!;
+                    cmd.AccessLevel = level;
                     // Assigning the same command object back runs the ViewCommand setter again, so
                     // the view model sees the new sort values.
                     vm.ViewCommand = cmd;
