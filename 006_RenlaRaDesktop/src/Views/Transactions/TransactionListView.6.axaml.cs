@@ -38,7 +38,10 @@ public partial class TransactionListView : UserControl
         categoryText.Bind(ToolTip.TipProperty, new Binding("CategoryTooltip"));
         // Resource brushes are bound dynamically so a theme change recolors the cell without
         // rebuilding it.
-        categoryText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextPrimaryBrush"));
+        categoryText.Styles.Add(new Style(x => x.OfType<TextBlock>())
+        {
+            Setters = { new Setter(TextBlock.ForegroundProperty, new DynamicResourceExtension("TextPrimaryBrush")) },
+        });
         // The classes turn on and off with the row's flags. Each flag selects one of the class
         // styles added below.
         categoryText.BindClass("transfer", new Binding("IsTransfer"), null!);
