@@ -163,7 +163,7 @@ namespace RenlaRa.Desktop.Views.Welcome
                 },
                 Setters =
                 {
-                    new Setter(Visual.RenderTransformOriginProperty, new RelativePoint(0.5, 0.5, RelativeUnit.Absolute)),
+                    new Setter(Visual.RenderTransformOriginProperty, new RelativePoint(0.5, 0.5, RelativeUnit.Relative)),
                     new Setter(Visual.RenderTransformProperty, new RotateTransform()),
                 },
             };
@@ -830,7 +830,7 @@ namespace RenlaRa.Desktop.Views.Welcome
                 BorderThickness = new Thickness(3),
                 BorderBrush = new ImmutableSolidColorBrush(0xFF58A6FF),
                 Background = new ImmutableSolidColorBrush(0x00FFFFFF),
-                RenderTransformOrigin = new RelativePoint(0.5, 0.5, RelativeUnit.Absolute),
+                RenderTransformOrigin = new RelativePoint(0.5, 0.5, RelativeUnit.Relative),
             };
             outerRing.Classes.Add("spinner-outer");
             outerRing.RenderTransform = new RotateTransform();
@@ -851,7 +851,7 @@ namespace RenlaRa.Desktop.Views.Welcome
                 BorderThickness = new Thickness(2),
                 BorderBrush = new ImmutableSolidColorBrush(0xFF7EE787),
                 Background = new ImmutableSolidColorBrush(0x00FFFFFF),
-                RenderTransformOrigin = new RelativePoint(0.5, 0.5, RelativeUnit.Absolute),
+                RenderTransformOrigin = new RelativePoint(0.5, 0.5, RelativeUnit.Relative),
                 Opacity = 0.8,
             };
             innerRing.Classes.Add("spinner-inner");
