@@ -116,7 +116,15 @@ public class PostgreSqlBackupProvider : IDatabaseBackupProvider
         using var process = Process.Start(start) ?? throw new InvalidOperationException($"{tool} could not be started.");
         var error = process.StandardError.ReadToEndAsync(ct);
         _ = process.StandardOutput.ReadToEndAsync(ct);
-        await process.WaitForExitAsync(ct);
+        try
+        {
+            await process.WaitForExitAsync(ct);
+        }
+        catch (OperationCanceledException)
+        {
+            process.Kill(entireProcessTree: true);
+            throw;
+        }
         return (process.ExitCode, (await error).Trim());
     }
 }
