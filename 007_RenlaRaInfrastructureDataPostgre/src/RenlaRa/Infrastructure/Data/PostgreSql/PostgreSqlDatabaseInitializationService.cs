@@ -137,7 +137,7 @@ public class PostgreSqlDatabaseInitializationService : IDatabaseInitializationSe
     }
 
     /// <summary>
-    /// Any failure, including a missing history table, counts as "no history" instead of throwing.
+    /// A missing history table counts as "no history" instead of throwing. Other failures propagate.
     /// </summary>
     private static async Task<bool> HasMigrationHistoryAsync(RenlaRaDbContext dbContext, CancellationToken ct)
     {
@@ -153,7 +153,7 @@ public class PostgreSqlDatabaseInitializationService : IDatabaseInitializationSe
             var count = Convert.ToInt64(await cmd.ExecuteScalarAsync(ct));
             return count > 0;
         }
-        catch
+        catch (PostgresException ex) when (ex.SqlState == PostgresErrorCodes.UndefinedTable)
         {
             return false;
         }
