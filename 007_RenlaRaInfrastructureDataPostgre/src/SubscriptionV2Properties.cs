@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace RenlaRa.Infrastructure.Data.PostgreSql.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(RenlaRaDbContext))]
-    [Migration("20260301003731_SubscriptionV2Properties")]
     public partial class SubscriptionV2Properties : Migration
     {
     }
