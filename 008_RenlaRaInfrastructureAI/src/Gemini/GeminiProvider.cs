@@ -32,6 +32,7 @@ public class GeminiProvider : AICategorizationProviderBase
 
     private const decimal MinConfidenceFloor = 0.70m;
     private DateTime _cacheExpiry = DateTime.MinValue;
+    private DateTime _accountsCacheExpiry = DateTime.MinValue;
     private readonly SemaphoreSlim _cacheLock = new(1, 1);
 
     // Conservative concurrency
@@ -505,8 +506,7 @@ public class GeminiProvider : AICategorizationProviderBase
                 return _categoriesCache;
 
             _categoriesCache = (await _categoryRepository.GetAllAsync(ct)).ToList();
-            // One expiry time covers both caches, and only the category refresh moves it. Accounts
-            // are reloaded only when the category refresh has already pushed the expiry forward.
+            // Each cache has its own expiry time, and this refresh moves only the category expiry.
             _cacheExpiry = DateTime.UtcNow.AddMinutes(5);
             return _categoriesCache;
         }
@@ -521,16 +521,17 @@ public class GeminiProvider : AICategorizationProviderBase
         // With no account repository, no account names are offered, so the model cannot suggest
         // transfers.
         if (_accountRepository == null) return [];
-        if (_accountsCache != null && DateTime.UtcNow < _cacheExpiry)
+        if (_accountsCache != null && DateTime.UtcNow < _accountsCacheExpiry)
             return _accountsCache;
 
         await _cacheLock.WaitAsync(ct);
         try
         {
-            if (_accountsCache != null && DateTime.UtcNow < _cacheExpiry)
+            if (_accountsCache != null && DateTime.UtcNow < _accountsCacheExpiry)
                 return _accountsCache;
 
             _accountsCache = (await _accountRepository.GetAllAsync(ct)).ToList();
+            _accountsCacheExpiry = DateTime.UtcNow.AddMinutes(5);
             return _accountsCache;
         }
         finally
