@@ -183,9 +183,10 @@ public static class GuideChunker
                 var overlapChunk = new List<string>();
                 var overlapWords = 0;
                 // Whole paragraphs are kept until the overlap reaches overlapTokens, so overlap
-                // can exceed it; one long final paragraph may be carried alone.
+                // can exceed it; a paragraph is carried only if the next paragraph still fits.
                 for (int i = currentChunk.Count - 1;
-                     i >= 0 && overlapWords < overlapTokens;
+                     i >= 0 && overlapWords < overlapTokens
+                         && overlapWords + CountWords(currentChunk[i]) + paraWordCount <= maxTokens;
                      i--)
                 {
                     overlapChunk.Insert(0, currentChunk[i]);
@@ -196,8 +197,8 @@ public static class GuideChunker
                 currentWordCount = overlapWords;
             }
 
-            // The added paragraph can still push a chunk past maxTokens when the carried overlap
-            // plus it is large.
+            // The carried overlap leaves room for the added paragraph, so the chunk stays within
+            // maxTokens.
             currentChunk.Add(para);
             currentWordCount += paraWordCount;
         }
