@@ -173,6 +173,12 @@ public class NSIMerchantLookupProvider : AICategorizationProviderBase
             var context = contexts[i];
             var payeeName = context.OriginalPayeeName ?? context.PayeeName;
 
+            if (IsExcludedPayee(context.PayeeName))
+            {
+                suggestions[i] = CreateEmptySuggestion();
+                continue;
+            }
+
             if (string.IsNullOrWhiteSpace(payeeName) || !results.TryGetValue(payeeName, out var lookupResult) || lookupResult == null)
             {
                 suggestions[i] = CreateEmptySuggestion();
