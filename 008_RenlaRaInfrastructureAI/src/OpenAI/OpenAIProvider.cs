@@ -32,6 +32,7 @@ public class OpenAIProvider : AICategorizationProviderBase
     /// MinValue makes the first call always load.
     /// </summary>
     private DateTime _cacheExpiry = DateTime.MinValue;
+    private DateTime _accountsCacheExpiry = DateTime.MinValue;
     private readonly SemaphoreSlim _cacheLock = new(1, 1);
 
     /// <summary>
@@ -602,9 +603,8 @@ public class OpenAIProvider : AICategorizationProviderBase
         // With no account repository, the prompt and the validator get an empty account list.
         if (_accountRepository == null) return Array.Empty<Account>();
 
-        // Shares the expiry set by the category load. Both categorize paths load categories first,
-        // so a stale category cache is refreshed before accounts are checked.
-        if (_accountsCache != null && DateTime.UtcNow < _cacheExpiry)
+        // Uses its own expiry, independent of the category load.
+        if (_accountsCache != null && DateTime.UtcNow < _accountsCacheExpiry)
         {
             return _accountsCache;
         }
@@ -612,14 +612,14 @@ public class OpenAIProvider : AICategorizationProviderBase
         await _cacheLock.WaitAsync(ct);
         try
         {
-            if (_accountsCache != null && DateTime.UtcNow < _cacheExpiry)
+            if (_accountsCache != null && DateTime.UtcNow < _accountsCacheExpiry)
             {
                 return _accountsCache;
             }
 
-            // The expiry is not reset here, so this account list stays until the next category
-            // reload moves the expiry.
+            // Copied into a list so the cache holds a fixed snapshot for five minutes.
             _accountsCache = (await _accountRepository.GetAllAsync(ct)).ToList();
+            _accountsCacheExpiry = DateTime.UtcNow.AddMinutes(5);
             return _accountsCache;
         }
         finally
