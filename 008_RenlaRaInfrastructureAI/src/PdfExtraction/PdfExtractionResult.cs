@@ -28,9 +28,10 @@ public class FlexibleDecimalConverter : JsonConverter<decimal?>
                     return null;
                 // Remove $ and , then parse
                 strValue = strValue.Replace("$", "").Replace(",", "").Trim();
-                // TryParse uses the current culture. Since every comma has already been stripped,
-                // a culture whose decimal separator is a comma would read "12,50" as 1250.
-                return decimal.TryParse(strValue, out var result) ? result : null;
+                // TryParse uses the invariant culture, so a dot is the decimal separator. Since every
+                // comma has already been stripped, a comma-decimal string such as "12,50" reads as 1250.
+                return decimal.TryParse(strValue, System.Globalization.NumberStyles.Number,
+                    System.Globalization.CultureInfo.InvariantCulture, out var result) ? result : null;
             default:
                 return null;
         }
