@@ -704,9 +704,11 @@ namespace RenlaRa.Infrastructure.AI.StatementExtraction
                         {
                             // Even if no better, save it as the latest so the user
                             // can see what happened (don't silently discard)
-                            if (string.IsNullOrEmpty(revisedResult.ErrorMessage))
+                            if (string.IsNullOrEmpty(revisedResult.ErrorMessage) && !testResult.Success &&
+                                revisedResult.TransactionCount >= testResult.TransactionCount)
                             {
                                 generatedScript = revisedScript;
+                                testResult = revisedResult;
                             }
                             // Continue trying with the next provider
                         }
