@@ -17,6 +17,7 @@ internal static class LlmJsonSanitizer
             .Replace("```", string.Empty);
         var output = new StringBuilder(source.Length);
         var inString = false;
+        var curlyString = false;
 
         for (var i = 0; i < source.Length; i++)
         {
@@ -24,6 +25,12 @@ internal static class LlmJsonSanitizer
 
             if (inString)
             {
+                if (curlyString && c is '\u201C' or '\u201D')
+                {
+                    output.Append('"');
+                    inString = false;
+                    continue;
+                }
                 output.Append(c);
                 if (c == '\\' && i + 1 < source.Length)
                     output.Append(source[++i]);
@@ -37,6 +44,7 @@ internal static class LlmJsonSanitizer
                 case '"' or '\u201C' or '\u201D':
                     output.Append('"');
                     inString = true;
+                    curlyString = c != '"';
                     break;
                 case '/' when i + 1 < source.Length && source[i + 1] == '/':
                     while (i < source.Length && source[i] != '\n')
