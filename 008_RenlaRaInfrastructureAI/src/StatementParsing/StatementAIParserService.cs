@@ -430,9 +430,9 @@ public class StatementAIParserService : IStatementAIParser
             - Transaction amounts are typically small ($10-$500), balances are running totals (larger)
 
             RULES:
-            - Amounts: NEGATIVE for money out, POSITIVE for money in (see sign convention above)
+            - Amounts: sign them by Rule A or Rule B above, whichever matches the statement layout
             - Dates: Use YYYY-MM-DD format
-            - Include ALL transactions, even small ones like fees (fees are NEGATIVE)
+            - Include ALL transactions, even small ones like fees (sign fees by the same rule as other transactions)
             - Clean up payee names - remove excess card numbers, reference codes, but keep meaningful info
             - If a field cannot be determined, use null
             - Confidence: 0.0 to 1.0 based on how well you could parse the statement
