@@ -80,12 +80,12 @@ internal static class StatementParsingUtilities
                 System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out date))
             {
                 // Adjust 2-digit year if needed
-                if (statementEnd.HasValue && date > statementEnd.Value.AddMonths(1))
+                if (format.EndsWith("/yy") && statementEnd.HasValue && date > statementEnd.Value.AddMonths(1))
                 {
                     // A parsed date more than one month past the statement end is taken as a
                     // two-digit year that landed a century late, e.g. "03/15/25" read as 2025
-                    // against a 1925 end would move back; any format reaching here gets this
-                    // shift, not only the yy ones.
+                    // against a 1925 end would move back; only the yy formats get this
+                    // shift.
                     date = new DateOnly(date.Year - 100, date.Month, date.Day);
                 }
                 return true;
@@ -181,9 +181,10 @@ internal static class StatementParsingUtilities
                 // catch turns that into a skipped row.
                 return amountElement.GetDecimal();
             case JsonValueKind.String:
-                // decimal.TryParse uses the current culture, so separators like "1,234.56" are
-                // read per machine settings; currency symbols make it fail and yield null.
-                if (decimal.TryParse(amountElement.GetString(), out var parsed))
+                // decimal.TryParse uses the invariant culture, so separators like "1,234.56" are
+                // read the same on every machine; currency symbols make it fail and yield null.
+                if (decimal.TryParse(amountElement.GetString(), System.Globalization.NumberStyles.Number,
+                    System.Globalization.CultureInfo.InvariantCulture, out var parsed))
                     return parsed;
                 break;
         }
