@@ -434,7 +434,7 @@ public class DuckDuckGoService : IDuckDuckGoService
             ("Gaming", new[] { "video game", "gaming", "playstation", "xbox", "nintendo", "steam", "psn" }),
             ("Subscription", new[] { "subscription", "saas", "software service", "cloud service", "openai", "twilio", "anthropic" }),
             ("Pharmacy", new[] { "pharmacy", "drugstore", "prescription", "cvs", "walgreens", "rite aid" }),
-            ("Pet Store", new[] { "pet", "pet store", "pet supplies", "chewy", "petco", "petsmart" }),
+            ("Pet Store", new[] { " pet ", " pets", "pet store", "pet supplies", "chewy", "petco", "petsmart" }),
             ("Electronics", new[] { "electronics", "computer", "best buy", "micro center" }),
             ("Auto Parts", new[] { "auto parts", "car parts", "autozone", "o'reilly", "advance auto" }),
             ("Internet", new[] { "internet provider", "broadband", "isp", "spectrum", "comcast", "xfinity" }),
