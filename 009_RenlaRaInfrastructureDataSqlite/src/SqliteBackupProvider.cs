@@ -131,15 +131,23 @@ public class SqliteBackupProvider : IDatabaseBackupProvider
 			var destShm = connectionIdentifier + "-shm";
 
 			// Copying the -wal and -shm files that sit next to the backup keeps its last commits;
-			// any old target WAL left when the backup has none is not removed.
+			// any old target WAL or SHM left when the backup has none is removed.
 			if (File.Exists(sourceWal))
 			{
 				File.Copy(sourceWal, destWal, overwrite: true);
+			}
+			else
+			{
+				File.Delete(destWal);
 			}
 
 			if (File.Exists(sourceShm))
 			{
 				File.Copy(sourceShm, destShm, overwrite: true);
+			}
+			else
+			{
+				File.Delete(destShm);
 			}
 
 			_logger.LogInformation("SQLite database restored to {Path}", connectionIdentifier);
