@@ -162,10 +162,16 @@ public class SqliteDatabaseInitializationService : IDatabaseInitializationServic
             ex.Message.Contains("duplicate column name", StringComparison.OrdinalIgnoreCase))
         {
             // Migration was already partially applied (e.g., ALTER TABLE succeeded but
-            // history record wasn't committed before a shutdown/crash). Insert all pending
-            // migration records so subsequent startups don't retry, then migrate again.
-            _logger.LogWarning(ex, "[InitializeSchema] Migration failed with duplicate column — marking pending migrations as applied and retrying");
-            await MarkAllMigrationsAsAppliedAsync(dbContext, ct);
+            // history record wasn't committed before a shutdown/crash). Insert the record for
+            // the migration that failed so subsequent startups don't retry it, then migrate again.
+            _logger.LogWarning(ex, "[InitializeSchema] Migration failed with duplicate column — marking the failed migration as applied and retrying");
+            var failedMigration = (await dbContext.Database.GetPendingMigrationsAsync(ct)).FirstOrDefault();
+            if (failedMigration != null)
+            {
+                var efVersion = typeof(DbContext).Assembly.GetName().Version?.ToString() ?? "10.0.0";
+                await dbContext.Database.ExecuteSqlAsync(
+                    $"INSERT OR IGNORE INTO __EFMigrationsHistory (MigrationId, ProductVersion) VALUES ({failedMigration}, {efVersion});", ct);
+            }
             // This retry has no catch, so a second failure of any kind propagates to the caller.
             await dbContext.Database.MigrateAsync(ct);
         }
@@ -177,8 +183,8 @@ public class SqliteDatabaseInitializationService : IDatabaseInitializationServic
     }
     
     /// <summary>
-    /// Returns true only if __EFMigrationsHistory has at least one row. An empty table, a missing
-    /// table or any other error all give false.
+    /// Returns true only if __EFMigrationsHistory has at least one row. An empty table or a missing
+    /// table gives false; any other error propagates.
     /// </summary>
     private static async Task<bool> HasMigrationHistoryAsync(RenlaRaDbContext dbContext, CancellationToken ct)
     {
@@ -195,7 +201,8 @@ public class SqliteDatabaseInitializationService : IDatabaseInitializationServic
             var result = await cmd.ExecuteScalarAsync(ct);
             return Convert.ToInt32(result) > 0;
         }
-        catch
+        catch (SqliteException ex) when (ex.SqliteErrorCode == 1 &&
+            ex.Message.Contains("no such table", StringComparison.OrdinalIgnoreCase))
         {
             return false;
         }
