@@ -113,6 +113,7 @@ public class Transaction
     public decimal? Amount { get; init; }
     public DateOnly? Date { get; init; }
     public string? MerchantName { get; init; }
+    public string? Name { get; init; }
     public bool? Pending { get; init; }
     public string? CheckNumber { get; init; }
     public PersonalFinanceCategory? PersonalFinanceCategory { get; init; }

@@ -301,7 +301,7 @@ public class PlaidAdapter : ILinkFlowAdapter, IBankConnectionAdapter, IInvestmen
                         ExternalId: txn.TransactionId ?? Guid.NewGuid().ToString(),
                         Date: txn.Date?.ToDateTime(TimeOnly.MinValue) ?? DateTime.Today,
                         Amount: -(txn.Amount ?? 0m), // Plaid uses positive for debits
-                        PayeeName: txn.MerchantName ?? "Unknown",
+                        PayeeName: txn.MerchantName ?? txn.Name ?? "Unknown",
                         MerchantName: txn.MerchantName,
                         Category: txn.PersonalFinanceCategory?.Primary,
                         IsPending: txn.Pending ?? false,
