@@ -131,7 +131,17 @@ public class SimpleFinAdapter : ISetupTokenAdapter, IBankConnectionAdapter
             }
 
             // Immediately fetch accounts to discover everything SimpleFin has available
-            var accounts = (await GetAccountsAsync(accessUrl, ct)).ToList();
+            List<ExternalAccount> accounts;
+            try
+            {
+                accounts = (await GetAccountsAsync(accessUrl, ct)).ToList();
+            }
+            catch (Exception ex) when (!ct.IsCancellationRequested)
+            {
+                // The claim is already spent, so keep the access URL and report no accounts yet.
+                _logger.LogWarning(ex, "SimpleFin account discovery failed after token exchange");
+                accounts = new List<ExternalAccount>();
+            }
 
             _logger.LogInformation("SimpleFin discovered {Count} account(s)", accounts.Count);
 
