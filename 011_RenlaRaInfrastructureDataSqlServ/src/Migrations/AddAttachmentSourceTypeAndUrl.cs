@@ -39,6 +39,10 @@ namespace RenlaRa.Infrastructure.Data.SqlServer.Migrations
             Microsoft.EntityFrameworkCore.Migrations.MigrationBuilder migrationBuilder
         )
         {
+            // Undo the backfill: remove the /uploads/ prefix from local file paths.
+            _ = migrationBuilder.Sql(
+                "UPDATE Attachments SET Url = SUBSTRING(Url, 10, DATALENGTH(Url)) WHERE SourceType = 0 AND Url LIKE '/uploads/%'");
+
             // Dropping the column discards each row's source kind. Down reverses Up's steps in
             // opposite order.
             _ = migrationBuilder.DropColumn(
