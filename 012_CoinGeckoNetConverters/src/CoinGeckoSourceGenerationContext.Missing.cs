@@ -215,10 +215,9 @@ namespace CoinGecko.Net.Converters
             MakeProperty<CoinGeckoExchangeRate, string>(options, "Type", "type", static o => o.Type, static (o, v) => o.Type = v)
         ];
 
-        // Rates carries no JSON name of its own, so its C# name is the member name.
         private static JsonPropertyInfo[] CoinGeckoExchangeRatesPropInit(JsonSerializerOptions options) =>
         [
-            MakeProperty<CoinGeckoExchangeRates, CoinGeckoExchangeRate[]?>(options, "Rates", "Rates", static o => o.Rates, static (o, v) => o.Rates = v)
+            MakeProperty<CoinGeckoExchangeRates, CoinGeckoExchangeRate[]?>(options, "Rates", "rates", static o => o.Rates, static (o, v) => o.Rates = v)
         ];
 
         // Models whose properties no piece names hold no properties.

@@ -1,3 +1,5 @@
+using System.Text.Json.Serialization;
+
 namespace CoinGecko.Net.Objects.Models;
 
 /// <summary>
@@ -8,5 +10,6 @@ public record CoinGeckoExchangeRates
     /// <summary>
     /// Amounts of ratess
     /// </summary>
+    [JsonPropertyName("rates")]
     public CoinGeckoExchangeRate[]? Rates { get; set; }
 }
