@@ -679,9 +679,9 @@ public partial class AnnualBudgetViewModel : ViewModelBase, INavigationAware, IC
             _cacheInvalidationService?.InvalidateAll("BudgetChanged");
             await LoadAsync();
 
-            // Switch to next year
-            SelectedYear = nextYear;
+            // Switch to next year; the copy is selected first so the year handler keeps it
             SelectedBudget = Budgets.FirstOrDefault(b => b.Id == newBudgetId);
+            SelectedYear = nextYear;
         }
         catch (Exception ex)
         {
