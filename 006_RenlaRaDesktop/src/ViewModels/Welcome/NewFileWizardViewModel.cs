@@ -370,8 +370,9 @@ public partial class NewFileWizardViewModel : ViewModelBase
         // flags stay as they were.
         if (_bankSyncService != null && _bankConnectionFactory != null && _scopedMediator != null)
         {
-            // Create the file first so the wizard has somewhere to save discovered accounts
-            if (!_fileCreated)
+            // Create the file first so the wizard has somewhere to save discovered accounts; a file
+            // made earlier with other settings does not count.
+            if (!_fileCreated || _createdSignature != BuildCreationSignature())
             {
                 IsLoading = true;
                 ClearError();
