@@ -31,4 +31,59 @@ public class SettingsAndGroupingTests
         picker.GroupLevel2Field = payee;
         Assert.Equal(["Account", "Payee"], picker.GroupLevels.Select(l => l.FieldKey));
     }
+
+    [Fact]
+    public void Opening_connections_settings_keeps_the_stored_store_order_preferences()
+    {
+        var settings = Fake<IDesktopSettingsService>.Create();
+        settings.AmazonAutoMatchThreshold = 90;
+        settings.AmazonDateToleranceDays = 3;
+        settings.AmazonExcludeAWS = false;
+        settings.AmazonExcludePrime = false;
+        settings.AmazonAutoCreateSplits = true;
+
+        var vm = new ConnectionsSettingsViewModel(settings, new ApiKeyEncryptionService(), Fake<IScopedMediator>.Create());
+
+        Assert.Equal((90, 3, false, false, true),
+            (settings.AmazonAutoMatchThreshold, settings.AmazonDateToleranceDays, settings.AmazonExcludeAWS,
+             settings.AmazonExcludePrime, settings.AmazonAutoCreateSplits));
+        Assert.Equal((90, 3, false, false, true),
+            (vm.AmazonAutoMatchThreshold, vm.AmazonDateToleranceDays, vm.AmazonExcludeAWS,
+             vm.AmazonExcludePrime, vm.AmazonAutoCreateSplits));
+    }
+
+    /// <summary>Stands in for a service: properties keep what is set (strings start empty); methods answer from the given function.</summary>
+    public class Fake<T> : DispatchProxy where T : class
+    {
+        private readonly Dictionary<string, object?> _values = [];
+        private Func<string, object?> _answer = _ => null;
+
+        public static T Create(Func<string, object?>? answer = null)
+        {
+            var proxy = Create<T, Fake<T>>();
+            if (answer != null)
+                ((Fake<T>)(object)proxy)._answer = answer;
+            return proxy;
+        }
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            var name = method!.Name;
+            if (name.StartsWith("set_"))
+            {
+                _values[name[4..]] = args![0];
+                return null;
+            }
+            if (name.StartsWith("get_") && _values.TryGetValue(name[4..], out var stored))
+                return stored;
+            var type = method.ReturnType;
+            if (!name.StartsWith("get_") && _answer(name) is { } answered)
+                return answered;
+            if (type == typeof(Task))
+                return Task.CompletedTask;
+            if (type == typeof(string))
+                return string.Empty;
+            return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+        }
+    }
 }
