@@ -52,6 +52,29 @@ public class SettingsAndGroupingTests
              vm.AmazonExcludePrime, vm.AmazonAutoCreateSplits));
     }
 
+    [Fact]
+    public async Task Opening_backup_settings_lists_each_recent_backup_once()
+    {
+        var backups = Fake<IBackupService>.Create(method => method switch
+        {
+            "GetBackupsAsync" => Task.Run<IReadOnlyList<BackupFileInfo>>(async () =>
+            {
+                await Task.Delay(50);
+                return [new BackupFileInfo("Books_20260101.zip", "/backups/Books_20260101.zip", DateTime.Now, 2048)];
+            }),
+            "GetLatestBackupAsync" => Task.FromResult<BackupFileInfo?>(null),
+            "GetDefaultBackupFolder" => "/backups",
+            _ => null,
+        });
+
+        var vm = new BackupSettingsViewModel(Fake<IDesktopSettingsService>.Create(), backups);
+        for (var i = 0; i < 100 && vm.LastBackupDate == null; i++)
+            await Task.Delay(20);
+        await Task.Delay(200);
+
+        Assert.Single(vm.RecentBackups);
+    }
+
     /// <summary>Stands in for a service: properties keep what is set (strings start empty); methods answer from the given function.</summary>
     public class Fake<T> : DispatchProxy where T : class
     {
