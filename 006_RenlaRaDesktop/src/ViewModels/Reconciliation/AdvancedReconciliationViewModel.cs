@@ -36,6 +36,7 @@ public partial class AdvancedReconciliationViewModel : ViewModelBase
     private readonly IReconciliationMatchingEngine _matchingEngine;
     private ReconciliationSessionData? _session;
     private bool _suppressIncludeCallbacks;
+    private List<Guid>? _createdChargeIds;
 
     public Guid ReconciliationId { get; private set; }
 
@@ -1716,7 +1717,7 @@ public partial class AdvancedReconciliationViewModel : ViewModelBase
 
         // Charge and interest entries are created only at completion, so they exist in the
         // register only once the user finishes.
-        var pendingCharges = await CreatePendingChargeTransactionsAsync();
+        var pendingCharges = _createdChargeIds ??= await CreatePendingChargeTransactionsAsync();
         foreach (var chargeId in pendingCharges)
         {
             _session.ClearedTransactionIds.Add(chargeId);
