@@ -1403,9 +1403,9 @@ public partial class AdvancedReconciliationViewModel : ViewModelBase
             }
         }
 
+        BuildUnifiedRows();
         UpdateBalances();
         UpdateMatchCounts();
-        BuildUnifiedRows();
         ApplyStatementFilter();
         ApplyRegisterFilter();
 
