@@ -591,10 +591,18 @@ public partial class ReconciliationCenterViewModel : ViewModelBase, INavigationA
             _credentialEncryption,
             _statementFileWatcher);
 
-        await StartReconciliationViewModel.LoadAccountWithBalanceAsync(
-            account.AccountId,
-            account.AccountName,
-            account.CurrentBalance);
+        try
+        {
+            await StartReconciliationViewModel.LoadAccountWithBalanceAsync(
+                account.AccountId,
+                account.AccountName,
+                account.CurrentBalance);
+        }
+        catch (Exception ex)
+        {
+            _logger?.LogError(ex, "Failed to load account for Start Reconciliation dialog");
+            return;
+        }
 
         // Closing the start dialog hands off to RouteAfterStart, which picks the Advanced View or
         // the manual workspace.
