@@ -75,7 +75,8 @@ public class FlexibleDecimalNonNullableConverter : JsonConverter<decimal>
                 strValue = strValue.Replace("$", "").Replace(",", "").Trim();
                 // "$-5.00" parses to -5 because only "$" and "," are removed. The sign convention
                 // of the source is kept as is.
-                return decimal.TryParse(strValue, out var result) ? result : 0m;
+                return decimal.TryParse(strValue, System.Globalization.NumberStyles.Number,
+                    System.Globalization.CultureInfo.InvariantCulture, out var result) ? result : 0m;
             default:
                 return 0m;
         }
