@@ -1308,7 +1308,8 @@ namespace RenlaRa.Infrastructure.AI.StatementExtraction
                     case JsonTokenType.String:
                         {
                             var str = reader.GetString();
-                            if (decimal.TryParse(str?.Replace("$", "").Replace(",", "").Trim(), out var parsed))
+                            if (decimal.TryParse(str?.Replace("$", "").Replace(",", "").Trim(), System.Globalization.NumberStyles.Number,
+                                System.Globalization.CultureInfo.InvariantCulture, out var parsed))
                                 return parsed;
                             return null;
                         }
