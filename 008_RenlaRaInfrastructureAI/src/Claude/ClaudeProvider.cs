@@ -31,6 +31,7 @@ public class ClaudeProvider : AICategorizationProviderBase
     private IReadOnlyList<Category>? _categoriesCache;
     private IReadOnlyList<Account>? _accountsCache;
     private DateTime _cacheExpiry = DateTime.MinValue;
+    private DateTime _accountsCacheExpiry = DateTime.MinValue;
     private readonly SemaphoreSlim _cacheLock = new(1, 1);
 
     /// <summary>
@@ -554,18 +555,18 @@ public class ClaudeProvider : AICategorizationProviderBase
         if (_accountRepository is null)
             return Array.Empty<Account>();
 
-        if (_accountsCache is not null && DateTime.UtcNow < _cacheExpiry)
+        if (_accountsCache is not null && DateTime.UtcNow < _accountsCacheExpiry)
             return _accountsCache;
 
         await _cacheLock.WaitAsync(ct);
         try
         {
-            // Accounts share the lock and the expiry time with categories. This load does not set
-            // a new expiry.
-            if (_accountsCache is not null && DateTime.UtcNow < _cacheExpiry)
+            // Accounts share the lock with categories but keep their own expiry.
+            if (_accountsCache is not null && DateTime.UtcNow < _accountsCacheExpiry)
                 return _accountsCache;
 
             _accountsCache = (await _accountRepository.GetAllAsync(ct)).ToList();
+            _accountsCacheExpiry = DateTime.UtcNow.AddMinutes(5);
             return _accountsCache;
         }
         finally

@@ -29,6 +29,7 @@ public class LocalLlamaProvider : AICategorizationProviderBase
     private IReadOnlyList<Category>? _categoriesCache;
     private IReadOnlyList<Account>? _accountsCache;
     private DateTime _cacheExpiry = DateTime.MinValue;
+    private DateTime _accountsCacheExpiry = DateTime.MinValue;
     private readonly SemaphoreSlim _cacheLock = new(1, 1);
 
     public LocalLlamaProvider(
@@ -720,7 +721,7 @@ public class LocalLlamaProvider : AICategorizationProviderBase
 
     private async Task<IReadOnlyList<Account>> GetAccountsAsync(CancellationToken ct)
     {
-        if (_accountsCache != null && DateTime.UtcNow < _cacheExpiry)
+        if (_accountsCache != null && DateTime.UtcNow < _accountsCacheExpiry)
             return _accountsCache;
 
         // With no account repository, accounts are always empty and the cache is never filled.
@@ -730,10 +731,11 @@ public class LocalLlamaProvider : AICategorizationProviderBase
         await _cacheLock.WaitAsync(ct);
         try
         {
-            if (_accountsCache != null && DateTime.UtcNow < _cacheExpiry)
+            if (_accountsCache != null && DateTime.UtcNow < _accountsCacheExpiry)
                 return _accountsCache;
 
             _accountsCache = (await _accountRepository.GetAllAsync(ct)).ToList();
+            _accountsCacheExpiry = DateTime.UtcNow.AddMinutes(5);
             return _accountsCache;
         }
         finally
