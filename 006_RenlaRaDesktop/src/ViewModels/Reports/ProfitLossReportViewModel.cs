@@ -499,6 +499,14 @@ public partial class ProfitLossReportViewModel : ReportViewModelBase
         if (format == ExportFormat.Csv)
         {
             var sb = new System.Text.StringBuilder();
+            // Total rows are written in the invariant culture, so a comma decimal mark cannot split
+            // an amount, and are cut to the header's two columns when no comparison is shown.
+            string Row(FormattableString row)
+            {
+                var text = FormattableString.Invariant(row);
+                return ShowComparisonColumn ? text : string.Join(",", text.Split(',').Take(2));
+            }
+
             sb.AppendLine("Profit & Loss Statement");
             sb.AppendLine($"Period: {PeriodLabel}");
             sb.AppendLine();
@@ -511,10 +519,7 @@ public partial class ProfitLossReportViewModel : ReportViewModelBase
             sb.AppendLine("REVENUE");
             foreach (var line in RevenueLines)
                 sb.AppendLine(FormatCsvLine(line));
-            // Totals always write the comparison and change columns, even when the header has only
-            // two columns; null comparison values format as empty fields and the change field as a
-            // lone "%".
-            sb.AppendLine($"TOTAL REVENUE,{TotalRevenue:F2},{ComparisonTotalRevenue:F2},{RevenueChangePercent:F1}%");
+            sb.AppendLine(Row($"TOTAL REVENUE,{TotalRevenue:F2},{ComparisonTotalRevenue:F2},{RevenueChangePercent:F1}%"));
             sb.AppendLine();
 
             if (HasCogsItems)
@@ -522,12 +527,12 @@ public partial class ProfitLossReportViewModel : ReportViewModelBase
                 sb.AppendLine("COST OF GOODS SOLD");
                 foreach (var line in CogsLines)
                     sb.AppendLine(FormatCsvLine(line));
-                sb.AppendLine($"TOTAL COGS,{TotalCogs:F2},{ComparisonTotalCogs:F2},");
+                sb.AppendLine(Row($"TOTAL COGS,{TotalCogs:F2},{ComparisonTotalCogs:F2},"));
                 sb.AppendLine();
             }
 
-            sb.AppendLine($"GROSS PROFIT,{GrossProfit:F2},{ComparisonGrossProfit:F2},{GrossProfitChangePercent:F1}%");
-            sb.AppendLine($"Gross Margin,{GrossMarginPercent:F1}%,{ComparisonGrossMarginPercent:F1}%,");
+            sb.AppendLine(Row($"GROSS PROFIT,{GrossProfit:F2},{ComparisonGrossProfit:F2},{GrossProfitChangePercent:F1}%"));
+            sb.AppendLine(Row($"Gross Margin,{GrossMarginPercent:F1}%,{ComparisonGrossMarginPercent:F1}%,"));
             sb.AppendLine();
 
             sb.AppendLine("OPERATING EXPENSES");
@@ -538,13 +543,13 @@ public partial class ProfitLossReportViewModel : ReportViewModelBase
                 sb.AppendLine($"\"  {group.GroupName}\"");
                 foreach (var item in group.Items)
                     sb.AppendLine(ShowComparisonColumn
-                        ? $"\"    {item.Name}\",{item.CurrentAmount:F2},{item.ComparisonAmount:F2},{item.ChangePercent:F1}%"
-                        : $"\"    {item.Name}\",{item.CurrentAmount:F2}");
+                        ? FormattableString.Invariant($"\"    {item.Name}\",{item.CurrentAmount:F2},{item.ComparisonAmount:F2},{item.ChangePercent:F1}%")
+                        : FormattableString.Invariant($"\"    {item.Name}\",{item.CurrentAmount:F2}"));
             }
-            sb.AppendLine($"TOTAL OPERATING EXPENSES,{TotalOperatingExpenses:F2},{ComparisonTotalOperatingExpenses:F2},");
+            sb.AppendLine(Row($"TOTAL OPERATING EXPENSES,{TotalOperatingExpenses:F2},{ComparisonTotalOperatingExpenses:F2},"));
             sb.AppendLine();
-            sb.AppendLine($"OPERATING INCOME,{OperatingIncome:F2},{ComparisonOperatingIncome:F2},{OperatingIncomeChangePercent:F1}%");
-            sb.AppendLine($"Operating Margin,{OperatingMarginPercent:F1}%,{ComparisonOperatingMarginPercent:F1}%,");
+            sb.AppendLine(Row($"OPERATING INCOME,{OperatingIncome:F2},{ComparisonOperatingIncome:F2},{OperatingIncomeChangePercent:F1}%"));
+            sb.AppendLine(Row($"Operating Margin,{OperatingMarginPercent:F1}%,{ComparisonOperatingMarginPercent:F1}%,"));
             sb.AppendLine();
 
             if (HasOtherItems)
@@ -552,12 +557,12 @@ public partial class ProfitLossReportViewModel : ReportViewModelBase
                 sb.AppendLine("OTHER INCOME/EXPENSES");
                 foreach (var line in OtherLines)
                     sb.AppendLine(FormatCsvLine(line));
-                sb.AppendLine($"TOTAL OTHER,{TotalOther:F2},{ComparisonTotalOther:F2},");
+                sb.AppendLine(Row($"TOTAL OTHER,{TotalOther:F2},{ComparisonTotalOther:F2},"));
                 sb.AppendLine();
             }
 
-            sb.AppendLine($"NET INCOME,{NetIncome:F2},{ComparisonNetIncome:F2},{NetIncomeChangePercent:F1}%");
-            sb.AppendLine($"Net Margin,{NetMarginPercent:F1}%,{ComparisonNetMarginPercent:F1}%,");
+            sb.AppendLine(Row($"NET INCOME,{NetIncome:F2},{ComparisonNetIncome:F2},{NetIncomeChangePercent:F1}%"));
+            sb.AppendLine(Row($"Net Margin,{NetMarginPercent:F1}%,{ComparisonNetMarginPercent:F1}%,"));
 
             await SaveCsvAsync(sb.ToString());
             return;
@@ -572,9 +577,9 @@ public partial class ProfitLossReportViewModel : ReportViewModelBase
         {
             // Line names are wrapped in quotes so commas survive, but quotes inside names are not
             // doubled.
-            return $"\"{line.Name}\",{line.CurrentAmount:F2},{line.ComparisonAmount:F2},{line.ChangePercent:F1}%";
+            return FormattableString.Invariant($"\"{line.Name}\",{line.CurrentAmount:F2},{line.ComparisonAmount:F2},{line.ChangePercent:F1}%");
         }
-        return $"\"{line.Name}\",{line.CurrentAmount:F2}";
+        return FormattableString.Invariant($"\"{line.Name}\",{line.CurrentAmount:F2}");
     }
 
     protected override PageOrientation GetDefaultPrintOrientation()
