@@ -264,7 +264,7 @@ namespace RenlaRa.Desktop.ViewModels.Reports
             {
                 var sb = new StringBuilder();
                 sb.AppendLine($"1099 Vendor Summary - Tax Year {TaxYear}");
-                sb.AppendLine($"Threshold: {Threshold:F2}");
+                sb.AppendLine(FormattableString.Invariant($"Threshold: {Threshold:F2}"));
                 sb.AppendLine();
                 sb.AppendLine("Vendors Requiring 1099");
                 sb.AppendLine("Vendor Name,Tax ID,Total Payments,Has Tax ID,Ready");
@@ -273,7 +273,7 @@ namespace RenlaRa.Desktop.ViewModels.Reports
                 {
                     // Text fields are quoted with embedded quotes doubled, so commas and quotes in
                     // names stay in one CSV cell.
-                    sb.AppendLine($"\"{v.Name?.Replace("\"", "\"\"")}\",\"{v.MaskedTaxId?.Replace("\"", "\"\"")}\",{v.TotalPayments:F2},{v.HasTaxId},{v.IsReady}");
+                    sb.AppendLine(FormattableString.Invariant($"\"{v.Name?.Replace("\"", "\"\"")}\",\"{v.MaskedTaxId?.Replace("\"", "\"\"")}\",{v.TotalPayments:F2},{v.HasTaxId},{v.IsReady}"));
                 }
 
                 sb.AppendLine();
@@ -283,7 +283,7 @@ namespace RenlaRa.Desktop.ViewModels.Reports
                     sb.AppendLine("Vendor Name,Total Payments");
                     foreach (var v in VendorsBelowThreshold)
                     {
-                        sb.AppendLine($"\"{v.Name?.Replace("\"", "\"\"")}\",{v.TotalPayments:F2}");
+                        sb.AppendLine(FormattableString.Invariant($"\"{v.Name?.Replace("\"", "\"\"")}\",{v.TotalPayments:F2}"));
                     }
                 }
 
