@@ -566,7 +566,7 @@ public partial class SpendingByCategoryReportViewModel : ReportViewModelBase
         // The filter compares the top-level name to the selected row's name, which matches only
         // when rows are grouped by parent.
         var breakdown = _cachedTransactions
-            .Where(t => IsExpenseTransaction(t) && GetTopLevelCategory(t.CategoryName) == categoryName)
+            .Where(t => IsExpenseTransaction(t) && (GetTopLevelCategory(t.CategoryName) ?? "Uncategorized") == categoryName)
             .GroupBy(t => t.CategoryName ?? "Uncategorized")
             .Select(g => new
             {
@@ -661,7 +661,7 @@ public partial class SpendingByCategoryReportViewModel : ReportViewModelBase
             foreach (var item in CategorySpending)
             {
                 // Amounts use two decimals, and percentages use one decimal with a % suffix.
-                csv.AppendLine($"\"{item.CategoryName}\",{item.Amount:F2},{item.Percentage:F1}%,{item.TransactionCount}");
+                csv.AppendLine(FormattableString.Invariant($"\"{item.CategoryName}\",{item.Amount:F2},{item.Percentage:F1}%,{item.TransactionCount}"));
             }
 
             await SaveCsvAsync(csv.ToString());
