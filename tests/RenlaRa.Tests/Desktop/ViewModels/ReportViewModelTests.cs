@@ -1,0 +1,64 @@
+using System.Text.Json;
+using RenlaRa.Application.Accounts.Commands.CreateAccount;
+using RenlaRa.Application.Accounts.DTOs;
+using RenlaRa.Application.Accounts.Queries.GetLoanPayoffProjection;
+using RenlaRa.Application.Export.Models;
+using RenlaRa.Application.Transactions.Commands.CreateTransaction;
+using RenlaRa.Application.Transactions.DTOs;
+using RenlaRa.Desktop.ViewModels.Reports;
+using RenlaRa.Domain.Accounts;
+using RenlaRa.Domain.Accounts.TypeData;
+using RenlaRa.Domain.Transactions;
+using RenlaRa.Tests.Application.Business;
+using Xunit;
+
+namespace RenlaRa.Tests.Desktop.ViewModels;
+
+public class ReportViewModelTests
+{
+    [Fact]
+    public async Task Uncategorized_spending_row_drills_down_to_its_transactions()
+    {
+        await using var file = await SqliteCompanyFile.CreateAsync();
+        var mediator = file.Mediator;
+        var checking = await mediator.Send(new CreateAccountCommand(Account("Checking", AccountType.Checking)));
+        await mediator.Send(new CreateTransactionCommand(new CreateTransactionRequest
+        {
+            AccountId = checking,
+            Date = DateOnly.FromDateTime(DateTime.Today),
+            Amount = -42m,
+            Payee = "Corner shop",
+            AutoCategorize = false,
+            Status = TransactionStatus.Cleared
+        }));
+
+        var report = new SpendingByCategoryReportViewModel(mediator);
+        await report.InitializeAsync();
+        await Until(() => !report.IsLoading && report.CategorySpending.Count == 1);
+        var row = report.CategorySpending[0];
+        Assert.Equal("Uncategorized", row.CategoryName);
+
+        // Both the drill-down and the subcategory breakdown of the row list the shop purchase.
+        report.DrillDownToTransactionsCommand.Execute(row);
+        Assert.Equal(42m, Assert.Single(report.DrilldownTransactions).Amount);
+        report.SelectCategoryCommand.Execute(row);
+        Assert.Equal(42m, Assert.Single(report.SubcategoryBreakdown).Amount);
+    }
+
+    private static CreateAccountRequest Account(string name, AccountType type) => new()
+    {
+        Name = name,
+        Type = type,
+        FinancialClass = type.GetDefaultFinancialClass(),
+        InstitutionName = "First Bank",
+        OpeningDate = new DateOnly(2025, 1, 1),
+        UsageType = UsageType.Personal
+    };
+
+    private static async Task Until(Func<bool> done)
+    {
+        for (var i = 0; i < 200 && !done(); i++)
+            await Task.Delay(25);
+        Assert.True(done());
+    }
+}
