@@ -45,6 +45,33 @@ public class ReportViewModelTests
         Assert.Equal(42m, Assert.Single(report.SubcategoryBreakdown).Amount);
     }
 
+    [Fact]
+    public async Task Loan_projection_is_figured_with_the_stored_extra_payment_it_shows()
+    {
+        await using var file = await SqliteCompanyFile.CreateAsync();
+        var mediator = file.Mediator;
+        var loan = await mediator.Send(new CreateAccountCommand(Account("Car loan", AccountType.AutoLoan) with
+        {
+            TypeSpecificDataJson = JsonSerializer.Serialize(new LoanAccountData
+            {
+                LoanNumber = "L-1",
+                OriginalAmount = 20000m,
+                InterestRate = 6m,
+                TermMonths = 60,
+                ExtraPaymentAmount = 300m
+            })
+        }));
+
+        var report = new LoanPayoffProjectionReportViewModel(mediator);
+        await report.InitializeAsync();
+        await Until(() => !report.IsLoading && report.HasData);
+
+        var expected = (await mediator.Send(new GetLoanPayoffProjectionQuery(loan, 300m)))!;
+        Assert.Equal(300m, report.ExtraPayment);
+        Assert.Equal(expected.InterestSaved, report.InterestSaved);
+        Assert.Equal(expected.MonthsSaved, report.MonthsSaved);
+    }
+
     private static CreateAccountRequest Account(string name, AccountType type) => new()
     {
         Name = name,
