@@ -72,6 +72,26 @@ public class ReportViewModelTests
         Assert.Equal(expected.MonthsSaved, report.MonthsSaved);
     }
 
+    [Fact]
+    public void Grouped_grid_keeps_its_grouping_when_the_grouping_fields_arrive_after_the_configuration()
+    {
+        var payee = new ExportFieldDefinition("Payee", "Payee", ExportFieldType.Text, true);
+        var grid = new GroupedReportGridViewModel();
+        var sent = new List<ExportConfiguration>();
+        grid.ConfigurationChanged += (_, configuration) => sent.Add(configuration);
+
+        grid.Configuration = new ExportConfiguration
+        {
+            GroupLevels = [new ExportGroupLevel { FieldKey = "Payee", SortDirection = SortDirection.Descending }]
+        };
+        grid.AvailableGroupingFields = [payee];
+
+        Assert.Equal(payee, grid.GroupingPicker.GroupLevel1Field);
+        Assert.Equal(SortDirection.Descending, grid.GroupingPicker.GroupLevel1Sort);
+        // No configuration without the Payee level is handed back to the host.
+        Assert.DoesNotContain(sent, c => c.GroupLevels.Count == 0);
+    }
+
     private static CreateAccountRequest Account(string name, AccountType type) => new()
     {
         Name = name,
