@@ -1184,6 +1184,7 @@ public partial class PreviewStepViewModel : ViewModelBase
                             else if (suggestion.IsNewCategorySuggestion)
                             {
                                 row.Category = suggestedName;
+                                row.CategoryId = null;
                                 row.HasAISuggestion = true;
                                 row.IsNewCategorySuggestion = true;
                                 row.SuggestedParentCategoryName = suggestion.SuggestedParentCategoryName;
