@@ -1,0 +1,33 @@
+using RenlaRa.Desktop.ViewModels.Import;
+using Xunit;
+
+namespace RenlaRa.Tests.Desktop.ViewModels;
+
+public class ImportStepTests
+{
+    [Fact]
+    public void Field_mapping_for_a_second_file_keeps_nothing_of_the_first_layout()
+    {
+        var folder = Directory.CreateTempSubdirectory("renlara-map-");
+        try
+        {
+            var split = Path.Combine(folder.FullName, "split.csv");
+            File.WriteAllText(split, "Date,Description,Debit,Credit,Memo\n01/02/2026,Coffee,4.50,,x\n");
+            var single = Path.Combine(folder.FullName, "single.csv");
+            File.WriteAllText(single, "Date,Payee,Amount\n01/02/2026,Coffee,-4.50\n");
+
+            var step = new FieldMappingStepViewModel();
+            step.Initialize(new ImportFileInfo { FilePath = split });
+            step.Initialize(new ImportFileInfo { FilePath = single });
+
+            var result = step.GetMappingResult();
+            Assert.False(result.UseSeparateDebitCredit);
+            Assert.Equal((0, 1, 2), (result.DateColumnIndex, result.PayeeColumnIndex, result.AmountColumnIndex));
+            Assert.Equal((-1, -1, -1), (result.DebitColumnIndex, result.CreditColumnIndex, result.MemoColumnIndex));
+        }
+        finally
+        {
+            folder.Delete(recursive: true);
+        }
+    }
+}
