@@ -1,4 +1,6 @@
+using RenlaRa.Application.Import.QboMigration.DTOs;
 using RenlaRa.Desktop.ViewModels.Import;
+using RenlaRa.Desktop.ViewModels.Import.QboMigration;
 using Xunit;
 
 namespace RenlaRa.Tests.Desktop.ViewModels;
@@ -29,5 +31,24 @@ public class ImportStepTests
         {
             folder.Delete(recursive: true);
         }
+    }
+
+    [Fact]
+    public void Qbo_account_step_does_not_count_skipped_accounts()
+    {
+        static AccountMappingDto Mapping(string name, AccountMappingAction action, int count) => new()
+        {
+            QboAccountName = name,
+            AccountInfo = new QboAccountInfo { QboAccountName = name, InferredCategory = QboAccountCategory.BankAccount },
+            Action = action,
+            TransactionCountToImport = count
+        };
+
+        var step = new QboAccountMappingStepViewModel();
+        step.Initialize(new QboMigrationAnalysisDto { FilePath = "t.xlsx", FileName = "t.xlsx", FileSize = 1 }, [Mapping("Checking", AccountMappingAction.CreateNew, 10), Mapping("Old", AccountMappingAction.Skip, 5)]);
+        Assert.Equal((1, 10), (step.SelectedAccountCount, step.SelectedTransactionCount));
+
+        step.BankAccounts[0].Action = AccountMappingAction.Skip;
+        Assert.False(step.CanProceed);
     }
 }
