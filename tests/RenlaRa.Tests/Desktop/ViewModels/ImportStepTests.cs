@@ -51,4 +51,14 @@ public class ImportStepTests
         step.BankAccounts[0].Action = AccountMappingAction.Skip;
         Assert.False(step.CanProceed);
     }
+
+    [Fact]
+    public void Qbo_file_step_cannot_proceed_once_the_accounts_file_is_cleared()
+    {
+        var step = new QboFileAnalysisStepViewModel();
+        Assert.True(step.CanProceed);
+
+        step.ClearAccountsFileCommand.Execute(null);
+        Assert.False(step.CanProceed);
+    }
 }
