@@ -3,6 +3,7 @@ using RenlaRa.Application.Accounts.DTOs;
 using RenlaRa.Application.Transactions.Commands.CreateTransaction;
 using RenlaRa.Application.Transactions.DTOs;
 using RenlaRa.Application.Transactions.Queries.SearchTransactions;
+using RenlaRa.Desktop.Controls;
 using RenlaRa.Desktop.ViewModels.Transactions;
 using RenlaRa.Domain.Accounts;
 using RenlaRa.Tests.Application.Business;
@@ -40,5 +41,20 @@ public class TransactionEditingTests
         row.CancelEdit();
         Assert.Equal(savings, row.TransferAccountId);
         Assert.Equal("Savings", row.TransferAccountName);
+    }
+
+    [Fact]
+    public void Picking_a_top_level_category_selects_it_rather_than_a_subcategory_of_the_same_name()
+    {
+        var insurance = Guid.NewGuid();
+        var auto = new CategoryItem { Id = Guid.NewGuid(), Name = "Auto", FullPath = "Auto" };
+        auto.Children.Add(new CategoryItem { Id = Guid.NewGuid(), Name = "Insurance", FullPath = "Auto:Insurance" });
+        var editor = new TransactionEditorViewModel(null!);
+        editor.Categories.Add(auto);
+        editor.Categories.Add(new CategoryItem { Id = insurance, Name = "Insurance", FullPath = "Insurance" });
+
+        editor.Category = "Insurance";
+
+        Assert.Equal(insurance, editor.SelectedCategoryId);
     }
 }
