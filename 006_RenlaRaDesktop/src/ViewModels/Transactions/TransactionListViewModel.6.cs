@@ -141,28 +141,26 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
         if (string.IsNullOrWhiteSpace(categoryPath))
             return null;
 
-        return FindCategoryIdInTree(editor.Categories, categoryPath);
+        return FindCategoryIdInTree(editor.Categories, categoryPath, matchName: false)
+            ?? FindCategoryIdInTree(editor.Categories, categoryPath, matchName: true);
     }
 
     /// <summary>
-    /// Returns the first CategoryId matched depth-first, or null when nothing in the tree matches.
+    /// Returns the first CategoryId matched depth-first on the full path (or on the leaf name when
+    /// matchName is set), or null when nothing in the tree matches.
     /// </summary>
-    private static Guid? FindCategoryIdInTree(IEnumerable<CategoryItem> categories, string fullPath)
+    private static Guid? FindCategoryIdInTree(IEnumerable<CategoryItem> categories, string fullPath, bool matchName)
     {
         foreach (var cat in categories)
         {
-            if (string.Equals(cat.FullPath, fullPath, StringComparison.OrdinalIgnoreCase))
-                return cat.CategoryId;
-
-            // Fall back to matching the leaf name.
-            if (string.Equals(cat.Name, fullPath, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(matchName ? cat.Name : cat.FullPath, fullPath, StringComparison.OrdinalIgnoreCase))
                 return cat.CategoryId;
 
             if (cat.Children.Count > 0)
             {
                 // Only a found id stops the walk; a miss in one subtree lets the search continue
                 // with the next sibling.
-                var fromChildren = FindCategoryIdInTree(cat.Children, fullPath);
+                var fromChildren = FindCategoryIdInTree(cat.Children, fullPath, matchName);
                 if (fromChildren.HasValue) return fromChildren;
             }
         }
