@@ -188,6 +188,7 @@ public partial class ScheduledTransactionsViewModel : ViewModelBase, INavigation
         finally
         {
             IsLoading = false;
+            OnPropertyChanged(nameof(ShowEmptyState));
         }
     }
 
