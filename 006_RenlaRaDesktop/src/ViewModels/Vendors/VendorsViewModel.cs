@@ -220,6 +220,7 @@ public partial class VendorsViewModel : ViewModelBase, INavigationAware, ICachea
         finally
         {
             IsLoading = false;
+            OnPropertyChanged(nameof(ShowEmptyState));
         }
     }
 
@@ -257,6 +258,7 @@ public partial class VendorsViewModel : ViewModelBase, INavigationAware, ICachea
         finally
         {
             IsLoading = false;
+            OnPropertyChanged(nameof(ShowEmptyState));
         }
     }
 
