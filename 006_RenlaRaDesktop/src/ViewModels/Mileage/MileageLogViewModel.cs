@@ -192,6 +192,7 @@ public partial class MileageLogViewModel : ViewModelBase, RenlaRa.Desktop.Servic
         finally
         {
             IsLoading = false;
+            OnPropertyChanged(nameof(ShowEmptyState));
         }
     }
 
