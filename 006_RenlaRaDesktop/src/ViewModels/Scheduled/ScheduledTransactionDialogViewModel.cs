@@ -21,6 +21,7 @@ public partial class ScheduledTransactionDialogViewModel : ViewModelBase
 {
     private readonly IMediator _mediator;
     private Guid? _editingId;
+    private Guid? _editingAccountId;
 
     public ObservableCollection<AccountOption> Accounts { get; } = [];
     public ObservableCollection<CategoryOption> Categories { get; } = [];
@@ -159,7 +160,7 @@ public partial class ScheduledTransactionDialogViewModel : ViewModelBase
                 Accounts.Add(new AccountOption(a.Id, a.Name, a.AccountNumberMasked ?? ""));
             // The first open account is preselected, so a new schedule passes the account check by
             // default.
-            if (Accounts.Count > 0) SelectedAccount = Accounts[0];
+            if (Accounts.Count > 0) SelectedAccount = IsEditing ? Accounts.FirstOrDefault(a => a.Id == _editingAccountId) : Accounts[0];
 
             var categories = await _mediator.Send(new GetAllCategoriesQuery());
             // The "(None)" entry with a null id always sits at index 0 of both lists. The
@@ -240,6 +241,7 @@ public partial class ScheduledTransactionDialogViewModel : ViewModelBase
         // This is null when no loaded account option has this id. Accounts fills asynchronously
         // and leaves out closed accounts. Validate then refuses to save until an account is
         // chosen.
+        _editingAccountId = dto.AccountId;
         SelectedAccount = Accounts.FirstOrDefault(a => a.Id == dto.AccountId);
         SelectedCategoryId = dto.CategoryId;
         if (dto.CategoryId.HasValue)
