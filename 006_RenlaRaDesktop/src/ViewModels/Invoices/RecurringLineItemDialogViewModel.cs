@@ -281,8 +281,11 @@ public partial class RecurringLineItemDialogViewModel : ViewModelBase
     {
         try
         {
-            var query = new SearchServicesQuery(ServiceSearchText, ActiveOnly: true);
+            var searchText = ServiceSearchText;
+            var query = new SearchServicesQuery(searchText, ActiveOnly: true);
             var results = await _mediator.Send(query);
+            if (searchText != ServiceSearchText)
+                return;
 
             FilteredServices.Clear();
             foreach (var service in results)
@@ -442,8 +445,7 @@ public partial class RecurringLineItemDialogViewModel : ViewModelBase
             return;
         }
 
-        // Fire-and-forget search; results from an earlier, slower query can land after those of a
-        // later one.
+        // Fire-and-forget search; results of a query whose text is no longer current are dropped.
         _ = SearchServicesAsync();
         OnPropertyChanged(nameof(ShowSearchResults));
     }
