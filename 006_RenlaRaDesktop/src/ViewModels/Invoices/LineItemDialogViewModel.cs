@@ -268,8 +268,8 @@ public partial class LineItemDialogViewModel : ViewModelBase
         }
         else
         {
-            // Fire-and-forget, one search per keystroke. Results from an older, slower query can
-            // land after a newer one, and each search clears the list before it fills it.
+            // Fire-and-forget, one search per keystroke. Results of a query whose text is no
+            // longer current are dropped, and each search clears the list before it fills it.
             _ = SearchServicesAsync();
         }
 
@@ -300,8 +300,11 @@ public partial class LineItemDialogViewModel : ViewModelBase
     {
         try
         {
-            var query = new SearchServicesQuery(ServiceSearchText, true);
+            var searchText = ServiceSearchText;
+            var query = new SearchServicesQuery(searchText, true);
             var results = await _mediator.Send(query);
+            if (searchText != ServiceSearchText)
+                return;
 
             FilteredServices.Clear();
             foreach (var s in results)
