@@ -303,25 +303,7 @@ public partial class AttachmentPanelViewModel : ViewModelBase
             }
             else
             {
-                // Entity not saved yet - add as pending attachment
-                PendingAttachmentIds.Add(attachmentId);
-                // This item is built locally because an unsaved entity has nothing to reload. Its
-                // fields mirror what FromDto would supply. StoragePath and thumbnail stay unset.
-                var item = new AttachmentItemViewModel
-                {
-                    Id = attachmentId,
-                    FileName = fileName,
-                    FileExtension = Path.GetExtension(filePath).ToLowerInvariant(),
-                    FormattedFileSize = Attachment.FormatFileSize(fileInfo.Length),
-                    IsImage = Attachment.ImageExtensions.Contains(Path.GetExtension(filePath).ToLowerInvariant()),
-                    IsPdf = Path.GetExtension(filePath).Equals(".pdf", StringComparison.OrdinalIgnoreCase),
-                    UploadedAt = DateTime.UtcNow,
-                    LinkType = DefaultLinkType
-                };
-                Attachments.Add(item);
-                OnPropertyChanged(nameof(AttachmentCount));
-                OnPropertyChanged(nameof(HasAttachments));
-                OnAttachmentAdded?.Invoke(item);
+                StagePendingAttachment(attachmentId, fileName, fileInfo.Length);
             }
         }
         catch (Exception ex)
@@ -411,6 +393,8 @@ public partial class AttachmentPanelViewModel : ViewModelBase
     {
         // Entity not saved yet - add as pending attachment
         PendingAttachmentIds.Add(attachmentId);
+        // This item is built locally because an unsaved entity has nothing to reload. Its
+        // fields mirror what FromDto would supply. StoragePath and thumbnail stay unset.
         var ext = Path.GetExtension(fileName).ToLowerInvariant();
         var item = new AttachmentItemViewModel
         {
