@@ -20,21 +20,12 @@ public class SuggestionThresholdTests
     [Fact]
     public async Task An_AI_category_name_maps_to_the_ledger_category_only_at_or_above_the_threshold()
     {
-        var services = new ServiceCollection().AddLogging().AddApplication();
         var (categories, _) = InMemoryStore.Create<ICategoryRepository>();
-        services.AddSingleton(categories);
-        var options = new DbContextOptionsBuilder<RenlaRaDbContext>().UseSqlite("DataSource=:memory:").Options;
-        services.AddScoped(_ => new RenlaRaDbContext(options));
-        services.AddScoped<ITransactionRepository, TransactionRepository>();
-        services.AddTransient<IAICategorizationService, AICategorizationService>();
-        services.AddTransient<IProviderChainOrchestrator, ProviderChainOrchestrator>();
-        services.AddTransient<ICategorizationEvaluator, CategorizationEvaluator>();
-        services.AddTransient<IAICategorizationProvider>(_ => new CloudModelAnswers(new()
+        await using var provider = CloudModelServices(categories, new()
         {
             ["STARBUCKS #1234"] = ("Coffee Shop", 0.93m),
             ["BLUE BOTTLE"] = ("Coffee Shop", 0.85m)
-        }));
-        await using var provider = services.BuildServiceProvider();
+        });
         var mediator = provider.GetRequiredService<IMediator>();
 
         var cafes = Category.CreateRoot("Coffee & Cafes", CategoryType.Expense);
@@ -53,21 +44,12 @@ public class SuggestionThresholdTests
     [Fact]
     public async Task A_rent_deposit_takes_Rental_Income_and_a_tax_payment_takes_Income_Tax()
     {
-        var services = new ServiceCollection().AddLogging().AddApplication();
         var (categories, _) = InMemoryStore.Create<ICategoryRepository>();
-        services.AddSingleton(categories);
-        var options = new DbContextOptionsBuilder<RenlaRaDbContext>().UseSqlite("DataSource=:memory:").Options;
-        services.AddScoped(_ => new RenlaRaDbContext(options));
-        services.AddScoped<ITransactionRepository, TransactionRepository>();
-        services.AddTransient<IAICategorizationService, AICategorizationService>();
-        services.AddTransient<IProviderChainOrchestrator, ProviderChainOrchestrator>();
-        services.AddTransient<ICategorizationEvaluator, CategorizationEvaluator>();
-        services.AddTransient<IAICategorizationProvider>(_ => new CloudModelAnswers(new()
+        await using var provider = CloudModelServices(categories, new()
         {
             ["TENANT 4B RENT"] = ("Rental Income", 0.95m),
             ["IRS USATAXPYMT"] = ("Income Tax", 0.95m)
-        }));
-        await using var provider = services.BuildServiceProvider();
+        });
         var mediator = provider.GetRequiredService<IMediator>();
 
         var rentalIncome = Category.CreateRoot("Rental Income", CategoryType.Income);
@@ -81,6 +63,25 @@ public class SuggestionThresholdTests
 
         Assert.Equal(rentalIncome.Id.Value, deposit.SuggestedCategoryId);
         Assert.Equal(incomeTax.Id.Value, payment.SuggestedCategoryId);
+    }
+
+    /// <summary>
+    /// The Application's AI suggestion handlers over in-memory categories, with
+    /// <paramref name="answers"/> as the only provider's model answers.
+    /// </summary>
+    private static ServiceProvider CloudModelServices(
+        ICategoryRepository categories, Dictionary<string, (string Category, decimal Confidence)> answers)
+    {
+        var services = new ServiceCollection().AddLogging().AddApplication();
+        services.AddSingleton(categories);
+        var options = new DbContextOptionsBuilder<RenlaRaDbContext>().UseSqlite("DataSource=:memory:").Options;
+        services.AddScoped(_ => new RenlaRaDbContext(options));
+        services.AddScoped<ITransactionRepository, TransactionRepository>();
+        services.AddTransient<IAICategorizationService, AICategorizationService>();
+        services.AddTransient<IProviderChainOrchestrator, ProviderChainOrchestrator>();
+        services.AddTransient<ICategorizationEvaluator, CategorizationEvaluator>();
+        services.AddTransient<IAICategorizationProvider>(_ => new CloudModelAnswers(answers));
+        return services.BuildServiceProvider();
     }
 
     /// <summary>

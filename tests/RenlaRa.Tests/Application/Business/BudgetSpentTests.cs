@@ -25,24 +25,8 @@ public class BudgetSpentTests
     [Fact]
     public async Task Budget_spent_sums_the_months_live_expenses_of_its_category()
     {
-        using var connection = new SqliteConnection("DataSource=:memory:");
-        connection.Open();
-        var options = new DbContextOptionsBuilder<RenlaRaDbContext>().UseSqlite(connection).Options;
-        await using (var seed = new RenlaRaDbContext(options))
-        {
-            seed.Database.EnsureCreated();
-        }
-
-        var services = new ServiceCollection().AddLogging().AddApplication();
-        var (budgets, budgetStore) = InMemoryStore.Create<IBudgetRepository>();
-        budgetStore.Answers["ExistsByNameAndYearAsync"] = _ => false;
-        var (categories, categoryStore) = InMemoryStore.Create<ICategoryRepository>();
-        services.AddSingleton(budgets);
-        services.AddSingleton(categories);
-        services.AddSingleton<IUnitOfWork, CountingUnitOfWork>();
-        services.AddScoped(_ => new RenlaRaDbContext(options));
-        services.AddScoped<IBudgetCalculationService, BudgetCalculationService>();
-        await using var provider = services.BuildServiceProvider();
+        var (provider, options, categories) = await BudgetServicesAsync();
+        await using var _ = provider;
         var mediator = provider.GetRequiredService<IMediator>();
 
         var groceries = Category.CreateRoot("Groceries", CategoryType.Expense);
@@ -146,6 +130,29 @@ public class BudgetSpentTests
     private static async Task<(IMediator Mediator, Category Groceries, ServiceProvider Provider)> GroceriesBudgetAsync(
         DateOnly date, decimal amount)
     {
+        var (provider, options, categories) = await BudgetServicesAsync();
+
+        var groceries = Category.CreateRoot("Groceries", CategoryType.Expense);
+        await categories.AddAsync(groceries);
+        var account = Account.CreateChecking("Checking", Money.USD(0), new DateOnly(2025, 1, 1));
+        var spend = Transaction.Create(account.Id, date, Money.USD(amount), "Store");
+        spend.Categorize(groceries.Id);
+        await using (var db = new RenlaRaDbContext(options))
+        {
+            db.Accounts.Add(account);
+            db.Categories.Add(groceries);
+            db.Transactions.Add(spend);
+            await db.SaveChangesAsync();
+        }
+
+        return (provider.GetRequiredService<IMediator>(), groceries, provider);
+    }
+
+    /// <summary>
+    /// The Application's budget handlers over in-memory budgets and categories and a SQLite ledger.
+    /// </summary>
+    private static async Task<(ServiceProvider Provider, DbContextOptions<RenlaRaDbContext> Options, ICategoryRepository Categories)> BudgetServicesAsync()
+    {
         var connection = new SqliteConnection("DataSource=:memory:");
         connection.Open();
         var options = new DbContextOptionsBuilder<RenlaRaDbContext>().UseSqlite(connection).Options;
@@ -163,21 +170,6 @@ public class BudgetSpentTests
         services.AddSingleton<IUnitOfWork, CountingUnitOfWork>();
         services.AddScoped(_ => new RenlaRaDbContext(options));
         services.AddScoped<IBudgetCalculationService, BudgetCalculationService>();
-        var provider = services.BuildServiceProvider();
-
-        var groceries = Category.CreateRoot("Groceries", CategoryType.Expense);
-        await categories.AddAsync(groceries);
-        var account = Account.CreateChecking("Checking", Money.USD(0), new DateOnly(2025, 1, 1));
-        var spend = Transaction.Create(account.Id, date, Money.USD(amount), "Store");
-        spend.Categorize(groceries.Id);
-        await using (var db = new RenlaRaDbContext(options))
-        {
-            db.Accounts.Add(account);
-            db.Categories.Add(groceries);
-            db.Transactions.Add(spend);
-            await db.SaveChangesAsync();
-        }
-
-        return (provider.GetRequiredService<IMediator>(), groceries, provider);
+        return (services.BuildServiceProvider(), options, categories);
     }
 }
