@@ -24,11 +24,10 @@ namespace CoinGecko.Net.Converters
                     SerializeHandler = CoinGeckoTrendingSearchSerializeHandler
                 };
 
-                JsonTypeInfo<CoinGeckoTrendingSearch> jsonTypeInfo2 = JsonMetadataServices.CreateObjectInfo<CoinGeckoTrendingSearch>(options, objectInfo);
+                jsonTypeInfo = JsonMetadataServices.CreateObjectInfo<CoinGeckoTrendingSearch>(options, objectInfo);
                 // Null means no per-type override: number handling falls back to whatever the
                 // options specify.
-                jsonTypeInfo2.NumberHandling = null;
-                jsonTypeInfo = jsonTypeInfo2;
+                jsonTypeInfo.NumberHandling = null;
             }
 
             // Marks this context as the resolver that produced the metadata, whichever branch
@@ -160,9 +159,8 @@ namespace CoinGecko.Net.Converters
                 // Element metadata for CoinGeckoTrendingSearch comes from the same options. A
                 // custom converter registered for the element type therefore still applies inside
                 // arrays.
-                JsonTypeInfo<CoinGeckoTrendingSearch[]> jsonTypeInfo2 = JsonMetadataServices.CreateArrayInfo<CoinGeckoTrendingSearch>(options, collectionInfo);
-                jsonTypeInfo2.NumberHandling = null;
-                jsonTypeInfo = jsonTypeInfo2;
+                jsonTypeInfo = JsonMetadataServices.CreateArrayInfo<CoinGeckoTrendingSearch>(options, collectionInfo);
+                jsonTypeInfo.NumberHandling = null;
             }
 
             jsonTypeInfo.OriginatingResolver = this;
@@ -213,9 +211,8 @@ namespace CoinGecko.Net.Converters
                     SerializeHandler = ItemWrapperCoinGeckoTrendingAssetSerializeHandler
                 };
 
-                JsonTypeInfo<ItemWrapper<CoinGeckoTrendingAsset>> jsonTypeInfo2 = JsonMetadataServices.CreateObjectInfo<ItemWrapper<CoinGeckoTrendingAsset>>(options, objectInfo);
-                jsonTypeInfo2.NumberHandling = null;
-                jsonTypeInfo = jsonTypeInfo2;
+                jsonTypeInfo = JsonMetadataServices.CreateObjectInfo<ItemWrapper<CoinGeckoTrendingAsset>>(options, objectInfo);
+                jsonTypeInfo.NumberHandling = null;
             }
 
             jsonTypeInfo.OriginatingResolver = this;
