@@ -16,19 +16,19 @@ namespace CoinGecko.Net.Converters
     using System;
     using System.Text.Json;
     using System.Text.Json.Serialization.Metadata;
-    using T5 = CoinGecko.Net.Objects.Models.CoinGeckoAssetDetails[];
-    using T6 = CoinGecko.Net.Objects.Models.CoinGeckoAssetExchange[];
-    using T59 = System.String;
+    using AssetDetailsArray = CoinGecko.Net.Objects.Models.CoinGeckoAssetDetails[];
+    using AssetExchangeArray = CoinGecko.Net.Objects.Models.CoinGeckoAssetExchange[];
+    using SystemString = System.String;
 
     internal partial class CoinGeckoSourceGenerationContext : global::System.Text.Json.Serialization.JsonSerializerContext, global::System.Text.Json.Serialization.Metadata.IJsonTypeInfoResolver
     {
-        public JsonTypeInfo<T5> CoinGeckoAssetDetailsArray => _CoinGeckoAssetDetailsArray ??= (JsonTypeInfo<T5>)Options.GetTypeInfo(typeof(T5));
+        public JsonTypeInfo<AssetDetailsArray> CoinGeckoAssetDetailsArray => _CoinGeckoAssetDetailsArray ??= (JsonTypeInfo<AssetDetailsArray>)Options.GetTypeInfo(typeof(AssetDetailsArray));
 
-        private JsonTypeInfo<T5> Create_CoinGeckoAssetDetailsArray(JsonSerializerOptions options)
+        private JsonTypeInfo<AssetDetailsArray> Create_CoinGeckoAssetDetailsArray(JsonSerializerOptions options)
         {
-            if (!TryGetTypeInfoForRuntimeCustomConverter<T5>(options, out JsonTypeInfo<T5> jsonTypeInfo))
+            if (!TryGetTypeInfoForRuntimeCustomConverter<AssetDetailsArray>(options, out JsonTypeInfo<AssetDetailsArray> jsonTypeInfo))
             {
-                JsonCollectionInfoValues<T5> objectInfo = new()
+                JsonCollectionInfoValues<AssetDetailsArray> objectInfo = new()
                 {
                     ObjectCreator = null,
                     SerializeHandler = CoinGeckoAssetDetailsArraySerializeHandler
@@ -41,7 +41,7 @@ namespace CoinGecko.Net.Converters
             jsonTypeInfo.OriginatingResolver = this;
             return jsonTypeInfo;
         }
-        private void CoinGeckoAssetDetailsArraySerializeHandler(global::System.Text.Json.Utf8JsonWriter writer, T5? value)
+        private void CoinGeckoAssetDetailsArraySerializeHandler(global::System.Text.Json.Utf8JsonWriter writer, AssetDetailsArray? value)
         {
             if (value == null)
             {
@@ -82,7 +82,7 @@ namespace CoinGecko.Net.Converters
         private static JsonPropertyInfo[] CoinGeckoAssetExchangePropInit(JsonSerializerOptions options)
         {
             var properties = new JsonPropertyInfo[4];
-            JsonPropertyInfoValues<T59> info1 = new()
+            JsonPropertyInfoValues<SystemString> info1 = new()
             {
                 IsProperty = true,
                 IsPublic = true,
@@ -96,14 +96,14 @@ namespace CoinGecko.Net.Converters
                 NumberHandling = default,
                 PropertyName = "Name",
                 JsonPropertyName = "name",
-                AttributeProviderFactory = static () => typeof(global::CoinGecko.Net.Objects.Models.CoinGeckoAssetExchange).GetProperty("Name", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic, binder: null, typeof(T59), global::System.Type.EmptyTypes, modifiers: null),
+                AttributeProviderFactory = static () => typeof(global::CoinGecko.Net.Objects.Models.CoinGeckoAssetExchange).GetProperty("Name", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic, binder: null, typeof(SystemString), global::System.Type.EmptyTypes, modifiers: null),
             };
 
             properties[0] = JsonMetadataServices.CreatePropertyInfo(options, info1);
             properties[0].IsGetNullable = false;
             properties[0].IsSetNullable = false;
 
-            JsonPropertyInfoValues<T59> info2 = new()
+            JsonPropertyInfoValues<SystemString> info2 = new()
             {
                 IsProperty = true,
                 IsPublic = true,
@@ -117,7 +117,7 @@ namespace CoinGecko.Net.Converters
                 NumberHandling = default,
                 PropertyName = "Identifier",
                 JsonPropertyName = "identifier",
-                AttributeProviderFactory = static () => typeof(global::CoinGecko.Net.Objects.Models.CoinGeckoAssetExchange).GetProperty("Identifier", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic, binder: null, typeof(T59), global::System.Type.EmptyTypes, modifiers: null),
+                AttributeProviderFactory = static () => typeof(global::CoinGecko.Net.Objects.Models.CoinGeckoAssetExchange).GetProperty("Identifier", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic, binder: null, typeof(SystemString), global::System.Type.EmptyTypes, modifiers: null),
             };
 
             properties[1] = JsonMetadataServices.CreatePropertyInfo(options, info2);
@@ -142,7 +142,7 @@ namespace CoinGecko.Net.Converters
             };
 
             properties[2] = JsonMetadataServices.CreatePropertyInfo(options, info3);
-            JsonPropertyInfoValues<T59> info4 = new()
+            JsonPropertyInfoValues<SystemString> info4 = new()
             {
                 IsProperty = true,
                 IsPublic = true,
@@ -156,7 +156,7 @@ namespace CoinGecko.Net.Converters
                 NumberHandling = default,
                 PropertyName = "Logo",
                 JsonPropertyName = "logo",
-                AttributeProviderFactory = static () => typeof(global::CoinGecko.Net.Objects.Models.CoinGeckoAssetExchange).GetProperty("Logo", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic, binder: null, typeof(T59), global::System.Type.EmptyTypes, modifiers: null),
+                AttributeProviderFactory = static () => typeof(global::CoinGecko.Net.Objects.Models.CoinGeckoAssetExchange).GetProperty("Logo", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic, binder: null, typeof(SystemString), global::System.Type.EmptyTypes, modifiers: null),
             };
 
             properties[3] = JsonMetadataServices.CreatePropertyInfo(options, info4);
@@ -178,13 +178,13 @@ namespace CoinGecko.Net.Converters
             writer.WriteString(PropName_logo, value.Logo);
             writer.WriteEndObject();
         }
-        public JsonTypeInfo<T6> CoinGeckoAssetExchangeArray => _CoinGeckoAssetExchangeArray ??= (JsonTypeInfo<T6>)Options.GetTypeInfo(typeof(T6));
+        public JsonTypeInfo<AssetExchangeArray> CoinGeckoAssetExchangeArray => _CoinGeckoAssetExchangeArray ??= (JsonTypeInfo<AssetExchangeArray>)Options.GetTypeInfo(typeof(AssetExchangeArray));
 
-        private JsonTypeInfo<T6> Create_CoinGeckoAssetExchangeArray(JsonSerializerOptions options)
+        private JsonTypeInfo<AssetExchangeArray> Create_CoinGeckoAssetExchangeArray(JsonSerializerOptions options)
         {
-            if (!TryGetTypeInfoForRuntimeCustomConverter<T6>(options, out JsonTypeInfo<T6> jsonTypeInfo))
+            if (!TryGetTypeInfoForRuntimeCustomConverter<AssetExchangeArray>(options, out JsonTypeInfo<AssetExchangeArray> jsonTypeInfo))
             {
-                JsonCollectionInfoValues<T6> objectInfo = new()
+                JsonCollectionInfoValues<AssetExchangeArray> objectInfo = new()
                 {
                     ObjectCreator = null,
                     SerializeHandler = CoinGeckoAssetExchangeArraySerializeHandler
@@ -197,7 +197,7 @@ namespace CoinGecko.Net.Converters
             jsonTypeInfo.OriginatingResolver = this;
             return jsonTypeInfo;
         }
-        private void CoinGeckoAssetExchangeArraySerializeHandler(global::System.Text.Json.Utf8JsonWriter writer, T6? value)
+        private void CoinGeckoAssetExchangeArraySerializeHandler(global::System.Text.Json.Utf8JsonWriter writer, AssetExchangeArray? value)
         {
             if (value == null)
             {
