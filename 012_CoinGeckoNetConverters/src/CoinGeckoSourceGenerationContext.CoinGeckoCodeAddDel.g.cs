@@ -47,7 +47,7 @@ namespace CoinGecko.Net.Converters
             JsonPropertyInfo[] properties = new JsonPropertyInfo[2];
             // Both members are nullable ints, so a missing or null "additions" or "deletions" in
             // the JSON leaves the property null instead of zero.
-            JsonPropertyInfoValues<int?> value = new JsonPropertyInfoValues<int?>
+            JsonPropertyInfoValues<int?> info0 = new JsonPropertyInfoValues<int?>
             {
                 IsProperty = true,
                 IsPublic = true,
@@ -67,8 +67,8 @@ namespace CoinGecko.Net.Converters
                 JsonPropertyName = "additions",
                 AttributeProviderFactory = () => typeof(CoinGeckoCodeAddDel).GetProperty("Additions", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, typeof(int?), Array.Empty<Type>(), null)
             };
-            properties[0] = JsonMetadataServices.CreatePropertyInfo(options, value);
-            JsonPropertyInfoValues<int?> value2 = new JsonPropertyInfoValues<int?>
+            properties[0] = JsonMetadataServices.CreatePropertyInfo(options, info0);
+            JsonPropertyInfoValues<int?> info1 = new JsonPropertyInfoValues<int?>
             {
                 IsProperty = true,
                 IsPublic = true,
@@ -88,7 +88,7 @@ namespace CoinGecko.Net.Converters
                 JsonPropertyName = "deletions",
                 AttributeProviderFactory = () => typeof(CoinGeckoCodeAddDel).GetProperty("Deletions", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, typeof(int?), Array.Empty<Type>(), null)
             };
-            properties[1] = JsonMetadataServices.CreatePropertyInfo(options, value2);
+            properties[1] = JsonMetadataServices.CreatePropertyInfo(options, info1);
             return properties;
         }
 
