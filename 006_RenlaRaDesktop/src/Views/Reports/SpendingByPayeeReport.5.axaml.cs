@@ -1,7 +1,0 @@
-using Avalonia.Controls;
-
-namespace RenlaRa.Desktop.Views.Reports;
-
-public partial class SpendingByPayeeReport : UserControl
-{
-}
