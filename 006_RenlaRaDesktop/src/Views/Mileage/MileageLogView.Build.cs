@@ -11,8 +11,8 @@ using SymbolIcon = FluentIcons.Avalonia.Fluent.SymbolIcon;
 namespace RenlaRa.Desktop.Views.Mileage;
 
 /// <summary>
-/// The pieces InitializeComponent (MileageLogView.2.axaml.cs) takes from the templates in
-/// MileageLogView.3.axaml.cs, and the entry card it shows for each MileageEntryItemViewModel.
+/// The pieces InitializeComponent (MileageLogView.Layout.cs) takes from the templates in
+/// MileageLogView.Templates.cs, and the entry card it shows for each MileageEntryItemViewModel.
 /// </summary>
 public partial class MileageLogView
 {
