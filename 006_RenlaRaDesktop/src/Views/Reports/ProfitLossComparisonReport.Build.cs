@@ -10,7 +10,7 @@ using RenlaRa.Desktop.ViewModels.Reports;
 namespace RenlaRa.Desktop.Views.Reports;
 
 /// <summary>
-/// The item templates and panels InitializeComponent (ProfitLossComparisonReport.2.axaml.cs) builds
+/// The item templates and panels InitializeComponent (ProfitLossComparisonReport.Layout.cs) builds
 /// the comparison grid from. The cell widths match the view model's column widths (120 current,
 /// 100 prior year, 100 $ change, 80 % change, 80 % of income), so each period's cells fill its
 /// GroupWidth.

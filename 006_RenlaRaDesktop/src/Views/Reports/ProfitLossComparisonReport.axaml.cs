@@ -15,7 +15,7 @@ public partial class ProfitLossComparisonReport : UserControl
         InitializeComponent();
     }
 
-    // OnLoaded is the one in ProfitLossComparisonReport.3.axaml.cs (it initializes the view model and links the scrollers).
+    // OnLoaded is the one in ProfitLossComparisonReport.ScrollSync.cs (it initializes the view model and links the scrollers).
 
     /// <summary>
     /// Toggle section/group expansion when the user clicks an
