@@ -10,13 +10,13 @@ namespace RenlaRa.Desktop.Views.Loans;
 
 public partial class LoanCenterView : UserControl
 {
-    private partial class XamlClosure_146
+    private partial class DocumentSlotCardTemplate
     {
         /// <summary>
         /// Builds one card per document slot. The card's DataContext is the slot item, so plain
         /// bindings such as "Label" and "HasDocument" read from the slot.
         /// </summary>
-        public static object Build_5(IServiceProvider serviceProvider)
+        public static object BuildDocumentSlotCard(IServiceProvider serviceProvider)
         {
             // Binding through GetResourceObservable keeps the brush in step with later resource
             // changes, such as a theme switch. A one-time lookup would not follow them.
