@@ -27,8 +27,7 @@ public sealed record BlobMaterializationResult(
 }
 
 /// <summary>
-/// Application-layer slice of the data migration (per the "migration artifacts in the Application layer,
-/// infrastructure hosts only the runnable entry point" precedent in MIGRATION.md). Copies the bytes behind a
+/// Application-layer slice of the data migration. Copies the bytes behind a
 /// migrated set of references from one blob store to another, streaming through the stores' own layout logic
 /// and never reading or writing a directory by path itself.
 /// </summary>

@@ -95,7 +95,7 @@ namespace RenlaRa.Application.Banking.DTOs
         /// <summary>Usage type of the assigned category ("expense" | "income" | "both" | "transfer"). Null when the category was not found.</summary>
         public string? CategoryUsageType { get; init; }
 
-        // FI-12: Amazon integration fields (display only)
+        // Amazon integration fields (display only)
 
         /// <summary>True if the transaction is an Amazon purchase.</summary>
         public bool IsAmazonTransaction { get; init; }
@@ -115,7 +115,7 @@ namespace RenlaRa.Application.Banking.DTOs
         /// <summary>Semantic transaction code (Ofx_TransactionCode). Use constants from TransactionCodeConstants.</summary>
         public int TransactionCode { get; init; }
 
-        // FI-14: Transfer account detection fields (display only)
+        // Transfer account detection fields (display only)
 
         /// <summary>True if the payee name contains card/account-number keywords indicating a transfer.</summary>
         public bool IsDetectedTransfer { get; init; }
