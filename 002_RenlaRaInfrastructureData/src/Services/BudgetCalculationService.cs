@@ -261,8 +261,7 @@ public class BudgetCalculationService : IBudgetCalculationService
         {
             // Any future month uses the same figure: total spending in the three months before the
             // target year began, or before the current month if that is earlier, divided by three.
-            var averageSpending = await GetAverageMonthlySpendingAsync(categoryId, year, cancellationToken);
-            return averageSpending;
+            return await GetAverageMonthlySpendingAsync(categoryId, year, cancellationToken);
         }
         
         // For past months, return actual spending (no projection)

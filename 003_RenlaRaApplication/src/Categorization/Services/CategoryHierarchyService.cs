@@ -367,8 +367,7 @@ public class CategoryHierarchyService : ICategoryHierarchyService
         }
 
         // Winkler boost: 0.1 * prefixLength * (1 - jaroSimilarity)
-        var winklerScore = jaroSimilarity + (prefixLength * 0.1m * (1 - jaroSimilarity));
-        return winklerScore;
+        return jaroSimilarity + (prefixLength * 0.1m * (1 - jaroSimilarity));
     }
 
     /// <summary>

@@ -24,7 +24,6 @@ public class GetAccountBalancesAsOfDateQueryHandler : IRequestHandler<GetAccount
         GetAccountBalancesAsOfDateQuery query,
         CancellationToken cancellationToken)
     {
-        var balances = await _balanceService.CalculateAllBalancesAsOfDateAsync(query.AsOfDate, cancellationToken);
-        return balances;
+        return await _balanceService.CalculateAllBalancesAsOfDateAsync(query.AsOfDate, cancellationToken);
     }
 }
