@@ -306,11 +306,9 @@ public sealed record QboCategoryMatch : ValueObject
         builder.Append("CategoryId = ");
         builder.Append(CategoryId.ToString());
         builder.Append(", MatchedCategoryPath = ");
-        // The object cast makes a null path print as nothing instead of choosing the string
-        // overload ambiguously.
-        builder.Append((object?)MatchedCategoryPath);
+        builder.Append(MatchedCategoryPath);
         builder.Append(", QboCategoryPath = ");
-        builder.Append((object?)QboCategoryPath);
+        builder.Append(QboCategoryPath);
         builder.Append(", MatchScore = ");
         builder.Append(MatchScore.ToString());
         builder.Append(", MatchType = ");
@@ -324,9 +322,9 @@ public sealed record QboCategoryMatch : ValueObject
         builder.Append(", RequiresReview = ");
         builder.Append(RequiresReview.ToString());
         builder.Append(", QboLeafName = ");
-        builder.Append((object?)QboLeafName);
+        builder.Append(QboLeafName);
         builder.Append(", QboParentPath = ");
-        builder.Append((object?)QboParentPath);
+        builder.Append(QboParentPath);
         return true;
     }
 }
