@@ -840,10 +840,8 @@ public class TransactionProcessorService : ITransactionProcessorService
 
             // Step 1: Try rules
             var ruleSuggestion = await TryRulesAsync(transaction, ct);
-            // The 0.95 threshold is written out here rather than using HighConfidenceThreshold, so
-            // the two must be kept equal by hand. The id check keeps new-category proposals
-            // without an id out of auto-apply.
-            if (!isAmazon && ruleSuggestion.Confidence >= 0.95m && ruleSuggestion.SuggestedCategoryId.HasValue)
+            // The id check keeps new-category proposals without an id out of auto-apply.
+            if (!isAmazon && ruleSuggestion.Confidence >= HighConfidenceThreshold && ruleSuggestion.SuggestedCategoryId.HasValue)
             {
                 ruleMatched++;
                 autoApplied.Add(new AutoAppliedItem
@@ -861,7 +859,7 @@ public class TransactionProcessorService : ITransactionProcessorService
 
             // Step 2: Try payee history
             var historySuggestion = await TryPayeeHistoryAsync(transaction, ct);
-            if (!isAmazon && historySuggestion.Confidence >= 0.95m && historySuggestion.SuggestedCategoryId.HasValue)
+            if (!isAmazon && historySuggestion.Confidence >= HighConfidenceThreshold && historySuggestion.SuggestedCategoryId.HasValue)
             {
                 historyMatched++;
                 autoApplied.Add(new AutoAppliedItem
@@ -975,9 +973,7 @@ public class TransactionProcessorService : ITransactionProcessorService
 
             // Step 1: Try rules
             var suggestion = await TryRulesAsync(transaction, ct);
-            // Phase 1 uses the same 0.95 and 0.70 thresholds as the class constants, written out
-            // as literals.
-            if (suggestion.Confidence >= 0.95m)
+            if (suggestion.Confidence >= HighConfidenceThreshold)
             {
                 results.Add((transaction, suggestion));
                 completed++;
@@ -986,7 +982,7 @@ public class TransactionProcessorService : ITransactionProcessorService
 
             // Step 2: Try payee history
             var historySuggestion = await TryPayeeHistoryAsync(transaction, ct);
-            if (historySuggestion.Confidence >= 0.95m)
+            if (historySuggestion.Confidence >= HighConfidenceThreshold)
             {
                 results.Add((transaction, historySuggestion));
                 completed++;
@@ -997,7 +993,7 @@ public class TransactionProcessorService : ITransactionProcessorService
             var similarSuggestion = await TrySimilarPayeesAsync(transaction, ct);
             // Similar payees are accepted at 0.70 here, while the single-transaction pipeline
             // needs 0.95 to stop at this step.
-            if (similarSuggestion.Confidence >= 0.70m)
+            if (similarSuggestion.Confidence >= MinUsableConfidence)
             {
                 results.Add((transaction, similarSuggestion));
                 completed++;
@@ -1064,7 +1060,7 @@ public class TransactionProcessorService : ITransactionProcessorService
                 if ((aiResult.SuggestedCategoryId != null || 
                      aiResult.IsNewCategorySuggestion ||
                      !string.IsNullOrEmpty(aiResult.SuggestedCategoryFullPath)) &&
-                    aiResult.Confidence >= 0.70m)
+                    aiResult.Confidence >= MinUsableConfidence)
                 {
                     var aiSuggestion = new TransactionSuggestion
                     {
