@@ -83,7 +83,7 @@ public class QboTransactionDetailReader
             // this number is also the tie-breaker when grouping.
             var rowNumber = i + 1; // 1-based for error reporting
 
-            var cellValue0 = GetCellValueByIndex(dataRow, schema.AccountNameColumn);
+            var accountNameCell = GetCellValueByIndex(dataRow, schema.AccountNameColumn);
             var transactionDateStr = GetCellValueByIndex(dataRow, schema.DateColumn);
 
             // Check for FINAL TOTAL marker
@@ -94,17 +94,17 @@ public class QboTransactionDetailReader
             }
 
             // Check for account total row
-            if (!string.IsNullOrWhiteSpace(cellValue0) &&
-                cellValue0.StartsWith(schema.TotalForPrefix, StringComparison.OrdinalIgnoreCase))
+            if (!string.IsNullOrWhiteSpace(accountNameCell) &&
+                accountNameCell.StartsWith(schema.TotalForPrefix, StringComparison.OrdinalIgnoreCase))
             {
-                _logger?.LogDebug("Found section total at row {Row}: {Total}", rowNumber, cellValue0);
+                _logger?.LogDebug("Found section total at row {Row}: {Total}", rowNumber, accountNameCell);
                 continue;
             }
 
             // Account section header (account name with no date)
-            if (!string.IsNullOrWhiteSpace(cellValue0) && string.IsNullOrWhiteSpace(transactionDateStr))
+            if (!string.IsNullOrWhiteSpace(accountNameCell) && string.IsNullOrWhiteSpace(transactionDateStr))
             {
-                currentAccountName = cellValue0.Trim();
+                currentAccountName = accountNameCell.Trim();
                 _logger?.LogDebug("Found account section at row {Row}: {Account}", rowNumber, currentAccountName);
                 continue;
             }
@@ -338,7 +338,7 @@ public class QboTransactionDetailReader
             for (int i = headerRowIndex + 1; i < table.Rows.Count; i++)
             {
                 var row = table.Rows[i];
-                var cellValue0 = GetCellValueByIndex(row, detectedSchema.AccountNameColumn);
+                var accountNameCell = GetCellValueByIndex(row, detectedSchema.AccountNameColumn);
                 var dateValue = GetCellValueByIndex(row, detectedSchema.DateColumn);
 
                 // Check for FINAL TOTAL
@@ -346,14 +346,14 @@ public class QboTransactionDetailReader
                     break;
 
                 // Skip account total rows
-                if (!string.IsNullOrWhiteSpace(cellValue0) &&
-                    cellValue0.StartsWith(detectedSchema.TotalForPrefix, StringComparison.OrdinalIgnoreCase))
+                if (!string.IsNullOrWhiteSpace(accountNameCell) &&
+                    accountNameCell.StartsWith(detectedSchema.TotalForPrefix, StringComparison.OrdinalIgnoreCase))
                     continue;
 
                 // Account section header (account name with no date)
-                if (!string.IsNullOrWhiteSpace(cellValue0) && string.IsNullOrWhiteSpace(dateValue))
+                if (!string.IsNullOrWhiteSpace(accountNameCell) && string.IsNullOrWhiteSpace(dateValue))
                 {
-                    currentAccount = cellValue0.Trim();
+                    currentAccount = accountNameCell.Trim();
                     // Every section header is counted, so an account with no transactions, or
                     // repeated in the sheet, still adds to the total.
                     accountCount++;
