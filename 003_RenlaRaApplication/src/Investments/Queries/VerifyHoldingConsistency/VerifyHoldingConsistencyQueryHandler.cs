@@ -70,8 +70,8 @@ public class VerifyHoldingConsistencyQueryHandler : IRequestHandler<VerifyHoldin
             var key = (holding.AccountId.Value, holding.SecurityId.Value);
             // A manual holding with no matching transactions expects zero shares, so any nonzero
             // share count is reported.
-            var expectedShares = transactionSums.TryGetValue(key, out var info) ? info.Sum : 0m;
-            var txnCount = transactionSums.TryGetValue(key, out var info2) ? info2.Count : 0;
+            var expectedShares = transactionSums.TryGetValue(key, out var sumInfo) ? sumInfo.Sum : 0m;
+            var txnCount = transactionSums.TryGetValue(key, out var countInfo) ? countInfo.Count : 0;
             var difference = holding.Shares - expectedShares;
 
             // Use a small epsilon for rounding
