@@ -260,20 +260,20 @@ public class PdfExtractedTransaction
     public string? SectionName { get; set; }
 
     /// <summary>
-    /// Principal portion of a mortgage/loan payment — Phase 7 payment-breakdown bridging.
+    /// Principal portion of a mortgage/loan payment — payment-breakdown bridging.
     /// Only populated by mortgage parsers; null for all other transactions.
     /// </summary>
     [JsonConverter(typeof(FlexibleDecimalConverter))]
     public decimal? PrincipalAmount { get; set; }
 
     /// <summary>
-    /// Interest portion of a mortgage/loan payment — Phase 7 payment-breakdown bridging.
+    /// Interest portion of a mortgage/loan payment — payment-breakdown bridging.
     /// </summary>
     [JsonConverter(typeof(FlexibleDecimalConverter))]
     public decimal? InterestAmount { get; set; }
 
     /// <summary>
-    /// Escrow portion of a mortgage/loan payment — Phase 7 payment-breakdown bridging.
+    /// Escrow portion of a mortgage/loan payment — payment-breakdown bridging.
     /// </summary>
     [JsonConverter(typeof(FlexibleDecimalConverter))]
     public decimal? EscrowAmount { get; set; }

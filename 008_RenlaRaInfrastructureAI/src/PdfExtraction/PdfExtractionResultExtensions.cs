@@ -10,7 +10,7 @@ public static class PdfExtractionResultExtensions
 {
     /// <summary>
     /// Maps a PDF extraction result into the canonical BankStatementParseResult used by the import
-    /// pipeline. Phase 1: credits and debits both ride through; sign convention depends on the
+    /// pipeline. Credits and debits both ride through; sign convention depends on the
     /// parser that produced the result.
     /// </summary>
     public static BankStatementParseResult ToBankStatementParseResult(this PdfExtractionResult result, ILogger? logger = null)
@@ -66,7 +66,7 @@ public static class PdfExtractionResultExtensions
                 ocrPayee: tx.OcrPayee))
             .ToList();
 
-        // Phase 7: Build LoanStatementPaymentBreakdown records for mortgage/loan import
+        // Build LoanStatementPaymentBreakdown records for mortgage/loan import
         // so LoanPaymentBreakdowns can be hydrated downstream. A transaction is a payment
         // breakdown row if it has both principal and interest components.
         IReadOnlyList<LoanStatementPaymentBreakdown>? loanPaymentBreakdowns = null;

@@ -198,7 +198,7 @@ namespace RenlaRa.Infrastructure.AI.StatementExtraction
             }
         }
 
-        // ── Phase 4A: Simplified Initial Extraction (Parallel — all providers at once) ─
+        // ── Simplified Initial Extraction (Parallel — all providers at once) ─
 
         /// <summary>
         /// Gathers all extracted balances, dates, and format info from ALL available providers
@@ -416,7 +416,7 @@ namespace RenlaRa.Infrastructure.AI.StatementExtraction
             }
         }
 
-        // ── Phase 4B: Parser Generation ──────────────────────────────────────
+        // ── Parser Generation ────────────────────────────────────────────────
 
         public async Task<ParserGenerationResult> GenerateParserAsync(
             byte[] pdfBytes,
@@ -761,7 +761,7 @@ namespace RenlaRa.Infrastructure.AI.StatementExtraction
             }
         }
 
-        // ── Phase 4B: Validation ─────────────────────────────────────────────
+        // ── Validation ───────────────────────────────────────────────────────
 
         public async Task<ParserValidationResult> ValidateParserAsync(
             string scriptContent,
