@@ -162,14 +162,14 @@ public class SqlServerDatabaseInitializationService : IDatabaseInitializationSer
             cmd.CommandText = @"
                 IF NOT EXISTS (SELECT 1 FROM __EFMigrationsHistory WHERE MigrationId = @id)
                 INSERT INTO __EFMigrationsHistory (MigrationId, ProductVersion) VALUES (@id, @version);";
-            var param1 = cmd.CreateParameter();
-            param1.ParameterName = "@id";
-            param1.Value = migrationId;
-            cmd.Parameters.Add(param1);
-            var param2 = cmd.CreateParameter();
-            param2.ParameterName = "@version";
-            param2.Value = efVersion;
-            cmd.Parameters.Add(param2);
+            var idParam = cmd.CreateParameter();
+            idParam.ParameterName = "@id";
+            idParam.Value = migrationId;
+            cmd.Parameters.Add(idParam);
+            var versionParam = cmd.CreateParameter();
+            versionParam.ParameterName = "@version";
+            versionParam.Value = efVersion;
+            cmd.Parameters.Add(versionParam);
             await cmd.ExecuteNonQueryAsync(ct);
         }
     }
