@@ -61,7 +61,7 @@ internal sealed class BitcoinWalletProvider(HttpClient httpClient, ILogger<Bitco
             var spentSum = chainStats.GetProperty("spent_txo_sum").GetInt64();
 
             // Satoshis are 10^-8 (total 1e8 per BTC)
-            var balance = (decimal)(fundedSum - spentSum) / 100_000_000m;
+            var balance = (fundedSum - spentSum) / 100_000_000m;
 
             // Only the first 10 characters are logged so full addresses stay out of logs; e.g.
             // "bc1qxy2kgd..." for a Bech32 address.

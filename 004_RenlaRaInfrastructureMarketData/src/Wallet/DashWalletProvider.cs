@@ -104,7 +104,7 @@ internal sealed class DashWalletProvider(
             var addressInfo = addressData.GetProperty("address");
             var duffs = addressInfo.GetProperty("balance").GetInt64();
             // 1 DASH is 100,000,000 duffs; e.g. 150000000 duffs becomes 1.5 DASH.
-            var balance = (decimal)duffs / 100_000_000m;
+            var balance = duffs / 100_000_000m;
 
             _logger.LogInformation("Dash: fetched balance via Blockchair for {Address}", $"{address[..10]}...");
 

@@ -1351,7 +1351,7 @@ namespace RenlaRa.Infrastructure.AI.StatementExtraction
                             {
                                 "true" or "yes" or "1" => true,
                                 "false" or "no" or "0" => false,
-                                _ => (bool?)null
+                                _ => null
                             };
                         }
 
