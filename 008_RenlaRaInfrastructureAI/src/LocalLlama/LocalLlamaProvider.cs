@@ -88,8 +88,7 @@ public class LocalLlamaProvider : AICategorizationProviderBase
         
         if (!_llamaService.IsReady)
         {
-            var initialized = await _llamaService.InitializeForTaskAsync(AITaskType.Categorization, ct);
-            return initialized;
+            return await _llamaService.InitializeForTaskAsync(AITaskType.Categorization, ct);
         }
         
         var _ = _llamaService.LoadedModel;

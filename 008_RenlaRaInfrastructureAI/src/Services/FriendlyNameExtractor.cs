@@ -49,8 +49,7 @@ public class FriendlyNameExtractor : IFriendlyNameExtractor
                 return null;
             }
 
-            var extracted = await _llamaService.ExtractFriendlyNameAsync(rawDescription, ct);
-            return extracted;
+            return await _llamaService.ExtractFriendlyNameAsync(rawDescription, ct);
         }
         catch (Exception ex)
         {

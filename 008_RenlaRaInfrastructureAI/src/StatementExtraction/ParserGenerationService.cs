@@ -955,8 +955,7 @@ namespace RenlaRa.Infrastructure.AI.StatementExtraction
                 ---
                 """;
 
-            var result = await generate(CodeGenerationSystemPrompt, codeGenPrompt, ct);
-            return result;
+            return await generate(CodeGenerationSystemPrompt, codeGenPrompt, ct);
         }
 
         private async Task<string> GenerateParserWithConstraintsAsync(
@@ -1070,8 +1069,7 @@ namespace RenlaRa.Infrastructure.AI.StatementExtraction
                 Please generate a corrected version of the parser. Output only the Python code.
                 """;
 
-            var result = await generate(CodeGenerationSystemPrompt, revisePrompt, ct);
-            return result;
+            return await generate(CodeGenerationSystemPrompt, revisePrompt, ct);
         }
 
         // ── Private: Code Review ─────────────────────────────────────────────
