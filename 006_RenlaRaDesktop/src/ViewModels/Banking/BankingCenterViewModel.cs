@@ -281,7 +281,7 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(ShowReturnToReconciliationBanner))]
     private Guid? _returnToReconciliationAccountId;
-    // _pendingAccountSelection: built from BankingCenterViewModel.3.cs
+    // _pendingAccountSelection: built from BankingCenterViewModel.Lifecycle.cs
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(IsAnyDialogOpen))]

@@ -41,7 +41,7 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
     /// </summary>
     public static IReadOnlyList<string> CategoryUsageFilterOptions { get; } = new[] { "All", "Personal", "Business" };
 
-    // ApplySelectionAsync: not built - it belongs to another version of this view model (ProcessNextPayeeAsync, AssignCategoryCommand, PayeeMatchingDecision and CategorizationActivityEntry are not in the source) and nothing calls it; a choice is applied through the built assistant's decision flow (CategorizationAssistantViewModel.3.cs)
+    // ApplySelectionAsync: not built - it belongs to another version of this view model (ProcessNextPayeeAsync, AssignCategoryCommand, PayeeMatchingDecision and CategorizationActivityEntry are not in the source) and nothing calls it; a choice is applied through the built assistant's decision flow (CategorizationAssistantViewModel.Decisions.cs)
 
-    // SkipAsync, ConfirmTransferAsync, RejectTransferAsync, UndoLastTransferAction, ConfirmAllTransfersAsync, RejectAllTransfersAsync, SkipTransferReviewAsync: built from CategorizationAssistantViewModel.5.cs
+    // SkipAsync, ConfirmTransferAsync, RejectTransferAsync, UndoLastTransferAction, ConfirmAllTransfersAsync, RejectAllTransfersAsync, SkipTransferReviewAsync: built from CategorizationAssistantViewModel.AccountsAndTransfers.cs
 }

@@ -19,7 +19,7 @@ namespace RenlaRa.Desktop.ViewModels.Banking;
 
 public partial class CategorizationAssistantViewModel : ViewModelBase
 {
-    // _amazonSplitsGenerated, _amazonAutoMatchedCount, _amazonUnmatchedCount, _amazonStaleWarningMessage, _hasApplyErrors, _isSplitTypeBusiness, _isTransactionTypeBusiness, _isCategoringSplits, _currentSplitIndex, _selectedSplitCategoryId, _canGoBack, _pendingTransfers, _confirmedTransferCount, _rejectedTransferCount, _selectedTransfer, _isDetectingTransfers, _transferDetectionMessage: built from CategorizationAssistantViewModel.cs and .4.cs
+    // _amazonSplitsGenerated, _amazonAutoMatchedCount, _amazonUnmatchedCount, _amazonStaleWarningMessage, _hasApplyErrors, _isSplitTypeBusiness, _isTransactionTypeBusiness, _isCategoringSplits, _currentSplitIndex, _selectedSplitCategoryId, _canGoBack, _pendingTransfers, _confirmedTransferCount, _rejectedTransferCount, _selectedTransfer, _isDetectingTransfers, _transferDetectionMessage: built from CategorizationAssistantViewModel.cs and .StateAndSplits.cs
 
     /// <summary>
     /// This rebuilds the pending list from the full list whenever the filter changes. With the
@@ -55,7 +55,7 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
         OnPropertyChanged(nameof(CategoryPaths));
     }
 
-    // LetAIDecideAsync, UseAIForRemainingAsync, Close: built from CategorizationAssistantViewModel.cs and .2.cs
+    // LetAIDecideAsync, UseAIForRemainingAsync, Close: built from CategorizationAssistantViewModel.cs and .AIForRemaining.cs
 
     // SelectAmazonMatchAsync, AcceptAmazonMatchAsync: built from CategorizationAssistantViewModel.Amazon.cs
 
@@ -63,5 +63,5 @@ public partial class CategorizationAssistantViewModel : ViewModelBase
 
     // AutoCategorizeSplitAsync: built from CategorizationAssistantViewModel.Amazon.cs
 
-    // AcceptSplitCategoryAsync, GoBackInSplits, GoBack, CategorizeAmazonSplitsAsync, SkipAmazonMatching, AutoCreateSplitsAsync, OpenAmazonImportAsync, SearchAmazonOrdersAsync: built from CategorizationAssistantViewModel.4.cs
+    // AcceptSplitCategoryAsync, GoBackInSplits, GoBack, CategorizeAmazonSplitsAsync, SkipAmazonMatching, AutoCreateSplitsAsync, OpenAmazonImportAsync, SearchAmazonOrdersAsync: built from CategorizationAssistantViewModel.StateAndSplits.cs
 }

@@ -385,6 +385,6 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
 
     #region Commands
 
-    // SuggestCategoryAsync, FixAllUncategorizedAsync, CanFixAllUncategorized, OpenAssistantAsync, _returnToReconciliationAccountId, ReturnToReconciliation, _isTransactionEditorDialogOpen, _transactionEditorViewModel, _isSimpleFinMappingDialogOpen, _simpleFinAccountMappingDialog, _isSyncProgressDialogOpen, _syncProgressDialog, _isDuplicateReviewDialogOpen, _duplicateReviewDialog, _loadingStatusMessage, SetAccountCardDisplayMode, RefreshAsync, LoadDataAsync, ClearTransferAsync, SortBy, ClearPayeeSearch: built from BankingCenterViewModel.cs, .2.cs, .3.cs, .4.cs and .6.cs
+    // SuggestCategoryAsync, FixAllUncategorizedAsync, CanFixAllUncategorized, OpenAssistantAsync, _returnToReconciliationAccountId, ReturnToReconciliation, _isTransactionEditorDialogOpen, _transactionEditorViewModel, _isSimpleFinMappingDialogOpen, _simpleFinAccountMappingDialog, _isSyncProgressDialogOpen, _syncProgressDialog, _isDuplicateReviewDialogOpen, _duplicateReviewDialog, _loadingStatusMessage, SetAccountCardDisplayMode, RefreshAsync, LoadDataAsync, ClearTransferAsync, SortBy, ClearPayeeSearch: built from BankingCenterViewModel.cs, .Categorization.cs, .Lifecycle.cs, .TransactionRows.cs and .SortingAndAcceptAll.cs
     #endregion
 }

@@ -17,7 +17,7 @@ namespace RenlaRa.Desktop.ViewModels.Banking;
 
 public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, ICacheableViewModel
 {
-    // _selectedAccount, _selectedTransaction, _showAll, _showForReview, _showMatched, _showPartialMatch, _showExcluded, _showSplitsOnly, _showSplits, _showUncategorizedOnly, _categoryReviewMode, _showMemoColumn, _sortColumn, _sortAscending, _allowSorting, _amountDisplayMode, _accountCardDisplayMode, _isAccountDetailsExpanded, _filteredRecordCount, _filteredDebitsTotal, _filteredCreditsTotal, _payeeSearch, _categorySearch, _amountSearch, _selectedDateRange, _selectedDateRangePreset, _customStartDate: built from BankingCenterViewModel.cs and BankingCenterViewModel.3.cs (with their initial values)
+    // _selectedAccount, _selectedTransaction, _showAll, _showForReview, _showMatched, _showPartialMatch, _showExcluded, _showSplitsOnly, _showSplits, _showUncategorizedOnly, _categoryReviewMode, _showMemoColumn, _sortColumn, _sortAscending, _allowSorting, _amountDisplayMode, _accountCardDisplayMode, _isAccountDetailsExpanded, _filteredRecordCount, _filteredDebitsTotal, _filteredCreditsTotal, _payeeSearch, _categorySearch, _amountSearch, _selectedDateRange, _selectedDateRangePreset, _customStartDate: built from BankingCenterViewModel.cs and BankingCenterViewModel.Lifecycle.cs (with their initial values)
 
     /// <summary>
     /// Permanently deletes the selected excluded transactions from the database.
