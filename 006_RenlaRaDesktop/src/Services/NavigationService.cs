@@ -168,7 +168,7 @@ public class NavigationService : INavigationService
         _viewNameMappings["BalanceSheetReport"] = typeof(BalanceSheetReportViewModel);
         _viewNameMappings["Report1099Summary"] = typeof(Report1099SummaryViewModel);
 
-        // Phase 1 New Reports
+        // New Reports
         _viewNameMappings["BudgetVsActualReport"] = typeof(BudgetVsActualReportViewModel);
         _viewNameMappings["LoanSummaryReport"] = typeof(LoanSummaryReportViewModel);
         // Several names can map to one type, as in this mortgage and loan pair. Because the cache
@@ -345,7 +345,7 @@ public class NavigationService : INavigationService
         _displayNameMappings[typeof(BalanceSheetReportViewModel)] = "Balance Sheet";
         _displayNameMappings[typeof(Report1099SummaryViewModel)] = "1099 Summary";
 
-        // Phase 1 New Reports
+        // New Reports
         _displayNameMappings[typeof(BudgetVsActualReportViewModel)] = "Budget vs Actual";
         _displayNameMappings[typeof(LoanSummaryReportViewModel)] = "Loan Summary";
         _displayNameMappings[typeof(LoanDetailReportViewModel)] = "Loan Detail";

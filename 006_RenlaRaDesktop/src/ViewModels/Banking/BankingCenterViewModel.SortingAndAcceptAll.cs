@@ -291,11 +291,11 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
 
     #endregion
 
-    #region Phase 5e: Update Matched Transaction Categories
+    #region Update Matched Transaction Categories
 
     /// <summary>
     /// Updates staged transaction categories for transactions that have Amazon order matches.
-    /// Phase 5e: After applying matches, update the displayed categories.
+    /// After applying matches, update the displayed categories.
     /// </summary>
     private async Task UpdateMatchedTransactionCategoriesAsync()
     {
@@ -513,7 +513,7 @@ public partial class BankingCenterViewModel : ViewModelBase, INavigationAware, I
         if (matchingAccount != null)
             TransactionEditorViewModel.SelectedAccount = matchingAccount;
 
-        // Phase 6: Restore matched category from Amazon order OR AI recommendation
+        // Restore matched category from Amazon order OR AI recommendation
         if (!string.IsNullOrEmpty(transaction.SelectedCategoryPath))
         {
             TransactionEditorViewModel.Category = transaction.SelectedCategoryPath;

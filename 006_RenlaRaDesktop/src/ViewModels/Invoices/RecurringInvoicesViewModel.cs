@@ -113,7 +113,7 @@ public partial class RecurringInvoicesViewModel : ViewModelBase, INavigationAwar
     [ObservablePropertyAttribute]
     private bool _isGenerating;
 
-    // Issue #288 / ADR-047 slice 2b: header pill state. PendingSendCount queried on LoadSchedulesAsync.
+    // Header pill state. PendingSendCount queried on LoadSchedulesAsync.
     [ObservablePropertyAttribute]
     private int _pendingSendCount;
 
@@ -187,7 +187,7 @@ public partial class RecurringInvoicesViewModel : ViewModelBase, INavigationAwar
         _emailConfiguration = emailConfiguration;
     }
 
-    #region Generation (ADR-026)
+    #region Generation
     [RelayCommandAttribute]
     private async Task ShowScheduledSendsAsync()
     {
@@ -202,7 +202,7 @@ public partial class RecurringInvoicesViewModel : ViewModelBase, INavigationAwar
             // Refresh badge count after dialog closes
             _ = RefreshPendingSendCountAsync();
         };
-        // ADR-052: invalidate caches when invoices are confirmed
+        // Invalidate caches when invoices are confirmed
         vm.OnSendsCompleted = () =>
         {
             // Clearing the caches is best effort: any failure in the lookup or the clear is
@@ -278,7 +278,7 @@ public partial class RecurringInvoicesViewModel : ViewModelBase, INavigationAwar
     {
         IsLoading = true;
         ClearError();
-        // Issue #288 / ADR-047 slice 2b: refresh pill count on every load.
+        // Refresh pill count on every load.
         await RefreshPendingSendCountAsync();
         // IsSendingPaused is computed on each read and has no backing field, so this raises the
         // change notice that makes the binding read the configuration again.

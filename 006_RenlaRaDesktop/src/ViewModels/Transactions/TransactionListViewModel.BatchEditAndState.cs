@@ -657,18 +657,18 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
         // must be built after the fields those callbacks use.
         _filterViewModel = new TransactionFilterViewModel(OnFilterChanged, OnFilterExpandedChanged, defaultPreset);
 
-        // Create quick add dropdown ViewModel (Issue #262)
+        // Create quick add dropdown ViewModel
         _quickAddViewModel = new QuickAddViewModel(mediator, cacheInvalidationService);
         // The handler reloads the list so a quickly added transaction shows up without manual
         // refresh.
         _quickAddViewModel.TransactionAdded += OnQuickAddTransactionAdded;
 
-        // Subscribe to view mode changes from sidebar (Issue #317)
+        // Subscribe to view mode changes from sidebar
         _viewModeService.ViewModeChanged += OnViewModeChanged;
         // The handler body is empty, so preference changes do not affect this screen yet.
         _userPreferencesService.PreferencesChanged += OnPreferencesChanged;
 
-        // Subscribe to desktop setting changes (Issue #513)
+        // Subscribe to desktop setting changes
         if (_desktopSettingsService != null)
         {
             _desktopSettingsService.SettingChanged += OnDesktopSettingChanged;
@@ -736,11 +736,11 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
             e.CacheType == CacheType.Transactions ||  // Transaction add/update/delete
             e.CacheType == CacheType.Payees)
         {
-            // QuickAdd dropdowns (Issue #262)
+            // QuickAdd dropdowns
             QuickAddViewModel?.RefreshDropdowns();
         }
 
-        // Refresh payee suggestions when payees change (Issue #411)
+        // Refresh payee suggestions when payees change
         if (e.CacheType == CacheType.All || e.CacheType == CacheType.Payees)
         {
             RefreshPayeeSuggestions();
@@ -818,7 +818,7 @@ public partial class TransactionListViewModel : ViewModelBase, INavigationAware,
     }
 
     /// <summary>
-    /// Called when a transaction is added via the dropdown (Issue #262).
+    /// Called when a transaction is added via the dropdown.
     /// </summary>
     private async void OnQuickAddTransactionAdded(object? sender, EventArgs e)
     {
