@@ -272,7 +272,7 @@ public sealed class StatementFetchService : IStatementFetchService
             _logger.LogInformation("Clicking download link: \"{Text}\"", Truncate(bestCandidate.Text, 80));
 
             // Set up the download listener BEFORE clicking
-            var downloadTask2 = page.WaitForDownloadAsync(
+            var candidateDownloadTask = page.WaitForDownloadAsync(
                 new PageWaitForDownloadOptions { Timeout = 30000 });
 
             await bestCandidate.ElementHandle.ClickAsync();
@@ -281,7 +281,7 @@ public sealed class StatementFetchService : IStatementFetchService
             IDownload? download = null;
             try
             {
-                download = await downloadTask2;
+                download = await candidateDownloadTask;
             }
             catch (TimeoutException)
             {

@@ -486,8 +486,8 @@ public partial class AccountListViewModel : ViewModelBase, INavigationAware, ICa
 
             // One group exists for each AccountGroupType from InitializeGroups. A type with no
             // matching group would leave the row silently dropped.
-            var group2 = AccountGroups.FirstOrDefault(g => g.GroupType == groupType);
-            group2?.AddAccount(accountRow);
+            var accountGroup = AccountGroups.FirstOrDefault(g => g.GroupType == groupType);
+            accountGroup?.AddAccount(accountRow);
         }
 
         OnPropertyChanged(nameof(HasAccounts));

@@ -147,7 +147,7 @@ public partial class SpendingByPayeeReportViewModel : ReportViewModelBase
         PayeeSpending.Clear();
         ChartSeries.Clear();
         var colorIndex = 0;
-        var colorStage1 = new List<PieSeries<decimal>>();
+        var pieSlices = new List<PieSeries<decimal>>();
 
         foreach (var group in payeeGroups)
         {
@@ -172,7 +172,7 @@ public partial class SpendingByPayeeReportViewModel : ReportViewModelBase
                 // Copied into a local so each label formatter captures its own percentage rather
                 // than a value shared across iterations.
                 var currentPercentage = percentage;
-                colorStage1.Add(new PieSeries<decimal>
+                pieSlices.Add(new PieSeries<decimal>
                 {
                     Values = new[] { group.Amount },
                     Name = group.Payee,
@@ -188,7 +188,7 @@ public partial class SpendingByPayeeReportViewModel : ReportViewModelBase
 
         // Series are built off-list and added in one pass after the clear, so the chart sees only
         // the finished set.
-        foreach (var series in colorStage1)
+        foreach (var series in pieSlices)
             ChartSeries.Add(series);
 
         // A reload always returns the table to amount-descending, which matches the order rows

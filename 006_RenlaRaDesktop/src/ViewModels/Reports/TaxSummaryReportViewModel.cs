@@ -212,7 +212,7 @@ public partial class TaxSummaryReportViewModel : ReportViewModelBase
 
         // Load Schedule C mappings
         await _mappingService.LoadMappingsAsync();
-        var categories2 = businessExpenses
+        var categoryGroups = businessExpenses
             .GroupBy(t => t.CategoryName ?? "Uncategorized")
             .Select(g =>
             {
@@ -243,8 +243,8 @@ public partial class TaxSummaryReportViewModel : ReportViewModelBase
             .ToList();
 
         // Split into deductible and other categories
-        var deductibleGroups = categories2.Where(g => g.Mapping.HasValue).ToList();
-        var otherGroups = categories2.Where(g => !g.Mapping.HasValue).ToList();
+        var deductibleGroups = categoryGroups.Where(g => g.Mapping.HasValue).ToList();
+        var otherGroups = categoryGroups.Where(g => !g.Mapping.HasValue).ToList();
 
         var totalDeductible = deductibleGroups.Sum(g => g.Amount);
         var totalOther = otherGroups.Sum(g => g.Amount);

@@ -528,8 +528,8 @@ public partial class RecategorizationToolViewModel : ViewModelBase, INavigationA
                         CurrentGroupVotes.Add(item);
                         // A vote from a provider with no status card is still logged, but no card
                         // is updated.
-                        var ps2 = ProviderStatuses.FirstOrDefault(ps2 => ps2.ProviderName == item.ProviderName);
-                        ps2?.SetVote(item.CategoryPath, item.Confidence, item.Reasoning);
+                        var votingProvider = ProviderStatuses.FirstOrDefault(ps => ps.ProviderName == item.ProviderName);
+                        votingProvider?.SetVote(item.CategoryPath, item.Confidence, item.Reasoning);
                         break;
 
                     case "Consensus":
@@ -560,9 +560,9 @@ public partial class RecategorizationToolViewModel : ViewModelBase, INavigationA
                         // buckets can sum to more than the completed count.
                         LiveUnanimousCount++; // already-categorized groups count as agreement
                         // Reset provider cards for skipped group
-                        foreach (var ps3 in ProviderStatuses)
+                        foreach (var ps in ProviderStatuses)
                         {
-                            ps3.Reset();
+                            ps.Reset();
                         }
                         break;
 
