@@ -321,7 +321,7 @@ public static class SimpleTransactionMatcher
         return false;
     }
 
-    public static List<TransactionMatch> FilterHighConfidenceMatches(List<TransactionMatch> matches, int minimumConfidence = 70)
+    public static List<TransactionMatch> FilterHighConfidenceMatches(List<TransactionMatch> matches, int minimumConfidence = MinimumConfidenceThreshold)
     {
         return matches.Where(m => m.ConfidencePercent >= minimumConfidence).ToList();
     }

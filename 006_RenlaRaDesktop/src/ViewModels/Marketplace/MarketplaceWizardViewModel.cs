@@ -62,9 +62,9 @@ public partial class MarketplaceWizardViewModel : ViewModelBase
     public int StepCount => TotalStepCount;
     public bool CanGoBack => CurrentStep > 1;
     /// <summary>
-    /// Hard-coded to 4, so it has to follow TotalStepCount.
+    /// The last step is step TotalStepCount.
     /// </summary>
-    public bool IsLastStep => CurrentStep == 4;
+    public bool IsLastStep => CurrentStep == TotalStepCount;
     public string ProgressText => $"Step {CurrentStep} of {StepCount}";
     public string NextButtonText => IsLastStep ? "Finish Setup" : "Continue";
 
