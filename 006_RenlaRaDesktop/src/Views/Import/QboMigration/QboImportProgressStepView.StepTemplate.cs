@@ -13,7 +13,7 @@ namespace RenlaRa.Desktop.Views.Import.QboMigration
     /// </summary>
     public partial class QboImportProgressStepView : UserControl
     {
-        // InitializeComponent: not built - there is no markup to load; the layout is built in code by InitializeComponent in QboImportProgressStepView.2.axaml.cs
+        // InitializeComponent: not built - there is no markup to load; the layout is built in code by InitializeComponent in QboImportProgressStepView.Layout.cs
 
         private static FuncDataTemplate<object> CreateStepTemplate()
         {
