@@ -8,7 +8,7 @@ namespace RenlaRa.Desktop.Views.Invoices;
 public partial class InvoicesView : UserControl {
   public InvoicesView() {
     InitializeComponent();
-    // The amount and due columns come from the cell builders of InvoicesView.3.axaml.cs.
+    // The amount and due columns come from the cell builders of InvoicesView.CellTemplates.cs.
     var grid = this.FindControl<DataGrid>("InvoicesGrid")!;
     AddColumn(grid, "Total", () => CellTemplates.BuildAmountCell("FormattedTotal"));
     AddColumn(grid, "Paid", () => CellTemplates.BuildPaidAmountCell("FormattedAmountPaid"));

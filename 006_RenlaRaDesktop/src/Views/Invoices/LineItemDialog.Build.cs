@@ -8,7 +8,7 @@ namespace RenlaRa.Desktop.Views.Invoices;
 
 /// <summary>
 /// The service pickers' item templates and panel that InitializeComponent
-/// (LineItemDialog.2.axaml.cs) uses. Each item is a ServiceLookupItem; pressing it runs the dialog
+/// (LineItemDialog.Layout.cs) uses. Each item is a ServiceLookupItem; pressing it runs the dialog
 /// view model's SelectServiceCommand with that service.
 /// </summary>
 public partial class LineItemDialog
