@@ -2,7 +2,7 @@ using Avalonia.Controls;
 
 namespace RenlaRa.Desktop.Views.Marketplace;
 
-// The builders InitializeLayout (MarketplaceDashboardView.2.axaml.cs) names, joined to the row,
+// The builders InitializeLayout (MarketplaceDashboardView.Layout.cs) names, joined to the row,
 // card and cell builders of the other pieces.
 public partial class MarketplaceDashboardView
 {

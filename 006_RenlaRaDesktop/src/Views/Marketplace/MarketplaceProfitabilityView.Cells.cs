@@ -6,8 +6,8 @@ using Avalonia.Media;
 
 namespace RenlaRa.Desktop.Views.Marketplace;
 
-// The cell builders BuildLayout (MarketplaceProfitabilityView.2.axaml.cs) names for its grids,
-// made from the amount cells of .3 and the margin cell of .4.
+// The cell builders BuildLayout (MarketplaceProfitabilityView.PageLayout.cs) names for its grids,
+// made from the amount cells of .AmountCellTemplates.cs and the margin cell of .MarketplaceRow.cs.
 public partial class MarketplaceProfitabilityView
 {
     private static Control BuildGrossSalesCell() => BrushedCell("GrossSales", "{0:C}", "SemanticSuccessBrush");

@@ -2,8 +2,8 @@ using Avalonia.Controls;
 
 namespace RenlaRa.Desktop.Views.Marketplace;
 
-// The cell and row builders BuildLayout (MarketplaceTaxCenterView.2.axaml.cs) names, made from
-// the amount cells of .3 and the Schedule C row of .4.
+// The cell and row builders BuildLayout (MarketplaceTaxCenterView.Layout.cs) names, made from
+// the amount cells of .AmountCells.cs and the Schedule C row of .ScheduleCRows.cs.
 public partial class MarketplaceTaxCenterView
 {
     private Control BuildGross1099KCell() => CreateSuccessAmountCell("Gross1099K");

@@ -3,7 +3,7 @@ using Avalonia.Controls;
 namespace RenlaRa.Desktop.Views.Marketplace;
 
 // The cell builders the grids of SettlementDetailView.xaml.cs name, made from the amount and
-// percent cells of SettlementDetailView.2.axaml.cs.
+// percent cells of SettlementDetailView.ConstructorAndCells.cs.
 public partial class SettlementDetailView
 {
     private Control BuildLineAmountCell() => CreateAmountCell("Amount");

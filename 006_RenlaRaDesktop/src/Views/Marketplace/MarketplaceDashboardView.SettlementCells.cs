@@ -10,7 +10,7 @@ namespace RenlaRa.Desktop.Views.Marketplace;
 
 public partial class MarketplaceDashboardView : UserControl
 {
-    // The constructor is in MarketplaceDashboardView.2.axaml.cs.
+    // The constructor is in MarketplaceDashboardView.Layout.cs.
 
     /// <summary>
     /// async void because it is an event handler; an exception thrown by the refresh is not caught
