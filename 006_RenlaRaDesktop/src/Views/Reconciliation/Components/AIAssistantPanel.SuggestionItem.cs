@@ -19,7 +19,7 @@ public partial class AIAssistantPanel : UserControl
 {
     private Border? _uploadArea;
 
-    // Constructor and InitializeComponent: not built - they load markup and an upload area that are not in the source; the panel is built by the constructor in AIAssistantPanel.axaml.cs and InitializeComponent in AIAssistantPanel.2.axaml.cs
+    // Constructor and InitializeComponent: not built - they load markup and an upload area that are not in the source; the panel is built by the constructor in AIAssistantPanel.axaml.cs and InitializeComponent in AIAssistantPanel.Layout.cs
 
     /// <summary>
     /// The card is built in code rather than XAML. Every value on it comes from bindings against
