@@ -5,7 +5,7 @@ namespace RenlaRa.Desktop.Views.Amazon;
 
 public partial class AmazonSyncView
 {
-    // The tooltip BuildOrderRow (AmazonSyncView.2.axaml.cs) puts on the order id: the full id.
+    // The tooltip BuildOrderRow (AmazonSyncView.OrderRow.cs) puts on the order id: the full id.
     private static Control BuildOrderIdToolTip()
     {
         var text = new TextBlock();
