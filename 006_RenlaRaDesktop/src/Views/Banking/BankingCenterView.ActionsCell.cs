@@ -8,9 +8,9 @@ namespace RenlaRa.Desktop.Views.Banking;
 
 public partial class BankingCenterView : UserControl
 {
-    private partial class XamlClosure_35
+    private partial class TransactionRowTemplates
     {
-        public static object Build_25(System.IServiceProvider xaml)
+        public static object BuildActionsCell(System.IServiceProvider xaml)
         {
             // Builds the action cell for one transaction row; the row object is the DataContext,
             // so bindings without a source resolve against the row.

@@ -8,9 +8,9 @@ using Avalonia.Media;
 
 namespace RenlaRa.Desktop.Views.Banking {
     public partial class BankingCenterView : UserControl {
-        private partial class XamlClosure_35 {
+        private partial class TransactionRowTemplates {
 
-            public static object Build_22(IServiceProvider serviceProvider) {
+            public static object BuildSplitLineRow(IServiceProvider serviceProvider) {
                 // Both star columns split the leftover width equally, so only description and
                 // category shrink. The Auto middle column always takes the amount's full width,
                 // which is why the amount has no trimming.

@@ -14,9 +14,9 @@ namespace RenlaRa.Desktop.Views.Banking
     /// </summary>
     public partial class BankingCenterView : global::Avalonia.Controls.UserControl
     {
-        private partial class XamlClosure_35
+        private partial class TransactionRowTemplates
         {
-            public static object Build_9(global::System.IServiceProvider serviceProvider)
+            public static object BuildSelectionAndBadgesCell(global::System.IServiceProvider serviceProvider)
             {
                 var grid = new Grid();
                 grid.ColumnDefinitions = new ColumnDefinitions
