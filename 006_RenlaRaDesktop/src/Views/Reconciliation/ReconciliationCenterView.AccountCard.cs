@@ -12,14 +12,14 @@ namespace RenlaRa.Desktop.Views.Reconciliation;
 
 public partial class ReconciliationCenterView : UserControl
 {
-    private partial class XamlClosure_179
+    private partial class AccountCardBuilder
     {
         /// <summary>
         /// Builds one account card. Every plain Binding resolves against the account item set as
         /// the card's DataContext. The only exceptions are the button commands, which go through
         /// the enclosing view.
         /// </summary>
-        public static object Build_2(global::System.IServiceProvider serviceProvider)
+        public static object Build(global::System.IServiceProvider serviceProvider)
         {
             // The fixed width of 320 means long names cannot widen the card. The right and bottom
             // margins space cards apart when several are laid out together.

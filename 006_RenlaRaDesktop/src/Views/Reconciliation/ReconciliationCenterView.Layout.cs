@@ -14,7 +14,7 @@ public partial class ReconciliationCenterView
     private void InitializeComponent() => BuildContent();
 
     private static IDataTemplate CreateAccountCardTemplate() =>
-        new FuncDataTemplate<ReconciliationAccountViewModel>((_, _) => (Control)XamlClosure_179.Build_2(null!));
+        new FuncDataTemplate<ReconciliationAccountViewModel>((_, _) => (Control)AccountCardBuilder.Build(null!));
 
     private static Panel CreateAccountsPanel() => new WrapPanel { Orientation = Orientation.Horizontal };
 
