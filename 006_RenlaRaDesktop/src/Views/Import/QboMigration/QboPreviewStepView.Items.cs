@@ -6,9 +6,9 @@ public partial class QboPreviewStepView
 {
     // The item builders the layout names: validation rows from the compiled templates, account rows
     // from BuildPreviewRow.
-    private static Control BuildValidationErrorItem() => (Control)XamlClosure_105.Build_1(null!);
+    private static Control BuildValidationErrorItem() => (Control)ValidationItemTemplates.BuildErrorRow(null!);
 
-    private static Control BuildValidationWarningItem() => (Control)XamlClosure_105.Build_2(null!);
+    private static Control BuildValidationWarningItem() => (Control)ValidationItemTemplates.BuildWarningRow(null!);
 
     private static Control BuildAccountPreviewRow() => BuildPreviewRow();
 }

@@ -12,9 +12,9 @@ namespace RenlaRa.Desktop.Views.Import.QboMigration;
 
 public partial class QboPreviewStepView : UserControl
 {
-    private partial class XamlClosure_105
+    private partial class ValidationItemTemplates
     {
-        public static object Build_1(IServiceProvider serviceProvider)
+        public static object BuildErrorRow(IServiceProvider serviceProvider)
         {
             var row = new StackPanel
             {
@@ -39,7 +39,7 @@ public partial class QboPreviewStepView : UserControl
             return row;
         }
 
-        public static object Build_2(IServiceProvider serviceProvider)
+        public static object BuildWarningRow(IServiceProvider serviceProvider)
         {
             var row = new StackPanel
             {
