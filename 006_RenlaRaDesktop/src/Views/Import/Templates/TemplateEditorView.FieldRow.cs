@@ -17,13 +17,13 @@ namespace RenlaRa.Desktop.Views.Import.Templates
 {
     public partial class TemplateEditorView : Window
     {
-        private partial class XamlClosure_115
+        private partial class FieldRowTemplates
         {
             /// <summary>
             /// Builds one field row for the items list; the bindings resolve against the row's data
             /// context, which supplies Name, IsRequired, Selected, TargetField and DetectSucceeded.
             /// </summary>
-            public static object Build_1(IServiceProvider param)
+            public static object BuildFieldRow(IServiceProvider param)
             {
                 // A fully transparent background keeps the whole row hit-testable while letting
                 // the card's own background show through.

@@ -14,13 +14,13 @@ namespace RenlaRa.Desktop.Views.Import.Templates;
 
 public partial class TemplateEditorView : Window
 {
-    private partial class XamlClosure_115
+    private partial class FieldRowTemplates
     {
         /// <summary>
         /// Builds one clickable field row; its DataContext is the field item, while the command is
         /// looked up on the enclosing ItemsControl's DataContext.
         /// </summary>
-        public static object Build_2(IServiceProvider serviceProvider)
+        public static object BuildPdfFieldRow(IServiceProvider serviceProvider)
         {
             var button = new Button();
             // The binding climbs to the ItemsControl because the row's own DataContext is the
