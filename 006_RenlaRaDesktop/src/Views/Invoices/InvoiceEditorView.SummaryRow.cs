@@ -9,14 +9,14 @@ using Avalonia.Media;
 
 public partial class InvoiceEditorView : UserControl
 {
-    private partial class XamlClosure_133
+    private partial class SummaryRowTemplate
     {
         /// <summary>
         /// Builds the invoice summary row: a bottom-ruled border around a four-column grid. Text
         /// bindings resolve against the inherited DataContext, so the row shows nothing until one
         /// is set.
         /// </summary>
-        public static object? Build_4(System.IServiceProvider serviceProvider)
+        public static object? Build(System.IServiceProvider serviceProvider)
         {
             var border = new Border();
             // Brushes are bound through resource observables rather than looked up once, so they
