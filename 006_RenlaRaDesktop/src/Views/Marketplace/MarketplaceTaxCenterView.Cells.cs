@@ -18,5 +18,5 @@ public partial class MarketplaceTaxCenterView
     private Control BuildEBayTaxCell() => CreateAmountCell("EBayTax");
     private Control BuildTotalTaxCell() => CreateAmountCell("TotalTax");
 
-    private static Control BuildScheduleCLineRow() => (Control)XamlClosure_157.Build_11(null!);
+    private static Control BuildScheduleCLineRow() => (Control)ScheduleCTemplates.BuildLineRow(null!);
 }

@@ -17,13 +17,13 @@ namespace RenlaRa.Desktop.Views.Marketplace
     public partial class MarketplaceTaxCenterView : global::Avalonia.Controls.UserControl
     {
         
-        private partial class XamlClosure_157
+        private partial class ScheduleCTemplates
         {
             /// <summary>
             /// Builds the headline figure. The bound YearNum value is shown in the current
             /// culture's currency format.
             /// </summary>
-            public static object Build_10(global::System.IServiceProvider _)
+            public static object BuildHeadlineAmount(global::System.IServiceProvider _)
             {
                 var __default = new global::Avalonia.Controls.TextBlock
                 {
@@ -44,7 +44,7 @@ namespace RenlaRa.Desktop.Views.Marketplace
             /// Builds one breakdown row. Name, Description and Amount are resolved against the
             /// row's data context when bound.
             /// </summary>
-            public static object Build_11(global::System.IServiceProvider _)
+            public static object BuildLineRow(global::System.IServiceProvider _)
             {
                 var __grid = new global::Avalonia.Controls.Grid
                 {
