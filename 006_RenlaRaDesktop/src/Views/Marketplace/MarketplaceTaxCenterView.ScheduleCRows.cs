@@ -25,19 +25,19 @@ namespace RenlaRa.Desktop.Views.Marketplace
             /// </summary>
             public static object BuildHeadlineAmount(global::System.IServiceProvider _)
             {
-                var __default = new global::Avalonia.Controls.TextBlock
+                var amountText = new global::Avalonia.Controls.TextBlock
                 {
                     FontWeight = global::Avalonia.Media.FontWeight.SemiBold,
                     HorizontalAlignment = global::Avalonia.Layout.HorizontalAlignment.Right,
                     VerticalAlignment = global::Avalonia.Layout.VerticalAlignment.Center,
                     Margin = new global::Avalonia.Thickness(0.0, 0.0, 8.0, 0.0)
                 };
-                var __1 = new global::Avalonia.Data.Binding("YearNum")
+                var yearBinding = new global::Avalonia.Data.Binding("YearNum")
                 {
                     StringFormat = "{0:C}"
                 };
-                __default.Bind(global::Avalonia.Controls.TextBlock.TextProperty, __1);
-                return __default;
+                amountText.Bind(global::Avalonia.Controls.TextBlock.TextProperty, yearBinding);
+                return amountText;
             }
 
             /// <summary>
@@ -46,7 +46,7 @@ namespace RenlaRa.Desktop.Views.Marketplace
             /// </summary>
             public static object BuildLineRow(global::System.IServiceProvider _)
             {
-                var __grid = new global::Avalonia.Controls.Grid
+                var grid = new global::Avalonia.Controls.Grid
                 {
                     ColumnDefinitions = new global::Avalonia.Controls.ColumnDefinitions
                     {
@@ -61,47 +61,47 @@ namespace RenlaRa.Desktop.Views.Marketplace
                     Margin = new global::Avalonia.Thickness(0.0, 4.0, 0.0, 4.0)
                 };
 
-                var __label = new global::Avalonia.Controls.TextBlock
+                var label = new global::Avalonia.Controls.TextBlock
                 {
                     FontSize = 12.0,
                     FontWeight = global::Avalonia.Media.FontWeight.SemiBold,
                     VerticalAlignment = global::Avalonia.Layout.VerticalAlignment.Center
                 };
                 // The column comes from Grid.SetColumn, not from the order children are added.
-                global::Avalonia.Controls.Grid.SetColumn(__label, 0);
-                __label.Bind(global::Avalonia.Controls.TextBlock.TextProperty, new global::Avalonia.Data.Binding("ScheduleCLine"));
+                global::Avalonia.Controls.Grid.SetColumn(label, 0);
+                label.Bind(global::Avalonia.Controls.TextBlock.TextProperty, new global::Avalonia.Data.Binding("ScheduleCLine"));
                 // Binding the brush to the resource observable re-colours the text when the
                 // theme's AccentPrimaryBrush changes. A fixed lookup here would not update.
-                __label.Bind(global::Avalonia.Controls.TextBlock.ForegroundProperty, __label.GetResourceObservable("AccentPrimaryBrush"));
-                __grid.Children.Add(__label);
+                label.Bind(global::Avalonia.Controls.TextBlock.ForegroundProperty, label.GetResourceObservable("AccentPrimaryBrush"));
+                grid.Children.Add(label);
 
-                var __description = new global::Avalonia.Controls.TextBlock
+                var description = new global::Avalonia.Controls.TextBlock
                 {
                     FontSize = 12.0,
                     VerticalAlignment = global::Avalonia.Layout.VerticalAlignment.Center
                 };
-                global::Avalonia.Controls.Grid.SetColumn(__description, 1);
-                __description.Bind(global::Avalonia.Controls.TextBlock.TextProperty, new global::Avalonia.Data.Binding("Description"));
-                __description.Bind(global::Avalonia.Controls.TextBlock.ForegroundProperty, __description.GetResourceObservable("TextPrimaryBrush"));
-                __grid.Children.Add(__description);
+                global::Avalonia.Controls.Grid.SetColumn(description, 1);
+                description.Bind(global::Avalonia.Controls.TextBlock.TextProperty, new global::Avalonia.Data.Binding("Description"));
+                description.Bind(global::Avalonia.Controls.TextBlock.ForegroundProperty, description.GetResourceObservable("TextPrimaryBrush"));
+                grid.Children.Add(description);
 
-                var __amount = new global::Avalonia.Controls.TextBlock
+                var amount = new global::Avalonia.Controls.TextBlock
                 {
                     FontSize = 12.0,
                     FontWeight = global::Avalonia.Media.FontWeight.Medium,
                     HorizontalAlignment = global::Avalonia.Layout.HorizontalAlignment.Right,
                     VerticalAlignment = global::Avalonia.Layout.VerticalAlignment.Center
                 };
-                global::Avalonia.Controls.Grid.SetColumn(__amount, 2);
+                global::Avalonia.Controls.Grid.SetColumn(amount, 2);
                 // Amount is formatted as currency like the headline, so both figures read alike.
-                __amount.Bind(global::Avalonia.Controls.TextBlock.TextProperty, new global::Avalonia.Data.Binding("Amount")
+                amount.Bind(global::Avalonia.Controls.TextBlock.TextProperty, new global::Avalonia.Data.Binding("Amount")
                 {
                     StringFormat = "{0:C}"
                 });
-                __amount.Bind(global::Avalonia.Controls.TextBlock.ForegroundProperty, __amount.GetResourceObservable("TextPrimaryBrush"));
-                __grid.Children.Add(__amount);
+                amount.Bind(global::Avalonia.Controls.TextBlock.ForegroundProperty, amount.GetResourceObservable("TextPrimaryBrush"));
+                grid.Children.Add(amount);
 
-                return __grid;
+                return grid;
             }
         }
     }
