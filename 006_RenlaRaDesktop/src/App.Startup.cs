@@ -710,14 +710,14 @@ public partial class App : Avalonia.Application
         services.AddTransient<ProfitLossReportViewModel>();
         services.AddTransient<BalanceSheetReportViewModel>();
 
-        // Phase 2 Tax Reports
+        // Tax Reports
         services.AddTransient<Report1099SummaryViewModel>();
 
-        // Phase 4 Advanced Financial Reports
+        // Advanced Financial Reports
         services.AddTransient<ARAgingReportViewModel>();
         services.AddTransient<InvoicePaymentsReportViewModel>();
 
-        // Phase 7 Comprehensive Reports
+        // Comprehensive Reports
         services.AddTransient<BudgetVsActualReportViewModel>();
         services.AddTransient<LoanSummaryReportViewModel>();
         services.AddTransient<LoanDetailReportViewModel>();
@@ -752,7 +752,7 @@ public partial class App : Avalonia.Application
         services.AddTransient<ScheduledTransactionDialogViewModel>();
         services.AddTransient<UpcomingScheduledWidgetViewModel>();
 
-        // Bill Reminders (Phase 2)
+        // Bill Reminders
         services.AddTransient<BillRemindersViewModel>();
         services.AddTransient<BillReminderDialogViewModel>();
         services.AddTransient<MarkBillPaidDialogViewModel>();
