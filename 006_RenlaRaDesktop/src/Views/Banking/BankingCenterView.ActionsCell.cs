@@ -10,7 +10,7 @@ public partial class BankingCenterView : UserControl
 {
     private partial class TransactionRowTemplates
     {
-        public static object BuildActionsCell(System.IServiceProvider xaml)
+        public static object BuildActionsCell(System.IServiceProvider serviceProvider)
         {
             // Builds the action cell for one transaction row; the row object is the DataContext,
             // so bindings without a source resolve against the row.

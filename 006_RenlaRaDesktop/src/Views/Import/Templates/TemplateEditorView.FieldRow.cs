@@ -23,7 +23,7 @@ namespace RenlaRa.Desktop.Views.Import.Templates
             /// Builds one field row for the items list; the bindings resolve against the row's data
             /// context, which supplies Name, IsRequired, Selected, TargetField and DetectSucceeded.
             /// </summary>
-            public static object BuildFieldRow(IServiceProvider param)
+            public static object BuildFieldRow(IServiceProvider serviceProvider)
             {
                 // A fully transparent background keeps the whole row hit-testable while letting
                 // the card's own background show through.
