@@ -2,7 +2,7 @@ using Avalonia.Controls;
 
 namespace RenlaRa.Desktop.Views.Marketplace;
 
-// The cell builders the grids of SettlementDetailView.xaml.cs name, made from the amount and
+// The cell builders the grids of SettlementDetailView.Layout.cs name, made from the amount and
 // percent cells of SettlementDetailView.ConstructorAndCells.cs.
 public partial class SettlementDetailView
 {
