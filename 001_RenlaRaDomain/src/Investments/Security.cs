@@ -363,10 +363,13 @@ public class Security : AggregateRoot<SecurityId>
             }
         }
 
-        // Earlier dates are accepted too; they overwrite LastPrice and LastPriceDate without
-        // touching the previous close.
-        LastPrice = price;
-        LastPriceDate = priceDate;
+        // An earlier day only adds its history entry; LastPrice, LastPriceDate and the previous
+        // close stay as they are.
+        if (!LastPriceDate.HasValue || priceDate.Date >= LastPriceDate.Value.Date)
+        {
+            LastPrice = price;
+            LastPriceDate = priceDate;
+        }
         IncrementVersion();
 
         // Create price history entry if requested

@@ -1,6 +1,7 @@
 using RenlaRa.Domain.Accounts;
 using RenlaRa.Domain.Accounts.Events;
 using RenlaRa.Domain.Common;
+using RenlaRa.Domain.Investments;
 using RenlaRa.Domain.Transactions;
 using Xunit;
 
@@ -40,5 +41,21 @@ public class AggregateTests
         var bad = Transaction.Create(AccountId.New(), Yesterday, Money.USD(-100m), "Costco");
         Assert.Throws<InvalidOperationException>(() =>
             bad.ConvertToSplit([(Money.USD(-30m), groceries, null), (Money.USD(-69.99m), household, null)]));
+    }
+
+    [Fact]
+    public void An_older_price_goes_to_history_and_leaves_the_current_price()
+    {
+        var acme = Security.CreateStock("ACME", "Acme Corp");
+        var today = DateTime.Today;
+        acme.UpdatePrice(Money.USD(120m), today);
+        acme.UpdatePrice(Money.USD(90m), today.AddDays(-3));
+
+        Assert.Equal(Money.USD(120m), acme.LastPrice);
+        Assert.Equal(today, acme.LastPriceDate);
+        Assert.Equal(2, acme.PriceHistoryEntries.Count);
+
+        acme.UpdatePrice(Money.USD(125m), today);
+        Assert.Equal(Money.USD(125m), acme.LastPrice);
     }
 }
