@@ -41,6 +41,12 @@ public class GetUnusedCategoriesAfterRunQueryHandler
             .Distinct()
             .ToList();
 
+        // A category loaded alone knows only its own name, so the excluded prefixes are checked
+        // against the full paths the hierarchy builds.
+        var fullPaths = query.ExcludedPrefixes is { Count: > 0 }
+            ? (await _categoryRepository.GetHierarchyAsync(true, ct)).ToDictionary(c => c.Id, c => c.GetFullPath())
+            : new Dictionary<CategoryId, string>();
+
         var unused = new List<UnusedCategoryDto>();
 
         foreach (var categoryId in autoAssignedIds)
@@ -58,6 +64,13 @@ public class GetUnusedCategoriesAfterRunQueryHandler
             // A category deleted since the run returns null and is skipped; system categories are
             // never offered for cleanup.
             if (category is null || category.IsSystem)
+                continue;
+
+            // An excluded prefix matches a whole path segment: "Split" skips "Split" and
+            // "Split:Food" but not "Splitwise".
+            if (fullPaths.TryGetValue(categoryId, out var fullPath) && query.ExcludedPrefixes!.Any(p =>
+                    fullPath.Equals(p, StringComparison.OrdinalIgnoreCase)
+                    || fullPath.StartsWith(p + ":", StringComparison.OrdinalIgnoreCase)))
                 continue;
 
             unused.Add(new UnusedCategoryDto
