@@ -2,8 +2,10 @@ using MediatR;
 using RenlaRa.Application.Categories.Commands.CreateCategory;
 using RenlaRa.Application.Categories.Commands.DeleteCategory;
 using RenlaRa.Application.Categories.Commands.MergeCategories;
+using RenlaRa.Application.Categories.Commands.RenameCategory;
 using RenlaRa.Application.Categories.DTOs;
 using RenlaRa.Application.Categories.Queries.GetAllCategories;
+using RenlaRa.Application.Categories.Queries.GetCategoryById;
 using RenlaRa.Application.Common.Exceptions;
 using RenlaRa.Domain.Categorization;
 using RenlaRa.Tests.Application.Business;
@@ -51,5 +53,17 @@ public class CategoryTreeTests
 
         Assert.Equal(before, await PathsAsync(mediator));
         Assert.Contains("Home:Repairs:Roof", before);
+    }
+
+    [Fact]
+    public async Task Renaming_a_category_keeps_the_grandchild_under_its_own_parent()
+    {
+        await using var file = await SqliteCompanyFile.CreateAsync();
+        var mediator = file.Mediator;
+        var (home, roof) = await CreateHomeRepairsRoofAsync(mediator);
+
+        await mediator.Send(new RenameCategoryCommand(home, "House"));
+
+        Assert.Equal("House:Repairs:Roof", (await mediator.Send(new GetCategoryByIdQuery(roof)))!.FullPath);
     }
 }

@@ -46,12 +46,13 @@ public class RenameCategoryCommandHandler : IRequestHandler<RenameCategoryComman
         // Update all descendant paths by recomputing from the renamed category
         var descendants = await _categoryRepository.GetDescendantsAsync(categoryId, cancellationToken);
         var renamedPath = category.GetFullPath();
+        var paths = new Dictionary<CategoryId, string> { [categoryId] = renamedPath };
 
         foreach (var descendant in descendants)
         {
-            // Every descendant gets the renamed category's path as its parent path, grandchildren
-            // included, so only direct children come out with their real parent path.
-            descendant.ComputeFullPath(GetParentPath(descendant, category, renamedPath));
+            // Descendants come parents first, so each one's parent path is already in paths and
+            // grandchildren keep their intermediate parents.
+            paths[descendant.Id] = descendant.ComputeFullPath(GetParentPath(descendant, paths));
         }
 
         await _unitOfWork.SaveChangesAsync(cancellationToken);
@@ -59,8 +60,8 @@ public class RenameCategoryCommandHandler : IRequestHandler<RenameCategoryComman
         return Unit.Value;
     }
 
-    private static string GetParentPath(Category descendant, Category renamedCategory, string renamedCategoryPath)
+    private static string GetParentPath(Category descendant, IReadOnlyDictionary<CategoryId, string> paths)
     {
-        return renamedCategoryPath;
+        return paths[descendant.ParentId!];
     }
 }
