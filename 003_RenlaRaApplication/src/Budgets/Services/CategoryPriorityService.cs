@@ -245,9 +245,10 @@ public class CategoryPriorityService : ICategoryPriorityService
         foreach (var (pattern, priority, nonNegotiable) in EssentialPatterns)
         {
             // The first match in table order wins, so a broad pattern listed early shadows more
-            // specific ones: "home insurance" matches "home" (priority 2) before "home insurance"
-            // (33).
-            if (ContainsPattern(lowerName, pattern))
+            // specific ones: "health insurance" matches "insurance" (priority 30) before "health
+            // insurance" (31). "home" takes only the whole name, so "home insurance" or "home
+            // decor" go on to the entries and tiers that fit them.
+            if (pattern == "home" ? lowerName == pattern : ContainsPattern(lowerName, pattern))
             {
                 return ExpensePriority.Essential(priority, nonNegotiable);
             }
