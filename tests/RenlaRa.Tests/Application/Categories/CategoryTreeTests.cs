@@ -1,4 +1,6 @@
 using MediatR;
+using RenlaRa.Application.Accounts.Commands.CreateAccount;
+using RenlaRa.Application.Accounts.DTOs;
 using RenlaRa.Application.Categories.Commands.CreateCategory;
 using RenlaRa.Application.Categories.Commands.DeleteCategory;
 using RenlaRa.Application.Categories.Commands.MergeCategories;
@@ -7,7 +9,11 @@ using RenlaRa.Application.Categories.DTOs;
 using RenlaRa.Application.Categories.Queries.GetAllCategories;
 using RenlaRa.Application.Categories.Queries.GetCategoryById;
 using RenlaRa.Application.Common.Exceptions;
+using RenlaRa.Application.Transactions.Commands.CreateTransaction;
+using RenlaRa.Application.Transactions.DTOs;
+using RenlaRa.Domain.Accounts;
 using RenlaRa.Domain.Categorization;
+using RenlaRa.Domain.Transactions;
 using RenlaRa.Tests.Application.Business;
 using Xunit;
 
@@ -65,5 +71,37 @@ public class CategoryTreeTests
         await mediator.Send(new RenameCategoryCommand(home, "House"));
 
         Assert.Equal("House:Repairs:Roof", (await mediator.Send(new GetCategoryByIdQuery(roof)))!.FullPath);
+    }
+
+    [Fact]
+    public async Task A_category_by_id_counts_each_of_its_transactions()
+    {
+        await using var file = await SqliteCompanyFile.CreateAsync();
+        var mediator = file.Mediator;
+        var (_, roof) = await CreateHomeRepairsRoofAsync(mediator);
+        var checking = await mediator.Send(new CreateAccountCommand(new CreateAccountRequest
+        {
+            Name = "Checking",
+            Type = AccountType.Checking,
+            FinancialClass = AccountType.Checking.GetDefaultFinancialClass(),
+            InstitutionName = "First Bank",
+            OpeningDate = new DateOnly(2025, 1, 1),
+            UsageType = UsageType.Personal
+        }));
+        foreach (var amount in new[] { -400m, -250m, -90m })
+        {
+            await mediator.Send(new CreateTransactionCommand(new CreateTransactionRequest
+            {
+                AccountId = checking,
+                Date = new DateOnly(2025, 3, 1),
+                Amount = amount,
+                Payee = "Roofer",
+                CategoryId = roof,
+                AutoCategorize = false,
+                Status = TransactionStatus.Cleared
+            }));
+        }
+
+        Assert.Equal(3, (await mediator.Send(new GetCategoryByIdQuery(roof)))!.TransactionCount);
     }
 }

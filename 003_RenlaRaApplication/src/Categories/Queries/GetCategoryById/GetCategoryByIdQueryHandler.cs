@@ -9,10 +9,14 @@ public class GetCategoryByIdQueryHandler
     : IRequestHandler<GetCategoryByIdQuery, CategoryDto?>
 {
     private readonly ICategoryRepository _categoryRepository;
+    private readonly ITransactionRepository _transactionRepository;
 
-    public GetCategoryByIdQueryHandler(ICategoryRepository categoryRepository)
+    public GetCategoryByIdQueryHandler(
+        ICategoryRepository categoryRepository,
+        ITransactionRepository transactionRepository)
     {
         _categoryRepository = categoryRepository;
+        _transactionRepository = transactionRepository;
     }
 
     public async Task<CategoryDto?> Handle(
@@ -42,11 +46,9 @@ public class GetCategoryByIdQueryHandler
         // children, not deeper descendants.
         var childCount = children.Count();
 
-        // Check whether any transactions use the category
-        var hasTransactions = await _categoryRepository.HasTransactionsAsync(categoryId, cancellationToken);
+        // Count the transactions filed under the category, as the category tree does
+        var counts = await _transactionRepository.GetTransactionCountsByCategoryAsync(cancellationToken);
 
-        // TransactionCount is only ever 1 or 0 here, because it comes from a yes/no check rather
-        // than a count.
         return new CategoryDto
         {
             Id = category.Id.Value,
@@ -65,7 +67,7 @@ public class GetCategoryByIdQueryHandler
             IsHidden = category.IsHidden,
             DisplayOrder = category.DisplayOrder,
             ChildCount = childCount,
-            TransactionCount = hasTransactions ? 1 : 0,
+            TransactionCount = counts.GetValueOrDefault(categoryId),
             CreatedAt = category.CreatedAt,
             ModifiedAt = category.ModifiedAt
         };
