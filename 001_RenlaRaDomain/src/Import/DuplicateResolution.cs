@@ -160,10 +160,10 @@ public class DuplicateResolution : AggregateRoot<DuplicateResolutionId>
                 normalized = normalized[prefix.Length..].TrimStart();
         }
 
-        // The first pass replaces dd/dd date fragments and any run of four digits; the second then
-        // drops a trailing reference of eight or more digits that survived.
-        normalized = System.Text.RegularExpressions.Regex.Replace(normalized, @"\d{2}/\d{2}|\d{4}", " ");
+        // The first pass drops a trailing reference of eight or more digits whole; the second then
+        // replaces dd/dd date fragments and any run of four digits left.
         normalized = System.Text.RegularExpressions.Regex.Replace(normalized, @"\s+\d{8,}$", "");
+        normalized = System.Text.RegularExpressions.Regex.Replace(normalized, @"\d{2}/\d{2}|\d{4}", " ");
         normalized = System.Text.RegularExpressions.Regex.Replace(normalized, @"\s+", " ").Trim();
 
         return normalized;
