@@ -37,12 +37,12 @@ public class CategoryPriorityService : ICategoryPriorityService
         ("supermarket", 22, false),
         
         // Insurance
-        ("insurance", 30, true),
         ("health insurance", 31, true),
         ("auto insurance", 32, true),
         ("home insurance", 33, true),
         ("life insurance", 34, true),
         ("renters insurance", 35, true),
+        ("insurance", 30, true),
         
         // Healthcare
         ("medical", 40, false),
@@ -244,10 +244,9 @@ public class CategoryPriorityService : ICategoryPriorityService
         // Check essential patterns first (highest priority)
         foreach (var (pattern, priority, nonNegotiable) in EssentialPatterns)
         {
-            // The first match in table order wins, so a broad pattern listed early shadows more
-            // specific ones: "health insurance" matches "insurance" (priority 30) before "health
-            // insurance" (31). "home" takes only the whole name, so "home insurance" or "home
-            // decor" go on to the entries and tiers that fit them.
+            // The first match in table order wins, so specific patterns such as "home insurance"
+            // (33) stand before the broad "insurance" (30). "home" takes only the whole name, so
+            // "home insurance" or "home decor" go on to the entries and tiers that fit them.
             if (pattern == "home" ? lowerName == pattern : ContainsPattern(lowerName, pattern))
             {
                 return ExpensePriority.Essential(priority, nonNegotiable);

@@ -12,7 +12,8 @@ public class CategoryPriorityTests
         var service = new CategoryPriorityService();
 
         Assert.Equal(ExpensePriority.Essential(2, true), service.GetPriority("Home"));
-        Assert.Equal(service.GetPriority("Auto Insurance"), service.GetPriority("Home Insurance"));
+        Assert.Equal(ExpensePriority.Essential(33, true), service.GetPriority("Home Insurance"));
+        Assert.Equal(ExpensePriority.Essential(30, true), service.GetPriority("Pet Insurance"));
         Assert.Equal(ExpenseTier.Discretionary, service.GetTier("Home Decor"));
         Assert.Equal(ExpensePriority.Essential(13, true), service.GetPriority("Home Utilities"));
     }
