@@ -103,6 +103,10 @@ public class SyncInvestmentsCommandHandler : IRequestHandler<SyncInvestmentsComm
                 return SyncInvestmentsResult.Ok(0, 0, 0, 0);
             }
 
+            // The holdings delete below runs at once, so it shares a transaction with the final
+            // save and is rolled back with it on failure.
+            await _unitOfWork.BeginTransactionAsync(cancellationToken);
+
             // Process securities - create or update
             var securityMap = new Dictionary<string, SecurityId>(); // ExternalId -> Internal SecurityId
             var securitiesProcessed = 0;
@@ -220,7 +224,7 @@ public class SyncInvestmentsCommandHandler : IRequestHandler<SyncInvestmentsComm
 
             // This single save commits every security, holding, transaction and the status change
             // together.
-            await _unitOfWork.SaveChangesAsync(cancellationToken);
+            await _unitOfWork.CommitTransactionAsync(cancellationToken);
 
             _logger.LogInformation(
                 "Investment sync completed: {Securities} securities, {Holdings} holdings, {Added} transactions added, {Skipped} skipped",
@@ -232,11 +236,13 @@ public class SyncInvestmentsCommandHandler : IRequestHandler<SyncInvestmentsComm
         {
             _logger.LogError(ex, "Investment sync failed for connection {ConnectionId}", request.ConnectionId);
 
-            // Records the failure and saves again through the same unit of work, so changes staged
-            // before the exception may also be written.
+            // Rolls back and drops everything staged before the exception, then saves only the
+            // failure on the connection, even when the sync was cancelled.
+            await _unitOfWork.RollbackTransactionAsync(CancellationToken.None);
+            _unitOfWork.ClearChangeTracker();
             connection.RecordFailedSync(DateTime.UtcNow, ex.Message);
-            await _connectionRepository.UpdateAsync(connection, cancellationToken);
-            await _unitOfWork.SaveChangesAsync(cancellationToken);
+            await _connectionRepository.UpdateAsync(connection, CancellationToken.None);
+            await _unitOfWork.SaveChangesAsync(CancellationToken.None);
 
             return SyncInvestmentsResult.Failed($"Sync failed: {ex.Message}");
         }
