@@ -61,6 +61,7 @@ public class UpdateInvestmentTransactionCommandHandler : IRequestHandler<UpdateI
 
         // Store old values for holding updates
         var oldQuantity = Math.Abs(transaction.Quantity);
+        var oldAmount = Money.USD(Math.Abs(transaction.Amount.Amount));
         var oldType = transaction.Type;
         var oldSecurityId = transaction.SecurityId;
 
@@ -112,6 +113,7 @@ public class UpdateInvestmentTransactionCommandHandler : IRequestHandler<UpdateI
             oldType,
             MapActionToType(request.Action),
             oldQuantity,
+            oldAmount,
             request.Shares,
             request.PricePerShare,
             fees,
@@ -150,6 +152,7 @@ public class UpdateInvestmentTransactionCommandHandler : IRequestHandler<UpdateI
         InvestmentTransactionType previousType,
         InvestmentTransactionType newType,
         decimal previousQuantity,
+        Money previousAmount,
         decimal newQuantity,
         decimal pricePerShare,
         Money? fees,
@@ -169,11 +172,8 @@ public class UpdateInvestmentTransactionCommandHandler : IRequestHandler<UpdateI
 
             if (previousHolding != null)
             {
-                // The old amount uses the new price, because the old price is not passed in.
-                // Example: 10 old shares at a new price of 25 reverse 250, whatever the original
-                // cost was.
-                var previousAmount = Money.USD(previousQuantity * pricePerShare);
-
+                // The old effect is reversed with the transaction's original amount, fees
+                // included, whatever the new price is.
                 // A previous dividend matches neither branch, so nothing is reversed for it.
                 if (previousType == InvestmentTransactionType.Buy)
                 {
