@@ -6,8 +6,8 @@ using RenlaRa.Domain.Marketplace;
 namespace RenlaRa.Application.Marketplace.Commands.DeleteMarketplaceAccount;
 
 /// <summary>
-/// Deletes an account, all its settlements and the non-default fee mappings for its platform,
-/// committing everything in one save.
+/// Deletes an account, all its settlements and, when it is the platform's last account, the
+/// non-default fee mappings for its platform, committing everything in one save.
 /// </summary>
 public class DeleteMarketplaceAccountCommandHandler : IRequestHandler<DeleteMarketplaceAccountCommand>
 {
@@ -42,9 +42,10 @@ public class DeleteMarketplaceAccountCommandHandler : IRequestHandler<DeleteMark
 
         // 1. Delete associated non-system fee mappings (platform-specific rules)
         var mappings = await _feeMappingRepo.GetByPlatformAsync(account.Platform, cancellationToken);
-        // Mappings are keyed by platform, not account, so this also removes custom rules that
-        // other accounts on the same platform rely on. System defaults are kept.
-        foreach (var m in mappings.Where(m => !m.IsSystemDefault))
+        var platformStillUsed = (await _accountRepo.GetByPlatformAsync(account.Platform, cancellationToken)).Any(a => a.Id != accountId);
+        // Mappings are keyed by platform, not account, so the platform's custom rules go only with
+        // its last account. Rules for every platform (null platform) and system defaults are kept.
+        foreach (var m in mappings.Where(m => !m.IsSystemDefault && m.Platform == account.Platform && !platformStillUsed))
         {
             await _feeMappingRepo.DeleteAsync(m, cancellationToken);
         }
