@@ -1,6 +1,7 @@
 using MediatR;
 using Microsoft.Extensions.Logging;
 using RenlaRa.Application.Marketplace.DTOs;
+using RenlaRa.Application.Marketplace.Helpers;
 using RenlaRa.Application.Marketplace.Services;
 using RenlaRa.Domain.Marketplace;
 
@@ -64,12 +65,12 @@ public class Get1099KReconciliationQueryHandler
                 .ToList();
         }
 
-        // Lines are flattened once and shared by the combined, sales-tax and Schedule C builders;
-        // the per-platform builder regroups from the settlements instead.
-        var allLines = allSettlements.SelectMany(s => s.Lines).ToList();
+        // Lines are picked once by the date mode and shared by the combined, sales-tax and Schedule C
+        // builders; the per-platform builder regroups from the settlements and picks the same way.
+        var allLines = SettlementLineHelper.GetLines(allSettlements, request.DateMode, startDate, endDate);
 
         var combined = BuildTaxReconciliation(allLines);
-        var perPlatform = BuildPerPlatformBreakdowns(allSettlements, accountLookup);
+        var perPlatform = BuildPerPlatformBreakdowns(allSettlements, accountLookup, request.DateMode, startDate, endDate);
         var salesTaxByState = BuildSalesTaxSummary(allLines);
         // Schedule C amounts are copied from the combined totals, so the combined reconciliation
         // must be built first.
@@ -145,7 +146,10 @@ public class Get1099KReconciliationQueryHandler
 
     private static IReadOnlyList<PlatformTax1099KBreakdownDto> BuildPerPlatformBreakdowns(
         IReadOnlyList<Settlement> settlements,
-        Dictionary<MarketplaceAccountId, MarketplaceAccount> accountLookup)
+        Dictionary<MarketplaceAccountId, MarketplaceAccount> accountLookup,
+        MarketplaceDateMode dateMode,
+        DateOnly startDate,
+        DateOnly endDate)
     {
         // Settlements whose account is absent from the lookup are dropped here, so they count
         // toward the combined totals but appear in no platform row.
@@ -160,7 +164,7 @@ public class Get1099KReconciliationQueryHandler
 
         foreach (var group in grouped)
         {
-            var platformLines = group.SelectMany(s => s.Lines).ToList();
+            var platformLines = SettlementLineHelper.GetLines(group, dateMode, startDate, endDate);
 
             var gross = platformLines
                 .Where(l => l.LineCategory is SettlementLineCategory.Sales)
