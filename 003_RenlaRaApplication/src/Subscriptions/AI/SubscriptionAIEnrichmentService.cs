@@ -20,7 +20,7 @@ public class SubscriptionAIEnrichmentService : ISubscriptionAIEnrichmentService
         _logger = logger;
     }
 
-    public async Task<SubscriptionAIResult> EnrichAsync(
+    public async Task<SubscriptionAIResult?> EnrichAsync(
         SubscriptionAIContext context,
         CancellationToken ct = default)
     {
@@ -34,7 +34,7 @@ public class SubscriptionAIEnrichmentService : ISubscriptionAIEnrichmentService
         }
 
         if (availableProviders.Count == 0)
-            return new SubscriptionAIResult(null, false, 0);
+            return null;
 
         var tasks = availableProviders
             .Select(p => SafeClassify(p, context, ct))
@@ -45,7 +45,7 @@ public class SubscriptionAIEnrichmentService : ISubscriptionAIEnrichmentService
         var results = allResults.Where(r => r != null).Cast<SubscriptionAIResult>().ToList();
 
         if (results.Count == 0)
-            return new SubscriptionAIResult(null, false, 0);
+            return null;
 
         // A lone surviving result is returned unchanged, without rounding or a confidence penalty.
         if (results.Count == 1)

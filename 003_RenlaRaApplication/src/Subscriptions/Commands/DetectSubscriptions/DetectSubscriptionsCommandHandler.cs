@@ -185,6 +185,9 @@ public class DetectSubscriptionsCommandHandler : IRequestHandler<DetectSubscript
                         Category: null);
 
                     var aiResult = await _aiEnrichment.EnrichAsync(aiContext, cancellationToken);
+                    // No AI answer keeps the rule-based proposal as it is.
+                    if (aiResult is null)
+                        continue;
 
                     // A null merchant name keeps any existing enriched name untouched.
                     if (aiResult.MerchantName is not null)
