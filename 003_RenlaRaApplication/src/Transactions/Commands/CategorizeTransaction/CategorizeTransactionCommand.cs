@@ -73,8 +73,8 @@ public class CategorizeTransactionCommandHandler : IRequestHandler<CategorizeTra
             categoryId,
             source: CategorySource.Manual);
 
-        // Set business type if specified
-        if (command.BusinessType != BusinessType.Personal)
+        // Set business type if specified, or put a business transaction back to Personal
+        if (command.BusinessType != BusinessType.Personal || transaction.BusinessType != BusinessType.Personal)
         {
             transaction.SetBusinessType(command.BusinessType, null, command.BusinessPortion);
         }
