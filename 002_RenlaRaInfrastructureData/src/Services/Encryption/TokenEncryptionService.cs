@@ -1,18 +1,25 @@
 using System.Security.Cryptography;
 using System.Text;
+using Microsoft.AspNetCore.DataProtection;
 using RenlaRa.Application.Common.Interfaces;
 
 namespace RenlaRa.Infrastructure.Data.Services.Encryption;
 
 public class TokenEncryptionService : ITokenEncryptionService
 {
+    // New tokens are protected with the per-user key ring (random IV, authenticated) and carry
+    // this prefix; text without it is in the old machine-derived form and is only read.
+    private const string ProtectedPrefix = "dp:";
+    private static readonly IDataProtector Protector =
+        PerUserDataProtection.Provider.CreateProtector("RenlaRa:BankToken:v1");
+
     private readonly byte[] _key;
     private readonly byte[] _iv;
 
     public TokenEncryptionService()
     {
-        // Use machine-specific key derivation for desktop app
-        // Key is derived from machine identifier + app salt
+        // The old form's key, derived from the machine identifier + app salt, is kept only to
+        // read tokens stored before the key ring
         var machineIdentifier = GetMachineIdentifier();
         
         // Derive a 256-bit key from the machine identifier
@@ -41,17 +48,7 @@ public class TokenEncryptionService : ITokenEncryptionService
             return string.Empty;
         }
 
-        using var aes = Aes.Create();
-        aes.Key = _key;
-        aes.IV = _iv;
-        aes.Mode = CipherMode.CBC;
-        aes.Padding = PaddingMode.PKCS7;
-
-        using var encryptor = aes.CreateEncryptor();
-        var plainBytes = Encoding.UTF8.GetBytes(plainText);
-        var encryptedBytes = encryptor.TransformFinalBlock(plainBytes, 0, plainBytes.Length);
-        
-        return Convert.ToBase64String(encryptedBytes);
+        return ProtectedPrefix + Protector.Protect(plainText);
     }
 
     public string Decrypt(string cipherText)
@@ -63,6 +60,11 @@ public class TokenEncryptionService : ITokenEncryptionService
 
         try
         {
+            if (cipherText.StartsWith(ProtectedPrefix))
+            {
+                return Protector.Unprotect(cipherText[ProtectedPrefix.Length..]);
+            }
+
             using var aes = Aes.Create();
             aes.Key = _key;
             aes.IV = _iv;
