@@ -21,6 +21,15 @@ public sealed class EncryptionServiceTests
         Assert.Equal("access-local-demo-9", service.Decrypt(OldForm("RenlaRa:BankToken:v1", "access-local-demo-9")));
     }
 
+    [Fact]
+    public void Tax_id_is_encrypted_afresh_each_time_and_an_old_tax_id_still_reads()
+    {
+        var service = new TaxIdEncryptionService();
+
+        AssertFreshAndReadable(service.Encrypt, service.Decrypt, "123456789");
+        Assert.Equal("123456789", service.Decrypt(OldForm("RenlaRa:TaxId:v1", "123456789")));
+    }
+
     private static void AssertFreshAndReadable(Func<string, string> encrypt, Func<string, string> decrypt, string text)
     {
         var first = encrypt(text);

@@ -1,5 +1,6 @@
 using System.Security.Cryptography;
 using System.Text;
+using Microsoft.AspNetCore.DataProtection;
 using RenlaRa.Application.Common.Interfaces;
 using RenlaRa.Domain.Vendors;
 
@@ -7,6 +8,12 @@ namespace RenlaRa.Infrastructure.Data.Services.Encryption;
 
 public class TaxIdEncryptionService : ITaxIdEncryptionService
 {
+    // New tax IDs are protected with the per-user key ring (random IV, authenticated) and carry
+    // this prefix; text without it is in the old machine-derived form and is only read.
+    private const string ProtectedPrefix = "dp:";
+    private static readonly IDataProtector Protector =
+        PerUserDataProtection.Provider.CreateProtector("RenlaRa:TaxId:v1");
+
     private readonly byte[] _key;
     private readonly byte[] _iv;
 
@@ -36,17 +43,7 @@ public class TaxIdEncryptionService : ITaxIdEncryptionService
 
         var cleaned = taxId.Replace("-", "").Replace(" ", "").Trim();
 
-        using var aes = Aes.Create();
-        aes.Key = _key;
-        aes.IV = _iv;
-        aes.Mode = CipherMode.CBC;
-        aes.Padding = PaddingMode.PKCS7;
-
-        using var encryptor = aes.CreateEncryptor();
-        byte[] plainBytes = Encoding.UTF8.GetBytes(cleaned);
-        byte[] encryptedBytes = encryptor.TransformFinalBlock(plainBytes, 0, plainBytes.Length);
-
-        return Convert.ToBase64String(encryptedBytes);
+        return ProtectedPrefix + Protector.Protect(cleaned);
     }
 
     public string Decrypt(string encryptedTaxId)
@@ -56,6 +53,9 @@ public class TaxIdEncryptionService : ITaxIdEncryptionService
 
         try
         {
+            if (encryptedTaxId.StartsWith(ProtectedPrefix))
+                return Protector.Unprotect(encryptedTaxId[ProtectedPrefix.Length..]);
+
             using var aes = Aes.Create();
             aes.Key = _key;
             aes.IV = _iv;
