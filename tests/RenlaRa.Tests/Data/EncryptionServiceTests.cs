@@ -30,6 +30,15 @@ public sealed class EncryptionServiceTests
         Assert.Equal("123456789", service.Decrypt(OldForm("RenlaRa:TaxId:v1", "123456789")));
     }
 
+    [Fact]
+    public void Account_credential_is_encrypted_afresh_each_time_and_an_old_credential_still_reads()
+    {
+        var service = new AccountCredentialEncryptionService();
+
+        AssertFreshAndReadable(service.Encrypt, service.Decrypt, "alice@example.com");
+        Assert.Equal("alice@example.com", service.Decrypt(OldForm("RenlaRa:AccountCred:v1", "alice@example.com")));
+    }
+
     private static void AssertFreshAndReadable(Func<string, string> encrypt, Func<string, string> decrypt, string text)
     {
         var first = encrypt(text);

@@ -1,11 +1,18 @@
 using System.Security.Cryptography;
 using System.Text;
+using Microsoft.AspNetCore.DataProtection;
 using RenlaRa.Application.Common.Interfaces;
 
 namespace RenlaRa.Infrastructure.Data.Services.Encryption;
 
 public class AccountCredentialEncryptionService : IAccountCredentialEncryptionService
 {
+    // New credentials are protected with the per-user key ring (random IV, authenticated) and
+    // carry this prefix; text without it is in the old machine-derived form and is only read.
+    private const string ProtectedPrefix = "dp:";
+    private static readonly IDataProtector Protector =
+        PerUserDataProtection.Provider.CreateProtector("RenlaRa:AccountCred:v1");
+
     private readonly byte[] _key;
     private readonly byte[] _iv;
 
@@ -35,17 +42,7 @@ public class AccountCredentialEncryptionService : IAccountCredentialEncryptionSe
             return string.Empty;
         }
 
-        using var aes = Aes.Create();
-        aes.Key = _key;
-        aes.IV = _iv;
-        aes.Mode = CipherMode.CBC;
-        aes.Padding = PaddingMode.PKCS7;
-
-        using var encryptor = aes.CreateEncryptor();
-        var plainBytes = Encoding.UTF8.GetBytes(plainText);
-        var encryptedBytes = encryptor.TransformFinalBlock(plainBytes, 0, plainBytes.Length);
-
-        return Convert.ToBase64String(encryptedBytes);
+        return ProtectedPrefix + Protector.Protect(plainText);
     }
 
     public string Decrypt(string cipherText)
@@ -57,6 +54,11 @@ public class AccountCredentialEncryptionService : IAccountCredentialEncryptionSe
 
         try
         {
+            if (cipherText.StartsWith(ProtectedPrefix))
+            {
+                return Protector.Unprotect(cipherText[ProtectedPrefix.Length..]);
+            }
+
             using var aes = Aes.Create();
             aes.Key = _key;
             aes.IV = _iv;
