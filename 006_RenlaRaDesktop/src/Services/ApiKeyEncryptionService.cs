@@ -1,15 +1,22 @@
 using System.Security.Cryptography;
 using System.Text;
+using Microsoft.AspNetCore.DataProtection;
+using RenlaRa.Infrastructure.Data.Services.Encryption;
 
 namespace RenlaRa.Desktop.Services;
 
 /// <summary>
 /// Standalone encryption service for AI API keys stored in the shared settings file.
-/// Uses AES encryption with machine-specific key derivation.
+/// New values are protected with the per-user key ring (random IV, authenticated); values in the
+/// old form, AES with a machine-derived key, are still read.
 /// </summary>
 public class ApiKeyEncryptionService : IApiKeyEncryptionService
 {
     private const string EncryptedPrefix = "enc:";
+    // Follows "enc:" in values protected with the key ring; the old form's Base64 has no colon.
+    private const string ProtectedMarker = "dp:";
+    private static readonly IDataProtector Protector =
+        PerUserDataProtection.Provider.CreateProtector("RenlaRa:APIKey:v1");
 
     private readonly byte[] _key;
     private readonly byte[] _iv;
@@ -39,17 +46,7 @@ public class ApiKeyEncryptionService : IApiKeyEncryptionService
 
         try
         {
-            using var aes = Aes.Create();
-            aes.Key = _key;
-            aes.IV = _iv;
-            aes.Mode = CipherMode.CBC;
-            aes.Padding = PaddingMode.PKCS7;
-
-            using var encryptor = aes.CreateEncryptor();
-            var plainBytes = Encoding.UTF8.GetBytes(plainText);
-            var encryptedBytes = encryptor.TransformFinalBlock(plainBytes, 0, plainBytes.Length);
-
-            return EncryptedPrefix + Convert.ToBase64String(encryptedBytes);
+            return EncryptedPrefix + ProtectedMarker + Protector.Protect(plainText);
         }
         catch
         {
@@ -68,6 +65,8 @@ public class ApiKeyEncryptionService : IApiKeyEncryptionService
         try
         {
             var base64 = cipherText[EncryptedPrefix.Length..];
+            if (base64.StartsWith(ProtectedMarker))
+                return Protector.Unprotect(base64[ProtectedMarker.Length..]);
 
             using var aes = Aes.Create();
             aes.Key = _key;

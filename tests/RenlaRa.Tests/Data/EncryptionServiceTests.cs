@@ -39,6 +39,16 @@ public sealed class EncryptionServiceTests
         Assert.Equal("alice@example.com", service.Decrypt(OldForm("RenlaRa:AccountCred:v1", "alice@example.com")));
     }
 
+    [Fact]
+    public void Api_key_is_encrypted_afresh_each_time_and_an_old_key_still_reads()
+    {
+        var service = new ApiKeyEncryptionService();
+
+        AssertFreshAndReadable(service.Encrypt, service.Decrypt, "sk-ant-local-123");
+        Assert.True(service.IsEncrypted(service.Encrypt("sk-ant-local-123")));
+        Assert.Equal("sk-ant-local-123", service.Decrypt("enc:" + OldForm("RenlaRa:APIKey:v1", "sk-ant-local-123")));
+    }
+
     private static void AssertFreshAndReadable(Func<string, string> encrypt, Func<string, string> decrypt, string text)
     {
         var first = encrypt(text);
