@@ -35,16 +35,10 @@ public partial class TransactionRepository : ITransactionRepository
         int limit = 100,
         CancellationToken cancellationToken = default)
     {
-        // A transaction counts as uncategorized when it has no splits and no category of its own,
-        // or when at least one split lacks a category. Transfer legs and cleared or reconciled
-        // rows are left out.
+        // Every transaction of the account, whatever its category, status or transfer pairing.
         return await _context.Transactions
             .Include(t => t.Splits)
-            .Where(t => t.AccountId == accountId
-                        && t.TransferPairId == null
-                        && t.Status != TransactionStatus.Cleared
-                        && t.Status != TransactionStatus.Reconciled
-                        && ((!t.Splits.Any() && t.CategoryId == null) || t.Splits.Any(s => s.CategoryId == null)))
+            .Where(t => t.AccountId == accountId)
             .OrderByDescending(t => t.Date)
             .Take(limit)
             .ToListAsync(cancellationToken);
