@@ -135,7 +135,7 @@ public class ChatSessionRepository : IChatSessionRepository
 
         return await query
             .OrderByDescending(s => s.LastMessageAt)
-            .Select(s => new ValueTuple<ChatSessionId, string, DateTime>(s.Id, s.Title, s.LastMessageAt))
+            .Select(s => new ValueTuple<ChatSessionId, string, DateTime>(s.Id, s.Title, s.CreatedAt))
             .ToListAsync(cancellationToken);
     }
 }
