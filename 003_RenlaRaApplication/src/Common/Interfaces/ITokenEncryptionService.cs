@@ -9,13 +9,13 @@ public interface ITokenEncryptionService
     /// Encrypts <paramref name="plainText"/>.
     /// </summary>
     /// <param name="plainText">UTF-8 string to encrypt.</param>
-    /// <returns>Base64-encoded cipher text safe to persist.</returns>
+    /// <returns>Cipher text safe to persist.</returns>
     string Encrypt(string plainText);
 
     /// <summary>
     /// Decrypts a cipher text produced by <see cref="Encrypt"/>.
     /// </summary>
-    /// <param name="cipherText">Base64-encoded cipher text.</param>
+    /// <param name="cipherText">Cipher text from <see cref="Encrypt"/>.</param>
     /// <returns>The original UTF-8 string.</returns>
     string Decrypt(string cipherText);
 }
