@@ -81,8 +81,8 @@ public interface IHoldingRepository : IRepository<Holding, HoldingId>
     /// Gets the total portfolio value across all holdings.
     /// </summary>
     /// <param name="cancellationToken">Cancellation token</param>
-    /// <returns>Tuple with (TotalValue, CostBasis) - CostBasis may be null if not all holdings have it</returns>
-    Task<(Common.Money TotalValue, Common.Money? CostBasis)> GetTotalPortfolioValueAsync(
+    /// <returns>Tuple with (TotalValue, CostBasis) - TotalValue may be null if not all holdings have a price</returns>
+    Task<(Common.Money? TotalValue, Common.Money CostBasis)> GetTotalPortfolioValueAsync(
         CancellationToken cancellationToken = default);
 
     /// <summary>

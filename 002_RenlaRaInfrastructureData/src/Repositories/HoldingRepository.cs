@@ -131,7 +131,7 @@ public class HoldingRepository : IHoldingRepository
                 cancellationToken);
     }
 
-    public async Task<(Money TotalValue, Money? CostBasis)> GetTotalPortfolioValueAsync(
+    public async Task<(Money? TotalValue, Money CostBasis)> GetTotalPortfolioValueAsync(
         CancellationToken cancellationToken = default)
     {
         var holdings = await _context.Holdings
@@ -164,8 +164,8 @@ public class HoldingRepository : IHoldingRepository
         }
 
         return (
-            Money.USD(totalCostBasis),
-            totalMarketValue.HasValue ? Money.USD(totalMarketValue.Value) : null
+            totalMarketValue.HasValue ? Money.USD(totalMarketValue.Value) : null,
+            Money.USD(totalCostBasis)
         );
     }
 

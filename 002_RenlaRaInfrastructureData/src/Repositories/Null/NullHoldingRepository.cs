@@ -70,8 +70,8 @@ public class NullHoldingRepository : IHoldingRepository
     /// <summary>
     /// Market value is a zero amount in USD whatever the account currency.
     /// </summary>
-    public Task<(Money TotalValue, Money? CostBasis)> GetTotalPortfolioValueAsync(CancellationToken cancellationToken = default)
-        => Task.FromResult((Money.Zero(Currency.USD), (Money?)null!));
+    public Task<(Money? TotalValue, Money CostBasis)> GetTotalPortfolioValueAsync(CancellationToken cancellationToken = default)
+        => Task.FromResult<(Money?, Money)>((Money.Zero(Currency.USD), Money.Zero(Currency.USD)));
 
     public Task<IReadOnlyList<Holding>> GetByPlaidAccountIdAsync(string plaidAccountId, CancellationToken cancellationToken = default)
         => Task.FromResult<IReadOnlyList<Holding>>([]);
