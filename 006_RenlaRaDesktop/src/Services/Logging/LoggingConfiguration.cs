@@ -63,12 +63,12 @@ public static class LoggingConfiguration
         // Ensure the log directory exists
         Directory.CreateDirectory(LogDirectory);
 
-        // PII redaction runs first so later enrichers and every sink see the redacted property
-        // values.
+        // Log context properties are added before PII redaction runs, so later enrichers and every
+        // sink see the redacted property values.
         var logConfig = new LoggerConfiguration()
+            .Enrich.FromLogContext()
             .Enrich.With<PiiRedactionEnricher>()
             .Enrich.With<MachineIdentityEnricher>()
-            .Enrich.FromLogContext()
             .Enrich.WithProperty("Application", "RenlaRa");
 
         // Use a level switch so log level can be changed from the diagnostics UI without restart
