@@ -172,6 +172,10 @@ public class StatementParserService : IStatementParserService
         if (amountIndex < 0 && debitIndex < 0 && creditIndex < 0)
             return false;
 
+        // A first date part above 12 in any row means the file writes its dates day-first.
+        var dayFirst = lines.Skip(1).Select(ParseCsvLine).Any(c => c.Count > dateIndex &&
+            int.TryParse(c[dateIndex].Trim().Trim('"').Split('/')[0], out var first) && first > 12 && first <= 31);
+
         // Parse data lines
         for (int i = 1; i < lines.Count; i++)
         {
@@ -182,7 +186,7 @@ public class StatementParserService : IStatementParserService
             if (cols.Count <= Math.Max(dateIndex, Math.Max(descIndex, Math.Max(amountIndex, Math.Max(debitIndex, creditIndex)))))
                 continue;
 
-            if (!TryParseDate(cols[dateIndex], out var date))
+            if (!TryParseDate(cols[dateIndex], dayFirst, out var date))
                 continue;
 
             // ParseCsvLine has already removed the quote characters; this Trim('"') only affects
@@ -274,13 +278,16 @@ public class StatementParserService : IStatementParserService
         return values;
     }
 
-    private bool TryParseDate(string value, out DateOnly date)
+    private bool TryParseDate(string value, bool dayFirst, out DateOnly date)
     {
         date = default;
         value = value.Trim().Trim('"');
 
         // Try multiple formats: US (M/d/yyyy), ISO (yyyy-MM-dd), UK (dd/MM/yyyy), etc.
         var formats = new[] { "yyyy-MM-dd", "MM/dd/yyyy", "M/d/yyyy", "MM-dd-yyyy", "dd/MM/yyyy", "d/M/yyyy", "yyyy/MM/dd", "MMM dd, yyyy", "MMMM dd, yyyy", "dd MMM yyyy" };
+        // A day-first file tries the day-first forms before the month-first ones.
+        if (dayFirst)
+            formats = formats.OrderBy(f => f.StartsWith('d') ? 0 : 1).ToArray();
 
         foreach (var format in formats)
         {
