@@ -83,7 +83,7 @@ public class StatementValidatorService : IStatementValidator
         var anomalies = DetectAnomalies(result.Transactions, result.Metadata.AccountType);
 
         // Info anomalies go into neither list. They only reach the caller through the anomalies
-        // collection of an invalid result.
+        // collection of the result.
         foreach (var anomaly in anomalies.Where(a => a.Severity == AnomalySeverity.Error))
         {
             errors.Add(anomaly.Description);
@@ -104,12 +104,18 @@ public class StatementValidatorService : IStatementValidator
             warnings.Count,
             duplicates.Count);
 
-        // A valid result carries only the balance check. Warnings, duplicates, anomalies and date
-        // issues found on this path are counted in the log but not returned.
+        // A valid result carries the warnings, duplicates, anomalies and date issues found on this
+        // path too; only errors decide validity.
         if (isValid)
         {
             return StatementValidationResult.Valid(
-                balanceValidation: balanceValidation);
+                balanceValidation: balanceValidation) with
+            {
+                PotentialDuplicates = duplicates,
+                Anomalies = anomalies,
+                DateRangeIssues = dateRangeIssues,
+                Warnings = warnings
+            };
         }
 
         return StatementValidationResult.Invalid(
