@@ -191,7 +191,16 @@ public partial class WalletConnectionDialogViewModel : ViewModelBase
             IsSyncing = true;
             SyncStatus = "Syncing wallet balances...";
             
-            var syncResult = await _mediator.Send(new SyncWalletHoldingsCommand(walletId));
+            // A thrown sync is reported like a failed one, since the wallet is already stored.
+            SyncWalletHoldingsResult syncResult;
+            try
+            {
+                syncResult = await _mediator.Send(new SyncWalletHoldingsCommand(walletId));
+            }
+            catch (Exception ex)
+            {
+                syncResult = SyncWalletHoldingsResult.Failed(ex.Message);
+            }
             
             if (syncResult.Success)
             {
