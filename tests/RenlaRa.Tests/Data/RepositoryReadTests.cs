@@ -1,9 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using RenlaRa.Application.Common.Interfaces;
-using RenlaRa.Application.Common.Models;
 using RenlaRa.Domain.Chat;
-using RenlaRa.Infrastructure.Data;
-using RenlaRa.Infrastructure.Data.Sqlite;
+using RenlaRa.Tests.Application.Business;
 using Xunit;
 
 namespace RenlaRa.Tests.Data;
@@ -16,53 +14,16 @@ public sealed class RepositoryReadTests
     [Fact]
     public async Task Chat_session_lookup_gives_the_creation_date()
     {
-        await WithCompanyFileAsync(async services =>
-        {
-            var repository = services.GetRequiredService<IChatSessionRepository>();
-            var session = ChatSession.Create("Budget questions", AIProvider.Claude);
-            await Task.Delay(50);
-            await repository.AddAsync(session);
-            await services.GetRequiredService<IUnitOfWork>().SaveChangesAsync();
+        await using var file = await SqliteCompanyFile.CreateAsync();
+        var repository = file.Services.GetRequiredService<IChatSessionRepository>();
+        var session = ChatSession.Create("Budget questions", AIProvider.Claude);
+        await Task.Delay(50);
+        await repository.AddAsync(session);
+        await file.Services.GetRequiredService<IUnitOfWork>().SaveChangesAsync();
 
-            var lookup = Assert.Single(await repository.GetLookupAsync());
+        var lookup = Assert.Single(await repository.GetLookupAsync());
 
-            Assert.NotEqual(session.LastMessageAt, session.CreatedAt);
-            Assert.Equal(session.CreatedAt, lookup.CreatedAt);
-        });
-    }
-
-    private static async Task WithCompanyFileAsync(Func<IServiceProvider, Task> body)
-    {
-        var folder = Directory.CreateTempSubdirectory("renlara-data-");
-        var services = new ServiceCollection().AddLogging()
-            .AddSingleton<IDatabasePasswordProvider, NoPassword>()
-            .AddSqliteProvider();
-        services.AddInfrastructureDataWithDynamicPath();
-        await using var provider = services.BuildServiceProvider();
-        try
-        {
-            var path = Path.Combine(folder.FullName, "Books.renlara");
-            var init = provider.GetRequiredService<IDatabaseInitializationService>();
-            await init.CreateDatabaseSettingsAsync(path, new DatabaseSettings { DisplayName = "Books", BaseCurrency = "USD" });
-            provider.GetRequiredService<IDatabasePathProvider>().SetPath(path);
-            await init.InitializeSchemaAsync();
-            await provider.GetRequiredService<IDatabaseConnectionService>().ConnectAsync(path);
-            using (var scope = provider.CreateScope())
-                await body(scope.ServiceProvider);
-            await provider.GetRequiredService<IDatabaseConnectionService>().DisconnectAsync();
-        }
-        finally
-        {
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            folder.Delete(recursive: true);
-        }
-    }
-
-    private sealed class NoPassword : IDatabasePasswordProvider
-    {
-        public string? CurrentPassword { get; private set; }
-        public bool HasPassword => CurrentPassword != null;
-        public void SetPassword(string password) => CurrentPassword = password;
-        public void ClearPassword() => CurrentPassword = null;
+        Assert.NotEqual(session.LastMessageAt, session.CreatedAt);
+        Assert.Equal(session.CreatedAt, lookup.CreatedAt);
     }
 }

@@ -19,6 +19,7 @@ public sealed class SqliteCompanyFile : IAsyncDisposable
     private IServiceScope _scope = null!;
 
     public IMediator Mediator => _scope.ServiceProvider.GetRequiredService<IMediator>();
+    public IServiceProvider Services => _scope.ServiceProvider;
 
     public static async Task<SqliteCompanyFile> CreateAsync()
     {
