@@ -152,8 +152,8 @@ public partial class BankingCenterView : UserControl
                 FontStyle = FontStyle.Italic,
                 VerticalAlignment = VerticalAlignment.Center
             };
-            // The transfer chip and the suggestion chip bind Text to the same item property. Which
-            // one shows depends only on their own visibility flags.
+            // Which of the transfer chip and the suggestion chip shows depends only on their own
+            // visibility flags.
             transferName.Bind(TextBlock.TextProperty, ItemBinding(XamlIlHelpers.anis()));
             BindResource(transferName, TextBlock.ForegroundProperty, "AccentSecondaryBrush");
             ToolTip.SetTip(transferName, "Transfer to/from linked account");
@@ -190,7 +190,7 @@ public partial class BankingCenterView : UserControl
                 FontStyle = FontStyle.Italic,
                 Cursor = new Cursor(StandardCursorType.Hand)
             };
-            suggestionText.Bind(TextBlock.TextProperty, ItemBinding(XamlIlHelpers.anis()));
+            suggestionText.Bind(TextBlock.TextProperty, new Binding(nameof(PendingTransactionRowViewModel.AiSuggestedCategoryName)));
             BindResource(suggestionText, TextBlock.ForegroundProperty, "SemanticWarningBrush");
             // Clicking the suggestion text goes to a code-behind handler on the view, not to a
             // command.
