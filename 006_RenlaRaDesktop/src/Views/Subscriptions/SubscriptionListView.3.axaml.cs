@@ -31,7 +31,7 @@ public partial class SubscriptionListView : UserControl
     {
         if (DataContext is not ViewModels.Subscriptions.SubscriptionListViewModel vm) return;
         if (sender is not Avalonia.Controls.Border border) return;
-        if (border.DataContext is not RenlaRa.Application.DTOs.SubscriptionSummaryDto sub) return;
+        if (border.DataContext is not ViewModels.Subscriptions.SubscriptionRowViewModel sub) return;
 
         var position = e.GetCurrentPoint(border).Position;
         // Selection toggles before the handled check, so every press on the card toggles, wherever
