@@ -31,7 +31,8 @@ public partial class TransactionListView : UserControl
             textBlock.HorizontalAlignment = HorizontalAlignment.Center;
             textBlock.VerticalAlignment = VerticalAlignment.Center;
 
-            textBlock.Bind(ToolTip.TipProperty, new Binding("ShowCategoryBadge"));
+            textBlock.Bind(ToolTip.TipProperty, new Binding("Tooltip"));
+            textBlock.Bind(Visual.IsVisibleProperty, new Binding("ShowCategoryBadge"));
 
             // Colour is recomputed by the converter from the row's usage type, so a category whose
             // usage changes recolours the label without rebuilding it.
