@@ -995,6 +995,8 @@ public partial class ScheduleCReportViewModel : ReportViewModelBase
             csvContent.AppendLine($"Gross Income,{GrossIncome:F2}");
             csvContent.AppendLine($"Total Expenses,{TotalExpenses:F2}");
             csvContent.AppendLine($"Net Profit,{NetProfit:F2}");
+
+            await SaveCsvAsync(csvContent.ToString());
         }
         else
         {
