@@ -21,7 +21,7 @@ namespace RenlaRa.Desktop.ViewModels.Reports;
 /// <summary>
 /// Base class for report view models providing shared filtering, refresh, and navigation functionality.
 /// </summary>
-public abstract partial class ReportViewModelBase : ViewModelBase
+public abstract partial class ReportViewModelBase : ViewModelBase, IDisposable
 {
     /// <summary>
     /// Accepted transaction statuses for reports — excludes Voided transactions.
@@ -258,8 +258,8 @@ public abstract partial class ReportViewModelBase : ViewModelBase
 
         if (_cacheInvalidationService != null)
         {
-            // The handler is attached for this instance's lifetime and is never detached in this
-            // class. A report that stays subscribed keeps refreshing on transaction invalidations.
+            // The handler is attached for this instance's lifetime and detached in Dispose, when the
+            // navigation cache drops the report or its file closes.
             _cacheInvalidationService.CacheInvalidated += OnCacheInvalidated;
         }
 
@@ -268,6 +268,17 @@ public abstract partial class ReportViewModelBase : ViewModelBase
         InitializeDateRangePresets();
         InitializeExportFormats();
         InitializeBusinessTypeFilters();
+    }
+
+    /// <summary>
+    /// Detaches from cache invalidation, so a dropped report is no longer kept alive and reloaded.
+    /// </summary>
+    public void Dispose()
+    {
+        if (_cacheInvalidationService != null)
+        {
+            _cacheInvalidationService.CacheInvalidated -= OnCacheInvalidated;
+        }
     }
 
     private void OnCacheInvalidated(object? sender, CacheInvalidatedEventArgs e)

@@ -1,5 +1,6 @@
 using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
 using RenlaRa.Application.Accounts.Commands.CreateAccount;
 using RenlaRa.Application.Accounts.DTOs;
 using RenlaRa.Application.Accounts.Queries.GetLoanPayoffProjection;
@@ -107,6 +108,24 @@ public class ReportViewModelTests
         var saved = Assert.Single(Directory.GetFiles(folder, "Schedule_C*.csv").Except(before));
         try { Assert.Contains("Net Profit,", File.ReadAllText(saved)); }
         finally { File.Delete(saved); }
+    }
+
+    [Fact]
+    public async Task A_report_the_navigation_cache_has_dropped_no_longer_reloads_on_invalidation()
+    {
+        await using var file = await SqliteCompanyFile.CreateAsync();
+        var cache = new RenlaRa.Desktop.Services.CacheInvalidationService(NullLogger<RenlaRa.Desktop.Services.CacheInvalidationService>.Instance);
+        var report = new SpendingByCategoryReportViewModel(file.Mediator, cacheInvalidationService: cache);
+        await report.InitializeAsync();
+        await Until(() => !report.IsRefreshing);
+        var reloads = 0;
+        report.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(report.IsRefreshing) && report.IsRefreshing) reloads++; };
+
+        // Dropping a cached view model disposes it, as its scope does.
+        (report as IDisposable)?.Dispose();
+        cache.InvalidateTransactions("edit");
+
+        Assert.Equal(0, reloads);
     }
 
     private static CreateAccountRequest Account(string name, AccountType type) => new()
