@@ -121,7 +121,7 @@ public sealed partial class ProfitLossComparisonReportViewModel : ReportViewMode
             {
                 // Refresh each root in turn against its line at the same position.
                 for (int i = 0; i < target.Count; i++)
-                    Refresh(target, lines, i);
+                    Refresh(target[i], lines, i);
             }
             else
             {
@@ -163,11 +163,10 @@ public sealed partial class ProfitLossComparisonReportViewModel : ReportViewMode
     // Same row and — if it has materialized children — same descendants, each
     // rewritten against its fresh amounts/badge.
     private static void Refresh(
-        ObservableCollection<ProfitLossComparisonRowViewModel> rows,
+        ProfitLossComparisonRowViewModel row,
         List<ProfitLossComparisonLine> lines,
         int pos)
     {
-        var row = rows[pos];
         var line = lines[pos];
         row.Update(line.AccountCode, line.AccountName, line.Depth, line.IsHeader, line.Amount1, line.Amount2, line.Change, line.ChartSide);
         // In pre-order, pos now points at the first descendant of this row.
@@ -181,8 +180,8 @@ public sealed partial class ProfitLossComparisonReportViewModel : ReportViewMode
 
         foreach (var child in row.Children)
         {
-            // This cast requires Children to be an ObservableCollection of row view models.
-            Refresh((ObservableCollection<ProfitLossComparisonRowViewModel>)child.Children, lines, pos);
+            // The child itself is refreshed against the line at pos, its place in the pre-order walk.
+            Refresh(child, lines, pos);
             // Skips pos past the whole subtree of this child, so the next sibling reads its own
             // line.
             pos += child.DescendantSlotCount;
