@@ -527,9 +527,9 @@ public partial class ScheduledTransactionsViewModel : ViewModelBase, INavigation
     {
         try
         {
-            // Sends the same command as GenerateAllDueAsync with a null argument. The given
-            // schedule is not used in the command.
-            var command = new GenerateScheduledTransactionsCommand(null);
+            // Posts the given schedule alone, through its next due date, even when that date is
+            // still ahead.
+            var command = new GenerateScheduledTransactionsCommand(schedule.NextDueDate, schedule.Id);
             var result = await _mediator.Send(command);
 
             _cacheInvalidationService?.InvalidateAll("ScheduleGenerated");

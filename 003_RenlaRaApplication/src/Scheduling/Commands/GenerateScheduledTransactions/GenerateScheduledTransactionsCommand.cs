@@ -3,10 +3,11 @@ using RenlaRa.Application.Common;
 namespace RenlaRa.Application.Scheduling.Commands.GenerateScheduledTransactions;
 
 /// <summary>
-/// Command to generate transactions from all due scheduled transactions.
+/// Command to generate transactions from all due scheduled transactions, or from one schedule.
 /// </summary>
 /// <param name="AsOfDate">Date to check for due transactions. Defaults to today.</param>
-public record GenerateScheduledTransactionsCommand(DateOnly? AsOfDate = null) : ICommand<GenerateScheduledTransactionsResult>;
+/// <param name="ScheduleId">When given, only this schedule is generated.</param>
+public record GenerateScheduledTransactionsCommand(DateOnly? AsOfDate = null, Guid? ScheduleId = null) : ICommand<GenerateScheduledTransactionsResult>;
 
 /// <summary>
 /// Result of generating transactions from scheduled transactions.

@@ -47,7 +47,8 @@ public class GenerateScheduledTransactionsCommandHandler : IRequestHandler<Gener
         var schedulesWithErrors = 0;
 
         // Get all scheduled transactions ready for generation
-        var dueSchedules = await _scheduledTransactionRepository.GetReadyToGenerateAsync(asOfDate, cancellationToken);
+        var dueSchedules = (await _scheduledTransactionRepository.GetReadyToGenerateAsync(asOfDate, cancellationToken))
+            .Where(s => command.ScheduleId is null || s.Id.Value == command.ScheduleId).ToList();
 
         _logger.LogInformation(
             "Found {Count} scheduled transactions ready to generate as of {Date}",
