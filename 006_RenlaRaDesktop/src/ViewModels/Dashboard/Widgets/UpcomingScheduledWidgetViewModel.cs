@@ -152,9 +152,8 @@ public partial class UpcomingScheduledWidgetViewModel : ViewModelBase
     {
         try
         {
-            // This command takes no argument, so it is not limited to the given item; whatever it
-            // generates goes through, not just this schedule, and item is unused here.
-            await _mediator.Send(new RenlaRa.Application.Scheduling.Commands.GenerateScheduledTransactions.GenerateScheduledTransactionsCommand());
+            // Posts this schedule alone, through its next due date, even when that date is still ahead.
+            await _mediator.Send(new RenlaRa.Application.Scheduling.Commands.GenerateScheduledTransactions.GenerateScheduledTransactionsCommand(item.NextDueDate, item.Id));
             await LoadAsync();
         }
         catch (Exception ex)
