@@ -1034,7 +1034,7 @@ public class ImportService : IImportService
             // Clean the payee name (remove POS/SIG card noise such as "SIG 5/13 VISA #4418")
             var cleanPayee = parsed.Payee != null ? PayeeNoisePatterns.StripBankNoise(parsed.Payee) : null;
             // finalAmount is the flipped file amount with its sign unchanged. It is used for the
-            // fuzzy search and the log, while flippedAmount is what gets stored.
+            // log, while flippedAmount is what gets stored and what the fuzzy search compares.
             var finalAmount = ApplySignFlip(parsed.Amount!.Value, options.FlipSigns);
 
             _logger.LogDebug(
@@ -1061,14 +1061,14 @@ public class ImportService : IImportService
 
                 // Find transactions with:
                 // 1. Same payee (by PayeeMaster ID, PayeeOriginalName, or exact name match - case insensitive)
-                // 2. Same amount (absolute value to handle sign differences)
-                // 3. Within 14 days
+                // 2. Same amount as will be stored (sign included, so a refund is not a repeat of its payment)
+                // 3. Within 6 days (under a week, so a weekly payment is not a repeat of last week's)
                 var normalizedSearchPayee = parsed.Payee?.ToLowerInvariant() ?? "";
 
                 // A match needs the same payee (by PayeeMaster id, original name or payee name,
-                // ignoring case), the same absolute amount, and a date within 14 days either side,
-                // inclusive. For example, -40.00 on the 1st matches 40.00 anywhere from 14 days
-                // before to 14 days after.
+                // ignoring case), the same stored amount, and a date within 6 days either side,
+                // inclusive. For example, -40.00 on the 1st matches -40.00 anywhere from 6 days
+                // before to 6 days after, but not 40.00 or the -40.00 a week later.
                 var matches = existingTransactions.Where(t =>
                     (
                         // Match by PayeeMasterId (best)
@@ -1078,14 +1078,11 @@ public class ImportService : IImportService
                         // Match by exact payee name (case-insensitive)
                         (normalizedSearchPayee != "" && t.PayeeDisplayName?.ToLowerInvariant() == normalizedSearchPayee)
                     ) &&
-                    // Match amount exactly or by absolute value
-                    (
-                        t.Amount.Amount == finalAmount ||
-                        Math.Abs(t.Amount.Amount) == Math.Abs(finalAmount)
-                    ) &&
-                    // Match within 14-day window (broader to catch offset posting dates)
-                    t.Date >= parsed.Date.Value.AddDays(-14) &&
-                    t.Date <= parsed.Date.Value.AddDays(14))
+                    // Match the amount this row would be stored with
+                    t.Amount.Amount == flippedAmount &&
+                    // Match within 6-day window (broader to catch offset posting dates)
+                    t.Date >= parsed.Date.Value.AddDays(-6) &&
+                    t.Date <= parsed.Date.Value.AddDays(6))
                     .ToList();
 
                 _logger.LogDebug(
