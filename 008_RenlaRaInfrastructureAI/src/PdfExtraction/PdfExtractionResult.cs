@@ -21,7 +21,7 @@ public class FlexibleDecimalConverter : JsonConverter<decimal?>
             case JsonTokenType.Number:
                 return reader.GetDecimal();
             // Strings like "$1,234.56" become 1234.56. A leading minus or parentheses are left for
-            // decimal.TryParse, so "(12.00)" yields null rather than -12.
+            // decimal.TryParse, so "(12.00)" yields -12.
             case JsonTokenType.String:
                 var strValue = reader.GetString();
                 if (string.IsNullOrWhiteSpace(strValue))
@@ -30,7 +30,7 @@ public class FlexibleDecimalConverter : JsonConverter<decimal?>
                 strValue = strValue.Replace("$", "").Replace(",", "").Trim();
                 // TryParse uses the invariant culture, so a dot is the decimal separator. Since every
                 // comma has already been stripped, a comma-decimal string such as "12,50" reads as 1250.
-                return decimal.TryParse(strValue, System.Globalization.NumberStyles.Number,
+                return decimal.TryParse(strValue, System.Globalization.NumberStyles.Number | System.Globalization.NumberStyles.AllowParentheses,
                     System.Globalization.CultureInfo.InvariantCulture, out var result) ? result : null;
             default:
                 return null;
@@ -73,9 +73,9 @@ public class FlexibleDecimalNonNullableConverter : JsonConverter<decimal>
                     return 0m;
                 // Remove $ and , then parse
                 strValue = strValue.Replace("$", "").Replace(",", "").Trim();
-                // "$-5.00" parses to -5 because only "$" and "," are removed. The sign convention
-                // of the source is kept as is.
-                return decimal.TryParse(strValue, System.Globalization.NumberStyles.Number,
+                // "$-5.00" parses to -5 because only "$" and "," are removed, and "($5.00)" parses
+                // to -5 as well. The sign convention of the source is kept as is.
+                return decimal.TryParse(strValue, System.Globalization.NumberStyles.Number | System.Globalization.NumberStyles.AllowParentheses,
                     System.Globalization.CultureInfo.InvariantCulture, out var result) ? result : 0m;
             default:
                 return 0m;

@@ -27,4 +27,12 @@ public class PdfAmountCultureTests
             CultureInfo.CurrentCulture = culture;
         }
     }
+
+    [Fact]
+    public void A_debit_written_in_parentheses_reads_as_a_negative_amount()
+    {
+        var row = JsonSerializer.Deserialize<PdfExtractedTransaction>("""{"Amount": "($45.99)", "Balance": "(1,234.56)"}""")!;
+
+        Assert.Equal((-45.99m, -1234.56m), (row.Amount, row.Balance));
+    }
 }
