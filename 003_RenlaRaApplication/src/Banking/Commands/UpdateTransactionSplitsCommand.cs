@@ -129,13 +129,15 @@ public class UpdateTransactionSplitsCommandHandler : IRequestHandler<UpdateTrans
             transaction.ClearSplits();
 
             // Restores the transaction's sign on each split, e.g. splits 60 and 40 on a -100
-            // withdrawal become -60 and -40.
+            // withdrawal become -60 and -40. A split marked business is stored as Business, any
+            // other as Personal.
             var isNegative = transaction.Amount.Amount < 0;
             foreach (var splitItem in request.Splits)
             {
                 var splitAmount = new Money(isNegative ? -splitItem.Amount : splitItem.Amount, transaction.Amount.Currency);
                 var categoryId = new CategoryId(splitItem.CategoryId);
-                transaction.AddSplit(splitAmount, categoryId, splitItem.Memo);
+                transaction.AddSplit(splitAmount, categoryId, splitItem.Memo)
+                    .SetBusinessType(splitItem.IsBusiness ? BusinessType.Business : BusinessType.Personal);
             }
 
             await _unitOfWork.SaveChangesAsync(cancellationToken);
