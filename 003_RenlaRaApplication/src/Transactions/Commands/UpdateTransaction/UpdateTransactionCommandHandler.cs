@@ -348,7 +348,28 @@ public class UpdateTransactionCommandHandler : IRequestHandler<UpdateTransaction
         // Link to an explicit transfer pair, or create/repair a transfer to the requested account
         if (request.TransferPairId.HasValue && request.TransferPairId.Value != Guid.Empty)
         {
-            transaction.LinkAsTransfer(TransactionId.From(request.TransferPairId.Value));
+            // The pair must exist and passes the same checks as a picked match; both legs are linked.
+            var pairTransaction = await _transactionRepository.GetByIdAsync(TransactionId.From(request.TransferPairId.Value), cancellationToken)
+                ?? throw new NotFoundException(nameof(Transaction), request.TransferPairId.Value);
+            if (pairTransaction.AccountId == transaction.AccountId)
+            {
+                throw new ConflictException("Cannot transfer to the same account.");
+            }
+
+            if (transaction.IsReconciled && pairTransaction.IsReconciled)
+            {
+                throw new ConflictException("Cannot link two reconciled transactions as a transfer.");
+            }
+
+            var pairPayments = await _invoicePaymentRepository.GetByLinkedTransactionIdsAsync(
+                new[] { pairTransaction.Id }, cancellationToken);
+            if (pairPayments.Any(p => p.LinkedTransactionId == pairTransaction.Id))
+            {
+                throw new ConflictException("Cannot link as transfer: the selected target transaction is the deposit-side of a recorded customer invoice payment. Use the invoice payment flow to link them instead.");
+            }
+
+            transaction.LinkAsTransfer(pairTransaction.Id);
+            pairTransaction.LinkAsTransfer(transaction.Id);
         }
         else if (request.TransferAccountId.HasValue && request.TransferAccountId.Value != Guid.Empty)
         {
