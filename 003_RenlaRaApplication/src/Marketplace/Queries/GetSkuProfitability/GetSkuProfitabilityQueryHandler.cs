@@ -71,10 +71,10 @@ public class GetSkuProfitabilityQueryHandler : IRequestHandler<GetSkuProfitabili
             // Fees are posted as negative amounts and summed with the sign reversed, so a fee line
             // posted as -3 and a refund of +3 net to 0.
             var fees = -skuLines.Where(l => l.LineCategory == SettlementLineCategory.Fee || l.LineCategory == SettlementLineCategory.Advertising).Sum(l => l.Amount.Amount);
-            // Units are counted as distinct order ids among Sales lines, ignoring case, so an
-            // order holding two of the same SKU counts once; Sales lines without an order id add
-            // revenue but no units.
-            var unitsSold = skuLines.Where(l => l.LineCategory == SettlementLineCategory.Sales && !string.IsNullOrWhiteSpace(l.OrderId)).Select(l => l.OrderId!).Distinct(StringComparer.OrdinalIgnoreCase).Count();
+            // Units are counted as Sales lines with an order id and a positive amount, so an order
+            // holding two of the same SKU on two lines counts twice and a refund line adds none;
+            // Sales lines without an order id add revenue but no units.
+            var unitsSold = skuLines.Count(l => l.LineCategory == SettlementLineCategory.Sales && l.Amount.Amount > 0 && !string.IsNullOrWhiteSpace(l.OrderId));
 
             decimal? costPerUnit = null;
             decimal? totalCogs = null;
