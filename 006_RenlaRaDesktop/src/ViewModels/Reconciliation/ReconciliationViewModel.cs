@@ -1640,10 +1640,13 @@ public partial class ReconciliationViewModel : ViewModelBase, ICacheableViewMode
         }
 
         // Only ids recorded in the session are unmarked in storage; items cleared before this
-        // session keep their stored state, although all are unchecked on screen below.
+        // session (stored as Cleared when loaded) keep their stored state, although all are
+        // unchecked on screen below.
         if (ReconciliationId != Guid.Empty && Session != null)
         {
-            var clearedIds = Session.ClearedTransactionIds.ToList();
+            var clearedIds = Session.ClearedTransactionIds
+                .Where(id => Transactions.FirstOrDefault(t => t.Id == id)?.TransactionStatus != "Cleared")
+                .ToList();
             foreach (var txId in clearedIds)
             {
                 await _sessionCoordinator.UnmarkTransactionClearedAsync(txId, ReconciliationId);
@@ -1651,9 +1654,11 @@ public partial class ReconciliationViewModel : ViewModelBase, ICacheableViewMode
             Session.ClearedTransactionIds.Clear();
         }
 
-        // Unchecking here fires ClearedChanged, which also tries to unmark in storage again.
+        // The handler is detached first, so unchecking here changes only the screen and does not
+        // unmark in storage again.
         foreach (var transaction in Transactions)
         {
+            transaction.ClearedChanged -= OnTransactionClearedChanged;
             if (transaction.IsCleared)
             {
                 transaction.IsCleared = false;
