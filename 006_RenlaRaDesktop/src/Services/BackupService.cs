@@ -628,6 +628,17 @@ public class BackupService : IBackupService
 
         try
         {
+            // A server-side backup is the server path its ledger entry lists, not a local zip:
+            // the engine restores it in place, as it wrote it.
+            if (ActiveProviderIsServerSide())
+            {
+                var serverResult = await _providerFactory.GetBackupProvider(_providerFactory.ActiveProvider)
+                    .RestoreBackupAsync(_pathProvider.CurrentPath!, backupFilePath);
+                return serverResult.Success
+                    ? BackupResult.Succeeded(_pathProvider.CurrentPath!)
+                    : BackupResult.Failed(serverResult.ErrorMessage!);
+            }
+
             if (!File.Exists(backupFilePath))
             {
                 return BackupResult.Failed("Backup file not found");
