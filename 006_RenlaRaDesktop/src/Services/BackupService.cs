@@ -1052,10 +1052,10 @@ public class BackupService : IBackupService
             }
 
             var currentFilePath = _fileManagementService.CurrentFilePath;
-            // Only zips whose names start with "<current file stem>_" are listed. With no file
-            // open, every zip in the folder is listed.
+            // Only zips whose names start with "<current database name>_", as CreateBackupAsync
+            // names them, are listed. With no file open, every zip in the folder is listed.
             var dbPrefix = !string.IsNullOrEmpty(currentFilePath)
-                ? Path.GetFileNameWithoutExtension(currentFilePath) + "_"
+                ? GetDatabaseDisplayName(currentFilePath) + "_"
                 : null;
 
             var backupFiles = Directory.GetFiles(backupFolder, BackupFilePattern)
@@ -1129,7 +1129,7 @@ public class BackupService : IBackupService
 
             var currentFilePath = _fileManagementService.CurrentFilePath;
             var dbPrefix = !string.IsNullOrEmpty(currentFilePath)
-                ? Path.GetFileNameWithoutExtension(currentFilePath) + "_"
+                ? GetDatabaseDisplayName(currentFilePath) + "_"
                 : null;
 
             var backupFiles = Directory.GetFiles(backupFolder, BackupFilePattern)

@@ -1,3 +1,4 @@
+using System.Reflection;
 using Microsoft.Extensions.Logging.Abstractions;
 using RenlaRa.Application.Common.Interfaces;
 using RenlaRa.Application.Common.Models;
@@ -50,6 +51,82 @@ public class ServerBackupRestoreTests
 
             Assert.True(result.Success, result.ErrorMessage);
             Assert.Equal((path.CurrentPath!, listed.FilePath), Assert.Single(provider.Restored));
+        }
+        finally
+        {
+            folder.Delete(recursive: true);
+        }
+    }
+
+    private const string PostgreSqlDatabase = "Host=127.0.0.1;Port=5432;Database=books;Username=renlara;Password=renlara";
+
+    /// <summary>Stands in for PostgreSQL's provider: the dump is written on this machine, zipped by the service, and read back to restore.</summary>
+    private sealed class LocalDumpProvider : IDatabaseBackupProvider
+    {
+        public List<string> Restored { get; } = [];
+        public string BackupFileExtension => ".dump";
+
+        public async Task<DatabaseBackupResult> CreateBackupAsync(string connectionIdentifier, string destinationPath, CancellationToken ct = default)
+        {
+            await File.WriteAllTextAsync(destinationPath, "books dump", ct);
+            return DatabaseBackupResult.Succeeded(destinationPath, 10);
+        }
+
+        public async Task<DatabaseBackupResult> RestoreBackupAsync(string connectionIdentifier, string backupFilePath, CancellationToken ct = default)
+        {
+            Restored.Add(await File.ReadAllTextAsync(backupFilePath, ct));
+            return DatabaseBackupResult.Succeeded();
+        }
+
+        public Task<DatabaseBackupResult> ValidateBackupPrerequisitesAsync(CancellationToken ct = default)
+            => Task.FromResult(DatabaseBackupResult.Succeeded());
+    }
+
+    /// <summary>Answers every member, properties included, from the given function; otherwise null or the type's default.</summary>
+    public class Stand<T> : DispatchProxy where T : class
+    {
+        private Func<string, object?[], object?> _answer = (_, _) => null;
+
+        public static T Create(Func<string, object?[], object?> answer)
+        {
+            var proxy = Create<T, Stand<T>>();
+            ((Stand<T>)(object)proxy)._answer = answer;
+            return proxy;
+        }
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            if (_answer(method!.Name, args ?? []) is { } answered)
+                return answered;
+            var type = method.ReturnType;
+            if (type == typeof(Task))
+                return Task.CompletedTask;
+            return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+        }
+    }
+
+    private static BackupService PostgreSqlBackups(IDatabaseBackupProvider provider, IFileManagementService files)
+    {
+        var factory = Fake<IDatabaseProviderFactory>.Create(method => method == "GetBackupProvider" ? provider : null);
+        factory.ActiveProvider = DatabaseProvider.PostgreSql;
+        var path = new DatabasePathProvider();
+        path.SetPath(PostgreSqlDatabase);
+        return new BackupService(files, Fake<IDatabasePasswordProvider>.Create(), factory, path, NullLogger<BackupService>.Instance);
+    }
+
+    [Fact]
+    public async Task A_PostgreSql_backup_is_listed_for_its_database()
+    {
+        var folder = Directory.CreateTempSubdirectory("renlara-pg-backup-");
+        try
+        {
+            var files = Stand<IFileManagementService>.Create((member, _) => member == "get_CurrentFilePath" ? PostgreSqlDatabase : null);
+            var service = PostgreSqlBackups(new LocalDumpProvider(), files);
+
+            var made = await service.CreateBackupAsync(folder.FullName);
+
+            Assert.True(made.Success, made.ErrorMessage);
+            Assert.Equal(made.FilePath, Assert.Single(await service.GetBackupsAsync(folder.FullName)).FilePath);
         }
         finally
         {
