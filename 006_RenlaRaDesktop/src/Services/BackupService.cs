@@ -699,10 +699,13 @@ public class BackupService : IBackupService
 
                 _logger.LogInformation("Closing current database for restore...");
 
-                // The current file must be closed before its files can be moved aside. Every
-                // failure path after this point reopens connectionId so the user is not left with
-                // nothing open.
-                var closeResult = await _fileManagementService.CloseFileAsync(confirmUnsavedChanges: false);
+                // A SQLite file must be closed before its files can be moved aside; a server
+                // database stays connected, as its provider restores it in place and the file
+                // service reopens only files. Every failure path after this point reopens
+                // connectionId so the user is not left with nothing open.
+                var closeResult = isSqlite
+                    ? await _fileManagementService.CloseFileAsync(confirmUnsavedChanges: false)
+                    : FileOperationResult.Succeeded();
                 if (!closeResult.Success)
                 {
                     return BackupResult.Failed($"Failed to close current file: {closeResult.ErrorMessage}");
@@ -807,7 +810,9 @@ public class BackupService : IBackupService
                     }
 
                     _logger.LogInformation("Opening restored database...");
-                    var openResult = await _fileManagementService.OpenFileAsync(connectionId);
+                    var openResult = isSqlite
+                        ? await _fileManagementService.OpenFileAsync(connectionId)
+                        : FileOperationResult.Succeeded();
                     if (!openResult.Success)
                     {
                         _logger.LogWarning("Failed to open restored file, rolling back...");

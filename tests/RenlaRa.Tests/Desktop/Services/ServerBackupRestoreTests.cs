@@ -133,4 +133,40 @@ public class ServerBackupRestoreTests
             folder.Delete(recursive: true);
         }
     }
+
+    [Fact]
+    public async Task A_PostgreSql_backup_restores_with_the_database_left_open()
+    {
+        var folder = Directory.CreateTempSubdirectory("renlara-pg-restore-");
+        try
+        {
+            var open = true;
+            Task<FileOperationResult> Close()
+            {
+                open = false;
+                return Task.FromResult(FileOperationResult.Succeeded());
+            }
+            var files = Stand<IFileManagementService>.Create((member, args) => member switch
+            {
+                "get_CurrentFilePath" => open ? PostgreSqlDatabase : null,
+                "CloseFileAsync" => Close(),
+                // As the file service does: it opens company files, not connection strings.
+                "OpenFileAsync" => Task.FromResult(File.Exists((string)args[0]!) ? FileOperationResult.Succeeded() : FileOperationResult.Failed("File not found")),
+                _ => null
+            });
+            var provider = new LocalDumpProvider();
+            var service = PostgreSqlBackups(provider, files);
+            var made = await service.CreateBackupAsync(folder.FullName);
+
+            var result = await service.RestoreBackupAsync(made.FilePath!);
+
+            Assert.True(result.Success, result.ErrorMessage);
+            Assert.Equal(["books dump"], provider.Restored);
+            Assert.True(open);
+        }
+        finally
+        {
+            folder.Delete(recursive: true);
+        }
+    }
 }
