@@ -342,10 +342,9 @@ public partial class AdvancedReconciliationViewModel : ViewModelBase
 
             LoadingStatus = "Running auto-match...";
 
-            // The engine runs on a worker thread, but CreateMatch adds to ObservableCollections
-            // bound to the UI. That is why nothing else may touch Matches or the transaction lists
-            // until this await completes.
-            await Task.Run(() => RunAutoMatchingViaEngine());
+            // The engine runs on the calling (UI) thread, because CreateMatch adds to
+            // ObservableCollections and sets properties that the UI reads.
+            RunAutoMatchingViaEngine();
 
             _logger?.LogInformation("Auto-matching complete: {MatchCount} matches found", Matches.Count);
 
@@ -1091,7 +1090,7 @@ public partial class AdvancedReconciliationViewModel : ViewModelBase
     }
 
     [RelayCommand]
-    private async Task InvertStatementAmountAsync(StatementTransactionViewModel stmtTx)
+    private void InvertStatementAmount(StatementTransactionViewModel stmtTx)
     {
         if (stmtTx is null) return;
 
@@ -1110,7 +1109,7 @@ public partial class AdvancedReconciliationViewModel : ViewModelBase
 
         // The re-run still keeps manual matches, so inverting one line never disturbs other
         // matches the user made.
-        await Task.Run(() => RunAutoMatchingViaEngine());
+        RunAutoMatchingViaEngine();
         BuildUnifiedRows();
         UpdateBalances();
         UpdateMatchCounts();
@@ -1608,7 +1607,7 @@ public partial class AdvancedReconciliationViewModel : ViewModelBase
             }
 
             LoadingStatus = "Running auto-match...";
-            await Task.Run(() => RunAutoMatchingViaEngine());
+            RunAutoMatchingViaEngine();
 
             BuildUnifiedRows();
 
