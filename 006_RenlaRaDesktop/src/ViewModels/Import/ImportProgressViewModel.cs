@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MediatR;
+using RenlaRa.Application.Accounts.Queries.GetAllAccounts;
 using RenlaRa.Application.Import.Commands.ExecuteImport;
 using RenlaRa.Application.Import.DTOs;
 
@@ -275,9 +276,10 @@ public partial class ImportProgressViewModel : ViewModelBase
             // Count how many items had AI suggestions as an estimate of auto-categorized
             AutoCategorizedCount = transactions.Count(t => t.IsSelected && t.HasAISuggestion);
 
-            // Calculate final balance
-            var balanceChange = transactions.Where(t => t.IsSelected).Sum(t => t.Amount);
-            FinalBalance = TargetAccount.Balance + balanceChange;
+            // The final balance is read back from the account, as the account step read it, so
+            // rows the handler skipped or did not save add nothing.
+            var accounts = await _mediator.Send(new GetAllAccountsQuery(false, false), cancellationToken);
+            FinalBalance = accounts.FirstOrDefault(a => a.Id == TargetAccount.Id)?.CurrentBalance ?? TargetAccount.Balance;
 
             StatusMessage = "Complete!";
             ProgressPercentage = 100;

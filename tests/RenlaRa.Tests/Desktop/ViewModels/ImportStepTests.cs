@@ -1,6 +1,12 @@
+using MediatR;
+using RenlaRa.Application.Accounts.DTOs;
+using RenlaRa.Application.Accounts.Queries.GetAllAccounts;
+using RenlaRa.Application.Import.Commands.ExecuteImport;
+using RenlaRa.Application.Import.DTOs;
 using RenlaRa.Application.Import.QboMigration.DTOs;
 using RenlaRa.Desktop.ViewModels.Import;
 using RenlaRa.Desktop.ViewModels.Import.QboMigration;
+using RenlaRa.Tests.Desktop.Services;
 using Xunit;
 
 namespace RenlaRa.Tests.Desktop.ViewModels;
@@ -60,5 +66,41 @@ public class ImportStepTests
 
         step.ClearAccountsFileCommand.Execute(null);
         Assert.False(step.CanProceed);
+    }
+
+    [Fact]
+    public async Task Import_step_shows_the_balance_without_a_selected_row_the_import_skipped_as_a_duplicate()
+    {
+        var account = Guid.NewGuid();
+        var folder = Directory.CreateTempSubdirectory("renlara-import-");
+        try
+        {
+            var ofx = Path.Combine(folder.FullName, "january.ofx");
+            File.WriteAllText(ofx, "OFXHEADER:100");
+            // The import saves the fuel row and skips the grocer row, already in the account
+            // (1,000.00 opening, grocer -100.00), which then holds 850.00.
+            var mediator = ServerBackupRestoreTests.Stand<IMediator>.Create((member, args) => args.FirstOrDefault() switch
+            {
+                ExecuteImportCommand => Task.FromResult(ImportResultDto.Succeeded(1, 1, [Guid.NewGuid()], TimeSpan.Zero)),
+                GetAllAccountsQuery => Task.FromResult<IReadOnlyList<AccountSummaryDto>>([new AccountSummaryDto { Id = account, Name = "Checking", CurrentBalance = 850m }]),
+                _ => null
+            });
+            ImportPreviewRowViewModel Row(int number, string payee, decimal amount) => new()
+            {
+                RowNumber = number, Payee = payee, Amount = amount, Date = new DateTime(2026, 1, 5)
+            };
+            var step = new ImportProgressViewModel(mediator);
+
+            await step.StartImportAsync([Row(1, "GROCER", -100m), Row(2, "FUEL", -50m)],
+                new ImportAccountOption { Id = account, Name = "Checking", Balance = 900m },
+                new ImportFileInfo { FilePath = ofx, FileName = "january.ofx" });
+
+            Assert.Equal((ImportPhase.Complete, 1, 1), (step.Phase, step.ImportedCount, step.SkippedDuplicatesCount));
+            Assert.Equal(850m, step.FinalBalance);
+        }
+        finally
+        {
+            folder.Delete(recursive: true);
+        }
     }
 }
