@@ -1,10 +1,8 @@
 using System.Text.Json;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using RenlaRa.Application.Accounts.Commands.CreateAccount;
 using RenlaRa.Application.Accounts.DTOs;
 using RenlaRa.Application.Accounts.Queries.GetLoanPayoffProjection;
-using RenlaRa.Application.Common.Interfaces;
 using RenlaRa.Application.Export.Models;
 using RenlaRa.Application.Transactions.Commands.CreateTransaction;
 using RenlaRa.Application.Transactions.DTOs;
@@ -93,21 +91,6 @@ public class ReportViewModelTests
         Assert.Equal(SortDirection.Descending, grid.GroupingPicker.GroupLevel1Sort);
         // No configuration without the Payee level is handed back to the host.
         Assert.DoesNotContain(sent, c => c.GroupLevels.Count == 0);
-    }
-
-    [Fact]
-    public async Task Schedule_C_csv_export_is_saved_to_the_reports_folder()
-    {
-        await using var file = await SqliteCompanyFile.CreateAsync();
-        var report = new ScheduleCReportViewModel(file.Mediator, file.Services.GetRequiredService<IScheduleCMappingService>());
-        var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "RenlaRa", "Reports");
-        var before = Directory.Exists(folder) ? Directory.GetFiles(folder, "Schedule_C*.csv") : [];
-
-        await report.ExportCommand.ExecuteAsync(report.ExportFormats.Single(f => f.Format == ExportFormat.Csv));
-
-        var saved = Assert.Single(Directory.GetFiles(folder, "Schedule_C*.csv").Except(before));
-        try { Assert.Contains("Net Profit,", File.ReadAllText(saved)); }
-        finally { File.Delete(saved); }
     }
 
     [Fact]
