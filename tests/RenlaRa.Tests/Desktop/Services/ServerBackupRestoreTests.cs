@@ -1,4 +1,3 @@
-using System.Reflection;
 using Microsoft.Extensions.Logging.Abstractions;
 using RenlaRa.Application.Common.Interfaces;
 using RenlaRa.Application.Common.Models;
@@ -82,29 +81,6 @@ public class ServerBackupRestoreTests
             => Task.FromResult(DatabaseBackupResult.Succeeded());
     }
 
-    /// <summary>Answers every member, properties included, from the given function; otherwise null or the type's default.</summary>
-    public class Stand<T> : DispatchProxy where T : class
-    {
-        private Func<string, object?[], object?> _answer = (_, _) => null;
-
-        public static T Create(Func<string, object?[], object?> answer)
-        {
-            var proxy = Create<T, Stand<T>>();
-            ((Stand<T>)(object)proxy)._answer = answer;
-            return proxy;
-        }
-
-        protected override object? Invoke(MethodInfo? method, object?[]? args)
-        {
-            if (_answer(method!.Name, args ?? []) is { } answered)
-                return answered;
-            var type = method.ReturnType;
-            if (type == typeof(Task))
-                return Task.CompletedTask;
-            return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
-        }
-    }
-
     private static BackupService PostgreSqlBackups(IDatabaseBackupProvider provider, IFileManagementService files)
     {
         var factory = Fake<IDatabaseProviderFactory>.Create(method => method == "GetBackupProvider" ? provider : null);
@@ -120,7 +96,7 @@ public class ServerBackupRestoreTests
         var folder = Directory.CreateTempSubdirectory("renlara-pg-backup-");
         try
         {
-            var files = Stand<IFileManagementService>.Create((member, _) => member == "get_CurrentFilePath" ? PostgreSqlDatabase : null);
+            var files = Fake<IFileManagementService>.Create(member => member == "get_CurrentFilePath" ? PostgreSqlDatabase : null);
             var service = PostgreSqlBackups(new LocalDumpProvider(), files);
 
             var made = await service.CreateBackupAsync(folder.FullName);
@@ -146,12 +122,12 @@ public class ServerBackupRestoreTests
                 open = false;
                 return Task.FromResult(FileOperationResult.Succeeded());
             }
-            var files = Stand<IFileManagementService>.Create((member, args) => member switch
+            var files = Fake<IFileManagementService>.Create(member => member switch
             {
                 "get_CurrentFilePath" => open ? PostgreSqlDatabase : null,
                 "CloseFileAsync" => Close(),
-                // As the file service does: it opens company files, not connection strings.
-                "OpenFileAsync" => Task.FromResult(File.Exists((string)args[0]!) ? FileOperationResult.Succeeded() : FileOperationResult.Failed("File not found")),
+                // As the file service does for a connection string: it opens company files only.
+                "OpenFileAsync" => Task.FromResult(FileOperationResult.Failed("File not found")),
                 _ => null
             });
             var provider = new LocalDumpProvider();

@@ -6,7 +6,6 @@ using RenlaRa.Application.Import.DTOs;
 using RenlaRa.Application.Import.QboMigration.DTOs;
 using RenlaRa.Desktop.ViewModels.Import;
 using RenlaRa.Desktop.ViewModels.Import.QboMigration;
-using RenlaRa.Tests.Desktop.Services;
 using Xunit;
 
 namespace RenlaRa.Tests.Desktop.ViewModels;
@@ -79,7 +78,7 @@ public class ImportStepTests
             File.WriteAllText(ofx, "OFXHEADER:100");
             // The import saves the fuel row and skips the grocer row, already in the account
             // (1,000.00 opening, grocer -100.00), which then holds 850.00.
-            var mediator = ServerBackupRestoreTests.Stand<IMediator>.Create((member, args) => args.FirstOrDefault() switch
+            var mediator = SettingsAndGroupingTests.Fake<IMediator>.Create((member, args) => args.FirstOrDefault() switch
             {
                 ExecuteImportCommand => Task.FromResult(ImportResultDto.Succeeded(1, 1, [Guid.NewGuid()], TimeSpan.Zero)),
                 GetAllAccountsQuery => Task.FromResult<IReadOnlyList<AccountSummaryDto>>([new AccountSummaryDto { Id = account, Name = "Checking", CurrentBalance = 850m }]),

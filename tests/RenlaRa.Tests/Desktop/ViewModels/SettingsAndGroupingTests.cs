@@ -75,17 +75,20 @@ public class SettingsAndGroupingTests
         Assert.Single(vm.RecentBackups);
     }
 
-    /// <summary>Stands in for a service: properties keep what is set (strings start empty); methods answer from the given function.</summary>
+    /// <summary>Stands in for a service: properties keep what is set; other members answer from the given function (strings start empty).</summary>
     public class Fake<T> : DispatchProxy where T : class
     {
         private readonly Dictionary<string, object?> _values = [];
-        private Func<string, object?> _answer = _ => null;
+        private Func<string, object?[], object?> _answer = (_, _) => null;
 
         public static T Create(Func<string, object?>? answer = null)
+            => Create((name, _) => answer?.Invoke(name));
+
+        /// <summary>The function is also given each call's arguments.</summary>
+        public static T Create(Func<string, object?[], object?> answer)
         {
             var proxy = Create<T, Fake<T>>();
-            if (answer != null)
-                ((Fake<T>)(object)proxy)._answer = answer;
+            ((Fake<T>)(object)proxy)._answer = answer;
             return proxy;
         }
 
@@ -100,7 +103,7 @@ public class SettingsAndGroupingTests
             if (name.StartsWith("get_") && _values.TryGetValue(name[4..], out var stored))
                 return stored;
             var type = method.ReturnType;
-            if (!name.StartsWith("get_") && _answer(name) is { } answered)
+            if (_answer(name, args ?? []) is { } answered)
                 return answered;
             if (type == typeof(Task))
                 return Task.CompletedTask;
