@@ -62,11 +62,12 @@ public partial class CategoryEditorViewModel : ViewModelBase
     public string SaveButtonText => IsEditing ? "Save Changes" : "Add Category";
     public Guid? SelectedParentId
     {
-        get => SelectedParent?.Id;
+        // The "No Parent" entry reads as null, the id its picker entry has.
+        get => SelectedParent?.Id == Guid.Empty ? null : SelectedParent?.Id;
         set
         {
-            // Null and Guid.Empty both mean top level; the "No Parent" entry is built with the
-            // parameterless constructor and is matched here by Guid.Empty.
+            // Null and Guid.Empty both mean top level; the "No Parent" entry is built with
+            // Guid.Empty and is matched here by it.
             if (value == null || value == Guid.Empty)
                 SelectedParent = AvailableParents.FirstOrDefault(p => p.Id == Guid.Empty);
             else
@@ -145,7 +146,7 @@ public partial class CategoryEditorViewModel : ViewModelBase
         ParentCategoryItems.Clear();
 
         // Add "No Parent" option
-        AvailableParents.Add(new CategoryTreeItemViewModel { Name = "(No Parent - Top Level)" });
+        AvailableParents.Add(new CategoryTreeItemViewModel(Guid.Empty) { Name = "(No Parent - Top Level)" });
         // Null id stands for top level here, while AvailableParents uses Guid.Empty for the same
         // entry; both lists keep the same order.
         ParentCategoryItems.Add(new CategoryLookupItemWrapper(null, "(No Parent - Top Level)", ""));

@@ -1,4 +1,5 @@
 using RenlaRa.Desktop.ViewModels.Accounts;
+using RenlaRa.Desktop.ViewModels.Categories;
 using Xunit;
 
 namespace RenlaRa.Tests.Desktop.ViewModels;
@@ -60,5 +61,20 @@ public class CategoryViewModelTests
         Assert.True(
             CategoryViewModelFactory.GetSortOrder("Credit Card") <
             CategoryViewModelFactory.GetSortOrder("Liability"));
+    }
+
+    [Fact]
+    public void Category_editor_opened_again_to_add_shows_no_parent()
+    {
+        // A new category is saved at the top level, so the parent box must not keep the last pick.
+        var parent = new CategoryTreeItemViewModel(Guid.NewGuid()) { Name = "Travel" };
+        var editor = new CategoryEditorViewModel();
+        editor.LoadParentCategories([parent]);
+        editor.SelectedParentId = parent.Id;
+
+        editor.Reset();
+        editor.LoadParentCategories([parent]);
+
+        Assert.Null(editor.SelectedParentId);
     }
 }
