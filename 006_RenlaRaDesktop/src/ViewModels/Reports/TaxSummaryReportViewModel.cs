@@ -167,7 +167,8 @@ public partial class TaxSummaryReportViewModel : ReportViewModelBase
             .Where(t => t.Status is "Pending" or "Cleared" or "Reconciled")
             .ToList();
 
-        var accounts = await Mediator.Send(new GetAllAccountsQuery());
+        // Closed and archived accounts still hold the tax year's transactions.
+        var accounts = await Mediator.Send(new GetAllAccountsQuery(IncludeClosed: true, IncludeArchived: true));
 
         var eligibleAccountIds = new HashSet<Guid>();
         foreach (var a in accounts)
