@@ -308,7 +308,7 @@ public partial class ScheduleCReportViewModel : ReportViewModelBase
             GetLogger()?.LogWarning(ex, "[ScheduleC] Failed to load category tree for DeductiblePercent lookup; falling back to 100% for all");
         }
 
-        // Load all accounts, closed and archived too, to get AccountType and filter out ineligible account types.
+        // Load all accounts to get AccountType and filter out ineligible account types.
         var accounts = (await Mediator.Send(new GetAllAccountsQuery(IncludeClosed: true, IncludeArchived: true)))!;
         // ToDictionary throws if two accounts share an Id.
         var accountLookup = accounts.ToDictionary(a => a.Id, a => a);
